@@ -1,0 +1,7 @@
+namespace SOLRELIO.Client
+{
+    /// <summary>
+    /// Callback for a device read.
+    /// </summary>
+    public delegate void DeviceReadCallback(ReadResponse response);
+}

@@ -1,0 +1,7 @@
+namespace SOLRELIO.Client
+{
+    /// <summary>
+    /// Callback for a device write.
+    /// </summary>
+    public delegate void DeviceWriteCallback(WriteResponse response);
+}

@@ -1,0 +1,15 @@
+namespace SOLRELIO.Common
+{
+    using System;
+
+    using SOLRELIO.Configuration;
+
+    [Serializable]
+    public class WaveProgressBarDefinition : WaveControlDefinition
+    {
+        public WaveProgressBarDefinition()
+        {
+        }
+      
+    }
+}

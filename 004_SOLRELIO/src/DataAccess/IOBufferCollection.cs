@@ -1,0 +1,31 @@
+using System.Collections.ObjectModel;
+
+namespace SOLRELIO.DataAccess
+{
+  public class IOBufferCollection : KeyedCollection<long, IOBuffer>, System.IDisposable
+  {
+    protected override long GetKeyForItem(IOBuffer item)
+    {
+      // Runs before the item is stored, so buffers are keyed 1, 2, 3 as added; item.ID is
+      // overwritten.
+      long i = this.Count + 1;
+      return item.ID = i;
+    }
+
+    #region IDisposable Members
+
+    public void Dispose()
+    {
+      this.Dispose(true);
+      System.GC.SuppressFinalize(this);
+    }
+
+    private void Dispose(bool disposable)
+    {
+      if (disposable)
+        this.ClearItems();
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Linq;
+using SOLRELIO.Network;
+
+namespace SOLRELIO.Feature
+{
+    public class DeviceConnectionFeature : FeatureBase
+    {
+        public DeviceConnectionFeature(string value, IDevice device) : base(value,device) { }
+
+        /// <summary>
+        /// Checks the feature flags against the device's connectionType strings.
+        /// </summary>
+        public bool IsFeatureEnabled(string name)
+        {
+            // A null or empty flag list never enables a feature.
+            if (string.IsNullOrEmpty(name))
+            {
+                return false;
+            }
+
+            // Splits only on the exact, case-sensitive words "OR" and "Or", so "A OR B" gives
+            // ["A","B"]. Each flag must then match whole and case-sensitively: "isHart" or "A or
+            // B" never matches.
+            var ss = name.Split(new string[] { "OR", "Or" }, StringSplitOptions.None).Select(item => item.Trim()).ToList();
+
+            // ConnectionType and DeviceName must be non-null, since Equals is called on them. An
+            // RTU slave connection answers only to IsRDMSlave, not IsModbus.
+            if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.rtuSlave") && ss.Contains("IsRDMSlave"))
+            {
+                return true;
+            }
+            if (_Device.Identity.ConnectionType.Equals("dpi.xters232.serial.rs232")
+                || _Device.Identity.ConnectionType.Equals("dpi.xters232.serial.bluetooth"))
+            {
+                if (ss.Contains("IsXTERS232"))
+                {
+                    return true;
+                }
+            }
+            if (_Device.Identity.ConnectionType.Equals("dpi.rtsacp.serial.rtsacp")
+                || _Device.Identity.ConnectionType.Equals("dpi.rtsacp.serial.bluetooth"))
+            {
+                if (ss.Contains("IsRTSACP"))
+                {
+                    return true;
+                }
+            }
+            // RTS devices have their own rules. A Bluetooth Modbus connection matches no flag, and
+            // TCP matches only IsRTSModbusTCP, not IsModbus.
+            if (_Device.Identity.DeviceName.Equals("RTS"))
+            {
+                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.rtu") && ss.Contains("IsModbus"))
+                {
+                    return true;
+                }
+                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.offline") && ss.Contains("IsModbus"))
+                {
+                    return true;
+                }
+                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.tcp") && ss.Contains("IsRTSModbusTCP"))
+                {
+                    return true;
+                }
+            }
+            else
+            {
+                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.rtu")
+                    || _Device.Identity.ConnectionType.Equals("dpi.modbus.serial.tcp")
+                    || _Device.Identity.ConnectionType.Equals("dpi.modbus.serial.bluetooth"))
+                {
+                    if (ss.Contains("IsModbus"))
+                    {
+                        return true;
+                    }
+                }
+                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.offline")
+                    || _Device.Identity.ConnectionType.Equals("dpi.modbus.serial.tcp"))
+                {
+                    if (ss.Contains("IsModbus"))
+                    {
+                        return true;
+                    }
+                }
+            }
+            if (_Device.Identity.ConnectionType.Equals("dpi.DortaTro.Hart")
+                || _Device.Identity.ConnectionType.Equals("dpi.hart.serial.bel202")
+                || _Device.Identity.ConnectionType.Equals("dpi.multiplexer.rs485") || _Device.Identity.ConnectionType.Equals("dpi.dtm.hart"))
+            {
+                if (ss.Contains("IsHart"))
+                {
+                    return true;
+                }
+            }
+
+            if (_Device.Identity.ConnectionType.Equals("dpi.ni.ff")
+                || _Device.Identity.ConnectionType.Equals("dpi.velledex.ff") || _Device.Identity.ConnectionType.Equals("dpi.dtm.ff"))
+            {
+                if (ss.Contains("IsFFSOLO"))
+                {
+                    return true;
+                }
+            }
+            if (_Device.Identity.ConnectionType.Equals("dpi.DortaTro.Fieldbus"))
+            {
+                if (ss.Contains("IsFFSNAPON"))
+                {
+                    return true;
+                }
+            }
+
+            // Every check can only return true, so their order never changes the result.
+            return false;
+        }
+    }
+}

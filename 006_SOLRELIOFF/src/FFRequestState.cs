@@ -1,0 +1,15 @@
+namespace SOLRELIO.FF
+{
+    /// <summary>
+    /// States a request passes through; Retry comes after Completed in the declaration order.
+    /// </summary>
+    public enum FFRequestState
+    {
+        None,
+        Ready,
+        Send,
+        Receive,
+        Completed,
+        Retry
+    }
+}

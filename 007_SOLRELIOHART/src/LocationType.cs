@@ -1,0 +1,10 @@
+namespace SOLRELIO.HART
+{
+    public enum LocationType
+    {
+        Coil,
+        InputBit,
+        InputRegister,
+        HoldingRegister,
+    }
+}

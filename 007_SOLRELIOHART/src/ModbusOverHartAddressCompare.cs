@@ -1,0 +1,9 @@
+namespace SOLRELIO.HART
+{
+    /// <summary>
+    /// ModbusOverHARTAddressCompare
+    /// </summary>
+    public class ModbusOverHartAddressCompare
+    {
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace SOLRELIO.XTERS232
+{
+    public class HostToDeviceDoubleConverter : HostToDeviceConverter
+    {
+        public HostToDeviceDoubleConverter(IXTERS232DataSource dataSource)
+            : base(dataSource)
+        {
+        }
+
+        public void Convert(XTERS232ItemValue iconRS232Item, ref MemoryStream memStream)
+        {
+            byte[] em = BitConverter.GetBytes(System.Convert.ToDouble(iconRS232Item.Value));
+            // BitConverter follows the host byte order, which is little-endian on the usual
+            // platforms; reversing it sends the eight IEEE 754 bytes most significant first.
+            byte[] ett = em.Reverse().ToArray();
+
+            foreach (byte et in ett)
+            {
+                memStream.WriteByte(et);
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Belreto.Lantavo.SEHAManager.MVC.Controller
+{
+  /// <summary>
+  /// Raised once with all device errors of one action.
+  /// </summary>
+  public delegate void ActuatorDataErrorsEventHandler(IList<MVCError> listMvcError);
+}

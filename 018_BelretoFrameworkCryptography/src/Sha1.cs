@@ -1,0 +1,17 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Belreto.Framework.Cryptography
+{
+    public static class SHA1
+    {
+        public static string GetHash(string text)
+        {
+            var asciiBytes = Encoding.ASCII.GetBytes(text);
+            var sha1 = new SHA1Managed();
+            var bytes = sha1.ComputeHash(asciiBytes);
+            return BitConverter.ToString(bytes);
+        }
+    }
+}
