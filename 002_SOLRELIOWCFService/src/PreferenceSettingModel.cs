@@ -146,7 +146,7 @@ namespace SOLRELIO.WCFService
             {
                 statusCode = AddModbusCommunicationSetting(modbusSetting);
             }
-            else if (modbusSetting.State == State.Update)
+            else if (modbusSetting.State == State.Edit)
             {
                 statusCode = UpdateModbusCommunicationSetting(modbusSetting);
             }
@@ -252,7 +252,7 @@ namespace SOLRELIO.WCFService
             {
                 statusCode = AddXTERS232CommunicationSetting(xteRS232Setting);
             }
-            else if (xteRS232Setting.State == State.Update)
+            else if (xteRS232Setting.State == State.Edit)
             {
                 statusCode = UpdateXTERS232CommunicationSetting(xteRS232Setting);
             }
@@ -367,7 +367,7 @@ namespace SOLRELIO.WCFService
             {
                 statusCode = AddRTSACPCommunicationSetting(rtsACPSetting);
             }
-            else if (rtsACPSetting.State == State.Update)
+            else if (rtsACPSetting.State == State.Edit)
             {
                 statusCode = UpdateRTSACPCommunicationSetting(rtsACPSetting);
             }
@@ -471,7 +471,7 @@ namespace SOLRELIO.WCFService
             {
                 statusCode = AddHartModemCommunicationSetting(hartSetting);
             }
-            else if (hartSetting.State == State.Update)
+            else if (hartSetting.State == State.Edit)
             {
                 statusCode = UpdateHartModemCommunicationSetting(hartSetting);
             }
@@ -493,7 +493,7 @@ namespace SOLRELIO.WCFService
             {
                 statusCode = AddHartMuxCommunicationSetting(HartSetting);
             }
-            else if (HartSetting.State == State.Update)
+            else if (HartSetting.State == State.Edit)
             {
                 statusCode = UpdateHartMuxCommunicationSetting(HartSetting);
             }
@@ -642,7 +642,7 @@ namespace SOLRELIO.WCFService
             {
                 statusCode = AddVelledexFieldbusCommunicationSetting(velledexFieldbusSetting);
             }
-            else if (velledexFieldbusSetting.State == State.Update)
+            else if (velledexFieldbusSetting.State == State.Edit)
             {
                 statusCode = UpdateVelledexFieldbusCommunicationSetting(velledexFieldbusSetting);
             }

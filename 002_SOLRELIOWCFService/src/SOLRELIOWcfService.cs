@@ -141,14 +141,14 @@ namespace SOLRELIO.WCFService
                     // Connect is only attempted when Initialize returned a good status.
                     dataSrcConnector = ChannelFactory.GetDeviceConnector(namedProperties);
                     diagnosticInfo.StatusCode = dataSrcConnector.Initialize(namedProperties);
-                    if (connectionString.Contains(Constants.DeviceTAG))
-                        Log.Debug(string.Format("{0}::{1}: DataSource connector is Created for Tag {2}", nameof(SOLRELIOWcfService), nameof(Connect), ((Dictionary<string, string>)namedProperties)[Constants.DeviceTAG]));
+                    if (connectionString.Contains(Constants.DEVICETAG))
+                        Log.Debug(string.Format("{0}::{1}: DataSource connector is Created for Tag {2}", nameof(SOLRELIOWcfService), nameof(Connect), ((Dictionary<string, string>)namedProperties)[Constants.DEVICETAG]));
 
                 }
                 else
                 {
-                    if (connectionString.Contains(Constants.DeviceTAG))
-                        Log.Debug(string.Format("{0}::{1}: DataSource connector is already exist for Tag {2}", nameof(SOLRELIOWcfService), nameof(Connect), ((Dictionary<string, string>)namedProperties)[Constants.DeviceTAG]));
+                    if (connectionString.Contains(Constants.DEVICETAG))
+                        Log.Debug(string.Format("{0}::{1}: DataSource connector is already exist for Tag {2}", nameof(SOLRELIOWcfService), nameof(Connect), ((Dictionary<string, string>)namedProperties)[Constants.DEVICETAG]));
 
                 }
 
@@ -361,7 +361,7 @@ namespace SOLRELIO.WCFService
                 // For a known user with null isDTM, the client is told to refresh DTM navigation
                 // before false is returned. A non-null isDTM that reaches here returns null.
                 if (_CallbackInstances[userName] != null && !isDTM.HasValue)
-                    OnClientActiveNotification(userName, Constants.RefreshDTMNavigation);
+                    OnClientActiveNotification(userName, Constants.REFRESHDTMNAVIGATATION);
                 else
                     return null;
 
@@ -1751,14 +1751,14 @@ namespace SOLRELIO.WCFService
         /// <returns></returns>
         public WcfSOLRELIOTaskStatus GetTaskStatus(string connectionID, string taskID)
         {
-            // An unknown connection reports NotStarted.
-            SOLRELIOTaskStatus taskStatus = SOLRELIOTaskStatus.NotStarted;
+            // An unknown connection reports NotExist.
+            SOLRELIOTaskStatus taskStatus = SOLRELIOTaskStatus.NotExist;
             try
             {
                 IDataSource dataSrc = GetDataSource(connectionID);
                 if (dataSrc == null)
                 {
-                    return WcfSOLRELIOTaskStatus.NotStarted;
+                    return WcfSOLRELIOTaskStatus.NotExist;
                 }
                 taskStatus = dataSrc.GetTaskStatus(taskID);
             }
@@ -1946,7 +1946,7 @@ namespace SOLRELIO.WCFService
             }
 
             wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveModbusCommunicationSetting(modbusSetting, oldValue));
-            if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && modbusSetting.State == State.Updating)
+            if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && modbusSetting.State == State.Edit)
             {
                 if (string.IsNullOrEmpty(comPort))
                 {
@@ -1979,7 +1979,7 @@ namespace SOLRELIO.WCFService
             }
 
             wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveXTERS232CommunicationSetting(iconRS232Setting, oldValue));
-            if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && iconRS232Setting.State == State.Updating)
+            if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && iconRS232Setting.State == State.Edit)
             {
                 if (string.IsNullOrEmpty(comPort))
                 {
@@ -2012,7 +2012,7 @@ namespace SOLRELIO.WCFService
             }
 
             wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveRTSACPCommunicationSetting(rtsACPSetting, oldValue));
-            if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && rtsACPSetting.State == State.Updating)
+            if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && rtsACPSetting.State == State.Edit)
             {
                 if (string.IsNullOrEmpty(comPort))
                 {
@@ -2053,7 +2053,7 @@ namespace SOLRELIO.WCFService
             if (WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode))
             {
                 wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveHARTModemCommunicationSetting(hartModemSetting));
-                if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && hartModemSetting.State == State.Updating)
+                if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && hartModemSetting.State == State.Edit)
                 {
                     wcfDiagnosticInfo = RemoveDeviceTags(connectionString);
                 }
@@ -2084,7 +2084,7 @@ namespace SOLRELIO.WCFService
             if (WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode))
             {
                 wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveHARTMuxCommunicationSetting(hartMuxSetting));
-                if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && hartMuxSetting.State == State.Updating)
+                if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && hartMuxSetting.State == State.Edit)
                 {
                     wcfDiagnosticInfo = RemoveDeviceTags(connectionString);
                 }

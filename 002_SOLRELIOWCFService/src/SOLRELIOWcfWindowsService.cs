@@ -64,9 +64,12 @@ namespace SOLRELIO.WCFService
                 // is why OnStop can reach it through SingletonInstance.
                 _ServiceHost = new ServiceHost(wcfSOLRELIOService, new Uri(baseAddress));
                 _ServiceHost.Description.Behaviors.Find<ServiceBehaviorAttribute>();
-                // A maximum receive timeout keeps idle pipe sessions from being closed by the
-                // host.
-                NetNamedPipeBinding binding = new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue };
+                // The binding follows the configured address: net.tcp gets a TCP binding, any
+                // other address the local named pipe. A maximum receive timeout keeps idle
+                // sessions from being closed by the host.
+                Binding binding = serviceElement.Endpoints[0].Address.Scheme == Uri.UriSchemeNetTcp
+                    ? (Binding)new NetTcpBinding { ReceiveTimeout = TimeSpan.MaxValue }
+                    : new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue };
 
                 // The relative path is resolved against the base address, so the endpoint ends up
                 // at the configured address but with a binding built here rather than read from

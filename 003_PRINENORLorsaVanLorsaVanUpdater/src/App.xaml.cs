@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using SOLRELIO.Common;
 
 namespace PRINENOR.LorsaVan.LorsaVanUpdater
 {
@@ -9,7 +10,7 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
     public partial class App : Application
     {
         /// <summary>
-        /// Needs at least three arguments (edition, package path, key) to open a window; with
+        /// Needs at least three arguments (edition, installation folder, version) to open a window; with
         /// fewer, the process exits with code 1. A missing or unrecognised first argument leaves
         /// the edition as DTM.
         /// </summary>
@@ -44,10 +45,10 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
             if (e.Args != null && e.Args.Length > 4)
             {
                 //0 - ApplicationType
-                //1 - Source path of the update package.
-                //2 - Public API key required to authenticate to the PRINENOR API Gateway.
-                //3 - Source path of the update package for LorsaVan Server service.
-                //4 - Source path of the update package for LorsaVan Syncronization service.
+                //1 - Installation folder of LorsaVan (the folder that is updated).
+                //2 - Version available on the server (folder name below the server base path).
+                //3 - Folder of the offline update (offline editions).
+                //4 - Culture code of the texts (e.g. en-US).
 
                 Logs.CreateTextWriter(e.Args[1].ToString());
 
@@ -57,28 +58,23 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
             else if (e.Args != null && e.Args.Length > 3)
             {
                 //0 - ApplicationType
-                //1 - Source path of the update package.
-                //2 - Public API key required to authenticate to the PRINENOR API Gateway.
-                //3 - Source path of the update package for LorsaVan Syncronization/Server service.
+                //1 - Installation folder of LorsaVan (the folder that is updated).
+                //2 - Version available on the server (folder name below the server base path).
+                //3 - Folder of the offline update (offline editions) or culture code (other editions).
                 Logs.CreateTextWriter(e.Args[1].ToString());
 
-                // Special conditions: In OFFLINE mode, LorsaVan's Agent Service needs to update the
-                // self (LorsaVan's Sync Service) and its sibling service divice (LorsaVan's Server service).
-                // In this case we reassign the extra source path to a different parameter and set sync service
-                // param to null (it's invalid to update itself twice).
                 if (appType.Equals(ApplicationType.OFFLINE_UPDATEOTHERS) ||
                     appType.Equals(ApplicationType.OFFLINE_SOLO_UPDATESELF) ||
                     appType.Equals(ApplicationType.OFFLINE_DORTATRO_UPDATESELF))
                 {
-                    // For offline editions, the single extra path goes into the server-service
-                    // parameter and the sync-service parameter stays empty.
+                    // For offline editions, argument 3 is the offline update folder and the
+                    // culture code stays empty (en-US).
                     var window = new LorsaVanUpdateWindow(appType, e.Args[1].ToString(), Convert.ToString(e.Args[2]), e.Args[3].ToString(), string.Empty);
                     window.Show();
                 }
                 else
                 {
-                    // Other editions treat the single extra path as the sync-service package, so
-                    // the server-service parameter stays empty.
+                    // Other editions have no offline folder, so argument 3 is the culture code.
                     var window = new LorsaVanUpdateWindow(appType, e.Args[1].ToString(), Convert.ToString(e.Args[2]), string.Empty, e.Args[3].ToString());
                     window.Show();
                 }
@@ -86,12 +82,11 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
             else if (e.Args != null && e.Args.Length > 2)
             {
                 //0 - ApplicationType
-                //1 - Source path of the update package.
-                //2 - Public API key required to authenticate to the PRINENOR API Gateway.
+                //1 - Installation folder of LorsaVan (the folder that is updated).
+                //2 - Version available on the server (folder name below the server base path).
                 Logs.CreateTextWriter(e.Args[1].ToString());
 
-                // No service package paths are given, so both service parameters are empty
-                // strings.
+                // No offline folder and no culture code are given, so both are empty strings.
                 var window = new LorsaVanUpdateWindow(appType, e.Args[1].ToString(), Convert.ToString(e.Args[2]), string.Empty, string.Empty);
                 window.Show();
             }

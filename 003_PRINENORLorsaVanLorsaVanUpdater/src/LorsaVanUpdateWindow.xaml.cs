@@ -1,5 +1,6 @@
 using Ionic.Zip;
 using Microsoft.Win32;
+using SOLRELIO.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -877,11 +878,9 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
                     }
                 }
 
-                Version DownloadedVersion = new Version(ObjLocalFileInfo.Header.Version);
-                Version LatestVersion = new Version(ObjLatestUpdateInfo.Header.Version);
                 if (ObjLatestUpdateInfo != null && ObjLocalFileInfo != null
                     && ObjLatestUpdateInfo.FileOperation != null && ObjLocalFileInfo.FileOperation != null
-                    && LatestVersion > DownloadedVersion)
+                    && new Version(ObjLatestUpdateInfo.Header.Version) > new Version(ObjLocalFileInfo.Header.Version))
                 {
                     listOfUpdatedFiles = new List<UpdateInfoFileOperationFileInfo>();
                     foreach (UpdateInfoFileOperationFileInfo ServerFileInfoNode in ObjLatestUpdateInfo.FileOperation.UpdateFiles)
@@ -933,7 +932,7 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
                     mReaderSettings.ValidationType = ValidationType.Schema;
 
                     mReaderSettings.ValidationEventHandler += ValidationCallBack;
-                    using (XmlReader mReader = XmlReader.Create(FullFilePath))
+                    using (XmlReader mReader = XmlReader.Create(FullFilePath, mReaderSettings))
                     {
                         while (mReader.Read())
                         {
@@ -1351,7 +1350,7 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
 
                     if (System.IO.Directory.Exists(FinalZipFolderPath))
                     {
-                        System.IO.Directory.Delete(FinalZipFolderPath);
+                        System.IO.Directory.Delete(FinalZipFolderPath, true);
                     }
                     else
                     {

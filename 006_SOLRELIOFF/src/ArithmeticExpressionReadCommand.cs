@@ -5,9 +5,7 @@ using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
-using SOLRELIO.Logging;
 using SOLRELIO.Network;
-using HartIp;
 
 namespace SOLRELIO.FF
 {

@@ -9,7 +9,6 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
 using SOLRELIO.Network;
-using SOLRELIO.Tools.Logging;
 
 namespace SOLRELIO.FF
 {

@@ -222,5 +222,14 @@ namespace SOLRELIO.FF
         }
 
         #endregion
+        public override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override StatusCode Write(OperationContext context, ItemValue itemsToWrite, out ItemResult results, out DiagnosticInfo diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Collections;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
-using Log = SOLRELIO.Common.Logger;
 using DataSource = SOLRELIO.Network.DataSource;
 using SOLRELIO.Core;
 
@@ -357,5 +356,9 @@ namespace SOLRELIO.FF
             return _processItemValue;
         }
         #endregion
+        public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

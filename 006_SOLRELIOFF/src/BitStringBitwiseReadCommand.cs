@@ -4,7 +4,6 @@ using System.Linq;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
-using Log = SOLRELIO.Common.Logger;
 
 namespace SOLRELIO.FF
 {
@@ -245,6 +244,15 @@ namespace SOLRELIO.FF
         }
 
         #endregion
+        public override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override StatusCode Write(OperationContext context, ItemValue itemsToWrite, out ItemResult results, out DiagnosticInfo diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
     }
 
 }

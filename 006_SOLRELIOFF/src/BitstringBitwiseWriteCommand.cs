@@ -314,5 +314,9 @@ namespace SOLRELIO.FF
                 return BitConverter.ToUInt16(bitsBytes, 0).ToString();
             }
         }
+        public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

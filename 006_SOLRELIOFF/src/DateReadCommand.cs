@@ -11,7 +11,6 @@ namespace SOLRELIO.FF
     using SOLRELIO.Configuration;
     using SOLRELIO.Core;
     using SOLRELIO.Data;
-    using SOLRELIO.FF.Utilities;
     using SOLRELIO.Network;
 
     #endregion

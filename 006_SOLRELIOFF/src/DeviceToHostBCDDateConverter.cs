@@ -57,6 +57,16 @@ namespace SOLRELIO.FF
 
             modbusItem.Value = value.ToString().Replace("\0", " ");
         }
+        /// <summary>
+        /// Same conversion for a register value read over Modbus-over-FF.
+        /// </summary>
+        public void Convert(System.IO.MemoryStream messageStream, ref ModbusOverFFItemValueResult dataItem)
+        {
+            FFItemValue hostValue = new FFItemValue();
+            Convert(messageStream, ref hostValue);
+            dataItem.Value = hostValue.Value;
+        }
+
         #endregion
     }
 }

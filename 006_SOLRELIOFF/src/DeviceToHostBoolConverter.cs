@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using SOLRELIO.Logger;
 
 namespace SOLRELIO.FF
 {

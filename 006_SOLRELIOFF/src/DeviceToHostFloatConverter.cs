@@ -66,7 +66,7 @@ namespace SOLRELIO.FF
                 _FloatByteOrders = null;
             }
 
-            this.Dispose();
+            base.Dispose(isDisposable);
             
         }
     }

@@ -4,15 +4,12 @@ using System.Linq;
 using System.IO.Ports;
 using System.Threading;
 using SOLRELIO.UI;
-using SOLRELIO.Void;
 using SOLRELIO;
 using SOLRELIO.Data;
 using SOLRELIO.Common;
 using SOLRELIO.Network;
 using System.Reflection;
-using SOLRELIO.Utilities;
 using System.Diagnostics;
-using SOLRELIO.Configuration.xsd;
 using SOLRELIO.Definitions;
 using SOLRELIO.Util;
 using System.Runtime.Remoting.Messaging;
@@ -1067,12 +1064,12 @@ namespace SOLRELIO.FF
             DiagnosticInfo diag = new DiagnosticInfo() { StatusCode = StatusCode.Bad };
             TaskDefinition def = FFDeviceConfiguration.GetTaskDefinition(taskName);
             // Bad is returned when the task is not configured or has no type, and also when the
-            // created object is not a SOLRELIOTask.
+            // created object is not a DPITask.
             if (def == null || String.IsNullOrEmpty(def.Type))
             {
                 return diag;
             }
-            SOLRELIOTask task = Activator.CreateInstance(TypeLoader.LoadType(def.Type), new object[] { def.Name, this }) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(TypeLoader.LoadType(def.Type), new object[] { def.Name, this }) as DPITask;
             if (task != null)
             {
                 _Tasks.Add(task);
@@ -1092,7 +1089,7 @@ namespace SOLRELIO.FF
             {
                 return diag;
             }
-            SOLRELIOTask task = Activator.CreateInstance(TypeLoader.LoadType(def.Type), new object[] { def.Name, this }) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(TypeLoader.LoadType(def.Type), new object[] { def.Name, this }) as DPITask;
             if (task != null)
             {
                 _Tasks.Add(task);
@@ -1112,7 +1109,7 @@ namespace SOLRELIO.FF
             {
                 return diag;
             }
-            SOLRELIOTask task = Activator.CreateInstance(TypeLoader.LoadType(def.Type), new object[] { def.Name, this }) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(TypeLoader.LoadType(def.Type), new object[] { def.Name, this }) as DPITask;
             if (task != null)
             {
                 _Tasks.Add(task);
@@ -1126,7 +1123,7 @@ namespace SOLRELIO.FF
         // Function to Get the data
         public override object GetData(String taskID)
         {    
-            SOLRELIOTask task = GetTask(taskID);   
+            DPITask task = GetTask(taskID);   
             if (task != null) return task.GetData();
             return null;
             
@@ -1135,7 +1132,7 @@ namespace SOLRELIO.FF
         // Function to Get the specific set of data from the TaskID
         public override object GetData(String taskID, Int32 startingIndex, Int32 Length)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             if (task != null) return task.GetData(startingIndex, Length);
             return null;
         }
@@ -1144,7 +1141,7 @@ namespace SOLRELIO.FF
 
         public override Int32 GetDataLength(String taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             if (task != null) return task.GetDataLength();
             return 0;
             
@@ -1153,17 +1150,17 @@ namespace SOLRELIO.FF
         // Function to get the Status of the Task
         public override SOLRELIOTaskStatus GetTaskStatus(String taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             if (task != null) return task.GetTaskStatus();
-            return SOLRELIOTaskStatus.Inactive;
+            return SOLRELIOTaskStatus.NotExist;
         }
 
         // Function to get the file based on the TaskID.
-        public override SOLRELIOTask GetTask(String taskID)
+        public override DPITask GetTask(String taskID)
         {
             if (!String.IsNullOrEmpty(taskID) && _Tasks != null && _Tasks.Count > 0)
             {
-                foreach (SOLRELIOTask task in _Tasks)
+                foreach (DPITask task in _Tasks)
                 {
                     if (task.ID == taskID) return task;
                 }
@@ -1174,7 +1171,7 @@ namespace SOLRELIO.FF
         // To stop the task based on the TaskID
         public override Boolean StopTask(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             if (task != null)
             {
                 return task.Stop();
@@ -1185,7 +1182,7 @@ namespace SOLRELIO.FF
         // Function to close the task based on the TaskID
         public override Boolean CloseTask(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             if (task != null)
             {
                 task.Stop();

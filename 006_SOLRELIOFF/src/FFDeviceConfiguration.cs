@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SOLRELIO.Data;
-using NationalInstruments.Fieldbus.SystemSupport;
 using SOLRELIO.Core;
 using SOLRELIO.Configuration;
 using System.Linq;

@@ -11,6 +11,8 @@ using NationalInstruments.FieldBus;
 using NationalInstruments.FieldBus.ParameterHandler;
 using System.ComponentModel;
 
+using Device = NationalInstruments.FieldBus.Device;
+
 namespace SOLRELIO.FF
 {
     /// <summary>

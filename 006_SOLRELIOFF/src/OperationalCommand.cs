@@ -5,8 +5,6 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
-using FF_MODBUS_CLASS_0 =
-    NationalInstruments.Fieldbus.Communication.CommunicationInterface.MODBUS_DOD_CLASSES.MODBUS_CLASS_0;
 using SOLRELIO.Network;
 
 namespace SOLRELIO.FF
@@ -255,6 +253,10 @@ namespace SOLRELIO.FF
             }
             // Replaces _Requests instead of appending to it.
             _Requests = ffparameterCollection;
+        }
+        public override StatusCode Write(OperationContext context, ItemValue itemsToWrite, out ItemResult results, out DiagnosticInfo diagnosticInfo)
+        {
+            throw new NotSupportedException();
         }
     }
 }

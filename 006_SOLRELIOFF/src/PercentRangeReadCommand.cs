@@ -2,10 +2,7 @@ using System;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
-using SOLRELIO.FF.Definition;
 using SOLRELIO.Network;
-using FF_MODBUS_CLASS_0 =
-    NationalInstruments.Fieldbus.Communication.CommunicationInterface.MODBUS_DOD_CLASSES.MODBUS_CLASS_0;
 
 namespace SOLRELIO.FF
 {

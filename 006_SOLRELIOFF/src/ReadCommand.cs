@@ -8,7 +8,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
-using SOLRELIO.FF.TypeConversion;
 using SOLRELIO.Network;
 
 namespace SOLRELIO.FF

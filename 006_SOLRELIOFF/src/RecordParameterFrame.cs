@@ -3,6 +3,7 @@ using NationalInstruments.FieldBus;
 using NationalInstruments.FieldBus.ElementHandler;
 using NationalInstruments.FieldBus.ParameterHandler;
 using System;
+using Parameter = NationalInstruments.FieldBus.ParameterHandler.Parameter;
 
 namespace SOLRELIO.FF
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using SOLRELIO.Data;
-using FF_MODBUS_CLASS_0 =
-    NationalInstruments.Fieldbus.Communication.CommunicationInterface.MODBUS_DOD_CLASSES.MODBUS_CLASS_0;
 using SOLRELIO.Common;
 using SOLRELIO.Definitions;
 using SOLRELIO.Network;

@@ -10,7 +10,6 @@ using SOLRELIO.Definitions;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
 using SOLRELIO.Core;
-using SOLRELIO.Logger;
 
 
 namespace SOLRELIO.HART

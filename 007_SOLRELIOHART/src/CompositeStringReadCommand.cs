@@ -9,7 +9,6 @@ namespace SOLRELIO.HART
     using SOLRELIO.Configuration;
     using SOLRELIO.Data;
     using SOLRELIO.Definitions;
-    using SOLRELIO.Modbus;
     using SOLRELIO.Network;
 
     /// <summary>

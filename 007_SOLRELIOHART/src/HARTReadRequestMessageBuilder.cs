@@ -5,7 +5,7 @@ using SOLRELIO.Util;
 namespace SOLRELIO.HART
 {
     /// <summary>
-    /// Builds a 5-byte message: delimiter, the low byte of the address, command, data size and
+    /// Builds a message of delimiter, address (1 byte short, 5 bytes long), command, data size and
     /// checksum. No data bytes are included.
     /// </summary>
     public class HARTReadRequestMessageBuilder : IHARTMessageBuilder
@@ -22,9 +22,11 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(frame, "frame");
             MemoryStream ms = new MemoryStream();
             ms.WriteByte((byte)frame.Delimiter);
-            // Only the lowest byte of the address is written, which fits the short-frame form
-            // only.
-            ms.WriteByte((byte)frame.Address);
+            // The address goes high byte first: 5 bytes for a long frame, 1 for a short one.
+            for (int shift = frame.IsLongAddress ? 32 : 0; shift >= 0; shift -= 8)
+            {
+                ms.WriteByte((byte)(frame.Address >> shift));
+            }
             ms.WriteByte(frame.Command);
             ms.WriteByte(frame.DataSize);
             ms.WriteByte(frame.CheckSum);

@@ -4,7 +4,7 @@ using SOLRELIO.Util;
 namespace SOLRELIO.HART
 {
     /// <summary>
-    /// Builds the same 5-byte layout as the read builder, with no data bytes.
+    /// Builds the same layout as the read builder, with no data bytes.
     /// </summary>
     public class HARTWriteRequestMessageBuilder : IHARTMessageBuilder
     {
@@ -20,8 +20,11 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(frame, "frame");
             MemoryStream ms = new MemoryStream();
             ms.WriteByte((byte)frame.Delimiter);
-            // Only the lowest address byte is written.
-            ms.WriteByte((byte)frame.Address);
+            // The address goes high byte first: 5 bytes for a long frame, 1 for a short one.
+            for (int shift = frame.IsLongAddress ? 32 : 0; shift >= 0; shift -= 8)
+            {
+                ms.WriteByte((byte)(frame.Address >> shift));
+            }
             ms.WriteByte(frame.Command);
             ms.WriteByte(frame.DataSize);
             ms.WriteByte(frame.CheckSum);

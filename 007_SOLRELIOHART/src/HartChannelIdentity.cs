@@ -13,9 +13,9 @@ namespace SOLRELIO.HART
             Guard.CollectionNotNullOrEmpty(properties, "properties");
 
             string port = string.Empty;
-            if (properties.ContainsKey(ConnectionProperties.PORT))
+            if (properties.ContainsKey(Constants.PORT))
             {
-                port = properties[ConnectionProperties.PORT];
+                port = properties[Constants.PORT];
             }
 
             // Serial, ams and multiplexer.rs485 identities use the same prefix. The latter two add
@@ -23,14 +23,14 @@ namespace SOLRELIO.HART
             string key = "solrelio.Hart.serial";
 
             //In case of RS485 multiplexer connection, port will be wrong for all hart devices, so port is not required for hash
-            if (properties[ConnectionProperties.CONNECTIONTYPE].ToString().Equals("solrelio.ams"))
+            if (properties[Constants.CONNECTIONTYPE].ToString().Equals("solrelio.ams"))
             {
-                key += properties.ContainsKey(ConnectionProperties.DEVICETAG) ? properties[ConnectionProperties.DEVICETAG].ToString() : string.Empty;
+                key += properties.ContainsKey(Constants.DEVICETAG) ? properties[Constants.DEVICETAG].ToString() : string.Empty;
             }
 
-            if (properties[ConnectionProperties.CONNECTIONTYPE].ToString().Equals("solrelio.multiplexer.rs485"))
+            if (properties[Constants.CONNECTIONTYPE].ToString().Equals("solrelio.multiplexer.rs485"))
             {
-                key += properties.ContainsKey(ConnectionProperties.DEVICETAG) ? properties[ConnectionProperties.DEVICETAG].ToString() : string.Empty;
+                key += properties.ContainsKey(Constants.DEVICETAG) ? properties[Constants.DEVICETAG].ToString() : string.Empty;
             }
 
             _UniqueKey = key + "." + port;

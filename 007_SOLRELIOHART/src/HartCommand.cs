@@ -749,7 +749,7 @@ namespace SOLRELIO.HART
                 }
             }
             else if (_HartDataSource.ConnectionProperties!=null && _HartDataSource.ConnectionProperties.ContainsKey("CONNECTIONTYPE") &&
-        _HartDataSource.ConnectionProperties["CONNECTIONTYPE"] == "solrelio.multiplexer.rs485" && _CommandNumber==42 || _CommandNumber == 106)
+        _HartDataSource.ConnectionProperties["CONNECTIONTYPE"] == "solrelio.multiplexer.rs485" && (_CommandNumber==42 || _CommandNumber == 106))
             {
                 frame.Delimiter = HartDelimiter.MasterToSlaveLong;
                 // In this branch the long address is built from the multiplexer's own identity,

@@ -397,9 +397,9 @@ namespace SOLRELIO.HART
 
             Type type = TypeLoader.LoadType(td.Type);
             // The task type must have a constructor that takes (name, this data source). A type
-            // that is not a SOLRELIOTask yields null, and the method returns Bad without starting
+            // that is not a DPITask yields null, and the method returns Bad without starting
             // anything.
-            SOLRELIOTask task = Activator.CreateInstance(type, td.Name, this) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(type, td.Name, this) as DPITask;
             if (task != null)
             {
                 _Tasks.Add(task);
@@ -421,7 +421,7 @@ namespace SOLRELIO.HART
                 return diagnosticInfo;
 
             Type type = TypeLoader.LoadType(td.Type);
-            SOLRELIOTask task = Activator.CreateInstance(type, td.Name, this) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(type, td.Name, this) as DPITask;
             if (task != null)
             {
                 _Tasks.Add(task);
@@ -443,7 +443,7 @@ namespace SOLRELIO.HART
                 return diagnosticInfo;
 
             Type type = TypeLoader.LoadType(td.Type);
-            SOLRELIOTask task = Activator.CreateInstance(type, td.Name, this) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(type, td.Name, this) as DPITask;
             if (task != null)
             {
                 _Tasks.Add(task);
@@ -458,37 +458,37 @@ namespace SOLRELIO.HART
         /// <inheritdoc />
         public override object GetData(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return task == null ? null : task.GetData();
         }
 
         /// <inheritdoc />
         public override object GetData(string taskID, int startingIndex, int Length)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return task == null ? null : task.GetData(startingIndex, Length);
         }
 
         /// <inheritdoc />
         public override int GetDataLength(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return task == null ? 0 : task.GetDataLength();
         }
 
         /// <inheritdoc />
         public override SOLRELIOTaskStatus GetTaskStatus(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
-            return task == null ? SOLRELIOTaskStatus.Exception : task.GetTaskStatus();
+            DPITask task = GetTask(taskID);
+            return task == null ? SOLRELIOTaskStatus.NotExist : task.GetTaskStatus();
         }
 
         /// <inheritdoc />
-        public override SOLRELIOTask GetTask(string taskID)
+        public override DPITask GetTask(string taskID)
         {
             if (!string.IsNullOrEmpty(taskID) && _Tasks != null && _Tasks.Count > 0)
             {
-                foreach (SOLRELIOTask t in _Tasks)
+                foreach (DPITask t in _Tasks)
                 {
                     if (t.ID == taskID)
                         return t;
@@ -501,7 +501,7 @@ namespace SOLRELIO.HART
         /// <inheritdoc />
         public override bool StopTask(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return task != null && task.Stop();
         }
 
@@ -510,7 +510,7 @@ namespace SOLRELIO.HART
         {
             // Closing a task stops it, whether or not Stop succeeds, and removes it from the task
             // list. Its ID can no longer be looked up afterward.
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             if (task != null)
             {
                 task.Stop();
@@ -1735,6 +1735,49 @@ namespace SOLRELIO.HART
             return statusCode;
         }
 
+        /// <summary>
+        /// Writes the values of contiguous registers (or coils) in one Modbus-over-HART frame;
+        /// every item gets the status of that write.
+        /// </summary>
+        public virtual StatusCode Write(OperationContext context, ModbusOverHartItemValueCollection itemCollection, out ModbusOverHartItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
+        {
+            resultCollection = new ModbusOverHartItemResultCollection();
+            diagnosticInfoCollection = new DiagnosticInfoCollection();
+
+            ModbusOverHartFrame responseFrame;
+            DiagnosticInfo diagnosticInfo;
+            ModbusOverHartFrame requestFrame = _WriteFrameBuilder.BuildFrame((int)Convert.ToInt16(Identity.ModbusSlaveAddress), itemCollection);
+            StatusCode result = Write(context, requestFrame, out responseFrame, out diagnosticInfo);
+
+            foreach (ModbusOverHartItemValue itemValue in itemCollection)
+            {
+                resultCollection.Add(new ModbusOverHartItemResult(itemValue.Tag, result.Code));
+                diagnosticInfoCollection.Add(new DiagnosticInfo(result.Code));
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Writes the value of one register item.
+        /// </summary>
+        public virtual StatusCode Write(OperationContext context, ModbusOverHartItemValue itemValue, out ModbusOverHartItemResult itemResult, out DiagnosticInfo diagnosticInfo)
+        {
+            ModbusOverHartFrame responseFrame;
+            ModbusOverHartFrame requestFrame = _WriteFrameBuilder.BuildFrame((int)Convert.ToInt16(Identity.ModbusSlaveAddress), itemValue);
+            StatusCode result = Write(context, requestFrame, out responseFrame, out diagnosticInfo);
+            itemResult = new ModbusOverHartItemResult(itemValue.Tag, result.Code);
+            return result;
+        }
+
+        /// <summary>
+        /// The polled value of a HART item; this data source polls nothing, so it has none.
+        /// </summary>
+        public virtual HartParameter GetHartParameter(string name)
+        {
+            return null;
+        }
+
         public override Dictionary<string, List<string>> GroupVariablesByCommand(ItemCollection itemCollection, CommandType cmdType)
         {
             Dictionary<string, List<string>> commandNameVariableNamesMap = new Dictionary<string, List<string>>();
@@ -1748,7 +1791,7 @@ namespace SOLRELIO.HART
                 {
                     return commandNameVariableNamesMap;
                 }
-                string commandName = (cmdType.Equals(CommandType.Poll)) ? _HartConfiguration.GetReadCommandNameForItem(item.Name) : _HartConfiguration.GetWriteCommandNameForItem(item.Name);
+                string commandName = (cmdType.Equals(CommandType.Read)) ? _HartConfiguration.GetReadCommandNameForItem(item.Name) : _HartConfiguration.GetWriteCommandNameForItem(item.Name);
                 if (string.IsNullOrEmpty(commandName))
                 {
                     Log.Error(string.Format("HartDataSource::GroupItemsByCommand:Command is not available for the item {0}", item.Name));

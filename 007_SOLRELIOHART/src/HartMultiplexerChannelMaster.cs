@@ -76,10 +76,10 @@ namespace SOLRELIO.HART
             int baudRate = 0;
 
             //Parameters are Port - COM Port, BaudRate
-            portName = _ConnectionProperties[ConnectionProperties.PORT];
+            portName = _ConnectionProperties[Constants.PORT];
             // Convert.ToInt32 throws on a non-numeric baud rate, and the exception leaves Connect
             // before the try block.
-            baudRate = Convert.ToInt32(_ConnectionProperties[ConnectionProperties.BAUDRATE]);
+            baudRate = Convert.ToInt32(_ConnectionProperties[Constants.BAUDRATE]);
 
             try
             {
@@ -109,7 +109,7 @@ namespace SOLRELIO.HART
                     if (_Communication != null && _Communication.Port != null)
                     {
                         message = string.Format("Port {0} is in invalid state/doesn't exist.", portName);
-                        diagnosticInfo.StatusCode = SOLRELIO.Common.StatusCode.Bad_CommunicationError;
+                        diagnosticInfo.StatusCode = SOLRELIO.Common.StatusCode.BadCommunicationError;
                     }
                 }
             }
@@ -208,7 +208,7 @@ namespace SOLRELIO.HART
                             AsyncQueryResult asyncQueryResult = (CurrentRequest.AsyncResult as AsyncQueryResult);
                             asyncQueryResult.Response.DiagnosticInfo = new DiagnosticInfo();
                             asyncQueryResult.Response.DiagnosticInfo.AdditionalInfo = "Error While writing to serial port";
-                            _ErrorCode = SOLRELIO.Common.StatusCode.Bad_CommunicationError;
+                            _ErrorCode = SOLRELIO.Common.StatusCode.BadCommunicationError.Code;
                             _HartRequestState = HartRequestState.Completed;
                         }
                         break;
@@ -236,12 +236,12 @@ namespace SOLRELIO.HART
                                 if (_CommandNumber != 0)
                                 {
                                     retryCount++;
-                                    asyncResult.Response.StatusCode = StatusCode.Bad_CommunicationError;
+                                    asyncResult.Response.StatusCode = StatusCode.BadCommunicationError;
                                     _HartRequestState = HartRequestState.Retry;
                                 }
                                 else
                                 {
-                                    asyncResult.Response.StatusCode = StatusCode.Bad_CommunicationError;
+                                    asyncResult.Response.StatusCode = StatusCode.BadCommunicationError;
                                     _HartRequestState = HartRequestState.Completed;
                                 }
                             }
@@ -359,7 +359,7 @@ namespace SOLRELIO.HART
                                                 asyncResult.Response.StatusCode = frame.Data[0];
                                                 asyncResult.Response.DiagnosticInfo = new DiagnosticInfo
                                                                     {
-                                                                        StatusCode = StatusCode.Bad_CommunicationError,
+                                                                        StatusCode = StatusCode.BadCommunicationError,
                                                                         AdditionalInfo = "Delayed Response Dead"
                                                                     };
                                                 _HartRequestState = HartRequestState.Completed;
@@ -416,7 +416,7 @@ namespace SOLRELIO.HART
                             SetIOBufferResponse(false);
                             //Do retry
                             reqResult.RetryCount++;
-                            _ErrorCode = StatusCode.Good;
+                            _ErrorCode = StatusCode.Good.Code;
                             Thread.Sleep(CurrentRequest.RetryDelay);
                             _HartRequestState = HartRequestState.Send;
                         }
@@ -474,7 +474,7 @@ namespace SOLRELIO.HART
             {
                 asyncResult.Response.DiagnosticInfo = new DiagnosticInfo();
                 asyncResult.Response.DiagnosticInfo.AdditionalInfo = "Error while reading from serial port";
-                asyncResult.Response.DiagnosticInfo.StatusCode = _ErrorCode = StatusCode.Bad_CommunicationError;
+                asyncResult.Response.DiagnosticInfo.StatusCode = _ErrorCode = StatusCode.BadCommunicationError.Code;
                 asyncResult.IsCompleted = true;
                 _HartRequestState = HartRequestState.Completed;
 
@@ -495,7 +495,7 @@ namespace SOLRELIO.HART
         private void Retry()
         {
             SetIOBufferResponse(false);
-            _ErrorCode = StatusCode.Good;
+            _ErrorCode = StatusCode.Good.Code;
             Thread.Sleep(CurrentRequest.RetryDelay);
             _HartRequestState = HartRequestState.Send;
         }
@@ -522,13 +522,13 @@ namespace SOLRELIO.HART
 
                     AsyncQueryResult asyncQueryResult = (CurrentRequest.AsyncResult as AsyncQueryResult);
                     asyncQueryResult.Response.Data = null;
-                    asyncQueryResult.Response.StatusCode = StatusCode.Bad_CommunicationError;
+                    asyncQueryResult.Response.StatusCode = StatusCode.BadCommunicationError;
                     // This overwrites the status just set, so the caller sees the
                     // DelayedResponseDead device status.
                     asyncQueryResult.Response.StatusCode = (byte)DeviceStatus.DelayedResponseDead;
                     asyncQueryResult.Response.DiagnosticInfo = new DiagnosticInfo
                     {
-                        StatusCode = SOLRELIO.Common.StatusCode.Bad_CommunicationError,
+                        StatusCode = SOLRELIO.Common.StatusCode.BadCommunicationError,
                         AdditionalInfo = "Delayed Response Dead"
                     };
                     asyncQueryResult.IsCompleted = true;
@@ -631,11 +631,10 @@ namespace SOLRELIO.HART
                     }
                     else
                     {
-                        // For non-zero commands the command byte is read from index 11. A request
-                        // of exactly 11 bytes passes the > 10 check and throws IndexOutOfRange. A
-                        // request of 10 bytes or fewer sends nothing and leaves the previous
-                        // _CommandResult in place.
-                        if (requestBytes.Length > 10)
+                        // For non-zero commands the command byte is read from index 11 (after 5
+                        // preambles, the delimiter and the 5-byte address). A shorter request
+                        // sends nothing and leaves the previous _CommandResult in place.
+                        if (requestBytes.Length > 11)
                         {
                             byte commandNumber = requestBytes[11];
                             _CommandResult = _Communication.Send(commandNumber, requestBytes);

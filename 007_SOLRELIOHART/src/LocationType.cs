@@ -6,5 +6,10 @@ namespace SOLRELIO.HART
         InputBit,
         InputRegister,
         HoldingRegister,
+        /// <summary>
+        /// Other names of input bits and coils, as the product layer calls them.
+        /// </summary>
+        DiscreteInput = InputBit,
+        CoilStatus = Coil,
     }
 }

@@ -42,7 +42,7 @@ namespace SOLRELIO.HART
 
             // The checksum covers every byte written so far, so it must come after the last
             // request byte and before anything else is appended.
-            int crc = ModbusOverHartHelper.ModbusComputeRTUCRC(stream.ToArray(), 0, (int)stream.Length);
+            int crc = SOLRELIO.Modbus.ModbusHelper.ModbusComputeRTUCRC(stream.ToArray(), 0, (int)stream.Length);
             crc &= 0xFFFF;
 
             // The checksum is written high byte first here, so the receiving side must read it in

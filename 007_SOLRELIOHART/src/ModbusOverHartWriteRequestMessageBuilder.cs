@@ -52,7 +52,7 @@ namespace SOLRELIO.HART
             }
 
             // The checksum must be computed after the function-specific body has been written.
-            int crc = ModbusOverHartHelper.ModbusComputeRTUCRC(stream.ToArray(), 0, (int)stream.Length);
+            int crc = SOLRELIO.Modbus.ModbusHelper.ModbusComputeRTUCRC(stream.ToArray(), 0, (int)stream.Length);
             crc &= 0xFFFF;
 
             stream.WriteByte((byte)(crc >> 8));

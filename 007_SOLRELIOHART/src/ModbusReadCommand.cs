@@ -6,7 +6,6 @@ using SOLRELIO.Definitions;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Configuration;
-using SOLRELIO.Utilities;
 using SOLRELIO.Util;
 
 namespace SOLRELIO.HART

@@ -128,6 +128,21 @@ namespace SOLRELIO.HART
             return status ;
         }
         /// <summary>
+        /// Writes one item: the collection write with that item alone.
+        /// </summary>
+        public override StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo)
+        {
+            ItemValueCollection itemsToWrite = new ItemValueCollection();
+            itemsToWrite.Add(itemToWrite);
+            ItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            StatusCode status = Write(context, itemsToWrite, out results, out diagnostics);
+            result = results.ElementAt(0);
+            result.StatusCode = status;
+            diagnosticInfo = new DiagnosticInfo(status.Code);
+            return status;
+        }
+        /// <summary>
         /// Specifies the date to be read from the device
         /// </summary>
         /// <param name="context">contains request id which is used to track exceptions if required</param>

@@ -30,7 +30,7 @@ namespace SOLRELIO.HART
         /// result is a double: raw 500, Maximum 1000, factor 100 gives 50.0. Without it, Minimum
         /// 200 turns raw 600 into 50 as Int16, rounded to even and throwing if out of Int16 range.
         /// </summary>
-        protected override ItemValueResult GetItemValueResult(SOLRELIO.Definitions.CompositeIntegerCommandDefinition compositeIntDataItemDef)
+        protected override ItemValueResult GetItemValueResult(CompositeIntegerCommandDefinition compositeIntDataItemDef)
         {
             ItemValueResult itemResult = base.GetItemValueResult(compositeIntDataItemDef);
 

@@ -2,8 +2,6 @@ using System;
 using SOLRELIO.Common;
 using SOLRELIO.Network;
 using SOLRELIO.DataAccess;
-using SOLRELIO.Security;
-using SOLRELIO.PBServer.Contracts;
 using SOLRELIO.RTSACP.XML;
 
 namespace SOLRELIO.Modbus

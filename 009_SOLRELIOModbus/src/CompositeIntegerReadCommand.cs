@@ -170,7 +170,7 @@ namespace SOLRELIO.Modbus
         {
             byte[] itemValue = itemValueResult.Value != null ? itemValueResult.Value as byte[] : null;
 
-            if (itemValueResult.Tag.LocationType != NetDataType.Bit)
+            if (itemValueResult.Tag.LocationType != LocationType.Coil)
             {
                 if (itemValue != null)
                 {

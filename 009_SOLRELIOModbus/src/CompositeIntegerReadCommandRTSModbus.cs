@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using SOLRELIO.Common;
-using SOLRELIO.Common.Communication;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
@@ -221,7 +220,7 @@ namespace SOLRELIO.Modbus
         {
             var byteArr = (itemValueResult.Value == null) ? null : itemValueResult.Value as byte[];
 
-            if (itemValueResult.Tag.LocationType != ModbusCommandLocationType.Coil)
+            if (itemValueResult.Tag.LocationType != LocationType.Coil)
             {
                 return byteArr == null ? null : new BitArray(byteArr.Reverse().ToArray());
             }

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Threading;
 
 using SOLRELIO.Common;
-using DPI.Commands;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
 
@@ -210,7 +209,7 @@ namespace SOLRELIO.Modbus
 
                     //Write the updated item's complete content by using the calculated bit array
                     statusCode = this._DataSource.Write( context, modbusWriteItemValueCollection, out modbusWriteItemResultCollection, out diagnosticInfoTemp2 );
-                    result.StatusCode = (ResultCode)statusCode.Code;
+                    result.StatusCode = statusCode.Code;
                     diagnosticInfo = diagnosticInfoTemp2[0];
                 }
                 else
@@ -219,7 +218,7 @@ namespace SOLRELIO.Modbus
                     {
                         //Write the updated item's complete content by using the calculated bit array
                         statusCode = this._DataSource.Write(context, modbusItemVal, out modbusResult, out diagnosticInfo);
-                        result.StatusCode = (ResultCode)modbusResult.StatusCode;
+                        result.StatusCode = modbusResult.StatusCode;
                     }
                 }
 
@@ -239,7 +238,7 @@ namespace SOLRELIO.Modbus
 					Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,
                     "Exception Captured:", err );
 
-                result.StatusCode = (ResultCode)err.StatusCode;
+                result.StatusCode = err.StatusCode;
                 diagnosticInfo = err.DiagnosticInfo;
             }
 
@@ -365,7 +364,7 @@ namespace SOLRELIO.Modbus
                 catch( ConfigurationException err )
                 {
                     Log.ErrorException( Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Write:CompositeIntegerWriteCommand", err );
-                    value.StatusCode = (ResultCode)err.StatusCode;
+                    value.StatusCode = err.StatusCode;
                     diagTemp = err.DiagnosticInfo;
                 }
             }

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading;
 
 using SOLRELIO.Common;
-using DPI.Commands;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
 
@@ -88,7 +87,7 @@ namespace SOLRELIO.Modbus
                 TimestampSpecified = true,
                 QualitySpecified = false,
                 Name = compositeIntDataItemDef.Name,
-                StatusCode = (ResultCode)StatusCode.Good.Code
+                StatusCode = StatusCode.Good.Code
             };
 
             // The buffer length is the sum of all child lengths. The pieces are concatenated in
@@ -107,7 +106,7 @@ namespace SOLRELIO.Modbus
                 {
                     // The first missing child stops the assembly. The remaining bytes stay zero
                     // and are still converted below, with the status set to Bad.
-                    itemValueResult.StatusCode = (ResultCode)StatusCode.Bad.Code;
+                    itemValueResult.StatusCode = StatusCode.Bad.Code;
                     break;
                 }
             }

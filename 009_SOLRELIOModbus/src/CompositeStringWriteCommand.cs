@@ -39,8 +39,8 @@ namespace SOLRELIO.Modbus
             ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo)
         {
             StatusCode returnValue = StatusCode.Bad;
-            result = new ItemResult(new ItemIdentifier(itemToWrite.Name), (uint)StatusCode.ResultCode.Bad);
-            diagnosticInfo = new DiagnosticInfo((uint)StatusCode.ResultCode.Bad);
+            result = new ItemResult(new ItemIdentifier(itemToWrite.Name), StatusCode.Bad.Code);
+            diagnosticInfo = new DiagnosticInfo(StatusCode.Bad.Code);
 
             ItemValueResultCollection values = new ItemValueResultCollection();
             ModbusItemResult itemResult = null;
@@ -280,8 +280,8 @@ namespace SOLRELIO.Modbus
 
             ModbusCommandDefinition commandDef = _DataSource.ModbusConfiguration.GetDataItemDefinition(itemToRead.Name);
 
-            ItemValueResult value = new ItemValueResult(new ItemIdentifier(itemToRead.Name), (uint)StatusCode.ResultCode.Good);
-            DiagnosticInfo DiagInfo = new DiagnosticInfo((uint)StatusCode.ResultCode.Good);
+            ItemValueResult value = new ItemValueResult(new ItemIdentifier(itemToRead.Name), StatusCode.Good.Code);
+            DiagnosticInfo DiagInfo = new DiagnosticInfo(StatusCode.Good.Code);
 
             value.ClientHandle = itemToRead.ClientHandle;
             value.ServerHandle = itemToRead.ServerHandle;

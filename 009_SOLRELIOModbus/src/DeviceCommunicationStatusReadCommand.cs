@@ -39,7 +39,7 @@ namespace SOLRELIO.Modbus
             ItemValueResult result = new ItemValueResult();
             result.Name = "DeviceCommunicationStatus";
             result.Value = _DataSource.GetCommunicationStatus();
-            result.StatusCode = (StatusCode)(uint)StatusCode.ResultCode.Good;
+            result.StatusCode = (StatusCode)StatusCode.Good.Code;
 
             values.Add(result);
 

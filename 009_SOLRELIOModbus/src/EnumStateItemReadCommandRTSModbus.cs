@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using SOLRELIO.Common;
-using SOLRELIO.Common.Communication;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;

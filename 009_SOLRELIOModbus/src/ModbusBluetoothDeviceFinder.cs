@@ -5,7 +5,6 @@ using SOLRELIO.Network;
 using SOLRELIO.Util;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using PBReg = SOLRELIO.PBServer.Contracts;
 using InTheHand.Net.Sockets;
 using InTheHand.Net;
 

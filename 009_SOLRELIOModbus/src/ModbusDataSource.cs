@@ -12,7 +12,6 @@ using SOLRELIO.Definitions;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using SOLRELIO.UI;
-using DPI.Serializer;
 using InversionOfControl;
 
 
@@ -513,7 +512,7 @@ namespace SOLRELIO.Modbus
                     //Separate Modbus items based on location of it's source
                     if (!locationBasedDictionary.ContainsKey(modbusItem.Tag.LocationType))
                     {
-                        locationBasedDictionary.Add(modbusItem.Tag.LocationType, new List<Common.ModbusItem>());
+                        locationBasedDictionary.Add(modbusItem.Tag.LocationType, new List<ModbusItem>());
                     }
 
                     locationBasedDictionary[modbusItem.Tag.LocationType].Add(modbusItem);
@@ -527,7 +526,7 @@ namespace SOLRELIO.Modbus
             {
                 
 
-                List<ModbusItemCollection> listCollection = new List<Common.ModbusItemCollection>();
+                List<ModbusItemCollection> listCollection = new List<ModbusItemCollection>();
                 ModbusItemCollection collection = null;
                 int tempId = -123;//will have some garbage value
                 // Items of one location type are sorted by address and cut into runs of contiguous
@@ -909,6 +908,40 @@ namespace SOLRELIO.Modbus
         /// name and this data source. The task is tracked until CloseTask and is found again by its
         /// ID.
         /// </summary>
+        /// <summary>
+        /// Writes the items in one frame (see IModbusWriteRequestFrameBuilder): the items must be
+        /// consecutive. Every item gets the status of that one write.
+        /// </summary>
+        public virtual StatusCode Write(OperationContext context, ModbusItemValueCollection itemCollection, out ModbusItemResultCollection resultCollection, out DiagnosticInfoCollection infoCollection)
+        {
+            resultCollection = new ModbusItemResultCollection();
+            infoCollection = new DiagnosticInfoCollection();
+            StatusCode returnValue = StatusCode.Bad;
+            DiagnosticInfo info = null;
+            ModbusFrame request = null;
+            ModbusFrame response = null;
+            try
+            {
+                request = _WriteFrameBuilder.BuildFrame(this.Address, itemCollection);
+                returnValue = Write(context, request, out response, out info);
+            }
+            catch (Exception ex)
+            {
+                Log.ErrorException("Exception while writing ", ex);
+                info = new DiagnosticInfo(StatusCode.Bad.Code);
+            }
+
+            foreach (ModbusItemValue item in itemCollection)
+            {
+                ModbusItemResult result = new ModbusItemResult(item.Tag, StatusCode.IsGood(returnValue) ? 0u : returnValue.Code);
+                result.RequestFrame = request;
+                result.ResponseFrame = response;
+                resultCollection.Add(result);
+                infoCollection.Add(info);
+            }
+            return returnValue;
+        }
+
         public override DiagnosticInfo ExecuteTask(string taskName, string exportFile)
         {
             DiagnosticInfo diagnosticInfo = new DiagnosticInfo();
@@ -1271,7 +1304,7 @@ namespace SOLRELIO.Modbus
             return 0;
         }
 
-        public override DPITaskStatus GetTaskStatus(string taskID)
+        public override SOLRELIOTaskStatus GetTaskStatus(string taskID)
         {
             DPITask task = GetTask(taskID);
 
@@ -1280,7 +1313,7 @@ namespace SOLRELIO.Modbus
                 return task.GetTaskStatus();
             }
 
-            return default(DPITaskStatus);
+            return default(SOLRELIOTaskStatus);
         }
 
         public override DPITask GetTask(string taskID)
@@ -1595,7 +1628,7 @@ namespace SOLRELIO.Modbus
                         // command's Read result replaces returnValue again.
                         if (result[subItemIndex].Value == null && returnValue.Code == 0u)
                         {
-                            returnValue.Code = StatusCode.BadConfigurationError;
+                            returnValue.Code = StatusCode.BadConfigurationError.Code;
                         }
                         if (result[subItemIndex].Value != null && result[subItemIndex].StatusCode != 0u && returnValue.Code == 0u)
                         {

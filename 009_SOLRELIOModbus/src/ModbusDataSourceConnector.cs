@@ -7,7 +7,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using SOLRELIO.Configuration;
-using SOLRELIO.Diagnostic;
 using SOLRELIO.Definitions;
 
 namespace SOLRELIO.Modbus

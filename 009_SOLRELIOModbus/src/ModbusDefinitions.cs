@@ -1,4 +1,3 @@
-using SOLRELIO.Channels.Common;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using System.Collections;

@@ -7,13 +7,11 @@ using System.Xml.Serialization;
 
 using System.IO;
 using SOLRELIO.Configuration;
-using SOLRELIO.Diagnostic;
 using SOLRELIO.Util;
 using SOLRELIO.Definitions;
 using System.Reflection;
 using SOLRELIO.Common;
 using SOLRELIO.Network;
-using SOLRELIO.Diagnostic.Validation;
 
 namespace SOLRELIO.Modbus
 {

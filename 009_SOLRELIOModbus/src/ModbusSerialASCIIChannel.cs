@@ -319,6 +319,15 @@ namespace SOLRELIO.Modbus
         }
 
         /// <summary>
+        /// Function code 100 (CCM firmware) is carried by RTU frames only; an ASCII reply never
+        /// takes this path, so it ends as an error.
+        /// </summary>
+        protected override FrameProcessStatus ProcessFC100()
+        {
+            return FrameProcessStatus.Error;
+        }
+
+        /// <summary>
         /// Validate the incoming response frame; the ASCII serial implementation accepts every frame, the LRC being checked while processing.
         /// </summary>
         /// <param name="ResponseFrame">The response frame.</param>

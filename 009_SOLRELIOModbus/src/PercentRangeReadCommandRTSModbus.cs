@@ -2,7 +2,6 @@ using System;
 
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using SOLRELIO.Configuration.Server;
 using SOLRELIO.Definitions;
 using SOLRELIO.Data;
 using SOLRELIO.Modbus;

@@ -7,14 +7,9 @@ using System.Threading;
 
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using SOLRELIO.Configuration.Extension;
-using SOLRELIO.Configuration.Server;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
 using SOLRELIO.Modbus;
-using SOLRELIO.Security;
-using SOLRELIO.ServiceModel;
-using SOLRELIO.Modbus.Server.Configuration;
 
 namespace SOLRELIO.Modbus
 {

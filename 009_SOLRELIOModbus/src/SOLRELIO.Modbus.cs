@@ -2,7 +2,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
-using SOLRELIO.Modbus.Log;
 using SOLRELIO.Network;
 using System;
 namespace SOLRELIO.Modbus
@@ -48,8 +47,7 @@ namespace SOLRELIO.Modbus
 	using SOLRELIO.Core;
 	using SOLRELIO.Data;
 	using SOLRELIO.Definitions;
-	using SOLRELIO.Modbus.Log;
-	using System.Reflection;
+		using System.Reflection;
 	using System.Threading;
 	public class WriteCommand : Command, IWriteCommand
 	{
@@ -76,7 +74,7 @@ namespace SOLRELIO.Modbus
 				ModbusCommandDefinition definition = _DataSource.ModbusConfiguration.GetDataItemDefinition(itemToWrite.Name);
 				if (definition == null)
 				{
-					Log.Log.Error(Thread.CurrentThread.ManagedThreadId,
+					Log.Error(Thread.CurrentThread.ManagedThreadId,
 								  Assembly.GetExecutingAssembly().GetName().Name + Constants.PERIOD +
 								  MethodBase.GetCurrentMethod().DeclaringType.Name + Constants.PERIOD +
 								  MethodBase.GetCurrentMethod().Name, string.Format("WriteCommand::Write: ModbusCommandDefinition is not found for {0}", itemToWrite.Name));
@@ -93,7 +91,7 @@ namespace SOLRELIO.Modbus
 				// Logs on any non-good status, reading the name from the definition.
 				if (!StatusCode.IsGood(writeStatus))
 				{
-					Log.Log.Error(Thread.CurrentThread.ManagedThreadId,
+					Log.Error(Thread.CurrentThread.ManagedThreadId,
 					             Assembly.GetExecutingAssembly().GetName().Name + Constants.PERIOD +
 					             MethodBase.GetCurrentMethod().DeclaringType.Name + Constants.PERIOD +
 					             MethodBase.GetCurrentMethod().Name,
@@ -102,7 +100,7 @@ namespace SOLRELIO.Modbus
 			}
 			catch (ConfigurationException ex)
 			{
-				Log.Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
+				Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
 				                  Assembly.GetExecutingAssembly().GetName().Name + Constants.PERIOD +
 				                  MethodBase.GetCurrentMethod().DeclaringType.Name + Constants.PERIOD +
 				                  MethodBase.GetCurrentMethod().Name, "Configuration Exception in Write:WriteCommand", ex);
@@ -110,6 +108,29 @@ namespace SOLRELIO.Modbus
 				diagnosticInfo = ex.DiagnosticInfo;
 			}
 			return writeStatus;
+		}
+		/// <summary>
+		/// Writes the items one by one through the single-item Write; the overall status is that of
+		/// the first item that fails, else Good.
+		/// </summary>
+		public virtual StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfos)
+		{
+			StatusCode overallStatus = StatusCode.Good;
+			results = new ItemResultCollection();
+			diagnosticInfos = new DiagnosticInfoCollection();
+			foreach (ItemValue itemToWrite in itemsToWrite)
+			{
+				ItemResult result;
+				DiagnosticInfo diagnosticInfo;
+				StatusCode status = Write(context, itemToWrite, out result, out diagnosticInfo);
+				results.Add(result);
+				diagnosticInfos.Add(diagnosticInfo);
+				if (StatusCode.IsGood(overallStatus) && !StatusCode.IsGood(status))
+				{
+					overallStatus = status;
+				}
+			}
+			return overallStatus;
 		}
 		/// <summary>
 		/// Builds the data-source items for a batch write, skipping any item whose definition
@@ -133,14 +154,14 @@ namespace SOLRELIO.Modbus
 				}
 				catch (ConfigurationException ex)
 				{
-					Log.Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
+					Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
 							  Assembly.GetExecutingAssembly().GetName().Name + Constants.PERIOD +
 							  MethodBase.GetCurrentMethod().DeclaringType.Name + Constants.PERIOD +
 							  MethodBase.GetCurrentMethod().Name, string.Empty, ex);
 				}
 				catch (Exception ex)
 				{
-					Log.Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
+					Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
 						  Assembly.GetExecutingAssembly().GetName().Name + Constants.PERIOD +
 						  MethodBase.GetCurrentMethod().DeclaringType.Name + Constants.PERIOD +
 						  MethodBase.GetCurrentMethod().Name, string.Empty, ex);
@@ -169,8 +190,7 @@ namespace SOLRELIO.Modbus
 	using System.IO;
 	using SOLRELIO.Common;
 	using SOLRELIO.Definitions;
-	using SOLRELIO.Modbus.Log;
-	using System.Reflection;
+		using System.Reflection;
 	/// <summary>
 	/// Sequence of fields read while processing an incoming frame of this kind, in order.
 	/// </summary>

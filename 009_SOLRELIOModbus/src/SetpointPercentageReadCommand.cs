@@ -6,7 +6,6 @@ using System.Threading;
 
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using SOLRELIO.Configuration.Server;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
 using System.Collections;

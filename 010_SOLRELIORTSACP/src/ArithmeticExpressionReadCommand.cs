@@ -5,7 +5,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Definitions;
 using SOLRELIO.Data;
-using CompactContainer;
 using System.Reflection;
 using System.Threading;
 using Ninject;

@@ -159,8 +159,8 @@ namespace SOLRELIO.RTSACP
             values = new ItemValueResultCollection();
             diagnosticInfo = new DiagnosticInfo();
             RTSACPCommandDefinition rtsacpCommandDefinition = _DataSource.RTSACPConfiguration.GetDataItemDefinition(itemToRead.Name);
-            ItemValueResult itemValueResult = new ItemValueResult(new ItemIdentifier(itemToRead.Name), ResultID.S_OK) { ClientHandle = itemToRead.ClientHandle, ServerHandle = itemToRead.ServerHandle };
-            DiagnosticInfo statusInfo = new DiagnosticInfo(ResultID.S_OK);
+            ItemValueResult itemValueResult = new ItemValueResult(new ItemIdentifier(itemToRead.Name), FDAStatusCodes.Good) { ClientHandle = itemToRead.ClientHandle, ServerHandle = itemToRead.ServerHandle };
+            DiagnosticInfo statusInfo = new DiagnosticInfo(FDAStatusCodes.Good);
             foreach (OrExprDefinition orExprDefinition in rtsacpCommandDefinition.GetChildren())
             {
                 foreach (BitEqualExpressionDefinition bitItemDefinition in orExprDefinition.GetChildren())

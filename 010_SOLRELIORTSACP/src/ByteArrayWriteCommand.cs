@@ -1,5 +1,4 @@
 using SOLRELIO.Common;
-using SOLRELIO.Configuration.ObjectModel;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
@@ -294,9 +293,9 @@ namespace SOLRELIO.RTSACP
 
             RTSACPCommandDefinition dataItemDefinition = _DataSource.RTSACPConfiguration.GetDataItemDefinition(itemToRead.Name);
 
-            ItemValueResult itemValueResult = new ItemValueResult(new ItemIdentifier(itemToRead.Name), (uint)Constants.StatusCodes.S_OK);
+            ItemValueResult itemValueResult = new ItemValueResult(new ItemIdentifier(itemToRead.Name), FDAStatusCodes.Good);
 
-            DiagnosticInfo temp = new DiagnosticInfo((uint)Constants.StatusCodes.S_OK);
+            DiagnosticInfo temp = new DiagnosticInfo(FDAStatusCodes.Good);
 
             itemValueResult.ClientHandle = itemToRead.ClientHandle;
             itemValueResult.ServerHandle = itemToRead.ServerHandle;

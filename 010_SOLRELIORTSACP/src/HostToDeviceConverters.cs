@@ -3,7 +3,6 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using Ninject;
-using SOLRELIO.RTSACP.DataProviders;
 
 using SOLRELIO.Common;
 using SOLRELIO.Util;

@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.ComponentModel;
 using System.IO.Ports;
-using SOLRELIO.Util.Logger;
 using SOLRELIO.Network;
 using SOLRELIO.DataAccess;
 using SOLRELIO.Common;
@@ -249,7 +248,7 @@ namespace SOLRELIO.RTSACP
             BluetoothDeviceInfo bluetoothDevices = null;
             // Only devices the system already remembers are listed. Unknown devices in range are
             // not discovered here.
-            BluetoothDeviceInfo[] devices = _Client.DiscoverDevices(255/*max device size*/, discoverAuthenticated: false, discoverRemembered: true, discoverUnknown: false, flushCache: false);
+            BluetoothDeviceInfo[] devices = _Client.DiscoverDevices(255/*max device size*/, authenticated: false, remembered: true, unknown: false, discoverableOnly: false);
             Log.Debug(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", "38");
             for (int i = 0; i < devices.Length; ++i)
             {

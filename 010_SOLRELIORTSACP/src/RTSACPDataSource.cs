@@ -1,7 +1,6 @@
 namespace SOLRELIO.RTSACP
 {
     using SOLRELIO.Common;
-    using SOLRELIO.Common.Logging;
     using SOLRELIO.Configuration;
     using SOLRELIO.Data;
     using SOLRELIO.Definitions;
@@ -472,17 +471,17 @@ namespace SOLRELIO.RTSACP
                         diagnosticInfo = new DiagnosticInfo(responseCode);
                     switch (channelResponse.StatusCode.Code)
                     {
-                        case StatusCode.GoodCode:
+                        case FDAStatusCodes.Good:
                             if (channelResponse.Data == null)
                             {
                                 //Default Min frame size is 3 bytes
                                 Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Null data error");
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
                             }
                             else if (channelResponse.Data != null && channelResponse.Data.Length <= 3)
                             {
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Insufficient data error. Data received " + channelResponse.Data.Length.ToString());
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
                             }
@@ -522,49 +521,49 @@ namespace SOLRELIO.RTSACP
                                         if (resFrame.Function == reqFrame.Function)
                                         {
                                             responseCode = new StatusCode(StatusCode.Good);
-                                            SetCommunicationStatus(CommunicationStatus.Normal);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                         }
                                         else
                                         {
                                             Log.Error("Failed to get data from device.. Invalid response. Received frame FunctionCode is not matching with Transfer frame functioncode");
                                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                                            SetCommunicationStatus(CommunicationStatus.Error);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                                         }
                                     }
                                     else
                                     {
                                         Log.Error("Failed to get data from device.. Invalid response. Received frame SlaveAddress is not matching with Transfer frame SlaveAddress");
                                         responseCode = new StatusCode(StatusCode.Bad.Code);
-                                        SetCommunicationStatus(CommunicationStatus.Error);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex.Message, ex);
                                     responseCode = new StatusCode(StatusCode.Bad.Code);
-                                    SetCommunicationStatus(CommunicationStatus.Error);
+                                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 }
                             }
                             break;
-                        case StatusCode.BadCommunicationErrorCode:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                        case FDAStatusCodes.BadCommunicationError:
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + channelResponse.StatusCode);
                             break;
 
-                        case StatusCode.BadTimeoutCode:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                        case FDAStatusCodes.BadTimeout:
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + channelResponse.StatusCode);
                             break;
 
                         // This is a raw status code value with its own branch. It is logged as
                         // insufficient data.
                         case 0x809D0000:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + channelResponse.StatusCode);
                             break;
 
                         default:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + channelResponse.StatusCode);
                             break;
                     }
@@ -606,17 +605,17 @@ namespace SOLRELIO.RTSACP
                         diagnosticInfo = new DiagnosticInfo(responseCode);
                     switch (channelResponse.StatusCode.Code)
                     {
-                        case StatusCode.GoodCode:
+                        case FDAStatusCodes.Good:
                             if (channelResponse.Data == null)
                             {
                                 //Default Min frame size is 3 bytes
                                 Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Null data error");
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
                             }
                             else if (channelResponse.Data != null && channelResponse.Data.Length <= 3)
                             {
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Insufficient data error. Data received " + channelResponse.Data.Length.ToString());
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
                             }
@@ -646,47 +645,47 @@ namespace SOLRELIO.RTSACP
                                         if (resFrame.Function == reqFrame.Function)
                                         {
                                             responseCode = new StatusCode(StatusCode.Good);
-                                            SetCommunicationStatus(CommunicationStatus.Normal);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                         }
                                         else
                                         {
                                             Log.Error("Failed to get data from device.. Invalid response. Received frame FunctionCode is not matching with Transfer frame functioncode");
                                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                                            SetCommunicationStatus(CommunicationStatus.Error);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                                         }
                                     }
                                     else
                                     {
                                         Log.Error("Failed to get data from device.. Invalid response. Received frame SlaveAddress is not matching with Transfer frame SlaveAddress");
                                         responseCode = new StatusCode(StatusCode.Bad.Code);
-                                        SetCommunicationStatus(CommunicationStatus.Error);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex.Message, ex);
                                     responseCode = new StatusCode(StatusCode.Bad.Code);
-                                    SetCommunicationStatus(CommunicationStatus.Error);
+                                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 }
                             }
                             break;
-                        case StatusCode.BadCommunicationErrorCode:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                        case FDAStatusCodes.BadCommunicationError:
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + channelResponse.StatusCode);
                             break;
 
-                        case StatusCode.BadTimeoutCode:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                        case FDAStatusCodes.BadTimeout:
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + channelResponse.StatusCode);
                             break;
 
                         case 0x809D0000:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + channelResponse.StatusCode);
                             break;
 
                         default:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + channelResponse.StatusCode);
                             break;
                     }
@@ -729,19 +728,19 @@ namespace SOLRELIO.RTSACP
                     Thread.Sleep(30);
                     switch (channelResponse.StatusCode.Code)
                     {
-                        case StatusCode.GoodCode:
+                        case FDAStatusCodes.Good:
                             // A null payload sets Error even when ignoreCommunicationStatus is
                             // true.
                             if (channelResponse.Data == null)
                             {
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
                             }
                             else if (channelResponse.Data != null && channelResponse.Data.Length <= 3)
                             {
                                 if (!ignoreCommunicationStatus)
                                 {
-                                    SetCommunicationStatus(CommunicationStatus.Error);
+                                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 }
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
                             }
@@ -769,52 +768,52 @@ namespace SOLRELIO.RTSACP
                                         if (resFrame.Function == reqFrame.Function)
                                         {
                                             responseCode = new StatusCode(StatusCode.Good);
-                                            SetCommunicationStatus(CommunicationStatus.Normal);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                         }
                                         else
                                         {
                                             Log.Error("Failed to get data from device.. Invalid response. Received frame FunctionCode is not matching with Transfer frame functioncode");
                                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                                            SetCommunicationStatus(CommunicationStatus.Error);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                                         }
                                     }
                                     else
                                     {
                                         Log.Error("Failed to get data from device.. Invalid response. Received frame SlaveAddress is not matching with Transfer frame SlaveAddress");
                                         responseCode = new StatusCode(StatusCode.Bad.Code);
-                                        SetCommunicationStatus(CommunicationStatus.Error);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex.Message, ex);
                                     responseCode = new StatusCode(StatusCode.Bad.Code);
-                                    SetCommunicationStatus(CommunicationStatus.Error);
+                                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 }
                             }
                             break;
-                        case StatusCode.BadCommunicationErrorCode:
+                        case FDAStatusCodes.BadCommunicationError:
                             if (!ignoreCommunicationStatus)
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                             // These failures are logged at debug level only, unlike the other read
                             // overloads.
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + channelResponse.StatusCode);
                             break;
 
-                        case StatusCode.BadTimeoutCode:
+                        case FDAStatusCodes.BadTimeout:
                             if (!ignoreCommunicationStatus)
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + channelResponse.StatusCode);
                             break;
 
                         case 0x809D0000:
                             if (!ignoreCommunicationStatus)
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + channelResponse.StatusCode);
                             break;
 
                         default:
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + channelResponse.StatusCode);
                             break;
                     }
@@ -860,11 +859,11 @@ namespace SOLRELIO.RTSACP
                         // A null value turns an otherwise Good overall status into 0x80890000.
                         // Only the first problem found changes the status, because later checks
                         // require it to still be Good.
-                        if (itemValueResultCollection[index2].Value == null && statusCode.Code == StatusCode.Good)
+                        if (itemValueResultCollection[index2].Value == null && statusCode.Code == StatusCode.Good.Code)
                         {
                             statusCode.Code = 0x80890000;
                         }
-                        else if (itemValueResultCollection[index2].Value != null && itemValueResultCollection[index2].StatusCode != StatusCode.Good && statusCode.Code == StatusCode.Good)
+                        else if (itemValueResultCollection[index2].Value != null && itemValueResultCollection[index2].StatusCode != StatusCode.Good && statusCode.Code == StatusCode.Good.Code)
                         {
                             statusCode.Code = itemValueResultCollection[index2].StatusCode.Code;
                         }
@@ -913,7 +912,7 @@ namespace SOLRELIO.RTSACP
                 {
                     if (result == null)
                     {
-                        statusCode.Code = StatusCode.BadNotWritable;
+                        statusCode.Code = StatusCode.BadNotWritable.Code;
                         break;
                     }
                     else if (result != null && result.StatusCode != StatusCode.Good)
@@ -990,19 +989,19 @@ namespace SOLRELIO.RTSACP
                 if (reqFrame.Function == 0x05 && !reqFrame.IsFirmwareDownloadFrame)
                 {
                     responseCode = StatusCode.Good;
-                    SetCommunicationStatus(CommunicationStatus.Normal);
+                    SetCommunicationStatus(RTSCommunicationStatus.Normal);
                     return responseCode;
                 }
                 switch (channelResponse.StatusCode.Code)
                 {
-                    case StatusCode.GoodCode:
+                    case FDAStatusCodes.Good:
                         // A null payload is logged, but parsing is still attempted. The failure
                         // then comes from the parser's exception.
                         if (channelResponse.Data == null)
                         {
                             Log.Error("Device returned null data during write");
                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                         }
                         try
                         {
@@ -1048,7 +1047,7 @@ namespace SOLRELIO.RTSACP
                                         {
                                             Log.Error("Failed to get data from device.. Invalid response. Received frame data is not matching with required data");
                                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                                            SetCommunicationStatus(CommunicationStatus.Error);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                                         }
                                     }
                                     else if (resFrame.Function == 0x08)//LOGIN
@@ -1057,13 +1056,13 @@ namespace SOLRELIO.RTSACP
                                         if (resFrame.Data.Length == 0x02)
                                         {
                                             responseCode = new StatusCode(StatusCode.Good);
-                                            SetCommunicationStatus(CommunicationStatus.Normal);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                         }
                                         else
                                         {
                                             Log.Error("Failed to get data from device.. Invalid response. Received frame data is not matching with required data");
                                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                                            SetCommunicationStatus(CommunicationStatus.Error);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                                         }
                                     }
                                     else if (resFrame.Function == 0x09)//RTC
@@ -1072,13 +1071,13 @@ namespace SOLRELIO.RTSACP
                                         if (resFrame.Data.Length == 0x00)
                                         {
                                             responseCode = new StatusCode(StatusCode.Good);
-                                            SetCommunicationStatus(CommunicationStatus.Normal);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                         }
                                         else
                                         {
                                             Log.Error("Failed to get data from device.. Invalid response. Received frame data is not matching with required data");
                                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                                            SetCommunicationStatus(CommunicationStatus.Error);
+                                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                                         }
                                     }
                                     else if (reqFrame.IsWriteCommand)
@@ -1124,37 +1123,37 @@ namespace SOLRELIO.RTSACP
                                         }
                                        
                                         #endregion
-                                        SetCommunicationStatus(CommunicationStatus.Normal);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                     }
                                     else if (StructuralComparisons.StructuralEqualityComparer.Equals(tempData, resFrame.Data))
                                     {
                                         responseCode = new StatusCode(StatusCode.Good);
-                                        SetCommunicationStatus(CommunicationStatus.Normal);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                     }
                                     else if (reqFrame.IsFirmwareDownloadFrame && !resFrame.IsErrorFrame)
                                     {
                                         responseCode = new StatusCode(StatusCode.Good);
-                                        SetCommunicationStatus(CommunicationStatus.Normal);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                     }
                                     else
                                     {
                                         Log.Error("Failed to get data from device.. Invalid response. Received frame data is not matching with Transfer frame data");
                                         responseCode = new StatusCode(StatusCode.Bad.Code);
-                                        SetCommunicationStatus(CommunicationStatus.Error);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                                     }
                                 }
                                 else
                                 {
                                     Log.Error("Failed to get data from device.. Invalid response. Received frame Function code is not matching with Transfer frame Function code");
                                     responseCode = new StatusCode(StatusCode.Bad.Code);
-                                    SetCommunicationStatus(CommunicationStatus.Error);
+                                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 }
                             }
                             else
                             {
                                 Log.Error("Failed to get data from device.. Invalid response. Received frame slave address is not matching with Transfer frame slave address");
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                             }
                         }
                         catch (ConfigurationException ce)
@@ -1163,23 +1162,23 @@ namespace SOLRELIO.RTSACP
                             return (StatusCode)ce.StatusCode;
                         }
                         break;
-                    case StatusCode.BadCommunicationErrorCode:
-                        SetCommunicationStatus(CommunicationStatus.Error);
+                    case FDAStatusCodes.BadCommunicationError:
+                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                         Log.Error("Failed to write data to device.. Error Code " + channelResponse.StatusCode);
                         break;
 
-                    case StatusCode.BadTimeoutCode:
-                        SetCommunicationStatus(CommunicationStatus.Error);
+                    case FDAStatusCodes.BadTimeout:
+                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                         Log.Error("Failed to write data to device due to timeout.. Error Code " + channelResponse.StatusCode);
                         break;
 
                     case 0x809D0000:
-                        SetCommunicationStatus(CommunicationStatus.Error);
+                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                         Log.Error("Failed to write data to device due to insufficient data.. Error Code " + channelResponse.StatusCode);
                         break;
 
                     default:
-                        SetCommunicationStatus(CommunicationStatus.Error);
+                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                         Log.Error("Failed to write data to device.. Error Code " + channelResponse.StatusCode);
                         break;
                 }
@@ -1233,7 +1232,7 @@ namespace SOLRELIO.RTSACP
 
             foreach (RTSACPItemValue item in itemCollection)
             {
-                rtsACPItemResultCollection.Add(new RTSACPItemResult(item.Tag) { StatusCode = StatusCode.BadNotWritable});
+                rtsACPItemResultCollection.Add(new RTSACPItemResult(item.Tag) { StatusCode = StatusCode.BadNotWritable.Code});
                 info.Add(new DiagnosticInfo() { StatusCode = (SOLRELIO.Common.StatusCode)StatusCode.BadNotWritable });
             }
 
@@ -1250,7 +1249,7 @@ namespace SOLRELIO.RTSACP
                     // first set. Lookups by name below find the first entry for each tag.
                     foreach (RTSACPItemValue item in itemCollection)
                     {
-                        rtsACPItemResultCollection.Add(new RTSACPItemResult(item.Tag) { StatusCode = StatusCode.BadNotWritable});
+                        rtsACPItemResultCollection.Add(new RTSACPItemResult(item.Tag) { StatusCode = StatusCode.BadNotWritable.Code});
                         info.Add(new DiagnosticInfo() { StatusCode = (SOLRELIO.Common.StatusCode)StatusCode.BadNotWritable });
                     }
                 }
@@ -1327,7 +1326,7 @@ namespace SOLRELIO.RTSACP
 
             switch (channelResponse.StatusCode.Code)
             {
-                case StatusCode.GoodCode:
+                case FDAStatusCodes.Good:
                     if (channelResponse.Data == null)
                     {
                         Log.Error("Device returned null data during write");
@@ -1364,7 +1363,7 @@ namespace SOLRELIO.RTSACP
                                     {
                                         Log.Error("Failed to get data from device.. Invalid response. Received frame data is not matching with required data");
                                         responseCode = new StatusCode(StatusCode.Bad.Code);
-                                        SetCommunicationStatus(CommunicationStatus.Error);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                                     }
                                 }
                                 else if (resFrame.Function == 0x09)//RTC
@@ -1377,7 +1376,7 @@ namespace SOLRELIO.RTSACP
                                     {
                                         Log.Error("Failed to get data from device.. Invalid response. Received frame data is not matching with required data");
                                         responseCode = new StatusCode(StatusCode.Bad.Code);
-                                        SetCommunicationStatus(CommunicationStatus.Error);
+                                        SetCommunicationStatus(RTSCommunicationStatus.Error);
                                     }
                                 }
                                 else if (reqFrame.IsWriteCommand)
@@ -1409,7 +1408,7 @@ namespace SOLRELIO.RTSACP
 
                                     }
                                     #endregion
-                                    SetCommunicationStatus(CommunicationStatus.Normal);
+                                    SetCommunicationStatus(RTSCommunicationStatus.Normal);
                                 }
                                 else if (StructuralComparisons.StructuralEqualityComparer.Equals(tempData, resFrame.Data))
                                 {
@@ -1419,21 +1418,21 @@ namespace SOLRELIO.RTSACP
                                 {
                                     Log.Error("Failed to get data from device.. Invalid response. Received frame data is not matching with Transfer frame data");
                                     responseCode = new StatusCode(StatusCode.Bad.Code);
-                                    SetCommunicationStatus(CommunicationStatus.Error);
+                                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                                 }
                             }
                             else
                             {
                                 Log.Error("Failed to get data from device.. Invalid response. Received frame Function code is not matching with Transfer frame Function code");
                                 responseCode = new StatusCode(StatusCode.Bad.Code);
-                                SetCommunicationStatus(CommunicationStatus.Error);
+                                SetCommunicationStatus(RTSCommunicationStatus.Error);
                             }
                         }
                         else
                         {
                             Log.Error("Failed to get data from device.. Invalid response. Received frame slave address is not matching with Transfer frame slave address");
                             responseCode = new StatusCode(StatusCode.Bad.Code);
-                            SetCommunicationStatus(CommunicationStatus.Error);
+                            SetCommunicationStatus(RTSCommunicationStatus.Error);
                         }
                     }
                     catch (ConfigurationException ex)
@@ -1442,23 +1441,23 @@ namespace SOLRELIO.RTSACP
                         return (StatusCode)ex.StatusCode;
                     }
                     break;
-                case StatusCode.BadCommunicationErrorCode:
-                    SetCommunicationStatus(CommunicationStatus.Error);
+                case FDAStatusCodes.BadCommunicationError:
+                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                     Log.Error("Failed to write data to device.. Error Code " + channelResponse.StatusCode);
                     break;
 
-                case StatusCode.BadTimeoutCode:
-                    SetCommunicationStatus(CommunicationStatus.Error);
+                case FDAStatusCodes.BadTimeout:
+                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                     Log.Error("Failed to write data to device due to timeout.. Error Code " + channelResponse.StatusCode);
                     break;
 
                 case 0x809D0000:
-                    SetCommunicationStatus(CommunicationStatus.Error);
+                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                     Log.Error("Failed to write data to device due to insufficient data.. Error Code " + channelResponse.StatusCode);
                     break;
 
                 default:
-                    SetCommunicationStatus(CommunicationStatus.Error);
+                    SetCommunicationStatus(RTSCommunicationStatus.Error);
                     Log.Error("Failed to write data to device.. Error Code " + channelResponse.StatusCode);
                     break;
             }
@@ -1536,7 +1535,7 @@ namespace SOLRELIO.RTSACP
         /// Creates the task type named in the configuration, with constructor arguments (task name,
         /// this data source). The task is registered before it starts, so its ID can be looked up
         /// at once. The ID is returned in Data. An unknown task, a task without a type, or a type
-        /// that is not a SOLRELIOTask gives Bad.
+        /// that is not a DPITask gives Bad.
         /// </summary>
         public override DiagnosticInfo ExecuteTask(string taskName, string exportFile)
         {
@@ -1552,7 +1551,7 @@ namespace SOLRELIO.RTSACP
             Type rtsacpTaskType = TypeLoader.LoadType(taskDefinition.Type);
             // The type must have a public constructor taking (string, this data source). If it
             // does not, Activator throws, and that is not caught here.
-            SOLRELIOTask rtsacpTask = Activator.CreateInstance(rtsacpTaskType, taskDefinition.Name, this) as SOLRELIOTask;
+            DPITask rtsacpTask = Activator.CreateInstance(rtsacpTaskType, taskDefinition.Name, this) as DPITask;
             if (rtsacpTask != null)
             {
                 this._Tasks.Add(rtsacpTask);
@@ -1579,7 +1578,7 @@ namespace SOLRELIO.RTSACP
                 return diagnosticInfo;
 
             Type rtsacpTaskType = TypeLoader.LoadType(taskDefinition.Type);
-            SOLRELIOTask rtsacpTask = Activator.CreateInstance(rtsacpTaskType, taskDefinition.Name, this) as SOLRELIOTask;
+            DPITask rtsacpTask = Activator.CreateInstance(rtsacpTaskType, taskDefinition.Name, this) as DPITask;
             if (rtsacpTask != null)
             {
                 this._Tasks.Add(rtsacpTask);
@@ -1606,7 +1605,7 @@ namespace SOLRELIO.RTSACP
 
             Type rtsacpTaskType = TypeLoader.LoadType(taskDefinition.Type);
 
-            SOLRELIOTask rtsacpTask = Activator.CreateInstance(rtsacpTaskType, taskDefinition.Name, this) as SOLRELIOTask;
+            DPITask rtsacpTask = Activator.CreateInstance(rtsacpTaskType, taskDefinition.Name, this) as DPITask;
 
             if (rtsacpTask != null)
             {
@@ -1650,39 +1649,39 @@ namespace SOLRELIO.RTSACP
 
         public override object GetData(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return (task == null ? null : task.GetData());
         }
 
         public override object GetData(string taskID, int startingIndex, int Length)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return (task == null ? null : task.GetData(startingIndex, Length));
         }
 
         public override int GetDataLength(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return (task == null ? 0 : task.GetDataLength());
         }
 
         /// <summary>
-        /// A task that is not found, or is not an RTSACPTask, is reported as Stopped.
+        /// A task that is not found is reported as Stoped.
         /// </summary>
         public override SOLRELIOTaskStatus GetTaskStatus(string taskID)
         {
-            RTSACPTask task = GetTask(taskID) as RTSACPTask;
-            return (task == null ? SOLRELIOTaskStatus.Stopped : task.GetTaskStatus());
+            DPITask task = GetTask(taskID);
+            return (task == null ? SOLRELIOTaskStatus.Stoped : task.GetTaskStatus());
         }
 
         /// <summary>
         /// Linear search by ID. A null or empty ID, or an empty task list, gives null.
         /// </summary>
-        public override SOLRELIOTask GetTask(string taskID)
+        public override DPITask GetTask(string taskID)
         {
             if (!string.IsNullOrEmpty(taskID) && _Tasks != null && _Tasks.Count > 0)
             {
-                foreach (SOLRELIOTask task in this._Tasks)
+                foreach (DPITask task in this._Tasks)
                 {
                     if (task.ID == taskID)
                         return task;
@@ -1693,7 +1692,7 @@ namespace SOLRELIO.RTSACP
 
         public override bool StopTask(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             return (task != null && task.Stop());
         }
 
@@ -1703,7 +1702,7 @@ namespace SOLRELIO.RTSACP
         /// </summary>
         public override bool CloseTask(string taskID)
         {
-            SOLRELIOTask task = GetTask(taskID);
+            DPITask task = GetTask(taskID);
             if (task != null)
             {
                 task.Stop();

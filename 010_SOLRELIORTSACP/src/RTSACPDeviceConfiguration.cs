@@ -5,7 +5,6 @@ using System.Threading;
 
 using SOLRELIO.Util;
 using SOLRELIO.Common;
-using SOLRELIO.Config;
 using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 
@@ -141,6 +140,31 @@ namespace SOLRELIO.RTSACP
         /// Called to initiate the Dispose operation of this object.
         /// </summary>
         /// <param name="isDisposable">The is disposable.</param>
+        /// <summary>
+        /// Addresses of the data items of the variable section, in the order they stand there;
+        /// built once and kept.
+        /// </summary>
+        public List<int> GetListOfObjectsToRead()
+        {
+            if (_ObjectList == null)
+            {
+                _ObjectList = new List<int>();
+                Section variableSection = base.GetSection(_DataItemSection);
+                if (variableSection != null)
+                {
+                    foreach (IConfigurationElement element in variableSection.GetChildren())
+                    {
+                        RTSACPCommandDefinition itemDefinition = element as RTSACPCommandDefinition;
+                        if (itemDefinition != null)
+                        {
+                            _ObjectList.Add(itemDefinition.Address);
+                        }
+                    }
+                }
+            }
+            return _ObjectList;
+        }
+
         protected override void Dispose(bool isDisposable)
         {
             //Dispose Essential Objects

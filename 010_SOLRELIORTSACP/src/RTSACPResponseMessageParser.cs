@@ -250,7 +250,7 @@ namespace SOLRELIO.RTSACP
             return rtsAcpFrame;
         }
 
-        private static int GetFWDataLength(ushort dataLength, Stream stream)
+        private static int GetFWDataLength(int dataLength, Stream stream)
         {
             // The declared length counts 5 bytes beyond the payload. The result is clamped to the
             // bytes actually left. For example length 12 with 10 bytes left gives 7.

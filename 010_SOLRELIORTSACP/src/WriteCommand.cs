@@ -1,5 +1,4 @@
 using SOLRELIO.Common;
-using SOLRELIO.Configuration.ObjectModel;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
@@ -68,6 +67,42 @@ namespace SOLRELIO.RTSACP
                 diagnosticInfo = cEx.DiagnosticInfo;
             }
             return retStatus;
+        }
+
+        /// <summary>
+        /// Writes the items one by one through Write; result and diagnostic i belong to item i.
+        /// Returns Good when every write is good, else the status of the first failed write.
+        /// </summary>
+        public virtual StatusCode WriteAll(OperationContext context, ItemValueCollection itemsToWrite, out RTSACPItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
+        {
+            StatusCode returnStatus = StatusCode.Good;
+            resultCollection = new RTSACPItemResultCollection();
+            diagnosticInfoCollection = new DiagnosticInfoCollection();
+
+            foreach (ItemValue itemToWrite in itemsToWrite)
+            {
+                RTSACPCommandDefinition rtsACPCommandDefinition = _DataSource.RTSACPConfiguration.GetDataItemDefinition(itemToWrite.Name);
+                RTSACPItemResult rtsACPItemResult = null;
+                DiagnosticInfo diagnosticInfo = null;
+                StatusCode status = StatusCode.Bad;
+                try
+                {
+                    status = _DataSource.Write(context, new RTSACPItemValue(rtsACPCommandDefinition, itemToWrite.Value), out rtsACPItemResult, out diagnosticInfo);
+                }
+                catch (Exception ex)
+                {
+                    Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
+                                   MethodBase.GetCurrentMethod().Name,
+                                  "WriteCommand::WriteAll: Write item " + itemToWrite.Name + " failed", ex);
+                }
+                resultCollection.Add(rtsACPItemResult ?? new RTSACPItemResult(rtsACPCommandDefinition, StatusCode.Bad.Code));
+                diagnosticInfoCollection.Add(diagnosticInfo ?? new DiagnosticInfo(status));
+                if (StatusCode.IsGood(returnStatus) && !StatusCode.IsGood(status))
+                {
+                    returnStatus = status;
+                }
+            }
+            return returnStatus;
         }
 
         /// <summary>

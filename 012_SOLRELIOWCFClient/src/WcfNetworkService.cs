@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.Configuration;
 
@@ -66,8 +67,8 @@ namespace SOLRELIO.WCFClient
         #region Private fields
 
         /// <summary>
-        /// Built in Connect against a fixed local pipe address; stays null if the configuration
-        /// section or the named endpoint is missing.
+        /// Built in Connect against the address of the configured endpoint; stays null if the
+        /// configuration section or the named endpoint is missing.
         /// </summary>
         private DuplexChannelFactory<IDPIWcfService> _ChannelFactory;
 
@@ -178,19 +179,19 @@ namespace SOLRELIO.WCFClient
                 serviceModelSectionGroup.Client.Endpoints.CopyTo(channelEndPointElementArray, 0);
                 if (channelEndPointElementArray != null)
                 {
-                    // The named endpoint is only a presence check: the address and binding
-                    // actually used are the hard-coded ones below.
+                    // The named endpoint gives the address; it must match the address the
+                    // service listens on.
                     ChannelEndpointElement channelEndpointElement = channelEndPointElementArray.Where(EP => EP.Name == "DPILorsaVanServiceEndpoint").FirstOrDefault();
                     if (channelEndpointElement != null)
                     {
-                        // Fixed local named-pipe address; it must match the address the service
-                        // listens on.
-                        EndpointAddress endPointAdd = new EndpointAddress("net.pipe://localhost/SOLRELIOWcfService");
-                        NetNamedPipeBinding nameNamedPipeBinding = new NetNamedPipeBinding();
+                        EndpointAddress endPointAdd = new EndpointAddress(channelEndpointElement.Address);
+                        // The binding follows the address: net.tcp gets a TCP binding, any other
+                        // address the local named pipe.
+                        Binding binding = channelEndpointElement.Address.Scheme == Uri.UriSchemeNetTcp ? (Binding)new NetTcpBinding() : new NetNamedPipeBinding();
                         // Passes this object as the callback target, so service notifications
                         // arrive on the callback methods of this class.
                         InstanceContext instanceContext = new InstanceContext(this);
-                        _ChannelFactory = new DuplexChannelFactory<IDPIWcfService>(instanceContext, nameNamedPipeBinding, endPointAdd);
+                        _ChannelFactory = new DuplexChannelFactory<IDPIWcfService>(instanceContext, binding, endPointAdd);
                         if (_ChannelFactory != null)
                         {
                             if (_ChannelFactory.Endpoint != null)
@@ -198,11 +199,12 @@ namespace SOLRELIO.WCFClient
                                 if (_ChannelFactory.Endpoint.Binding != null)
                                 {
                                     // With maximum timeouts, an open or call to a service that
-                                    // does not answer blocks without a time limit.
+                                    // does not answer blocks without a time limit; the send
+                                    // timeout is the largest one Mono accepts.
                                     _ChannelFactory.Endpoint.Binding.CloseTimeout = TimeSpan.MaxValue;
                                     _ChannelFactory.Endpoint.Binding.OpenTimeout = TimeSpan.MaxValue;
                                     _ChannelFactory.Endpoint.Binding.ReceiveTimeout = TimeSpan.MaxValue;
-                                    _ChannelFactory.Endpoint.Binding.SendTimeout = TimeSpan.MaxValue;
+                                    _ChannelFactory.Endpoint.Binding.SendTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
                                 }
                             }
                         }
@@ -224,11 +226,13 @@ namespace SOLRELIO.WCFClient
 
             // Reached when the section exists and the named endpoint was found, so _ChannelFactory
             // has been set.
-            _ChannelProxy = _ChannelFactory.CreateChannel();
             // Events are attached before Open so that the Opened handler sees the first
             // transition.
             try
             {
+                // Inside the try because Mono's TCP channel already connects here: with the
+                // service down this throws, and the proxy stays null (service not running).
+                _ChannelProxy = _ChannelFactory.CreateChannel();
                 ((IClientChannel)_ChannelProxy).Faulted += WcfNetworkService_Faulted;
                 ((IClientChannel)_ChannelProxy).Closed += WcfNetworkService_Closed;
                 ((IClientChannel)_ChannelProxy).Opened += WcfNetworkService_Opened;
@@ -265,7 +269,7 @@ namespace SOLRELIO.WCFClient
             }
             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "ReInitializing SOLRELIO WCF Service proxy");
 
-            // Builds a new factory and proxy with the same fixed address and a new preference
+            // Builds a new factory and proxy with the configured address and a new preference
             // model.
             Connect();
         }

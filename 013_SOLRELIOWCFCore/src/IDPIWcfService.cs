@@ -468,6 +468,9 @@ namespace SOLRELIO.WCFCore
 
         /// <summary />
         [EnumMember]
-        Aborted
+        Aborted,
+
+        [EnumMember]
+        Error
     }
 }

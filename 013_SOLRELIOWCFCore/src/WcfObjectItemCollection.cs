@@ -41,9 +41,9 @@ namespace SOLRELIO.WCFCore
             return -1;
         }
         /// <summary />
-        public WcfItem[] ToArray()
+        public WcfObjectItem[] ToArray()
         {
-            return this.ToArray();
+            return System.Linq.Enumerable.ToArray(this);
         }
         /// <summary />
         public ObjectItemCollection CloneToObjectItemCollection()

@@ -3,19 +3,19 @@ using SOLRELIO.Common;
 namespace SOLRELIO.WCFCore
 {
    /// <summary>
-   /// Converts task status between the service and internal types; both methods just return the
-   /// value, relying on the conversion between the two types.
+   /// Converts task status between the service and internal types; both enums hold the same
+   /// members with the same values, so each method casts the value.
    /// </summary>
    public static class WcfStatus
    {
        public static WcfSOLRELIOTaskStatus WcfSOLRELIOTaskStatus(SOLRELIOTaskStatus status)
        {
-           return status;
+           return (WcfSOLRELIOTaskStatus)status;
        }
 
        public static SOLRELIOTaskStatus SOLRELIOTaskStatus(WcfSOLRELIOTaskStatus status)
        {
-           return status;
+           return (SOLRELIOTaskStatus)status;
        }
    }
 }

@@ -8,7 +8,6 @@ using SOLRELIO.Data;
 using SOLRELIO.Definitions;
 using System.Reflection;
 using System.Diagnostics;
-using static SOLRELIO.Common.LogGetter;
 using System.Threading;
 
 namespace SOLRELIO.XTERS232

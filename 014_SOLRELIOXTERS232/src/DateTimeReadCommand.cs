@@ -8,7 +8,6 @@ using SOLRELIO.Data;
 using System.Globalization;
 using System.Reflection;
 using System.Threading;
-using static SOLRELIO.Common.LogGetter;
 
 namespace SOLRELIO.XTERS232
 {

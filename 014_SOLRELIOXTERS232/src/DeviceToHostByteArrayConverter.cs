@@ -4,7 +4,7 @@ using SOLRELIO.Common;
 namespace SOLRELIO.XTERS232
 {
     /// <summary>XTERS232 device to host byte array converter. </summary>
-    public class DeviceToHostByteArrayConverter : DeviceToHostConverter
+    public class DeviceToHostByteArrayConverter : DeviceToHostConverter, IDeviceToHostConverter
     {
         
         /// <summary>Initializes a new instance of the <see cref="DeviceToHostByteArrayConverter"/> class.

@@ -6,7 +6,7 @@ using System.Text;
 namespace SOLRELIO.XTERS232
 {
     /// <summary>XTERS232 device to host hexadecimal string with space converter. </summary>
-    public class DeviceToHostHexStringWithSpaceConverter : DeviceToHostConverter
+    public class DeviceToHostHexStringWithSpaceConverter : DeviceToHostConverter, IDeviceToHostConverter
     {
         /// <summary>Initializes a new instance of the
         /// <see cref="DeviceToHostHexStringWithSpaceConverter"/> class.</summary>

@@ -5,7 +5,7 @@ using System.IO;
 namespace SOLRELIO.XTERS232
 {
     /// <summary>XTERS232 device to host 8-bit unsigned converter. </summary>
-    public class DeviceToHostInt8Converter : DeviceToHostConverter
+    public class DeviceToHostInt8Converter : DeviceToHostConverter, IDeviceToHostConverter
     {
         /// <summary>Initializes a new instance of the
         /// <see cref="DeviceToHostInt8Converter"/> class.</summary>

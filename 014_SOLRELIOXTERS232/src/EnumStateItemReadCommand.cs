@@ -1,6 +1,7 @@
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
+using SOLRELIO.Definitions;
 using System;
 using System.Data;
 using System.Linq;

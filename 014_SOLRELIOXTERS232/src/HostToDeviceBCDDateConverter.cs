@@ -2,12 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Globalization;
-using SOLRELIO.XTERS232.Connection;
-using SOLRELIO.XTERS232.Data;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceBCDDateConverter : HostToDeviceConverter
+    public class HostToDeviceBCDDateConverter : HostToDeviceConverter, IHostToDeviceConverter
     {
         private string date1 = string.Empty;
 

@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using SOLRELIO.XTERS232.Connection;
-using SOLRELIO.XTERS232.Data;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceBCDTimeConverter : HostToDeviceConverter
+    public class HostToDeviceBCDTimeConverter : HostToDeviceConverter, IHostToDeviceConverter
     {
         private string date1 = string.Empty;
 

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceByteArrayConverter : HostToDeviceConverter
+    public class HostToDeviceByteArrayConverter : HostToDeviceConverter, IHostToDeviceConverter
     {
         public HostToDeviceByteArrayConverter(IXTERS232DataSource dataSource)
             : base(dataSource)

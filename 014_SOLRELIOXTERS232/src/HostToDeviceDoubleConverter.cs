@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceDoubleConverter : HostToDeviceConverter
+    public class HostToDeviceDoubleConverter : HostToDeviceConverter, IHostToDeviceConverter
     {
         public HostToDeviceDoubleConverter(IXTERS232DataSource dataSource)
             : base(dataSource)

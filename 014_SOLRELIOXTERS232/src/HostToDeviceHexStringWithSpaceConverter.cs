@@ -3,7 +3,7 @@ using System.IO;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceHexStringWithSpaceConverter : HostToDeviceConverter
+    public class HostToDeviceHexStringWithSpaceConverter : HostToDeviceConverter, IHostToDeviceConverter
     {
         public HostToDeviceHexStringWithSpaceConverter(IXTERS232DataSource dataSource)
             : base(dataSource)

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceInt32Converter : HostToDeviceConverter
+    public class HostToDeviceInt32Converter : HostToDeviceConverter, IHostToDeviceConverter
     {
         public HostToDeviceInt32Converter(IXTERS232DataSource dataSource)
             : base(dataSource)

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceStringConverter : HostToDeviceConverter
+    public class HostToDeviceStringConverter : HostToDeviceConverter, IHostToDeviceConverter
     {
         public HostToDeviceStringConverter(IXTERS232DataSource dataSource)
             : base(dataSource)

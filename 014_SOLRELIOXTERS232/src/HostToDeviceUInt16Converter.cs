@@ -3,7 +3,7 @@ using System.IO;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceUInt16Converter : HostToDeviceConverter
+    public class HostToDeviceUInt16Converter : HostToDeviceConverter, IHostToDeviceConverter
     {
         public HostToDeviceUInt16Converter(IXTERS232DataSource dataSource)
             : base(dataSource)

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace SOLRELIO.XTERS232
 {
-    public class HostToDeviceUInt32Converter : HostToDeviceConverter
+    public class HostToDeviceUInt32Converter : HostToDeviceConverter, IHostToDeviceConverter
     {
         public HostToDeviceUInt32Converter(IXTERS232DataSource dataSource)
             : base(dataSource)

@@ -58,6 +58,31 @@ namespace SOLRELIO.XTERS232
         /// <summary>Creates IXTERS232CommandDefinition for the specified name</summary>
         /// <param name="name">The XTE.RS232 data item name.</param>
         /// <returns>Returns the XTE.RS232 data item definition</returns>
+        /// <summary>
+        /// Object numbers of the data items of the variable section, in the order they stand
+        /// there; built once and kept.
+        /// </summary>
+        public List<int> GetListOfObjectsToRead()
+        {
+            if (_ObjectList == null)
+            {
+                _ObjectList = new List<int>();
+                SOLRELIO.Configuration.Section variableSection = base.GetSection(_DataItemSection);
+                if (variableSection != null)
+                {
+                    foreach (SOLRELIO.Configuration.IConfigurationElement element in variableSection.GetChildren())
+                    {
+                        XTERS232CommandDefinition itemDefinition = element as XTERS232CommandDefinition;
+                        if (itemDefinition != null)
+                        {
+                            _ObjectList.Add(itemDefinition.Number);
+                        }
+                    }
+                }
+            }
+            return _ObjectList;
+        }
+
         public XTERS232CommandDefinition GetDataItemDefinition(string name)
         {
             // A missing section or an element of another type yields null, and so does an

@@ -335,7 +335,7 @@ namespace SOLRELIO.XTERS232
 
             try
             {
-                if (_BluetoothType == BluetoothType.BLE)
+                if (_BluetoothType == BluetoothType.Telit_BLE)
                 {
                     // Waits 3 seconds before every BLE connect. Both credit counters are cleared
                     // so that counts from an earlier session are not reused.
@@ -986,7 +986,7 @@ namespace SOLRELIO.XTERS232
                                 try
                                 {
                                     _CurrTrafficData = new IOBuffer();
-                                    if (_BluetoothType == BluetoothType.BLE)
+                                    if (_BluetoothType == BluetoothType.Telit_BLE)
                                     {
                                         // BLE writes are async and are waited on synchronously
                                         // here, because Run is a blocking loop. A false result
@@ -1047,7 +1047,7 @@ namespace SOLRELIO.XTERS232
                                     try
                                     {
                                         // If BluetoothType is selected as BLE
-                                        if (_BluetoothType == BluetoothType.BLE)
+                                        if (_BluetoothType == BluetoothType.Telit_BLE)
                                         {
                                             // The lock is taken on the device object, but the
                                             // value-changed handler fills _DataBuffer without this

@@ -119,7 +119,7 @@ namespace SOLRELIO.XTERS232
                 // use BluetoothAddress.ToString.
                 ConnectionProperties["BT_DEST_DEVICE_NAME"] = _Name;
                 ConnectionProperties["BLUETOOTH_TYPE"] = Convert.ToString(_BluetoothType);
-                if(_BluetoothType == BluetoothType.Telit)
+                if(_BluetoothType == BluetoothType.Telit_BLE)
                 {
                     ConnectionProperties["BT_DEST_DEVICE_ADDRESS"] = Convert.ToString(_TelitBLEAddress);
                 }
@@ -232,7 +232,7 @@ namespace SOLRELIO.XTERS232
                     Enum.TryParse(ConnectionProperties["BLUETOOTH_TYPE"], out _BluetoothType);
                 }
 
-                if(_BluetoothType == BluetoothType.Telit)
+                if(_BluetoothType == BluetoothType.Telit_BLE)
                 {
                     // A Telit address is parsed as a decimal ulong. Other types parse hex, e.g.
                     // "001122AABBCC" gives 0x001122AABBCC.

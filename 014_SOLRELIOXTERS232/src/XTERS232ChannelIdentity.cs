@@ -1,6 +1,5 @@
 using System;
 using SOLRELIO.Common;
-using SOLRELIO.Diagnostics;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 

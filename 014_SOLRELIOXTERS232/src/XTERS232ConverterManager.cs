@@ -212,7 +212,7 @@ namespace SOLRELIO.XTERS232
                 _FloatByteOrders = null;
             }
 
-            Dispose();
+            base.Dispose(isDisposable);
         }
 
         #endregion Public Methods

@@ -6,7 +6,6 @@ namespace SOLRELIO.XTERS232
     using System.IO;
     using System.Reflection;
     using System.Threading;
-    using C5;
     using SOLRELIO.Common;
     using SOLRELIO.Configuration;
     using SOLRELIO.Data;
@@ -910,11 +909,35 @@ namespace SOLRELIO.XTERS232
             }
             return statusCode;
         }
+
+        /// <summary>
+        /// Writes the items one object at a time; result and diagnostic i belong to item i. Returns
+        /// Good when every write is good, else the status of the first failed write.
+        /// </summary>
+        public StatusCode Write(OperationContext context, XTERS232ItemValueCollection itemCollection, out XTERS232ItemResultCollection resultCollection, out DiagnosticInfoCollection infoCollection)
+        {
+            StatusCode statusCode = StatusCode.Good;
+            resultCollection = new XTERS232ItemResultCollection();
+            infoCollection = new DiagnosticInfoCollection();
+            foreach (XTERS232ItemValue item in itemCollection)
+            {
+                XTERS232ItemResult result;
+                DiagnosticInfo info;
+                StatusCode itemStatus = this.Write(context, item, out result, out info);
+                resultCollection.Add(result);
+                infoCollection.Add(info ?? new DiagnosticInfo(itemStatus));
+                if (StatusCode.IsGood(statusCode) && !StatusCode.IsGood(itemStatus))
+                {
+                    statusCode = itemStatus;
+                }
+            }
+            return statusCode;
+        }
         #endregion
 
         /// <summary>
         /// The task type comes from the configuration and is constructed with (task name, this data
-        /// source). A missing definition, a missing type, or a type that is not a SOLRELIOTask
+        /// source). A missing definition, a missing type, or a type that is not a DPITask
         /// returns Bad, and no task is registered.
         /// </summary>
         public override DiagnosticInfo ExecuteTask(string taskName, string exportFile)
@@ -924,7 +947,7 @@ namespace SOLRELIO.XTERS232
             if (taskDefinition == null || string.IsNullOrEmpty(taskDefinition.Type))
                 return result;
             Type taskType = TypeLoader.LoadType(taskDefinition.Type);
-            SOLRELIOTask task = Activator.CreateInstance(taskType, new object[] { taskDefinition.Name, this }) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(taskType, new object[] { taskDefinition.Name, this }) as DPITask;
             if (task != null)
             {
                 // The task is added before Start, so GetTask can find it by ID while it runs.
@@ -946,7 +969,7 @@ namespace SOLRELIO.XTERS232
             if (taskDefinition == null || string.IsNullOrEmpty(taskDefinition.Type))
                 return result;
             Type taskType = TypeLoader.LoadType(taskDefinition.Type);
-            SOLRELIOTask task = Activator.CreateInstance(taskType, new object[] { taskDefinition.Name, this }) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(taskType, new object[] { taskDefinition.Name, this }) as DPITask;
             if (task != null)
             {
                 this._Tasks.Add(task);
@@ -1233,7 +1256,7 @@ namespace SOLRELIO.XTERS232
             if (taskDefinition == null || string.IsNullOrEmpty(taskDefinition.Type))
                 return result;
             Type taskType = TypeLoader.LoadType(taskDefinition.Type);
-            SOLRELIOTask task = Activator.CreateInstance(taskType, new object[] { taskDefinition.Name, this }) as SOLRELIOTask;
+            DPITask task = Activator.CreateInstance(taskType, new object[] { taskDefinition.Name, this }) as DPITask;
             if (task != null)
             {
                 this._Tasks.Add(task);
@@ -1249,13 +1272,13 @@ namespace SOLRELIO.XTERS232
         /// </summary>
         public override object GetData(string taskID)
         {
-            SOLRELIOTask task = this.GetTask(taskID);
+            DPITask task = this.GetTask(taskID);
             return task == null ? null : task.GetData();
         }
 
         public override object GetData(string taskID, int startingIndex, int Length)
         {
-            SOLRELIOTask task = this.GetTask(taskID);
+            DPITask task = this.GetTask(taskID);
             return task == null ? null : task.GetData(startingIndex, Length);
         }
 
@@ -1264,7 +1287,7 @@ namespace SOLRELIO.XTERS232
         /// </summary>
         public override int GetDataLength(string taskID)
         {
-            SOLRELIOTask task = this.GetTask(taskID);
+            DPITask task = this.GetTask(taskID);
             return task == null ? 0 : task.GetDataLength();
         }
 
@@ -1273,18 +1296,18 @@ namespace SOLRELIO.XTERS232
         /// </summary>
         public override SOLRELIOTaskStatus GetTaskStatus(string taskID)
         {
-            SOLRELIOTask task = this.GetTask(taskID);
+            DPITask task = this.GetTask(taskID);
             return task == null ? default(SOLRELIOTaskStatus) : task.GetTaskStatus();
         }
 
         /// <summary>
         /// Linear search by exact ID. A null or empty ID, or no tasks, returns null.
         /// </summary>
-        public override SOLRELIOTask GetTask(string taskID)
+        public override DPITask GetTask(string taskID)
         {
             if (!string.IsNullOrEmpty(taskID) && this._Tasks != null && this._Tasks.Count > 0)
             {
-                foreach (SOLRELIOTask task in this._Tasks)
+                foreach (DPITask task in this._Tasks)
                 {
                     if (task.ID == taskID)
                         return task;
@@ -1298,7 +1321,7 @@ namespace SOLRELIO.XTERS232
         /// </summary>
         public override bool StopTask(string taskID)
         {
-            SOLRELIOTask task = this.GetTask(taskID);
+            DPITask task = this.GetTask(taskID);
             return task != null && task.Stop();
         }
 
@@ -1308,7 +1331,7 @@ namespace SOLRELIO.XTERS232
         /// </summary>
         public override bool CloseTask(string taskID)
         {
-            SOLRELIOTask task = this.GetTask(taskID);
+            DPITask task = this.GetTask(taskID);
             if (task != null)
             {
                 task.Stop();

@@ -4,7 +4,6 @@ using System.Threading;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Definitions;
-using SOLRELIO.Diagnostics;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 

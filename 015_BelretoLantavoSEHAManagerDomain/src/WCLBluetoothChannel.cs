@@ -4,7 +4,6 @@ using Belreto.Lantavo.SEHAManager.Domain.Configuration;
 using Belreto.Lantavo.SEHAManager.Domain.Communication;
 using Belreto.Lantavo.SEHAManager.Domain.Exceptions;
 using Belreto.Lantavo.SEHAManager.Domain.Language;
-using Belreto.Lantavo.SEHAManager.Domain.Serialization;
 using wcl;
 using System.Windows;
 using System.Windows.Threading;
@@ -187,8 +186,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain
 
             try
             {
-                // The read always asks for exactly iNumByte; sizeToRead may come back smaller, but
-                // it is not used afterwards.
+                // The read asks for iNumByte; sizeToRead comes back with the count the driver filled.
                 byte[] data = new byte[iNumByte];
                 uint sizeToRead = (uint)iNumByte;
 
@@ -198,11 +196,9 @@ namespace Belreto.Lantavo.SEHAManager.Domain
                     throw new Exception(wclErrors.wclGetErrorMessage(status));
                 }
 
-                // Copies iNumByte bytes and reports data.Length (always iNumByte) as the count,
-                // whatever the driver actually filled; bRxBuffer must have room for iOffset +
-                // iNumByte.
-                Array.Copy(data, 0, bRxBuffer, iOffset, iNumByte);
-                bytesRead = data.Length;
+                // Copies and reports only the bytes the driver filled.
+                Array.Copy(data, 0, bRxBuffer, iOffset, (int)sizeToRead);
+                bytesRead = (int)sizeToRead;
             }
             // wcl-fix è un timeout, ma che separa byte bufferizzati, non è una eccezione
             catch (Exception ex)

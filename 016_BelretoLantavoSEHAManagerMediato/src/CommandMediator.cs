@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator.Structure;
-using Belreto.Lantavo.SEHAManager.Domain.Language.File;
 using Belreto.Lantavo.SEHAManager.Domain.Language;
 using Belreto.Lantavo.SEHAManager.Mediators.DataAccess;
 using Belreto.Lantavo.SEHAManager.Mediators.DataAccess.DTO;

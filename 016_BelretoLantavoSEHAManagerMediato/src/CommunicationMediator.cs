@@ -88,7 +88,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
         public bool ConnectToSerial()
         {
             _LastOperationMessages.Clear();
-            if (ActuatorConfigurationManager.Ph_Channel == Domain.Communication.ChannelType.Serial || ActuatorConfigurationManager.Ph_Channel == Domain.Communication.ChannelType.Rs485)
+            if (ActuatorConfigurationManager.Ph_Channel == Domain.Communication.ChannelType.SerialPort232 || ActuatorConfigurationManager.Ph_Channel == Domain.Communication.ChannelType.SerialPort485)
             {
                 try
                 {
@@ -388,9 +388,9 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
             {
                 switch (ActuatorConfigurationManager.Ph_Channel)
                 {
-                    case (Domain.Communication.ChannelType.Serial):
+                    case (Domain.Communication.ChannelType.SerialPort232):
                         return "RS232";
-                    case (Domain.Communication.ChannelType.Rs485):
+                    case (Domain.Communication.ChannelType.SerialPort485):
                         return "RS485";
                     case (Domain.Communication.ChannelType.Bluetooth):
                         return "Bluetooth";

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator.Models;
-using Belreto.Lantavo.SEHAManager.Domain.Structure;
 using System.IO;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator;
 using Belreto.Lantavo.SEHAManager.Mediators.DataAccess.DTO;
@@ -134,7 +133,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
                 throw new System.ApplicationException("There is a user already connected!");
             }
 
-            InitializeActuator(Domain.Actuator.Models.ActuatorModel.UnspecifiedActuator);
+            InitializeActuator(Domain.Actuator.Models.ActuatorModel.SEHA);
 
             return true; 
         }
@@ -204,12 +203,12 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
             switch (ActuatorConfigurationManager.Lang)
             {
                 case "en":
-                    DomainLanguageManager.LanguageID = DomainLanguageManager.Language.EN;
-                    MVCLanguageManager.LanguageID = MVCLanguageManager.Language.EN;
+                    DomainLanguageManager.LanguageID = DomainLanguageManager.Language.English;
+                    MVCLanguageManager.LanguageID = MVCLanguageManager.Language.English;
                 break;
                 case "it":
-                    DomainLanguageManager.LanguageID = DomainLanguageManager.Language.IT;
-                    MVCLanguageManager.LanguageID = MVCLanguageManager.Language.IT;
+                    DomainLanguageManager.LanguageID = DomainLanguageManager.Language.Italian;
+                    MVCLanguageManager.LanguageID = MVCLanguageManager.Language.Italian;
                     break;
                 default:
                     throw new System.ArgumentException("Language " + ActuatorConfigurationManager.Lang + " not supported!");
@@ -220,8 +219,8 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
 
         private void InitializeActuator(ActuatorModel actuator)
         {
-            // Only the unspecified model is handled; any other model throws ArgumentException.
-            if (actuator == ActuatorModel.UnspecifiedActuator)
+            // Only the SEHA model is handled; any other model throws ArgumentException.
+            if (actuator == ActuatorModel.SEHA)
             {
                 // Any previous actuator is released (and its events raised) before the new one is
                 // assigned, so only one actuator is live at a time.

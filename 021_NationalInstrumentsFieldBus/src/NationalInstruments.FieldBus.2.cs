@@ -49,6 +49,8 @@ namespace NationalInstruments.FieldBus
     /// </summary>
     public enum LinkType : int
     {
+        /// <summary>A link whose interface type is not known yet (the value of a new Link).</summary>
+        LINK_BUS = 0,
         FFI_ISA = 1,
         FFI_PCMCIA = 2,
         FFI_CNET_LD = 3,
@@ -92,7 +94,24 @@ namespace NationalInstruments.FieldBus.ElementHandler
         FF_TIMEOFDAY = 12,
         FF_TIME_DIFF = 13,
         FF_BIT_STRING = 14,
-        FF_TIME_VALUE = 21
+        FF_TIME_VALUE = 21,
+
+        // Names the SOLRELIO FF frames use for the same types.
+        Boolean = FF_BOOLEAN,
+        Integer8 = FF_INTEGER8,
+        Integer16 = FF_INTEGER16,
+        Integer32 = FF_INTEGER32,
+        Unsigned8 = FF_UNSIGNED8,
+        Unsigned16 = FF_UNSIGNED16,
+        Unsigned32 = FF_UNSIGNED32,
+        Float = FF_FLOAT,
+        VisibleString = FF_VISIBLE_STRING,
+        OctetString = FF_OCTET_STRING,
+        Date = FF_DATE,
+        TimeOfDay = FF_TIMEOFDAY,
+        // Array views of the frames; no element of the object dictionary carries these codes.
+        ArrayOfUnsigned8 = 15,
+        ArrayOfUnsigned16 = 16
     }
 
     #endregion
@@ -234,6 +253,8 @@ namespace NationalInstruments.FieldBus.ParameterHandler
     /// </summary>
     public enum ParameterType : int
     {
+        /// <summary>No object (the value of a parameter before its type is known).</summary>
+        ODT_NULL = 0,
         ODT_DOMAIN = 2,
         ODT_PI = 3,
         ODT_EVENT = 4,
@@ -242,7 +263,18 @@ namespace NationalInstruments.FieldBus.ParameterHandler
         ODT_SIMPLEVAR = 7,
         ODT_ARRAY = 8,
         ODT_RECORD = 9,
-        ODT_VARLIST = 10
+        ODT_VARLIST = 10,
+
+        // Names the SOLRELIO FF frames use for the same object codes.
+        Domain = ODT_DOMAIN,
+        ProfileInformation = ODT_PI,
+        Event = ODT_EVENT,
+        SimpleType = ODT_SIMPLETYPE,
+        Structure = ODT_STRUCTTYPE,
+        SimpleVariable = ODT_SIMPLEVAR,
+        Array = ODT_ARRAY,
+        Record = ODT_RECORD,
+        VariableList = ODT_VARLIST
     }
 
     #endregion

@@ -12,7 +12,6 @@ namespace PRINENOR.Core
     using SOLRELIO.Configuration;
     using SOLRELIO.Core;
     using SOLRELIO.Data;
-    using DPI.Device;
     using SOLRELIO.Localization;
     using SOLRELIO.Network;
     using SOLRELIO.Util;

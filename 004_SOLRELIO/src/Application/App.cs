@@ -23,11 +23,15 @@ namespace SOLRELIO.Application
                 if (string.IsNullOrEmpty(_Path))
                 {
                     // CodeBase is a file URI, so the directory part still holds the "file:\"
-                    // prefix, which is removed here.
+                    // prefix (Windows) or "file:" prefix (Mono), which is removed here.
                     _Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
                     if (_Path.Contains("file:\\"))
                     {
                         _Path = _Path.Replace("file:\\", "");
+                    }
+                    else if (_Path.StartsWith("file:"))
+                    {
+                        _Path = _Path.Substring("file:".Length);
                     }
                 }
                 return _Path;
@@ -40,13 +44,14 @@ namespace SOLRELIO.Application
         public static string GetAbsoultePath(string relativePath)
         {
             Guard.StringNotNullOrEmpty(relativePath, "relativePath");
-            // Leading backslashes are trimmed so joining with the directory does not give a
-            // doubled separator.
-            if (relativePath.StartsWith("\\"))
+            // Backslashes become the platform's separator (no change on Windows), and leading
+            // separators are trimmed so joining with the directory does not give a doubled one.
+            relativePath = relativePath.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            if (relativePath.StartsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
-                relativePath = relativePath.TrimStart('\\');
+                relativePath = relativePath.TrimStart(System.IO.Path.DirectorySeparatorChar);
             }
-            return Path + "\\" + relativePath;
+            return Path + System.IO.Path.DirectorySeparatorChar + relativePath;
         }
     }
 }

@@ -15,15 +15,13 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Feature;
 using SOLRELIO.Localization;
-using SOLRELIO.Localization.Formatter;
-using SOLRELIO.Localization.Parser;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
-using SOLRELIO.UI.Controls;
 using SOLRELIO.Util;
 using InversionOfControl;
 using Wintellect.PowerCollections;
 using SOLRELIO.RTSACP.XML;
+using PropertyDefinition = SOLRELIO.Common.PropertyDefinition;
 
 namespace SOLRELIO.Client
 {
@@ -1134,7 +1132,7 @@ namespace SOLRELIO.Client
                             ModifyUIXml.ModifyButtonAttribute(_registerMapping.Commands);
 
                             string menuNamesToHide = ModifyUIXml.GetMenuNamesToHide(_registerMapping);
-                            Application.Current.Properties["MenuNamesToHide"] = menuNamesToHide;
+                            System.Windows.Application.Current.Properties["MenuNamesToHide"] = menuNamesToHide;
                         }
                     }
                 }
@@ -1208,9 +1206,9 @@ namespace SOLRELIO.Client
                 {
                     // Remove MenuNamesToHide key and value from Application.Current.Properties dictionary
                     // (This step is required to remove all other device's MenuNamesToHide value from Application.Current.Properties)
-                    if (Application.Current.Properties["MenuNamesToHide"] != null)
+                    if (System.Windows.Application.Current.Properties["MenuNamesToHide"] != null)
                     {
-                        Application.Current.Properties.Remove("MenuNamesToHide");
+                        System.Windows.Application.Current.Properties.Remove("MenuNamesToHide");
                     }
                 }
 
@@ -1612,6 +1610,21 @@ namespace SOLRELIO.Client
             }
 
             return status;
+        }
+
+        /// <summary>
+        /// Performs a synchronous read that blocks on both device and client: the device read
+        /// completes, and the device variables are updated, before it returns.
+        /// </summary>
+        /// <param name="context">The context.</param>
+        /// <param name="itemsToRead">The items to read.</param>
+        /// <param name="valueResultCollection">The value result collection.</param>
+        /// <param name="diagnosticInfoCollection">The diagnostic info collection.</param>
+        /// <returns></returns>
+        public StatusCode ReadSync(OperationContext context, ItemCollection itemsToRead, out
+            ItemValueResultCollection valueResultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
+        {
+            return Read(context, itemsToRead, out valueResultCollection, out diagnosticInfoCollection);
         }
 
         public StatusCode Read(OperationContext context, ItemCollection itemsToRead, out

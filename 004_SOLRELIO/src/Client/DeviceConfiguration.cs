@@ -35,7 +35,7 @@ namespace SOLRELIO.Client
 			{				
 				// Lookup errors are logged and swallowed, so callers see only a null result and
 				// must check for it.
-				SOLRELIO.Core.Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId,
+				SOLRELIO.Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId,
 											System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name,
 											"Error while loading the widget " + name, ex);
 			}
@@ -62,7 +62,7 @@ namespace SOLRELIO.Client
 			catch (Exception ex)
 			{                
 				// As with widgets, failures are logged and null is returned rather than thrown.
-				SOLRELIO.Core.Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId,
+				SOLRELIO.Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId,
 											System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name,
 											"Error while loading the Navigation Section " + name, ex);
 			}

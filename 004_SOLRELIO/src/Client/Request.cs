@@ -6,16 +6,6 @@ using SOLRELIO.Common;
 namespace SOLRELIO.Client
 {
 	/// <summary>
-	/// Defines the method that is referenced in <see cref="SOLRELIO.Client.DeviceReadWriteAsyncResult"/> for reading items from an <see cref="SOLRELIO.Network.IDevice"/>.
-	/// </summary>
-	public delegate SOLRELIO.Common.StatusCode DeviceReadCallback();
-
-	/// <summary>
-	/// Defines the method that is referenced in <see cref="SOLRELIO.Client.DeviceReadWriteAsyncResult"/> for writing items to an <see cref="SOLRELIO.Network.IDevice"/>.
-	/// </summary>
-	public delegate SOLRELIO.Common.StatusCode DeviceWriteCallback();
-
-	/// <summary>
 	/// Defines an <see cref="DeviceReadItems(ItemCollection)"/>, <see cref="DeviceReadItemsAsync(ItemCollection, ResultItemsEventDelegate)"/>, 
 	/// <see cref="DeviceWriteItems(ItemValueCollection)"/>, or <see cref="DeviceWriteItemsAsync(ItemValueCollection, ResultItemsEventDelegate)"/> specified in an <see cref="SOLRELIO.Network.IDevice"/>
 	/// </summary>

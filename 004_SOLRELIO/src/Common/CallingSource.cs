@@ -12,6 +12,10 @@ namespace SOLRELIO.Common
         /// <summary>
         /// Called from the poll window
         /// </summary>
-        PollWindow = 1
+        PollWindow = 1,
+        /// <summary>
+        /// Called from a device search
+        /// </summary>
+        DeviceFind = 2
     }
 }

@@ -10,6 +10,11 @@ namespace SOLRELIO.Common
     public class Constants
     {
         /// <summary>
+        /// Separator of the parts of a key or a qualified name.
+        /// </summary>
+        public const string PERIOD = ".";
+
+        /// <summary>
         /// Relative paths with a Windows separator; the caller supplies the base folder.
         /// </summary>
         public const string FrameworkConfiguration = "Repositories\\FrameworkConfiguration.xml";

@@ -7,7 +7,6 @@ using System.Configuration;
 using System.Threading;
 using Microsoft.Win32;
 using SOLRELIO.Util;
-using SOLRELIO.Log;
 
 namespace SOLRELIO.Common
 {

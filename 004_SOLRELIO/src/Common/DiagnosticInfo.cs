@@ -111,12 +111,11 @@ namespace SOLRELIO.Common
 		#region Public Methods
         public string ToString(string format, IFormatProvider formatProvider)
         {
-            // An empty or null format is rejected before any format is matched.
-            Guard.StringNotNullOrEmpty(format, "format");
-            switch (format)
+            // An empty or null format (as string.Format and interpolation pass) gives the general
+            // form; no other format is known.
+            if (!String.IsNullOrEmpty(format))
             {
-                default:
-                    throw new FormatException("Invalid format string");
+                throw new FormatException("Invalid format string");
             }
             return String.Format("{0}:{1}", AdditionalInfo, InnerDiagnosticInfo);
         }

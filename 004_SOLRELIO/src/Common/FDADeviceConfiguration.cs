@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using SOLRELIO.Util;
 using SOLRELIO.Configuration;
 using System.Threading;
-using SOLRELIO.Log;
 
 namespace SOLRELIO.Common
 {

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using SOLRELIO.Util;
 using System.Reflection;
 using System.Threading;
-using SOLRELIO.Log;
 
 
 namespace SOLRELIO.Common

@@ -65,6 +65,14 @@ namespace SOLRELIO.Common
         }
 
         /// <summary>
+        /// A new status with the code of the given one.
+        /// </summary>
+        public StatusCode(StatusCode statusCode)
+        {
+            Code = statusCode.Code;
+        }
+
+        /// <summary>
         /// Info entries count as success, so Code becomes Good while SpecErrorCode still keeps the
         /// definition's own code.
         /// </summary>
@@ -188,6 +196,73 @@ namespace SOLRELIO.Common
             get
             {
                 return new StatusCode(0x80000000);
+            }
+        }
+
+        /// <summary>
+        /// The device or the item does not support writing.
+        /// </summary>
+        public static StatusCode Bad_WriteNotSupported
+        {
+            get
+            {
+                return new StatusCode(0x80730000);
+            }
+        }
+
+        public static StatusCode BadTimeout
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadTimeout);
+            }
+        }
+
+        public static StatusCode BadNothingToDo
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadNothingToDo);
+            }
+        }
+
+        public static StatusCode BadNotSupported
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadNotSupported);
+            }
+        }
+
+        public static StatusCode BadNotWritable
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadNotWritable);
+            }
+        }
+
+        public static StatusCode BadConfigurationError
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadConfigurationError);
+            }
+        }
+
+        public static StatusCode BadCommunicationError
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadCommunicationError);
+            }
+        }
+
+        public static StatusCode BadUnknownResponse
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadUnknownResponse);
             }
         }
 

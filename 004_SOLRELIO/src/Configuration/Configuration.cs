@@ -130,8 +130,9 @@ namespace SOLRELIO.Configuration
                 foreach (String directory in _IncludeDirectoryCollection)
                 {
                     // Candidates are tried in order and the first existing file wins; for "a.xml"
-                    // with directories D1, App this tries D1\a.xml then App\a.xml.
-                    configFilePaths.Add(directory + @"\" + configurationFilePath);                   
+                    // with directories D1, App this tries D1\a.xml then App\a.xml. Backslashes
+                    // become the platform's separator (no change on Windows).
+                    configFilePaths.Add(directory + IO.Path.DirectorySeparatorChar + configurationFilePath.Replace('\\', IO.Path.DirectorySeparatorChar));                   
                 }
             }
             

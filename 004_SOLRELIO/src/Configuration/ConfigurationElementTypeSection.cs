@@ -1,6 +1,5 @@
 using System;
 using SOLRELIO.Util;
-using SOLRELIO.Exceptions;
 using System.Reflection;
 using System.Threading;
 

@@ -1,7 +1,6 @@
 using System;
 using SOLRELIO.Util;
 using InversionOfControl;
-using SOLRELIO.Exceptions;
 using System.Reflection;
 using System.Threading;
 

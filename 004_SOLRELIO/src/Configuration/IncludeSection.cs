@@ -1,8 +1,6 @@
 using System;
-using Microsoft.Practices.Unity.Configuration;
 using System.Configuration;
 using System.Xml.Serialization;
-using Microsoft.Practices.Unity;
 using SOLRELIO.Util;
 
 namespace SOLRELIO.Configuration

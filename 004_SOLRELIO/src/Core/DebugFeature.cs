@@ -10,7 +10,7 @@ namespace SOLRELIO.Core
         {
         }
 
-        public bool IsFeatureEnabled(String name)
+        public override bool IsFeatureEnabled(String name)
         {
             // Every name, null or empty included, reports the option switched off.
             return false;

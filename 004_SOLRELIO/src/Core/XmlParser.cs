@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.XPath;
 using SOLRELIO.Util;
 using System.IO;
-using Microsoft.Practices.Unity;
 
 namespace SOLRELIO.Core
 {

@@ -5,12 +5,10 @@ using System.Windows.Threading;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using DPI.Logging.Logger;
 using SOLRELIO.Network;
 using SOLRELIO.Client;
 using SOLRELIO.UI;
 using SOLRELIO.Localization;
-using DPI.ValueValidation;
 
 namespace SOLRELIO.DTMDevice
 {

@@ -395,7 +395,7 @@ namespace SOLRELIO.Data
             set
             {
                 _IsHighlight = value;
-                OnPropertyChanged("Highlight");
+                OnPropertyChanged("IsHighlight");
             }
         }
 

@@ -8,7 +8,6 @@ using System.Threading;
 
 using SOLRELIO.Core;
 using SOLRELIO.Util;
-using SOLRELIO.Config;
 using SOLRELIO.Common;
 using SOLRELIO.Localization;
 using SOLRELIO.Network;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using SOLRELIO.LogMessages;
 
 namespace SOLRELIO.Data
 {

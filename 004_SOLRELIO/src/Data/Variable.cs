@@ -1,5 +1,4 @@
 using SOLRELIO.Common;
-using SOLRELIO.LogMessages;
 using SOLRELIO.Network;
 using System;
 using System.Linq;

@@ -545,9 +545,8 @@ namespace SOLRELIO.DataAccess
                 Thread.Sleep(20);
             }
             
-            // The status is decided by the timer, not by IsCompleted. A result that finishes
-            // exactly as the timer expires is still marked BadTimeout.
-            if (channelTimer.IsExpired)
+            // A result that finished is kept even when the timer has expired meanwhile.
+            if (!result.IsCompleted)
             {
                 result.Response.StatusCode = Common.StatusCode.BadTimeout;
                 Log.Error(System.Threading.Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Time expired while waiting");
@@ -583,7 +582,7 @@ namespace SOLRELIO.DataAccess
                 Thread.Sleep(10);
             }
 
-            if (channelTimer.IsExpired)
+            if (!result.IsCompleted)
             {
                 result.Response.StatusCode = Common.StatusCode.BadTimeout;
                 Log.Error(System.Threading.Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Time expired while waiting");

@@ -3,10 +3,8 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Localization;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
-using DPI.Logging.Logger;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
-using SOLRELIO.UI.CoreBasic;
 
 
 

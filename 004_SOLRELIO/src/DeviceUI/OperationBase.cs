@@ -1,6 +1,5 @@
 using System;
 using SOLRELIO.Network;
-using DPI.Logging.Logger;
 using SOLRELIO.Client;
 using SOLRELIO.Localization;
 using SOLRELIO.Common;

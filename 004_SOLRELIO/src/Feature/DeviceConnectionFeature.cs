@@ -11,7 +11,7 @@ namespace SOLRELIO.Feature
         /// <summary>
         /// Checks the feature flags against the device's connectionType strings.
         /// </summary>
-        public bool IsFeatureEnabled(string name)
+        public override bool IsFeatureEnabled(string name)
         {
             // A null or empty flag list never enables a feature.
             if (string.IsNullOrEmpty(name))

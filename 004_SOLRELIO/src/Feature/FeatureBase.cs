@@ -7,7 +7,7 @@ namespace SOLRELIO.Feature
     /// <summary>
     /// The base class for features which have a name and can be enabled or disabled.
     /// </summary>
-    public abstract class FeatureBase
+    public abstract class FeatureBase : IFeature
     {
         /// <summary>
         /// The actual device object, since the device object can be used to do all device operation.
@@ -73,6 +73,11 @@ namespace SOLRELIO.Feature
         #endregion
 
         #region - Public
+
+        /// <summary>
+        /// Tells whether the feature named by the expression operand is enabled.
+        /// </summary>
+        public abstract bool IsFeatureEnabled(string name);
 
         /// <summary>
         /// This routine is specifically for animations features

@@ -1,3 +1,4 @@
+using SOLRELIO.Common;
 using SOLRELIO.Network;
 using System;
 

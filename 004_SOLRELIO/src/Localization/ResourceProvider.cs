@@ -100,9 +100,7 @@ namespace SOLRELIO.Localization
             set
             {
                 _LanguageChange = value;
-                // Raises the event with the literal "LanguageChange" rather than the new value. A
-                // handler that loads by culture would look for a folder with that name.
-                OnLanguageChanged("LanguageChange");
+                OnLanguageChanged(value);
             }
         }
         #region IResourceProviderCulture Members

@@ -54,7 +54,7 @@ namespace SOLRELIO.Network
 
         protected IChannel _Channel;
 
-        protected List<SOLRELIOTask> _Tasks;
+        protected List<DPITask> _Tasks;
 
         /// <summary>
         /// Status of communication
@@ -234,7 +234,7 @@ namespace SOLRELIO.Network
         /// <value>
         /// The Tasks.
         /// </value>
-        public List<SOLRELIOTask> Tasks
+        public List<DPITask> Tasks
         {
             get
             {
@@ -279,7 +279,7 @@ namespace SOLRELIO.Network
             this.RetryDelay = 20;
             this.ReadDelay = 200;
 
-            this._Tasks = new List<SOLRELIOTask>();
+            this._Tasks = new List<DPITask>();
         }
 
         /// <summary>
@@ -1076,9 +1076,8 @@ namespace SOLRELIO.Network
             // Arrange parameters by Access Type(Read or Write)
             Dictionary<string, List<string>> groupChronoUploadItems = this.GroupVariablesByCommand(uploadVariables, CommandType.Read);
 
-            // Count >= 0 is always true, so any non-null dictionary is used. The group order is
-            // the dictionary's enumeration order.
-            if (groupChronoUploadItems != null && groupChronoUploadItems.Values != null && groupChronoUploadItems.Values.Count >= 0)
+            // The group order is the dictionary's enumeration order.
+            if (groupChronoUploadItems != null && groupChronoUploadItems.Values != null && groupChronoUploadItems.Values.Count > 0)
             {
                 uploadChronoItems = groupChronoUploadItems.Values.ToList();
             }
@@ -1860,11 +1859,11 @@ namespace SOLRELIO.Network
         }
 
         /// <summary>
-        /// Gets the SOLRELIOTask.
+        /// Gets the DPITask.
         /// </summary>
         /// <param name="taskID">Task ID.</param>
-        /// <returns>SOLRELIOTask.</returns>
-        public virtual SOLRELIOTask GetTask( string taskID )
+        /// <returns>DPITask.</returns>
+        public virtual DPITask GetTask( string taskID )
         {
             return null;
         }

@@ -503,7 +503,7 @@ namespace SOLRELIO.Network
         /// <summary>
         /// Status and task objects are looked up by task ID, not by the name passed to ExecuteTask.
         /// </summary>
-        DPITaskStatus GetTaskStatus(string taskID);
+        SOLRELIOTaskStatus GetTaskStatus(string taskID);
         DPITask GetTask(string taskID);
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace SOLRELIO.UI
         // Fields
 
         private string _Name;
-        protected DPITaskStatus _Status;
+        protected SOLRELIOTaskStatus _Status;
         private string _ID;
         private int _Priority;
         private int _TotalRegisterCount;
@@ -33,7 +33,7 @@ namespace SOLRELIO.UI
             set { _Name = value; }
         }
 
-        public DPITaskStatus Status
+        public SOLRELIOTaskStatus Status
         {
             get { return _Status; }
             set { _Status = value; }
@@ -119,24 +119,24 @@ namespace SOLRELIO.UI
         
         public virtual bool Stop ()
         {
-            _Status = DPITaskStatus.Stoped;
+            _Status = SOLRELIOTaskStatus.Stoped;
 
             return true;
         }
         
         public virtual void Resume ()
         {
-            _Status = DPITaskStatus.InProgress;
+            _Status = SOLRELIOTaskStatus.InProgress;
         }
 
         public virtual void Pause ()
         {
-            _Status = DPITaskStatus.Paused;
+            _Status = SOLRELIOTaskStatus.Paused;
         }
 
         public virtual void Abort ()
         {
-            _Status = DPITaskStatus.Aborted;
+            _Status = SOLRELIOTaskStatus.Aborted;
         }
 
         public virtual object GetData()
@@ -158,9 +158,9 @@ namespace SOLRELIO.UI
         /// The base version returns Pending without reading _Status, so the value set by Stop,
         /// Pause, Resume or Abort is visible only through the Status property.
         /// </summary>
-        public virtual DPITaskStatus GetTaskStatus()
+        public virtual SOLRELIOTaskStatus GetTaskStatus()
         {
-            return DPITaskStatus.Pending;
+            return SOLRELIOTaskStatus.Pending;
         }
 
         #region IDispose members

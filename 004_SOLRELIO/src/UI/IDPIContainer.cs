@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
-using Microsoft.Practices.Unity;
-using CompactContainer;
+using Unity;
 using SOLRELIO.Common;
 using SOLRELIO.Network;
 

@@ -1,6 +1,5 @@
 using SOLRELIO.Network;
 using SOLRELIO.Common;
-using Microsoft.Practices.Unity;
 namespace SOLRELIO.UI
 {
     /// <summary>
@@ -23,7 +22,7 @@ namespace SOLRELIO.UI
         /// <summary>
         /// Status of the Task
         /// </summary>
-        DPITaskStatus Status{get;}
+        SOLRELIOTaskStatus Status{get;}
 
         /// <summary>
         /// Priority of the Task

@@ -189,7 +189,22 @@ namespace SOLRELIO.Util
                 // The \\.\ device prefix lets Win32 open names such as COM10 and above, not just
                 // COM1 to COM9.
                 string name = String.Format(@"\\.\{0}", fileName);
-                IntPtr handle = CreateFile(name, GENERIC_READ | GENERIC_WRITE, 0, 0, OPEN_EXISTING, 0, 0);
+                IntPtr handle;
+                try
+                {
+                    handle = CreateFile(name, GENERIC_READ | GENERIC_WRITE, 0, 0, OPEN_EXISTING, 0, 0);
+                }
+                catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+                {
+                    // Where Kernel32 is missing (Mono on Linux) the port is probed by opening it
+                    // for exclusive use through the framework's serial port.
+                    using (System.IO.Ports.SerialPort port = new System.IO.Ports.SerialPort(fileName))
+                    {
+                        port.Open();
+                        port.Close();
+                    }
+                    return true;
+                }
                 if (handle.ToInt64() == INVALID_HANDLE_VALUE)
                 {
                     handle = IntPtr.Zero;

@@ -44,7 +44,7 @@ namespace SOLRELIO.Util
       /// <summary>
       /// A null key array is a no-op. The first missing key throws, and later keys are not checked.
       /// </summary>
-      public static void ExpectedKeysPresentInDictionary(System.Collections.IDictionary argumentValue, string argumentName, object[] expectedKeys) {
+      public static void ExpectedKeysPresentInDictionary(System.Collections.IDictionary argumentValue, string argumentName, params object[] expectedKeys) {
          if ( expectedKeys != null ) {
             foreach ( object key in expectedKeys )
             {

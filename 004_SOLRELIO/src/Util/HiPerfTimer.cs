@@ -11,14 +11,61 @@ namespace SOLRELIO.Util
     /// </summary>
     public class HiPerfTimer
     {
-        [DllImport("Kernel32.dll")]
-        private static extern bool QueryPerformanceCounter(
+        [DllImport("Kernel32.dll", EntryPoint = "QueryPerformanceCounter")]
+        private static extern bool Kernel32QueryPerformanceCounter(
             out long lpPerformanceCount);
 
 
-        [DllImport("Kernel32.dll")]
-        private static extern bool QueryPerformanceFrequency(
+        [DllImport("Kernel32.dll", EntryPoint = "QueryPerformanceFrequency")]
+        private static extern bool Kernel32QueryPerformanceFrequency(
             out long lpFrequency);
+
+        /// <summary>
+        /// True where Kernel32 is missing (Mono on Linux); the counter then comes from Stopwatch.
+        /// </summary>
+        private static bool _UseStopwatch;
+
+        private static bool QueryPerformanceCounter(out long lpPerformanceCount)
+        {
+            if (!_UseStopwatch)
+            {
+                try
+                {
+                    return Kernel32QueryPerformanceCounter(out lpPerformanceCount);
+                }
+                catch (System.DllNotFoundException)
+                {
+                    _UseStopwatch = true;
+                }
+                catch (System.EntryPointNotFoundException)
+                {
+                    _UseStopwatch = true;
+                }
+            }
+            lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp();
+            return true;
+        }
+
+        private static bool QueryPerformanceFrequency(out long lpFrequency)
+        {
+            if (!_UseStopwatch)
+            {
+                try
+                {
+                    return Kernel32QueryPerformanceFrequency(out lpFrequency);
+                }
+                catch (System.DllNotFoundException)
+                {
+                    _UseStopwatch = true;
+                }
+                catch (System.EntryPointNotFoundException)
+                {
+                    _UseStopwatch = true;
+                }
+            }
+            lpFrequency = System.Diagnostics.Stopwatch.Frequency;
+            return true;
+        }
 
         /// <summary>
         /// Values in performance-counter ticks; _Frequency is ticks per second.

@@ -3,7 +3,6 @@ namespace SOLRELIO.Windows
     using SOLRELIO.Core;
     using SOLRELIO.Common;
     using SOLRELIO.Localization;
-    using SOLRELIO.Logging;
     using System.Collections.Generic;
     using System;
     using System.Reflection;

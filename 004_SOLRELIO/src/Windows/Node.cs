@@ -68,11 +68,7 @@ namespace SOLRELIO.Windows
         public ImageSource Icon { get { return _Icon; } set { _Icon = value; OnPropertyChanged("Icon"); } }
         public ImageSource Icon2 { get { return _Icon2; } set { _Icon2 = value; OnPropertyChanged("Icon2"); } }
         public ImageSource CustomIcon { get { return _CustomIcon; } set { _CustomIcon = value; OnPropertyChanged("CustomIcon"); } }
-        /// <summary>
-        /// The change notification uses the name "CPort", not "ComPort", so bindings on ComPort are
-        /// not refreshed by this setter.
-        /// </summary>
-        public string ComPort { get { return _ComPort; } set { _ComPort = value; OnPropertyChanged("CPort"); } }
+        public string ComPort { get { return _ComPort; } set { _ComPort = value; OnPropertyChanged("ComPort"); } }
         public string BaudRate { get { return _BaudRate; } set { _BaudRate = value; OnPropertyChanged("BaudRate"); } }
         public int Mode { get { return _Mode; } set { _Mode = value; OnPropertyChanged("Mode"); } }
         public string Parity { get { return _Parity; } set { _Parity = value; OnPropertyChanged("Parity"); } }

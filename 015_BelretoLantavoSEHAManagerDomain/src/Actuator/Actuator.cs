@@ -832,9 +832,8 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
         public virtual IList<RawObject> ExportObjectsRawVal(Dictionary<string, object> idDict, bool forceAllAdditionalBytesInclusion)
         {
             bool isAnyIdToRead = false;
-            // Count is never negative, so any non-null dictionary, even an empty one, switches to
-            // filtered mode. An empty dictionary then exports nothing.
-            if (idDict != null && idDict.Count >= 0)
+            // A null or empty dictionary exports every exportable object; otherwise only the listed IDs.
+            if (idDict != null && idDict.Count > 0)
             {
                 isAnyIdToRead = true;
             }

@@ -21,12 +21,12 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
         }
 
         /// <summary>
-        /// Rejects a NONE param type and empty flags or password level; a null or zero length
+        /// Rejects an Unknown param type and empty flags or password level; a null or zero length
         /// leaves Bytes as an empty array.
         /// </summary>
         public static LowLevelObject Create(int id, bool hasFixedLenght, int? length, AdsBlockParamType paramType, string flags, string pwdLevel, string block, string tab)
         {
-            if (paramType == AdsBlockParamType.NONE)
+            if (paramType == AdsBlockParamType.Unknown)
             {
                 throw new ArgumentNullException(string.Format("paramType (ID: {0})", id.ToString()));
             }

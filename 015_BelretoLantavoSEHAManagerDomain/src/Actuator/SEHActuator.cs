@@ -429,7 +429,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
 
                 ReadObject(_nonVisibileBlockStringTable);
 
-                _res = ActuatorSecurityManager.ParseHiddenBlocks((_nonVisibileBlockStringTable as IComplexObject).CalculateStringTableObject().TableData);
+                _res = ActuatorSecurityManager.ParseHiddenBlocks(_nonVisibileBlockStringTable.CalculateStringTableObject().TableData);
             }
             catch (Exception)
             {
@@ -511,7 +511,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
                 channelTimer.Change(ActuatorConfigurationManager.ChannelTimerTimeout, ActuatorConfigurationManager.ChannelTimerTimeout);
         }
 
-        protected void TimerChannelTick(Object stateInfo)
+        protected void TimerChannelTick(object stateInfo)
         {
             if (!ReadConfigModeObjectIfAvailable()) //Presumibile scollegamento
             {

@@ -19,6 +19,14 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
         TIME,
         STRING_TABLE,
         BIT_STRING,
-        GRAPH
+        GRAPH,
+        /// <summary>
+        /// No standard type (an object not built from a standard data type).
+        /// </summary>
+        NONE,
+        /// <summary>
+        /// Enumeration: the value is one of the codes listed for the object.
+        /// </summary>
+        ENUM
     }
 }

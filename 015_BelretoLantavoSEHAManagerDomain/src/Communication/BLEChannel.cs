@@ -4,11 +4,9 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.Foundation;
-using Windows.Security.Cryptography;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Storage.Streams;
-using Belreto.Lantavo.SEHAManager.Business.Interfaces;
 
 namespace Belreto.Lantavo.SEHAManager.Domain.Communication
 {
@@ -88,6 +86,43 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Communication
             }
         }
 
+        /// <summary>
+        /// Unsubscribes the notifications, releases the GATT service and the device, and marks the
+        /// channel closed. It is also called while connecting, when the service lacks a characteristic.
+        /// </summary>
+        public override void CloseChannel()
+        {
+            if (UART_TX_MTU_characteristic != null)
+                UART_TX_MTU_characteristic.ValueChanged -= UART_TX_MTU_characteristic_ValueChanged;
+            if (UART_TX_CREDIT_characteristic != null)
+                UART_TX_CREDIT_characteristic.ValueChanged -= UART_TX_CREDIT_characteristic_ValueChanged;
+            if (UART_TX_DATA_characteristic != null)
+                UART_TX_DATA_characteristic.ValueChanged -= UART_TX_DATA_characteristic_ValueChanged;
+
+            UART_TX_MTU_characteristic = null;
+            UART_RX_MTU_characteristic = null;
+            UART_TX_CREDIT_characteristic = null;
+            UART_TX_DATA_characteristic = null;
+            UART_RX_CREDIT_characteristic = null;
+            UART_RX_DATA_characteristic = null;
+
+            if (TERMINAL_IO_GATT_Service != null)
+            {
+                TERMINAL_IO_GATT_Service.Dispose();
+                TERMINAL_IO_GATT_Service = null;
+            }
+
+            if (_telitBLEDeviceClient != null)
+            {
+                _telitBLEDeviceClient.ConnectionStatusChanged -= this.ConnectionStatusChanged;
+                _telitBLEDeviceClient.Dispose();
+                _telitBLEDeviceClient = null;
+            }
+
+            _isDeviceConnected = false;
+            m_boIsOpen = false;
+        }
+
         private async Task<bool> ConnectBLETelitDevice()
         {
             var rc = false;
@@ -137,9 +172,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Communication
                     }
                     while (services != null && services.Status != GattCommunicationStatus.Success && retryCount < 50);
 
-                    // services can be null at this point if the call returned null, because the
-                    // loop above stops on null.
-                    if (services.Status == GattCommunicationStatus.Success && services.Services.Count > 0)
+                    if (services != null && services.Status == GattCommunicationStatus.Success && services.Services.Count > 0)
                     {
                         this.TERMINAL_IO_GATT_Service = services.Services[0];
 
@@ -365,29 +398,31 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Communication
 
         public override int ReceiveData(byte[] bRxBuffer, int iOffset, int iNumByte)
         {
-            // Waits up to about one second in 100 ms steps for enough bytes to cover offset plus
-            // count.
-            for (int i = 0; _telitBLENumberOfBytesRecieved < iOffset + iNumByte && i < 10; i++)
+            // Waits up to about one second in 100 ms steps for enough bytes to cover the bytes
+            // already read plus count.
+            for (int i = 0; _telitBLENumberOfBytesRecieved < readFromBufferIndex + iNumByte && i < 10; i++)
             {
                 Thread.Sleep(100);
             }
 
             if (_telitBLENumberOfBytesRecieved > 0)
             {
-                if (_telitBLENumberOfBytesRecieved >= (iOffset + iNumByte))
+                if (_telitBLENumberOfBytesRecieved >= (readFromBufferIndex + iNumByte))
                 {
                     Array.Copy(this._DataBuffer, readFromBufferIndex, bRxBuffer, iOffset, iNumByte);
                     readFromBufferIndex = readFromBufferIndex + iNumByte;
+                    return iNumByte;
                 }
                 else if (this._DataBuffer[0] == 0x15 || this._DataBuffer[0] == 0x07)
                 {
                     //in case of ACK/NACK, we will receive 1 byte
                     Array.Copy(this._DataBuffer, readFromBufferIndex, bRxBuffer, iOffset, iNumByte);
                     readFromBufferIndex = 0;
+                    return iNumByte;
                 }
             }
-            // Always reports iNumByte, even when nothing was copied.
-            return iNumByte;
+            // Nothing was copied.
+            return 0;
         }
 
         private static object lockObject = new object();

@@ -26,10 +26,10 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Configuration
         #region Public static properties
 
         /// <summary>
-        /// Setting the physical layer for communication 
-        ///             PH_LAYER_NULL = 0 
-        ///             PH_LAYER_RS232 = 1 
-        ///             PH_LAYER_RS485 = 2
+        /// Setting the physical layer for communication (the ChannelType value)
+        ///             RS232 = 0
+        ///             Bluetooth = 1
+        ///             RS485 = 2
         /// </summary>
         public static int Ph_Layer { get; set; }
 

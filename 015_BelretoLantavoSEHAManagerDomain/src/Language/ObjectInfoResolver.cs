@@ -356,53 +356,53 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Language
                     switch (stdObj.ObjectType)
                     {
                         case StandardType.INT8:
-                            minString = ((DataType.INT8) stdObj).MinString;
-                            maxString = ((DataType.INT8) stdObj).MaxString;
-                            defaultValueString = ((DataType.INT8) stdObj).DefaultString;
+                            minString = ((Actuator.DataType.INT8) stdObj).MinString;
+                            maxString = ((Actuator.DataType.INT8) stdObj).MaxString;
+                            defaultValueString = ((Actuator.DataType.INT8) stdObj).DefaultString;
 
-                            min = ((DataType.INT8) stdObj).Min;
-                            max = ((DataType.INT8) stdObj).Max;
-                            defaultValue = ((DataType.INT8) stdObj).Default;
+                            min = ((Actuator.DataType.INT8) stdObj).Min;
+                            max = ((Actuator.DataType.INT8) stdObj).Max;
+                            defaultValue = ((Actuator.DataType.INT8) stdObj).Default;
                             break;
 
                         case StandardType.INT16:
-                            minString = ((DataType.INT16) stdObj).MinString;
-                            maxString = ((DataType.INT16) stdObj).MaxString;
-                            defaultValueString = ((DataType.INT16) stdObj).DefaultString;
+                            minString = ((Actuator.DataType.INT16) stdObj).MinString;
+                            maxString = ((Actuator.DataType.INT16) stdObj).MaxString;
+                            defaultValueString = ((Actuator.DataType.INT16) stdObj).DefaultString;
 
-                            min = ((DataType.INT16) stdObj).Min;
-                            max = ((DataType.INT16) stdObj).Max;
-                            defaultValue = ((DataType.INT16) stdObj).Default;
+                            min = ((Actuator.DataType.INT16) stdObj).Min;
+                            max = ((Actuator.DataType.INT16) stdObj).Max;
+                            defaultValue = ((Actuator.DataType.INT16) stdObj).Default;
                             break;
 
                         case StandardType.UINT8:
-                            minString = ((DataType.UINT8) stdObj).MinString;
-                            maxString = ((DataType.UINT8) stdObj).MaxString;
-                            defaultValueString = ((DataType.UINT8) stdObj).DefaultString;
+                            minString = ((Actuator.DataType.UINT8) stdObj).MinString;
+                            maxString = ((Actuator.DataType.UINT8) stdObj).MaxString;
+                            defaultValueString = ((Actuator.DataType.UINT8) stdObj).DefaultString;
 
-                            min = ((DataType.UINT8) stdObj).Min;
-                            max = ((DataType.UINT8) stdObj).Max;
-                            defaultValue = ((DataType.UINT8) stdObj).Default;
+                            min = ((Actuator.DataType.UINT8) stdObj).Min;
+                            max = ((Actuator.DataType.UINT8) stdObj).Max;
+                            defaultValue = ((Actuator.DataType.UINT8) stdObj).Default;
                             break;
 
                         case StandardType.UINT16:
-                            minString = ((DataType.UINT16) stdObj).MinString;
-                            maxString = ((DataType.UINT16) stdObj).MaxString;
-                            defaultValueString = ((DataType.UINT16) stdObj).DefaultString;
+                            minString = ((Actuator.DataType.UINT16) stdObj).MinString;
+                            maxString = ((Actuator.DataType.UINT16) stdObj).MaxString;
+                            defaultValueString = ((Actuator.DataType.UINT16) stdObj).DefaultString;
 
-                            min = ((DataType.UINT16) stdObj).Min;
-                            max = ((DataType.UINT16) stdObj).Max;
-                            defaultValue = ((DataType.UINT16) stdObj).Default;
+                            min = ((Actuator.DataType.UINT16) stdObj).Min;
+                            max = ((Actuator.DataType.UINT16) stdObj).Max;
+                            defaultValue = ((Actuator.DataType.UINT16) stdObj).Default;
                             break;
 
                         case StandardType.UINT32:
-                            minString = ((DataType.UINT32) stdObj).MinString;
-                            maxString = ((DataType.UINT32) stdObj).MaxString;
-                            defaultValueString = ((DataType.UINT32) stdObj).DefaultString;
+                            minString = ((Actuator.DataType.UINT32) stdObj).MinString;
+                            maxString = ((Actuator.DataType.UINT32) stdObj).MaxString;
+                            defaultValueString = ((Actuator.DataType.UINT32) stdObj).DefaultString;
 
-                            min = ((DataType.UINT32) stdObj).Min;
-                            max = ((DataType.UINT32) stdObj).Max;
-                            defaultValue = ((DataType.UINT32) stdObj).Default;
+                            min = ((Actuator.DataType.UINT32) stdObj).Min;
+                            max = ((Actuator.DataType.UINT32) stdObj).Max;
+                            defaultValue = ((Actuator.DataType.UINT32) stdObj).Default;
                             break;
 
                         // These types take their limits and default straight from the schema text,

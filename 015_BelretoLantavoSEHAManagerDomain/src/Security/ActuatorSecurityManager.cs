@@ -583,8 +583,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Security
             foreach (SecurityBlockInfo bInfo in HiddenElements.Blocks)
             {
                 // A hidden block with no tabs hides all of its objects. When tabs are listed, only
-                // the tab name is compared, not the block, so a tab with the same name in another
-                // block is hidden as well.
+                // those tabs of that block are hidden.
                 if (bInfo.Tabs.Count == 0)
                 {
                     if (bInfo.BlockName == obj.Block)
@@ -596,7 +595,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Security
                 {
                     foreach (SecurityTabInfo tInfo in bInfo.Tabs)
                     {
-                        if (obj.Tab == tInfo.Name)
+                        if (bInfo.BlockName == obj.Block && obj.Tab == tInfo.Name)
                         {
                             return false;
                         }

@@ -12,6 +12,7 @@ using Belreto.Lantavo.SEHAManager.Domain.Security;
 using Belreto.Lantavo.SEHAManager.Mediators.DataAccess.DTO;
 using Belreto.Lantavo.SEHAManager.Mediators.DataAccess.Enum;
 using StructureInfo = Belreto.Lantavo.SEHAManager.Domain.Actuator.StructureInfo;
+using DisplayFormat = Belreto.Lantavo.SEHAManager.Mediators.DataAccess.Enum.DisplayFormat;
 
 namespace Belreto.Lantavo.SEHAManager.Mediators.DataAccess
 {
@@ -42,11 +43,11 @@ public class MediatorDomainParser
 
 		public static ParamType ParseParamType(AdsBlockParamType domainParamType)
 		{
-	// NONE is kept as Unknown rather than rejected; any member not listed falls through to the
+	// Unknown is kept as Unknown rather than rejected; any member not listed falls through to the
 	// exception below.
 	switch (domainParamType)
 	{
-	case AdsBlockParamType.NONE:
+	case AdsBlockParamType.Unknown:
 		return ParamType.Unknown;
 	case AdsBlockParamType.PARAM:
 		return ParamType.PARAM;
@@ -62,7 +63,7 @@ public class MediatorDomainParser
 		return ParamType.PUSHBUTTON;
 	case AdsBlockParamType.SELECTOR:
 		return ParamType.SELECTOR;
-	case AdsBlockParamType.SCMD_T:
+	case AdsBlockParamType.SCMD:
 		return ParamType.SCMD;
 	}
 	throw new ArgumentException("Can't parse ParamType");
@@ -185,11 +186,11 @@ public class MediatorDomainParser
 	// default.
 	switch (domainChannelType)
 	{
-	case Domain.Communication.ChannelType.SERIALPORT232:
+	case Domain.Communication.ChannelType.SerialPort232:
 		return ChannelType.SerialPort232;
-	case Domain.Communication.ChannelType.BLUETOOTH:
+	case Domain.Communication.ChannelType.Bluetooth:
 		return ChannelType.Bluetooth;
-	case Domain.Communication.ChannelType.SERIALPORT485:
+	case Domain.Communication.ChannelType.SerialPort485:
 		return ChannelType.SerialPort485;
 	}
 	throw new ArgumentException("Actuator ChannelType not supported!");

@@ -232,9 +232,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators.Mediators {
             StarterMediator.Instance().CurrentActuator.ObjectInfoResolver.CurrentStructure.Blocks.ForEach(blockInfo => {
                 var blockRoot = new SObjectDTO(root) { ID = "", Name = blockInfo.Name };
                 blockInfo.Tabs.ForEach(tabInfo => {
-                    // The tab node's parent is set to root, not blockRoot, even though the tab is
-                    // added to blockRoot's children.
-                    var tabRoot = new SObjectDTO(root) { ID = "", Name = tabInfo.Name };
+                    var tabRoot = new SObjectDTO(blockRoot) { ID = "", Name = tabInfo.Name };
                     tabInfo.Objects.ForEach(objectInfo => {
                         // The display format is parsed here rather than compared directly, because
                         // this loop walks the resolver's structure, whose objects hold their
@@ -263,8 +261,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators.Mediators {
             StarterMediator.Instance().CurrentActuatorStructure.Blocks.ForEach(blockInfo => {
                 var blockRoot = new SObjectDTO(root) { ID = "", Name = blockInfo.Name };
                 blockInfo.Tabs.ForEach(tabInfo => {
-                    // The tab node's parent is root although it is stored under blockRoot.
-                    var tabRoot = new SObjectDTO(root) { ID = "", Name = tabInfo.Name };
+                    var tabRoot = new SObjectDTO(blockRoot) { ID = "", Name = tabInfo.Name };
                     tabInfo.Objects.ForEach(objectInfo => {
                         if (!objectInfo.Hidden && Actuator.CurrentActuator.SecurityManager.IsAWritableSObjectAllowed((int)objectInfo.ID) && objectInfo.DisplayFormat != DataAccess.Enum.DisplayFormat.PASSWORD) {
                             tabRoot.SubOjects.Add(new SObjectDTO(tabRoot) { ID = objectInfo.ID.ToString(), Value = objectInfo.Value.ToString(), Name = objectInfo.Name });

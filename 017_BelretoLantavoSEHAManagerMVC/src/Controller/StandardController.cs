@@ -201,12 +201,12 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 // failure.
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((DataType.INT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((DataType.INT8) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.INT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.INT8) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
-                  ((DataType.INT8) actuatorObject).Min.ToString(),
-                  ((DataType.INT8) actuatorObject).Max.ToString()
+                  ((Domain.Actuator.DataType.INT8) actuatorObject).Min.ToString(),
+                  ((Domain.Actuator.DataType.INT8) actuatorObject).Max.ToString()
                 }), null);
                 listValidateDataError.Add(mvcError);
                 break;
@@ -225,12 +225,12 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
               }
               // Only here the upper bound is compared through a float parse; the lower bound uses
               // double as elsewhere.
-              if ((double) float.Parse(view.ViewData[key].ToString()) > (double) ((DataType.INT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((DataType.INT16) actuatorObject).Min)
+              if ((double) float.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.INT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.INT16) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
-                  ((DataType.INT16) actuatorObject).Min.ToString(),
-                  ((DataType.INT16) actuatorObject).Max.ToString()
+                  ((Domain.Actuator.DataType.INT16) actuatorObject).Min.ToString(),
+                  ((Domain.Actuator.DataType.INT16) actuatorObject).Max.ToString()
                 }), null);
                 listValidateDataError.Add(mvcError);
                 break;
@@ -247,12 +247,12 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 listValidateDataError.Add(mvcError);
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((DataType.UINT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((DataType.UINT8) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.UINT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.UINT8) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
-                  ((DataType.UINT8) actuatorObject).Min.ToString(),
-                  ((DataType.UINT8) actuatorObject).Max.ToString()
+                  ((Domain.Actuator.DataType.UINT8) actuatorObject).Min.ToString(),
+                  ((Domain.Actuator.DataType.UINT8) actuatorObject).Max.ToString()
                 }), null);
                 listValidateDataError.Add(mvcError);
                 break;
@@ -269,12 +269,12 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 listValidateDataError.Add(mvcError);
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((DataType.UINT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((DataType.UINT16) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.UINT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.UINT16) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
-                  ((DataType.UINT16) actuatorObject).Min.ToString(),
-                  ((DataType.UINT16) actuatorObject).Max.ToString()
+                  ((Domain.Actuator.DataType.UINT16) actuatorObject).Min.ToString(),
+                  ((Domain.Actuator.DataType.UINT16) actuatorObject).Max.ToString()
                 }), null);
                 listValidateDataError.Add(mvcError);
                 break;
@@ -291,12 +291,12 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 listValidateDataError.Add(mvcError);
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((DataType.UINT32) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((DataType.UINT32) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.UINT32) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.UINT32) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
-                  ((DataType.UINT32) actuatorObject).Min.ToString(),
-                  ((DataType.UINT32) actuatorObject).Max.ToString()
+                  ((Domain.Actuator.DataType.UINT32) actuatorObject).Min.ToString(),
+                  ((Domain.Actuator.DataType.UINT32) actuatorObject).Max.ToString()
                 }), null);
                 listValidateDataError.Add(mvcError);
                 break;
@@ -328,12 +328,12 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ExpectedDate, Array.Empty<string>()), null);
                 listValidateDataError.Add(mvcError);
               }
-              if (Convert.ToDateTime(view.ViewData[key]) > ((DataType.DATE) actuatorObject).Max || Convert.ToDateTime(view.ViewData[key]) < ((DataType.DATE) actuatorObject).Min)
+              if (Convert.ToDateTime(view.ViewData[key]) > ((Domain.Actuator.DataType.DATE) actuatorObject).Max || Convert.ToDateTime(view.ViewData[key]) < ((Domain.Actuator.DataType.DATE) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
-                  ((DataType.DATE) actuatorObject).Min.ToString(),
-                  ((DataType.DATE) actuatorObject).Max.ToString()
+                  ((Domain.Actuator.DataType.DATE) actuatorObject).Min.ToString(),
+                  ((Domain.Actuator.DataType.DATE) actuatorObject).Max.ToString()
                 }), null);
                 listValidateDataError.Add(mvcError);
                 break;
@@ -351,12 +351,12 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ExpectedTime, Array.Empty<string>()), null);
                 listValidateDataError.Add(mvcError);
               }
-              if (Convert.ToDateTime(view.ViewData[key]) > ((DataType.TIME) actuatorObject).Max || Convert.ToDateTime(view.ViewData[key]) < ((DataType.TIME) actuatorObject).Min)
+              if (Convert.ToDateTime(view.ViewData[key]) > ((Domain.Actuator.DataType.TIME) actuatorObject).Max || Convert.ToDateTime(view.ViewData[key]) < ((Domain.Actuator.DataType.TIME) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
-                  ((DataType.TIME) actuatorObject).Min.ToString(),
-                  ((DataType.TIME) actuatorObject).Max.ToString()
+                  ((Domain.Actuator.DataType.TIME) actuatorObject).Min.ToString(),
+                  ((Domain.Actuator.DataType.TIME) actuatorObject).Max.ToString()
                 }), null);
                 listValidateDataError.Add(mvcError);
                 break;

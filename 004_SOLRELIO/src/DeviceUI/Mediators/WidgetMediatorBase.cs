@@ -3,12 +3,10 @@ using System.ComponentModel;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.DeviceUI;
-using DPI.Logging.Logger;
 using SOLRELIO.Localization;
 using SOLRELIO.Network;
 using SOLRELIO.Client;
 using SOLRELIO.UI;
-using DPI.Resources;
 
 
 namespace SOLRELIO.DeviceUI.Mediators

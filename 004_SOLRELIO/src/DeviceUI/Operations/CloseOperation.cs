@@ -1,4 +1,3 @@
-using DPI.Logging.Logger;
 using SOLRELIO.Common;
 using SOLRELIO.Client;
 using SOLRELIO.Network;

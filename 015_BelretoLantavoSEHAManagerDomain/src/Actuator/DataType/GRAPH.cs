@@ -110,10 +110,10 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
         {
             // When online, the container bytes are fetched from the device first. When offline,
             // whatever additional bytes are already cached are parsed.
-            if (CurrentActuator.OnLine == true)
+            if (Actuator.CurrentActuator.OnLine == true)
             {
                 //Acquiring curvesContainerInformation               
-                CurrentActuator.ActuatorProtocol.ReadObjectAdditionalBytes(LowLevelObject, ReadWriteObjectOptions.i, ReadWriteObjectOptions.I, index);
+                Actuator.CurrentActuator.ActuatorProtocol.ReadObjectAdditionalBytes(LowLevelObject, ReadWriteObjectOptions.i, ReadWriteObjectOptions.I, index);
             }
             
             return CreateCurvesContainerData(index);

@@ -144,19 +144,19 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
             // is shown unscaled.
             int ret = 1;
             // The comparison is with the enum member name as text and is case-sensitive.
-            if (displayFormat.Equals(DisplayFormat.DEC.ToString("g")))
+            if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC.ToString("g")))
             {
                 ret = 1;
             }
-            else if (displayFormat.Equals(DisplayFormat.DEC_1.ToString("g")))
+            else if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC_1.ToString("g")))
             {
                 ret = 10;
             }
-            else if (displayFormat.Equals(DisplayFormat.DEC_2.ToString("g")))
+            else if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC_2.ToString("g")))
             {
                 ret = 100;
             }
-            else if (displayFormat.Equals(DisplayFormat.DEC_3.ToString("g")))
+            else if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC_3.ToString("g")))
             {
                 ret = 1000;
             }

@@ -131,19 +131,19 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
         private int GetMaskByDisplayFormat(string displayFormat)
         {
             int ret = 1;
-            if (displayFormat.Equals(DisplayFormat.DEC.ToString("g")))
+            if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC.ToString("g")))
             {
                 ret = 1;
             }
-            else if (displayFormat.Equals(DisplayFormat.DEC_1.ToString("g")))
+            else if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC_1.ToString("g")))
             {
                 ret = 10;
             }
-            else if (displayFormat.Equals(DisplayFormat.DEC_2.ToString("g")))
+            else if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC_2.ToString("g")))
             {
                 ret = 100;
             }
-            else if (displayFormat.Equals(DisplayFormat.DEC_3.ToString("g")))
+            else if (displayFormat.Equals(Domain.Actuator.Object.DisplayFormat.DEC_3.ToString("g")))
             {
                 ret = 1000;
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Belreto.Lantavo.SEHAManager.Domain.Language;
-using Belreto.Lantavo.SEHAManager.Domain.Helpers;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol;
 
 namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType

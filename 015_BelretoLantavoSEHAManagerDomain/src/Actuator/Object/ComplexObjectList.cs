@@ -162,7 +162,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Object
                     case "BIT_STRING":
                         // Bit strings get their enumeration values from the current actuator and
                         // start at their default instead of their minimum.
-                        var bsdictionaryvalues = CurrentActuator.EnumerationResolver.GetDictionaryValues(blockParam.ID);
+                        var bsdictionaryvalues = Actuator.CurrentActuator.EnumerationResolver.GetDictionaryValues(blockParam.ID);
 
                         //Create bit string object
                         var bs = new BIT_STRING(objectList[blockParam.ID], blockParam.Name, blockParam.DisplayFormat, blockParam.Min, blockParam.Max, blockParam.Default, bsdictionaryvalues);

@@ -38,6 +38,10 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
         /// <summary>
         /// Identification request.
         /// </summary>
-        W = (byte)'W'
+        W = (byte)'W',
+        /// <summary>
+        /// Read that leaves the device's security state as it is: the generic read request.
+        /// </summary>
+        DO_NOT_RESET_SECURITY = r
     }
 }

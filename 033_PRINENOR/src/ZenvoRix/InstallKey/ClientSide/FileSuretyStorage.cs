@@ -41,8 +41,8 @@ namespace ZenvoRix.InstallKey.ClientSide
         }
 
         /// <summary>
-        /// Writes beside the executing assembly, not at App.GetAbsoultePath, so a relative FilePath
-        /// is resolved against the assembly folder here. An existing file is overwritten.
+        /// Writes to App.GetAbsoultePath of the file name, the same path OnRestoreSurety reads. An
+        /// existing file is overwritten.
         /// </summary>
         protected override void OnPersistSurety(string surety)
         {
@@ -52,10 +52,7 @@ namespace ZenvoRix.InstallKey.ClientSide
                 filename = SuretyFileName;
             try
             {
-                // CodeBase is a URI, so the path is unescaped before use; a space arrives as %20.
-                UriBuilder uriBuilder = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
-                fileStream = new FileStream(Path.GetDirectoryName(Uri.UnescapeDataString(uriBuilder.Path)) + "\\" + //Notice: Backslash added here.
-                filename, FileMode.Create, FileAccess.Write);
+                fileStream = new FileStream(App.GetAbsoultePath(filename), FileMode.Create, FileAccess.Write);
                 WriteSurety(fileStream, surety);
                 fileStream.Close();
                 // Clearing the reference stops the finally block from closing the stream a second
@@ -81,8 +78,6 @@ namespace ZenvoRix.InstallKey.ClientSide
             if (filename == null)
                 filename = SuretyFileName;
 
-            // The path goes through App.GetAbsoultePath, which can differ from the folder
-            // OnPersistSurety writes to.
             filename = App.GetAbsoultePath(filename);
 
             Log.Info("License filePath: " + filename);

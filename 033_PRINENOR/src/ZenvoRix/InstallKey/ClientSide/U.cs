@@ -22,6 +22,8 @@ namespace ZenvoRix.InstallKey.ClientSide
     /// </summary>
     public interface IIdentifierFinder
     {   
+        string Name { get; }
+
         System.Collections.Generic.IList<InstallIdentifier> GetIdentifiers();
     }
 }

@@ -138,17 +138,17 @@ namespace PRINENOR.LorsaVan.LicenseWizard.FeaturesManager
         }
 
         /// <summary>
-        /// Returns true whenever the service call completes without throwing.
+        /// Returns the service's answer: true only when it validated the licence.
         /// </summary>
         private static bool validateKey(string outOFFeatures, List<PRINENOR.LorsaVan.LicenseWizardUtility.Features> featuresLicensing, Customer currentUser, bool showMessage)
         {
-            bool returnValue = true;
+            bool returnValue = false;
             try
             {
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'ClientSideValidator' is unsupported on: 'ios', 'macOS/OSX', 'tvOS'
                 ZenvoRix.InstallKey.ClientSide.ClientSideValidator clientSideValidator = new ZenvoRix.InstallKey.ClientSide.ClientSideValidator(ProductName, KeysetName, PkString, ServerKey);
 #pragma warning restore CA1416
-                clientSideValidator.ValidateAgainstService(outOFFeatures, currentUser, featuresLicensing, showMessage);
+                returnValue = clientSideValidator.ValidateAgainstService(outOFFeatures, currentUser, featuresLicensing, showMessage);
             }
             catch (Exception ex)
             {
@@ -159,17 +159,17 @@ namespace PRINENOR.LorsaVan.LicenseWizard.FeaturesManager
         }
 
         /// <summary>
-        /// Positional mapping: trialDaysLeft goes to isTrialValid and trialCounter goes to
-        /// trialDaysLeft.
+        /// Runs IsLorsaVanLicensed: isTrial is set for a trial licence (valid or not), trialDaysLeft
+        /// gets the days left of a trial.
         /// </summary>
-        static internal bool CheckLicense(ref List<PRINENOR.LorsaVan.LicenseWizardUtility.FeaturesStatus> listOfLicensedFeatures, ref bool trialDaysLeft, ref int trialCounter, ref Customer currentUser)
+        static internal bool CheckLicense(ref List<PRINENOR.LorsaVan.LicenseWizardUtility.FeaturesStatus> listOfLicensedFeatures, ref bool isTrial, ref int trialDaysLeft, ref Customer currentUser)
         {
             bool returnValue=false;
             try
             {
                 // Reset first, so a failed check leaves an empty list rather than stale rows.
                 _listOfLicensedFeatures = new List<FeaturesStatus>();
-                if (IsLorsaVanLicensed(ref trialDaysLeft, ref trialCounter, ref _listOfLicensedFeatures, ref currentUser))
+                if (IsLorsaVanLicensed(ref isTrial, ref trialDaysLeft, ref _listOfLicensedFeatures, ref currentUser))
                 {
                     returnValue = true;
                 }
@@ -183,6 +183,16 @@ namespace PRINENOR.LorsaVan.LicenseWizard.FeaturesManager
                 SOLRELIO.Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "", ex);
             }
             return returnValue;
+        }
+
+        /// <summary>
+        /// Loads the reserved features (the rows always shown) and starts an empty feature
+        /// selection.
+        /// </summary>
+        static internal void TryLoadRequestedFeatures()
+        {
+            AddReservedFeatures();
+            FeatureSelection = new List<Features>();
         }
 
         /// <summary>

@@ -156,7 +156,10 @@ namespace PRINENOR.LorsaVan.LicenseWizard.ProceedureDialog
             {
                 List<FeaturesStatus> arrFStatus = new List<FeaturesStatus>();
                 int iShowDate = 0;
-                bool IsLorsaVanValid = FeaturesManager.LorsaVanFeatures.CheckLicense(ref arrFStatus, ref _isRegistered, ref iShowDate, ref _customerDetails);
+                bool isTrial = false;
+                bool IsLorsaVanValid = FeaturesManager.LorsaVanFeatures.CheckLicense(ref arrFStatus, ref isTrial, ref iShowDate, ref _customerDetails);
+                // Registered means a valid licence that is not a trial.
+                _isRegistered = IsLorsaVanValid && !isTrial;
 
                 // Both operands are always evaluated, but the status reads "Registered" only when
                 // the flag is set and customer details came back.
@@ -172,16 +175,9 @@ namespace PRINENOR.LorsaVan.LicenseWizard.ProceedureDialog
                 if (IsLorsaVanValid)
                 {
                     isCodeValid = true;
-                    RegistryDetails.WriteOne_New("Valid Registration Code", ValidRegistrationCode.PERMANENT_LICENSE.ToString());
-                }
-                else
-                {
-                    // A licence that is neither valid nor registered writes nothing, so any value
-                    // stored by an earlier run stays in the registry.
-                    if (_isRegistered)
-                    {
-                        RegistryDetails.WriteOne_New("Valid Registration Code", ValidRegistrationCode.TRIAL_STILL_VALID.ToString());
-                    }
+                    // A valid trial is stored as a trial; an expired or rolled-back trial is not
+                    // valid and keeps the TRIAL_EXPIRED state written by the check.
+                    RegistryDetails.WriteOne_New("Valid Registration Code", (isTrial ? ValidRegistrationCode.TRIAL_STILL_VALID : ValidRegistrationCode.PERMANENT_LICENSE).ToString());
                 }
 
                 // Appended after the status is set, so the suffix can follow either "Registered"

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+
+
+namespace SOLRELIO.FF
+{
+    /// <summary>
+    /// HostToDeviceInt24Converter
+    /// </summary>
+    public class HostToDeviceInt24Converter : HostToDeviceConverter, IHostToDeviceConverter
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public HostToDeviceInt24Converter(IFFDataSource dataSource) 
+            : base(dataSource)
+		{
+		}
+
+        #region IHostToDeviceConverter Members
+
+        /// <summary>
+        /// Int24 Convert
+        /// </summary>
+        /// <param name="ffItem">FFItemValue</param>
+        public void Convert(FFItemValue ffItem,ref MemoryStream memStream)
+        {	
+            // Only the low 24 bits are written, and higher bits are dropped silently. Example:
+            // 0x01020304 writes 02 03 04.
+            int int24Value = System.Convert.ToInt32(ffItem.Value);                        
+            memStream.WriteByte((byte)((int24Value >> 16) & 0xff));
+            memStream.WriteByte((byte)((int24Value >> 8) & 0xff));
+            memStream.WriteByte((byte)(int24Value & 0xff));
+        }
+
+        /// <summary>
+        /// Int24 Convert
+        /// </summary>
+        /// <param name="modbusOverFFItem">ModbusOverFFItemValue</param>
+        public void Convert(ModbusOverFFItemValue modbusOverFFItem,ref MemoryStream memStream)
+        {            
+            int int24Value = System.Convert.ToInt32(modbusOverFFItem.Value);
+            memStream.WriteByte((byte)((int24Value >> 16) & 0xff));
+            memStream.WriteByte((byte)((int24Value >> 8) & 0xff));
+            memStream.WriteByte((byte)(int24Value & 0xff));
+        }
+
+        #endregion
+    }
+}

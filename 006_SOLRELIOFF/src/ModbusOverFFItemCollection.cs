@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using System;
+
+namespace SOLRELIO.FF
+{
+    /// <summary>
+    /// Item lists looked up by tag name. Dispose only empties the list and does not dispose the
+    /// elements it held.
+    /// </summary>
+    public class ModbusOverFFItemCollection : List<ModbusOverFFItem>, IDisposable
+    {
+
+        /// <summary>
+        /// Linear scan with an ordinal, case-sensitive comparison of Tag.Name. Returns the first
+        /// matching index, or -1 when nothing matches, including on an empty list.
+        /// </summary>
+        public int IndexOf(string name)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Tag.Name == name)
+                    return i;
+            }
+
+            return -1;
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// Only clears the list, so calling Dispose more than once does nothing further.
+        /// </summary>
+        private void Dispose(bool isDisposable)
+        {
+            if (isDisposable)
+            {
+                this.Clear();
+            }
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// This list and the two below follow the same lookup and disposal rules as
+    /// ModbusOverFFItemCollection.
+    /// </summary>
+    public class ModbusOverFFItemResultCollection : List<ModbusOverFFItemResult>, IDisposable
+    {
+
+        public int IndexOf(string name)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Tag.Name == name)
+                    return i;
+            }
+
+            return -1;
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        private void Dispose(bool isDisposable)
+        {
+            if (isDisposable)
+            {
+                this.Clear();
+            }
+        }
+
+        #endregion
+
+    }
+
+    public class ModbusOverFFItemValueCollection : List<ModbusOverFFItemValue>, IDisposable
+    {
+
+        public int IndexOf(string name)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Tag.Name == name)
+                    return i;
+            }
+
+            return -1;
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        private void Dispose(bool isDisposable)
+        {
+            if (isDisposable)
+            {
+                this.Clear();
+            }
+        }
+
+        #endregion
+
+    }
+
+    public class ModbusOverFFItemValueResultCollection : List<ModbusOverFFItemValueResult>, IDisposable
+    {
+
+        public int IndexOf(string name)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Tag.Name == name)
+                    return i;
+            }
+
+            return -1;
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        private void Dispose(bool isDisposable)
+        {
+            if (isDisposable)
+            {
+                this.Clear();
+            }
+        }
+
+        #endregion
+
+
+    }
+}

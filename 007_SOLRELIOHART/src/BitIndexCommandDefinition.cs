@@ -1,0 +1,18 @@
+namespace SOLRELIO.HART
+{
+    using SOLRELIO.Configuration;
+
+    /// <summary>
+    /// Selects a single bit of an indexed value through BitPosition.
+    /// </summary>
+    public class BitIndexCommandDefinition : ModbusOverHartCommandDefinition
+    {
+        [ConfigXMLField("bitPosition")]
+        public int BitPosition { get; set; }
+
+        public BitIndexCommandDefinition()
+        {
+            ReadCommand = "BitwiseIndexReadCommand";
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using System.Text;
+
+namespace SOLRELIO.HART
+{
+    /// <summary>
+    /// Decodes the whole stream buffer as ASCII, ignoring the current position.
+    /// </summary>
+    public class DeviceToHostStringConverter : DeviceToHostConverter , IDeviceToHostConverter, IDisposable
+    {
+        public DeviceToHostStringConverter(IHartDataSource dataSource)
+            : base(dataSource)
+        {
+        }
+
+        #region IDeviceToHostConverter Members
+
+        public void Convert(System.IO.MemoryStream messageStream, ref HartItemValue modbusItem)
+        {
+            byte[] returnValues = messageStream.ToArray();
+            string value = ASCIIEncoding.ASCII.GetString(returnValues);
+            // This overload drops NUL padding entirely; the result-item overload replaces each NUL
+            // with a space.
+            modbusItem.Value = value.Replace("\0", string.Empty);
+        }
+
+        #endregion
+
+        #region IDeviceToHostConverter Members
+
+
+        public void Convert(System.IO.MemoryStream messageStream, ref ModbusOverHartItemValueResult dataItem)
+        {
+            byte[] returnValues = messageStream.ToArray();
+            string value = ASCIIEncoding.ASCII.GetString(returnValues);
+            // NULs become spaces here, so string length matches the byte count.
+            dataItem.Value = value.Replace("\0", " ");
+        }
+
+        #endregion
+    }
+}

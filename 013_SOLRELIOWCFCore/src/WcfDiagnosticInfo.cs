@@ -1,0 +1,124 @@
+using System.Runtime.Serialization;
+using SOLRELIO.Common;
+
+namespace SOLRELIO.WCFCore
+{
+    /// <summary>
+    /// DiagnosticInfo as sent across the service boundary: status code, texts, ids and the nested
+    /// record. Data is not carried, because it may hold any object (for example an exception).
+    /// </summary>
+    [DataContract]
+    public class WcfDiagnosticInfo
+    {
+        #region Private Members
+        private WcfStatusCode _StatusCode;
+        private string _AdditionalInfo;
+        private string _PropertyString;
+        private WcfDiagnosticInfo _InnerDiagnosticInfo;
+        private int _NamespaceUri;
+        private int _SymbolicId;
+        private int _LocalizedText;
+        #endregion
+
+        #region Constructor
+        /// <summary>
+        /// Starts as Good, as DiagnosticInfo does.
+        /// </summary>
+        public WcfDiagnosticInfo()
+        {
+            _StatusCode = WcfStatusCode.Good;
+        }
+        #endregion
+
+        #region Properties
+        [DataMember]
+        public WcfStatusCode StatusCode
+        {
+            get { return _StatusCode; }
+            set { _StatusCode = value; }
+        }
+
+        [DataMember]
+        public string AdditionalInfo
+        {
+            get { return _AdditionalInfo; }
+            set { _AdditionalInfo = value; }
+        }
+
+        [DataMember]
+        public string PropertyString
+        {
+            get { return _PropertyString; }
+            set { _PropertyString = value; }
+        }
+
+        [DataMember]
+        public WcfDiagnosticInfo InnerDiagnosticInfo
+        {
+            get { return _InnerDiagnosticInfo; }
+            set { _InnerDiagnosticInfo = value; }
+        }
+
+        [DataMember]
+        public int NamespaceUri
+        {
+            get { return _NamespaceUri; }
+            set { _NamespaceUri = value; }
+        }
+
+        [DataMember]
+        public int SymbolicId
+        {
+            get { return _SymbolicId; }
+            set { _SymbolicId = value; }
+        }
+
+        [DataMember]
+        public int LocalizedText
+        {
+            get { return _LocalizedText; }
+            set { _LocalizedText = value; }
+        }
+        #endregion
+
+        /// <summary>
+        /// Builds a new DiagnosticInfo with the same status, texts, ids and nested record. A null
+        /// status code stays null.
+        /// </summary>
+        public DiagnosticInfo CloneDiagnosticInfo()
+        {
+            return new DiagnosticInfo
+            {
+                StatusCode = ReferenceEquals(StatusCode, null) ? null : StatusCode.CloneToStatusCode(),
+                AdditionalInfo = AdditionalInfo,
+                PropertyString = PropertyString,
+                InnerDiagnosticInfo = InnerDiagnosticInfo == null ? null : InnerDiagnosticInfo.CloneDiagnosticInfo(),
+                NamespaceUri = NamespaceUri,
+                SymbolicId = SymbolicId,
+                LocalizedText = LocalizedText
+            };
+        }
+
+        /// <summary>
+        /// Null in gives null out; otherwise the member-for-member reverse of CloneDiagnosticInfo.
+        /// </summary>
+        public static WcfDiagnosticInfo CloneToWcfDiagnosticInfo(DiagnosticInfo diagnosticInfo)
+        {
+            if (diagnosticInfo == null)
+            {
+                return null;
+            }
+
+            return new WcfDiagnosticInfo
+            {
+                StatusCode = ReferenceEquals(diagnosticInfo.StatusCode, null) ? null : WcfStatusCode.CloneToWcfStatusCode(diagnosticInfo.StatusCode),
+                AdditionalInfo = diagnosticInfo.AdditionalInfo,
+                PropertyString = diagnosticInfo.PropertyString,
+                InnerDiagnosticInfo = CloneToWcfDiagnosticInfo(diagnosticInfo.InnerDiagnosticInfo),
+                NamespaceUri = diagnosticInfo.NamespaceUri,
+                SymbolicId = diagnosticInfo.SymbolicId,
+                LocalizedText = diagnosticInfo.LocalizedText
+            };
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace SOLRELIO.MUXDriver
+{
+    /// <summary>
+    /// Outcome of HartMuxDriver.Close.
+    /// </summary>
+    public enum CloseResult
+    {
+        Success,
+        Failure
+    }
+}

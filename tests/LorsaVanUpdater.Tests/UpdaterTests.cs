@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ionic.Zip;
+using PRINENOR.LorsaVan.LorsaVanUpdater;
+using SOLRELIO.Common;
+using Xunit;
+
+namespace LorsaVanUpdater.Tests
+{
+    /// <summary>
+    /// Job 3: check for an update against a folder standing in for the server, and the offline
+    /// package; then the comparison rules.
+    /// </summary>
+    public class UpdaterTests
+    {
+        private const string ServerVersion = "1.1.0.0";
+
+        /// <summary>
+        /// The same install path holds first the server's files (for the server's
+        /// FileInformation.xml) and then the installed files, because FileInformation.xml names
+        /// files by their path below the install folder.
+        /// </summary>
+        [Fact]
+        public void CheckForUpdate_FindsChangedAndMissingFilesOfANewerServerVersion()
+        {
+            Updater.ProvideInstalledExe();
+            string root = Updater.NewFolder();
+            string install = Path.Combine(root, "LorsaVan");
+            string server = Path.Combine(root, "server");
+            try
+            {
+                // Server state of the install folder.
+                Directory.CreateDirectory(Path.Combine(install, "Devices"));
+                File.WriteAllText(Path.Combine(install, "same.dat"), "unchanged");
+                File.WriteAllText(Path.Combine(install, "changed.dat"), "new content of the file");
+                File.WriteAllText(Path.Combine(install, "Devices", "new.dat"), "only on the server");
+                File.WriteAllText(Path.Combine(install, "LorsaVan.exe.config"), "<configuration />");
+                Directory.CreateDirectory(Path.Combine(server, ServerVersion));
+                string serverInfo = Path.Combine(server, ServerVersion, "FileInformation.xml");
+                LorsaVanUpdateWindow serverSide = Updater.Create(ApplicationType.SOLO, install, null);
+                Updater.Call(serverSide, "CreateFileInformation", serverInfo, Path.GetTempPath() + @"LorsaVan\ZipTempFolder");
+                Assert.True((bool)Updater.Call(serverSide, "ValidateXmlAgainstSchema", serverInfo));
+                UpdateInfo info = Updater.Read(serverInfo);
+                info.Header.Version = ServerVersion;
+                Updater.Write(info, serverInfo);
+
+                // Installed state.
+                Directory.Delete(install, true);
+                Directory.CreateDirectory(install);
+                File.WriteAllText(Path.Combine(install, "same.dat"), "unchanged");
+                File.WriteAllText(Path.Combine(install, "changed.dat"), "old content");
+                File.WriteAllText(Path.Combine(install, "LorsaVan.exe.config"), "<configuration />");
+
+                LorsaVanUpdateWindow window = Updater.Create(ApplicationType.OFFLINE_SOLO_UPDATESELF, install, Path.Combine(server, ServerVersion));
+                Assert.True((bool)Updater.Call(window, "CheckForUpdate"));
+
+                List<UpdateInfoFileOperationFileInfo> files = Updater.Get<List<UpdateInfoFileOperationFileInfo>>(window, "FilesToBeDownloaded");
+                string[] paths = files.Select(f => f.RelativePath.Replace('\\', '/')).OrderBy(p => p).ToArray();
+                Assert.Equal(new[] { "/Devices/new.dat", "/changed.dat" }, paths);
+                Assert.Equal(ServerVersion, Updater.Get<string>(window, "UpdatedVersion"));
+                Assert.Equal("new content of the file".Length + "only on the server".Length, (int)Updater.Get<double>(window, "DownloadSize"));
+                Assert.Equal(2, Updater.Get<List<FileToDownloadInfo>>(window, "FileInfoList").Count);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void OfflinePackage_IsZippedWithTheRegistrationCodeAsPassword()
+        {
+            string root = Updater.NewFolder();
+            try
+            {
+                string package = Path.Combine(root, "LorsaVanUpdate");
+                Directory.CreateDirectory(Path.Combine(package, ServerVersion));
+                File.WriteAllText(Path.Combine(package, ServerVersion, "LorsaVan.exe"), "binary");
+                LorsaVanUpdateWindow window = Updater.Create(ApplicationType.OFFLINE_UPDATEOTHERS, root, root);
+                Updater.Set(window, "ZipPassword", "1ABCDEFGHIJ-KLMNOPQRSTU-VWXYZ012345-6789ABCD");
+
+                Updater.Call(window, "ZipOfflineUpdates", new DirectoryInfo(package));
+
+                string zipPath = root + "\\LorsaVanUpdate.zip";
+                Assert.True(File.Exists(zipPath));
+                using (ZipFile zip = ZipFile.Read(zipPath))
+                {
+                    ZipEntry entry = zip.Entries.First(e => e.FileName.EndsWith("LorsaVan.exe"));
+                    Assert.True(entry.UsesEncryption);
+                    Assert.Throws<BadPasswordException>(() => entry.Extract(new MemoryStream()));
+                    MemoryStream content = new MemoryStream();
+                    entry.ExtractWithPassword(content, "1ABCDEFGHIJ-KLMNOPQRSTU-VWXYZ012345-6789ABCD");
+                    Assert.Equal("binary", System.Text.Encoding.UTF8.GetString(content.ToArray()));
+                }
+                File.Delete(zipPath);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+    }
+}
