@@ -1751,14 +1751,14 @@ namespace SOLRELIO.WCFService
         /// <returns></returns>
         public WcfSOLRELIOTaskStatus GetTaskStatus(string connectionID, string taskID)
         {
-            // An unknown connection reports NotExist.
-            SOLRELIOTaskStatus taskStatus = SOLRELIOTaskStatus.NotExist;
+            // An unknown connection reports NotStarted.
+            SOLRELIOTaskStatus taskStatus = SOLRELIOTaskStatus.NotStarted;
             try
             {
                 IDataSource dataSrc = GetDataSource(connectionID);
                 if (dataSrc == null)
                 {
-                    return WcfSOLRELIOTaskStatus.NotExist;
+                    return WcfSOLRELIOTaskStatus.NotStarted;
                 }
                 taskStatus = dataSrc.GetTaskStatus(taskID);
             }

@@ -296,7 +296,7 @@ namespace SOLRELIO.FF
                     {
                         var opcGr = AddWriteOPCGroup(ref t_rem, param.Value);
                         // Only the status of the last OPC write is returned.
-                        status = ExecuteCommand(ref opcGr, AccessType.WRITE);
+                        status = ExecuteCommand(ref opcGr, AccessType.Write);
                     }
                 }
 

@@ -136,12 +136,12 @@ namespace SOLRELIO.FF
                     }
                     else
                     {
-                        SOLRELIO.Common.Log.Error(string.Format("BitStateItemReadCommand::Read: ModbusStateDataItemDefinition is not defined for {0}", item.Name));
+                        Log.Error(string.Format("BitStateItemReadCommand::Read: ModbusStateDataItemDefinition is not defined for {0}", item.Name));
                     }
                 }
                 catch (ConfigurationException cfgex)
                 {
-                    SOLRELIO.Common.Log.ErrorException("Failed to Configure BitStateItemReadCommand", cfgex);
+                    Log.ErrorException("Failed to Configure BitStateItemReadCommand", cfgex);
                     // The result is null when the failure came before the first expression ran.
                     if (result != null)
                     {
@@ -152,7 +152,7 @@ namespace SOLRELIO.FF
                 }
                 catch (Exception ex)
                 {
-                    SOLRELIO.Common.Log.ErrorException("Failed to Read BitStateItemReadCommand", ex);
+                    Log.ErrorException("Failed to Read BitStateItemReadCommand", ex);
                 }
                 finally
                 {

@@ -96,7 +96,7 @@ namespace SOLRELIO.FF
                     // of 10.
                     opcGr.DataType = _Responses.ToList().Where(x => x.Name == grpName.Key).ToList().FirstOrDefault() != null ? _Responses[grpName.Key].DataType : String.Empty;
                     opcGr.Length = _Responses.ToList().Where(x => x.Name == grpName.Key).ToList().FirstOrDefault() != null ? _Responses[grpName.Key].Length : 10;
-                    sc = ExecuteCommand(ref opcGr, AccessType.READ);
+                    sc = ExecuteCommand(ref opcGr, AccessType.Read);
                     // Stops on a Bad status or on the connect-failure code. The remaining groups
                     // are not read.
                     if (sc == StatusCode.Bad.Code)

@@ -155,7 +155,7 @@ namespace SOLRELIO.FF
         public override StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult itemResult, out DiagnosticInfo diagnosticInfo)
         {
             StatusCode status = StatusCode.Bad;
-            itemResult = new ItemResult(new ItemIdentifier(itemToWrite.Name), StatusCode.BadCommFailure);
+            itemResult = new ItemResult(new ItemIdentifier(itemToWrite.Name), StatusCode.BadCommFailure.Code);
             diagnosticInfo = new DiagnosticInfo(StatusCode.BadCommFailure);
             ModbusOverFFItemResult writeResult = null;
             try
@@ -311,7 +311,7 @@ namespace SOLRELIO.FF
             foreach (ItemValue itemValue in itemValueCollection)
             {
 
-                ItemResult itemResult = new ItemResult(new ItemIdentifier(itemValue.Name), StatusCode.BadCommFailure);
+                ItemResult itemResult = new ItemResult(new ItemIdentifier(itemValue.Name), StatusCode.BadCommFailure.Code);
                 DiagnosticInfo diagnosticInfo = new DiagnosticInfo(StatusCode.BadCommFailure);
                 
                 status = Write(context, itemValue, out itemResult, out diagnosticInfo);
@@ -339,7 +339,7 @@ namespace SOLRELIO.FF
             diagnosticInfo = new DiagnosticInfo();
             ModbusOverFFItemCollection mbItemCollection = new ModbusOverFFItemCollection();
             ModbusOverFFCommandDefinition modbusCmdDefinition=_FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(itemToRead.Name);
-            itemResult = new ItemResult(new ItemIdentifier(itemToRead.Name), StatusCode.Good) { ClientHandle = itemToRead.ClientHandle, ServerHandle = itemToRead.ServerHandle };
+            itemResult = new ItemResult(new ItemIdentifier(itemToRead.Name), StatusCode.Good.Code) { ClientHandle = itemToRead.ClientHandle, ServerHandle = itemToRead.ServerHandle };
 
             foreach (BitItemDefinition nextBitItemDefinition in modbusCmdDefinition.GetChildren())
             {

@@ -122,7 +122,7 @@ namespace SOLRELIO.FF
         {
 
             StatusCode status = StatusCode.Bad;
-            itemResult = new ItemResult(new ItemIdentifier(itemToWrite.Name), StatusCode.BadCommFailure);
+            itemResult = new ItemResult(new ItemIdentifier(itemToWrite.Name), StatusCode.BadCommFailure.Code);
             diagnosticInfo = new DiagnosticInfo(StatusCode.BadCommFailure);
             ModbusOverFFItemResult writeResult = null;
             try
@@ -311,7 +311,7 @@ namespace SOLRELIO.FF
             
             foreach (ItemValue itemValue in itemValueCollection)
             {
-                ItemResult itemResult = new ItemResult(new ItemIdentifier(itemValue.Name), StatusCode.BadCommFailure);
+                ItemResult itemResult = new ItemResult(new ItemIdentifier(itemValue.Name), StatusCode.BadCommFailure.Code);
                 DiagnosticInfo diagnosticInfo = new DiagnosticInfo(StatusCode.BadCommFailure); 
 
                 status = Write(context, itemValue, out itemResult, out diagnosticInfo);

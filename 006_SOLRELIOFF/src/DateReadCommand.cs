@@ -135,7 +135,7 @@ namespace SOLRELIO.FF
                             {
                                 itemValueResult.Name = parameter.Name;
                                 itemValueResult.Value = null;
-                                itemValueResult.StatusCode = (int)retVal.Code;
+                                itemValueResult.StatusCode = retVal.Code;
                                 values.Add(itemValueResult);
                             }
                             else
@@ -150,7 +150,7 @@ namespace SOLRELIO.FF
                                 itemValueResult.Value = parameter.Value.ToString().Substring(3, 2) + "-" +
                                     DateTimeFormatInfo.CurrentInfo.GetAbbreviatedMonthName(Convert.ToInt16(parameter.Value.ToString().Substring(0, 2))) + "-"
                                     + parameter.Value.ToString().Substring(6, 4);                                
-                                itemValueResult.StatusCode = (int)retVal.Code;
+                                itemValueResult.StatusCode = retVal.Code;
                                 values.Add(itemValueResult);
                             }
                         }

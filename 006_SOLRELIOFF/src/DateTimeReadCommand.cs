@@ -67,7 +67,7 @@ namespace SOLRELIO.FF
                                         
             compositeIntValueResult.Name = compositeIntDataItemDef.Name;
 
-            compositeIntValueResult.StatusCode = (int)StatusCode.Good.Code;
+            compositeIntValueResult.StatusCode = StatusCode.Good.Code;
             
             // Total bit width of all bit items; the byte buffer is sized from it, so it must cover
             // the six bytes indexed below.
@@ -94,7 +94,7 @@ namespace SOLRELIO.FF
                         Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,
                         string.Format("CompositeIntegerReadCommand::GetCompositeDataItemValueResult: Failed to read composite item {0}", compositeIntDataItemDef.Name));
 
-                    compositeIntValueResult.StatusCode = (int)StatusCode.Bad.Code;
+                    compositeIntValueResult.StatusCode = StatusCode.Bad.Code;
                     return compositeIntValueResult;
                 }
             }

@@ -19,7 +19,7 @@ namespace SOLRELIO.FF
         public IChannel GetOrCreateChannel(OperationContext context, NamedProperties connectionProperties, out DiagnosticInfo diagnosticInfo)
         {
             diagnosticInfo = null;
-            FFChannelIdentity identity = new FFChannelIdentity(connectionProperties);
+            FFDeviceQuery identity = new FFDeviceQuery(connectionProperties);
             ChannelDefinition connType = DeviceRegistry.Configuration.GetChannelDefinition(connectionProperties.GetFailSafeString("CONNECTIONTYPE"));
             IFFChannel channel = ObjectRegistry.GetInstance().GetComponent(identity.UniqueKey, typeof(IFFChannel)) as IFFChannel;
             if (channel == null)
@@ -47,7 +47,7 @@ namespace SOLRELIO.FF
         public IChannel GetOrCreateFFChannel(OperationContext context, NamedProperties connectionProperties, out DiagnosticInfo diagnosticInfo)
         {
             diagnosticInfo = null;
-            FFChannelIdentity identity = new FFChannelIdentity(connectionProperties);
+            FFDeviceQuery identity = new FFDeviceQuery(connectionProperties);
             ChannelDefinition connType = DeviceRegistry.Configuration.GetChannelDefinition(connectionProperties.GetFailSafeString("CONNECTIONTYPE"));
             IFFChannel channel = ObjectRegistry.GetInstance().GetComponent(identity.UniqueKey, typeof(IFFChannel)) as IFFChannel;
             if (channel == null)

@@ -3,6 +3,7 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Definitions;
+using SOLRELIO.FF.DataAccess;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using System;

@@ -65,6 +65,9 @@ namespace SOLRELIO.FF
         [ConfigXMLField("scalingFactor")]
         public string ScalingFactor { get; set; }
 
+        [ConfigXMLField("parameterType")]
+        public string ParameterType { get; set; }
+
         /// <summary>
         /// Status codes of the command by code, filled from its error definitions when the
         /// device configuration is initialized.

@@ -831,8 +831,6 @@ namespace SOLRELIO.FF
                     Log.Debug("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + result.Response.StatusCode);
                     break;
             }
-            // This runs after every case of the switch.
-            SetCommunicationStatus(0);
             return statusCode;
         }
 
@@ -1005,7 +1003,6 @@ namespace SOLRELIO.FF
                     Log.Debug("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + result.Response.StatusCode);
                     break;
             }
-            SetCommunicationStatus(0);
             return statusCode;
         }
 
@@ -1813,7 +1810,7 @@ namespace SOLRELIO.FF
                     return readCommandDictionary;
                 }
 
-                string readCommand = cmdType.Equals(CommandType.READ) ? _FFDeviceConfiguration.GetReadCommandName(item.Name) : _FFDeviceConfiguration.GetWriteCommandName(item.Name);
+                string readCommand = cmdType.Equals(CommandType.Read) ? _FFDeviceConfiguration.GetReadCommandName(item.Name) : _FFDeviceConfiguration.GetWriteCommandName(item.Name);
                 if (String.IsNullOrEmpty(readCommand))
                 {
                     Log.Error(String.Format("FFDataSource::GroupItemsByCommand: Command is not available for the item {0}", item.Name));
@@ -1845,6 +1842,53 @@ namespace SOLRELIO.FF
                 _Channel.Dispose();
             }
             base.Dispose(isDisposable);
+        }
+
+        #endregion
+
+        #region Modbus-over-FF Write
+
+        /// <summary>
+        /// Writes the values of contiguous registers (or coils) in one Modbus-over-FF frame;
+        /// every item gets the status of that write.
+        /// </summary>
+        public virtual StatusCode Write(OperationContext context, ModbusOverFFItemValueCollection itemCollection, out ModbusOverFFItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
+        {
+            resultCollection = new ModbusOverFFItemResultCollection();
+            diagnosticInfoCollection = new DiagnosticInfoCollection();
+
+            ModbusOverFFFrame responseFrame;
+            DiagnosticInfo diagnosticInfo;
+            ModbusOverFFFrame requestFrame = _WriteFrameBuilder.BuildFrame((int)Convert.ToInt16(Identity.ModbusSlaveAddress), itemCollection);
+            StatusCode result = Write(context, requestFrame, out responseFrame, out diagnosticInfo);
+
+            foreach (ModbusOverFFItemValue itemValue in itemCollection)
+            {
+                resultCollection.Add(new ModbusOverFFItemResult(itemValue.Tag, result.Code));
+                diagnosticInfoCollection.Add(new DiagnosticInfo(result.Code));
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Writes the value of one register item.
+        /// </summary>
+        public virtual StatusCode Write(OperationContext context, ModbusOverFFItemValue itemValue, out ModbusOverFFItemResult itemResult, out DiagnosticInfo diagnosticInfo)
+        {
+            ModbusOverFFFrame responseFrame;
+            ModbusOverFFFrame requestFrame = _WriteFrameBuilder.BuildFrame((int)Convert.ToInt16(Identity.ModbusSlaveAddress), itemValue);
+            StatusCode result = Write(context, requestFrame, out responseFrame, out diagnosticInfo);
+            itemResult = new ModbusOverFFItemResult(itemValue.Tag, result.Code);
+            return result;
+        }
+
+        /// <summary>
+        /// The polled value of an FF item; this data source polls nothing, so it has none.
+        /// </summary>
+        public virtual FFParameter GetFFParameter(string name)
+        {
+            return null;
         }
 
         #endregion

@@ -9,6 +9,15 @@ namespace SOLRELIO.FF
     public class ModbusOverFFFrame : SOLRELIOBase
     {
         /// <summary>
+        /// Function codes of the multiple writes a value of more than one register or coil takes.
+        /// </summary>
+        public enum WriteFunctionCode : byte
+        {
+            WriteMultipleCoils = 0x0F,
+            WriteMultipleRegisters = 0x10
+        }
+
+        /// <summary>
         /// Gets or sets the slave (unit) address.
         /// </summary>
         public byte SlaveAddress { get; set; }

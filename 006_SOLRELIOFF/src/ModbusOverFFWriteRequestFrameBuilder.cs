@@ -128,7 +128,9 @@ namespace SOLRELIO.FF
             // single start address.
             if (item.Tag.LocationType == LocationType.HoldingRegister)
             {
-                oFFFrame.FunctionCode = _LocationWriteFunctionCodeMap[item.Tag.LocationType];
+                // The values of all items follow one another, so they go out as one write multiple
+                // registers request.
+                oFFFrame.FunctionCode = (byte)ModbusOverFFFrame.WriteFunctionCode.WriteMultipleRegisters;
 
                 foreach (ModbusOverFFItemValue mboffItem in itemCollection)
                 {

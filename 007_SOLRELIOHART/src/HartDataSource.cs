@@ -480,7 +480,7 @@ namespace SOLRELIO.HART
         public override SOLRELIOTaskStatus GetTaskStatus(string taskID)
         {
             DPITask task = GetTask(taskID);
-            return task == null ? SOLRELIOTaskStatus.NotExist : task.GetTaskStatus();
+            return task == null ? SOLRELIOTaskStatus.Exception : task.GetTaskStatus();
         }
 
         /// <inheritdoc />
@@ -874,7 +874,7 @@ namespace SOLRELIO.HART
                     // Bit-type locations advance one address per item. Other locations advance by
                     // Tag.Length / 2, so Length is taken as a byte count of two-byte registers. An
                     // odd Length is truncated by the integer division.
-                    if (kvp.Key == LocationType.HoldingRegister || kvp.Key == LocationType.InputBit)
+                    if (kvp.Key == LocationType.Coil || kvp.Key == LocationType.InputBit)
                     {
                         counter = item.Tag.Address + 1;
 
@@ -914,7 +914,7 @@ namespace SOLRELIO.HART
                                 // significant bit first. Each item is unpacked to one byte holding
                                 // 0 or 1. For example, the tenth item (counter1 = 9) reads bit 1
                                 // of Data[1].
-                                if (kvp.Key == LocationType.HoldingRegister || kvp.Key == LocationType.InputBit)
+                                if (kvp.Key == LocationType.Coil || kvp.Key == LocationType.InputBit)
                                 {
                                     position = counter1 / 8;
 
@@ -1022,7 +1022,7 @@ namespace SOLRELIO.HART
                     }
                     readReq.Add(item);
 
-                    if (kvp.Key == LocationType.HoldingRegister || kvp.Key == LocationType.InputBit)
+                    if (kvp.Key == LocationType.Coil || kvp.Key == LocationType.InputBit)
                     {
                         counter = item.Tag.Address + 1;
                     }
@@ -1053,7 +1053,7 @@ namespace SOLRELIO.HART
                             {
                                 MemoryStream memStream = null;
 
-                                if (kvp.Key == LocationType.HoldingRegister || kvp.Key == LocationType.InputBit)
+                                if (kvp.Key == LocationType.Coil || kvp.Key == LocationType.InputBit)
                                 {
                                     position = counter1 / 8;
 

@@ -105,6 +105,22 @@ namespace SOLRELIO.Modbus
     }
 
     /// <summary>
+    /// Function codes the RDM slave channel answers, under its names (same values as
+    /// ModbusFunctionCode).
+    /// </summary>
+    public static class FunctionCodes
+    {
+        public const byte ReadCoilStatus = ModbusFunctionCode.ReadCoils;
+        public const byte ReadInputStatus = ModbusFunctionCode.ReadDiscreteInputs;
+        public const byte ReadMultipleHoldingRegisters = ModbusFunctionCode.ReadHoldingRegisters;
+        public const byte ReadInputRegisters = ModbusFunctionCode.ReadInputRegisters;
+        public const byte ForceSingleCoil = ModbusFunctionCode.WriteSingleCoil;
+        public const byte PresetSingleRegister = ModbusFunctionCode.WriteSingleRegister;
+        public const byte ForceMultipleCoils = ModbusFunctionCode.WriteMultipleCoils;
+        public const byte PresetMuliRegister = ModbusFunctionCode.WriteMultipleRegisters;
+    }
+
+    /// <summary>
     /// Class for Modbus Error Exceptions
     /// </summary>
     public class ModbusExceptions

@@ -233,6 +233,13 @@ namespace SOLRELIO.Modbus
 		Failed,
 		SlaveDeviceBusy,
 		IllegalDataAddress,
+		// States of the RDM slave and offline channels, which answer requests instead of
+		// replies.
+		CompleteFrame,
+		IncompleteFrame,
+		UnknownBytesSkipped,
+		InvalidRequest,
+		StoredInstructionAvailable,
 	}
 	public interface IDeviceToHostConverter : IDisposable
 	{

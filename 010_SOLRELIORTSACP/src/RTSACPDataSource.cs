@@ -1666,12 +1666,12 @@ namespace SOLRELIO.RTSACP
         }
 
         /// <summary>
-        /// A task that is not found is reported as Stoped.
+        /// A task that is not found is reported as Stopped.
         /// </summary>
         public override SOLRELIOTaskStatus GetTaskStatus(string taskID)
         {
             DPITask task = GetTask(taskID);
-            return (task == null ? SOLRELIOTaskStatus.Stoped : task.GetTaskStatus());
+            return (task == null ? SOLRELIOTaskStatus.Stopped : task.GetTaskStatus());
         }
 
         /// <summary>

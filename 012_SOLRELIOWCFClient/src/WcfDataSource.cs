@@ -870,16 +870,16 @@ namespace SOLRELIO.WCFClient
         //!
         //!Gets the task status.
         //!
-        public override DPITaskStatus GetTaskStatus(string taskID)
+        public override SOLRELIOTaskStatus GetTaskStatus(string taskID)
         {
-            DPITaskStatus DPITaskStatus = default(DPITaskStatus);
+            SOLRELIOTaskStatus taskStatus = default(SOLRELIOTaskStatus);
             try
             {
                 if (_WcfNetworkService.IsServiceRunning)
                 {
-                    // The service's status value is mapped to the local DPITaskStatus by
+                    // The service's status value is mapped to the local SOLRELIOTaskStatus by
                     // WcfStatus.
-                    DPITaskStatus = WcfStatus.DPITaskStatus(_WcfNetworkService.PipeProxy.GetTaskStatus(_ConnectionID, taskID));
+                    taskStatus = WcfStatus.SOLRELIOTaskStatus(_WcfNetworkService.PipeProxy.GetTaskStatus(_ConnectionID, taskID));
                 }
             }
             catch (Exception _Exception)
@@ -887,7 +887,7 @@ namespace SOLRELIO.WCFClient
                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, _Exception.Message);
             }
 
-            return DPITaskStatus;
+            return taskStatus;
         }
 
         //!
@@ -900,7 +900,7 @@ namespace SOLRELIO.WCFClient
             {
                 if (_WcfNetworkService.IsServiceRunning)
                 {
-                    DPITask = _WcfNetworkService.PipeProxy.GetTask(_ConnectionID, taskID).CloneToDPITask();
+                    DPITask = _WcfNetworkService.PipeProxy.GetTask(_ConnectionID, taskID).CloneToSOLRELIOTask();
                 }
             }
             catch (Exception _Exception)

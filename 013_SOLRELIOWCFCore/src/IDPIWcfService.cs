@@ -470,7 +470,63 @@ namespace SOLRELIO.WCFCore
         [EnumMember]
         Aborted,
 
+        // The members below mirror SOLRELIOTaskStatus with the same values, so WcfStatus can
+        // cast between the two.
         [EnumMember]
-        Error
+        Error = 0x07,
+
+        [EnumMember]
+        Running = 0x08,
+
+        [EnumMember]
+        CommFailed = 0x09,
+
+        [EnumMember]
+        Active = 0x0A,
+
+        [EnumMember]
+        Stopped = 0x0B,
+
+        [EnumMember]
+        StopRequest = 0x0C,
+
+        [EnumMember]
+        Stopping = 0x0D,
+
+        [EnumMember]
+        Failed = 0x0E,
+
+        [EnumMember]
+        Cancelled = 0x0F,
+
+        [EnumMember]
+        Exiting = 0x10,
+
+        [EnumMember]
+        NoData = 0x11,
+
+        [EnumMember]
+        Done = 0x12,
+
+        [EnumMember]
+        Cancelling = 0x13,
+
+        [EnumMember]
+        StopRequested = 0x14,
+
+        [EnumMember]
+        NotConnected = 0x15,
+
+        [EnumMember]
+        Results = 0x16,
+
+        [EnumMember]
+        Exception = 0x17,
+
+        [EnumMember]
+        Inactive = 0x18,
+
+        [EnumMember]
+        NotStarted = 0x19
     }
 }

@@ -6,7 +6,7 @@ using SOLRELIO.UI;
 namespace SOLRELIO.WCFCore
 {
     /// <summary>
-    /// Task description sent across the service boundary and converted to and from SOLRELIOTask.
+    /// Task description sent across the service boundary and converted to and from DPITask.
     /// </summary>
     [DataContract]
     public class WcfSOLRELIOTask
@@ -88,9 +88,9 @@ namespace SOLRELIO.WCFCore
         /// Status is converted through WcfStatus; the remaining members are copied into the new
         /// task.
         /// </summary>
-        public SOLRELIOTask CloneToSOLRELIOTask()
+        public DPITask CloneToSOLRELIOTask()
         {
-            return new SOLRELIOTask(Name)
+            return new DPITask(Name)
             {
                 Name = Name,
                 ID = ID,
@@ -105,7 +105,7 @@ namespace SOLRELIO.WCFCore
         /// Null in gives null out; otherwise it builds a new task from the source's name, id,
         /// priority, status and counts.
         /// </summary>
-        public static WcfSOLRELIOTask CloneToWcfSOLRELIOTask(SOLRELIOTask task)
+        public static WcfSOLRELIOTask CloneToWcfSOLRELIOTask(DPITask task)
         {
             if (task == null)
             {

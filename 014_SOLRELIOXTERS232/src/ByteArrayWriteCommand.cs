@@ -193,8 +193,8 @@ namespace SOLRELIO.XTERS232
             values = new ItemValueResultCollection();
             diagnosticInfo = new DiagnosticInfo();
             XTERS232CommandDefinition byteArrayCommandDefinition = (XTERS232CommandDefinition)_DataSource.XTERS232Configuration.GetDataItemDefinition(itemToRead.Name);
-            ItemValueResult itemValue = new ItemValueResult(new ItemIdentifier(itemToRead.Name), StatusCodes.Good);
-            DiagnosticInfo diag = new DiagnosticInfo(StatusCodes.Good);
+            ItemValueResult itemValue = new ItemValueResult(new ItemIdentifier(itemToRead.Name), FDAStatusCodes.Good);
+            DiagnosticInfo diag = new DiagnosticInfo(FDAStatusCodes.Good);
             itemValue.ClientHandle = itemToRead.ClientHandle;
             itemValue.ServerHandle = itemToRead.ServerHandle;
             foreach (BitItemDefinition bitItemDefinition in byteArrayCommandDefinition.GetChildren())

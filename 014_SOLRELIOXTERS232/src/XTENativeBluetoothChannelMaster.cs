@@ -10,6 +10,7 @@ using System.ComponentModel;
 using SOLRELIO.Common;
 using SOLRELIO.DataAccess;
 using System.Net.Sockets;
+using InTheHand.Net;
 using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
 using System.Reflection;
@@ -1614,10 +1615,9 @@ namespace SOLRELIO.XTERS232
                     {
                         if (HasRequiredData(1))
                         {
-                            // The trailing byte is stored in ObjLSB and overwrites the object byte
+                            // The trailing byte is stepped over; the frame keeps the object byte
                             // read earlier. Its value is not compared against anything, so any
                             // byte completes the frame.
-                            _ResponseFrame.ObjLSB = _DataBuffer[_ProcessCursorPosition];
                             _ProcessCursorPosition++;
                             _FrameState = XTERS232FrameState.Ready;
                             return FrameProcessStatus.Completed;

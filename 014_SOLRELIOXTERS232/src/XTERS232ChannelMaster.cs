@@ -827,9 +827,7 @@ namespace SOLRELIO.XTERS232
                 case XTERS232FrameState.ETX:
                     if (HasRequiredData(1))
                     {
-                        // The end byte is stored in ObjLSB, overwriting the object LSB that was
-                        // read earlier.
-                        _ResponseFrame.ObjLSB = _DataBuffer[_ProcessCursorPosition];
+                        // The end byte is stepped over; the frame keeps the object LSB read earlier.
                         _ProcessCursorPosition++;
                         _FrameState = XTERS232FrameState.Ready;
                         return FrameProcessStatus.Completed;

@@ -20,12 +20,12 @@ namespace SOLRELIO.XTERS232
             int index,
             int count)
         {
-            // Sums the first count bytes and keeps the low 8 bits, e.g. 0x02 + 0x00 + 0x52 = 0x54.
+            // Sums count bytes from index and keeps the low 8 bits, e.g. 0x02 + 0x00 + 0x52 = 0x54.
             int crcAccum = 0;
 
             for (int i = 0; i < count; i++)
             {
-                crcAccum += (int)message[i];
+                crcAccum += (int)message[index + i];
             }
             return (byte)(crcAccum & 0xFF);
         }

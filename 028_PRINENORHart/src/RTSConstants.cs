@@ -1,4 +1,4 @@
-namespace PRINENOR.HART
+namespace PRINENOR.Hart
 {
     internal class RTSConstants
     {

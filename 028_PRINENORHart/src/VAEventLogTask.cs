@@ -74,7 +74,7 @@ namespace PRINENOR.Hart
         {
             base.Start();
             this._Data = new MemoryStream();
-            this._Status = DPITaskStatus.Running;
+            this._Status = SOLRELIOTaskStatus.Running;
 
             // This thread sits in a local, so the taskThread field stays null when started without
             // an export file.
@@ -97,7 +97,7 @@ namespace PRINENOR.Hart
             // Opens in append mode, so a new run adds lines after any earlier export in the same
             // file.
             this._Exportfile = new StreamWriter(exportFile, true);
-            this._Status = DPITaskStatus.Running;
+            this._Status = SOLRELIOTaskStatus.Running;
 
             this.taskThread = new Thread(Run);
             this.taskThread.Start();
@@ -209,14 +209,14 @@ namespace PRINENOR.Hart
             {
                 if (this._DataSource == null)
                 {
-                    this._Status = DPITaskStatus.Failed;
+                    this._Status = SOLRELIOTaskStatus.Failed;
                     return;
                 }
 
                 VAHartDataSource device = this._DataSource as VAHartDataSource;
                 if ((device == null) || (string.IsNullOrEmpty(this.Name)) || (device.HartConfiguration == null))
                 {
-                    this._Status = DPITaskStatus.Failed;
+                    this._Status = SOLRELIOTaskStatus.Failed;
                     return;
                 }
 
@@ -224,7 +224,7 @@ namespace PRINENOR.Hart
 
                 if (this._TaskDefinition == null)
                 {
-                    this._Status = DPITaskStatus.Failed;
+                    this._Status = SOLRELIOTaskStatus.Failed;
                     return;
                 }
 
@@ -244,7 +244,7 @@ namespace PRINENOR.Hart
                 // Filler for a failed block, zero bytes sized to one block.
                 failedRegReadData = new byte[length * 2];
 
-                while (startRegister <= this._TaskDefinition.EndAddress && this._Status == DPITaskStatus.Running)
+                while (startRegister <= this._TaskDefinition.EndAddress && this._Status == SOLRELIOTaskStatus.Running)
                 {
                     ModbusOverHartFrame msg = null;
                     DiagnosticInfo diagnosticInfo = null;
@@ -311,7 +311,7 @@ namespace PRINENOR.Hart
                             // the buffer with empty data.
                             if (this._DataSource.GetCommunicationStatus() == CommunicationStatus.Failure)
                             {
-                                this._Status = DPITaskStatus.NotConnected;
+                                this._Status = SOLRELIOTaskStatus.NotConnected;
                                 break;
                             }
 
@@ -356,9 +356,9 @@ namespace PRINENOR.Hart
 
                 // Failed and NotConnected stay as they are; only a normal run or a stopped run
                 // becomes Completed.
-                if (this._Status == DPITaskStatus.Running || this._Status == DPITaskStatus.Stopping)
+                if (this._Status == SOLRELIOTaskStatus.Running || this._Status == SOLRELIOTaskStatus.Stopping)
                 {
-                    this._Status = DPITaskStatus.Completed;
+                    this._Status = SOLRELIOTaskStatus.Completed;
                 }
             }
         }
@@ -391,7 +391,7 @@ namespace PRINENOR.Hart
                     }
 
                     tempAddress = address;
-                    this._Status = DPITaskStatus.Completed;
+                    this._Status = SOLRELIOTaskStatus.Completed;
                 }
             }
             catch (Exception ex)
@@ -416,7 +416,7 @@ namespace PRINENOR.Hart
         {
             // Only sets a flag; the reading thread sees it at its next loop check and then becomes
             // Completed, so Stop can return first.
-            this._Status = DPITaskStatus.Stopping;
+            this._Status = SOLRELIOTaskStatus.Stopping;
             Thread.Sleep(10);
             return true;
         }
@@ -495,7 +495,7 @@ namespace PRINENOR.Hart
         /// <returns>
         /// The task status
         /// </returns>
-        public override DPITaskStatus GetTaskStatus()
+        public override SOLRELIOTaskStatus GetTaskStatus()
         {
             return this._Status;
         }
@@ -528,7 +528,7 @@ namespace PRINENOR.Hart
 
                 // Sets Stopping so a running reader thread leaves its loop; it may still touch
                 // _Data, which has just been set to null.
-                this._Status = DPITaskStatus.Stopping;
+                this._Status = SOLRELIOTaskStatus.Stopping;
             }
 
             base.Dispose(isDisposable);

@@ -55,7 +55,7 @@ namespace PRINENOR.Modbus
 		{           
 			base.Start();
 			_Data = new MemoryStream();
-			_Status = DPITaskStatus.Running;
+			_Status = SOLRELIOTaskStatus.Running;
 			taskThread = new Thread(new ThreadStart(Run));
 			taskThread.Start();			
 			return true;
@@ -68,7 +68,7 @@ namespace PRINENOR.Modbus
 			// The file is opened for append, so several runs add to the same file, each ending
 			// with its own "99999,99999" line.
 			_Exportfile = new StreamWriter(exportFile, true);
-			_Status = DPITaskStatus.Running;
+			_Status = SOLRELIOTaskStatus.Running;
 			taskThread = new Thread(new ThreadStart(Run));         
 			taskThread.Start();
 			return true;
@@ -166,13 +166,13 @@ namespace PRINENOR.Modbus
 			{
 				// Each early exit sets CommFailed before returning. The finally block then leaves
 				// that status unchanged.
-				if (_DataSource == null) { _Status = DPITaskStatus.CommFailed; return; }
+				if (_DataSource == null) { _Status = SOLRELIOTaskStatus.CommFailed; return; }
 
 				VAModbusDataSource modbusDataSource = _DataSource as VAModbusDataSource;
-				if (modbusDataSource == null || string.IsNullOrEmpty(Name) || modbusDataSource.ModbusConfiguration == null) { _Status = DPITaskStatus.CommFailed; return; }
+				if (modbusDataSource == null || string.IsNullOrEmpty(Name) || modbusDataSource.ModbusConfiguration == null) { _Status = SOLRELIOTaskStatus.CommFailed; return; }
 
 				_TaskDefinition = modbusDataSource.ModbusConfiguration.GetTaskDefinition(Name) as EventLogTaskDefinition;
-				if (_TaskDefinition == null) { _Status = DPITaskStatus.CommFailed; return; }
+				if (_TaskDefinition == null) { _Status = SOLRELIOTaskStatus.CommFailed; return; }
 
 
 				// This count is End minus Start. Reads go in chunks of at most 32 registers.
@@ -189,7 +189,7 @@ namespace PRINENOR.Modbus
 				byte[] EmptyData = new byte[registerToRead * 2];
 				// The loop also ends when GetAddress clamps past EndAddress, because that sets the
 				// status to Completed. Stop ends it the same way through StopRequest.
-				while (retRegister <= _TaskDefinition.EndAddress && _Status == DPITaskStatus.Running)
+				while (retRegister <= _TaskDefinition.EndAddress && _Status == SOLRELIOTaskStatus.Running)
 				{
 					ModbusFrame resFrame = null;
 					DiagnosticInfo diagnosticInfo = null;
@@ -254,7 +254,7 @@ namespace PRINENOR.Modbus
 						// failure pads the buffer and moves on to the next chunk.
 						if (_DataSource.GetCommunicationStatus() != 0)
 						{
-							_Status = DPITaskStatus.CommFailed;
+							_Status = SOLRELIOTaskStatus.CommFailed;
 							break;
 						}
 						registerToExport = retRegister;
@@ -294,8 +294,8 @@ namespace PRINENOR.Modbus
 				}
 				// A run that was not marked failed ends as Completed. This includes a run stopped
 				// by request.
-				if ((_Status == DPITaskStatus.Running) || (_Status == DPITaskStatus.StopRequest))
-					_Status = DPITaskStatus.Completed;
+				if ((_Status == SOLRELIOTaskStatus.Running) || (_Status == SOLRELIOTaskStatus.StopRequest))
+					_Status = SOLRELIOTaskStatus.Completed;
 			}
 		}
 
@@ -316,7 +316,7 @@ namespace PRINENOR.Modbus
 						Thread.Sleep(1);
 					}
 					returnaddress = address;
-					_Status = DPITaskStatus.Completed;
+					_Status = SOLRELIOTaskStatus.Completed;
 				}
 				else
 				{
@@ -340,7 +340,7 @@ namespace PRINENOR.Modbus
 		public override bool Stop()
 		{
 			// Stop only sets a flag. The reading thread notices it at the next loop check.
-			_Status = DPITaskStatus.StopRequest;
+			_Status = SOLRELIOTaskStatus.StopRequest;
 			Thread.Sleep(10);
 			return true;
 		}
@@ -387,7 +387,7 @@ namespace PRINENOR.Modbus
 		/// Gets the Status of the Task
 		/// </summary>
 		/// <returns>Status of the Task</returns>
-		public override DPITaskStatus GetTaskStatus()
+		public override SOLRELIOTaskStatus GetTaskStatus()
 		{
 			return _Status;
 		}
@@ -415,7 +415,7 @@ namespace PRINENOR.Modbus
 					_Data = null;
 				}
 				_DataSource = null;
-				_Status = DPITaskStatus.StopRequest;
+				_Status = SOLRELIOTaskStatus.StopRequest;
 			}
 			base.Dispose(isDisposable);
 		}

@@ -69,7 +69,7 @@ namespace PRINENOR.Modbus
             _Data = new MemoryStream();
             _DataStreamWriter = new StreamWriter(_Data);
             _DataStreamWriter.WriteLine("Address, Data");
-            _Status = DPITaskStatus.Running;
+            _Status = SOLRELIOTaskStatus.Running;
             _TaskThread = new Thread(new ThreadStart(Run));                     
             _TaskThread.Start();
             _StatusRequestDateTime = DateTime.Now;
@@ -152,28 +152,28 @@ namespace PRINENOR.Modbus
         {          
             try
             {
-            	if (_DataSource == null) { _Status = DPITaskStatus.CommFailed; return; }
+            	if (_DataSource == null) { _Status = SOLRELIOTaskStatus.CommFailed; return; }
                 VAModbusDataSource modbusDataSource = _DataSource as VAModbusDataSource;
                 if (modbusDataSource == null || string.IsNullOrEmpty(Name) || modbusDataSource.ModbusConfiguration == null)
                 {
-                    _Status = DPITaskStatus.CommFailed; return;
+                    _Status = SOLRELIOTaskStatus.CommFailed; return;
                 }
                 _TaskDefinition = modbusDataSource.ModbusConfiguration.GetTaskDefinition(Name) as ExportMapTaskDefinition;
                 if (_TaskDefinition == null)
                 {
-                    _Status = DPITaskStatus.CommFailed; return;
+                    _Status = SOLRELIOTaskStatus.CommFailed; return;
                 }
                 // A definition with no ranges is treated as a communication failure.
                 if (_TaskDefinition != null && _TaskDefinition.Children.Count == 0)
                 {
-                    _Status = DPITaskStatus.CommFailed; return;
+                    _Status = SOLRELIOTaskStatus.CommFailed; return;
                 }
                 RegisterRangeToReadList = GetListRegisterInfoToRead(_TaskDefinition);
                 if (RegisterRangeToReadList.Count == 0)
                 {
-                    _Status = DPITaskStatus.CommFailed; return;
+                    _Status = SOLRELIOTaskStatus.CommFailed; return;
                 }
-                _Status = DPITaskStatus.Running;
+                _Status = SOLRELIOTaskStatus.Running;
                 ExportedRegisterCount = 0;
 
                 foreach (RegisterInfoToRead registerInfo in RegisterRangeToReadList)
@@ -303,8 +303,8 @@ namespace PRINENOR.Modbus
                     _DataStreamWriter.Flush();
                 }
 
-                if ((_Status == DPITaskStatus.Running) || (_Status == DPITaskStatus.StopRequest))
-                    _Status = DPITaskStatus.Completed;
+                if ((_Status == SOLRELIOTaskStatus.Running) || (_Status == SOLRELIOTaskStatus.StopRequest))
+                    _Status = SOLRELIOTaskStatus.Completed;
             }
 
         }
@@ -423,19 +423,19 @@ namespace PRINENOR.Modbus
         /// </summary>
         private LocationType GetLocationType(string locationType)
         {
-            LocationType Locationtype = LocationType.HoldingRegisters;
+            LocationType Locationtype = LocationType.HoldingRegister;
             if (!string.IsNullOrEmpty(locationType))
             {
                 switch (locationType.ToUpper())
                 {
                     case "INPUTREGISTER":
-                        Locationtype = LocationType.InputRegisters;
+                        Locationtype = LocationType.InputRegister;
                         break;
                     case "HOLDINGREGISTER":
-                        Locationtype = LocationType.HoldingRegisters;
+                        Locationtype = LocationType.HoldingRegister;
                         break;
                     default:
-                        Locationtype = LocationType.HoldingRegisters;
+                        Locationtype = LocationType.HoldingRegister;
                         break;
                 }
             }
@@ -516,9 +516,9 @@ namespace PRINENOR.Modbus
         {
             switch (locationType)
             {
-                case LocationType.InputRegisters:
+                case LocationType.InputRegister:
                     return 4;
-                case LocationType.HoldingRegisters:
+                case LocationType.HoldingRegister:
                     return 3;
                 default:
                     return 3;
@@ -533,7 +533,7 @@ namespace PRINENOR.Modbus
         {
             // Aborting the thread and disposing the stream ends the task and discards any data not
             // yet fetched. After this call, GetData returns zeros and GetDataLength returns 0.
-            _Status = DPITaskStatus.StopRequest;
+            _Status = SOLRELIOTaskStatus.StopRequest;
             Thread.Sleep(10);
             if (_TaskThread != null)
             {
@@ -603,7 +603,7 @@ namespace PRINENOR.Modbus
         /// Gets the Status of the Task
         /// </summary>
         /// <returns>Status of the Task</returns>
-        public override DPITaskStatus GetTaskStatus()
+        public override SOLRELIOTaskStatus GetTaskStatus()
         {
             // Each status poll counts as a sign that the client is alive. See IsClientAlive.
             _StatusRequestDateTime = DateTime.Now;
@@ -647,6 +647,15 @@ namespace PRINENOR.Modbus
         }
 
         public LocationType locationType
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Register kind as the history log task names it (set by VA.RTSACP).
+        /// </summary>
+        public string RegisterType
         {
             get;
             set;

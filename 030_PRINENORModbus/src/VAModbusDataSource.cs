@@ -10,7 +10,6 @@ using SOLRELIO.Data;
 using SOLRELIO.Modbus;
 using SOLRELIO.Util;
 using System.Diagnostics;
-using DPI.Communication.Interface;
 using SOLRELIO.Configuration;
 using SOLRELIO.Network;
 using PRINENOR.Core;
@@ -20,7 +19,7 @@ namespace PRINENOR.Modbus
     /// <summary>
     /// Public Class VAModbusDataSource : ModbusDataSource
     /// </summary>
-    public class VAModbusDataSource : ModbusDataSource
+    public partial class VAModbusDataSource : ModbusDataSource
     {
         #region Data Members
         private object _ReadObject = new object();
@@ -468,7 +467,7 @@ namespace PRINENOR.Modbus
                     }
                     itemCollection.Add(modbusItem);
                     //for input bit and output bit is the length always one
-                    if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.OutputBit)
+                    if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.Coil)
                     {
                         lastAddress = modbusItem.Tag.Address + 1;
                     }
@@ -919,7 +918,7 @@ namespace PRINENOR.Modbus
                 List<ModbusItemCollection> itemCollectionListForLocation = new List<ModbusItemCollection>();
                 ModbusItemCollection locationItemCollection = null;
 
-                if (locationCollection.Key.Equals(LocationType.Register))
+                if (locationCollection.Key.Equals(LocationType.FileBlock))
                 {
                     // Register-type items are grouped by FileNumber and sorted by RecordNumber. A
                     // run of consecutive record numbers shares one request.
@@ -964,7 +963,7 @@ namespace PRINENOR.Modbus
                         }
                         locationItemCollection.Add(modbusItem);
                         //for input bit and output bit is the length always one
-                        if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.OutputBit)
+                        if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.Coil)
                         {
                             lastAddress = modbusItem.Tag.Address + 1;
                         }
@@ -999,7 +998,7 @@ namespace PRINENOR.Modbus
                             {
                                 MemoryStream stream = null;
                                 //for bit type update result and increment index by 1
-                                if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.OutputBit)
+                                if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.Coil)
                                 {
                                     // Bits come packed eight per response byte, least significant
                                     // first. For example, item 10 reads bit 2 of byte 1.
@@ -1084,7 +1083,7 @@ namespace PRINENOR.Modbus
                     }
                     locationItemCollection.Add(modbusItem);
                     //for input bit and output bit is the length always one
-                    if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.OutputBit)
+                    if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.Coil)
                     {
                         lastAddress = modbusItem.Tag.Address + 1;
                     }
@@ -1121,7 +1120,7 @@ namespace PRINENOR.Modbus
                             {
                                 MemoryStream stream = null;
                                 //for bit type update result and increment index by 1
-                                if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.OutputBit)
+                                if (locationCollection.Key == LocationType.InputBit || locationCollection.Key == LocationType.Coil)
                                 {
                                     index = modbusDataIndex / 8;
                                     {

@@ -437,7 +437,7 @@ namespace PRINENOR.Modbus
                 case ((byte)FunctionCode.ReadInputRegisters):
                     {
                         requestFrame.Quantity = (short)ModbusHelper.ConvertRtuToInt(frame, 4, 2);
-                        requestFrame.CheckSum = ModbusHelper.ModbusComputeRTUCRC(frame, frame.Length - 2, 2);
+                        requestFrame.CheckSum = ModbusHelper.ConvertRtuToInt(frame, frame.Length - 2, 2);
                         break;
                     }
                 default:

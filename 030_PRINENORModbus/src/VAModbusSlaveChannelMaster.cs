@@ -171,7 +171,7 @@ namespace PRINENOR.Modbus
                         {
                             frame.IsErrorFrame = true;
                         }
-                        frame.CheckSum = ModbusHelper.ModbusComputeRTUCRC(ModbusData, ModbusData.Length - 2, 2);
+                        frame.CheckSum = ModbusHelper.ConvertRtuToInt(ModbusData, ModbusData.Length - 2, 2);
                     }
                     break;
                 case SOLRELIO.Modbus.FunctionCodes.ForceSingleCoil:
@@ -181,7 +181,7 @@ namespace PRINENOR.Modbus
                         frame.Quantity = 1;
 
                         Array.Copy(ModbusData, 4, frame.Data, 0, frame.Data.Length);
-                        frame.CheckSum = ModbusHelper.ModbusComputeRTUCRC(ModbusData, ModbusData.Length - 2, 2);
+                        frame.CheckSum = ModbusHelper.ConvertRtuToInt(ModbusData, ModbusData.Length - 2, 2);
                     }
                     break;
                 case SOLRELIO.Modbus.FunctionCodes.ForceMultipleCoils:
@@ -200,7 +200,7 @@ namespace PRINENOR.Modbus
 
                             Array.Copy(ModbusData, 7, frame.Data, 0, frame.Data.Length);
                         }
-                        frame.CheckSum = ModbusHelper.ModbusComputeRTUCRC(ModbusData, ModbusData.Length - 2, 2);
+                        frame.CheckSum = ModbusHelper.ConvertRtuToInt(ModbusData, ModbusData.Length - 2, 2);
                     }
                     break;
             }
@@ -512,7 +512,7 @@ namespace PRINENOR.Modbus
 
             stream.WriteByte(responseFrame.SlaveAddress);
 
-            stream.WriteByte((responseFrame.IsErrorFrame) ? 0xFF : responseFrame.FunctionCode);
+            stream.WriteByte((byte)((responseFrame.IsErrorFrame) ? 0xFF : responseFrame.FunctionCode));
 
             if (responseFrame.FunctionCode == FunctionCodes.ReadCoilStatus ||
                 responseFrame.FunctionCode == FunctionCodes.ReadInputStatus ||
@@ -1205,7 +1205,7 @@ namespace PRINENOR.Modbus
                     {
                         case VAModbusSlaveFrameState.None:
                             {
-                                _SlaveFrameEnum = PRINENOR.Modbus.Slave.VAModbusSlaveFrameStateMap.GetEnumerator(VAModbusSlaveFrameStateMap.GenericRtuStartPattern);
+                                _SlaveFrameEnum = VAModbusSlaveFrameStateMap.GetEnumerator(VAModbusSlaveFrameStateMap.GenericRtuStartPattern);
                                 _SlaveFrameEnum.MoveNext();
                                 _SlaveFrameState = _SlaveFrameEnum.Current;
                                 _SlaveResponseFrame = new VAModbusSlaveFrame();

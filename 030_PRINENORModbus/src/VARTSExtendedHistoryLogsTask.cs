@@ -42,7 +42,7 @@ namespace PRINENOR.Modbus
             // Holds 8000 sixteen-bit registers. Every range writes from offset 0 of this buffer,
             // so with several ranges a later range overwrites an earlier one.
             _DataBytes = new byte[16000];
-            _Status = DPITaskStatus.Running;
+            _Status = SOLRELIOTaskStatus.Running;
             _TaskThread = new Thread(Run);
             _TaskThread.Start();
             // Taken when the task starts. IsClientAlive measures one minute from this moment, and
@@ -57,21 +57,21 @@ namespace PRINENOR.Modbus
             {
                 if (_DataSource == null)
                 {
-                    _Status = DPITaskStatus.NoData;
+                    _Status = SOLRELIOTaskStatus.NoData;
                     return;
                 }
 
                 VAModbusDataSource modbusDataSource = _DataSource as VAModbusDataSource;
                 if (modbusDataSource == null || modbusDataSource.ModbusConfiguration == null)
                 {
-                    _Status = DPITaskStatus.NoData;
+                    _Status = SOLRELIOTaskStatus.NoData;
                     return;
                 }
 
                 _TaskDefinition = modbusDataSource.ModbusConfiguration.GetTaskDefinition(base.Name) as ExportMapTaskDefinition;
                 if (_TaskDefinition == null || _TaskDefinition.Children.Count == 0)
                 {
-                    _Status = DPITaskStatus.NoData;
+                    _Status = SOLRELIOTaskStatus.NoData;
                     return;
                 }
 
@@ -81,11 +81,11 @@ namespace PRINENOR.Modbus
                 RegisterRangeList = GetRegisterRangeList(_TaskDefinition);
                 if (RegisterRangeList.Count == 0)
                 {
-                    _Status = DPITaskStatus.NoData;
+                    _Status = SOLRELIOTaskStatus.NoData;
                     return;
                 }
 
-                _Status = DPITaskStatus.Running;
+                _Status = SOLRELIOTaskStatus.Running;
                 foreach (RegisterInfoToRead range in RegisterRangeList)
                 {
                     // When the configured chunk size covers the whole range, 32 registers are used
@@ -126,7 +126,7 @@ namespace PRINENOR.Modbus
                         }
                         else
                         {
-                            _Status = DPITaskStatus.Error;
+                            _Status = SOLRELIOTaskStatus.Error;
                             // Only leaves the current range. The remaining ranges are still read,
                             // and the Error status then prevents the switch to Results below.
                             break;
@@ -153,14 +153,14 @@ namespace PRINENOR.Modbus
 
                 // Stopping is also turned into Results, because Stop may be called from the read
                 // path once a minute has passed.
-                if (_Status == DPITaskStatus.Running || _Status == DPITaskStatus.Stopping)
+                if (_Status == SOLRELIOTaskStatus.Running || _Status == SOLRELIOTaskStatus.Stopping)
                 {
-                    _Status = DPITaskStatus.Results;
+                    _Status = SOLRELIOTaskStatus.Results;
                 }
             }
             catch (Exception ex)
             {
-                _Status = DPITaskStatus.Error;
+                _Status = SOLRELIOTaskStatus.Error;
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
             }
         }
@@ -231,7 +231,7 @@ namespace PRINENOR.Modbus
             if (timeGap > new TimeSpan(0, 1, 0)) return false;
             return true;
         }
-        public override DPITaskStatus GetTaskStatus()
+        public override SOLRELIOTaskStatus GetTaskStatus()
         {
             return _Status;
         }
@@ -297,7 +297,7 @@ namespace PRINENOR.Modbus
                 _DataStream.Dispose();
             }
 
-            _Status = DPITaskStatus.Stopping;
+            _Status = SOLRELIOTaskStatus.Stopping;
             return true;
         }
     }

@@ -33,7 +33,7 @@ namespace PRINENOR.Modbus
         public override bool Start()
         {
             base.Start();
-            _Status = DPITaskStatus.Running;
+            _Status = SOLRELIOTaskStatus.Running;
             // The read loop runs on its own thread, so Start returns at once and callers poll
             // GetTaskStatus for the outcome.
             _taskThread = new Thread(new ThreadStart(Run));
@@ -50,31 +50,31 @@ namespace PRINENOR.Modbus
             {
                 if (_dataSource == null)
                 {
-                    _Status = DPITaskStatus.Stopped;
+                    _Status = SOLRELIOTaskStatus.Stopped;
                     return;
                 }
                 VAModbusDataSource modbusDataSource = _dataSource as VAModbusDataSource;
                 if (modbusDataSource == null || modbusDataSource.ModbusConfiguration == null)
                 {
-                    _Status = DPITaskStatus.Stopped;
+                    _Status = SOLRELIOTaskStatus.Stopped;
                     return;
                 }
 
                 _taskDefinition = modbusDataSource.ModbusConfiguration.GetTaskDefinition(this.Name) as ExportMapTaskDefinition;
                 if ((_taskDefinition == null) || (_taskDefinition.Children.Count == 0))
                 {
-                    _Status = DPITaskStatus.Stopped;
+                    _Status = SOLRELIOTaskStatus.Stopped;
                     return;
                 }
 
                 _historyRangeList = GetRegisterRangeList(_taskDefinition);
                 if (_historyRangeList.Count == 0)
                 {
-                    _Status = DPITaskStatus.Stopped;
+                    _Status = SOLRELIOTaskStatus.Stopped;
                     return;
                 }
 
-                _Status = DPITaskStatus.Running;
+                _Status = SOLRELIOTaskStatus.Running;
                 // The buffer holds two bytes per register, with all ranges laid back to back in
                 // configuration order.
                 int totalNoOfregister = _historyRangeList.Sum(Item => Item.TotalRegisterCount);
@@ -120,21 +120,21 @@ namespace PRINENOR.Modbus
                         }
                         else
                         {
-                            _Status = DPITaskStatus.Error;
+                            _Status = SOLRELIOTaskStatus.Error;
                             break;
                         }
                     }
                 }
                 // A stop request that arrives during the reads still ends as Completed, because
                 // the loop never checks for it.
-                if (_Status == DPITaskStatus.Running || _Status == DPITaskStatus.StopRequested)
+                if (_Status == SOLRELIOTaskStatus.Running || _Status == SOLRELIOTaskStatus.StopRequested)
                 {
-                    _Status = DPITaskStatus.Completed;
+                    _Status = SOLRELIOTaskStatus.Completed;
                 }
             }
             catch (Exception ex)
             {
-                _Status = DPITaskStatus.Error;
+                _Status = SOLRELIOTaskStatus.Error;
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
             }
         }
@@ -211,7 +211,7 @@ namespace PRINENOR.Modbus
             }
             return true;
         }
-        public override DPITaskStatus GetTaskStatus()
+        public override SOLRELIOTaskStatus GetTaskStatus()
         {
             return _Status;
         }
@@ -260,7 +260,7 @@ namespace PRINENOR.Modbus
         /// </summary>
         public override bool Stop()
         {
-            _Status = DPITaskStatus.StopRequested;
+            _Status = SOLRELIOTaskStatus.StopRequested;
             return true;
         }
 

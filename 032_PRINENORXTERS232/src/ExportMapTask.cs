@@ -54,7 +54,7 @@ namespace PRINENOR.XTERS232
             _Data = new MemoryStream();
             //create a thread and start it, run interface reading process in a seperate thread so the form will not block 
             //until the reading operation is complete.
-            _Status = DPITaskStatus.Active;
+            _Status = SOLRELIOTaskStatus.Active;
             _TaskThread = new Thread(Run);
             _TaskThread.Start();
 
@@ -71,7 +71,7 @@ namespace PRINENOR.XTERS232
             //create a thread and start it, run interface reading process in a seperate thread so the form will not block 
             //until the reading operation is complete.
             ExportedRegisterCount = 0;
-            _Status = DPITaskStatus.Active;
+            _Status = SOLRELIOTaskStatus.Active;
             _IsExtractDeviceInfo = IsExtractDeviceInfo;
             _TaskThread = new Thread(Run);
             _TaskThread.Start();
@@ -112,7 +112,7 @@ namespace PRINENOR.XTERS232
 
                 if (_DataSource == null)
                 {
-                    _Status = DPITaskStatus.Exiting;
+                    _Status = SOLRELIOTaskStatus.Exiting;
                     return;
                 }
                 VAXTERS232DataSource xteRS232DataSource = _DataSource as VAXTERS232DataSource;
@@ -121,7 +121,7 @@ namespace PRINENOR.XTERS232
                 // ends the task.
                 if ((xteRS232DataSource==null) || (xteRS232DataSource.XTERS232Configuration==null)||(string.IsNullOrEmpty(Name)))
                 {
-                    _Status = DPITaskStatus.Exiting;
+                    _Status = SOLRELIOTaskStatus.Exiting;
                     return;
                 }
                 //get the XTERS232 configuration for the specified devicetype
@@ -134,13 +134,13 @@ namespace PRINENOR.XTERS232
                     // reading.
                     if ((_ObjectInfoList != null) && (_ObjectInfoList.Count == 0))
                     {
-                        _Status = DPITaskStatus.Exiting;
+                        _Status = SOLRELIOTaskStatus.Exiting;
                         return;
                     }
                 }
                 else
                 {
-                    _Status = DPITaskStatus.Exiting;
+                    _Status = SOLRELIOTaskStatus.Exiting;
                     return;
                 }
 
@@ -171,9 +171,9 @@ namespace PRINENOR.XTERS232
             {
                 // Exiting is kept as it is so callers can tell an aborted export from a finished
                 // one.
-                if (_Status == DPITaskStatus.Active || _Status == DPITaskStatus.Paused)
+                if (_Status == SOLRELIOTaskStatus.Active || _Status == SOLRELIOTaskStatus.Paused)
                 {
-                    _Status = DPITaskStatus.Completed;
+                    _Status = SOLRELIOTaskStatus.Completed;
                 }
                 // Flush and close run even on early exit or error, so buffered XML reaches _ms
                 // before it is used.
@@ -241,7 +241,7 @@ namespace PRINENOR.XTERS232
             {
                 _delayIntervalInMilliseconds = 500;//500 for bluetooth
             }
-            for (int i = 0; (i < ObjectInfoList.Count) && (_Status == DPITaskStatus.Active); i++)
+            for (int i = 0; (i < ObjectInfoList.Count) && (_Status == SOLRELIOTaskStatus.Active); i++)
             {
                 // The delay comes before every request, so 50 objects over Bluetooth wait at least
                 // 25 seconds.
@@ -285,7 +285,7 @@ namespace PRINENOR.XTERS232
             return requestFrame;
         }
 
-        public override DPITaskStatus GetTaskStatus()
+        public override SOLRELIOTaskStatus GetTaskStatus()
         {
             return _Status;
         }

@@ -201,7 +201,7 @@ namespace PRINENOR.XTERS232
                 dataSource.ConfigurationPath = channelDefinition.DeviceFinderDataSourceConfigurationPath;
                 dataSource.ConnectionProperties = ConnectionProperties;
                 dataSource.Identity = new XTERS232DeviceIdentity(ConnectionProperties);
-                dataSource.CallingSourceName = CallingSource.DeviceFinder;
+                dataSource.CallingSourceName = CallingSource.DeviceFind;
                 diagnosticInfo = dataSource.Initialize();
 
                 // Polling starts only when initialization succeeded and Stop was not called

@@ -160,12 +160,16 @@ namespace InversionOfControl
             return GetInstance(component);
         }
 
+        /// <summary>
+        /// Null when no component is registered under the key: the registry's callers look up a
+        /// channel by key and create it when none is found.
+        /// </summary>
         public object Resolve(string key, Type serviceType)
         {
             ComponentInfo component = FindByKey(key, serviceType);
             if (component == null)
             {
-                throw new ResolveException("No component " + key + " for " + serviceType);
+                return null;
             }
             return GetInstance(component);
         }

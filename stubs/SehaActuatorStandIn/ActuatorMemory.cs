@@ -16,7 +16,7 @@ using System.Text;
 
 namespace SehaActuatorStandIn
 {
-    internal sealed class MemoryObject
+    public sealed class MemoryObject
     {
         public bool Fixed;
         public byte[] Bytes;
@@ -26,7 +26,7 @@ namespace SehaActuatorStandIn
         public int PollsLeft = -1;
     }
 
-    internal sealed class ActuatorMemory
+    public sealed class ActuatorMemory
     {
         internal static readonly Encoding TextEncoding = Encoding.GetEncoding(1252);
 

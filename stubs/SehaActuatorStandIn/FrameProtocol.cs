@@ -10,7 +10,7 @@ using System.IO;
 
 namespace SehaActuatorStandIn
 {
-    internal sealed class FrameProtocol
+    public sealed class FrameProtocol
     {
         internal const byte ACK = 0x06;
         internal const byte NACK = 0x15;
@@ -130,7 +130,7 @@ namespace SehaActuatorStandIn
 
         /// <summary>
         /// A lower-case request starts the object from its first packet; an upper-case one goes on
-        /// with the next packet (and starts again after the last).
+        /// with the next packet (and starts again after the last). Packets hold at most 64 data bytes.
         /// </summary>
         private byte[] NextPacket(char op, string key, int id, byte[] index, byte[] data)
         {
@@ -140,6 +140,12 @@ namespace SehaActuatorStandIn
                 position = 0;
             }
             int count = Math.Min(PacketDataSize, data.Length - position);
+            // The reader ends on a packet whose data ends with two line feeds: the last packet
+            // keeps both, and no earlier packet ends with them.
+            if (data.Length - position - count == 1 || (position + count < data.Length && count > 1 && data[position + count - 1] == 0x0A && data[position + count - 2] == 0x0A))
+            {
+                count--;
+            }
             byte[] packet = new byte[count];
             Array.Copy(data, position, packet, 0, count);
             m_packetPositions[key] = position + count;

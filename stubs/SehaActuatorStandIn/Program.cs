@@ -5,8 +5,6 @@ using System;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 
 namespace SehaActuatorStandIn
@@ -32,38 +30,11 @@ namespace SehaActuatorStandIn
                 memoryPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, memoryPath);
             }
 
-            FrameProtocol protocol = new FrameProtocol(ActuatorMemory.Load(memoryPath));
-            TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(portText, CultureInfo.InvariantCulture));
-            listener.Start();
-            Console.WriteLine("SEHA actuator stand-in listening on 127.0.0.1:{0}", ((IPEndPoint)listener.LocalEndpoint).Port);
-            while (true)
-            {
-                TcpClient client = listener.AcceptTcpClient();
-                Thread thread = new Thread(() => Serve(client, protocol)) { IsBackground = true };
-                thread.Start();
-            }
-        }
-
-        private static void Serve(TcpClient client, FrameProtocol protocol)
-        {
-            using (client)
-            {
-                client.NoDelay = true;
-                NetworkStream stream = client.GetStream();
-                try
-                {
-                    byte[] frame;
-                    while ((frame = FrameProtocol.ReadFrame(stream)) != null)
-                    {
-                        byte[] reply = protocol.Answer(frame);
-                        Console.WriteLine("{0} {1} -> {2} bytes", (char)frame[2], (short)((frame[5] << 8) | frame[6]), reply.Length);
-                        stream.Write(reply, 0, reply.Length);
-                    }
-                }
-                catch (IOException)
-                {
-                }
-            }
+            ActuatorServer server = new ActuatorServer(memoryPath, int.Parse(portText, CultureInfo.InvariantCulture));
+            server.Log = Console.Out;
+            Console.WriteLine("SEHA actuator stand-in listening on 127.0.0.1:{0}", server.Port);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
         }
     }
 }

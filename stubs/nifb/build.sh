@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
-# Builds the nifb.dll stand-in (NI-FBUS API) as libnifb.so next to this script.
-# NationalInstruments.FieldBus.dll.config (021) maps "nifb.dll" to libnifb.so for Mono.
+# Builds the nifb.dll stand-in (NI-FBUS API) as libnifb.so into the folder given (default: here).
+# NationalInstruments.FieldBus.dll.config (021) maps "nifb.dll" to libnifb.so for Mono, which
+# finds it beside NationalInstruments.FieldBus.dll; the FF test projects run this after their build.
 set -euo pipefail
-cd "$(dirname "$0")"
-gcc -shared -fPIC -O2 -Wall -o libnifb.so nifb.c -lpthread
+here="$(cd "$(dirname "$0")" && pwd)"
+out="${1:-$here}"
+gcc -shared -fPIC -O2 -Wall -o "$out/libnifb.so" "$here/nifb.c" -lpthread

@@ -13,7 +13,8 @@
  * block ordinal in nifOpenBlock), "@n" (OD index), "name.n" (element n) and "TAG.@n".
  *
  * Settings (environment): NIFB_STUB_DEVICE_ID, NIFB_STUB_PD_TAG, NIFB_STUB_NODE_ADDRESS,
- * NIFB_STUB_MODBUS_INIT (file of "holding|input|coil|discrete <address> <value>" lines).
+ * NIFB_STUB_MODBUS_INIT (file of "holding|input|coil|discrete <address> <value>" lines),
+ * NIFB_STUB_TRACE (a file path: each RESERVED_A request and reply is appended to it in hex).
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -102,6 +103,7 @@ static param_t params[] = {
     { 1, 5, "MODE_BLK", ODT_RECORD, 0, modeTypes, modeSizes, 4, 0, 1, { 0x08, 0x08, 0x19, 0x08 } },
     { 1, 10, "PRIMARY_VALUE", ODT_RECORD, 0, pvTypes, pvSizes, 2, 0, 0, { 0x80, 0x42, 0x48, 0x00, 0x00 } },
     { 1, 11, "FINAL_VALUE_SP", ODT_SIMPLEVAR, FF_FLOAT, NULL, NULL, 1, 4, 1, { 0x41, 0x20, 0x00, 0x00 } },
+    { 1, 12, "ACT_STATUS", ODT_ARRAY, FF_UNSIGNED8, NULL, NULL, 2, 1, 0, { 0x02, 0x00 } },
     { 1, 96, "RESERVED_A", ODT_ARRAY, FF_UNSIGNED8, NULL, NULL, RESERVED_A_SIZE, 1, 1, { 0 } },
     { 2, 1, "ST_REV", ODT_SIMPLEVAR, FF_UNSIGNED16, NULL, NULL, 1, 2, 0, { 0, 1 } },
     { 2, 4, "ALERT_KEY", ODT_SIMPLEVAR, FF_UNSIGNED8, NULL, NULL, 1, 1, 1, { 1 } },
@@ -590,6 +592,15 @@ int nifWriteObject(int ud, const char *name, const uint8_t *buffer, uint8_t leng
         uint8_t reply[RESERVED_A_SIZE];
         load_modbus();
         int n = modbus_answer(buffer, length, reply, RESERVED_A_SIZE);
+        FILE *trace = getenv("NIFB_STUB_TRACE") ? fopen(getenv("NIFB_STUB_TRACE"), "a") : NULL;
+        if (trace) {
+            fprintf(trace, "request:");
+            for (int i = 0; i < request_length(buffer, length) + 2 && i < length; i++) fprintf(trace, " %02X", buffer[i]);
+            fprintf(trace, "\nreply:  ");
+            for (int i = 0; i < n; i++) fprintf(trace, " %02X", reply[i]);
+            fprintf(trace, "\n");
+            fclose(trace);
+        }
         memset(p->value, 0, RESERVED_A_SIZE);
         memcpy(p->value, reply, (size_t)n);
     } else {

@@ -57,7 +57,7 @@ namespace LorsaVanUpdater.Tests
                 Assert.True((bool)Updater.Call(window, "CheckForUpdate"));
 
                 List<UpdateInfoFileOperationFileInfo> files = Updater.Get<List<UpdateInfoFileOperationFileInfo>>(window, "FilesToBeDownloaded");
-                string[] paths = files.Select(f => f.RelativePath.Replace('\\', '/')).OrderBy(p => p).ToArray();
+                string[] paths = files.Select(f => f.RelativePath.Replace('\\', '/')).OrderBy(p => p, StringComparer.Ordinal).ToArray();
                 Assert.Equal(new[] { "/Devices/new.dat", "/changed.dat" }, paths);
                 Assert.Equal(ServerVersion, Updater.Get<string>(window, "UpdatedVersion"));
                 Assert.Equal("new content of the file".Length + "only on the server".Length, (int)Updater.Get<double>(window, "DownloadSize"));

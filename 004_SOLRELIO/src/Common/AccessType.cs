@@ -16,6 +16,10 @@ namespace SOLRELIO.Common
         /// <summary>
         /// If property is readable and writable
         /// </summary>
-        ReadWrite = 0x02
+        ReadWrite = 0x02,
+        /// <summary>
+        /// Read straight from the device instead of a cached value (OPC reads through AMS)
+        /// </summary>
+        ByDevice = 0x03
     } 
 }

@@ -28,6 +28,16 @@ namespace SOLRELIO.Common
         /// <summary>
         /// System Event Category
         /// </summary>
-        System = 4		         // These events are used to record more technical details related to the internal processing of operations.
+        System = 4,		         // These events are used to record more technical details related to the internal processing of operations.
+
+        /// <summary>
+        /// Application Event Category
+        /// </summary>
+        Application = 5,         // These events are related to the application itself, such as its start.
+
+        /// <summary>
+        /// Warning Event Category
+        /// </summary>
+        Warning = 6              // These events record warnings shown to the user.
     }
 }

@@ -210,7 +210,40 @@ namespace SOLRELIO.Common
             }
         }
 
+        /// <summary>
+        /// Communication with the device failed.
+        /// </summary>
+        public static StatusCode BadCommFailure
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadCommunicationError);
+            }
+        }
+
         public static StatusCode BadTimeout
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadTimeout);
+            }
+        }
+
+        /// <summary>
+        /// The connection to the device could not be made (the communication error code).
+        /// </summary>
+        public static StatusCode Bad_OutOfService_CannotConnectToServer
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadCommunicationError);
+            }
+        }
+
+        /// <summary>
+        /// A request used up its retries without a valid answer (the timeout code).
+        /// </summary>
+        public static StatusCode Bad_OutOfService_RetryQueueOverFlow
         {
             get
             {

@@ -13,6 +13,11 @@ namespace SOLRELIO.Data
         private string _Name;
 
         /// <summary>
+        /// ID of English in Languages(), the Windows locale ID of en-US.
+        /// </summary>
+        public const int English = 1033;
+
+        /// <summary>
         /// Gets or sets the ID.
         /// </summary>
         /// <value>The ID.</value>

@@ -438,7 +438,8 @@ namespace SOLRELIO.DataAccess
             // Converts output data to bytes. Should contain something.
             var outData = query.Data as byte[];
 
-            if (outData.Length == 0)
+            // Data that is not a byte buffer (OPC client data) has no length to check.
+            if (outData != null && outData.Length == 0)
             {
                 // Should not happen if query is constructed correctly.
                 throw new ArgumentException("Output data buffer is empty", "query.Data");
@@ -475,7 +476,8 @@ namespace SOLRELIO.DataAccess
             // Converts output data to bytes. Should contain something.
             var outData = query.Data as byte[];
 
-            if (outData.Length == 0)
+            // Data that is not a byte buffer (OPC client data) has no length to check.
+            if (outData != null && outData.Length == 0)
             {
                 throw new ArgumentException("Output data buffer is empty", "query.Data");
             }

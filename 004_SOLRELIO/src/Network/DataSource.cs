@@ -1115,7 +1115,7 @@ namespace SOLRELIO.Network
             // Arrange parameters by Access Type(Read is used for Download in current FDA) 
             Dictionary<string, List<string>> groupChronoDownloadItems = this.GroupVariablesByCommand(downloadVariables, CommandType.Write);
 
-            if (groupChronoDownloadItems != null && groupChronoDownloadItems.Values != null && groupChronoDownloadItems.Values.Count >= 0)
+            if (groupChronoDownloadItems != null && groupChronoDownloadItems.Values != null && groupChronoDownloadItems.Values.Count > 0)
             {
                 downloadChronoItems = groupChronoDownloadItems.Values.ToList();
             }

@@ -504,6 +504,11 @@ namespace SOLRELIO.Network
         /// Status and task objects are looked up by task ID, not by the name passed to ExecuteTask.
         /// </summary>
         SOLRELIOTaskStatus GetTaskStatus(string taskID);
+
+        /// <summary>
+        /// Gets or sets the device address (the slave address of the device identity).
+        /// </summary>
+        int Address { get; set; }
         DPITask GetTask(string taskID);
 
         /// <summary>

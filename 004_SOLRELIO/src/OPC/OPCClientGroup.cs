@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace SOLRELIO
 {
     /// <summary>
@@ -5,5 +7,29 @@ namespace SOLRELIO
     /// </summary>
     public class OPCClientGroup
     {
+        /// <summary>
+        /// Name the group is registered under in the channel's group collection.
+        /// </summary>
+        public string GroupName { get; set; }
+
+        /// <summary>
+        /// The server-side group that OPCProxyServer.CreateGroup returned.
+        /// </summary>
+        public object Group { get; set; }
+
+        /// <summary>
+        /// The items of the group.
+        /// </summary>
+        public List<OPCClientSideItem> ItemCollection { get; set; }
+
+        /// <summary>
+        /// Data type name of the values read, used to convert them.
+        /// </summary>
+        public string DataType { get; set; }
+
+        /// <summary>
+        /// Byte length of the values read.
+        /// </summary>
+        public int Length { get; set; }
     }
 }

@@ -75,7 +75,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
                 // two's complement bits. Example: -20.0 with Mask 10 gives -200, which is stored
                 // as 0xFF 0x38.
                 LowLevelObject[0] = (byte)((int)(value * Mask) >> 8);
-                LowLevelObject[1] = (byte)(value * Mask);
+                LowLevelObject[1] = (byte)(int)(value * Mask);
             }
         }
 

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using PRINENOR.Core;
+using PRINENOR.Modbus;
 
 namespace PRINENOR.RTSACP
 {
@@ -36,7 +37,7 @@ namespace PRINENOR.RTSACP
         public override bool Start()
         {
             base.Start();
-            this._Status = DPITaskStatus.Active;
+            this._Status = SOLRELIOTaskStatus.Active;
             this._taskThread = new Thread(Run);
             this._taskThread.Start();
             // This start time is set after the thread is launched and feeds the one-minute limit
@@ -52,32 +53,32 @@ namespace PRINENOR.RTSACP
             {
                 if (_dataSource == null)
                 {
-                    this._Status = DPITaskStatus.Cancelled;
+                    this._Status = SOLRELIOTaskStatus.Cancelled;
                     return;
                 }
 
                 VARTSACPDataSource source = this._dataSource as VARTSACPDataSource;
                 if (source == null || source.RTSACPConfiguration == null)
                 {
-                    this._Status = DPITaskStatus.Cancelled;
+                    this._Status = SOLRELIOTaskStatus.Cancelled;
                     return;
                 }
 
                 _taskDefinition = source.RTSACPConfiguration.GetTaskDefinition(this.Name) as ExportMapTaskDefinition;
                 if (_taskDefinition == null || _taskDefinition.Children.Count == 0)
                 {
-                    this._Status = DPITaskStatus.Cancelled;
+                    this._Status = SOLRELIOTaskStatus.Cancelled;
                     return;
                 }
 
                 _registerRangeList = GetRegisterRangeList(_taskDefinition);
                 if (_registerRangeList.Count == 0)
                 {
-                    this._Status = DPITaskStatus.Cancelled;
+                    this._Status = SOLRELIOTaskStatus.Cancelled;
                     return;
                 }
 
-                this._Status = DPITaskStatus.Active;
+                this._Status = SOLRELIOTaskStatus.Active;
 
                 int totalregcount = _registerRangeList.Sum(Item => Item.TotalRegisterCount);
                 this.TotalRegisterCount = totalregcount;
@@ -128,7 +129,7 @@ namespace PRINENOR.RTSACP
                         }
                         else
                         {
-                            this._Status = DPITaskStatus.Failed;
+                            this._Status = SOLRELIOTaskStatus.Failed;
                             break;
                         }
                     }
@@ -136,14 +137,14 @@ namespace PRINENOR.RTSACP
 
                 // A Stop() request while running still ends as Done. Only a failed read or an
                 // exception leaves the status Failed.
-                if(this._Status == DPITaskStatus.Active || this._Status == DPITaskStatus.Cancelling)
+                if(this._Status == SOLRELIOTaskStatus.Active || this._Status == SOLRELIOTaskStatus.Cancelling)
                 {
-                    this._Status = DPITaskStatus.Done;
+                    this._Status = SOLRELIOTaskStatus.Done;
                 }
             }
             catch (Exception ex)
             {
-                this._Status = DPITaskStatus.Failed;
+                this._Status = SOLRELIOTaskStatus.Failed;
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
             }
         }
@@ -233,7 +234,7 @@ namespace PRINENOR.RTSACP
             return true;
         }
 
-        public override DPITaskStatus GetTaskStatus()
+        public override SOLRELIOTaskStatus GetTaskStatus()
         {
             return _Status;
         }
@@ -300,7 +301,7 @@ namespace PRINENOR.RTSACP
         /// </summary>
         public override bool Stop()
         {
-            this._Status = DPITaskStatus.Cancelling;
+            this._Status = SOLRELIOTaskStatus.Cancelling;
             return true;
         }
     }

@@ -101,7 +101,7 @@ namespace PRINENOR.RTSACP
                 source.ConfigurationPath = channelDefinition.DeviceFinderDataSourceConfigurationPath;
                 source.ConnectionProperties = base.ConnectionProperties;
                 source.Identity = new RTSACPDeviceIdentity(base.ConnectionProperties);
-                source.CallingSourceName = CallingSource.DeviceFindService;
+                source.CallingSourceName = CallingSource.DeviceFind;
 
                 diagnosticInfo = source.Initialize();
                 if (diagnosticInfo != null)

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Belreto.Lantavo.SEHAManager.Mediators;
+using Belreto.Lantavo.SEHAManager.Mediators.Bluetooth;
+using Belreto.Lantavo.SEHAManager.Mediators.DataAccess.DTO;
+using Belreto.Lantavo.SEHAManager.MVC;
+using Belreto.Lantavo.SEHAManager.MVC.View;
+using SehaActuatorStandIn;
+using Xunit;
+
+namespace Belreto.Lantavo.SEHAManager.Tests
+{
+    /// <summary>
+    /// An actuator (the stand-in) on 127.0.0.1 reached through the Bluetooth stand-in, and the
+    /// program's mediators, as the Assistant start creates them.
+    /// </summary>
+    public sealed class ActuatorSession : IDisposable
+    {
+        private readonly ActuatorServer server;
+
+        public ActuatorSession()
+        {
+            server = new ActuatorServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "seha-memory.txt"), 0);
+            Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", "00A0B1C2D3E4|LANTAVO SEHA 01|" + server.Port);
+            StarterMediator.Instance();
+            CommunicationMediator.Instance();
+            CommandMediator.Create();
+        }
+
+        /// <summary>
+        /// A new actuator, connected over Bluetooth to the first actuator found.
+        /// </summary>
+        public void Connect()
+        {
+            StarterMediator.Instance().ExitActuator();
+            StarterMediator.Instance().EnterActuator();
+            IList<BaseBluetoothDevice> devices = BluetoothManagerFactory.Current.Search();
+            Assert.True(CommunicationMediator.Instance().ConnectToBluetoothDevice(devices[0]));
+        }
+
+        public void ConnectAndLogin(string user, string password, bool special)
+        {
+            Connect();
+            Assert.True(CommunicationMediator.Instance().Login(user, password, special));
+        }
+
+        /// <summary>
+        /// Runs one view through the MVC layer with a non-Form user interface that breaks on errors.
+        /// </summary>
+        public static ProcessDataResult Process(MVCActionType action, Dictionary<string, object> data, out IView view)
+        {
+            view = new StandardView(action, data);
+            return MVCMediator.Create().ProcessData(new TestUserInterface(view));
+        }
+
+        public static object Read(string id)
+        {
+            IView view;
+            Process(MVCActionType.Refresh, new Dictionary<string, object> { { id, null } }, out view);
+            return view.ViewData[id];
+        }
+
+        public static ProcessDataResult Write(string id, string value)
+        {
+            IView view;
+            return Process(MVCActionType.Update, new Dictionary<string, object> { { id, value } }, out view);
+        }
+
+        public void Dispose()
+        {
+            StarterMediator.Instance().ExitActuator();
+            server.Dispose();
+        }
+
+        private sealed class TestUserInterface : IMVCGraphicUserInterface
+        {
+            public TestUserInterface(IView view)
+            {
+                Views = new List<IView> { view };
+                MessageHandler = message => { };
+                MVCErrorsHandler = errors => { };
+            }
+
+            public List<IView> Views { get; set; }
+
+            public int ViewsElementsCount { get { return Views[0].ViewData.Count; } }
+
+            public MessageDelegate MessageHandler { get; set; }
+
+            public MVCErrorsDelegate MVCErrorsHandler { get; set; }
+
+            public void progressBar(string message)
+            {
+            }
+
+            public void retryIgnoreCancel(string message, MVCError error)
+            {
+                error.ActionOnError = MVCErrorAction.Break;
+            }
+
+            public void showErrorsCollected(IList<MVCError> errors)
+            {
+            }
+        }
+    }
+
+    [CollectionDefinition("actuator")]
+    public class ActuatorCollection : ICollectionFixture<ActuatorSession>
+    {
+    }
+}

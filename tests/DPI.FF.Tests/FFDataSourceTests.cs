@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.FF;
+using Xunit;
+
+namespace DPI.FF.Tests
+{
+    /// <summary>
+    /// FFDataSource over the NI-FBUS channel and the nifb stand-in (stubs/nifb): one device at
+    /// node 20 whose transducer block answers Modbus RTU requests written to RESERVED_A.
+    /// </summary>
+    public class FFDataSourceTests
+    {
+        static FFDataSourceTests()
+        {
+            // Input registers cannot be written over Modbus: the stand-in loads them at start.
+            string init = Path.Combine(Path.GetTempPath(), "nifb-ff-tests.txt");
+            File.WriteAllText(init, "input 10 65531\ndiscrete 3 1\n");
+            Environment.SetEnvironmentVariable("NIFB_STUB_MODBUS_INIT", init);
+        }
+
+        internal static FFDataSource Connect()
+        {
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.ff.ni";
+            properties["PORT"] = "interface0-0";
+            properties["FFDEVICEID"] = "564100 0001 VAFF0001";
+            properties["ADDRESS"] = "20";
+            properties["MODBUSSLAVEADDRESS"] = "1";
+            FFDataSource dataSource = new FFDataSource(properties);
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
+            dataSource.Initialize();
+            Assert.NotNull(dataSource.Channel);
+            return dataSource;
+        }
+
+        private static ModbusOverFFItemValue Value(FFDataSource dataSource, string name, object value)
+        {
+            return new ModbusOverFFItemValue(dataSource.FFDeviceConfiguration.GetDataItemDefinition(name), value);
+        }
+
+        private static ItemValueResultCollection ReadRegisters(FFDataSource dataSource, params string[] names)
+        {
+            ItemCollection items = new ItemCollection();
+            foreach (string name in names)
+                items.Add(new Item(name));
+            ModbusOverFFItemCollection registers = dataSource.GetModbusRegisters(dataSource.GetReadCommandItemsMap(items));
+            ModbusOverFFItemValueResultCollection raw;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), registers, out raw, out diagnostics)));
+
+            IModbusOverFFReadCommand command = dataSource.GetReadCommand("ModbusOverFFReadCommand");
+            command.SetReadResult(raw, diagnostics);
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), items, out values, out diagnostics)));
+            return values;
+        }
+
+        [Fact]
+        public void WritesAndReadsModbusRegistersOfSeveralKinds()
+        {
+            FFDataSource dataSource = Connect();
+            ModbusOverFFItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+
+            ModbusOverFFItemValueCollection registers = new ModbusOverFFItemValueCollection();
+            registers.Add(Value(dataSource, "VA_TagCounter", 4660));
+            registers.Add(Value(dataSource, "VA_OperationCount", 123456789u));
+            registers.Add(Value(dataSource, "VA_Position", 12.5f));
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), registers, out results, out diagnostics)));
+            ModbusOverFFItemResult coil;
+            DiagnosticInfo diagnostic;
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), Value(dataSource, "VA_RemoteMode", 1), out coil, out diagnostic)));
+
+            ItemValueResultCollection values = ReadRegisters(dataSource, "VA_TagCounter", "VA_OperationCount", "VA_Position", "VA_Temperature", "VA_RemoteMode");
+            Assert.Equal(4660, Convert.ToInt32(values["VA_TagCounter"].Value));
+            Assert.Equal(123456789L, Convert.ToInt64(values["VA_OperationCount"].Value));
+            Assert.Equal(12.5f, Convert.ToSingle(values["VA_Position"].Value));
+            Assert.Equal(-5, Convert.ToInt32(values["VA_Temperature"].Value));
+            Assert.True(Convert.ToBoolean(values["VA_RemoteMode"].Value));
+        }
+    }
+}

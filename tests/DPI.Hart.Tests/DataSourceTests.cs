@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.HART;
+using Xunit;
+
+namespace DPI.Hart.Tests
+{
+    /// <summary>
+    /// Jobs: HART commands and Modbus-over-HART registers read and written through the data source.
+    /// </summary>
+    public class DataSourceTests : IDisposable
+    {
+        private readonly StandInModemChannel _Channel = new StandInModemChannel(HartTestSetup.ConnectionProperties("HART2"));
+        private readonly HartDataSource _DataSource;
+
+        public DataSourceTests()
+        {
+            _Channel.Open();
+            HartTestSetup.Register(_Channel);
+            _DataSource = HartTestSetup.DataSource<HartDataSource>(_Channel, "TestHartDevice.xml");
+        }
+
+        public void Dispose()
+        {
+            _Channel.Close();
+        }
+
+        private ItemValueResultCollection Read(params string[] names)
+        {
+            ItemCollection items = new ItemCollection();
+            foreach (string name in names)
+            {
+                items.Add(new Item(name));
+            }
+
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            StatusCode status = _DataSource.Read(new OperationContext(), items, out values, out diagnostics);
+            Assert.True(StatusCode.IsGood(status), "read status " + status.Code.ToString("X"));
+            return values;
+        }
+
+        [Fact]
+        public void HartCommandsAreReadAndWrittenThroughTheDataSource()
+        {
+            Assert.Equal(1193046, Convert.ToInt32(Read("DeviceID")["DeviceID"].Value));
+
+            ItemValueCollection itemsToWrite = new ItemValueCollection();
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("Tag")) { Value = "VALVE7" });
+            ItemResult[] results = new ItemResult[1];
+            DiagnosticInfo[] diagnostics = new DiagnosticInfo[1];
+            StatusCode status = _DataSource.Write(new OperationContext(), itemsToWrite, ref results, ref diagnostics);
+
+            Assert.True(StatusCode.IsGood(status), "write status " + status.Code.ToString("X"));
+            Assert.Equal("VALVE7", Read("Tag")["Tag"].Value.ToString().Trim());
+        }
+
+        [Fact]
+        public void ModbusOverHartRegistersAreWrittenAndReadWithCommand170()
+        {
+            IHartDeviceConfiguration configuration = _DataSource.HartConfiguration;
+            ModbusOverHartItemResult itemResult;
+            DiagnosticInfo diagnosticInfo;
+            StatusCode status = _DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(configuration.GetDataItemDefinition("Span"), 70000u), out itemResult, out diagnosticInfo);
+            Assert.True(StatusCode.IsGood(status), "write status " + status.Code.ToString("X"));
+
+            ModbusOverHartItemValueResult result;
+            status = _DataSource.Read(new OperationContext(), new ModbusOverHartItem(configuration.GetDataItemDefinition("Span")), out result, out diagnosticInfo);
+
+            Assert.True(StatusCode.IsGood(status), "read status " + status.Code.ToString("X"));
+            Assert.Equal(new byte[] { 0x00, 0x01, 0x11, 0x70 }, (byte[])result.Value);
+        }
+    }
+}

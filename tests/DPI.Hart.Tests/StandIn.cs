@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using SOLRELIO.Common;
+using SOLRELIO.HART;
+using SOLRELIO.Network;
+
+namespace DPI.Hart.Tests
+{
+    /// <summary>
+    /// The HART modem channel on the modem stand-in (stubs/AmsHartDriverInterface). Its Connect first
+    /// checks the COM port through kernel32 (ComPortHelper.IsInUse), which Mono lacks; so the port is
+    /// opened on the stand-in here and the master started as Connect does after those checks. All
+    /// else (queue, master loop, hart_write/hart_read, frame parsing, responses) is the channel's own.
+    /// </summary>
+    internal sealed class StandInModemChannel : HartChannelMaster
+    {
+        [DllImport("AmsHartDriverInterface.dll")]
+        private static extern int hart_open(string portName, ref short portHandle);
+
+        [DllImport("AmsHartDriverInterface.dll")]
+        private static extern int hart_close(short portHandle);
+
+        private short _Handle;
+
+        public StandInModemChannel(NamedProperties connectionProperties) : base(connectionProperties)
+        {
+        }
+
+        public void Open()
+        {
+            hart_open(ConnectionProperties["PORT"], ref _Handle);
+            typeof(HartChannelMaster).GetField("_PortHandler", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this, _Handle);
+            Initialize(ConnectionProperties);
+            Start();
+        }
+
+        public void Close()
+        {
+            ObjectRegistry.GetInstance().RemoveComponentInstance(Name, typeof(IChannel));
+            Shutdown();
+            hart_close(_Handle);
+        }
+    }
+
+    internal static class HartTestSetup
+    {
+        public static NamedProperties ConnectionProperties(string port)
+        {
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.hart.serial.bel202";
+            properties["PORT"] = port;
+            properties["BAUDRATE"] = "1200";
+            properties["PARITY"] = "Odd";
+            properties["STOPBITS"] = "1";
+            properties["DELAY"] = "100";
+            properties["MASTERTYPE"] = "Primary";
+            properties["POLLINGADDRESS"] = "0";
+            // The stand-in device's identity, as command 0 reports it.
+            properties["MANUFACTUREID"] = "55";
+            properties["DEVICETYPECODE"] = "126";
+            properties["HARTDEVICEID"] = "1193046";
+            properties["MODBUSSLAVEADDRESS"] = "1";
+            return properties;
+        }
+
+        /// <summary>
+        /// Registers the open modem channel as the channel of its connection, as the channel
+        /// provider does after connecting, so that data sources on that connection are given it.
+        /// </summary>
+        public static void Register(StandInModemChannel channel)
+        {
+            string key = new HartChannelIdentity(channel.ConnectionProperties).UniqueKey;
+            channel.Name = key;
+            ObjectRegistry.GetInstance().RegisterComponentInstance(key, typeof(IChannel), channel);
+        }
+
+        /// <summary>
+        /// A HART data source on the connection of the channel, configured from the given file in
+        /// Hart/, initialized as the program does (channel from the channel factory).
+        /// </summary>
+        public static T DataSource<T>(StandInModemChannel channel, string configuration) where T : HartDataSource, new()
+        {
+            T dataSource = new T();
+            dataSource.ConnectionProperties = channel.ConnectionProperties;
+            dataSource.Identity = new DeviceIdentity(channel.ConnectionProperties);
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hart", configuration);
+            dataSource.ReadDelay = 10;
+            dataSource.WriteDelay = 10;
+            dataSource.RetryDelay = 10;
+            DiagnosticInfo diagnosticInfo = dataSource.Initialize();
+            if (diagnosticInfo == null || !StatusCode.IsGood(diagnosticInfo.StatusCode))
+            {
+                throw new InvalidOperationException("The data source did not initialize");
+            }
+            return dataSource;
+        }
+    }
+}

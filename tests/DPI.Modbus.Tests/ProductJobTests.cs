@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using ModbusSlaveStandIn;
+using PRINENOR.Modbus;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Modbus;
+using SOLRELIO.Network;
+using Xunit;
+
+namespace DPI.Modbus.Tests
+{
+    /// <summary>
+    /// Jobs of the product layer (030) and the service jobs 11, 15, 16 over Modbus TCP: the address
+    /// range search, tasks, the polled cache and the offline channel from an exported map.
+    /// </summary>
+    public class ProductJobTests : IDisposable
+    {
+        private readonly ModbusSlave _Slave = TestSetup.Slave();
+        private readonly int _Port;
+
+        public ProductJobTests()
+        {
+            _Port = _Slave.StartTcp(0);
+        }
+
+        public void Dispose()
+        {
+            _Slave.Dispose();
+        }
+
+        private static T WaitFor<T>(Func<T> get, Func<T, bool> done, int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            T value = get();
+            while (!done(value) && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+                value = get();
+            }
+            return value;
+        }
+
+        [Fact]
+        public void AddressRangeSearchFindsTheSlaveOn127001()
+        {
+            NamedProperties properties = TestSetup.TcpProperties(_Port);
+            properties["STARTIPADDRESS"] = "127.0.0.1";
+            properties["ENDIPADDRESS"] = "127.0.0.3";
+            IDeviceFinder finder = ChannelFactory.GetDeviceFinder(properties);
+            Assert.IsType<VAModbusTCPDeviceFinder>(finder);
+            finder.Initialize(properties);
+
+            finder.Find();
+
+            DeviceIdentity device = finder.GetDeviceList().Single();
+            Assert.Equal("TestActuator", device.DeviceModel);
+            Assert.Equal(352, device.DeviceCode);
+            Assert.Equal("VALVE-7", device.DeviceTag.Trim());
+            Assert.False(finder.IsInProgress());
+        }
+
+        [Fact]
+        public void EventLogTaskReadsTheLogRegisters()
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                _Slave.SetHoldingRegister(300 + i, (ushort)(1000 + i));
+            }
+            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port)))
+            {
+                DiagnosticInfo started = dataSource.ExecuteTask("EventLog");
+                Assert.True(StatusCode.IsGood(started.StatusCode));
+                string id = (string)started.Data;
+
+                SOLRELIOTaskStatus status = WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000);
+                Assert.Equal(SOLRELIOTaskStatus.Completed, status);
+                byte[] data = (byte[])dataSource.GetData(id);
+                Assert.Equal(80, data.Length);
+                Assert.Equal(1000, (data[0] << 8) | data[1]);
+                Assert.Equal(1039, (data[78] << 8) | data[79]);
+                Assert.True(dataSource.CloseTask(id));
+                dataSource.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void PolledRegistersAreAnsweredFromTheCache()
+        {
+            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port)))
+            {
+                Assert.True(dataSource.StartPolling("Test"));
+                _Slave.SetHoldingRegister(100, 777);
+                OperationContext fromCache = new OperationContext { Source = Source.Cache };
+                ItemCollection items = new ItemCollection();
+                items.Add(new Item("Setpoint"));
+                items.Add(new Item("Position"));
+
+                ItemValueResult[] values = WaitFor(() =>
+                {
+                    ItemValueResult[] v;
+                    DiagnosticInfo[] d;
+                    dataSource.Read(fromCache, items, out v, out d);
+                    return v;
+                }, v => v[0] != null && v[1] != null && Convert.ToInt32(v[0].Value) == 777 && Convert.ToInt32(v[1].Value) == 4321, 10000);
+
+                Assert.Equal(777, Convert.ToInt32(values[0].Value));
+                Assert.Equal(4321, Convert.ToInt32(values[1].Value));
+                dataSource.StopPolling();
+                dataSource.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void OfflineChannelAnswersFromAnExportedMap()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "modbus-map-" + Guid.NewGuid().ToString("N") + ".csv");
+            for (int i = 0; i < 10; i++)
+            {
+                _Slave.SetHoldingRegister(100 + i, (ushort)(500 + i));
+            }
+            try
+            {
+                // Export the map over TCP (task ExportMap), as the program writes it to a file.
+                using (VAModbusDataSource online = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port)))
+                {
+                    DiagnosticInfo started = online.ExecuteTask("ExportMap", file);
+                    string id = (string)started.Data;
+                    Assert.Equal(SOLRELIOTaskStatus.Completed, WaitFor(() => online.GetTaskStatus(id), s => s == SOLRELIOTaskStatus.Running, 10000 ) == SOLRELIOTaskStatus.Running
+                        ? WaitFor(() => online.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000) : online.GetTaskStatus(id));
+                    int length = online.GetDataLength(id);
+                    File.WriteAllBytes(file, (byte[])online.GetData(id, 0, length));
+                    online.Disconnect();
+                }
+                Assert.Contains("101,501", File.ReadAllText(file));
+
+                // The offline channel loads the file; a data source on it reads the registers.
+                NamedProperties properties = new NamedProperties();
+                properties["CONNECTIONTYPE"] = "dpi.modbus.serial.offline";
+                properties["PORT"] = "OFFLINE";
+                properties["ADDRESS"] = "1";
+                properties["DEVICENAME"] = "TestActuator";
+                properties["DEVICECODE"] = "352";
+                properties["DELAY"] = "500";
+                DiagnosticInfo info;
+                VAModbusOfflineChannel channel = ChannelFactory.GetChannel(new OperationContext(), properties, out info) as VAModbusOfflineChannel;
+                Assert.NotNull(channel);
+                bool checkInfo, missing;
+                System.Collections.Generic.Dictionary<short, string> inFile = null;
+                Assert.True(channel.ReadAndParseFile(file, out checkInfo, out missing, ref inFile));
+                Assert.False(missing);
+
+                using (VAModbusDataSource offline = TestSetup.DataSource<VAModbusDataSource>(properties))
+                {
+                    ItemCollection items = new ItemCollection();
+                    items.Add(new Item("Setpoint"));
+                    ItemValueResult[] values;
+                    DiagnosticInfo[] diagnostics;
+                    StatusCode status = offline.Read(new OperationContext(), items, out values, out diagnostics);
+                    Assert.True(StatusCode.IsGood(status), status.Code.ToString("X"));
+                    Assert.Equal(500, Convert.ToInt32(values[0].Value));
+                    offline.Disconnect();
+                }
+                channel.Shutdown();
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using ModbusSlaveStandIn;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Modbus;
+using Xunit;
+
+namespace DPI.Modbus.Tests
+{
+    /// <summary>
+    /// Job 13 (through 009): items read and written over Modbus TCP against the slave stand-in.
+    /// </summary>
+    public class TcpJobTests : IDisposable
+    {
+        private readonly ModbusSlave _Slave = TestSetup.Slave();
+        private readonly ModbusDataSource _DataSource;
+
+        public TcpJobTests()
+        {
+            int port = _Slave.StartTcp(0);
+            _DataSource = TestSetup.DataSource<ModbusDataSource>(TestSetup.TcpProperties(port));
+        }
+
+        public void Dispose()
+        {
+            _DataSource.Disconnect();
+            _Slave.Dispose();
+        }
+
+        private ItemValueResult[] Read(params string[] names)
+        {
+            ItemCollection items = new ItemCollection();
+            foreach (string name in names)
+            {
+                items.Add(new Item(name));
+            }
+            ItemValueResult[] values;
+            DiagnosticInfo[] diagnostics;
+            StatusCode status = _DataSource.Read(new OperationContext(), items, out values, out diagnostics);
+            Assert.True(StatusCode.IsGood(status), "read status " + status.Code.ToString("X"));
+            return values;
+        }
+
+        private StatusCode Write(string name, object value)
+        {
+            ItemValueCollection items = new ItemValueCollection();
+            items.Add(new ItemValue(new ItemIdentifier(name)) { Value = value });
+            ItemResult[] results = new ItemResult[1];
+            DiagnosticInfo[] diagnostics = new DiagnosticInfo[1];
+            return _DataSource.Write(new OperationContext(), items, ref results, ref diagnostics);
+        }
+
+        [Fact]
+        public void ItemsOfSeveralKindsAreReadAndWritten()
+        {
+            ItemValueResult[] values = Read("Setpoint", "Position", "VA_Tag", "Relay1", "Alarm1");
+            Assert.Equal(1234, Convert.ToInt32(values[0].Value));
+            Assert.Equal(4321, Convert.ToInt32(values[1].Value));
+            Assert.Equal("VALVE-7", values[2].Value.ToString().Trim('\0', ' '));
+            Assert.False(Convert.ToBoolean(values[3].Value));
+            Assert.True(Convert.ToBoolean(values[4].Value));
+
+            Assert.True(StatusCode.IsGood(Write("Setpoint", 555)));
+            Assert.True(StatusCode.IsGood(Write("Span", 70000u)));
+            Assert.True(StatusCode.IsGood(Write("Relay1", true)));
+            Assert.True(StatusCode.IsGood(Write("VA_Tag", "PUMP-120")));
+
+            Assert.Equal(555, _Slave.GetHoldingRegister(100));
+            Assert.Equal(1, _Slave.GetHoldingRegister(101));
+            Assert.Equal(70000 - 65536, _Slave.GetHoldingRegister(102));
+            Assert.True(_Slave.GetCoil(5));
+            values = Read("Setpoint", "Span", "Relay1", "VA_Tag");
+            Assert.Equal(555, Convert.ToInt32(values[0].Value));
+            Assert.Equal(70000u, Convert.ToUInt32(values[1].Value));
+            Assert.True(Convert.ToBoolean(values[2].Value));
+            Assert.Equal("PUMP-120", values[3].Value.ToString().Trim('\0', ' '));
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using SOLRELIO.Application;
+using SOLRELIO.Common;
+using Xunit;
+
+namespace DPI.Tests
+{
+    /// <summary>
+    /// Job 20: device registry lookup from the shipped Repositories/DeviceRegistry.xml.
+    /// </summary>
+    public class RegistryTests
+    {
+        [Fact]
+        public void ShippedRegistryFindsTheDeviceByEveryKey()
+        {
+            DeviceRegistryConfiguration registry = DeviceRegistry.Configuration;
+
+            DeviceDefinition byCode = registry.GetDeviceDefinition(0);
+            Assert.NotNull(byCode);
+            Assert.Equal("Generic", byCode.Name);
+            Assert.Equal(@"Devices\Generic\FDA.xml", byCode.ClientDeviceDefinition.ConfigurationPath);
+            Assert.Same(byCode, registry.GetDeviceDefinition(0, 0));
+            Assert.Same(byCode, registry.GetDeviceDefinition("Generic"));
+            Assert.Equal("Generic", registry.GetDeviceInformation("0").VendorName);
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using SOLRELIO.Common;
+
+namespace DPI.Tests
+{
+    /// <summary>
+    /// Adds the test connection types to the shipped device registry, through the loader's own
+    /// merge of a second file into the loaded sections.
+    /// </summary>
+    internal static class TestRegistry
+    {
+        internal const string LoopbackConnection = "test.loopback";
+        internal const string SilentConnection = "test.silent";
+        internal const string MissingProviderConnection = "test.missingProvider";
+
+        private static readonly object _Lock = new object();
+        private static bool _Loaded;
+
+        internal static DeviceRegistryConfiguration Load()
+        {
+            lock (_Lock)
+            {
+                if (!_Loaded)
+                {
+                    string file = Path.Combine(Path.GetTempPath(), "dpi-tests-" + Guid.NewGuid().ToString("N") + ".xml");
+                    File.WriteAllText(file,
+@"<configuration>
+  <channelSection>
+    <add typeof=""channel"" name=""test.loopback"" providerType=""DPI.Tests.LoopbackChannelProvider, DPI.Tests"" timeoutDelay=""2000"" />
+    <add typeof=""channel"" name=""test.silent"" providerType=""DPI.Tests.LoopbackChannelProvider, DPI.Tests"" timeoutDelay=""300"" />
+    <add typeof=""channel"" name=""test.missingProvider"" providerType=""DPI.Tests.NoSuchProvider, DPI.Tests"" />
+  </channelSection>
+</configuration>");
+                    DeviceRegistry.Configuration.Load(file);
+                    File.Delete(file);
+                    _Loaded = true;
+                }
+                return DeviceRegistry.Configuration;
+            }
+        }
+    }
+}
