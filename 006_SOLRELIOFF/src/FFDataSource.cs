@@ -203,7 +203,14 @@ namespace SOLRELIO.FF
                 _Channel.RequestChannel(this);//Request freqency connection
                 _FFDeviceConfiguration.Load(ConfigurationPath);
                 _FFDeviceConfiguration.Initialize();
+                // The device search reads registers through this data source, so it needs the
+                // frame builders, read handlers and converters as InitializeData sets them up.
+                this._ReadFrameBuilder = new ModbusOverFFReadRequestFrameBuilder(this);
+                this._WriteFrameBuilder = new ModbusOverFFWriteRequestFrameBuilder(this);
                 this.LoadFDAConfiguration();
+                RegisterModbusReadHander();
+                RegisterDeviceToHostConverter();
+                RegisterHostToDeviceConvertor();
             }
             return diagnosticInfo;
         }
@@ -1149,7 +1156,7 @@ namespace SOLRELIO.FF
         {
             DPITask task = GetTask(taskID);
             if (task != null) return task.GetTaskStatus();
-            return SOLRELIOTaskStatus.NotExist;
+            return SOLRELIOTaskStatus.Inactive;
         }
 
         // Function to get the file based on the TaskID.

@@ -240,13 +240,12 @@ namespace SOLRELIO.FF
                    element.Value = int32_1;
                    break;
                case ElementType.Integer8:
-                   // Integer8 is stored as a byte and not as sbyte, so negative raw values appear
-                   // as 128-255.
                    value = dataValueArray[0];
                    Byte int8_1;
                    if (!Byte.TryParse(value.ToString(), out int8_1))
                        break;
-                   element.Value = int8_1;
+                   // The NI Integer8 element holds its value as a short.
+                   element.Value = (short)(sbyte)int8_1;
                    break;
                case ElementType.OctetString:
                    element.Value = dataValueArray;
@@ -257,7 +256,8 @@ namespace SOLRELIO.FF
                    ushort uint16_1;
                    if (!UInt16.TryParse(value.ToString(), out uint16_1))
                        break;
-                   element.Value = uint16_1;
+                   // The NI Unsigned16 element holds its value as an int.
+                   element.Value = (int)uint16_1;
                    break;
                case ElementType.Unsigned32:
                    Array.Reverse(dataValueArray);
@@ -265,7 +265,8 @@ namespace SOLRELIO.FF
                    uint uint32_1;
                    if (!UInt32.TryParse(value.ToString(), out uint32_1))
                        break;
-                   element.Value = uint32_1;
+                   // The NI Unsigned32 element holds its value as a long.
+                   element.Value = (long)uint32_1;
                    break;
                case ElementType.Unsigned8:
                    value = dataValueArray[0];

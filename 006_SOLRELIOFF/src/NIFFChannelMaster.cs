@@ -859,8 +859,7 @@ namespace SOLRELIO.FF
                     if (CurrentRequest.ParameterName.Equals("RESERVED_A"))
                     {
                         returnValue = new byte[aParam.Size];
-                        // The loop stops one short of Size, so the last byte is left 0.
-                        for (int iIndex = 0; iIndex < returnValue.Length - 1; iIndex++)
+                        for (int iIndex = 0; iIndex < returnValue.Length; iIndex++)
                         {
                             returnValue[iIndex] = (byte)(aParam.Elements[iIndex].Value);
                         }

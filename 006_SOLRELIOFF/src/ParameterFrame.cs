@@ -56,7 +56,7 @@ namespace SOLRELIO.FF
             }
             catch (Exception ex)
             {
-                SOLRELIO.FF.Log.ErrorException("ParameterFrame :: ReadData : parameter exception" , ex);
+                Log.ErrorException("ParameterFrame :: ReadData : parameter exception" , ex);
                 return false;
             }
             
@@ -77,7 +77,7 @@ namespace SOLRELIO.FF
             {
                 if (null == _Parameter)
                 {
-                    SOLRELIO.FF.Log.Debug("ParameterFrame :: WriteData : failed to load parameter.");
+                    Log.Debug("ParameterFrame :: WriteData : failed to load parameter.");
                     return bResult = false;
                 }
 

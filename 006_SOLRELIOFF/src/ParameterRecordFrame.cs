@@ -130,7 +130,7 @@ namespace SOLRELIO.FF
             }
             catch (Exception ex)
             {
-                SOLRELIO.FF.Log.Error("ParameterRecordFrame :: WriteData: Write failed " + ex.Message);
+                Log.Error("ParameterRecordFrame :: WriteData: Write failed " + ex.Message);
                 bResult = false;
             }
 

@@ -25,7 +25,7 @@ namespace SOLRELIO.MessageBox
 			MessageBoxResult result = MessageBoxResult.Yes;
 			// Invoke is synchronous, so result is assigned before the return below; the initial
 			// value is only returned if the delegate never assigns it.
-			Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(()=>
+			System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(()=>
 			{
 				SOLRELIOCustomMessageBox mb = new SOLRELIOCustomMessageBox(resourceProvider);
 				result = mb.Show_YesNo(messageText, title, messageBoxIcon);
@@ -37,7 +37,7 @@ namespace SOLRELIO.MessageBox
 		public static MessageBoxResult Show_YesNoWithProgress(IResourceProvider resourceProvider, string messageText, string title, SOLRELIOMessageBoxIcon messageBoxIcon)
 		{
 			MessageBoxResult result = MessageBoxResult.Yes;
-			Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
 			{
 				SOLRELIOCustomMessageBox mb = new SOLRELIOCustomMessageBox(resourceProvider);
 				result = mb.Show_YesNo(messageText, title, messageBoxIcon);
@@ -53,7 +53,7 @@ namespace SOLRELIO.MessageBox
 		public static MessageBoxResult Show_OkCancel(IResourceProvider resourceProvider, string messageText, string title, SOLRELIOMessageBoxIcon messageBoxIcon)
 		{
 			MessageBoxResult result = MessageBoxResult.OK;
-			Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
 			{
 				SOLRELIOCustomMessageBox mb = new SOLRELIOCustomMessageBox(resourceProvider);
 				result = mb.Show_OkCancel(messageText, title, messageBoxIcon);
@@ -65,7 +65,7 @@ namespace SOLRELIO.MessageBox
 		public static MessageBoxResult Show_YesNoHelp(IResourceProvider resourceProvider, string messageText, string title, SOLRELIOMessageBoxIcon messageBoxIcon)
 		{
 			MessageBoxResult result = MessageBoxResult.Yes;
-			Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
 			{
 				SOLRELIOCustomMessageBox mb = new SOLRELIOCustomMessageBox(resourceProvider);
 				result = mb.Show_YesNoHelp(messageText, title, messageBoxIcon);
@@ -80,7 +80,7 @@ namespace SOLRELIO.MessageBox
 		public static MessageBoxResult Show(IResourceProvider resourceProvider, string messageText, string title, SOLRELIOMessageBoxIcon messageBoxIcon)
 		{
 			MessageBoxResult result = MessageBoxResult.OK;
-			Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
 			{
 				SOLRELIOCustomMessageBox mb = new SOLRELIOCustomMessageBox(resourceProvider);
 				result = mb.Show(messageText, title, messageBoxIcon);
@@ -92,7 +92,7 @@ namespace SOLRELIO.MessageBox
 		public static MessageBoxResult Show_OkHelp(IResourceProvider resourceProvider, string messageText, string title, SOLRELIOMessageBoxIcon messageBoxIcon)
 		{
 			MessageBoxResult result = MessageBoxResult.OK;
-			Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
 			{
 				SOLRELIOCustomMessageBox mb = new SOLRELIOCustomMessageBox(resourceProvider);
 				result = mb.Show_OkHelp(messageText, title, messageBoxIcon);

@@ -23,7 +23,7 @@ namespace SOLRELIO.MessageBox
 
 			try
 			{
-				Icon = Application.Current.FindResource("ApplicationIcon") as ImageSource;
+				Icon = System.Windows.Application.Current.FindResource("ApplicationIcon") as ImageSource;
 			}
 			catch (Exception ex)
 			{
@@ -158,7 +158,7 @@ namespace SOLRELIO.MessageBox
 		{
 			try
 			{
-				return Application.Current.FindResource(iconName) as ImageSource;
+				return System.Windows.Application.Current.FindResource(iconName) as ImageSource;
 			}
 			catch (Exception)
 			{
@@ -173,12 +173,12 @@ namespace SOLRELIO.MessageBox
 			{
 				// A count of one or less means no window other than this dialog can be the owner,
 				// so null is returned.
-				if (Application.Current.Windows.Count > 1)
+				if (System.Windows.Application.Current.Windows.Count > 1)
 				{
 					// Walks backwards so the most recently opened loaded window becomes the owner.
-					for (int i = Application.Current.Windows.Count - 1; i >= 0; i--)
+					for (int i = System.Windows.Application.Current.Windows.Count - 1; i >= 0; i--)
 					{
-						Window window = Application.Current.Windows[i];
+						Window window = System.Windows.Application.Current.Windows[i];
 						if (window != null && window.IsLoaded)
 						{
 							return window;

@@ -3,8 +3,9 @@ using System;
 namespace SOLRELIO.Modbus
 {
     /// <summary>
-    /// Base of the Device to Host converters: holds the data source the converter was created with
-    /// and gives the Initialize and Dispose members of the converter interface.
+    /// Base of the converters (device to host, and through HostToDeviceConverter host to device):
+    /// holds the data source the converter was created with and gives the Initialize and Dispose
+    /// members of the converter interfaces.
     /// </summary>
     public class DeviceToHostConverter : IDisposable
     {

@@ -1,50 +1,14 @@
-using System;
-
 namespace SOLRELIO.Modbus
 {
     /// <summary>
-    /// Base of the Host to Device converters: holds the data source the converter was created with
-    /// and gives the Initialize and Dispose members of the converter interface.
+    /// Base of the host to device converters: the same data source, Initialize and Dispose as the
+    /// device to host converters.
     /// </summary>
-    public class HostToDeviceConverter : IDisposable
+    public class HostToDeviceConverter : DeviceToHostConverter
     {
-        protected IModbusDataSource _DataSource = null;
-
-        /// <summary>
-        /// Set once Dispose has run, so that a Dispose(bool) override calling Dispose() again
-        /// ends there.
-        /// </summary>
-        private bool _Disposed = false;
-
         protected HostToDeviceConverter(IModbusDataSource dataSource)
+            : base(dataSource)
         {
-            _DataSource = dataSource;
-        }
-
-        public virtual void Initialize()
-        {
-        }
-
-        public void Dispose()
-        {
-            if (_Disposed)
-            {
-                return;
-            }
-            _Disposed = true;
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        /// <summary>
-        /// The data source is released but not disposed, since the data source owns its converters.
-        /// </summary>
-        protected virtual void Dispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                _DataSource = null;
-            }
         }
     }
 }

@@ -7,9 +7,8 @@ namespace SOLRELIO.Modbus
     /// Item lists looked up by tag name. Dispose only empties the list and does not dispose the
     /// elements it held.
     /// </summary>
-    public class ModbusItemCollection : List<ModbusItem>, IDisposable
+    public class ModbusItemList<T> : List<T>, IDisposable where T : ModbusItem
     {
-
         /// <summary>
         /// Linear scan with an ordinal, case-sensitive comparison of Tag.Name. Returns the first
         /// matching index, or -1 when nothing matches, including on an empty list.
@@ -47,110 +46,19 @@ namespace SOLRELIO.Modbus
         #endregion
     }
 
-    /// <summary>
-    /// This list and the two below follow the same lookup and disposal rules as
-    /// ModbusItemCollection.
-    /// </summary>
-    public class ModbusItemResultCollection : List<ModbusItemResult>, IDisposable
+    public class ModbusItemCollection : ModbusItemList<ModbusItem>
     {
-
-        public int IndexOf(string name)
-        {
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Tag.Name == name)
-                    return i;
-            }
-
-            return -1;
-        }
-
-        #region IDisposable Members
-
-        public void Dispose()
-        {
-            this.Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        private void Dispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                this.Clear();
-            }
-        }
-
-        #endregion
-
     }
 
-    public class ModbusItemValueCollection : List<ModbusItemValue>, IDisposable
+    public class ModbusItemResultCollection : ModbusItemList<ModbusItemResult>
     {
-
-        public int IndexOf(string name)
-        {
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Tag.Name == name)
-                    return i;
-            }
-
-            return -1;
-        }
-
-        #region IDisposable Members
-
-        public void Dispose()
-        {
-            this.Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        private void Dispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                this.Clear();
-            }
-        }
-
-        #endregion
-
     }
 
-    public class ModbusItemValueResultCollection : List<ModbusItemValueResult>, IDisposable
+    public class ModbusItemValueCollection : ModbusItemList<ModbusItemValue>
     {
+    }
 
-        public int IndexOf(string name)
-        {
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Tag.Name == name)
-                    return i;
-            }
-
-            return -1;
-        }
-
-        #region IDisposable Members
-
-        public void Dispose()
-        {
-            this.Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        private void Dispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                this.Clear();
-            }
-        }
-
-        #endregion
-
-
+    public class ModbusItemValueResultCollection : ModbusItemList<ModbusItemValueResult>
+    {
     }
 }

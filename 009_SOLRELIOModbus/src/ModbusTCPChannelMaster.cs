@@ -796,11 +796,14 @@ namespace SOLRELIO.Modbus
                 _Writer = null;
             }
 
-            if (_Client != null)
+            // Disconnect and the ending Run loop both call Shutdown, so the client is taken once
+            // into a local before it is locked and closed.
+            var client = _Client;
+            if (client != null)
             {
-                lock (_Client)
+                lock (client)
                 {
-                    _Client.Close();
+                    client.Close();
                     _Client = null;
                 }
             }

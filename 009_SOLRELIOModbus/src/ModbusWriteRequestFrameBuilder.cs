@@ -1,7 +1,7 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
+using SOLRELIO.Common;
 
 namespace SOLRELIO.Modbus
 {
@@ -11,9 +11,12 @@ namespace SOLRELIO.Modbus
     /// </summary>
     internal class ModbusWriteRequestFrameBuilder : FrameBuilderBase, IModbusWriteRequestFrameBuilder
     {
+        private ModbusReadRequestFrameBuilder _MultipleWriteFrameBuilder;
+
         public ModbusWriteRequestFrameBuilder(IModbusDataSource dataSource)
             : base(dataSource)
         {
+            _MultipleWriteFrameBuilder = new ModbusReadRequestFrameBuilder(dataSource);
         }
 
         /// <summary>
@@ -23,6 +26,11 @@ namespace SOLRELIO.Modbus
         public ModbusFrame BuildFrame(int address, ModbusItemValue item)
         {
             Util.Guard.ArgumentNotNull(item, "item");
+            // Only coils and holding registers are written; any other location is read-only.
+            if (!_LocationWriteFunctionCodeMap.ContainsKey(item.Tag.LocationType))
+            {
+                throw new SOLRELIO.Definitions.ConfigurationException(StatusCode.BadNotWritable.Code, string.Format("{0} is read-only ({1})", item.Tag.Name, item.Tag.LocationType));
+            }
             var frame = new ModbusFrame();
             frame.SlaveAddress = (byte)address;
             frame.FunctionCode = _LocationWriteFunctionCodeMap[item.Tag.LocationType];
@@ -44,8 +52,8 @@ namespace SOLRELIO.Modbus
         }
 
         /// <summary>
-        /// Builds one write frame for consecutive items: registers (16) when the first item is a
-        /// holding register, else coils (15).
+        /// Builds one write frame for the items: a single item as above; several consecutive items
+        /// as the multiple write frame (15 or 16) that ModbusReadRequestFrameBuilder builds.
         /// </summary>
         public ModbusFrame BuildFrame(int address, ModbusItemValueCollection itemCollection)
         {
@@ -54,43 +62,7 @@ namespace SOLRELIO.Modbus
             {
                 return BuildFrame(address, itemCollection.FirstOrDefault());
             }
-
-            var frame = new ModbusFrame();
-            var firstItem = itemCollection.FirstOrDefault();
-            frame.Quantity = 0;
-            frame.SlaveAddress = (byte)address;
-            frame.Address = (short)(firstItem.Tag.Address & 0xffff);
-            var stream = new MemoryStream();
-
-            if (firstItem.Tag.LocationType == LocationType.HoldingRegister)
-            {
-                frame.FunctionCode = ModbusConstants.PresetMultipleHoldingRegisterFC;
-                foreach (var item in itemCollection)
-                {
-                    frame.Quantity += (short)((item.Tag.Length + 1) / 2);
-                    _DataSource.GetHostToDeviceConvertor(item.Tag.HostToDeviceConverter).Convert(item, ref stream);
-                }
-            }
-            else
-            {
-                frame.FunctionCode = ModbusConstants.ForceMultipleCoilsFC;
-                // One bit per coil, rounded up to whole bytes.
-                var byteCount = itemCollection.Count / 8;
-                if (itemCollection.Count % 8 != 0) byteCount++;
-                frame.Quantity = (short)itemCollection.Count;
-                var buffer = new byte[byteCount];
-                var bitArray = new BitArray(itemCollection.Count, false);
-                for (var i = 0; i < itemCollection.Count; i++)
-                {
-                    bitArray.Set(i, Convert.ToBoolean(Convert.ToInt32(itemCollection[i].Value)));
-                }
-                bitArray.CopyTo(buffer, 0);
-                stream.Write(buffer, 0, buffer.Length);
-            }
-
-            frame.Data = stream.ToArray();
-            frame.DataCount = (byte)stream.Length;
-            return frame;
+            return _MultipleWriteFrameBuilder.BuildFrame(address, itemCollection);
         }
 
         /// <summary>
@@ -141,6 +113,16 @@ namespace SOLRELIO.Modbus
             frame.DummyOperation = dummyoperation;
             frame.UpgradeOperation = Upgrade ? 1 : 0;
             return frame;
+        }
+
+        protected override void Dispose(bool isDisposable)
+        {
+            if (isDisposable && _MultipleWriteFrameBuilder != null)
+            {
+                _MultipleWriteFrameBuilder.Dispose();
+                _MultipleWriteFrameBuilder = null;
+            }
+            base.Dispose(isDisposable);
         }
 
         private static ModbusFrame NewCCMFrame(int address, int requestMsgId)

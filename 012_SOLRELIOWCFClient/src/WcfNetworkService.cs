@@ -264,7 +264,12 @@ namespace SOLRELIO.WCFClient
             if (_ChannelProxy != null)
             {
                 ((IClientChannel)_ChannelProxy).Abort();
-                ((IClientChannel)_ChannelProxy).Dispose();
+                // Abort leaves the channel Closed, where Dispose has nothing left to do; Mono's
+                // duplex TCP channel would instead wait a minute and throw a TimeoutException.
+                if (((IClientChannel)_ChannelProxy).State != CommunicationState.Closed)
+                {
+                    ((IClientChannel)_ChannelProxy).Dispose();
+                }
                 _ChannelProxy = null;
             }
             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "ReInitializing SOLRELIO WCF Service proxy");
@@ -675,8 +680,14 @@ namespace SOLRELIO.WCFClient
                 ((IClientChannel)_ChannelProxy).Opened -= WcfNetworkService_Opened;
 
                 ((IClientChannel)_ChannelProxy).Abort();
-                ((IClientChannel)_ChannelProxy).Close();
-                ((IClientChannel)_ChannelProxy).Dispose();
+                // Abort leaves the channel Closed, where Close and Dispose have nothing left to
+                // do; Mono's duplex TCP channel would instead wait a minute and throw a
+                // TimeoutException.
+                if (((IClientChannel)_ChannelProxy).State != CommunicationState.Closed)
+                {
+                    ((IClientChannel)_ChannelProxy).Close();
+                    ((IClientChannel)_ChannelProxy).Dispose();
+                }
                 _ChannelProxy = null;
             }
         }

@@ -4,8 +4,8 @@ using SOLRELIO.Common;
 namespace SOLRELIO.WCFCore
 {
     /// <summary>
-    /// DiagnosticInfo as sent across the service boundary: status code, texts, ids and the nested
-    /// record. Data is not carried, because it may hold any object (for example an exception).
+    /// DiagnosticInfo as sent across the service boundary: status code, texts, ids, the nested
+    /// record and Data when it is text.
     /// </summary>
     [DataContract]
     public class WcfDiagnosticInfo
@@ -18,6 +18,7 @@ namespace SOLRELIO.WCFCore
         private int _NamespaceUri;
         private int _SymbolicId;
         private int _LocalizedText;
+        private string _Data;
         #endregion
 
         #region Constructor
@@ -79,6 +80,17 @@ namespace SOLRELIO.WCFCore
             get { return _LocalizedText; }
             set { _LocalizedText = value; }
         }
+
+        /// <summary>
+        /// DiagnosticInfo.Data when it is text, for example the ID of a task ExecuteTask started.
+        /// Other objects, such as exceptions, stay on the side that set them.
+        /// </summary>
+        [DataMember]
+        public string Data
+        {
+            get { return _Data; }
+            set { _Data = value; }
+        }
         #endregion
 
         /// <summary>
@@ -95,7 +107,8 @@ namespace SOLRELIO.WCFCore
                 InnerDiagnosticInfo = InnerDiagnosticInfo == null ? null : InnerDiagnosticInfo.CloneDiagnosticInfo(),
                 NamespaceUri = NamespaceUri,
                 SymbolicId = SymbolicId,
-                LocalizedText = LocalizedText
+                LocalizedText = LocalizedText,
+                Data = Data
             };
         }
 
@@ -117,7 +130,8 @@ namespace SOLRELIO.WCFCore
                 InnerDiagnosticInfo = CloneToWcfDiagnosticInfo(diagnosticInfo.InnerDiagnosticInfo),
                 NamespaceUri = diagnosticInfo.NamespaceUri,
                 SymbolicId = diagnosticInfo.SymbolicId,
-                LocalizedText = diagnosticInfo.LocalizedText
+                LocalizedText = diagnosticInfo.LocalizedText,
+                Data = diagnosticInfo.Data as string
             };
         }
     }

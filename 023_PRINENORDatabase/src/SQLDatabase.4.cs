@@ -8,7 +8,6 @@ using System.Linq;
 using SOLRELIO;
 using SOLRELIO.Core;
 
-using VA.Shared;
 using System.Data.Common;
 
 namespace PRINENOR.Database
@@ -263,23 +262,23 @@ namespace PRINENOR.Database
                                         dataSetValue.Add(new DataSetValue { ActualValue = actualValue, DisplayValue = datasetID + " " + comment });
                                     break;
                                 case "DetailedSetUpWidget":
-                                    if (Convert.ToInt16(dataRow["DatasetType"]) == (int)DatasetType.DetailedSetUpWidget)
+                                    if (Convert.ToInt16(dataRow["DatasetType"]) == (int)DatasetType.DetailedSetUp)
                                         dataSetValue.Add(new DataSetValue { ActualValue = actualValue, DisplayValue = datasetID + " " + comment });
                                     break;
                                 case "FactorySettingWidget":
-                                    if (Convert.ToInt16(dataRow["DatasetType"]) == (int)DatasetType.FactorySettingWidget)
+                                    if (Convert.ToInt16(dataRow["DatasetType"]) == (int)DatasetType.Factory)
                                         dataSetValue.Add(new DataSetValue { ActualValue = actualValue, DisplayValue = datasetID + " " + comment });
                                     break;
                                 case "TimestampAdvancedDiagnosticsWidget":
-                                    if (Convert.ToInt32(dataRow["DatasetType"]) == (int)DatasetType.TimestampPositionDiagnostics)
+                                    if (Convert.ToInt32(dataRow["DatasetType"]) == (int)DatasetType.DiagnosticsTimestampMultiAxes)
                                         dataSetValue.Add(new DataSetValue { ActualValue = actualValue, DisplayValue = datasetID + " " + comment });
                                     break;
                                 case "PositionAdvancedDiagnosticsWidget":
-                                    if (Convert.ToInt32(dataRow["DatasetType"]) == (int)DatasetType.PositionVSTorque)
+                                    if (Convert.ToInt32(dataRow["DatasetType"]) == (int)DatasetType.DiagnosticsPositionMultiAxes)
                                         dataSetValue.Add(new DataSetValue { ActualValue = actualValue, DisplayValue = datasetID + " " + comment });
                                     break;
                                 case "ElapsedTimeAdvancedDiagnosticsWidget":
-                                    if (Convert.ToInt32(dataRow["DatasetType"]) == (int)DatasetType.ElapsedTimeTorqueDiagnostics)
+                                    if (Convert.ToInt32(dataRow["DatasetType"]) == (int)DatasetType.DiagnosticsElapsedTimeMultipleAxes)
                                         dataSetValue.Add(new DataSetValue { ActualValue = actualValue, DisplayValue = datasetID + " " + comment });
                                     break;
                                 // TagProfile widgets reach this branch only when TagProfile has a

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using SOLRELIO;
 using SOLRELIO.Core;
-using VA.DataAccess;
 
 namespace PRINENOR.Database
 {

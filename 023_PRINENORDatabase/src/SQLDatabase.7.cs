@@ -126,20 +126,20 @@ namespace PRINENOR.Database
         public void SaveConfiguration()
         {
             
-            if (_Configuration.AppSettings.Settings["IsSQLServerConnected"] != null &&
-                _Configuration.AppSettings.Settings["ConnectionString"] != null)
+            if (Configuration.AppSettings.Settings["IsSQLServerConnected"] != null &&
+                Configuration.AppSettings.Settings["ConnectionString"] != null)
             {
                 // Cleared first so that any connection type other than SQL Server is saved with an
                 // empty flag and the previous connection string kept.
-                _Configuration.AppSettings.Settings["IsSQLServerConnected"].Value = string.Empty;
+                Configuration.AppSettings.Settings["IsSQLServerConnected"].Value = string.Empty;
                 if (DatabaseConnectionType.Equals(DatabaseConnectionType.SQLServerConncetion))
                 {
-                    _Configuration.AppSettings.Settings["ConnectionString"].Value = ConnectionString;
-                    _Configuration.AppSettings.Settings["IsSQLServerConnected"].Value = "TRUE";
+                    Configuration.AppSettings.Settings["ConnectionString"].Value = ConnectionString;
+                    Configuration.AppSettings.Settings["IsSQLServerConnected"].Value = "TRUE";
                 }
                 // Full mode writes every setting back to the configuration file, not only the
                 // changed ones.
-                _Configuration.Save(ConfigurationSaveMode.Full);
+                Configuration.Save(ConfigurationSaveMode.Full);
             }
      
         }

@@ -1,4 +1,3 @@
-using PRINENOR.Helper;
 using System.Windows;
 
 namespace PRINENOR.Database

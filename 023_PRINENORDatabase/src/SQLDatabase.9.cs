@@ -68,7 +68,7 @@ namespace PRINENOR.Database
                 catch (Exception e)
                 {
                     Log.Info(string.Format("Could not open the SQL connection: {0}", e));
-                    DPIMessageBox.Show(ResourceProvider, ResourceProvider.GetString("res_DatabaseConnectionClosed"), ResourceProvider.GetString("res_ApplicationTitle"), DPIMessageBoxIcon.Stop);
+                    SOLRELIOMessageBox.Show(ResourceProvider, ResourceProvider.GetString("res_DatabaseConnectionClosed"), ResourceProvider.GetString("res_ApplicationTitle"), SOLRELIOMessageBoxIcon.StopIcon);
                     // A failed server connection ends the process with exit code 1 after the user
                     // is told, so callers never see the exception.
                     Environment.Exit(1);
@@ -349,7 +349,7 @@ namespace PRINENOR.Database
                                 if (!string.IsNullOrWhiteSpace(col))
                                 {
                                     // If Column is New
-                                    if (!columns.Select().Any(rows => rows[0].ToString() == col))
+                                    if (!columns.Select().Any(rows => rows[0].ToString() == col.Split(']')[0]))
                                     {
                                         // Each piece after splitting on '[' still holds the column
                                         // name, its type and a trailing comma, so prefixing "["

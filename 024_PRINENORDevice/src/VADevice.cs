@@ -3,7 +3,7 @@ using SOLRELIO.Application;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using DPI.Controls;
+using SOLRELIO.Controls;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
@@ -101,7 +101,7 @@ namespace PRINENOR.Device
                     {
                         // Falls back to en-US once. The result of the second load is not checked.
                         culture = "en-US";
-                        deviceResourcePath = App.GetAbsoultePath($"{deviceName}/Languages/{culture}/{deviceName}.Lang");
+                        deviceResourcePath = App.GetAbsoultePath($"Devices/{deviceName}/Languages/{culture}/{deviceName}.Lang");
                         _ResourceProvider.Load(deviceResourcePath);
                     }
                 }

@@ -13,6 +13,8 @@ using SOLRELIO.Util;
 
 using Velledex.FoundationFieldbus;
 
+using Device = Velledex.FoundationFieldbus.Device;
+
 namespace PRINENOR.FF
 {
     /// <summary>

@@ -8,9 +8,7 @@ using System.Xml.Serialization;
 using System.Text;
 using System.Threading;
 
-using PRINENOR.FF.Configuration;
 
-using FoundationFieldbus;
 
 using SOLRELIO;
 using SOLRELIO.Configuration;
@@ -18,7 +16,6 @@ using SOLRELIO.Data;
 using SOLRELIO.FF;
 using SOLRELIO.Definitions;
 using SOLRELIO.Common;
-using DPI.Communication;
 using SOLRELIO.Network;
 
 using PRINENOR.Core;
@@ -611,8 +608,8 @@ namespace PRINENOR.FF
 
                     oFFValueCollection.Add(itemValue);
 
-                    if ((value.Key == LocationType.DiscreteInput)
-                    || (value.Key == LocationType.IOCoils))
+                    if ((value.Key == LocationType.InputBit)
+                    || (value.Key == LocationType.Coil))
                     {
                         // A coil or discrete input takes one address, while registers take Length
                         // / 2 addresses. For example, a 4-byte item at address 20 expects the next
@@ -973,7 +970,7 @@ namespace PRINENOR.FF
 
                     OperationContext context = new OperationContext();
                     // Background polling runs at the lowest thread priority.
-                    context.Priority = (uint)DPIThreadPriority.LOWEST;
+                    context.Priority = (int)DPIThreadPriority.LOWEST;
 
                     result = base.Read(context, reqFrame, out resFrame, out info);
 
@@ -1396,8 +1393,8 @@ namespace PRINENOR.FF
 
                     oFFCollection.Add(item);
 
-                    if ((value.Key == LocationType.DiscreteInput)
-                    || (value.Key == LocationType.IOCoils))
+                    if ((value.Key == LocationType.InputBit)
+                    || (value.Key == LocationType.Coil))
                     {
                         ffCommandAddress = (item.Tag.Address + 1);
                     }
@@ -1441,8 +1438,8 @@ namespace PRINENOR.FF
                             {
                                 MemoryStream stream = null;
 
-                                if ((value.Key == LocationType.DiscreteInput)
-                                 || (value.Key == LocationType.IOCoils))
+                                if ((value.Key == LocationType.InputBit)
+                                 || (value.Key == LocationType.Coil))
                                 {
                                     // Coil and discrete input values arrive packed eight to a
                                     // byte, with the lowest bit first. The j-th item of the group

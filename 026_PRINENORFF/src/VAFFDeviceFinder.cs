@@ -8,15 +8,15 @@ using System.Collections.Concurrent;
 using NationalInstruments.FieldBus;
 
 using SOLRELIO;
-using SOLRELIO.DTM;
 using SOLRELIO.Data;
 using SOLRELIO.FF;
 using SOLRELIO.Util;
-using DPI.Config;
 using SOLRELIO.Network;
 using SOLRELIO.DataAccess;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
+
+using Device = NationalInstruments.FieldBus.Device;
 
 namespace PRINENOR.FF
 {

@@ -68,7 +68,7 @@ namespace PRINENOR.Modbus
             base.Start();
             _Data = new MemoryStream();
             _DataStreamWriter = new StreamWriter(_Data);
-            _DataStreamWriter.WriteLine("Address, Data");
+            _DataStreamWriter.WriteLine("Address,Data");
             _Status = SOLRELIOTaskStatus.Running;
             _TaskThread = new Thread(new ThreadStart(Run));                     
             _TaskThread.Start();

@@ -6,8 +6,7 @@ namespace SOLRELIO.MUXDriver
     public class CommandResult
     {
         /// <summary>
-        /// The reply bytes as received, leading preambles included; null when no complete reply
-        /// came back.
+        /// The reply frame from its delimiter on; null when no complete reply came back.
         /// </summary>
         public object Data { get; set; }
     }

@@ -72,11 +72,10 @@ namespace SOLRELIO.MUXDriver
         /// <summary>
         /// Writes the request frame and reads the reply to the given command.
         /// </summary>
-        /// <param name="command">HART command number of the request; a reply to another command is
-        /// not taken as the answer.</param>
+        /// <param name="command">HART command number of the request.</param>
         /// <param name="frame">The whole request frame.</param>
-        /// <returns>The reply bytes in Data, or null Data when no complete reply came in time (a
-        /// failure of the port itself also sets Port.ExceptionMessage).</returns>
+        /// <returns>The reply frame from its delimiter on in Data, or null Data when no complete
+        /// reply came in time (a failure of the port itself also sets Port.ExceptionMessage).</returns>
         public CommandResult Send(byte command, byte[] frame)
         {
             CommandResult result = new CommandResult();
@@ -100,8 +99,8 @@ namespace SOLRELIO.MUXDriver
         }
 
         /// <summary>
-        /// Reads one reply frame: preambles, delimiter, address (5 bytes when the delimiter has
-        /// bit 7 set, else 1), command, byte count, data and check byte.
+        /// Reads one reply frame: preambles (skipped), delimiter, address (5 bytes when the
+        /// delimiter has bit 7 set, else 1), command, byte count, data and check byte.
         /// </summary>
         private byte[] ReadReply(byte command)
         {
@@ -113,9 +112,10 @@ namespace SOLRELIO.MUXDriver
                 do
                 {
                     delimiter = ReadByte(watch);
-                    reply.Add(delimiter);
                 }
                 while (delimiter == Preamble);
+
+                reply.Add(delimiter);
 
                 int addressLength = (delimiter & 0x80) != 0 ? 5 : 1;
                 for (int i = 0; i < addressLength; i++)
@@ -132,7 +132,9 @@ namespace SOLRELIO.MUXDriver
                     reply.Add(ReadByte(watch));
                 }
 
-                if (replyCommand == command)
+                // Only a slave's reply (ACK delimiter) to this command answers it; the echo of the
+                // request on the two-wire line and late replies to other commands are passed over.
+                if ((delimiter & 0x07) == 0x06 && replyCommand == command)
                 {
                     return reply.ToArray();
                 }

@@ -33,11 +33,13 @@
 #define E_DATA_NEVER_WRITABLE (-41)
 
 /* FF data types and object codes */
+#define FF_INTEGER16 3
 #define FF_UNSIGNED8 5
 #define FF_UNSIGNED16 6
 #define FF_FLOAT 8
 #define FF_VISIBLE_STRING 9
 #define FF_OCTET_STRING 10
+#define FF_DATE 11
 #define ODT_SIMPLEVAR 7
 #define ODT_ARRAY 8
 #define ODT_RECORD 9
@@ -97,8 +99,12 @@ static param_t params[] = {
     { 0, 2, "TAG_DESC", ODT_SIMPLEVAR, FF_OCTET_STRING, NULL, NULL, 1, 32, 1, "VA resource block              " },
     { 0, 4, "ALERT_KEY", ODT_SIMPLEVAR, FF_UNSIGNED8, NULL, NULL, 1, 1, 1, { 1 } },
     { 0, 5, "MODE_BLK", ODT_RECORD, 0, modeTypes, modeSizes, 4, 0, 1, { 0x08, 0x08, 0x19, 0x08 } },
+    { 0, 6, "FAULT_TIME", ODT_SIMPLEVAR, FF_DATE, NULL, NULL, 1, 7, 1, { 0x3B, 0x92, 0x1E, 0x0E, 0xED, 0x0C, 0x7E } },
+    { 0, 7, "DEV_STRING", ODT_SIMPLEVAR, FF_VISIBLE_STRING, NULL, NULL, 1, 8, 1, "VA-FF   " },
+    { 0, 8, "TEMP_OFFSET", ODT_SIMPLEVAR, FF_INTEGER16, NULL, NULL, 1, 2, 1, { 0xFE, 0xD4 } },
     { 1, 1, "ST_REV", ODT_SIMPLEVAR, FF_UNSIGNED16, NULL, NULL, 1, 2, 0, { 0, 7 } },
     { 1, 2, "TAG_DESC", ODT_SIMPLEVAR, FF_OCTET_STRING, NULL, NULL, 1, 32, 1, "VA transducer block            " },
+    { 1, 3, "STRATEGY", ODT_SIMPLEVAR, FF_UNSIGNED16, NULL, NULL, 1, 2, 1, { 0, 0 } },
     { 1, 4, "ALERT_KEY", ODT_SIMPLEVAR, FF_UNSIGNED8, NULL, NULL, 1, 1, 1, { 1 } },
     { 1, 5, "MODE_BLK", ODT_RECORD, 0, modeTypes, modeSizes, 4, 0, 1, { 0x08, 0x08, 0x19, 0x08 } },
     { 1, 10, "PRIMARY_VALUE", ODT_RECORD, 0, pvTypes, pvSizes, 2, 0, 0, { 0x80, 0x42, 0x48, 0x00, 0x00 } },
@@ -134,9 +140,9 @@ static const char *setting(const char *name, const char *dflt)
 static void load_modbus(void)
 {
     if (modbusLoaded) return;
-    modbusLoaded = 1;
     const char *path = getenv("NIFB_STUB_MODBUS_INIT");
     if (!path) return;
+    modbusLoaded = 1;
     FILE *f = fopen(path, "r");
     if (!f) return;
     char table[32]; long address, value;

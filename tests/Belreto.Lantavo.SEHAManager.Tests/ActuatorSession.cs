@@ -70,6 +70,8 @@ namespace Belreto.Lantavo.SEHAManager.Tests
         public void Dispose()
         {
             StarterMediator.Instance().ExitActuator();
+            // The offline password set by a test goes back to the settings of the config file.
+            ConfigurationMediator.Create().RestoreDefaultSettings();
             server.Dispose();
         }
 

@@ -76,7 +76,7 @@ namespace Belreto.Lantavo.SEHAManager.Tests
         }
 
         [Fact]
-        public void ControlModeLogsAndStringTablesAreReadFromTheActuator()
+        public void ControlModeLogsStringTablesAndGraphCurvesAreReadFromTheActuator()
         {
             session.ConnectAndLogin("admin", "adm456", false);
             CommandMediator commands = CommandMediator.Create();
@@ -90,6 +90,12 @@ namespace Belreto.Lantavo.SEHAManager.Tests
             Assert.Equal(new short[] { 40 }, commands.CalculateLogIdObjectList().Select(l => l.ID).ToArray());
             ActuatorSession.Read("40");
             Assert.Equal(2, commands.CalculateStringTableObject(40).TableData.Rows.Count);
+
+            Assert.Equal(new short[] { 50 }, commands.CalculateGraphIdObjectList().Select(g => g.ID).ToArray());
+            Assert.Equal(new short[] { 1, 2 }, commands.CalculateCurveIndexList(50).Select(c => c.ID).ToArray());
+            GraphCurveDTO curve = Assert.Single(commands.ReadGraphCurveDetail(50, 2).Curves);
+            Assert.Equal(new[] { "Position", "Torque", "%", "Nm" }, new[] { curve.X_Label, curve.Y_Label, curve.X_UM, curve.Y_UM });
+            Assert.Equal(new double?[] { 30, 90, 140 }, curve.Points.Select(p => p.Y).ToArray());
         }
 
         [Fact]

@@ -14,12 +14,17 @@ namespace DPI.FF.Tests
     /// </summary>
     public class FFDataSourceTests
     {
+        internal static void Init()
+        {
+        }
+
         static FFDataSourceTests()
         {
             // Input registers cannot be written over Modbus: the stand-in loads them at start.
             string init = Path.Combine(Path.GetTempPath(), "nifb-ff-tests.txt");
-            File.WriteAllText(init, "input 10 65531\ndiscrete 3 1\n");
+            File.WriteAllText(init, "input 10 65531\ndiscrete 3 1\nholding 0 361\nholding 200 11\nholding 201 22\nholding 202 33\nholding 203 44\n");
             Environment.SetEnvironmentVariable("NIFB_STUB_MODBUS_INIT", init);
+            Environment.SetEnvironmentVariable("FF770_STUB_MODBUS_INIT", init);
         }
 
         internal static FFDataSource Connect()
@@ -81,6 +86,32 @@ namespace DPI.FF.Tests
             Assert.Equal(12.5f, Convert.ToSingle(values["VA_Position"].Value));
             Assert.Equal(-5, Convert.ToInt32(values["VA_Temperature"].Value));
             Assert.True(Convert.ToBoolean(values["VA_RemoteMode"].Value));
+        }
+        [Fact]
+        public void ReadsAndWritesFFParametersThroughCommands()
+        {
+            FFDataSource dataSource = Connect();
+
+            ItemValueCollection itemsToWrite = new ItemValueCollection();
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("VA_Setpoint")) { Value = 42.5f });
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("VA_Strategy")) { Value = 4660 });
+            ItemResultCollection writeResults;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), itemsToWrite, out writeResults, out diagnostics)));
+
+            NationalInstruments.FieldBus.Vfd vfd = ((NIFFChannelMaster)dataSource.Channel).NIVfd;
+            NationalInstruments.FieldBus.ParameterHandler.SimpleVarParameter setpoint = (NationalInstruments.FieldBus.ParameterHandler.SimpleVarParameter)vfd.ReadParameterByIndex(1211);
+            Assert.Equal(42.5f, (float)setpoint.Element.Value);
+            NationalInstruments.FieldBus.ParameterHandler.SimpleVarParameter strategy = (NationalInstruments.FieldBus.ParameterHandler.SimpleVarParameter)vfd.ReadParameterByIndex(1203);
+            Assert.Equal(4660, strategy.Element.Value);
+
+            ItemCollection itemsToRead = new ItemCollection();
+            itemsToRead.Add(new Item("VA_ActuatorState"));
+            itemsToRead.Add(new Item("VA_TorqueState"));
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), itemsToRead, out values, out diagnostics)));
+            Assert.Equal(2, Convert.ToInt32(values["VA_ActuatorState"].Value));
+            Assert.Equal(0, Convert.ToInt32(values["VA_TorqueState"].Value));
         }
     }
 }

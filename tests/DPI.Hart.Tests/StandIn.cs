@@ -61,7 +61,7 @@ namespace DPI.Hart.Tests
             properties["MANUFACTUREID"] = "55";
             properties["DEVICETYPECODE"] = "126";
             properties["HARTDEVICEID"] = "1193046";
-            properties["MODBUSSLAVEADDRESS"] = "1";
+            properties["MODBUSSLAVEADDRESS"] = "254";
             return properties;
         }
 

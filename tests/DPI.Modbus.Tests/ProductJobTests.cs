@@ -57,7 +57,7 @@ namespace DPI.Modbus.Tests
             finder.Find();
 
             DeviceIdentity device = finder.GetDeviceList().Single();
-            Assert.Equal("TestActuator", device.DeviceModel);
+            Assert.Equal("ModbusActuator", device.DeviceModel);
             Assert.Equal(352, device.DeviceCode);
             Assert.Equal("VALVE-7", device.DeviceTag.Trim());
             Assert.False(finder.IsInProgress());
@@ -66,7 +66,7 @@ namespace DPI.Modbus.Tests
         [Fact]
         public void EventLogTaskReadsTheLogRegisters()
         {
-            for (int i = 0; i < 40; i++)
+            for (int i = 0; i < 64; i++)
             {
                 _Slave.SetHoldingRegister(300 + i, (ushort)(1000 + i));
             }
@@ -79,9 +79,9 @@ namespace DPI.Modbus.Tests
                 SOLRELIOTaskStatus status = WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000);
                 Assert.Equal(SOLRELIOTaskStatus.Completed, status);
                 byte[] data = (byte[])dataSource.GetData(id);
-                Assert.Equal(80, data.Length);
+                Assert.Equal(128, data.Length);
                 Assert.Equal(1000, (data[0] << 8) | data[1]);
-                Assert.Equal(1039, (data[78] << 8) | data[79]);
+                Assert.Equal(1063, (data[126] << 8) | data[127]);
                 Assert.True(dataSource.CloseTask(id));
                 dataSource.Disconnect();
             }
@@ -135,14 +135,14 @@ namespace DPI.Modbus.Tests
                     File.WriteAllBytes(file, (byte[])online.GetData(id, 0, length));
                     online.Disconnect();
                 }
-                Assert.Contains("101,501", File.ReadAllText(file));
+                Assert.Contains("00101,00501", File.ReadAllText(file));
 
                 // The offline channel loads the file; a data source on it reads the registers.
                 NamedProperties properties = new NamedProperties();
                 properties["CONNECTIONTYPE"] = "dpi.modbus.serial.offline";
                 properties["PORT"] = "OFFLINE";
                 properties["ADDRESS"] = "1";
-                properties["DEVICENAME"] = "TestActuator";
+                properties["DEVICENAME"] = "ModbusActuator";
                 properties["DEVICECODE"] = "352";
                 properties["DELAY"] = "500";
                 DiagnosticInfo info;
@@ -170,6 +170,21 @@ namespace DPI.Modbus.Tests
             {
                 File.Delete(file);
             }
+        }
+        [Fact]
+        public void ConnectionToAPortWithoutSlaveIsRefused()
+        {
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            VAModbusDataSource dataSource = new VAModbusDataSource(TestSetup.TcpProperties(port));
+            dataSource.ConfigurationPath = TestSetup.ConfigurationPath;
+            DiagnosticInfo info = dataSource.Initialize();
+
+            Assert.False(StatusCode.IsGood(info.StatusCode));
+            Assert.Contains("refused", info.AdditionalInfo);
         }
     }
 }

@@ -75,6 +75,43 @@ namespace DPI.Modbus.Tests
             Assert.Equal(70000u, Convert.ToUInt32(values[1].Value));
             Assert.True(Convert.ToBoolean(values[2].Value));
             Assert.Equal("PUMP-120", values[3].Value.ToString().Trim('\0', ' '));
+
+            // Composite (bits 4-7) and enum state (bits 0-1) items over the status word.
+            _Slave.SetHoldingRegister(120, 0x00A2);
+            values = Read("TorqueClass", "ActuatorMode");
+            Assert.Equal(0x0A, Convert.ToInt32(values[0].Value));
+            Assert.Equal("Remote", values[1].Value);
+        }
+        [Fact]
+        public void WriteToAReadOnlyItemAndAnUnknownItemAreRefused()
+        {
+            int requests = _Slave.RequestCount;
+            StatusCode status = Write("Position", 5);
+            Assert.False(StatusCode.IsGood(status));
+            Assert.Equal(4321, Convert.ToInt32(Read("Position")[0].Value));
+
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("NoSuchItem"));
+            ItemValueResult[] values;
+            DiagnosticInfo[] diagnostics;
+            status = _DataSource.Read(new OperationContext(), items, out values, out diagnostics);
+            Assert.False(StatusCode.IsGood(status));
+            Assert.Equal(requests + 1, _Slave.RequestCount);
+        }
+
+        [Fact]
+        public void ExceptionReplyIsRetriedAndTheReadFails()
+        {
+            _Slave.MappedRegisters = 100;
+            DateTime start = DateTime.Now;
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("Setpoint"));
+            ItemValueResult[] values;
+            DiagnosticInfo[] diagnostics;
+            StatusCode status = _DataSource.Read(new OperationContext { NumberOfRetry = 1 }, items, out values, out diagnostics);
+            Assert.False(StatusCode.IsGood(status));
+            Assert.Null(values[0].Value);
+            Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(10));
         }
     }
 }

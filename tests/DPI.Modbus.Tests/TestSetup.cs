@@ -9,13 +9,14 @@ namespace DPI.Modbus.Tests
 {
     /// <summary>
     /// A Modbus slave stand-in on 127.0.0.1 and data sources connected to it through the program's
-    /// channel factory (Repositories/DeviceRegistry.xml, Modbus/TestModbusDevice.xml).
+    /// channel factory (the program's Repositories/DeviceRegistry.xml and the Modbus actuator's
+    /// Devices/ModbusActuator/Modbus.xml).
     /// </summary>
     internal static class TestSetup
     {
         public static string ConfigurationPath
         {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Modbus", "TestModbusDevice.xml"); }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Devices", "ModbusActuator", "Modbus.xml"); }
         }
 
         /// <summary>

@@ -24,9 +24,12 @@ namespace DPI.Tests
         {
         }
 
-        public void LoadFda(int deviceCode)
+        public void LoadFda(int deviceCode, string model = "Generic")
         {
-            Identity = new DeviceIdentity() { DeviceCode = deviceCode, DeviceModel = "Generic" };
+            if (Identity == null)
+            {
+                Identity = new DeviceIdentity() { DeviceCode = deviceCode, DeviceModel = model };
+            }
             LoadFDAConfiguration();
         }
 
@@ -64,7 +67,7 @@ namespace DPI.Tests
 
         public override Dictionary<string, List<string>> GroupVariablesByCommand(ItemCollection itemCollection, CommandType cmdType)
         {
-            return itemCollection.Cast<Item>().GroupBy(item => item.Name.Length).ToDictionary(group => group.Key.ToString(), group => group.Select(item => item.Name).ToList());
+            return itemCollection.Cast<Item>().GroupBy(item => item.Name.Length > 4 ? "long" : "short").ToDictionary(group => group.Key, group => group.Select(item => item.Name).ToList());
         }
     }
 
@@ -157,6 +160,26 @@ namespace DPI.Tests
             finally
             {
                 source.Dispose();
+            }
+        }
+
+        [Fact]
+        public void DisposedSourceLeavesTheRegistryDeviceForTheNextConnection()
+        {
+            MemoryDataSource first = new MemoryDataSource();
+            first.LoadFda(0);
+            first.Dispose();
+
+            MemoryDataSource second = new MemoryDataSource();
+            try
+            {
+                second.LoadFda(0);
+                Assert.NotNull(second.DeviceDefinition.ClientDeviceDefinition);
+                Assert.Equal(2, second.GetDownloadItemsInChronologicalOrder().Sum(group => group.Count));
+            }
+            finally
+            {
+                second.Dispose();
             }
         }
     }

@@ -71,7 +71,6 @@ namespace LorsaVanService.Tests
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 8523);
             listener.Start();
-            TestService service = new TestService();
             try
             {
                 Assert.ThrowsAny<SocketException>(() => TestService.Start());

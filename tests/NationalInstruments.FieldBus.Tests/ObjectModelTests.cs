@@ -99,6 +99,49 @@ namespace NationalInstruments.FieldBus.Tests
             }
         }
 
+        [Fact]
+        public void CodecDecodesAndEncodesTheSimpleTypes()
+        {
+            Vfd vfd = OpenVfd(out Session session);
+            try
+            {
+                Block rb = vfd.Blocks.Cast<Block>().Single(b => b.Type == BlockType.ResouceBlock);
+
+                SimpleVarParameter date = (SimpleVarParameter)rb.ReadParameterByName("FAULT_TIME");
+                FBDate fault = (FBDate)date.Element.Value;
+                Assert.Equal(new object[] { (byte)126, (byte)12, (byte)13, Day.Sunday, (byte)14, (byte)30, 15250 },
+                             new object[] { fault.Year, fault.Month, fault.DayOfMonth, fault.DayOfWeek, fault.Hour, fault.Minute, fault.Millisecond });
+
+                SimpleVarParameter offset = (SimpleVarParameter)rb.ReadParameterByName("TEMP_OFFSET");
+                Assert.Equal((short)-300, offset.Element.Value);
+                SimpleVarParameter text = (SimpleVarParameter)rb.ReadParameterByName("DEV_STRING");
+                Assert.Equal("VA-FF   ", text.Element.Value);
+
+                // encode: write new values and read them back through a fresh descriptor
+                fault.Month = 2;
+                fault.DayOfMonth = 28;
+                fault.Summertime = true;
+                date.Write();
+                offset.Element.Value = (short)1234;
+                offset.Write();
+                text.Element.Value = "VALVE";
+                text.Write();
+
+                Vfd again = OpenVfd(out Session second);
+                Block rb2 = again.Blocks.Cast<Block>().Single(b => b.Type == BlockType.ResouceBlock);
+                FBDate read = (FBDate)((SimpleVarParameter)rb2.ReadParameterByName("FAULT_TIME")).Element.Value;
+                Assert.Equal(new object[] { (byte)2, (byte)28, true, Day.Sunday, (byte)126 },
+                             new object[] { read.Month, read.DayOfMonth, read.Summertime, read.DayOfWeek, read.Year });
+                Assert.Equal((short)1234, ((SimpleVarParameter)rb2.ReadParameterByName("TEMP_OFFSET")).Element.Value);
+                Assert.Equal("VALVE   ", ((SimpleVarParameter)rb2.ReadParameterByName("DEV_STRING")).Element.Value);
+                second.Close();
+            }
+            finally
+            {
+                session.Close();
+            }
+        }
+
         private static void Send(ArrayParameter reserved, byte[] pdu)
         {
             ushort crc = 0xFFFF;

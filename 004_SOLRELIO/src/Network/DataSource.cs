@@ -1966,12 +1966,13 @@ namespace SOLRELIO.Network
                     this._Tasks = null;
                 }
 
-                // Under DTM the device definition is left undisposed and still referenced.
+                // The device definition belongs to the shared DeviceRegistry, which later data sources
+                // of the same device read again, so only the reference is dropped here. Under DTM
+                // it is still referenced.
                 if (!CurrentApplicationType.ISDTM)
                 {
                     if (this.DeviceDefinition != null)
                     {
-                        this.DeviceDefinition.Dispose();
                         this.DeviceDefinition = null;
                     }
                 }

@@ -109,10 +109,10 @@ namespace PRINENOR.RTSACP
 
                         if (ReadRegisterInChunk(source, startAddress, regPerTransaction, out resFrame))
                         {
-                            // Each register is two bytes, so the register offset is doubled to
-                            // give the byte position in the shared buffer. Ranges are not given a
-                            // base offset, so every range writes from byte zero of _dataBytes.
-                            Array.Copy(resFrame.Data, 0, _dataBytes, (offSet * 2), resFrame.Data.Length);
+                            // Each register is two bytes, so the count of registers read so far
+                            // (all ranges) is doubled to give the byte position in the shared
+                            // buffer; the ranges lie one after another.
+                            Array.Copy(resFrame.Data, 0, _dataBytes, (this.ExportedRegisterCount * 2), resFrame.Data.Length);
                             offSet = offSet + regPerTransaction;
                             this.ExportedRegisterCount = this.ExportedRegisterCount + regPerTransaction;
                             // After a successful read, startAddress moves forward by the chunk

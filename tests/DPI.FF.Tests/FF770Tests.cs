@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.FF;
+using Xunit;
+
+namespace DPI.FF.Tests
+{
+    /// <summary>
+    /// The 770 USB interface channel over the Velledex.FoundationFieldbus stand-in.
+    /// </summary>
+    public class FF770Tests
+    {
+        [Fact]
+        public void ModbusRegistersRoundTripOverThe770Channel()
+        {
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.ff.770";
+            properties["PORT"] = "770";
+            properties["FFDEVICEID"] = "564100 0001 VAFF0001";
+            properties["ADDRESS"] = "20";
+            properties["MODBUSSLAVEADDRESS"] = "1";
+            properties["ISPOWERMODEENABLED"] = "true";
+            FFDataSource dataSource = new FFDataSource(properties);
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
+            dataSource.Initialize();
+            Assert.NotNull(((FF770ChannelMaster)dataSource.Channel).Device);
+
+            ModbusOverFFItemValueCollection registers = new ModbusOverFFItemValueCollection();
+            registers.Add(new ModbusOverFFItemValue(dataSource.FFDeviceConfiguration.GetDataItemDefinition("VA_TagCounter"), 321));
+            registers.Add(new ModbusOverFFItemValue(dataSource.FFDeviceConfiguration.GetDataItemDefinition("VA_OperationCount"), 70000u));
+            ModbusOverFFItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), registers, out results, out diagnostics)));
+
+            ModbusOverFFItemCollection items = new ModbusOverFFItemCollection();
+            items.Add(new ModbusOverFFItem(dataSource.FFDeviceConfiguration.GetDataItemDefinition("VA_TagCounter")));
+            items.Add(new ModbusOverFFItem(dataSource.FFDeviceConfiguration.GetDataItemDefinition("VA_OperationCount")));
+            ItemValueResultCollection read;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), items, out read, out diagnostics)));
+            Assert.Equal(new byte[] { 0x01, 0x41 }, (byte[])read["VA_TagCounter"].Value);
+            Assert.Equal(new byte[] { 0x00, 0x01, 0x11, 0x70 }, (byte[])read["VA_OperationCount"].Value);
+        }
+
+        [Fact]
+        public void DeviceSearchOverThe770FindsTheDeviceAndPowersTheSegment()
+        {
+            FFDataSourceTests.Init();
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.ff.770";
+            properties["PORT"] = "770";
+            properties["MODBUSSLAVEADDRESS"] = "1";
+            properties["ISPOWERMODEENABLED"] = "true";
+            properties["ADDRESSSET"] = "20";
+            SOLRELIO.Network.IDeviceFinder finder = SOLRELIO.Network.ChannelFactory.GetDeviceFinder(properties);
+            finder.ConnectionProperties = properties;
+            finder.Find();
+
+            DeviceIdentity found = Assert.Single(finder.GetDeviceList());
+            Assert.Equal(20, found.Address);
+            Assert.Equal("564100 0001 VAFF0001", found.FFDeviceID);
+            Velledex.FoundationFieldbus.Segment segment = (Velledex.FoundationFieldbus.Segment)Velledex.FoundationFieldbus.Fieldbus.Instance.Children[0].Children[0];
+            Assert.True(segment.IsPowerSegment());
+        }
+    }
+}

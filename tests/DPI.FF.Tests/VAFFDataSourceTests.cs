@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using PRINENOR.FF;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.FF;
+using Xunit;
+
+namespace DPI.FF.Tests
+{
+    /// <summary>
+    /// The VA FF data source over the nifb stand-in: polled register cache, event-log export and
+    /// the NI device search.
+    /// </summary>
+    public class VAFFDataSourceTests
+    {
+        private static NamedProperties Properties()
+        {
+            FFDataSourceTests.Init();
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.ff.ni";
+            properties["PORT"] = "interface0-0";
+            properties["FFDEVICEID"] = "564100 0001 VAFF0001";
+            properties["ADDRESS"] = "20";
+            properties["MODBUSSLAVEADDRESS"] = "1";
+            return properties;
+        }
+
+        private static VAFFDataSource Connect()
+        {
+            VAFFDataSource dataSource = new VAFFDataSource(Properties());
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestVAFFDevice.xml");
+            dataSource.Initialize();
+            return dataSource;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!condition() && DateTime.Now < end)
+                Thread.Sleep(50);
+            return condition();
+        }
+
+        [Fact]
+        public void PollingFillsTheRegisterCacheThatCacheReadsAnswer()
+        {
+            VAFFDataSource dataSource = Connect();
+            ModbusOverFFItemResult result;
+            DiagnosticInfo diagnostic;
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), new ModbusOverFFItemValue(dataSource.FFDeviceConfiguration.GetDataItemDefinition("VA_TagCounter"), 77), out result, out diagnostic)));
+
+            ItemValueResult[] published = null;
+            dataSource.ItemValueResultUpdatedEvent += values => published = values;
+            Assert.True(dataSource.StartPolling("tester"));
+            try
+            {
+                Assert.True(WaitFor(() => published != null));
+                Assert.Equal(77, Convert.ToInt32(published.Single(v => v.Name == "VA_TagCounter").Value));
+
+                ItemCollection items = new ItemCollection();
+                items.Add(new Item("VA_TagCounter"));
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diagnostics;
+                Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext { Source = Source.Cache }, items, out values, out diagnostics)));
+                Assert.Equal(77, Convert.ToInt32(values["VA_TagCounter"].Value));
+            }
+            finally
+            {
+                dataSource.StopPolling();
+                dataSource.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void EventLogTaskExportsTheEventRegisters()
+        {
+            VAFFDataSource dataSource = Connect();
+            string export = Path.Combine(Path.GetTempPath(), "ff-eventlog-" + Guid.NewGuid().ToString("N") + ".csv");
+
+            DiagnosticInfo started = dataSource.ExecuteTask("EventLog", export);
+            Assert.True(StatusCode.IsGood(started.StatusCode));
+            string taskId = (string)started.Data;
+            Assert.True(WaitFor(() => dataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Done));
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Equal(new[] { "00200,00011", "00201,00022", "00202,00033", "00203,00044" }, lines.Take(4));
+            Assert.Equal("99999,99999", lines.Last());
+            File.Delete(export);
+        }
+
+        [Fact]
+        public void DeviceSearchFindsTheDeviceAtItsNodeAddress()
+        {
+            NamedProperties properties = Properties();
+            properties["ADDRESSSET"] = "19,20";
+            SOLRELIO.Network.IDeviceFinder finder = SOLRELIO.Network.ChannelFactory.GetDeviceFinder(properties);
+            finder.ConnectionProperties = properties;
+            finder.Find();
+
+            DeviceIdentity found = finder.GetDeviceList().Cast<DeviceIdentity>().Single();
+            Assert.Equal(20, found.Address);
+            Assert.Equal("564100 0001 VAFF0001", found.FFDeviceID);
+            Assert.Equal(361, found.DeviceTypeCode);
+        }
+    }
+}

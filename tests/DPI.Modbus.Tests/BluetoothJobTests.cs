@@ -1,0 +1,61 @@
+using System;
+using ModbusSlaveStandIn;
+using PRINENOR.Modbus;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using Xunit;
+
+namespace DPI.Modbus.Tests
+{
+    /// <summary>
+    /// Job 30 over Bluetooth: the Bluetooth SPP channel (32feet stand-in) carries RTU frames to the
+    /// slave stand-in; items are read and written through the data source.
+    /// </summary>
+    public class BluetoothJobTests : IDisposable
+    {
+        private readonly ModbusSlave _Slave = TestSetup.Slave();
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", null);
+            _Slave.Dispose();
+        }
+
+        [Fact]
+        public void ItemsAreReadAndWrittenOverTheBluetoothLink()
+        {
+            int port = _Slave.StartRtu(0);
+            Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", "0011223344AA|ACTUATOR-7|" + port);
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "dpi.modbus.serial.bluetooth";
+            properties["PORT"] = "BT";
+            properties["BT_DEST_DEVICE_NAME"] = "ACTUATOR-7";
+            properties["BT_DEST_DEVICE_ADDRESS"] = "0011223344AA";
+            properties["BT_ACTUATOR_ADDRESS"] = "1";
+            properties["DELAY"] = "1000";
+            properties["ADDRESS"] = "1";
+
+            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(properties))
+            {
+                ItemValueCollection toWrite = new ItemValueCollection();
+                toWrite.Add(new ItemValue(new ItemIdentifier("Setpoint")) { Value = 42 });
+                ItemResult[] results = new ItemResult[1];
+                DiagnosticInfo[] writeDiagnostics = new DiagnosticInfo[1];
+                StatusCode status = dataSource.Write(new OperationContext(), toWrite, ref results, ref writeDiagnostics);
+                Assert.True(StatusCode.IsGood(status), "write " + status.Code.ToString("X"));
+                Assert.Equal(42, _Slave.GetHoldingRegister(100));
+
+                ItemCollection items = new ItemCollection();
+                items.Add(new Item("Setpoint"));
+                items.Add(new Item("VA_Tag"));
+                ItemValueResult[] values;
+                DiagnosticInfo[] diagnostics;
+                status = dataSource.Read(new OperationContext(), items, out values, out diagnostics);
+                Assert.True(StatusCode.IsGood(status), "read " + status.Code.ToString("X"));
+                Assert.Equal(42, Convert.ToInt32(values[0].Value));
+                Assert.Equal("VALVE-7", values[1].Value.ToString().Trim());
+                dataSource.Disconnect();
+            }
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using PRINENOR.RTSACP;
+using RTSACPSlaveStandIn;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using Xunit;
+
+namespace DPI.RTSACP.Tests
+{
+    /// <summary>
+    /// Job 33: connect over the Bluetooth stand-in, start the enciphered session with a user level, read and write items.
+    /// </summary>
+    public class BluetoothJobTests : IDisposable
+    {
+        private readonly RtsAcpSlave _Slave = TestSetup.Slave();
+        private VARTSACPDataSource _DataSource;
+
+        public void Dispose()
+        {
+            if (_DataSource != null)
+            {
+                _DataSource.Disconnect();
+            }
+            _Slave.Dispose();
+        }
+
+        [Fact]
+        public void SessionIsSetUpAndItemsAreReadAndWritten()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "abc123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode), "initialize " + info.StatusCode.Code.ToString("X") + " " + info.AdditionalInfo);
+            Assert.True(_DataSource.EncryptionStarted);
+            Assert.Equal(3, _Slave.UserLevel);
+
+            StatusCode status;
+            // One-register items go out together in one frame; longer items are read on their own.
+            ItemValueResult[] values = TestSetup.Read(_DataSource, out status, "Setpoint", "Speed", "Position");
+            Assert.True(StatusCode.IsGood(status), "read " + status.Code.ToString("X"));
+            Assert.Equal(1234, Convert.ToInt32(values[0].Value));
+            Assert.Equal(-25, Convert.ToInt32(values[1].Value));
+            Assert.Equal(4321, Convert.ToInt32(values[2].Value));
+            Assert.Equal("SN-0042", TestSetup.Read(_DataSource, out status, "SerialNumber")[0].Value.ToString());
+            Assert.Equal(3, Convert.ToInt32(TestSetup.Read(_DataSource, out status, "VA_CurrentUserLevel")[0].Value));
+
+            Assert.True(StatusCode.IsGood(TestSetup.Write(_DataSource, "Setpoint", 555)));
+            Assert.True(StatusCode.IsGood(TestSetup.Write(_DataSource, "Tag", "PUMP-12")));
+            Assert.Equal(555, _Slave.GetRegister(100));
+            Assert.Equal(('P' << 8) | 'U', _Slave.GetRegister(400));
+            values = TestSetup.Read(_DataSource, out status, "Setpoint");
+            Assert.Equal(555, Convert.ToInt32(values[0].Value));
+        }
+
+        [Fact]
+        public void HistoryLogTaskReadsTheRangesInChunks()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+
+            DiagnosticInfo task = _DataSource.ExecuteTask("HistoryLogs");
+            Assert.True(StatusCode.IsGood(task.StatusCode));
+            string taskId = (string)task.Data;
+            Stopwatch watch = Stopwatch.StartNew();
+            while (_DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Active && watch.ElapsedMilliseconds < 30000)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(SOLRELIOTaskStatus.Done, _DataSource.GetTaskStatus(taskId));
+            Assert.Equal(48, _DataSource.GetDataLength(taskId));
+            byte[] data = (byte[])_DataSource.GetData(taskId, 0, 48);
+            Assert.Equal(new byte[] { 0x01, 0x00, 0x01, 0x01 }, new[] { data[0], data[1], data[2], data[3] });
+            Assert.Equal(new byte[] { 0x01, 0x13, 0xA0, 0x00 }, new[] { data[38], data[39], data[40], data[41] });
+            Assert.Equal(new byte[] { 0xA0, 0x03 }, new[] { data[46], data[47] });
+        }
+    }
+}

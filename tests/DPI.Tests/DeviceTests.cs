@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Localization;
+using Xunit;
+
+namespace DPI.Tests
+{
+    /// <summary>
+    /// Job 25 (device object, non-UI paths) and job 26's feature gating: the Generic device's FDA
+    /// loaded by the device, reads through its data source into variables, bindable data items
+    /// built by the container, feature expressions and the audit log.
+    /// </summary>
+    public class DeviceTests
+    {
+        private static ClientFDADevice Open(MemoryDataSource source, string connectionType)
+        {
+            source.Identity = new DeviceIdentity() { DeviceCode = 0, DeviceModel = "Generic", DeviceName = "Generic", ConnectionType = connectionType };
+            ClientFDADevice device = new ClientFDADevice(source);
+            device.FDADeviceConfigurationPath = @"Devices\Generic\FDA.xml";
+            device.InitializeDeviceConfiguration();
+            return device;
+        }
+
+        [Fact]
+        public void DeviceLoadsItsFdaReadsVariablesAndBuildsDataItems()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                source.Values["Mode"] = 1;
+                ClientFDADevice device = Open(source, "dpi.modbus.serial.tcp");
+                Assert.True(device.FDADeviceConfiguration.IsDataItemExists("Setpoint"));
+
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diagnostics;
+                Assert.True(StatusCode.IsGood(device.Read(new OperationContext(), new ItemCollection() { new Item("Mode") }, out values, out diagnostics)));
+                Assert.Equal(1, values["Mode"].Value);
+
+                // The read value is kept in the device's variable, which tells its listeners.
+                IVariable variable = device.GetVariable("Mode");
+                Assert.Equal(1, variable.Value);
+                object changed = null;
+                variable.ValueChanged += (sender, args) => { changed = variable.Value; };
+                source.Values["Mode"] = 0;
+                object value;
+                Assert.True(StatusCode.IsGood(device.Read("Mode", out value)));
+                Assert.Equal(0, changed);
+
+                EnumerationDefinition modes = device.FDADeviceConfiguration.GetEnumeration("ModeEnum");
+                Assert.Equal(new[] { "res_Local", "res_Remote" }, modes.Children.Cast<EnumItemDefinition>().Select(item => item.Label));
+                Assert.Null(device.CreateBindableDataItem("NoSuchVariable"));
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
+
+        [Fact]
+        public void FeatureExpressionsFollowTheConnectionType()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                ClientFDADevice device = Open(source, "dpi.modbus.serial.tcp");
+                Assert.True(device.IsFeatureEnabled("IsModbus"));
+                Assert.False(device.IsFeatureEnabled("IsHart"));
+                Assert.True(device.IsFeatureSetMatch("IsModbus And Not IsHart"));
+                Assert.True(device.IsFeatureSetMatch("IsHart Or IsModbus"));
+                Assert.False(device.IsFeatureSetMatch("IsHart And IsModbus"));
+                Assert.False(device.IsFeatureEnabled("NotConfigured"));
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AuditLogEntryCarriesUserTagAndCategory()
+        {
+            MemoryTarget target = new MemoryTarget() { Layout = "${event-properties:UserName}|${event-properties:Tag}|${event-properties:Category}|${message}" };
+            LoggingConfiguration previous = LogManager.Configuration;
+            LoggingConfiguration configuration = new LoggingConfiguration();
+            configuration.AddRule(LogLevel.Info, LogLevel.Fatal, target, "AuditLog");
+            LogManager.Configuration = configuration;
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                ClientFDADevice device = Open(source, "dpi.modbus.serial.tcp");
+                device.AuditLogEntry("Setpoint written", EventCategories.Configuration, "TT-101", "operator");
+                Assert.Equal(new[] { "operator|TT-101|Configuration|Setpoint written" }, target.Logs.ToArray());
+            }
+            finally
+            {
+                source.Dispose();
+                LogManager.Configuration = previous;
+            }
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System.Globalization;
+using System.Threading;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Localization;
+using Xunit;
+
+namespace DPI.Tests
+{
+    /// <summary>
+    /// A device that exposes its formatter set-up.
+    /// </summary>
+    public class FormattingDevice : ClientFDADevice
+    {
+        public FormattingDevice(MemoryDataSource source)
+            : base(source)
+        {
+        }
+
+        public void LoadFormatters()
+        {
+            InitializeFormatters();
+        }
+    }
+
+    /// <summary>
+    /// Job 26: localization from Languages/en-US/Application.lang, the value formatters the FDA
+    /// names, and parameter packing.
+    /// </summary>
+    public class LocalizationTests
+    {
+        [Fact]
+        public void ShippedLanguageFileServesStringsAndUnknownCultureFallsBackToEnglish()
+        {
+            // SetCurrentUICulture(string) and the LanguageChange handler can show a WPF message
+            // box, so under Mono the culture is set through the overload without one.
+            ResourceProvider provider = new ResourceProvider();
+            provider.SetCurrentUICulture("en-US", string.Empty);
+            Assert.Equal("Even", provider.GetString("res_Even"));
+            Assert.Equal("res_NoSuchKey", provider.GetString("res_NoSuchKey"));
+
+            // A culture without a file falls back to English.
+            provider.SetCurrentUICulture("xx-XX", string.Empty);
+            Assert.Equal("en-US", provider.GetCurrentUICulture());
+            Assert.Equal("User Level 1", provider.GetString("res_UserLevel1"));
+        }
+
+        [Fact]
+        public void FdaFormattersFormatValues()
+        {
+            CultureInfo previous = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                source.Identity = new DeviceIdentity() { DeviceCode = 0, DeviceModel = "Generic", DeviceName = "Generic" };
+                FormattingDevice device = new FormattingDevice(source);
+                device.FDADeviceConfigurationPath = @"Devices\Generic\FDA.xml";
+                device.InitializeDeviceConfiguration();
+                device.LoadFormatters();
+
+                Assert.Equal("12.35", device.GetFormatter("Float").Format(12.3456f, "0.00"));
+                Assert.Equal("0xFF", device.GetFormatter("Hexa").Format(255, null));
+                // An unknown formatter name falls back to the generic one.
+                Assert.Equal("abc", device.GetFormatter("NoSuchFormatter").Format("abc", null));
+            }
+            finally
+            {
+                source.Dispose();
+                Thread.CurrentThread.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public void ParametersPackBigEndianAndUnpackBack()
+        {
+            Parameter int16 = new Parameter("A", "Int16", 2) { Value = -2 };
+            Assert.Equal(new byte[] { 0xFF, 0xFE }, int16.Pack());
+            int16.Unpack(new byte[] { 0x01, 0x02 });
+            Assert.Equal((short)0x0102, int16.Value);
+
+            Parameter single = new Parameter("B", "Float", 4) { Value = 1.5f };
+            byte[] packed = single.Pack();
+            Assert.Equal(new byte[] { 0x3F, 0xC0, 0x00, 0x00 }, packed);
+            single.Unpack(packed);
+            Assert.Equal(1.5f, single.Value);
+
+            Parameter text = new Parameter("C", "String", 6) { Value = "TAG" };
+            Assert.Equal(new byte[] { 0x54, 0x41, 0x47, 0, 0, 0 }, text.Pack());
+            text.Unpack(new byte[] { 0x20, 0x54, 0x41, 0x47, 0, 0 });
+            Assert.Equal("TAG", text.Value);
+
+            // A UInt32 value that does not parse packs as zeros.
+            Parameter unsigned = new Parameter("D", "UInt32", 4) { Value = "x" };
+            Assert.Equal(new byte[4], unsigned.Pack());
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using PRINENOR.XTERS232;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using XTESlaveStandIn;
+using Xunit;
+
+namespace DPI.XTERS232.Tests
+{
+    /// <summary>
+    /// Job 34: connect over the Bluetooth SPP stand-in, read and write objects, export the object map.
+    /// </summary>
+    public class BluetoothJobTests : IDisposable
+    {
+        private readonly XteSlave _Slave = TestSetup.Slave();
+        private VAXTERS232DataSource _DataSource;
+
+        public void Dispose()
+        {
+            if (_DataSource != null)
+            {
+                _DataSource.Disconnect();
+            }
+            _Slave.Dispose();
+        }
+
+        [Fact]
+        public void ObjectsAreReadWrittenAndTheMapIsExported()
+        {
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("Classic"));
+
+            StatusCode status;
+            ItemValueResult[] values = TestSetup.Read(_DataSource, out status, "Setpoint", "Torque", "VA_Tag");
+            Assert.True(StatusCode.IsGood(status), "read " + status.Code.ToString("X"));
+            Assert.Equal(1234, Convert.ToInt32(values[0].Value));
+            Assert.Equal(42, Convert.ToInt32(values[1].Value));
+            Assert.Equal("VALVE-01", values[2].Value.ToString().Trim());
+
+            Assert.True(StatusCode.IsGood(TestSetup.Write(_DataSource, "Setpoint", 555)));
+            Assert.True(StatusCode.IsGood(TestSetup.Write(_DataSource, "VA_Tag", "PUMP")));
+            Assert.Equal(new byte[] { 0x02, 0x2B }, _Slave.GetObject(16));
+            Assert.Equal("PUMP    ", System.Text.Encoding.ASCII.GetString(_Slave.GetObject(258)));
+
+            DiagnosticInfo task = _DataSource.ExecuteTask("ExportMap", true);
+            Assert.True(StatusCode.IsGood(task.StatusCode));
+            string taskId = (string)task.Data;
+            Stopwatch watch = Stopwatch.StartNew();
+            while (_DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Active && watch.ElapsedMilliseconds < 30000)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(SOLRELIOTaskStatus.Completed, _DataSource.GetTaskStatus(taskId));
+            MemoryStream map = (MemoryStream)_DataSource.GetData(taskId);
+            XDocument document = XDocument.Load(new MemoryStream(map.ToArray()));
+            var objects = document.Root.Element("OBJLIST").Elements().SelectMany(subset => subset.Elements("OBJ"))
+                .ToDictionary(o => (int)o.Element("ID"), o => (string)o.Element("VALUE"));
+            Assert.Equal("2;43", objects[16]);
+            Assert.Equal("42", objects[17]);
+            Assert.Equal("80;85;77;80;32;32;32;32", objects[258]);
+            Assert.Equal("0;0", objects[999]);
+            Assert.Equal(new[] { "SUBSET_S", "SUBSET_M" }, document.Root.Element("OBJLIST").Elements().Select(e => e.Name.LocalName));
+        }
+    }
+}

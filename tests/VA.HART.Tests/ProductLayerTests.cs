@@ -1,0 +1,101 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DPI.Hart.Tests;
+using PRINENOR.Hart;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.HART;
+using Xunit;
+
+namespace VA.HART.Tests
+{
+    /// <summary>
+    /// Jobs of the product layer on the modem stand-in: the polled register cache and the event-log
+    /// export task.
+    /// </summary>
+    public class ProductLayerTests : IDisposable
+    {
+        private readonly StandInModemChannel _Channel = new StandInModemChannel(HartTestSetup.ConnectionProperties("HART4"));
+        private readonly VAHartDataSource _DataSource;
+
+        public ProductLayerTests()
+        {
+            _Channel.Open();
+            HartTestSetup.Register(_Channel);
+            _DataSource = HartTestSetup.DataSource<VAHartDataSource>(_Channel, "TestVAHartDevice.xml");
+        }
+
+        public void Dispose()
+        {
+            _DataSource.StopPolling();
+            _Channel.Close();
+        }
+
+        [Fact]
+        public void PolledRegistersAreServedFromTheCache()
+        {
+            ModbusOverHartItemResult itemResult;
+            DiagnosticInfo diagnosticInfo;
+            StatusCode status = _DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(_DataSource.HartConfiguration.GetDataItemDefinition("Span"), 70000u), out itemResult, out diagnosticInfo);
+            Assert.True(StatusCode.IsGood(status), "write status " + status.Code.ToString("X"));
+
+            _DataSource.StartPolling("Test");
+            object span = null;
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 15000 && !Equals(span, 70000u))
+            {
+                Thread.Sleep(200);
+                ItemCollection items = new ItemCollection();
+                items.Add(new Item("Span"));
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diagnostics;
+                if (StatusCode.IsGood(_DataSource.Read(new OperationContext { Source = Source.Cache }, items, out values, out diagnostics)))
+                {
+                    span = values["Span"].Value;
+                }
+            }
+
+            Assert.Equal(70000u, span);
+        }
+
+        [Fact]
+        public void TheEventLogTaskExportsTheEventRegisters()
+        {
+            // Registers 0..64 hold 3 * address.
+            byte[] data = Enumerable.Range(0, 65).SelectMany(i => new[] { (byte)(i * 3 >> 8), (byte)(i * 3) }).ToArray();
+            ModbusOverHartFrame request = new ModbusOverHartFrame { SlaveAddress = 254, FunctionCode = 0x10, Address = 0, Quantity = 65, Data = data, DataCount = (byte)data.Length };
+            ModbusOverHartFrame response;
+            DiagnosticInfo diagnosticInfo;
+            Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), request, out response, out diagnosticInfo)));
+
+            string exportFile = Path.Combine(Path.GetTempPath(), "hart-eventlog-" + Guid.NewGuid().ToString("N") + ".csv");
+            try
+            {
+                DiagnosticInfo started = _DataSource.ExecuteTask("EventLog", exportFile);
+                Assert.True(StatusCode.IsGood(started.StatusCode));
+                string taskId = (string)started.Data;
+                Stopwatch watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 20000 && _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Running)
+                {
+                    Thread.Sleep(100);
+                }
+
+                Assert.Equal(SOLRELIOTaskStatus.Completed, _DataSource.GetTaskStatus(taskId));
+                string[] lines = File.ReadAllLines(exportFile);
+                // The task reads the log in blocks of 32 registers from the start address up to the
+                // end address, one "register,value" line each, then the end mark.
+                Assert.Equal(65, lines.Length);
+                Assert.Equal("00000,00000", lines[0]);
+                Assert.Equal("00063,00189", lines[63]);
+                Assert.Equal("99999,99999", lines[64]);
+            }
+            finally
+            {
+                File.Delete(exportFile);
+            }
+        }
+    }
+}
