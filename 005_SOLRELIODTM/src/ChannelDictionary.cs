@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 
 using Jigfdt.Fdt100;
-using FDA.DTM.DeviceDtm;
 
 namespace SOLRELIO.DTM
 {

@@ -70,7 +70,7 @@ namespace SOLRELIO.DTM
             else
             {
                 // A missing section is logged and an empty list is returned, never null.
-                SOLRELIO.Common.Log.Error("DTMConfigurationHelper::GetUploadItems: Unable to get uploadItems,variableSection pointer is Null");
+                SOLRELIO.Log.Error("DTMConfigurationHelper::GetUploadItems: Unable to get uploadItems,variableSection pointer is Null");
             }
             return uploadVariables;
         }
@@ -87,7 +87,7 @@ namespace SOLRELIO.DTM
             // GetUploadItems never returns null, so in practice this branch is never taken.
             if (variables == null)
             {
-                SOLRELIO.Common.Log.Error("DTMConfigurationHelper::GetUploadItemCollection: Failed to get the items for Upload, uploadVariables pointer is Null");
+                SOLRELIO.Log.Error("DTMConfigurationHelper::GetUploadItemCollection: Failed to get the items for Upload, uploadVariables pointer is Null");
             }
             else
             {
@@ -130,7 +130,7 @@ namespace SOLRELIO.DTM
             }
             else
             {
-                SOLRELIO.Common.Log.Error("DTMConfigurationHelper::GetDownloadItems: Failed to get the items for Download, variableSection pointer is Null");
+                SOLRELIO.Log.Error("DTMConfigurationHelper::GetDownloadItems: Failed to get the items for Download, variableSection pointer is Null");
             }
             // Also runs when the section is missing, ordering an empty list. OrderBy is stable, so
             // variables with equal UploadDownloadOrder keep their section order.
@@ -149,7 +149,7 @@ namespace SOLRELIO.DTM
             // GetDownloadItems never returns null, so this logging branch is not reached.
             if (orderedDownloadableVariables == null)
             {
-                SOLRELIO.Common.Log.Error("DTMConfigurationHelper::GetDownloadItemCollection: Failed to get Variables for Download, downloadVariables Pointer is Null");
+                SOLRELIO.Log.Error("DTMConfigurationHelper::GetDownloadItemCollection: Failed to get Variables for Download, downloadVariables Pointer is Null");
             }
             else
             {
@@ -190,7 +190,7 @@ namespace SOLRELIO.DTM
             }
             else
             {
-                SOLRELIO.Common.Log.Error("DTMConfigurationHelper::GetExportItems: Unable to get exportItems,variableSection pointer is Null");
+                SOLRELIO.Log.Error("DTMConfigurationHelper::GetExportItems: Unable to get exportItems,variableSection pointer is Null");
             }
             return exportVariables;
         }

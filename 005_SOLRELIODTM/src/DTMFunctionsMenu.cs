@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Xml.Linq;
-using SOLRELIO.FDT.FDTCommon;
 
 namespace SOLRELIO.DTM
 {

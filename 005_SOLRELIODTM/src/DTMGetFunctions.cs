@@ -1,4 +1,3 @@
-using SOLRELIO.FDT.FDTCommon;
 
 namespace SOLRELIO.DTM
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using FDA.DTM.DeviceDtm;
 
 namespace SOLRELIO.DTM
 { 

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
-using FDA.DTM.DeviceDtm;
 
 namespace SOLRELIO.DTM
 {

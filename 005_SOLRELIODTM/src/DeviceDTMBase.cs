@@ -18,6 +18,8 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Util;
 using SOLRELIO.DTMDevice;
+using DeviceReadCallback = SOLRELIO.DTMDevice.DeviceReadCallback;
+using DeviceWriteCallback = SOLRELIO.DTMDevice.DeviceWriteCallback;
 
 
 
@@ -2793,7 +2795,7 @@ namespace SOLRELIO.DTM
             }
             if (IsMethodProgress)
             {
-                ShowUserDialog(string.Empty, string.Empty, "Method is in progress!!!", MessageButtons.OK.ToString(), MessageDefault.Default3.ToString());
+                ShowUserDialog(string.Empty, string.Empty, "Method is in progress!!!", MessageButtons.buttonsOk.ToString(), MessageDefault.buttonOk.ToString());
                 return false;
             }
             if (_DtmUser == null)
@@ -2833,7 +2835,7 @@ namespace SOLRELIO.DTM
             }
             if (IsMethodProgress)
             {
-                ShowUserDialog(string.Empty, string.Empty, "Method is in progress!!!", MessageButtons.OK.ToString(), MessageDefault.Default3.ToString());
+                ShowUserDialog(string.Empty, string.Empty, "Method is in progress!!!", MessageButtons.buttonsOk.ToString(), MessageDefault.buttonOk.ToString());
                 return result;
             }
             if (_Communication == null)
@@ -4226,7 +4228,7 @@ namespace SOLRELIO.DTM
             if (result)
             {
                 string displayText = "Please save the FDT project if you would like to save the information that was uploaded from the device.";
-                ShowUserDialog(string.Empty, string.Empty, displayText, MessageButtons.OK.ToString(), MessageDefault.Default3.ToString());
+                ShowUserDialog(string.Empty, string.Empty, displayText, MessageButtons.buttonsOk.ToString(), MessageDefault.buttonOk.ToString());
                 _DtmStorageState = "transient";
                 _DtmDataState = DTMDataState.AllDataLoaded;
             }
@@ -4266,7 +4268,7 @@ namespace SOLRELIO.DTM
             }
             if (string.IsNullOrEmpty(msgType))
             {
-                msgType = MessageType.information.ToString();
+                msgType = MessageType.messageInformation.ToString();
             }
             documentSchema.SetMessageType(msgType);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using JigFDT;
 using System.Threading;
 using System.Xml.XPath;
 using System.Resources;
@@ -10,8 +9,6 @@ using SOLRELIO.DTMDevice;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using SOLRELIO.DataDictionary;
-using SOLRELIO.DataSource;
 
 // FDT .Net Interface
 namespace SOLRELIO.DTM
@@ -248,9 +245,9 @@ namespace SOLRELIO.DTM
                             }
                         }
 
-                        // The write goes out with Priority 1 in Simulation mode. The values are
+                        // The write goes out to the device with Priority 1. The values are
                         // the ones just read from the stored configuration, copied item by item.
-                        var operationContext = new OperationContext { Priority = 1, OperationMode = OperationMode.Simulation };
+                        var operationContext = new OperationContext { Priority = 1, OperationMode = OperationMode.Online };
                         statusCode = _Dtm.Write(operationContext, writeItemValue, out writeItemResult,
                                                 out readDiagnosticCollection);
 

@@ -1,4 +1,3 @@
-using SOLRELIO.FDT.FDTCommon;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;

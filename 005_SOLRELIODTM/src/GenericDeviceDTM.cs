@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using SOLRELIO.Application;
 using SOLRELIO.DTM.COM;
-using SOLRELIO.UserAccess;
 using Jigfdt.COMInterop;
 using Jigfdt.Fdt100;
 using SOLRELIO.Common;
@@ -590,10 +589,10 @@ namespace SOLRELIO.DTM
                         // listed more than once, only the first entry is checked.
                         if (isFind != null && !isFind.IsLaunched && launchedUserName != _DtmBase.ClientUserName)
                         {
-                            ShowUserDialog(MessageType.Information.ToString(), "LorsaVan",
+                            ShowUserDialog(MessageType.messageInformation.ToString(), "LorsaVan",
                                 "LorsaVan is already running with different user other than observer. Please login as observer.",
-                                MessageButtons.OK.ToString(),
-                                MessageDefault.Button3.ToString());
+                                MessageButtons.buttonsOk.ToString(),
+                                MessageDefault.buttonOk.ToString());
                             // The dialog can be shown more than once if several communication DTMs
                             // match.
                             showPrompt = true;

@@ -1,5 +1,6 @@
 using SOLRELIO.Application;
 using Jigfdt.Fdt100;
+using SOLRELIO.DTM.COM;
 
 namespace SOLRELIO.DTM
 {

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using SOLRELIO.Configuration;
-using FDA.DTM.DeviceDtm;
 using Jigfdt.Fdt100;
 
 namespace SOLRELIO.DTM

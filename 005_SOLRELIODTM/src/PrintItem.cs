@@ -6,7 +6,6 @@ namespace SOLRELIO.DTM
     using SOLRELIO.Configuration;
     using SOLRELIO.Data;
     using SOLRELIO.DTMDevice;
-    using SOLRELIO.FDA;
 
     /// <summary>
     /// This abstract class contains basic implementation for a print item object. The derived

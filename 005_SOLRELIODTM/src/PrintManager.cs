@@ -7,10 +7,8 @@ using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.DTMDevice;
-using SOLRELIO.General;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using FDA;
 using C5;
 
 namespace SOLRELIO.DTM

@@ -1,8 +1,3 @@
-using SOLRELIO.DTM.Configuration;
-using SOLRELIO.DTM.Messages.Request;
-using SOLRELIO.DTM.Messages.Response;
-using SOLRELIO.DTM.Network.Message;
-using SOLRELIO.DTM.Security;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
@@ -101,7 +96,7 @@ namespace SOLRELIO.DTM
                 SOLRELIO.Common.OperationContext operationContext = new SOLRELIO.Common.OperationContext()
                 {
                     Priority = 1,
-                    OperationMode = _ConnectionState == CommunicationStatus.Connected ? SOLRELIO.Common.OperationMode.OnLine : SOLRELIO.Common.OperationMode.OffLine
+                    OperationMode = _ConnectionState == CommunicationStatus.Connected ? SOLRELIO.Common.OperationMode.Online : SOLRELIO.Common.OperationMode.Offline
                 };
 
                 SOLRELIO.Common.StatusCode statusCode = _Dtm.Write(operationContext, itemValue, out changedItemResult, out diagnosticInfo);

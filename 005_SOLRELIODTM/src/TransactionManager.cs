@@ -4,9 +4,6 @@ using System.Linq;
 using System.Threading;
 using C5;
 using SOLRELIO.Client;
-using SOLRELIO.DTM.Data.Config;
-using SOLRELIO.DTM.Network;
-using SOLRELIO.DTM.Network.Message;
 using SOLRELIO.Network;
 using Jigfdt.Fdt100;
 

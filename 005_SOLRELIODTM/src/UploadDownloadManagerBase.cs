@@ -3,13 +3,10 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 
-using SOLRELIO.Exceptions;
-using SOLRELIO.Device;
 using SOLRELIO.Data;
 using SOLRELIO.Common;
 
 
-using FDA.DTM.DeviceDtm;
 using StatusCode = SOLRELIO.Common.StatusCode;
 using SOLRELIO.Configuration;
 

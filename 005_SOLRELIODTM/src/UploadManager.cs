@@ -5,15 +5,12 @@ using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 
-using SOLRELIO.Exceptions;
-using SOLRELIO.Device;
 using SOLRELIO.Data;
 using SOLRELIO.Common;
 using SOLRELIO.DTM;
 
 using System.Reflection;
 
-using FDA.DTM.DeviceDtm;
 using StatusCode = SOLRELIO.Common.StatusCode;
 using SOLRELIO.Configuration;
 

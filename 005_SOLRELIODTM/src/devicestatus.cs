@@ -29,7 +29,7 @@ namespace SOLRELIO.DTM
             rc = UpdateAttribute("fdt:statusFlag", statusFlag, "DtmDeviceStatus");
             if (!rc)
             {
-                SOLRELIO.Common.Log.Error("DeviceStatus::SetStatusFlag: Failed to Update statusFlag attribute");
+                SOLRELIO.Log.Error("DeviceStatus::SetStatusFlag: Failed to Update statusFlag attribute");
             }
             return rc;
         }
@@ -42,7 +42,7 @@ namespace SOLRELIO.DTM
             if (!rc)
             {
                 // The log shows the value that failed, not the attribute name.
-                SOLRELIO.Common.Log.Error(string.Format("DeviceStatus::SetDeviceInitiatedCommunication: Failed to Update {0} attribute", deviceInitiatedCommunication));
+                SOLRELIO.Log.Error(string.Format("DeviceStatus::SetDeviceInitiatedCommunication: Failed to Update {0} attribute", deviceInitiatedCommunication));
             }
             return rc;
         }
@@ -64,7 +64,7 @@ namespace SOLRELIO.DTM
             var enumeratorEntryElement = CreateElement("fdt:StatusInformation");
             if (enumeratorEntryElement == null)
             {
-                SOLRELIO.Common.Log.Error("DeviceStatus::SetStatusEntry: Failed to create StatusInformation element.");
+                SOLRELIO.Log.Error("DeviceStatus::SetStatusEntry: Failed to create StatusInformation element.");
                 return rc;
             }
 
@@ -73,7 +73,7 @@ namespace SOLRELIO.DTM
             var enumerationEntry = CreateElement("fdt:EnumeratorEntry");
             if (enumerationEntry == null)
             {
-                SOLRELIO.Common.Log.Error("DeviceStatus::SetStatusEntry: Failed to create EnumeratorEntry element.");
+                SOLRELIO.Log.Error("DeviceStatus::SetStatusEntry: Failed to create EnumeratorEntry element.");
                 return rc;
             }
 
@@ -81,7 +81,7 @@ namespace SOLRELIO.DTM
             rc = AddAttribute("index", index.ToString(), enumerationEntry);
             if (!rc)
             {
-                SOLRELIO.Common.Log.Error("DeviceStatus::SetStatusEntry: Failed to Add index attribute, Returning False");
+                SOLRELIO.Log.Error("DeviceStatus::SetStatusEntry: Failed to Add index attribute, Returning False");
                 return rc;
             }
 
@@ -89,7 +89,7 @@ namespace SOLRELIO.DTM
             rc = AddAttribute("name", name, enumerationEntry);
             if (!rc)
             {
-                SOLRELIO.Common.Log.Error("DeviceStatus::SetStatusEntry: Failed to Add name attribute, Returning False");
+                SOLRELIO.Log.Error("DeviceStatus::SetStatusEntry: Failed to Add name attribute, Returning False");
                 return rc;
             }
 
@@ -97,7 +97,7 @@ namespace SOLRELIO.DTM
             rc = AddAttribute("descriptor", descriptor, enumerationEntry);
             if (!rc)
             {
-                SOLRELIO.Common.Log.Error("DeviceStatus::SetStatusEntry: Failed to Add descriptor attribute, Returning False");
+                SOLRELIO.Log.Error("DeviceStatus::SetStatusEntry: Failed to Add descriptor attribute, Returning False");
                 return rc;
             }
 
@@ -110,7 +110,7 @@ namespace SOLRELIO.DTM
             // though every attribute was added.
             if (currentElement == null)
             {
-                SOLRELIO.Common.Log.Error("DeviceStatus::SetStatusEntry: Failed to get DtmDeviceStatus Xelement.");
+                SOLRELIO.Log.Error("DeviceStatus::SetStatusEntry: Failed to get DtmDeviceStatus Xelement.");
                 rc = false;
             }
             else

@@ -37,6 +37,7 @@ namespace Velledex.AMS.Public.AmsGenericExports.Interop
     [ComImport, ComSourceInterfaces("Velledex.AMS.Public.AmsGenericExports.Interop.__ProgressEvent\0\0"), TypeLibType(TypeLibTypeFlags.FCanCreate), ClassInterface(ClassInterfaceType.None), Guid("D64AC329-00D7-4946-BBB4-A094B14AE69E")]
     public class AuditTrailClass : _AuditTrail, AuditTrail, __ProgressEvent_Event
     {
+        public virtual extern event __ProgressEvent_PercentCompleteEventHandler PercentComplete;
         /// <summary>
         /// Abort shares DispId 0x60030000 with IAbortableOperation so late-bound callers reach the
         /// same method on every abortable class.
@@ -55,6 +56,7 @@ namespace Velledex.AMS.Public.AmsGenericExports.Interop
     [ComImport, TypeLibType(TypeLibTypeFlags.FCanCreate), ComSourceInterfaces("Velledex.AMS.Public.AmsGenericExports.Interop.__ProgressEvent\0\0"), ClassInterface(ClassInterfaceType.None), Guid("85CF17A2-E6BF-11D6-916D-006097235FED")]
     public class AuditTrail_2Class : IAuditTrail_2, AuditTrail_2, __ProgressEvent_Event
     {
+        public virtual extern event __ProgressEvent_PercentCompleteEventHandler PercentComplete;
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x60030000)]
         public virtual extern void Abort();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(1)]
@@ -68,6 +70,7 @@ namespace Velledex.AMS.Public.AmsGenericExports.Interop
     [ClassInterface(ClassInterfaceType.None), ComSourceInterfaces("Velledex.AMS.Public.AmsGenericExports.Interop.__ProgressEvent\0\0"), Guid("FDDB0C2F-D0C8-4395-9351-0BFCCD7C0C5A"), TypeLibType(TypeLibTypeFlags.FCanCreate), ComImport]
     public class CalibrationClass : _Calibration, Calibration, __ProgressEvent_Event
     {
+        public virtual extern event __ProgressEvent_PercentCompleteEventHandler PercentComplete;
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x60030000)]
         public virtual extern void Abort();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(1)]
@@ -81,6 +84,7 @@ namespace Velledex.AMS.Public.AmsGenericExports.Interop
     [ClassInterface(ClassInterfaceType.None), Guid("29719664-DEA3-4C9E-B69B-BBA5E05B6927"), ComSourceInterfaces("Velledex.AMS.Public.AmsGenericExports.Interop.__ProgressEvent\0\0"), TypeLibType(TypeLibTypeFlags.FCanCreate), ComImport]
     public class DeviceParamsClass : _DeviceParams, DeviceParams, __ProgressEvent_Event
     {
+        public virtual extern event __ProgressEvent_PercentCompleteEventHandler PercentComplete;
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x60030000)]
         public virtual extern void Abort();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(1)]

@@ -35,7 +35,7 @@ namespace Velledex.AMS.Public.AmsGenericExports.Interop
 
         public void Dispose()
         {
-            this.Finalize();
+            this.ReleaseConnectionPoint();
             GC.SuppressFinalize(this);
         }
     }

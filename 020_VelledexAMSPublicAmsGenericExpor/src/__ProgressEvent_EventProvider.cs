@@ -28,53 +28,56 @@ namespace Velledex.AMS.Public.AmsGenericExports.Interop
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
-        public void add_PercentComplete(__ProgressEvent_PercentCompleteEventHandler handler)
+        public event __ProgressEvent_PercentCompleteEventHandler PercentComplete
         {
-            __ProgressEvent_SinkHelper sinkHelper;
-            int cookie;
-            lock (this)
+            add
             {
-                if (null == this.m_ConnectionPoint)
+                __ProgressEvent_SinkHelper sinkHelper;
+                int cookie;
+                lock (this)
                 {
-                    this.Init();
-                }
-                sinkHelper = new __ProgressEvent_SinkHelper();
-                cookie = 0;
-                // Each handler gets its own sink and its own advise; the cookie is kept so remove
-                // can Unadvise exactly this sink.
-                this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                sinkHelper.m_dwCookie = cookie;
-                sinkHelper.m_PercentCompleteDelegate = handler;
-                this.m_aEventSinkHelpers.Add(sinkHelper);
-            }
-        }
-
-        public void remove_PercentComplete(__ProgressEvent_PercentCompleteEventHandler handler)
-        {
-            __ProgressEvent_SinkHelper helper2;
-            lock (this)
-            {
-                if (null != this.m_aEventSinkHelpers)
-                {
-                    int count = this.m_aEventSinkHelpers.Count;
-                    for (int index = 0; index < count; index++)
+                    if (null == this.m_ConnectionPoint)
                     {
-                        helper2 = (__ProgressEvent_SinkHelper) this.m_aEventSinkHelpers[index];
-                        // Only the first matching sink is removed, so a handler added twice must
-                        // be removed twice. An unknown handler changes nothing.
-                        if ((helper2.m_PercentCompleteDelegate != null) && helper2.m_PercentCompleteDelegate.Equals(handler))
+                        this.Init();
+                    }
+                    sinkHelper = new __ProgressEvent_SinkHelper();
+                    cookie = 0;
+                    // Each handler gets its own sink and its own advise; the cookie is kept so remove
+                    // can Unadvise exactly this sink.
+                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
+                    sinkHelper.m_dwCookie = cookie;
+                    sinkHelper.m_PercentCompleteDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sinkHelper);
+                }
+            }
+
+            remove
+            {
+                __ProgressEvent_SinkHelper helper2;
+                lock (this)
+                {
+                    if (null != this.m_aEventSinkHelpers)
+                    {
+                        int count = this.m_aEventSinkHelpers.Count;
+                        for (int index = 0; index < count; index++)
                         {
-                            this.m_aEventSinkHelpers.RemoveAt(index);
-                            this.m_ConnectionPoint.Unadvise(helper2.m_dwCookie);
-                            // count was read before RemoveAt, so 1 means the list is now empty:
-                            // release the connection point so the next add calls Init again.
-                            if (count <= 1)
+                            helper2 = (__ProgressEvent_SinkHelper) this.m_aEventSinkHelpers[index];
+                            // Only the first matching sink is removed, so a handler added twice must
+                            // be removed twice. An unknown handler changes nothing.
+                            if ((helper2.m_PercentCompleteDelegate != null) && helper2.m_PercentCompleteDelegate.Equals(value))
                             {
-                                Marshal.ReleaseComObject(this.m_ConnectionPoint);
-                                this.m_ConnectionPoint = null;
-                                this.m_aEventSinkHelpers = null;
+                                this.m_aEventSinkHelpers.RemoveAt(index);
+                                this.m_ConnectionPoint.Unadvise(helper2.m_dwCookie);
+                                // count was read before RemoveAt, so 1 means the list is now empty:
+                                // release the connection point so the next add calls Init again.
+                                if (count <= 1)
+                                {
+                                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                    this.m_ConnectionPoint = null;
+                                    this.m_aEventSinkHelpers = null;
+                                }
+                                break;
                             }
-                            break;
                         }
                     }
                 }
@@ -88,7 +91,7 @@ namespace Velledex.AMS.Public.AmsGenericExports.Interop
 
         public void Dispose()
         {
-            this.Finalize();
+            this.ReleaseConnectionPoint();
             GC.SuppressFinalize(this);
         }
     }

@@ -87,7 +87,7 @@ namespace PRINENOR.DTM
 			// launched.
 			if (deviceAvailable.GetValueOrDefault())
 			{
-				_DeviceDTMBase.ShowUserDialog(SOLRELIO.Common.MessageType.INFORMATION.ToString(), "LorsaVan", "LorsaVan is currently busy with another device. Cancel the current operation in LorsaVan or wait for it to complete, close the tag, then try again.", SOLRELIO.Common.MessageButtons.OK.ToString(), SOLRELIO.Common.MessageDefault.BUTTON1.ToString());
+				_DeviceDTMBase.ShowUserDialog(SOLRELIO.Common.MessageType.messageInformation.ToString(), "LorsaVan", "LorsaVan is currently busy with another device. Cancel the current operation in LorsaVan or wait for it to complete, close the tag, then try again.", SOLRELIO.Common.MessageButtons.buttonsOk.ToString(), SOLRELIO.Common.MessageDefault.buttonOk.ToString());
 				return;
 			}
 			else if (deviceAvailable == false)

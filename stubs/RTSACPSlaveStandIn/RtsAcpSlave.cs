@@ -4,6 +4,7 @@
 //   (STM32: polynomial 04C11DB7, initial FFFFFFFF, over 32-bit little-endian words, sent most significant byte first).
 //   0 version, 1 read block, 2 write block, 3 read random, 4 write random, 5 reset, 6 key exchange,
 //   7 get user level, 8 set user level (password), 9 change password.
+// Once a session is up every reply's data is enciphered (bit 15 set); a new link starts without a session.
 // Exception replies: slave, function|0x80, code; the replies to 5, 6, 8 and 9 end there (then the CRC), the others
 // carry an empty length field (two zero bytes) before the CRC.
 // The session after the key exchange: NIST P-256 ECDH; reply = device public key X||Y + 64-byte nonce; key =
@@ -164,6 +165,12 @@ namespace RTSACPSlaveStandIn
 
         private void Serve(TcpClient client)
         {
+            // A new link starts without a session.
+            lock (_Lock)
+            {
+                _SessionKey = null;
+                UserLevel = 0;
+            }
             List<byte> pending = new List<byte>();
             byte[] buffer = new byte[2048];
             try
@@ -247,7 +254,7 @@ namespace RTSACPSlaveStandIn
                 switch (function)
                 {
                     case 0x00:
-                        return Reply(slave, function, PadToWords(Encoding.ASCII.GetBytes(ProtocolVersion)), false);
+                        return Reply(slave, function, PadToWords(Encoding.ASCII.GetBytes(ProtocolVersion)), SessionStarted);
                     case 0x01:
                         return ReadBlock(slave, function, data, enciphered);
                     case 0x02:
@@ -263,7 +270,7 @@ namespace RTSACPSlaveStandIn
                     case 0x06:
                         return KeyExchange(slave, function, data);
                     case 0x07:
-                        return Reply(slave, function, new byte[] { 0x00, UserLevel }, enciphered);
+                        return Reply(slave, function, new byte[] { 0x00, UserLevel }, SessionStarted);
                     case 0x08:
                         return Login(slave, function, data, enciphered);
                     default:

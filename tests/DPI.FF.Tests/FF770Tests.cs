@@ -15,6 +15,7 @@ namespace DPI.FF.Tests
         [Fact]
         public void ModbusRegistersRoundTripOverThe770Channel()
         {
+            FFDataSourceTests.Init();
             NamedProperties properties = new NamedProperties();
             properties["CONNECTIONTYPE"] = "solrelio.ff.770";
             properties["PORT"] = "770";

@@ -129,8 +129,7 @@ namespace DPI.Modbus.Tests
                 {
                     DiagnosticInfo started = online.ExecuteTask("ExportMap", file);
                     string id = (string)started.Data;
-                    Assert.Equal(SOLRELIOTaskStatus.Completed, WaitFor(() => online.GetTaskStatus(id), s => s == SOLRELIOTaskStatus.Running, 10000 ) == SOLRELIOTaskStatus.Running
-                        ? WaitFor(() => online.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000) : online.GetTaskStatus(id));
+                    Assert.Equal(SOLRELIOTaskStatus.Completed, WaitFor(() => online.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000));
                     int length = online.GetDataLength(id);
                     File.WriteAllBytes(file, (byte[])online.GetData(id, 0, length));
                     online.Disconnect();

@@ -44,7 +44,6 @@ namespace DPI.RTSACP.Tests
             finder.Initialize(TestSetup.BluetoothProperties("3", "ABC123"));
             finder.Find();
 
-            Assert.True(finder.GetDeviceList().Count == 1, "frames " + _Slave.FramesAnswered + " errors " + string.Join(",", finder.ErrorCollection.Select(e => e.StatusCode.Code.ToString("X") + ":" + e.AdditionalInfo)) + " file " + File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Devices", "RTS", "RegisterMapping", "RegisterMapping.xml")).Length);
             DeviceIdentity device = finder.GetDeviceList().Single();
             Assert.Equal("TestRTS", device.DeviceModel);
             Assert.Equal("A1234567890", device.DeviceTag);

@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ModbusSlaveStandIn;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Network;
+using SOLRELIO.WCFClient;
+using SOLRELIO.WCFService;
+using Xunit;
+
+namespace LorsaVanService.Tests
+{
+    /// <summary>
+    /// Jobs 11-17 with a device: the client polls for the Modbus TCP slave stand-in on 127.0.0.1
+    /// through the service, connects to it and works with it through the WcfDataSource it gets back,
+    /// as the program does (the device type comes from Repositories/DeviceRegistry.xml).
+    /// </summary>
+    public class DeviceJobTests : IDisposable
+    {
+        private readonly ModbusSlave _Slave = new ModbusSlave();
+        private readonly int _Port;
+        private readonly TestService _Service;
+        private readonly WcfNetworkService _Client;
+
+        public DeviceJobTests()
+        {
+            _Slave.SetHoldingRegister(1, 352);
+            _Slave.SetHoldingString(10, "VALVE-7", 8);
+            _Slave.SetHoldingRegister(100, 1234);
+            _Slave.SetInputRegister(200, 4321);
+            _Port = _Slave.StartTcp(0);
+            _Service = TestService.Start();
+            _Client = new WcfNetworkService();
+        }
+
+        public void Dispose()
+        {
+            _Client.Dispose();
+            _Service.Dispose();
+            _Slave.Dispose();
+        }
+
+        private string PollString
+        {
+            get { return "CONNECTIONTYPE=dpi.modbus.serial.tcp;IPADDRESS=127.0.0.1;TCPPORT=" + _Port + ";STARTIPADDRESS=127.0.0.1;ENDIPADDRESS=127.0.0.1;ADDRESS=1;DELAY=1000"; }
+        }
+
+        private DeviceIdentity Find(out IDeviceFinder finder)
+        {
+            finder = null;
+            Assert.True(StatusCode.IsGood(_Client.Poll(PollString, ref finder).StatusCode));
+            IDeviceFinder found = finder;
+            Assert.True(TestService.WaitFor(() => !found.IsInProgress() && found.GetDeviceList().Count > 0, 15000), "no device found");
+            return finder.GetDeviceList().Single();
+        }
+
+        private IDataSource Connect(out IDataSourceConnector connector)
+        {
+            IDeviceFinder finder;
+            DeviceIdentity device = Find(out finder);
+            connector = null;
+            DiagnosticInfo connected = _Client.ConnectDevice(device.ToString(), ref connector);
+            Assert.True(StatusCode.IsGood(connected.StatusCode), "connect " + connected.StatusCode.Code.ToString("X"));
+            return connector.DataSource;
+        }
+
+        private static ItemCollection Items(params string[] names)
+        {
+            ItemCollection items = new ItemCollection();
+            foreach (string name in names)
+            {
+                items.Add(new Item(name));
+            }
+            return items;
+        }
+
+        [Fact]
+        public void DeviceIsFoundThroughTheService()
+        {
+            IDeviceFinder finder;
+            DeviceIdentity device = Find(out finder);
+
+            Assert.Equal(352, device.DeviceCode);
+            Assert.Equal("VALVE-7", device.DeviceTag.Trim());
+            Assert.Equal(device.ToString(), _Client.GetPolledDeviceList(PollString).Single());
+            Assert.Empty(_Client.GetPolledDeviceList("CONNECTIONTYPE=dpi.modbus.serial.tcp;IPADDRESS=127.0.0.9;TCPPORT=1"));
+            Assert.NotNull(finder.GetErrors());
+            finder.Stop();
+            Assert.False(finder.IsInProgress());
+        }
+
+        [Fact]
+        public void DeviceIsConnectedAndItsPortHeldUntilDisconnected()
+        {
+            IDataSourceConnector connector;
+            IDataSource dataSource = Connect(out connector);
+            string connection = connector.ConnectionProperties.ToString();
+
+            Assert.False(connector.IsInProgress());
+            Assert.False(StatusCode.IsGood(_Client.IsComPortFree(connection).StatusCode) && connector.ConnectionProperties.ContainsKey(Constants.PORT));
+            DiagnosticInfo refused = _Client.PreferenceSettingModel.SaveModbusCommunicationSetting(
+                new ModbusSetting { ID = "t1", Mode = (int)Mode.ModbusRTU, IPAddress = "127.0.0.1", IPPort = _Port.ToString(), State = State.Edit }, "127.0.0.1" + _Port);
+            Assert.Equal("res_CommunicationSettingIsInUse", refused.AdditionalInfo);
+
+            dataSource.Disconnect();
+
+            DiagnosticInfo saved = _Client.PreferenceSettingModel.SaveModbusCommunicationSetting(
+                new ModbusSetting { ID = "t1", Mode = (int)Mode.ModbusRTU, IPAddress = "127.0.0.1", IPPort = _Port.ToString(), State = State.New }, "127.0.0.1" + _Port);
+            Assert.True(StatusCode.IsGood(saved.StatusCode));
+        }
+
+        [Fact]
+        public void DeviceDataIsReadAndWritten()
+        {
+            IDataSourceConnector connector;
+            IDataSource dataSource = Connect(out connector);
+            OperationContext context = new OperationContext();
+
+            ItemValueResult[] values;
+            DiagnosticInfo[] diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Read(context, Items("Setpoint", "Position", "VA_Tag"), out values, out diagnostics)));
+            Assert.Equal(1234, Convert.ToInt32(values[0].Value));
+            Assert.Equal(4321, Convert.ToInt32(values[1].Value));
+            Assert.Equal("VALVE-7", values[2].Value.ToString().Trim('\0', ' '));
+
+            ItemValueCollection toWrite = new ItemValueCollection();
+            toWrite.Add(new ItemValue("Setpoint", 555));
+            ItemResult[] results = new ItemResult[1];
+            diagnostics = new DiagnosticInfo[1];
+            Assert.True(StatusCode.IsGood(dataSource.Write(context, toWrite, ref results, ref diagnostics)));
+            Assert.Equal(555, _Slave.GetHoldingRegister(100));
+
+            ItemResult result;
+            DiagnosticInfo diagnostic;
+            Assert.True(StatusCode.IsGood(dataSource.Write(context, new ItemValue("Relay1", true), out result, out diagnostic)));
+            Assert.True(_Slave.GetCoil(5));
+
+            ItemValueResult value;
+            Assert.True(StatusCode.IsGood(dataSource.Read(context, new Item("Setpoint"), out value, out diagnostic)));
+            Assert.Equal(555, Convert.ToInt32(value.Value));
+            ItemValueResultCollection collection;
+            DiagnosticInfoCollection diagnosticCollection;
+            Assert.True(StatusCode.IsGood(dataSource.Read(context, Items("Relay1", "Position"), out collection, out diagnosticCollection)));
+            Assert.True(Convert.ToBoolean(collection["Relay1"].Value));
+
+            Assert.False(StatusCode.IsGood(dataSource.Read(context, new Item("NoSuchItem"), out value, out diagnostic)));
+        }
+
+        [Fact]
+        public void FirmwareStatusIsAskedWithFunctionCode100()
+        {
+            IDataSourceConnector connector;
+            IDataSource dataSource = Connect(out connector);
+            FWDResponseResult response = new FWDResponseResult();
+            DiagnosticInfo[] diagnostics = new DiagnosticInfo[0];
+
+            StatusCode status = dataSource.WriteFC100(new OperationContext(), 1, 0, ref response, ref diagnostics);
+
+            Assert.True(StatusCode.IsGood(status), "FC100 " + status.Code.ToString("X"));
+            Assert.Equal(2, response.MessageID);
+            Assert.Equal(_Slave.FirmwareFinalAddress, response.ApplicationSize);
+        }
+
+        [Fact]
+        public void TaskRunsAndItsDataIsRead()
+        {
+            for (int i = 0; i < 64; i++)
+            {
+                _Slave.SetHoldingRegister(300 + i, (ushort)(1000 + i));
+            }
+            IDataSourceConnector connector;
+            IDataSource dataSource = Connect(out connector);
+
+            DiagnosticInfo started = dataSource.ExecuteTask("EventLog");
+            Assert.True(StatusCode.IsGood(started.StatusCode));
+            string id = (string)started.Data;
+            Assert.True(TestService.WaitFor(() => dataSource.GetTaskStatus(id) == SOLRELIOTaskStatus.Completed, 15000), "status " + dataSource.GetTaskStatus(id));
+
+            Assert.Equal("EventLog", dataSource.GetTask(id).Name);
+            byte[] data = (byte[])dataSource.GetData(id);
+            Assert.Equal(dataSource.GetDataLength(id), data.Length);
+            Assert.Equal(1000, (data[0] << 8) | data[1]);
+            Assert.Equal(new byte[] { data[2], data[3] }, (byte[])dataSource.GetData(id, 2, 2));
+            Assert.True(dataSource.CloseTask(id));
+
+            Assert.False(StatusCode.IsGood(dataSource.ExecuteTask("NoSuchTask").StatusCode));
+            WcfDataSource unknown = new WcfDataSource(_Client, Guid.NewGuid().ToString(), connector.ConnectionProperties);
+            Assert.Equal(SOLRELIOTaskStatus.NotStarted, unknown.GetTaskStatus(id));
+        }
+
+        [Fact]
+        public void PollingPushesValuesAndIsControlled()
+        {
+            _Client.RegisterCallback("alice");
+            List<ItemValueResult> pushed = new List<ItemValueResult>();
+            _Client.OnItemValueResultNotification += results => { lock (pushed) pushed.AddRange(results.Where(R => R != null)); };
+            IDataSourceConnector connector;
+            IDataSource dataSource = Connect(out connector);
+
+            Assert.True(dataSource.StartPolling("Overview"));
+            _Slave.SetHoldingRegister(100, 777);
+            Assert.True(TestService.WaitFor(() => { lock (pushed) return pushed.Any(R => R.Name == "Setpoint" && Convert.ToInt32(R.Value) == 777); }, 15000), "no pushed value");
+            ItemValueResult[] values;
+            DiagnosticInfo[] diagnostics;
+            dataSource.Read(new OperationContext { Source = Source.Cache }, Items("Setpoint"), out values, out diagnostics);
+            Assert.Equal(777, Convert.ToInt32(values[0].Value));
+
+            dataSource.SetCommunicationStatus(3);
+            Assert.Equal(3, dataSource.GetCommunicationStatus());
+            Assert.Equal(0x1234, Convert.ToInt32(dataSource.GetRegisterValue(new byte[] { 0x12, 0x34 }, "UInt16")));
+            dataSource.CancelRequests(Guid.NewGuid());
+            dataSource.StopPolling();
+
+            dataSource.PausePolling();
+            Assert.False(((WcfNetworkService)_Client).PipeProxy.IsConnectionInProgress(Guid.NewGuid().ToString()));
+            IDataSourceConnector again = null;
+            Assert.True(StatusCode.IsGood(_Client.ConnectDevice(connector.ConnectionProperties.ToString(), ref again).StatusCode));
+        }
+    }
+}
