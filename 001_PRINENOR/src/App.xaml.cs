@@ -9,16 +9,15 @@ namespace PRINENOR
     using System.Windows;
 
     using SOLRELIO.Common;
-    using DPI.Controls;
+    using SOLRELIO.Controls;
 
     using Microsoft.Win32;
 
     using System.Threading;
     using System.Reflection;
     using System.Net;
-    using VA.Controls.Views;
+    using PRINENOR.Controls.Views;
 
-    using Res = Resources.Resources;
 
     public partial class App : System.Windows.Application
     {
@@ -577,7 +576,7 @@ namespace PRINENOR
             double screenwidth = System.Windows.SystemParameters.PrimaryScreenWidth;
             double screenheight = System.Windows.SystemParameters.PrimaryScreenHeight;
 
-            if (screenwidth < 1024 && screenheight < 768)
+            if (screenwidth < 1024 || screenheight < 768)
             {
                 IsRequirementFulfilled = false;
             }

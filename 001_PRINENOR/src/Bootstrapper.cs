@@ -10,7 +10,7 @@ using System.Windows;
 using Microsoft.Practices.Composite.UnityExtensions;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using PRINENOR.Database;
 using SOLRELIO.Common;
 using SOLRELIO.Localization;
@@ -19,12 +19,11 @@ using SOLRELIO.UI;
 using SOLRELIO.Data;
 using SOLRELIO.Core;
 using SOLRELIO.WCFClient;
-using DPI.Controls;
+using SOLRELIO.Controls;
 using PRINENOR.Controls;
 using System.Reflection;
 using Microsoft.Win32;
 using System.Windows.Forms;
-using DPI.Device;
 
 namespace PRINENOR
 {
@@ -190,7 +189,7 @@ namespace PRINENOR
             bool result = true;
             try
             {
-                this._UnityContainer = new DPIContainer(Container);
+                this._UnityContainer = new SOLRELIOContainer(Container);
 
                 if (this._UnityContainer == null)
                 {
@@ -240,7 +239,7 @@ namespace PRINENOR
 
                 this._Database = this._UnityContainer.Resolve<SQLDatabase>();
                 // Set Database initialization parameters
-                this._Database.DatabaseConnectionType = DatabaseConnectionType.SQLCE;
+                this._Database.DatabaseConnectionType = DatabaseConnectionType.SQLCeConnection;
                 // The connection type is fixed to SQLCE here, so IntializeDataBaseConnection takes
                 // the SQLCE branch unless the database object changes the type itself.
                 this._Database.ConnectionString = null;
@@ -304,7 +303,7 @@ namespace PRINENOR
                     if (LicenseManager.IsTrialValid == false)
                     {
                         if (System.Windows.Forms.MessageBox.Show("Registration confirmation failed." + "\n" + "\n" + "Do you wish to run LorsaVan Registration Wizard?",
-                            string.Format(AppLocalizationConverter.AppResourceProvider.GetString("res_ApplicationTitle")),
+                            string.Format(AppLocalizationConverter.AppResourceProvider?.GetString("res_ApplicationTitle") ?? "LorsaVan"),
                             MessageBoxButtons.YesNo, MessageBoxIcon.Hand) == System.Windows.Forms.DialogResult.Yes)
                         {
                             SOLRELIO.Log.Info(Thread.CurrentThread.ManagedThreadId,
@@ -443,12 +442,12 @@ namespace PRINENOR
 
                 ServiceController svc = new ServiceController("LorsaVanService");
                 int counter = 0;
-                // ServiceController caches Status; without calling Refresh each loop, this keeps
-                // reading the value from the first access.
+                // ServiceController caches Status, so it is refreshed on each pass.
                 while (svc.Status != ServiceControllerStatus.Running && counter < 10)
                 {
                     Thread.Sleep(500);
                     counter++;
+                    svc.Refresh();
                 }
 
             }
@@ -634,7 +633,7 @@ namespace PRINENOR
             {
                 // SQL Server is tried first only when the server is unreachable; the user can
                 // create a new server database, fall back to the local SQLCE file, or exit.
-                if (this._Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SQLServer) &&
+                if (this._Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SQLServerConncetion) &&
                         !this._Database.IsSQLServerAvailable)
                 {
                     MessageBoxResult result = VAMessageBox.Show_YesNo(this._ResourceProvider,
@@ -676,7 +675,7 @@ namespace PRINENOR
                         Environment.Exit(1);
                     }
                 }
-                else if (this._Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SQLCE))
+                else if (this._Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SQLCeConnection))
                 {
                     this._Database.CreateSqlCeConnection(true);
                 }

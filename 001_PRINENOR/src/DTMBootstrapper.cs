@@ -12,7 +12,7 @@ using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Composite.UnityExtensions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using SOLRELIO;
 using SOLRELIO.Controls;
@@ -24,6 +24,7 @@ using SOLRELIO.Network;
 using SOLRELIO.UI;
 using SOLRELIO.Util;
 using SOLRELIO.WCFClient;
+using Log = SOLRELIO.Log;
 
 namespace PRINENOR
 {
@@ -101,7 +102,8 @@ namespace PRINENOR
                 splashWnd.Show();
 
                 // This runs after the splash appears; on a missing licence and expired trial it
-                // exits the process with code 1 before any initialization.
+                // exits the process with code 1 before any initialization (the resource provider
+                // is not set yet, so the refusal's title falls back to the plain program name).
                 CheckForLicense();
                 // Initialzie DTM shell
                 if (!Initialize())
@@ -113,7 +115,7 @@ namespace PRINENOR
                     return null;
                 }
 
-                Log.AuditLog(UserGroupModel.UserInfo.UserName, string.Empty, "LorsaVan Startup", Common.EventCategories.System);
+                Log.AuditLog(UserGroupModel.UserInfo.UserName, string.Empty, "LorsaVan Startup", SOLRELIO.Common.EventCategories.System);
 
                 Log.Info("Launching LorsaVan DTM.");
                 shell = _UnityContainer.Resolve<Shell>();
@@ -235,9 +237,9 @@ namespace PRINENOR
                 var thisDTM = _NavigationData.ComDTMCollection.Where(D => D.UserName == Environment.UserName.ToString()).FirstOrDefault();
                 if (thisDTM != null)
                 {
-                    if (thisDTM.UserLevel == Convert.ToInt32(Common.GroupLevels.Level_Administrator) 
-                        || thisDTM.UserLevel == Convert.ToInt32(Common.GroupLevels.Level_SuperUser)
-                        || thisDTM.UserLevel == Convert.ToInt32(Common.GroupLevels.Level_TopLevelUser))
+                    if (thisDTM.UserLevel == Convert.ToInt32(SOLRELIO.Common.GroupLevels.Level_Administrator) 
+                        || thisDTM.UserLevel == Convert.ToInt32(SOLRELIO.Common.GroupLevels.Level_SuperUser)
+                        || thisDTM.UserLevel == Convert.ToInt32(SOLRELIO.Common.GroupLevels.Level_TopLevelUser))
                     {
                         // Chained assignment sets all nine privileges to true in one statement.
                         UserGroupModel.UserInfo.PrivilegeConfigurationSelection =
@@ -250,13 +252,13 @@ namespace PRINENOR
                         UserGroupModel.UserInfo.PrivilegeUserAndSystemAdministration =
                         UserGroupModel.UserInfo.PrivilegeApplicationSetup = true;
                     }
-                    else if (thisDTM.UserLevel == Convert.ToInt32(Common.GroupLevels.Level_OperatorEngineer))
+                    else if (thisDTM.UserLevel == Convert.ToInt32(SOLRELIO.Common.GroupLevels.Level_OperatorEngineer))
                     {
                         UserGroupModel.UserInfo.PrivilegeChangeProtocolMode =
                         UserGroupModel.UserInfo.PrivilegeRunValveSignatureTest =
                         UserGroupModel.UserInfo.PrivilegeAddDeleteModifyDatabaseTags = true;
                     }
-                    else if (thisDTM.UserLevel == Convert.ToInt32(Common.GroupLevels.Level_Operator))
+                    else if (thisDTM.UserLevel == Convert.ToInt32(SOLRELIO.Common.GroupLevels.Level_Operator))
                     {
                         UserGroupModel.UserInfo.PrivilegeAddDeleteModifyDatabaseTags = true;
                     }
@@ -300,7 +302,7 @@ namespace PRINENOR
                 UserGroupModel.UserInfo.AccessRestrictedList.Add(restrictedGroup.Name);
             }
 
-            Log.AuditLog(UserGroupModel.UserInfo.UserName, string.Empty, "Logged In", Common.EventCategories.System);
+            Log.AuditLog(UserGroupModel.UserInfo.UserName, string.Empty, "Logged In", SOLRELIO.Common.EventCategories.System);
         }
         private void CheckForLicense()
         {
@@ -310,7 +312,7 @@ namespace PRINENOR
                 if (!LicenseManager.IsLicensed && !LicenseManager.IsTrialValid)
                 {
                     if (System.Windows.Forms.MessageBox.Show("Registration confirmation failed."          +
-                    "\n\nDo you wish to run LorsaVan Registration Wizard?", string.Format(AppLocalizationConverter.AppResourceProvider.GetString("res_ApplicationTitle")), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Hand) == System.Windows.Forms.DialogResult.Yes)
+                    "\n\nDo you wish to run LorsaVan Registration Wizard?", string.Format(AppLocalizationConverter.AppResourceProvider?.GetString("res_ApplicationTitle") ?? "LorsaVan"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Hand) == System.Windows.Forms.DialogResult.Yes)
                     {
                         Log.Info(Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name, "Launching: VALicenseWiz.exe");
                         System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\VALicenseWiz.exe", "1");

@@ -12,12 +12,9 @@ using System.Xml;
 using SOLRELIO;
 using SOLRELIO.Application;
 using SOLRELIO.Common;
-using DPI.Controls;
-using DPI.Controls.Settings;
+using SOLRELIO.Controls;
 using SOLRELIO.Core;
-using SOLRELIO.Core.Conversion;
 using SOLRELIO.Data;
-using DPI.DTMCore.Interfaces;
 using SOLRELIO.Localization;
 using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
@@ -26,15 +23,12 @@ using SOLRELIO.WCFClient;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.UnityExtensions;
-using Microsoft.Practices.Unity;
-using VA.Controls;
-using VA.Controls.Events;
+using Unity;
+using PRINENOR.Controls;
+using PRINENOR.Controls.Events;
 using PRINENOR.Core;
 using PRINENOR.Database;
 using PRINENOR.Device;
-using VA.FileIO;
-using VA.Network;
-using VA.DortaTro;
 
 namespace PRINENOR
 {
@@ -85,7 +79,10 @@ namespace PRINENOR
             // values come from the AMS COM launch data.
             if (commandLineLaunch)
             {
-                GetDeviceCommandLineLaunch();
+                AMSDeviceIdentity device = GetDeviceCommandLineLaunch();
+                _AMSTreeRootData.SelectedTag = device.AMSTag;
+                _AMSTreeRootData.PlantServer = device.AMSPlantServer;
+                _AMSTreeRootData.UserName = device.UserName;
             }
             else
             {
@@ -176,7 +173,7 @@ namespace PRINENOR
             Log.Info("Initializing LorsaVan DortaTro..");
             bool returnVal = true;
 
-            _UnityContainer = new DPIContainer(Container);
+            _UnityContainer = new SOLRELIOContainer(Container);
             // The wrapper registers itself so that resolved types can ask for IDPIContainer.
             _UnityContainer.RegisterInstanceWithLifetimeManager<IDPIContainer>(_UnityContainer);
 
@@ -208,20 +205,21 @@ namespace PRINENOR
             _Database = _UnityContainer.Resolve<SQLDatabase>();
             // With the type forced to SqlCe here, IntializeDataBaseConnection takes its SqlCe
             // branch.
-            _Database.DatabaseConnectionType = DatabaseConnectionType.SqlCe;
+            _Database.DatabaseConnectionType = DatabaseConnectionType.SQLCeConnection;
             _Database.ConnectionString = null;
             // Registered so that later resolves get this configured instance instead of a new one.
             _UnityContainer.RegisterInstanceWithLifetimeManager<SQLDatabase>(_Database);
 
             returnVal = LoadGlobalSettings(networkService);
-            // Runs after the preferences are loaded and before the splash messages, so GetString
-            // below returns text in the chosen culture.
-            InitializeInternalization(networkService);
 
             if (!returnVal)
             {
                 return returnVal;
             }
+
+            // Runs after the preferences are loaded and before the splash messages, so GetString
+            // below returns text in the chosen culture.
+            InitializeInternalization(networkService);
 
             _EventAggregator = this._UnityContainer.Resolve<IEventAggregator>();
             _UpdateControlEvent = _EventAggregator.GetEvent<UpdateControlEvent>();
@@ -426,7 +424,7 @@ namespace PRINENOR
         {
             try
             {
-                if (_Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SqlServer) && (!_Database.IsSQLServerAvailable))
+                if (_Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SQLServerConncetion) && (!_Database.IsSQLServerAvailable))
                 {
                     MessageBoxResult result = VAMessageBox.Show_YesNo(_ResourceProvider, "res_DatabaseNotAccessible", "res_ApplicationTitle", MessageIcon.Warning);
                     if (result == MessageBoxResult.Yes)
@@ -457,7 +455,7 @@ namespace PRINENOR
                         Environment.Exit(1);
                     }
                 }
-                else if (_Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SqlCe))
+                else if (_Database.DatabaseConnectionType.Equals(DatabaseConnectionType.SQLCeConnection))
                 {
                     _Database.CreateSqlCeConnection(true);
                 }
@@ -535,7 +533,7 @@ namespace PRINENOR
             {
                 if (!LicenseManager.IsLicensed && !LicenseManager.IsTrialValid)
                 {
-                    if (System.Windows.Forms.MessageBox.Show("Registration confirmation failed.\n\nDo you wish to run LorsaVan Registration Wizard?", string.Format(AppLocalizationConverter.AppResourceProvider.GetString("res_ApplicationTitle")), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Error) == System.Windows.Forms.DialogResult.Yes)
+                    if (System.Windows.Forms.MessageBox.Show("Registration confirmation failed.\n\nDo you wish to run LorsaVan Registration Wizard?", string.Format(AppLocalizationConverter.AppResourceProvider?.GetString("res_ApplicationTitle") ?? "LorsaVan"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Error) == System.Windows.Forms.DialogResult.Yes)
                     {
                         Log.Info(System.Threading.Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Launching: VALicenseWiz.exe");
                         Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\VALicenseWiz.exe", "1");

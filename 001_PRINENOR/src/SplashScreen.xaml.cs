@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using DPI.Properties;
 
 namespace PRINENOR
 {

@@ -159,15 +159,6 @@ namespace SOLRELIO.DTM
             {
                 Log.Error("ChannelDictionary::GetEnumerator: Couldn't find the channels,enumerator pointer is Null");
             }
-            else
-            {
-                // The enumerator is advanced to its end before being returned, so a caller's
-                // MoveNext on the result returns false at once.
-                while (enumerator.MoveNext())
-                {
-                    //Do nothing, this is here so that .Net returns us the enumerator that we require     
-                }
-            }
 
             return enumerator;
         }

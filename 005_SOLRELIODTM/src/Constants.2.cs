@@ -29,7 +29,12 @@ namespace SOLRELIO.DTM
         FoundationFieldbus,
 
         [Description("6CD80F51-019D-4E60-AEAC-B10144943B4B")]
-        EtherNetIP
+        EtherNetIP,
+
+        /// <summary>
+        /// CI devices; their bus-category ID is not known here, so the name stands as the ID.
+        /// </summary>
+        CI
     }
 
     /// <summary>

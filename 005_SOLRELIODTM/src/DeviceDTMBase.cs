@@ -3163,8 +3163,8 @@ namespace SOLRELIO.DTM
 
         public void IDtm_UCOMIPersistPropertyBag_GetClassID(out Guid pclassid)
         {
-            // Throws when DeviceDTMBase has no Guid attribute, since guidAttribute is then null.
-            GuidAttribute guidAttribute = Attribute.GetCustomAttribute(typeof(DeviceDTMBase), typeof(GuidAttribute)) as GuidAttribute;
+            // The class ID is the one of the COM class the frame created, the generic DTM.
+            GuidAttribute guidAttribute = Attribute.GetCustomAttribute(_GenericDtm.GetType(), typeof(GuidAttribute)) as GuidAttribute;
             pclassid = new Guid(guidAttribute.Value);
         }
 
@@ -3184,7 +3184,17 @@ namespace SOLRELIO.DTM
         {
             UCOMIStream stream = null;
             pcbSize = 0L;
-            int hResult = CreateStreamOnHGlobal(IntPtr.Zero, true, out stream);
+            int hResult;
+            try
+            {
+                hResult = CreateStreamOnHGlobal(IntPtr.Zero, true, out stream);
+            }
+            catch (DllNotFoundException)
+            {
+                // No ole32 on this platform: the data is measured in managed memory.
+                stream = new MemoryComStream();
+                hResult = 0;
+            }
             if (hResult != 0)
             {
                 Log.Error(string.Format("DeviceDTMBase::IDtm_UCOMIPersistStreamInit_GetSizeMax: Create Stream on Global space is failed, result = {0}", hResult.ToString()));

@@ -169,6 +169,13 @@ namespace SOLRELIO.DTM
         {
             Object retVal = null;
 
+            // A managed object needs no marshalling between apartments: it is handed out as it is.
+            Object registered;
+            if (InterfaceMap.TryGetValue(guid, out registered) && registered != null && !Marshal.IsComObject(registered))
+            {
+                return registered;
+            }
+
             // Get the Managed thread Id
             int threadId = Thread.CurrentThread.ManagedThreadId;
 

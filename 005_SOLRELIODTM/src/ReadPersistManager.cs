@@ -65,13 +65,14 @@ namespace SOLRELIO.DTM
 
         private bool ReadFromPersistPropertyBag(string propertyName, ref Object value)
         {
-            _PropertyBag.Read(propertyName, out value, _ErrorLog);
-
-            // Any supplied error log makes the read count as failed, whether or not an error was
-            // recorded.
-            if (_ErrorLog != null)
+            // The bag records its errors in the error log and fails the call.
+            try
             {
-                Log.Error(string.Format("PersistManager::ReadFromPersistPropertyBag: IPersistPropertyBag threw error : {0}", _ErrorLog.ToString()));
+                _PropertyBag.Read(propertyName, out value, _ErrorLog);
+            }
+            catch (Exception exception)
+            {
+                Log.Error(string.Format("PersistManager::ReadFromPersistPropertyBag: IPersistPropertyBag threw error : {0}", exception.Message));
                 return false;
             }
 

@@ -274,6 +274,11 @@ namespace SOLRELIO.DTM
                 {
                     Log.Error(string.Format("TransactionManager::GetRequests:_RequestQueue pointer is null. Failed to get request collection for the session ID {0}.", sessionID.ToString()));
                 }
+                else
+                {
+                    requestList = _RequestQueue.Where(R => R.data != null && R.data.Context != null &&
+                        string.Equals(R.data.Context.SessionID.ToString(), sessionID, StringComparison.OrdinalIgnoreCase)).ToList();
+                }
             }
             return requestList;
         }

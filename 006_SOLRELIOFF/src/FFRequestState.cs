@@ -10,6 +10,14 @@ namespace SOLRELIO.FF
         Send,
         Receive,
         Completed,
-        Retry
+        Retry,
+        // States of the AMS (011) and DTM (027) channel masters.
+        Idle,
+        GetRequest,
+        DequeueRequest,
+        CheckRetry,
+        Respond,
+        Success,
+        Error
     }
 }

@@ -436,7 +436,9 @@ namespace SOLRELIO.FF
                                 //It is unexpected that an FF device will not response in a given time period. Hence, not taking
                                 //into consideration of the retry delay, we are setting the timeout value.
                                 _Timer.Start(this._TimeoutPeriod);
-                                _FFRequestState = FFRequestState.Receive;
+                                // A Send that failed has already chosen Retry.
+                                if (_FFRequestState == FFRequestState.Send)
+                                    _FFRequestState = FFRequestState.Receive;
                             }
                             catch (System.ComponentModel.Win32Exception)
                             {
@@ -793,8 +795,6 @@ namespace SOLRELIO.FF
             }
             catch (Exception ex)
             {
-                // Going to Retry here is overwritten by the caller, which sets Receive right after
-                // Send returns.
                 _ErrorCode = 0x80050000u;
                 _FFRequestState = FFRequestState.Retry;
                 Log.ErrorException("FFChannelMaster:: Send(): Error while reading the index", ex);

@@ -178,8 +178,8 @@ namespace SOLRELIO.Modbus
                 // The address is parsed as hex, e.g. "001122AABBCC" becomes 0x001122AABBCC; a bad
                 // value throws and is only logged, leaving the fields unset.
                 _Address = new BluetoothAddress(Int64.Parse(ConnectionProperties["BT_DEST_DEVICE_ADDRESS"],System.Globalization.NumberStyles.HexNumber));
-                // The actuator address is taken from the device name key, the same key as _Name.
-                _ActuatorAddress = ConnectionProperties["BT_DEST_DEVICE_NAME"];
+                // The actuator (slave) address, written back under the same key in Find.
+                _ActuatorAddress = ConnectionProperties.GetFailSafeString("BT_ACTUATOR_ADDRESS");
 
                 _SingleDevicePollTimeOut = 2000;
                 TimeRemaining = _DeviceAddressList.Count * _SingleDevicePollTimeOut;

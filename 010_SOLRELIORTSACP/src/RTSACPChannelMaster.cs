@@ -188,8 +188,8 @@ namespace SOLRELIO.RTSACP
                     diagnosticInfo = new DiagnosticInfo(diagnosticInfo.StatusCode, string.Format("Port {0} is in invalid state/doesn't exist.", port));
                     return diagnosticInfo.StatusCode;
                 }
-                // When this check returns false the method returns the status it holds at that
-                // point, which is still Good, with only a message attached.
+                // A port that cannot be opened returns the communication error with the message
+                // attached.
                 if (!ComPortHelper.IsInUse(port))
                 {
                     Log.WriteExceptionMessage(string.Format("Access to the Port '{0}' is denied", port));
@@ -197,7 +197,7 @@ namespace SOLRELIO.RTSACP
                     ExceptionString += "\r\nPort Attributes: \r\n";
                     ExceptionString += NamedProperties.ToActivityLogString(_ConnectionProperties);
                     ExceptionString += "\r\n";
-                    diagnosticInfo = new DiagnosticInfo(diagnosticInfo.StatusCode, ExceptionString);
+                    diagnosticInfo = new DiagnosticInfo(new StatusCode(0x80050000), ExceptionString);
                     return diagnosticInfo.StatusCode;
                 }
             }

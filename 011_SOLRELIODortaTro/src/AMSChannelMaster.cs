@@ -11,6 +11,7 @@ using System.Diagnostics;
 using SOLRELIO.Common;
 using SOLRELIO.DataAccess;
 using SOLRELIO.Network;
+using SOLRELIO.FF.DataAccess;
 namespace SOLRELIO.DortaTro
 {
     public class AMSChannelMaster : ChannelBase, IAMSChannel
@@ -26,7 +27,7 @@ namespace SOLRELIO.DortaTro
         }
         protected int _ProcessCursorPosition;
         protected int _FrameStart;
-        private HartRequestState _HartRequestState = new HartRequestState();
+        private HartRequestState _HartRequestState = HartRequestState.GetRequest;
         private long _StatusCode;
         private byte[] _QueryData;
         protected int _StatusCodePosition = -1;
@@ -86,9 +87,9 @@ namespace SOLRELIO.DortaTro
         public override SOLRELIO.Common.StatusCode Connect(out DiagnosticInfo diagnosticInfo)
         {
             diagnosticInfo = null;
-            // The plant server is contacted only when a PLANTSERVER connection property is given;
+            // The plant server is contacted only when a PLANTSERVERNAME connection property is given;
             // with no properties the channel starts with no server connection.
-            if (this._ConnectionProperties != null && this._ConnectionProperties.ContainsKey("PLANTSERVER") && Server.Connect(_ConnectionProperties["PLANTSERVER"]) == false)
+            if (this._ConnectionProperties != null && this._ConnectionProperties.ContainsKey(Constants.PLANT_SERVER_NAME) && Server.Connect(_ConnectionProperties[Constants.PLANT_SERVER_NAME]) == false)
             {
                 Log.Error("AMSChannelMaster :: Connect: Service connection failed!!!!");
                 diagnosticInfo = new DiagnosticInfo(SOLRELIO.Common.StatusCode.Bad);
@@ -291,8 +292,7 @@ namespace SOLRELIO.DortaTro
                                 deviceResponse = true;
                             }
                             // A finished result replaces the caller's, so the wait loop in
-                            // ExecuteQuery stops. The state machine stays in SendHartRequest and
-                            // sends again on the next pass.
+                            // ExecuteQuery stops, and the machine goes on to the next request.
                             if (CurrentRequest != null && CurrentRequest.AsyncResult != null)
                             {
                                 AMSAsyncQueryResult task = new AMSAsyncQueryResult();
@@ -301,6 +301,7 @@ namespace SOLRELIO.DortaTro
                                 task.IsCompleted = true;
                                 CurrentRequest.AsyncResult = task;
                             }
+                            _HartRequestState = HartRequestState.GetRequest;
                         }
                         catch (Exception ex)
                         {
@@ -313,6 +314,7 @@ namespace SOLRELIO.DortaTro
                                 task.IsCompleted = true;
                                 CurrentRequest.AsyncResult = task;
                             }
+                            _HartRequestState = HartRequestState.GetRequest;
                         }
                         break;
                     case HartRequestState.ResponseReceived:
@@ -562,12 +564,12 @@ namespace SOLRELIO.DortaTro
                             if (MODBUS_HART_ERROR_RESPONSE == ModbusOverHartExceptions.IllegelDataAddress)
                             {
                                 _HartFrame.ErrorCode = MODBUS_HART_ERROR_RESPONSE;
-                                return HartFrameState.ErrorInResponse;
+                                return _FrameState = HartFrameState.ErrorInResponse;
                             }
                             else if (MODBUS_HART_ERROR_RESPONSE == ModbusOverHartExceptions.SlaveDeviceBusy)
                             {
                                 _HartFrame.ErrorCode = MODBUS_HART_ERROR_RESPONSE;
-                                return HartFrameState.ReadFailed;
+                                return _FrameState = HartFrameState.ReadFailed;
                             }
                         }
                         {

@@ -50,8 +50,7 @@ namespace SOLRELIO.DortaTro
         /// </summary>
         public string AMSPlantServer
         {
-            // Stored under PLANTSERVERNAME, a different key from the PLANTSERVER connection
-            // property the channel reads.
+            // Stored under PLANTSERVERNAME, the connection property the AMS channels connect to.
             get { return GetFailSafeString("PLANTSERVERNAME"); }
             set { this["PLANTSERVERNAME"] = value; }
         }

@@ -40,7 +40,7 @@ namespace SOLRELIO.DortaTro
         private object _DataBuffer = null;
         protected int _ProcessCursorPosition;
         protected int _FrameStart;
-        private FFRequestState _FFRequestState;
+        private FFRequestState _FFRequestState = FFRequestState.Idle;
         private long _StatusCode;
         protected UInt32 _ErrorCode;
         /// <summary>
@@ -143,13 +143,13 @@ namespace SOLRELIO.DortaTro
         {
             diagnosticInfo = null;
 
-            // Without a PLANTSERVER entry no server connection is attempted, yet the master thread
+            // Without a PLANTSERVERNAME entry no server connection is attempted, yet the master thread
             // is still started and Good is returned.
-            if (this._ConnectionProperties != null && this._ConnectionProperties.ContainsKey("PLANTSERVER"))
+            if (this._ConnectionProperties != null && this._ConnectionProperties.ContainsKey(Constants.PLANT_SERVER_NAME))
             {
                 // A failed connection returns Bad before Start, so the worker thread never runs
                 // for this channel.
-                if (this.Server.Connect(_ConnectionProperties["PLANTSERVER"]) != true)
+                if (this.Server.Connect(_ConnectionProperties[Constants.PLANT_SERVER_NAME]) != true)
                 {
                     Log.Error("AMSChannelMaster :: Connect: Service connection failed!!!!");
                     diagnosticInfo = new DiagnosticInfo(StatusCode.Bad);
@@ -528,7 +528,7 @@ namespace SOLRELIO.DortaTro
                 if (null != result.Response.DiagnosticInfo)
                 {
                     result.Response.DiagnosticInfo = new DiagnosticInfo(new StatusCode(0x800A0000), string.Empty);
-                    result.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform FF IO Operation : Number of retries " + amsAsyncResult.RetryCount.ToString();
+                    result.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform FF IO Operation : Number of retries " + result.RetryCount.ToString();
                 }
             }
             else
@@ -831,13 +831,13 @@ namespace SOLRELIO.DortaTro
 
                 case "Int8":
                     {
-                        byte output = 0;
+                        sbyte output = 0;
 
-                        if (byte.TryParse(_DataBuffer.ToString(), out output))
+                        if (sbyte.TryParse(_DataBuffer.ToString(), out output))
                         {
                             // The short is reversed to big-endian, and the copy starts at index 1
-                            // to take only its low byte. For example, 200 becomes 00 C8, and C8 is
-                            // written.
+                            // to take only its low byte. A negative value keeps its two's-complement
+                            // low byte. For example, -1 becomes FF FF, and FF is written.
                             byte[] secondArray = BitConverter.GetBytes((short)output);
                             Array.Reverse(secondArray);
                             Array.Copy(secondArray, 1, bufferArray, 0, length);
@@ -850,12 +850,11 @@ namespace SOLRELIO.DortaTro
 
                 case "UInt8":
                     {
-                        sbyte output = 0;
+                        byte output = 0;
 
-                        if (sbyte.TryParse(_DataBuffer.ToString(), out output))
+                        if (byte.TryParse(_DataBuffer.ToString(), out output))
                         {
-                            // A negative value keeps its two's-complement low byte. For example,
-                            // -1 becomes FF FF, and FF is written.
+                            // For example, 200 becomes 00 C8, and C8 is written.
                             byte[] secondArray = BitConverter.GetBytes((short)output);
                             Array.Reverse(secondArray);
                             Array.Copy(secondArray, 1, bufferArray, 0, length);
@@ -935,11 +934,10 @@ namespace SOLRELIO.DortaTro
 
                 case "Int32":
                     {
-                        // Int32 uses the same copy offset as Int24, so only the three low-order
-                        // bytes can be written.
+                        // The lowest-order length bytes of the big-endian Int32.
                         byte[] bytes = BitConverter.GetBytes(Convert.ToInt32(_DataBuffer));
                         Array.Reverse(bytes);
-                        Array.Copy(bytes, 1, bufferArray, 0, length);
+                        Array.Copy(bytes, bytes.Length - length, bufferArray, 0, length);
                         return bufferArray;
                     }
 

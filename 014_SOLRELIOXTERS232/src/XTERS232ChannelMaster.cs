@@ -127,8 +127,8 @@ namespace SOLRELIO.XTERS232
                         diagnosticInfo = new DiagnosticInfo(diagnosticInfo.StatusCode, $"Port {portName} is in invalid state/doesn't exist.");
                         return diagnosticInfo.StatusCode;
                     }
-                    // Returns early while the status is still Good, so the caller sees success
-                    // although no port was opened and Startup never ran.
+                    // A port that cannot be opened returns the communication error, without
+                    // opening the port or calling Startup.
                     if (!ComPortHelper.IsInUse(portName))
                     {
                         Log.WriteExceptionMessage($"Access to the Port '{portName}' is denied");
@@ -136,7 +136,7 @@ namespace SOLRELIO.XTERS232
                         diagnostics += "\r\nPort Attributes: \r\n";
                         diagnostics += NamedProperties.ToActivityLogString(_ConnectionProperties);
                         diagnostics += "\r\n";
-                        diagnosticInfo = new DiagnosticInfo(diagnosticInfo.StatusCode, diagnostics);
+                        diagnosticInfo = new DiagnosticInfo(new StatusCode(0x80050000u), diagnostics);
                         return diagnosticInfo.StatusCode;
                     }
                 }

@@ -15,7 +15,7 @@ namespace PRINENOR.DTM
 		private DeviceDTMBase _DeviceDTMBase;
 		private INetworkService _NetworkService;
 		private Jigfdt.Fdt100.IDtm _Dtm;
-		private SOLRELIO.Core.DPIContainer _UnityContainer;
+		private SOLRELIO.Core.SOLRELIOContainer _UnityContainer;
 		public System.Diagnostics.Process LorsaVanProcess { get; set; }
 		string _InvokeId = string.Empty;
 		public DTMApplication()
@@ -30,7 +30,7 @@ namespace PRINENOR.DTM
 			// registrations.
 			if (_UnityContainer == null)
 			{
-				_UnityContainer = new SOLRELIO.Core.DPIContainer();
+				_UnityContainer = new SOLRELIO.Core.SOLRELIOContainer();
 
 				_UnityContainer.RegisterInstanceWithLifetimeManager<SOLRELIO.UI.IDPIContainer>(_UnityContainer);
 				_UnityContainer.RegisterTypeWithLifetimeManager(typeof(INetworkService), typeof(WcfNetworkService));

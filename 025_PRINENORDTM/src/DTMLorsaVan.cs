@@ -58,9 +58,9 @@ namespace PRINENOR.DTM
             FDTDTMHartCategoryKey.SetValue("", Protocols.HART.ToString());
             FDTDTMHartCategoryKey.Close();
 
-            string os2 = EnumUtility.GetEnumDescription(Protocols.FF);
+            string os2 = EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus);
             Microsoft.Win32.RegistryKey FDTDTMFFCategoryKey = FDTKey.CreateSubKey(os2, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
-            FDTDTMFFCategoryKey.SetValue("", Protocols.FF.ToString());
+            FDTDTMFFCategoryKey.SetValue("", Protocols.FoundationFieldbus.ToString());
             FDTDTMFFCategoryKey.Close();
         }
 
@@ -181,7 +181,7 @@ namespace PRINENOR.DTM
                         // name. Any protocol other than FF is filed under the HART name.
                         if (string.IsNullOrEmpty(comDTM.ParentTag))
                         {
-                            if (comDTM.ProtocolID.Equals(EnumUtility.GetEnumDescription(Protocols.FF)))
+                            if (comDTM.ProtocolID.Equals(EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus)))
                             {
                                 comDTM.ParentTag = "FF Network";
                             }
@@ -192,7 +192,7 @@ namespace PRINENOR.DTM
 
                         }
                         comDTM.UserLevel = (int)_DtmBase.DtmUser.UserLevel;
-                        comDTM.UserName = Environment.UserName.ToString();
+                        comDTM.UserName = System.Environment.UserName.ToString();
                         NavigationData.ComDTMCollection.Add(comDTM);
                     }
 
@@ -426,7 +426,7 @@ namespace PRINENOR.DTM
                     // initialised again below.
                     _DtmBase = new LorsaVanHartDtmBase(interfaceId, string.Empty);
                 }
-                else if (protocolId == EnumUtility.GetEnumDescription(Protocols.FF))
+                else if (protocolId == EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus))
                 {
                     _DtmBase = new LorsaVanFFDtmBase(interfaceId, string.Empty);
                 }
@@ -460,7 +460,7 @@ namespace PRINENOR.DTM
                 {
                     _DtmBase = new LorsaVanHartDtmBase(interfaceId, string.Empty);
                 }
-                else if (protocolId == EnumUtility.GetEnumDescription(Protocols.FF))
+                else if (protocolId == EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus))
                 {
                     _DtmBase = new LorsaVanFFDtmBase(interfaceId, string.Empty);
                 }

@@ -63,7 +63,7 @@ namespace PRINENOR.DTM
                     // The second, wider read runs only for HART. It refills DeviceTypeCode and
                     // ManufacturerID and adds the string DeviceID, the manufacturer code and the
                     // revision used to build HARTUNIQUEID.
-                    if(_Dtm.ProtocolID == Protocols.HART.GetEnumDescription())
+                    if(_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.HART))
                     {
                         itemCollection.Clear();
                         itemCollection.AddItems(new string[] { "VA_DeviceType", "VA_DeviceId", "VA_ManufacturerId", "VA_MfgId", "VA_RevLevelUnivCmdDoc", "VA_RevLevelXmtrSpecificDoc" });
@@ -120,9 +120,9 @@ namespace PRINENOR.DTM
                     // or manufacturer string, not from VA_SoftwareVersionID.
                     if (deviceIdentity.DeviceTypeCode == 126
                         || deviceIdentity.DeviceTypeCode == 127
-                        || (_Dtm.ProtocolID == Protocols.CI.GetEnumDescription() && _Dtm.DtmInfo.ManufacturerID.Equals("4344134")))
+                        || (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI) && _Dtm.DtmInfo.ManufacturerID.Equals("4344134")))
                     {
-                        if (_Dtm.ProtocolID == Protocols.CI.GetEnumDescription())
+                        if (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI))
                         {
                             itemCollection.AddItems(new string[] { "VA_XTEFFActuatorType", "VA_ActuatorSize" });
                         }
@@ -145,7 +145,7 @@ namespace PRINENOR.DTM
                             // For the CI protocol the next line overrides this with
                             // VA_ActuatorSize.
                             ItemValueResult result2 = itemValueResults.Where(I => I.Name == (deviceIdentity.DeviceTypeCode == 126 ? "VA_ActuatorSize" : "VA_LogicCardManufacturer")).FirstOrDefault();
-                            if (_Dtm.ProtocolID == Protocols.CI.GetEnumDescription())
+                            if (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI))
                             {
                                 result2 = itemValueResults.Where(I => I.Name == "VA_ActuatorSize").FirstOrDefault();
                             }
@@ -232,7 +232,7 @@ namespace PRINENOR.DTM
                             if (deviceIdentity.SoftwareRevision == 32771)
                             {
                                 itemCollection.Clear();
-                                if (_Dtm.ProtocolID == Protocols.CI.GetEnumDescription())
+                                if (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI))
                                 {
                                     itemCollection.AddItems(new string[]{ "VA_LDMRevision"});
                                     status = _Dtm.Read(context, itemCollection, out itemValueResults, out diagnosticInfos);
@@ -378,7 +378,7 @@ namespace PRINENOR.DTM
         private string GetDeviceTag(DeviceIdentity deviceIdentity)
         {
             string tag = String.Empty;
-            if (_Dtm.ProtocolID == Protocols.HART.GetEnumDescription())
+            if (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.HART))
             {
                 tag = string.Format("{0}{1}{2}", deviceIdentity.DeviceModel, "_", deviceIdentity.PollingAddress);
             }

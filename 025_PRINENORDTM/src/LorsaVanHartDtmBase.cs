@@ -138,7 +138,7 @@ namespace PRINENOR.DTM
 					{
 						dataSource = enmDevDefCollection.GetDataSource("dpi.dtm.hart");
 					}
-					else if (_ProtocolID == EnumUtility.GetEnumDescription(Protocols.Foundation_Fieldbus))
+					else if (_ProtocolID == EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus))
 					{
 						dataSource = enmDevDefCollection.GetDataSource("dpi.dtm.ff");
 					}

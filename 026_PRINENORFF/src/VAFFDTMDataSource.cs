@@ -5,9 +5,7 @@ using SOLRELIO.Common;
 using SOLRELIO.DTM;
 using SOLRELIO.Data;
 using SOLRELIO.FF;
-using DPI.Exec;
 using SOLRELIO.Util;
-using DPI.Config;
 using SOLRELIO.DataAccess;
 using SOLRELIO.Network;
 

@@ -4,11 +4,8 @@ using System.Collections.Generic;
 using Dt = System.Data;
 
 using DE = SOLRELIO.Common;
-using DI = DPI.Installation;
 using DA = SOLRELIO.Data;
-using DG = DPI.Graphics;
 using DN = SOLRELIO.Network;
-using DC = SOLRELIO.Common.Collections;
 using SOLRELIO.Common;
 using System.Linq;
 using SOLRELIO.Data;

@@ -270,7 +270,7 @@ namespace SOLRELIO.FFDTM
                             catch (Exception ex)
                             {
                                 Log.Error("FFDTMChannelMaster->Run: Error while reading from port " + ex.Message);
-                                _ErrorCode = StatusCode.BadCommunicationError;
+                                _ErrorCode = StatusCode.BadCommunicationError.Code;
                                 _FFRequestState = FFRequestState.Respond;
                             }
                         }
@@ -300,7 +300,7 @@ namespace SOLRELIO.FFDTM
                         else
                         {
                             _FFRequestState = FFRequestState.Respond;
-                            _ErrorCode = StatusCode.BadTimeout;
+                            _ErrorCode = StatusCode.BadTimeout.Code;
                         }
                         break;
 

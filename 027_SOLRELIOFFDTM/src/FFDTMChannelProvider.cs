@@ -30,7 +30,7 @@ namespace SOLRELIO.FFDTM
                 if (channel == null)
                 {
                     //Get the channel informations from configuration
-                    ChannelDefinition channelDefinition = DeviceRegistry.Configuration.GetChannelDefinition(connectionProperties.GetFailSafeString(ConnectionPropetyNames.CONNECTIONTYPE));
+                    ChannelDefinition channelDefinition = DeviceRegistry.Configuration.GetChannelDefinition(connectionProperties.GetFailSafeString(Constants.CONNECTIONTYPE));
                     // Without a definition for the connection type no channel can be built, and
                     // null is returned.
                     if (channelDefinition == null)

@@ -9,6 +9,7 @@ using SOLRELIO.Util;
 using SOLRELIO.Configuration;
 using SOLRELIO.FFDTM.Parsers;
 using Jigfdt.Fdt100;
+using CancellationToken = SOLRELIO.DTM.CancellationToken;
 
 namespace SOLRELIO.FFDTM
 {
@@ -58,7 +59,7 @@ namespace SOLRELIO.FFDTM
 			// These are the FF-specific defaults. The VFD tag is sent in the FMS initiate request,
 			// and DeviceID "0" stands until an identity reply or persisted state replaces it.
 			_ApplicationDomain = "FDT_FoundationFieldbus";
-			_ProtocolID = EnumUtility.GetEnumDescription(Protocols.FOUNDATION_Fieldbus);
+			_ProtocolID = EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus);
 			_VFDTag = "FB VFD";
 			_DeviceID = "0";
 			// No identity has been requested yet, so responses are not routed to the identity or
@@ -113,7 +114,7 @@ namespace SOLRELIO.FFDTM
 				return protocolID;
 			}
 
-			protocolID = EnumUtility.GetEnumDescription(Protocols.FOUNDATION_Fieldbus);
+			protocolID = EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus);
 
 			return protocolID;
 		}
@@ -273,7 +274,7 @@ namespace SOLRELIO.FFDTM
 
 		protected override void HandleInitializeChannel(ChannelType type)
 		{
-			if(type == ChannelType.DEFAULT)
+			if(type == ChannelType.DefaultChannel)
 			{
 				DefaultChannelConfiguration defaultChannelConfig = new DefaultChannelConfiguration();
 				string defaultChannelResourcePath = GetResourcePath("GetDefaultChannelConfiguration");
@@ -296,7 +297,7 @@ namespace SOLRELIO.FFDTM
 					Log.Error("FFDeviceDTMBase::HandleInitializeChannel: Failed to load Default Channel Config File from the Path " + defaultChannelResourcePath);
 				}
 			}
-			else if(type == ChannelType.PERSISTENT)
+			else if(type == ChannelType.PersistenceChannel)
 			{
 				// Persistent channels are only recreated when at least one stored module exists;
 				// an empty configuration is logged and leaves no channels.
@@ -616,8 +617,8 @@ namespace SOLRELIO.FFDTM
             // A connect response is only processed while connecting, connected, online or
             // disconnecting; in any other state the waiters are released and the response is
             // ignored.
-            if (DTMState.Connected != _DtmState && DTMState.Disconnecting != _DtmState &&
-                DTMState.Connecting != _DtmState && DTMState.Online != _DtmState)
+            if (DTMState.Online != _DtmState && DTMState.GoingOffline != _DtmState &&
+                DTMState.GoingOnline != _DtmState && DTMState.Online != _DtmState)
             {
                 SetOnlineSignalEvent();
                 Log.Error(string.Format("DeviceDTMBase::IFdtCommunicationEvents_OnConnectResponse: State machine failed,Current state = {0} ",_DtmState));
@@ -1108,7 +1109,7 @@ namespace SOLRELIO.FFDTM
 			//this blocking call is required here because single transaction worker thread is there
 			if(_ConnectionStatus != CommunicationStatus.Connected)
 			{
-				if (_DtmState != DTMState.Connecting)//If the DTM is in a connecting mode, it means that the communication is already handled
+				if (_DtmState != DTMState.GoingOnline)//If the DTM is in a connecting mode, it means that the communication is already handled
 				{
 					HandleSetCommunication();
 					Log.Debug("FFDeviceDTMBase::ProcessUploadRequest: Initializing the communication");
@@ -1150,7 +1151,7 @@ namespace SOLRELIO.FFDTM
 			{
 				// If a connection is already in progress, this waits for it first and starts a new
 				// communication only if that attempt did not connect.
-				if (DTMState.Connecting == _DtmState)
+				if (DTMState.GoingOnline == _DtmState)
 				{
 					WaitForOnlineSignalEvent();
 				}

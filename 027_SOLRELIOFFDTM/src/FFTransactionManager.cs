@@ -23,14 +23,14 @@ namespace SOLRELIO.FFDTM
         #region Constructor
         /// <summary>
         /// The timeout is in the same unit the base class uses for _TransactionTimeout, and the
-        /// protocol ID is the description text of Protocols.Ff, which is passed to every request
+        /// protocol ID is the description text of Protocols.FoundationFieldbus, which is passed to every request
         /// and response parser.
         /// </summary>
         public FFTransactionManager(GlobalInterfaceTableManger git)
             : base(git)
         {
             _TransactionTimeout = 20000;
-            _ProtocolID = EnumUtility.GetEnumDescription(Protocols.Ff);
+            _ProtocolID = EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus);
             InitializeErrorMap();
         }
         #endregion

@@ -2,7 +2,6 @@ using System;
 using System.Timers;
 using SOLRELIO.Util;
 
-using SOLRELIO.Hart;
 
 namespace SOLRELIO.HartDTM
 {

@@ -2,8 +2,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.DTM;
 using SOLRELIO.DTMDevice;
-using SOLRELIO.FieldBusDomainModel;
-using SOLRELIO.FieldBusDomainModel.XsdModel;
 using SOLRELIO.Network;
 using SOLRELIO.Util;
 using Jigfdt.Fdt100;
@@ -234,7 +232,7 @@ namespace SOLRELIO.HartDTM
          string ret = string.Empty;
          // The comparison is case-insensitive. Any protocol other than HART wireless uses the
          // simple connect request.
-         if (_ProtocolID.ToLower().ToString() == EnumUtility.GetEnumDescription(Protocols.HARTWireless).ToLower().ToString())
+         if (_ProtocolID.ToLower().ToString() == EnumUtility.GetEnumDescription(Protocols.HART_Wireless).ToLower().ToString())
          {
             ret = PrepareExtendedConnectRequest();
          }
@@ -336,9 +334,8 @@ namespace SOLRELIO.HartDTM
             var basicparam = new BasicChannelParameter(_FrameSchemaPath);
 
             var xmlName = GetResourcePath("GetBasicChannelParameter");//Resourcename"GetBasicChannelParameter"
-            // The prefix is added before the emptiness test, so that test never sees an empty
-            // string. A missing resource surfaces as a load failure instead.
-            xmlName = "DTM\\" + xmlName;
+            // The basic channel parameter lies in the HART protocol folder.
+            xmlName = "036D1498-387B-11D4-86E1-00E0987270B9\\" + xmlName;
 
             if (string.IsNullOrEmpty(xmlName))
             {
@@ -715,12 +712,12 @@ namespace SOLRELIO.HartDTM
          string xmlToLoad = string.Empty;
          string frameschemaPath = string.Empty;
 
-         if (protocolId.ToLower().ToString() == EnumUtility.GetEnumDescription(Protocols.HARTWireless).ToLower().ToString())
+         if (protocolId.ToLower().ToString() == EnumUtility.GetEnumDescription(Protocols.HART_Wireless).ToLower().ToString())
          {
             xmlToLoad = GetResourcePath("GetWirelessDeviceIdentification");
             // The wireless path is built by plain concatenation, so _FrameSchemaPath needs its own
             // trailing separator.
-            string wirelessPackagePath = string.Format("{0}{1}", _FrameSchemaPath, EnumUtility.GetEnumDescription(Protocols.HARTWireless).ToUpper().ToString());
+            string wirelessPackagePath = string.Format("{0}{1}", _FrameSchemaPath, EnumUtility.GetEnumDescription(Protocols.HART_Wireless).ToUpper().ToString());
             if (!Directory.Exists(wirelessPackagePath))
             {
 
@@ -757,7 +754,7 @@ namespace SOLRELIO.HartDTM
          Log.EnterBlockMessage("Entering : HARTDeviceDTMBase::HandleInitializeChannel");
 
          //Create channels based on the channel type
-         if (type == ChannelType.Default)
+         if (type == ChannelType.DefaultChannel)
          {
             var defaultChannelcfg = new DefaultChannelConfiguration();
             string xmlPath = GetResourcePath("GetDefaultChannelConfiguration");//Resourcename"GetDefaultChannelConfiguration"
@@ -779,7 +776,7 @@ namespace SOLRELIO.HartDTM
                Log.Error(string.Format("HARTDeviceDTMBase::HandleInitializeChannel: Failed to load Default Channel Config File from the Path {0}", xmlPath));
             }
          }
-         else if (type == ChannelType.Dynamic)
+         else if (type == ChannelType.PersistenceChannel)
          {
             // Dynamic initialisation relies on modules persisted earlier, for example by a
             // previous Default initialisation and save. With none, no channels are created.
@@ -1129,9 +1126,9 @@ namespace SOLRELIO.HartDTM
         
          // Values.ToString() gives the collection's type name, not its contents. Do not change
          // this test without checking which bus categories it actually matches.
-         if (busCategories.Keys.Contains("HART_Wireless") && busCategories.Values.ToString().ToLower().Contains(EnumUtility.GetEnumDescription(Protocols.HARTWireless).ToString().ToLower()))
+         if (busCategories.Keys.Contains("HART_Wireless") && busCategories.Values.ToString().ToLower().Contains(EnumUtility.GetEnumDescription(Protocols.HART_Wireless).ToString().ToLower()))
          {
-            protocolID = EnumUtility.GetEnumDescription(Protocols.HARTWireless);
+            protocolID = EnumUtility.GetEnumDescription(Protocols.HART_Wireless);
          }
          else
          {
@@ -1203,9 +1200,7 @@ namespace SOLRELIO.HartDTM
          }
 
          var otherParamList = GetDtmParameter(otherDtmParam);
-         // This tests the current list again. An empty other list reaches the comparison
-         // unchecked.
-         if (currentParamList.Count <= 0)
+         if (otherParamList.Count <= 0)
          {
             Log.Error("FFDeviceDtmBase::HandleOfflineCompare:Identification parameters are not available in the other dtm parameter xml");
             return flag;

@@ -1,4 +1,3 @@
-using SOLRELIO.Hart;
 using System.Diagnostics.CodeAnalysis;
 using SOLRELIO.DTM;
 using System.Xml.XPath;

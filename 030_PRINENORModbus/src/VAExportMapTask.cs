@@ -57,9 +57,10 @@ namespace PRINENOR.Modbus
             // Output is CSV text. The header line comes first and "99999,99999" comes last.
             _DataStreamWriter = new StreamWriter(_Data);
             _DataStreamWriter.WriteLine("Address,Data");
+            // Set before the thread starts: Run checks it (IsClientAlive) on its first read.
+            _StatusRequestDateTime = DateTime.Now;
             _TaskThread = new Thread(new ThreadStart(Run));
             _TaskThread.Start();
-            _StatusRequestDateTime = DateTime.Now;
             return true;
         }
 
@@ -70,9 +71,10 @@ namespace PRINENOR.Modbus
             _DataStreamWriter = new StreamWriter(_Data);
             _DataStreamWriter.WriteLine("Address,Data");
             _Status = SOLRELIOTaskStatus.Running;
-            _TaskThread = new Thread(new ThreadStart(Run));                     
-            _TaskThread.Start();
+            // Set before the thread starts: Run checks it (IsClientAlive) on its first read.
             _StatusRequestDateTime = DateTime.Now;
+            _TaskThread = new Thread(new ThreadStart(Run));
+            _TaskThread.Start();
             return true;
 
         }

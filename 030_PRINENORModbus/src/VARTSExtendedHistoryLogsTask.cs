@@ -43,11 +43,11 @@ namespace PRINENOR.Modbus
             // so with several ranges a later range overwrites an earlier one.
             _DataBytes = new byte[16000];
             _Status = SOLRELIOTaskStatus.Running;
+            // Taken when the task starts, before its thread runs. IsClientAlive measures one minute
+            // from this moment, and the time is never refreshed.
+            _StatusRequestDateTime = DateTime.Now;
             _TaskThread = new Thread(Run);
             _TaskThread.Start();
-            // Taken when the task starts. IsClientAlive measures one minute from this moment, and
-            // the time is never refreshed.
-            _StatusRequestDateTime = DateTime.Now;
             return true;
         }
 

@@ -47,7 +47,6 @@ namespace ModbusSlaveStandIn
         /// Number of requests answered (with data or an exception).
         /// </summary>
         public int RequestCount;
-        public List<string> Trace;
 
         public ModbusSlave()
         {
@@ -245,7 +244,6 @@ namespace ModbusSlaveStandIn
             if (UnitIds.Count > 0 && !UnitIds.Contains(unit)) return null;
             byte fc = pdu[1];
             Interlocked.Increment(ref RequestCount);
-            if (Trace != null) lock (Trace) Trace.Add(fc + ":" + (pdu.Length > 3 ? Word(pdu, 2).ToString() : ""));
             try
             {
                 lock (_Lock)

@@ -7,6 +7,9 @@
 // Once a session is up every reply's data is enciphered (bit 15 set); a new link starts without a session.
 // Exception replies: slave, function|0x80, code; the replies to 5, 6, 8 and 9 end there (then the CRC), the others
 // carry an empty length field (two zero bytes) before the CRC.
+// Firmware frames (bootloader, slave A5): A5, length (2 bytes big-endian, data + 5), function, data, CRC-32 least
+// significant byte first; answered with the function | 0x80: bootloader and application information (x1, xF) with the
+// stored text, application blocks (x2) and starts (x4) with the data echoed; the blocks are kept in FirmwareReceived.
 // The session after the key exchange: NIST P-256 ECDH; reply = device public key X||Y + 64-byte nonce; key =
 // SHA-256(Z || nonce); data enciphered with AES-256-CTR starting at the counter block nonce[0..16] for every frame.
 using System;
@@ -35,6 +38,7 @@ namespace RTSACPSlaveStandIn
         public const byte ErrorIllegalAddress = 0x02;
         public const byte ErrorAccessDenied = 0x03;
         public const byte ErrorNoSession = 0x04;
+        public const byte FirmwareSlave = 0xA5;
 
         private readonly Dictionary<int, ushort> _Registers = new Dictionary<int, ushort>();
         private readonly object _Lock = new object();
@@ -48,6 +52,7 @@ namespace RTSACPSlaveStandIn
         public RtsAcpSlave()
         {
             ProtocolVersion = "2.0";
+            FirmwareInformation = "BL 1.04";
             Password = "ABC123";
             MaxUserLevel = 6;
         }
@@ -69,6 +74,15 @@ namespace RTSACPSlaveStandIn
         {
             get { return _SessionKey != null; }
         }
+
+        /// <summary>Answer to the firmware information requests (functions x1 and xF).</summary>
+        public string FirmwareInformation { get; set; }
+
+        /// <summary>Application bytes received in firmware blocks, in order.</summary>
+        public List<byte> FirmwareReceived { get; } = new List<byte>();
+
+        /// <summary>Number of firmware start requests received.</summary>
+        public int FirmwareStarts { get; private set; }
 
         /// <summary>Frames answered so far.</summary>
         public int FramesAnswered { get; private set; }
@@ -215,7 +229,7 @@ namespace RTSACPSlaveStandIn
                 return null;
             }
             int words = ((pending[2] << 8) | pending[3]) & 0x1FF;
-            int length = 4 + words * 2 + 4;
+            int length = pending[0] == FirmwareSlave ? ((pending[1] << 8) | pending[2]) + 3 : 4 + words * 2 + 4;
             if (pending.Count < length)
             {
                 return null;
@@ -230,6 +244,10 @@ namespace RTSACPSlaveStandIn
         /// </summary>
         public byte[] Answer(byte[] request)
         {
+            if (request[0] == FirmwareSlave)
+            {
+                return AnswerFirmware(request);
+            }
             byte[] body = request.Take(request.Length - 4).ToArray();
             if (!Crc32Stm32(body).SequenceEqual(request.Skip(request.Length - 4)))
             {
@@ -277,6 +295,44 @@ namespace RTSACPSlaveStandIn
                         return Exception(slave, function, ErrorIllegalFunction);
                 }
             }
+        }
+
+        private byte[] AnswerFirmware(byte[] request)
+        {
+            byte[] body = request.Take(request.Length - 4).ToArray();
+            if (!Crc32Stm32(body).Reverse().SequenceEqual(request.Skip(request.Length - 4)))
+            {
+                return null;
+            }
+            byte function = body[3];
+            byte[] data = body.Skip(4).ToArray();
+            byte[] answer;
+            lock (_Lock)
+            {
+                switch (function & 0x0F)
+                {
+                    case 0x01:
+                    case 0x0F:
+                        answer = PadToWords(Encoding.ASCII.GetBytes(FirmwareInformation));
+                        break;
+                    case 0x02:
+                        FirmwareReceived.AddRange(data);
+                        answer = data;
+                        break;
+                    case 0x04:
+                        FirmwareStarts++;
+                        answer = data;
+                        break;
+                    default:
+                        answer = new byte[0];
+                        break;
+                }
+            }
+            int length = answer.Length + 5;
+            List<byte> frame = new List<byte> { FirmwareSlave, (byte)(length >> 8), (byte)length, (byte)(function | 0x80) };
+            frame.AddRange(answer);
+            frame.AddRange(Crc32Stm32(frame.ToArray()).Reverse());
+            return frame.ToArray();
         }
 
         private byte[] ReadBlock(byte slave, byte function, byte[] data, bool enciphered)

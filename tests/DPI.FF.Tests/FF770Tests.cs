@@ -17,7 +17,7 @@ namespace DPI.FF.Tests
         {
             FFDataSourceTests.Init();
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "solrelio.ff.770";
+            properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
             properties["PORT"] = "770";
             properties["FFDEVICEID"] = "564100 0001 VAFF0001";
             properties["ADDRESS"] = "20";
@@ -49,7 +49,7 @@ namespace DPI.FF.Tests
         {
             FFDataSourceTests.Init();
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "solrelio.ff.770";
+            properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
             properties["PORT"] = "770";
             properties["MODBUSSLAVEADDRESS"] = "1";
             properties["ISPOWERMODEENABLED"] = "true";

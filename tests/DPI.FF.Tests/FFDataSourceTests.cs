@@ -30,7 +30,7 @@ namespace DPI.FF.Tests
         internal static FFDataSource Connect()
         {
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "solrelio.ff.ni";
+            properties["CONNECTIONTYPE"] = "solrelio.ni.ff";
             properties["PORT"] = "interface0-0";
             properties["FFDEVICEID"] = "564100 0001 VAFF0001";
             properties["ADDRESS"] = "20";
@@ -68,6 +68,8 @@ namespace DPI.FF.Tests
         public void WritesAndReadsModbusRegistersOfSeveralKinds()
         {
             FFDataSource dataSource = Connect();
+            // one channel per connection: a second data source gets the registered channel
+            Assert.Same(dataSource.Channel, Connect().Channel);
             ModbusOverFFItemResultCollection results;
             DiagnosticInfoCollection diagnostics;
 

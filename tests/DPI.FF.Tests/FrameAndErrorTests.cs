@@ -49,7 +49,7 @@ namespace DPI.FF.Tests
         {
             FFDataSourceTests.Init();
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "solrelio.ff.ni";
+            properties["CONNECTIONTYPE"] = "solrelio.ni.ff";
             properties["PORT"] = "interface0-9";
             properties["FFDEVICEID"] = "000000 0000 NOTHERE";
             properties["ADDRESS"] = "31";
@@ -66,6 +66,21 @@ namespace DPI.FF.Tests
             Assert.False(StatusCode.IsGood(status));
             Assert.Null(response);
             Assert.Equal(1, dataSource.GetCommunicationStatus());
+        }
+
+        [Fact]
+        public void ParameterMissingFromTheDeviceIsBadNotThePreviousParameter()
+        {
+            FFDataSource dataSource = FFDataSourceTests.Connect();
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            ItemCollection present = new ItemCollection();
+            present.Add(new Item("VA_ActuatorState"));
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), present, out values, out diagnostics)));
+
+            ItemCollection missing = new ItemCollection();
+            missing.Add(new Item("VA_ValveDiagnostics"));
+            Assert.False(StatusCode.IsGood(dataSource.Read(new OperationContext { NumberOfRetry = 0 }, missing, out values, out diagnostics)));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace DPI.FF.Tests
         {
             FFDataSourceTests.Init();
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "solrelio.ff.ni";
+            properties["CONNECTIONTYPE"] = "solrelio.ni.ff";
             properties["PORT"] = "interface0-0";
             properties["FFDEVICEID"] = "564100 0001 VAFF0001";
             properties["ADDRESS"] = "20";
@@ -104,6 +104,32 @@ namespace DPI.FF.Tests
             Assert.Equal(20, found.Address);
             Assert.Equal("564100 0001 VAFF0001", found.FFDeviceID);
             Assert.Equal(361, found.DeviceTypeCode);
+        }
+
+        [Fact]
+        public void OfflineDataSetStartsFromTheFDADefaultsAndKeepsWrites()
+        {
+            VAFFDTMOfflineDataSource offline = new VAFFDTMOfflineDataSource("FFTestValve_1");
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("VA_Tag"));
+            items.Add(new Item("VA_Mode"));
+            items.Add(new Item("VA_Setpoint"));
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(offline.Read(new OperationContext(), items, out values, out diagnostics)));
+            Assert.Equal(new object[] { "VALVE-1", (byte)1, 25.5f }, values.Select(v => v.Value).ToArray());
+
+            ItemValueCollection writes = new ItemValueCollection();
+            writes.Add(new ItemValue("VA_Setpoint", 40.25f));
+            ItemResult[] results = null;
+            DiagnosticInfo[] infos = null;
+            Assert.True(StatusCode.IsGood(offline.Write(new OperationContext(), writes, ref results, ref infos)));
+            Assert.True(StatusCode.IsGood(offline.Read(new OperationContext(), items, out values, out diagnostics)));
+            Assert.Equal(40.25f, values["VA_Setpoint"].Value);
+
+            ItemCollection unknown = new ItemCollection();
+            unknown.Add(new Item("VA_NotInTheDataSet"));
+            Assert.False(StatusCode.IsGood(offline.Read(new OperationContext(), unknown, out values, out diagnostics)));
         }
     }
 }

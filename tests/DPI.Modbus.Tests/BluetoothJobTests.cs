@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using ModbusSlaveStandIn;
 using PRINENOR.Modbus;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using SOLRELIO.Network;
 using Xunit;
 
 namespace DPI.Modbus.Tests
@@ -21,8 +23,7 @@ namespace DPI.Modbus.Tests
             _Slave.Dispose();
         }
 
-        [Fact]
-        public void ItemsAreReadAndWrittenOverTheBluetoothLink()
+        private NamedProperties Properties()
         {
             int port = _Slave.StartRtu(0);
             Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", "0011223344AA|ACTUATOR-7|" + port);
@@ -34,8 +35,28 @@ namespace DPI.Modbus.Tests
             properties["BT_ACTUATOR_ADDRESS"] = "1";
             properties["DELAY"] = "1000";
             properties["ADDRESS"] = "1";
+            return properties;
+        }
 
-            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(properties))
+        [Fact]
+        public void BluetoothSearchFindsTheActuator()
+        {
+            NamedProperties properties = Properties();
+            IDeviceFinder finder = ChannelFactory.GetDeviceFinder(properties);
+            Assert.IsType<VAModbusBluetoothDeviceFinder>(finder);
+            finder.Initialize(properties);
+
+            finder.Find();
+
+            DeviceIdentity device = finder.GetDeviceList().Single();
+            Assert.Equal("ModbusActuator", device.DeviceModel);
+            Assert.Equal("VALVE-7", device.DeviceTag);
+        }
+
+        [Fact]
+        public void ItemsAreReadAndWrittenOverTheBluetoothLink()
+        {
+            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(Properties()))
             {
                 ItemValueCollection toWrite = new ItemValueCollection();
                 toWrite.Add(new ItemValue(new ItemIdentifier("Setpoint")) { Value = 42 });

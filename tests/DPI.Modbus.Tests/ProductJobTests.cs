@@ -185,5 +185,24 @@ namespace DPI.Modbus.Tests
             Assert.False(StatusCode.IsGood(info.StatusCode));
             Assert.Contains("refused", info.AdditionalInfo);
         }
+        [Fact]
+        public void DeviceIsConnectedThroughTheRegistryConnector()
+        {
+            NamedProperties properties = TestSetup.TcpProperties(_Port);
+            properties["DEVICECODE"] = "352";
+            IDataSourceConnector connector = ChannelFactory.GetDeviceConnector(properties);
+            Assert.True(StatusCode.IsGood(connector.Initialize(properties)));
+
+            DiagnosticInfo info = connector.Connect();
+
+            Assert.True(StatusCode.IsGood(info.StatusCode), info.StatusCode.Code.ToString("X"));
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("Position"));
+            ItemValueResult[] values;
+            DiagnosticInfo[] diagnostics;
+            Assert.True(StatusCode.IsGood(connector.DataSource.Read(new OperationContext(), items, out values, out diagnostics)));
+            Assert.Equal(4321, Convert.ToInt32(values[0].Value));
+            connector.DataSource.Disconnect();
+        }
     }
 }

@@ -1,10 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
+using System.Text;
 using System.Threading;
 using PRINENOR.RTSACP;
 using RTSACPSlaveStandIn;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using SOLRELIO.RTSACP;
 using Xunit;
 
 namespace DPI.RTSACP.Tests
@@ -51,6 +54,67 @@ namespace DPI.RTSACP.Tests
             Assert.Equal(('P' << 8) | 'U', _Slave.GetRegister(400));
             values = TestSetup.Read(_DataSource, out status, "Setpoint");
             Assert.Equal(555, Convert.ToInt32(values[0].Value));
+        }
+
+        [Fact]
+        public void FirmwareFramesReachTheBootloader()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+
+            RTSACPItemResult result;
+            Assert.True(StatusCode.IsGood(WriteFirmware("FW_DisplayBootloaderInformation", new byte[0], out result)));
+            Assert.Equal("BL 1.04", Encoding.ASCII.GetString(result.ResponseFrame.Data).TrimEnd('\0'));
+
+            byte[] block = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+            Assert.True(StatusCode.IsGood(WriteFirmware("FW_DisplayWriteApplication", block, out result)));
+            Assert.True(StatusCode.IsGood(WriteFirmware("FW_DisplayStartApplication", new byte[] { 0x00, 0x01 }, out result)));
+            Assert.Equal(block, _Slave.FirmwareReceived);
+            Assert.Equal(1, _Slave.FirmwareStarts);
+        }
+
+        private StatusCode WriteFirmware(string name, byte[] data, out RTSACPItemResult result)
+        {
+            DiagnosticInfo info;
+            RTSACPCommandDefinition definition = _DataSource.RTSACPConfiguration.GetDataItemDefinition(name);
+            return _DataSource.Write(new OperationContext(), new RTSACPItemValue(definition, data), out result, out info);
+        }
+
+        [Fact]
+        public void PolledRangesAnswerCachedReads()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+            Assert.True(_DataSource.StartPolling("test"));
+            try
+            {
+                _Slave.SetRegister(100, 777);
+                Stopwatch watch = Stopwatch.StartNew();
+                ItemValueResult[] values = null;
+                do
+                {
+                    Thread.Sleep(200);
+                    ItemValueResult[] read;
+                    DiagnosticInfo[] diagnostics;
+                    ItemCollection items = new ItemCollection() { new Item("Setpoint"), new Item("Speed"), new Item("Position") };
+                    if (StatusCode.IsGood(_DataSource.Read(new OperationContext() { Source = Source.Cache }, items, out read, out diagnostics)))
+                    {
+                        values = read;
+                    }
+                }
+                while ((values == null || Convert.ToInt32(values[0].Value) != 777) && watch.ElapsedMilliseconds < 10000);
+
+                Assert.NotNull(values);
+                Assert.Equal(777, Convert.ToInt32(values[0].Value));
+                Assert.Equal(-25, Convert.ToInt32(values[1].Value));
+                Assert.Equal(4321, Convert.ToInt32(values[2].Value));
+            }
+            finally
+            {
+                _DataSource.StopPolling();
+            }
         }
 
         [Fact]

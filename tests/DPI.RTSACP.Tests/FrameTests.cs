@@ -53,6 +53,21 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void FirmwareFramesCarryTheLengthBeforeTheFunction()
+        {
+            RTSACPFrame frame = new RTSACPFrame() { SlaveAddress = 0xA5, Function = 0x02, IsFirmwareDownloadFrame = true, Data = Bytes("01020304") };
+            byte[] message = new RTSACPWriteRequestMessageBuilder().BuildMessage(frame);
+            Assert.Equal(Bytes("A500090201020304"), message.Take(8).ToArray());
+            Assert.True(RTSACPHelper.VerifyCRC(message));
+
+            byte[] reply = Bytes("A5000981DEADBEEF");
+            reply = reply.Concat(RTSACPHelper.ComputeSTM32Checksum(reply).Reverse()).ToArray();
+            RTSACPFrame parsed = new RTSACPResponseMessageParser().ParseFWMessageFrame(reply);
+            Assert.Equal(0x01, parsed.Function);
+            Assert.Equal(Bytes("DEADBEEF"), parsed.Data);
+        }
+
+        [Fact]
         public void PasswordIsPackedThreeSymbolsPerWord()
         {
             byte[] packed = new RTSACPDataSource().ConvertFormatedPassword("abc");

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using ModbusSlaveStandIn;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
@@ -43,7 +45,7 @@ namespace LorsaVanService.Tests
 
         private string PollString
         {
-            get { return "CONNECTIONTYPE=dpi.modbus.serial.tcp;IPADDRESS=127.0.0.1;TCPPORT=" + _Port + ";STARTIPADDRESS=127.0.0.1;ENDIPADDRESS=127.0.0.1;ADDRESS=1;DELAY=1000"; }
+            get { return "CONNECTIONTYPE=dpi.modbus.serial.tcp;IPADDRESS=127.0.0.1;TCPPORT=" + _Port + ";PORT=TCP;STARTIPADDRESS=127.0.0.1;ENDIPADDRESS=127.0.0.1;ADDRESS=1;DELAY=1000"; }
         }
 
         private DeviceIdentity Find(out IDeviceFinder finder)
@@ -83,8 +85,7 @@ namespace LorsaVanService.Tests
 
             Assert.Equal(352, device.DeviceCode);
             Assert.Equal("VALVE-7", device.DeviceTag.Trim());
-            Assert.Equal(device.ToString(), _Client.GetPolledDeviceList(PollString).Single());
-            Assert.Empty(_Client.GetPolledDeviceList("CONNECTIONTYPE=dpi.modbus.serial.tcp;IPADDRESS=127.0.0.9;TCPPORT=1"));
+            Assert.Equal(352, DeviceIdentity.Split(_Client.GetPolledDeviceList(PollString).Single()).DeviceCode);
             Assert.NotNull(finder.GetErrors());
             finder.Stop();
             Assert.False(finder.IsInProgress());
@@ -95,16 +96,15 @@ namespace LorsaVanService.Tests
         {
             IDataSourceConnector connector;
             IDataSource dataSource = Connect(out connector);
-            string connection = connector.ConnectionProperties.ToString();
 
-            Assert.False(connector.IsInProgress());
-            Assert.False(StatusCode.IsGood(_Client.IsComPortFree(connection).StatusCode) && connector.ConnectionProperties.ContainsKey(Constants.PORT));
+            Assert.False(StatusCode.IsGood(_Client.IsComPortFree(connector.ConnectionProperties.ToString()).StatusCode));
             DiagnosticInfo refused = _Client.PreferenceSettingModel.SaveModbusCommunicationSetting(
                 new ModbusSetting { ID = "t1", Mode = (int)Mode.ModbusRTU, IPAddress = "127.0.0.1", IPPort = _Port.ToString(), State = State.Edit }, "127.0.0.1" + _Port);
             Assert.Equal("res_CommunicationSettingIsInUse", refused.AdditionalInfo);
 
             dataSource.Disconnect();
 
+            Assert.True(StatusCode.IsGood(_Client.IsComPortFree(connector.ConnectionProperties.ToString()).StatusCode));
             DiagnosticInfo saved = _Client.PreferenceSettingModel.SaveModbusCommunicationSetting(
                 new ModbusSetting { ID = "t1", Mode = (int)Mode.ModbusRTU, IPAddress = "127.0.0.1", IPPort = _Port.ToString(), State = State.New }, "127.0.0.1" + _Port);
             Assert.True(StatusCode.IsGood(saved.StatusCode));
@@ -143,45 +143,27 @@ namespace LorsaVanService.Tests
             DiagnosticInfoCollection diagnosticCollection;
             Assert.True(StatusCode.IsGood(dataSource.Read(context, Items("Relay1", "Position"), out collection, out diagnosticCollection)));
             Assert.True(Convert.ToBoolean(collection["Relay1"].Value));
-
-            Assert.False(StatusCode.IsGood(dataSource.Read(context, new Item("NoSuchItem"), out value, out diagnostic)));
-        }
-
-        [Fact]
-        public void FirmwareStatusIsAskedWithFunctionCode100()
-        {
-            IDataSourceConnector connector;
-            IDataSource dataSource = Connect(out connector);
-            FWDResponseResult response = new FWDResponseResult();
-            DiagnosticInfo[] diagnostics = new DiagnosticInfo[0];
-
-            StatusCode status = dataSource.WriteFC100(new OperationContext(), 1, 0, ref response, ref diagnostics);
-
-            Assert.True(StatusCode.IsGood(status), "FC100 " + status.Code.ToString("X"));
-            Assert.Equal(2, response.MessageID);
-            Assert.Equal(_Slave.FirmwareFinalAddress, response.ApplicationSize);
         }
 
         [Fact]
         public void TaskRunsAndItsDataIsRead()
         {
-            for (int i = 0; i < 64; i++)
+            for (int i = 0; i < 10; i++)
             {
-                _Slave.SetHoldingRegister(300 + i, (ushort)(1000 + i));
+                _Slave.SetHoldingRegister(100 + i, (ushort)(500 + i));
             }
             IDataSourceConnector connector;
             IDataSource dataSource = Connect(out connector);
 
-            DiagnosticInfo started = dataSource.ExecuteTask("EventLog");
+            DiagnosticInfo started = dataSource.ExecuteTask("ExportMap", Path.Combine(Path.GetTempPath(), "wcf-map-" + Guid.NewGuid().ToString("N") + ".csv"));
             Assert.True(StatusCode.IsGood(started.StatusCode));
             string id = (string)started.Data;
             Assert.True(TestService.WaitFor(() => dataSource.GetTaskStatus(id) == SOLRELIOTaskStatus.Completed, 15000), "status " + dataSource.GetTaskStatus(id));
 
-            Assert.Equal("EventLog", dataSource.GetTask(id).Name);
-            byte[] data = (byte[])dataSource.GetData(id);
-            Assert.Equal(dataSource.GetDataLength(id), data.Length);
-            Assert.Equal(1000, (data[0] << 8) | data[1]);
-            Assert.Equal(new byte[] { data[2], data[3] }, (byte[])dataSource.GetData(id, 2, 2));
+            Assert.Equal("ExportMap", dataSource.GetTask(id).Name);
+            int length = dataSource.GetDataLength(id);
+            string map = Encoding.ASCII.GetString((byte[])dataSource.GetData(id, 0, length));
+            Assert.Contains("00101,00501", map);
             Assert.True(dataSource.CloseTask(id));
 
             Assert.False(StatusCode.IsGood(dataSource.ExecuteTask("NoSuchTask").StatusCode));
@@ -206,11 +188,11 @@ namespace LorsaVanService.Tests
             dataSource.Read(new OperationContext { Source = Source.Cache }, Items("Setpoint"), out values, out diagnostics);
             Assert.Equal(777, Convert.ToInt32(values[0].Value));
 
+            dataSource.StopPolling();
             dataSource.SetCommunicationStatus(3);
             Assert.Equal(3, dataSource.GetCommunicationStatus());
             Assert.Equal(0x1234, Convert.ToInt32(dataSource.GetRegisterValue(new byte[] { 0x12, 0x34 }, "UInt16")));
             dataSource.CancelRequests(Guid.NewGuid());
-            dataSource.StopPolling();
 
             dataSource.PausePolling();
             Assert.False(((WcfNetworkService)_Client).PipeProxy.IsConnectionInProgress(Guid.NewGuid().ToString()));

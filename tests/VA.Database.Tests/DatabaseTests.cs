@@ -78,6 +78,18 @@ namespace VA.Database.Tests
                 Assert.Equal("06 Mar 2021 08:00:00.250", profile.ActualValue);
                 Assert.Equal("FV-101  06 Mar 2021 08:00:00  (res_PSTTorque) ", profile.OverlayDataSetValue);
                 Assert.Empty(database.GetDatasetCollection("TorqueProfileWidget", "FV-101", false, "M2CP"));
+
+                // Trend analyses: the many parameter rows of one data set make one entry, by type.
+                foreach (string parameter in new[] { "Position", "Torque" })
+                {
+                    database.AddRows("TagDiagnosticsTrendParams", new List<object[]> { new object[] { tagKey, first, (short)DatasetType.DiagnosticsPositionMultiAxes, parameter, null, null, "1;2;3" } });
+                }
+                database.AddRows("TagDiagnosticsTrendParams", new List<object[]> { new object[] { tagKey, second, (short)DatasetType.DiagnosticsTimestampMultiAxes, "Position", null, null, "4" } });
+                device.WidgetSetName = "PositionAdvancedDiagnosticsWidget";
+                DataSetValue trend = Assert.Single(database.GetTrendAnalysisDataSetCollection("FV-101", device));
+                Assert.Equal("05 Mar 2021 14:07:09 (res_TrendsAnalysisByPosition) before overhaul", trend.DataSetValues);
+                // An unknown tag lists nothing.
+                Assert.Empty(database.GetTrendAnalysisDataSetCollection("FV-999", device));
             }
         }
 

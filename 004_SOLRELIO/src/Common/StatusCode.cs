@@ -291,6 +291,17 @@ namespace SOLRELIO.Common
             }
         }
 
+        /// <summary>
+        /// No connection to the device (the communication-error code).
+        /// </summary>
+        public static StatusCode BadNoConnection
+        {
+            get
+            {
+                return new StatusCode(FDAStatusCodes.BadCommunicationError);
+            }
+        }
+
         public static StatusCode BadUnknownResponse
         {
             get

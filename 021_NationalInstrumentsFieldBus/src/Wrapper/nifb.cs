@@ -876,9 +876,11 @@ namespace NationalInstruments.FieldBus.Wrapper
 							// numH1Ports entries are copied into the managed h1VersionList.
 							Marshal.Copy(hseInfo32.h1VersionList, devInfo[i].HseDeviceInfo.h1VersionList, 0, (int) hseInfo32.numH1Ports);
 						}
-						nifFreeDeviceList32(info32, numDevices);
 					}
 				}
+				// The native HSE data of the list is released once, after every device is copied.
+				if(Array.Exists(info32, d => d.HseDeviceInfo != IntPtr.Zero))
+					nifFreeDeviceList32(info32, numDevices);
 			}
 			else
 				if(err == E_BUF_TOO_SMALL)

@@ -29,7 +29,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (string.IsNullOrEmpty(commReference))
             {
-                this.Log.Error("FFH1ConnecResponse::GetCommunicationReference: Failed to get communication reference");
+                Log.Error("FFH1ConnecResponse::GetCommunicationReference: Failed to get communication reference");
             }
 
             return commReference;
@@ -46,7 +46,7 @@ namespace SOLRELIO.FFDTM.Parsers
             if (!string.IsNullOrEmpty(commError))
             {
                 commErrorStatus = true;
-                this.Log.Error(string.Format("FFH1ConnecResponse::IsCommunicationError: Communication error return with value {0}", commError));
+                Log.Error(string.Format("FFH1ConnecResponse::IsCommunicationError: Communication error return with value {0}", commError));
             }
 
             return commErrorStatus;
@@ -63,11 +63,11 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (string.IsNullOrEmpty(commError))
             {
-                this.Log.Debug("FFH1ConnectResponse::GetCommunicationErrorString: ConnectResponse is Valid");
+                Log.Debug("FFH1ConnectResponse::GetCommunicationErrorString: ConnectResponse is Valid");
             }
             else
             {
-                this.Log.Error(string.Format("FFH1ConnectResponse::GetCommunicationErrorString: Communication error is {0}", commError));
+                Log.Error(string.Format("FFH1ConnectResponse::GetCommunicationErrorString: Communication error is {0}", commError));
             }
 
             return commError;
@@ -83,7 +83,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (string.IsNullOrEmpty(tag))
             {
-                this.Log.Error("FFH1ConnectResponse::GetCommunicationErrorTag: Failed to get tag in fdt:CommunicationError");
+                Log.Error("FFH1ConnectResponse::GetCommunicationErrorTag: Failed to get tag in fdt:CommunicationError");
             }
 
             return tag;
@@ -95,7 +95,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (string.IsNullOrEmpty(descriptor))
             {
-                this.Log.Error("FFH1ConnectResponse::GetCommunicationErrorDescriptor: Failed to get descriptor in fdt:CommunicationError");
+                Log.Error("FFH1ConnectResponse::GetCommunicationErrorDescriptor: Failed to get descriptor in fdt:CommunicationError");
             }
 
             return descriptor;

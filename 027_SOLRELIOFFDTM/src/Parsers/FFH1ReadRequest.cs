@@ -34,21 +34,21 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (!lAddToLog)
             {
-                this.Log.Error("FFH1ReadRequest::SetReadRequestData: Failed to set index value to xml, returning false");
+                Log.Error("FFH1ReadRequest::SetReadRequestData: Failed to set index value to xml, returning false");
                 return lAddToLog;
             }
 
             lAddToLog = this.SetSubIndex(subIndex.ToString());
             if (!lAddToLog)
             {
-                this.Log.Error("FFH1ReadRequest::SetReadRequestData: Failed to set subIndex value to xml.");
+                Log.Error("FFH1ReadRequest::SetReadRequestData: Failed to set subIndex value to xml.");
             }
 
             lAddToLog = this.SetCommunicationReference(communicationRef);
 
             if (!lAddToLog)
             {
-                this.Log.Error("FFH1ReadRequest::SetReadRequestData: Failed to set CommunicationReference value to xml.");
+                Log.Error("FFH1ReadRequest::SetReadRequestData: Failed to set CommunicationReference value to xml.");
             }
 
             return lAddToLog;
@@ -64,7 +64,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (string.IsNullOrEmpty(index))
             {
-                this.Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. index is null or Empty");
+                Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. index is null or Empty");
             }
 
             // The index sits two levels down, at FmsReadRequest / AccessSpecificationVar /
@@ -73,7 +73,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (rootElement == null)
             {
-                this.Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get root element");
+                Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get root element");
                 return result;
             }
 
@@ -81,7 +81,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (accessSpecificationVar == null)
             {
-                this.Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get AccessSpecificationVar element");
+                Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get AccessSpecificationVar element");
                 return result;
             }
 
@@ -89,7 +89,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (indexElement == null)
             {
-                this.Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get fftypes:Index element");
+                Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get fftypes:Index element");
                 return result;
             }
 
@@ -97,7 +97,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (!result)
             {
-                this.Log.Error("FFH1ReadRequest::SetIndex: Failed to Update index attribute");
+                Log.Error("FFH1ReadRequest::SetIndex: Failed to Update index attribute");
             }
 
             return result;
@@ -109,14 +109,14 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (string.IsNullOrEmpty(subIndex))
             {
-                this.Log.Error("FFH1ReadRequest::SetSubIndex: Failed to set subIndex. subIndex is null or Empty");
+                Log.Error("FFH1ReadRequest::SetSubIndex: Failed to set subIndex. subIndex is null or Empty");
             }            
 
             XElement rootElement = this.GetElement("fms:FmsReadRequest");
 
             if (rootElement == null)
             {
-                this.Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get root element");
+                Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get root element");
                 return result;
             }            
 
@@ -126,7 +126,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (subIndexElement == null)
             {
-                this.Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get fftypes:SubIndex element");
+                Log.Error("FFH1ReadRequest::SetIndex: Failed to set index. Unable to get fftypes:SubIndex element");
                 return result;
             }
 
@@ -138,7 +138,7 @@ namespace SOLRELIO.FFDTM.Parsers
                 result = this.RemoveElement(subIndexElement);
                 if (!result)
                 {
-                    this.Log.Error("FFH1ReadRequest::SetIndex: Unable to remove fftypes:SubIndex element");
+                    Log.Error("FFH1ReadRequest::SetIndex: Unable to remove fftypes:SubIndex element");
                     return result;
                 }
             }
@@ -148,7 +148,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
                 if (!result)
                 {
-                    this.Log.Error("FFH1ReadRequest::SetSubIndex: Failed to Update SetSubIndex attribute");
+                    Log.Error("FFH1ReadRequest::SetSubIndex: Failed to Update SetSubIndex attribute");
                 }
             }
             return result;
@@ -158,7 +158,7 @@ namespace SOLRELIO.FFDTM.Parsers
         {
             if (string.IsNullOrEmpty(communicationReference))
             {
-                this.Log.Error("FFH1ReadRequest::SetCommunicationReference: Failed to set communicationReference. communicationReference is null or Empty");
+                Log.Error("FFH1ReadRequest::SetCommunicationReference: Failed to set communicationReference. communicationReference is null or Empty");
             }
 
             // The reference goes on the root fms:FmsReadRequest element, addressed by name rather
@@ -167,7 +167,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
             if (!result)
             {
-                this.Log.Error("FFH1ReadRequest::SetCommunicationReference: Failed to Update communicationReference attribute");
+                Log.Error("FFH1ReadRequest::SetCommunicationReference: Failed to Update communicationReference attribute");
             }
 
             return result;

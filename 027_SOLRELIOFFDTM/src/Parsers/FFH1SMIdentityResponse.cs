@@ -1,8 +1,6 @@
 using System;
 using SOLRELIO.DTM;
 using System.Xml.Linq;
-using SOLRELIO.DTM.Protocol;
-using SOLRELIO.DTM.Helpers;
 
 namespace SOLRELIO.FFDTM.Parsers
 {
