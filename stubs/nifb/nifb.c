@@ -8,6 +8,10 @@
  * The transducer block's RESERVED_A (OD index 1296) embeds a Modbus RTU slave: a request
  * written there is answered on the next read of the parameter (reply + CRC, zero padded).
  *
+ * The Communications Manager runs until nifShutdownCM (then sessions are refused until
+ * nifStartupCM); a domain download needs the file to exist. Alerts, trends and object
+ * attributes are not simulated (their entry points are not exported).
+ *
  * Only the entry points the managed object model uses are exported. Names follow the
  * wrapper's interMac syntax: "#n" (ordinal: OD index in a VFD, relative index in a block,
  * block ordinal in nifOpenBlock), "@n" (OD index), "name.n" (element n) and "TAG.@n".
@@ -28,9 +32,12 @@
 #define E_NOT_FOUND (-2)
 #define E_BAD_ARGUMENT (-5)
 #define E_BUF_TOO_SMALL (-7)
+#define E_SERVER_NOT_RESPONDING (-13)
 #define E_ORDINAL_NUM_OUT_OF_RANGE (-27)
 #define E_PARAMETER_CHECK (-37)
 #define E_DATA_NEVER_WRITABLE (-41)
+#define E_SHUTDOWN_FORCE (-62)
+#define E_FILE_NOT_FOUND (-63)
 
 /* FF data types and object codes */
 #define FF_INTEGER16 3
@@ -124,7 +131,9 @@ enum { K_SESSION = 1, K_LINK = 2, K_DEVICE = 3, K_VFD = 4, K_BLOCK = 5, K_MIB = 
 #define NUM(d) ((d) & 0xFFF)
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-static int sessions;
+static int sessions;          /* sessions opened so far (numbers the session descriptors) */
+static int openSessions;      /* sessions not closed yet */
+static int cmRunning = 1;     /* the Communications Manager runs unless shut down */
 
 /* ---- Modbus slave ---- */
 static uint16_t holding[65536], inputRegs[65536];
@@ -338,7 +347,7 @@ static param_t *resolve(int desc, const char *name, int *sub, int *err)
 static int valid_desc(int desc)
 {
     switch (KIND(desc)) {
-    case K_SESSION: return sessions > 0;
+    case K_SESSION: return cmRunning && openSessions > 0;
     case K_LINK: case K_DEVICE: case K_VFD: case K_MIB: return NUM(desc) == 1;
     case K_BLOCK: return NUM(desc) < NUM_BLOCKS;
     default: return 0;
@@ -352,11 +361,32 @@ static void copy_str(char *dst, size_t cap, const char *src)
 }
 
 /* ---- exported API ---- */
+int nifStartupCM(uint32_t *windowStyle, uint32_t *interval)
+{
+    pthread_mutex_lock(&lock);
+    cmRunning = 1;
+    pthread_mutex_unlock(&lock);
+    return E_OK;
+}
+
+/* Stops the Communications Manager; sessions still open are dropped (forced shutdown). */
+int nifShutdownCM(uint32_t *interval)
+{
+    pthread_mutex_lock(&lock);
+    int forced = openSessions > 0;
+    openSessions = 0;
+    cmRunning = 0;
+    pthread_mutex_unlock(&lock);
+    return forced ? E_SHUTDOWN_FORCE : E_OK;
+}
+
 int nifOpenSession(void *reserved, int *ud)
 {
     pthread_mutex_lock(&lock);
+    if (!cmRunning) { pthread_mutex_unlock(&lock); *ud = 0; return E_SERVER_NOT_RESPONDING; }
     load_modbus();
     sessions++;
+    openSessions++;
     *ud = DESC(K_SESSION, sessions & 0xFFF);
     pthread_mutex_unlock(&lock);
     return E_OK;
@@ -365,6 +395,19 @@ int nifOpenSession(void *reserved, int *ud)
 int nifClose(int ud)
 {
     if (!valid_desc(ud)) return E_INVALID_DESCRIPTOR;
+    pthread_mutex_lock(&lock);
+    if (KIND(ud) == K_SESSION && openSessions > 0) openSessions--;
+    pthread_mutex_unlock(&lock);
+    return E_OK;
+}
+
+/* Loads a domain (program or data set) from a file into the device: the file must exist. */
+int nifDownloadDomain(int ud, uint32_t index, const char *fileName)
+{
+    if (KIND(ud) != K_VFD) return E_INVALID_DESCRIPTOR;
+    FILE *f = fileName ? fopen(fileName, "rb") : NULL;
+    if (!f) return E_FILE_NOT_FOUND;
+    fclose(f);
     return E_OK;
 }
 

@@ -56,8 +56,11 @@ namespace DPI.DortaTro.Tests
         private static DortaTroDeviceConnector Connect(NamedProperties properties)
         {
             DortaTroDeviceConnector connector = new DortaTroDeviceConnector();
-            Assert.True(StatusCode.IsGood(connector.Initialize(properties)));
+            StatusCode initialized = connector.Initialize(properties);
+            Assert.NotNull(initialized);
+            Assert.True(StatusCode.IsGood(initialized));
             DiagnosticInfo diagnosticInfo = connector.Connect();
+            Assert.NotNull(diagnosticInfo);
             Assert.True(connector.IsConnected, "not connected");
             Assert.True(StatusCode.IsGood(diagnosticInfo.StatusCode), "connect status " + diagnosticInfo.StatusCode.Code.ToString("X"));
             return connector;
@@ -79,7 +82,7 @@ namespace DPI.DortaTro.Tests
             return status;
         }
 
-        private static StatusCode Write(IDataSource dataSource, string name, object value)
+        private static StatusCode Write(DataSource dataSource, string name, object value)
         {
             ItemValueCollection items = new ItemValueCollection();
             items.Add(new ItemValue(new ItemIdentifier(name)) { Value = value });
@@ -188,7 +191,7 @@ namespace DPI.DortaTro.Tests
             DortaTroDeviceConnector connector = Connect(FFProperties());
             try
             {
-                StatusCode status = Write(connector.DataSource, "VA_Serial", 1);
+                StatusCode status = Write((DataSource)connector.DataSource, "VA_Serial", 1);
                 Assert.Equal(0x80730000u, status.Code);
 
                 object serial;

@@ -142,6 +142,31 @@ namespace NationalInstruments.FieldBus.Tests
             }
         }
 
+        [Fact]
+        public void CommunicationsManagerShutdownRefusesSessionsUntilStartup()
+        {
+            NifbApplication application = new NifbApplication();
+            Session open = new Session();
+            open.Open();
+
+            Assert.Equal(ErrorCode.E_SHUTDOWN_FORCE, application.nifShutdownCM(0));
+            Assert.Throws<FBServerNotRespondingException>(() => new Session().Open());
+
+            Assert.Equal(ErrorCode.E_OK, application.nifStartupCM(0, 0));
+            Vfd vfd = OpenVfd(out Session session);
+            try
+            {
+                string domain = System.IO.Path.GetTempFileName();
+                vfd.DownloadDomain(1, domain);
+                System.IO.File.Delete(domain);
+                Assert.Throws<FBUnknownException>(() => vfd.DownloadDomain(1, domain));
+            }
+            finally
+            {
+                session.Close();
+            }
+        }
+
         private static void Send(ArrayParameter reserved, byte[] pdu)
         {
             ushort crc = 0xFFFF;
