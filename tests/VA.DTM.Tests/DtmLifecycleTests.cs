@@ -96,5 +96,28 @@ namespace VA.DTM.Tests
                 Assert.Equal("126", loaded.DtmBase.DtmInfo.DeviceTypeID);
             }
         }
+            [Fact]
+        public void UserDialogAndAuditTrail_GoThroughTheFrame()
+        {
+            FdtFrame frame = new FdtFrame(App.Path + System.IO.Path.DirectorySeparatorChar);
+            DTMLorsaVan dtm = CreateAsFrame(frame, "maintenance");
+
+            frame.DialogAnswer = "buttonOk";
+            Assert.Equal("buttonOk", dtm.ShowUserDialog(string.Empty, string.Empty, "Stroke test done", "buttonsOk", "buttonOk"));
+            Assert.Contains("Stroke test done", frame.Dialogs[0]);
+            Assert.Contains("messageType=\"messageInformation\"", frame.Dialogs[0]);
+
+            // Sequences nest: only the outermost start and end reach the frame.
+            Assert.True(dtm.StartAuditSequence());
+            Assert.True(dtm.StartAuditSequence());
+            dtm.AuditTrailEvent("VA_Tag changed");
+            Assert.False(dtm.EndAuditSequence());
+            Assert.True(dtm.EndAuditSequence());
+            dtm.AuditTrailEvent("outside a sequence");
+
+            Assert.Equal(new[] { "VA_Tag changed" }, frame.AuditTrail);
+            Assert.Single(frame.Events, e => e.StartsWith("OnStartTransaction:TV-101:"));
+            Assert.Single(frame.Events, e => e.StartsWith("OnEndTransaction:TV-101:"));
+        }
     }
 }
