@@ -3035,6 +3035,8 @@ namespace SOLRELIO.DTM
             }
             if (_AuditSeqCount > 0)
             {
+                // A nested sequence: counted, so that only the outermost end closes the transaction.
+                _AuditSeqCount++;
                 Log.Debug(string.Format("DeviceDTMBase::IGenericAuditTrail_StartAuditSequence: Audit Trail Transaction already started. Count = {0}", _AuditSeqCount));
                 return true;
             }

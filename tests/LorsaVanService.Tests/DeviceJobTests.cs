@@ -177,6 +177,8 @@ namespace LorsaVanService.Tests
             _Client.RegisterCallback("alice");
             List<ItemValueResult> pushed = new List<ItemValueResult>();
             _Client.OnItemValueResultNotification += results => { lock (pushed) pushed.AddRange(results.Where(R => R != null)); };
+            int traffic = 0;
+            _Client.OnTrafficUpdatedEvent += (properties, buffer) => { if (buffer != null && buffer.RequestData != null) System.Threading.Interlocked.Increment(ref traffic); };
             IDataSourceConnector connector;
             IDataSource dataSource = Connect(out connector);
 
@@ -187,6 +189,7 @@ namespace LorsaVanService.Tests
             DiagnosticInfo[] diagnostics;
             dataSource.Read(new OperationContext { Source = Source.Cache }, Items("Setpoint"), out values, out diagnostics);
             Assert.Equal(777, Convert.ToInt32(values[0].Value));
+            Assert.True(traffic > 0, "no traffic pushed");
 
             dataSource.StopPolling();
             dataSource.SetCommunicationStatus(3);

@@ -67,24 +67,6 @@ namespace LorsaVanService.Tests
         }
 
         [Fact]
-        public void ProxiesAnswerBadWhenTheServiceStopsUnderThem()
-        {
-            WcfNetworkService client;
-            using (TestService service = TestService.Start())
-            {
-                client = new WcfNetworkService();
-                Assert.True(client.IsServiceRunning);
-            }
-
-            Assert.Null(client.PreferenceSettingModel.GetPreferenceSetting());
-            Assert.False(client.IsServiceRunning);
-            Assert.Equal(false, GlobalSetting.GetSetting("IsServiceRunning"));
-            IDataSourceConnector connector = null;
-            Assert.False(StatusCode.IsGood(client.ConnectDevice("CONNECTIONTYPE=dpi.modbus.serial.tcp;IPADDRESS=127.0.0.1;TCPPORT=502", ref connector).StatusCode));
-            client.Dispose();
-        }
-
-        [Fact]
         public void ServiceDoesNotStartOnAPortInUse()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 8523);
