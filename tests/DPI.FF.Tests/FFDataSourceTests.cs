@@ -115,5 +115,27 @@ namespace DPI.FF.Tests
             Assert.Equal(2, Convert.ToInt32(values["VA_ActuatorState"].Value));
             Assert.Equal(0, Convert.ToInt32(values["VA_TorqueState"].Value));
         }
+
+        [Fact]
+        public void ReadCommandsTakeSimpleVariableAndRecordValues()
+        {
+            FFDataSource dataSource = Connect();
+            ItemValueCollection itemsToWrite = new ItemValueCollection();
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("VA_Setpoint")) { Value = 33.5f });
+            ItemResultCollection writeResults;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), itemsToWrite, out writeResults, out diagnostics)));
+
+            // a simple variable comes back as one value, a record as one value per element
+            ItemCollection itemsToRead = new ItemCollection();
+            itemsToRead.Add(new Item("VA_SetpointRead"));
+            itemsToRead.Add(new Item("VA_PrimaryStatus"));
+            itemsToRead.Add(new Item("VA_PrimaryValue"));
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), itemsToRead, out values, out diagnostics)));
+            Assert.Equal(33.5f, Convert.ToSingle(values["VA_SetpointRead"].Value));
+            Assert.Equal(0x80, Convert.ToInt32(values["VA_PrimaryStatus"].Value));
+            Assert.Equal(50f, Convert.ToSingle(values["VA_PrimaryValue"].Value));
+        }
     }
 }

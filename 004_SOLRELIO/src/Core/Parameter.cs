@@ -1084,12 +1084,19 @@ namespace SOLRELIO.Core
 
 
         /// <summary>
-        /// This overload does nothing.
+        /// Takes a value the channel has already read as an object (an FF simple variable, or one
+        /// element of a record). A byte buffer unpacks as Unpack(byte[]) does; any other value is
+        /// kept as it came.
         /// </summary>
         public void Unpack(object dataValue, string commandIndex = "")
         {
-
-
+            byte[] dataBuffer = dataValue as byte[];
+            if (dataBuffer != null)
+            {
+                Unpack(dataBuffer);
+                return;
+            }
+            _Value = dataValue;
         }
 
         #endregion
