@@ -869,7 +869,7 @@ namespace SOLRELIO.WCFService
         }
         public void RemoveDevices(string port)
         {
-
+            RemoveDeviceTags(port);
         }
 
         public void UpdateDeviceTag(string port, object value)
