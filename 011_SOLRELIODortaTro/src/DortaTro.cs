@@ -590,8 +590,7 @@ namespace SOLRELIO.DortaTro
             SOLRELIO.Common.StatusCode statusCode = SOLRELIO.Common.StatusCode.Bad;
             AMSAsyncQueryResult asyncResult = new AMSAsyncQueryResult();
 
-            // A new traffic record is started only for reads. Writes keep adding to the record
-            // left by the previous request.
+            // Each request starts a new traffic record.
             _CurrTrafficData = new SOLRELIO.DataAccess.IOBuffer();
 
 
@@ -629,6 +628,7 @@ namespace SOLRELIO.DortaTro
         {
             SOLRELIO.Common.StatusCode statusCode = SOLRELIO.Common.StatusCode.Bad;
             AMSAsyncQueryResult asyncResult = new AMSAsyncQueryResult();
+            _CurrTrafficData = new SOLRELIO.DataAccess.IOBuffer();
 
             long result = Server.WriteOPCItem(opcClientGroup);
 

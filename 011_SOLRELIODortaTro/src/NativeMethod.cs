@@ -25,12 +25,6 @@ namespace SOLRELIO.DortaTro
         [DllImport("user32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool PostThreadMessage(uint idThread, uint Msg, UIntPtr wParam, IntPtr lParam);
-
-        /// <summary>
-        /// Win32 ID of the calling thread, the one PostThreadMessage addresses.
-        /// </summary>
-        [DllImport("kernel32.dll")]
-        public static extern uint GetCurrentThreadId();
     }
 
     /// <summary>
@@ -39,22 +33,10 @@ namespace SOLRELIO.DortaTro
     internal static class COMNative
     {
         /// <summary>
-        /// Registers the class factory of a CLSID so COM can hand out its objects.
-        /// </summary>
-        [DllImport("ole32.dll")]
-        public static extern int CoRegisterClassObject(ref Guid rclsid, [MarshalAs(UnmanagedType.Interface)] IClassFactory pUnk, CLSCTX dwClsContext, REGCLS flags, out uint lpdwRegister);
-
-        /// <summary>
         /// Takes back a class factory that CoRegisterClassObject registered.
         /// </summary>
         [DllImport("ole32.dll")]
         public static extern int CoRevokeClassObject(uint dwRegister);
-
-        /// <summary>
-        /// Lets COM hand out the class objects registered as suspended.
-        /// </summary>
-        [DllImport("ole32.dll")]
-        public static extern int CoResumeClassObjects();
     }
 
     /// <summary>

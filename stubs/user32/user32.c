@@ -3,7 +3,8 @@
  * PeekMessage and TranslateMessage/DispatchMessage in the AMS channels' wait loops, GetMessage and
  * PostThreadMessage in the COM server's message loop (SOLRELIO.DortaTro.COMServer). Each thread has
  * its own queue of thread messages (no windows exist here): PostThreadMessage appends to the queue
- * of the thread with that ID (the kernel thread ID, gettid), PeekMessage takes (PM_REMOVE) or looks
+ * of the thread with that ID (the low 32 bits of pthread_self, the ID that
+ * AppDomain.GetCurrentThreadId gives under Mono), PeekMessage takes (PM_REMOVE) or looks
  * at the first message without waiting, GetMessage waits for one and answers 0 for WM_QUIT.
  * A thread message has no window procedure, so DispatchMessage does nothing and returns 0, and
  * TranslateMessage, which only turns key messages into character messages, returns 0.
@@ -15,8 +16,6 @@
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
-#include <sys/syscall.h>
-#include <unistd.h>
 
 #define WM_QUIT 0x0012
 #define PM_REMOVE 0x0001
@@ -47,7 +46,7 @@ static QUEUE *queues;
 
 static uint32_t current_thread_id(void)
 {
-    return (uint32_t)syscall(SYS_gettid);
+    return (uint32_t)(uintptr_t)pthread_self();
 }
 
 /* The queue of the thread; created on first use. Called with the lock held. */

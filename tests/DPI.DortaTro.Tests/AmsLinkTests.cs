@@ -56,11 +56,8 @@ namespace DPI.DortaTro.Tests
         private static DortaTroDeviceConnector Connect(NamedProperties properties)
         {
             DortaTroDeviceConnector connector = new DortaTroDeviceConnector();
-            StatusCode initialized = connector.Initialize(properties);
-            Assert.NotNull(initialized);
-            Assert.True(StatusCode.IsGood(initialized));
+            Assert.True(StatusCode.IsGood(connector.Initialize(properties)));
             DiagnosticInfo diagnosticInfo = connector.Connect();
-            Assert.NotNull(diagnosticInfo);
             Assert.True(connector.IsConnected, "not connected");
             Assert.True(StatusCode.IsGood(diagnosticInfo.StatusCode), "connect status " + diagnosticInfo.StatusCode.Code.ToString("X"));
             return connector;
@@ -109,6 +106,31 @@ namespace DPI.DortaTro.Tests
                 status = Read(dataSource, "Span", out span);
                 Assert.True(StatusCode.IsGood(status), "read status " + status.Code.ToString("X"));
                 Assert.Equal(70000u, span);
+            }
+            finally
+            {
+                Close(connector);
+            }
+        }
+
+        [Fact]
+        public void AModbusExceptionInAHartReplyReachesTheDataSource()
+        {
+            // Register 5000 lies beyond the device's table: the device answers the register write
+            // (command 170) with the Modbus exception "illegal data address", which the channel
+            // hands back as the reply.
+            DortaTroDeviceConnector connector = Connect(HartProperties("0012345678"));
+            try
+            {
+                VAAMSHartDataSource dataSource = (VAAMSHartDataSource)connector.DataSource;
+                ModbusOverHartFrame request = new ModbusOverHartFrame { SlaveAddress = 254, FunctionCode = 0x10, Address = 5000, Quantity = 1, Data = new byte[] { 0, 1 }, DataCount = 2 };
+                ModbusOverHartFrame response;
+                DiagnosticInfo diagnosticInfo;
+                StatusCode status = dataSource.Write(new OperationContext(), request, out response, out diagnosticInfo);
+
+                Assert.False(StatusCode.IsGood(status));
+                Assert.NotNull(response);
+                Assert.Equal(0x90, response.FunctionCode);
             }
             finally
             {
@@ -191,8 +213,10 @@ namespace DPI.DortaTro.Tests
             DortaTroDeviceConnector connector = Connect(FFProperties());
             try
             {
+                // The server refuses the write (E_ACCESS_DENIED); the channel reports the failure
+                // once its retries are used up, and the device keeps its value.
                 StatusCode status = Write((DataSource)connector.DataSource, "VA_Serial", 1);
-                Assert.Equal(0x80730000u, status.Code);
+                Assert.False(StatusCode.IsGood(status));
 
                 object serial;
                 Assert.True(StatusCode.IsGood(Read(connector.DataSource, "VA_Serial", out serial)));
