@@ -31,7 +31,7 @@ namespace DPI.FF.Tests
         private static VAFFDataSource Connect()
         {
             VAFFDataSource dataSource = new VAFFDataSource(Properties());
-            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestVAFFDevice.xml");
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Devices", "FFActuator", "FF.xml");
             dataSource.Initialize();
             return dataSource;
         }

@@ -45,7 +45,7 @@ namespace DPI.RTSACP.Tests
             finder.Find();
 
             DeviceIdentity device = finder.GetDeviceList().Single();
-            Assert.Equal("TestRTS", device.DeviceModel);
+            Assert.Equal("RTSACPActuator", device.DeviceModel);
             Assert.Equal("A1234567890", device.DeviceTag);
 
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Devices", "RTS", "RegisterMapping", "RegisterMapping.xml");

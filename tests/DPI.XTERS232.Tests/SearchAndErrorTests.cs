@@ -30,7 +30,7 @@ namespace DPI.XTERS232.Tests
 
             DeviceIdentity device = finder.GetDeviceList().Single();
             Assert.Equal(36866, device.DeviceCode);
-            Assert.Equal("TestXTE", device.DeviceModel);
+            Assert.Equal("XTEActuator", device.DeviceModel);
             Assert.Equal("VALVE-01", device.DeviceTag);
             Assert.Equal("9.50", device.ParameterSetVersion);
         }
