@@ -548,7 +548,7 @@ namespace SOLRELIO.WCFService
                     // For these three Bluetooth types the call blocks until discovery finishes.
                     // The 500 ms wait comes first, and the loop then checks IsInProgress every 200
                     // ms. The loop has no upper bound.
-                    if (connectionString.Contains("dpi.modbus.serial.bluetooth") || connectionString.Contains("dpi.xters232.serial.bluetooth") || connectionString.Contains("solrelio.rtsacp.serial.bluetooth"))
+                    if (connectionString.Contains("solrelio.modbus.serial.bluetooth") || connectionString.Contains("solrelio.xters232.serial.bluetooth") || connectionString.Contains("solrelio.rtsacp.serial.bluetooth"))
                     {
                         System.Threading.Thread.Sleep(500);
                         while (deviceFinder.IsInProgress())
@@ -642,7 +642,7 @@ namespace SOLRELIO.WCFService
                         result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
                         break;
                     }
-                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "dpi.modbus.serial.bluetooth")
+                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.modbus.serial.bluetooth")
                     {
                         if (namedProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(namedProperties["BT_DEST_DEVICE_NAME"]))
                         {
@@ -656,7 +656,7 @@ namespace SOLRELIO.WCFService
                             }
                         }
                     }
-                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "dpi.xters232.serial.bluetooth" || deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.rtsacp.serial.bluetooth")
+                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.xters232.serial.bluetooth" || deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.rtsacp.serial.bluetooth")
                     {
                         if (namedProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(namedProperties["BT_DEST_DEVICE_NAME"]))
                         {

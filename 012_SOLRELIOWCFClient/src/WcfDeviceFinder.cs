@@ -308,7 +308,7 @@ namespace SOLRELIO.WCFClient
         {
             // Serial-over-TCP connections are identified by the TCPPORT entry; every other type
             // uses PORT, which must then be present or the indexer is relied on to supply it.
-            if (_ConnectionProperties.ContainsKey("CONNECTIONTYPE") && _ConnectionProperties["CONNECTIONTYPE"] == "dpi.modbus.serial.tcp")
+            if (_ConnectionProperties.ContainsKey("CONNECTIONTYPE") && _ConnectionProperties["CONNECTIONTYPE"] == "solrelio.modbus.serial.tcp")
             {
                 return _ConnectionProperties["TCPPORT"];
             }

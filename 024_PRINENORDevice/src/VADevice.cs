@@ -127,7 +127,7 @@ namespace PRINENOR.Device
             // The order of these checks matters. RS232 and its Bluetooth connection are tested
             // first, so an XTE on RS232 gets the RS232 list. RTS over Modbus shares the RTS ACP
             // list. Any unmatched combination falls back to the generic list.
-            if (Identity.ProtocolType.Equals("RS232") || Identity.ConnectionType.Equals("dpi.xters232.serial.bluetooth"))
+            if (Identity.ProtocolType.Equals("RS232") || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
                 ActuatorMode = GetEnumList("VA_XTERS232ActuatorMode");
             else if (Identity.ProtocolType.Equals("HART") && (Identity.DeviceModel.Equals("XTE3000") || Identity.DeviceModel.Equals("ICON3000")))
                 ActuatorMode = GetEnumList("VA_XTEHartActuatorModeState");
@@ -135,7 +135,7 @@ namespace PRINENOR.Device
                 ActuatorMode = GetEnumList("VA_RTSHARTActuatorModeState");
             else if (Identity.ProtocolType.Equals("Fieldbus") && (Identity.DeviceModel.Equals("XTE3000") || Identity.DeviceModel.Equals("ICON3000")))
                 ActuatorMode = GetEnumList("VA_FFActuatorModeState");
-            else if (Identity.ProtocolType.Equals("RTSACP") || Identity.ConnectionType.Equals("dpi.rtsacp.serial.bluetooth") || (Identity.ProtocolType.Equals("Modbus") && Identity.DeviceModel.Equals("RTS")))
+            else if (Identity.ProtocolType.Equals("RTSACP") || Identity.ConnectionType.Equals("solrelio.rtsacp.serial.bluetooth") || (Identity.ProtocolType.Equals("Modbus") && Identity.DeviceModel.Equals("RTS")))
                 ActuatorMode = GetEnumList("VA_RTSACPActuatorMode");
             else if (Identity.DeviceModel == "EHO" && Identity.ProtocolType == "Fieldbus")
                 ActuatorMode = GetEnumList("VA_FFActuatorMode");
@@ -817,7 +817,7 @@ namespace PRINENOR.Device
 
             // Only this exact connection type is treated as RTS ACP over RS232 and gets the
             // stop-mode prompt.
-            bool isRTSACPRS232 = Identity.ConnectionType == "dpi.modbus.serial.rtuSlave" ? true : false;
+            bool isRTSACPRS232 = Identity.ConnectionType == "solrelio.modbus.serial.rtuSlave" ? true : false;
 
             // itemValue is the mode that locked writes need. It defaults to setup mode true,
             // becomes stop mode true for the XTE-family RS232 connections, and becomes setup mode
@@ -827,7 +827,7 @@ namespace PRINENOR.Device
             if (Identity.DeviceModel == "XTE3000" || Identity.DeviceModel == "ICON3000" || Identity.DeviceModel == "ICON2000" ||
                 Identity.DeviceModel == "EFS" || Identity.DeviceModel == "F01")
             {
-                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("dpi.xters232.serial.bluetooth"))
+                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
                 {
                     itemValue = new ItemValue(VAR_STOPMODE, XTE_READ_STOPMODE);
                 }
@@ -843,8 +843,8 @@ namespace PRINENOR.Device
                 {
                     ItemValue tagValue = new ItemValue();
 
-                    if (Identity.ProtocolType.Equals("Modbus") || Identity.ConnectionType.Equals("dpi.modbus.serial.bluetooth")
-                        || Identity.ConnectionType.Equals("dpi.ni.ff") || Identity.ConnectionType.Equals("dpi.velledex.ff"))
+                    if (Identity.ProtocolType.Equals("Modbus") || Identity.ConnectionType.Equals("solrelio.modbus.serial.bluetooth")
+                        || Identity.ConnectionType.Equals("solrelio.ni.ff") || Identity.ConnectionType.Equals("solrelio.velledex.ff"))
                     {
                         tagValue = itemsToWrite.Where(z => z.Name.Equals("VA_Tag")).FirstOrDefault();
                     }
@@ -852,7 +852,7 @@ namespace PRINENOR.Device
                     {
                         tagValue = itemsToWrite.Where(z => z.Name.Equals("VA_HartTag")).FirstOrDefault();
                     }
-                    else if (Identity.ProtocolType.Equals("RS232") || Identity.ConnectionType.Equals("dpi.xters232.serial.bluetooth"))
+                    else if (Identity.ProtocolType.Equals("RS232") || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
                     {
                         tagValue = itemsToWrite.Where(z => z.Name.Equals("VA_XTERS232Tag")).FirstOrDefault();
                     }
@@ -903,7 +903,7 @@ namespace PRINENOR.Device
             else if (Identity.DeviceModel == "XTE3000" || Identity.DeviceModel == "ICON3000" || Identity.DeviceModel == "ICON2000" ||
             Identity.DeviceModel == "EFS" || Identity.DeviceModel == "F01")
             {
-                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("dpi.xters232.serial.bluetooth"))
+                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
                 {
                     atuatorMode = GetXTERS232ActuatorMode();
                 }
@@ -956,7 +956,7 @@ namespace PRINENOR.Device
             if (Identity.DeviceModel == "XTE3000" || Identity.DeviceModel == "ICON3000" || Identity.DeviceModel == "ICON2000" || Identity.DeviceModel == "EFS" ||
             Identity.DeviceModel == "F01")
             {
-                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("dpi.xters232.serial.bluetooth"))
+                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
                 {
                     // On the RS232 path, the mode is never changed automatically. If locked items
                     // are written while the current mode differs from itemValue.Name, the user

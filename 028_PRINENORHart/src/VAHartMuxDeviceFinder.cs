@@ -489,7 +489,7 @@ namespace PRINENOR.Hart
             IsInProgres = !(_IsStop = true);
 
             //Extra check for MultiplexerUSBtoRS485 connection
-            if (ConnectionProperties["CONNECTIONTYPE"].Equals("dpi.multiplexer.rs485") && _DataSource != null)
+            if (ConnectionProperties["CONNECTIONTYPE"].Equals("solrelio.multiplexer.rs485") && _DataSource != null)
             {
                 //Disconnect data source
                 _DataSource.Disconnect();

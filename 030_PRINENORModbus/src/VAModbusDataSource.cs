@@ -1292,7 +1292,7 @@ namespace PRINENOR.Modbus
                     // once, so no more frames go to an unresponsive device.
                     if (_StartPollingThread || this.PausePollingThread || StatusCode.IsError(statusCode)) { break; }
 
-                    if ((Convert.ToString(element.IncludeIf) == "IsRDMSlave") && (base.Identity.ConnectionType != "dpi.modbus.serial.rtuSlave"))
+                    if ((Convert.ToString(element.IncludeIf) == "IsRDMSlave") && (base.Identity.ConnectionType != "solrelio.modbus.serial.rtuSlave"))
                         continue;
 
                     if (StatusCode.IsError(statusCode))
@@ -1486,7 +1486,7 @@ namespace PRINENOR.Modbus
                             _MediumFreqItemsToRead.Add(new Item(SI.Name));
                         });
                         // RTU slave connections also poll the mode state at medium frequency.
-                        if (base.Identity.ConnectionType == "dpi.modbus.serial.rtuSlave")
+                        if (base.Identity.ConnectionType == "solrelio.modbus.serial.rtuSlave")
                         {
                             _MediumFreqItemsToRead.Add(new Item("VA_RDMModeState"));
                         }

@@ -382,7 +382,7 @@ namespace PRINENOR.Modbus
             IsInProgres = !(_IsStop = true);
             // Only an RTU slave connection is disconnected here; other connection types stay open
             // until the polling loop ends.
-            if (ConnectionProperties["CONNECTIONTYPE"].Equals("dpi.modbus.serial.rtuSlave") && _DataSource != null)
+            if (ConnectionProperties["CONNECTIONTYPE"].Equals("solrelio.modbus.serial.rtuSlave") && _DataSource != null)
             {
                 _DataSource.Disconnect();
             }

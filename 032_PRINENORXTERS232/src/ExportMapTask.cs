@@ -237,7 +237,7 @@ namespace PRINENOR.XTERS232
             int _delayIntervalInMilliseconds = 200;
             // Bluetooth links get a longer gap between requests than plain serial, 500 ms against
             // 200 ms.
-            if (xteRS232DataSource.ConnectionProperties["CONNECTIONTYPE"].Equals("dpi.xters232.serial.bluetooth"))
+            if (xteRS232DataSource.ConnectionProperties["CONNECTIONTYPE"].Equals("solrelio.xters232.serial.bluetooth"))
             {
                 _delayIntervalInMilliseconds = 500;//500 for bluetooth
             }

@@ -28,7 +28,7 @@ namespace DPI.Modbus.Tests
             int port = _Slave.StartRtu(0);
             Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", "0011223344AA|ACTUATOR-7|" + port);
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "dpi.modbus.serial.bluetooth";
+            properties["CONNECTIONTYPE"] = "solrelio.modbus.serial.bluetooth";
             properties["PORT"] = "BT";
             properties["BT_DEST_DEVICE_NAME"] = "ACTUATOR-7";
             properties["BT_DEST_DEVICE_ADDRESS"] = "0011223344AA";

@@ -138,7 +138,7 @@ namespace DPI.Modbus.Tests
 
                 // The offline channel loads the file; a data source on it reads the registers.
                 NamedProperties properties = new NamedProperties();
-                properties["CONNECTIONTYPE"] = "dpi.modbus.serial.offline";
+                properties["CONNECTIONTYPE"] = "solrelio.modbus.serial.offline";
                 properties["PORT"] = "OFFLINE";
                 properties["ADDRESS"] = "1";
                 properties["DEVICENAME"] = "ModbusActuator";

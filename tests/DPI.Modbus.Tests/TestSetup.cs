@@ -36,7 +36,7 @@ namespace DPI.Modbus.Tests
         public static NamedProperties TcpProperties(int port)
         {
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "dpi.modbus.serial.tcp";
+            properties["CONNECTIONTYPE"] = "solrelio.modbus.serial.tcp";
             properties["IPADDRESS"] = "127.0.0.1";
             properties["TCPPORT"] = port.ToString();
             properties["DELAY"] = "1000";

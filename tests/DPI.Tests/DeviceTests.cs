@@ -34,7 +34,7 @@ namespace DPI.Tests
             try
             {
                 source.Values["Mode"] = 1;
-                ClientFDADevice device = Open(source, "dpi.modbus.serial.tcp");
+                ClientFDADevice device = Open(source, "solrelio.modbus.serial.tcp");
                 Assert.True(device.FDADeviceConfiguration.IsDataItemExists("Setpoint"));
 
                 ItemValueResultCollection values;
@@ -68,7 +68,7 @@ namespace DPI.Tests
             MemoryDataSource source = new MemoryDataSource();
             try
             {
-                ClientFDADevice device = Open(source, "dpi.modbus.serial.tcp");
+                ClientFDADevice device = Open(source, "solrelio.modbus.serial.tcp");
                 Assert.True(device.IsFeatureEnabled("IsModbus"));
                 Assert.False(device.IsFeatureEnabled("IsHart"));
                 Assert.True(device.IsFeatureSetMatch("IsModbus And Not IsHart"));
@@ -93,7 +93,7 @@ namespace DPI.Tests
             MemoryDataSource source = new MemoryDataSource();
             try
             {
-                ClientFDADevice device = Open(source, "dpi.modbus.serial.tcp");
+                ClientFDADevice device = Open(source, "solrelio.modbus.serial.tcp");
                 device.AuditLogEntry("Setpoint written", EventCategories.Configuration, "TT-101", "operator");
                 Assert.Equal(new[] { "operator|TT-101|Configuration|Setpoint written" }, target.Logs.ToArray());
             }

@@ -23,8 +23,8 @@ namespace DPI.Tests
             object[][] cases =
             {
                 new object[] { "solrelio.rtsacp.serial.bluetooth", 32778 },
-                new object[] { "dpi.rtsacp.serial.rtsacp", 32778 },
-                new object[] { "dpi.xters232.serial.bluetooth", 36864 },
+                new object[] { "solrelio.rtsacp.serial.rtsacp", 32778 },
+                new object[] { "solrelio.xters232.serial.bluetooth", 36864 },
                 new object[] { "solrelio.xters232.serial.rs232", 36864 },
                 new object[] { "solrelio.hart.serial.bel202", 36864 },
                 new object[] { "solrelio.multiplexer.rs485", 36864 },

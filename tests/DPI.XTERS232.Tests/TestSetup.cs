@@ -40,7 +40,7 @@ namespace DPI.XTERS232.Tests
         public static NamedProperties BluetoothProperties(string bluetoothType)
         {
             NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "dpi.xters232.serial.bluetooth";
+            properties["CONNECTIONTYPE"] = "solrelio.xters232.serial.bluetooth";
             properties["BT_DEST_DEVICE_NAME"] = DeviceName;
             // The classic link takes the address in hex, the BLE link as a decimal number.
             properties["BT_DEST_DEVICE_ADDRESS"] = bluetoothType == "Telit_BLE" ? Convert.ToUInt64(DeviceAddress, 16).ToString() : DeviceAddress;

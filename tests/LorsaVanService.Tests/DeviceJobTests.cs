@@ -45,7 +45,7 @@ namespace LorsaVanService.Tests
 
         private string PollString
         {
-            get { return "CONNECTIONTYPE=dpi.modbus.serial.tcp;IPADDRESS=127.0.0.1;TCPPORT=" + _Port + ";PORT=TCP;STARTIPADDRESS=127.0.0.1;ENDIPADDRESS=127.0.0.1;ADDRESS=1;DELAY=1000"; }
+            get { return "CONNECTIONTYPE=solrelio.modbus.serial.tcp;IPADDRESS=127.0.0.1;TCPPORT=" + _Port + ";PORT=TCP;STARTIPADDRESS=127.0.0.1;ENDIPADDRESS=127.0.0.1;ADDRESS=1;DELAY=1000"; }
         }
 
         private DeviceIdentity Find(out IDeviceFinder finder)

@@ -34,9 +34,9 @@ namespace VA.Device.Tests
             public readonly List<ItemValue> Written = new List<ItemValue>();
 
             public RecordingDataSource(string model, string protocol)
-                : base(NamedProperties.Split("CONNECTIONTYPE=dpi.modbus.serial.tcp;"))
+                : base(NamedProperties.Split("CONNECTIONTYPE=solrelio.modbus.serial.tcp;"))
             {
-                Identity = new DeviceIdentity { DeviceModel = model, ProtocolType = protocol, ConnectionType = "dpi.modbus.serial.tcp" };
+                Identity = new DeviceIdentity { DeviceModel = model, ProtocolType = protocol, ConnectionType = "solrelio.modbus.serial.tcp" };
             }
 
             public override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, ref ItemResult[] results, ref DiagnosticInfo[] diagnosticInfos)

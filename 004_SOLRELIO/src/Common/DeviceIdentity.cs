@@ -519,8 +519,8 @@ namespace SOLRELIO.Common
         /// device://HOST_NAME/CONNECTION_TYPE/Port/Address
         /// 
         /// e.g.
-        ///     device://WORKSTATION-01/dpi.hart.serial/COM5/0
-        ///     device://WORKSTATION-01/dpi.ff.visualfield/0
+        ///     device://WORKSTATION-01/solrelio.hart.serial/COM5/0
+        ///     device://WORKSTATION-01/solrelio.ff.visualfield/0
         /// </summary>
         private void UpdateDeviceID()
         {
@@ -529,7 +529,7 @@ namespace SOLRELIO.Common
 
             // The IP address is added as an extra segment only for Modbus TCP with an IPADDRESS
             // entry, giving host/type/ip/port/address.
-            if (ConnectionType == "dpi.modbus.serial.tcp" && ContainsKey("IPADDRESS"))
+            if (ConnectionType == "solrelio.modbus.serial.tcp" && ContainsKey("IPADDRESS"))
             {
                 DeviceID += base["IPADDRESS"].ToString() + "/";
             }

@@ -26,20 +26,20 @@ namespace SOLRELIO.Feature
 
             // ConnectionType and DeviceName must be non-null, since Equals is called on them. An
             // RTU slave connection answers only to IsRDMSlave, not IsModbus.
-            if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.rtuSlave") && ss.Contains("IsRDMSlave"))
+            if (_Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.rtuSlave") && ss.Contains("IsRDMSlave"))
             {
                 return true;
             }
-            if (_Device.Identity.ConnectionType.Equals("dpi.xters232.serial.rs232")
-                || _Device.Identity.ConnectionType.Equals("dpi.xters232.serial.bluetooth"))
+            if (_Device.Identity.ConnectionType.Equals("solrelio.xters232.serial.rs232")
+                || _Device.Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
             {
                 if (ss.Contains("IsXTERS232"))
                 {
                     return true;
                 }
             }
-            if (_Device.Identity.ConnectionType.Equals("dpi.rtsacp.serial.rtsacp")
-                || _Device.Identity.ConnectionType.Equals("dpi.rtsacp.serial.bluetooth"))
+            if (_Device.Identity.ConnectionType.Equals("solrelio.rtsacp.serial.rtsacp")
+                || _Device.Identity.ConnectionType.Equals("solrelio.rtsacp.serial.bluetooth"))
             {
                 if (ss.Contains("IsRTSACP"))
                 {
@@ -50,32 +50,32 @@ namespace SOLRELIO.Feature
             // TCP matches only IsRTSModbusTCP, not IsModbus.
             if (_Device.Identity.DeviceName.Equals("RTS"))
             {
-                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.rtu") && ss.Contains("IsModbus"))
+                if (_Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.rtu") && ss.Contains("IsModbus"))
                 {
                     return true;
                 }
-                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.offline") && ss.Contains("IsModbus"))
+                if (_Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.offline") && ss.Contains("IsModbus"))
                 {
                     return true;
                 }
-                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.tcp") && ss.Contains("IsRTSModbusTCP"))
+                if (_Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.tcp") && ss.Contains("IsRTSModbusTCP"))
                 {
                     return true;
                 }
             }
             else
             {
-                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.rtu")
-                    || _Device.Identity.ConnectionType.Equals("dpi.modbus.serial.tcp")
-                    || _Device.Identity.ConnectionType.Equals("dpi.modbus.serial.bluetooth"))
+                if (_Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.rtu")
+                    || _Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.tcp")
+                    || _Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.bluetooth"))
                 {
                     if (ss.Contains("IsModbus"))
                     {
                         return true;
                     }
                 }
-                if (_Device.Identity.ConnectionType.Equals("dpi.modbus.serial.offline")
-                    || _Device.Identity.ConnectionType.Equals("dpi.modbus.serial.tcp"))
+                if (_Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.offline")
+                    || _Device.Identity.ConnectionType.Equals("solrelio.modbus.serial.tcp"))
                 {
                     if (ss.Contains("IsModbus"))
                     {
@@ -84,8 +84,8 @@ namespace SOLRELIO.Feature
                 }
             }
             if (_Device.Identity.ConnectionType.Equals("dpi.DortaTro.Hart")
-                || _Device.Identity.ConnectionType.Equals("dpi.hart.serial.bel202")
-                || _Device.Identity.ConnectionType.Equals("dpi.multiplexer.rs485") || _Device.Identity.ConnectionType.Equals("dpi.dtm.hart"))
+                || _Device.Identity.ConnectionType.Equals("solrelio.hart.serial.bel202")
+                || _Device.Identity.ConnectionType.Equals("solrelio.multiplexer.rs485") || _Device.Identity.ConnectionType.Equals("dpi.dtm.hart"))
             {
                 if (ss.Contains("IsHart"))
                 {
@@ -93,8 +93,8 @@ namespace SOLRELIO.Feature
                 }
             }
 
-            if (_Device.Identity.ConnectionType.Equals("dpi.ni.ff")
-                || _Device.Identity.ConnectionType.Equals("dpi.velledex.ff") || _Device.Identity.ConnectionType.Equals("dpi.dtm.ff"))
+            if (_Device.Identity.ConnectionType.Equals("solrelio.ni.ff")
+                || _Device.Identity.ConnectionType.Equals("solrelio.velledex.ff") || _Device.Identity.ConnectionType.Equals("dpi.dtm.ff"))
             {
                 if (ss.Contains("IsFFSOLO"))
                 {

@@ -298,14 +298,14 @@ namespace PRINENOR.RTSACP
                 {
 
                     // For Serial protocol the connection starts only when needed "Encryption required register" and "Read/Write request"
-                    if (Channel.ConnectionProperties["CONNECTIONTYPE"].Equals("dpi.rtsacp.serial.rtsacp"))
+                    if (Channel.ConnectionProperties["CONNECTIONTYPE"].Equals("solrelio.rtsacp.serial.rtsacp"))
                     {
                         // A serial connection without a port returns here, so encryption and user
                         // level are not started during initialisation.
                         if (!Channel.ConnectionProperties.ContainsKey("PORT"))
                             return diagInfo;
                     }
-                    else if (Channel.ConnectionProperties["CONNECTIONTYPE"].Equals("dpi.rtsacp.serial.offline"))
+                    else if (Channel.ConnectionProperties["CONNECTIONTYPE"].Equals("solrelio.rtsacp.serial.offline"))
                     {
                         // For offline no encryption is started
                         EncryptionStarted = false;
