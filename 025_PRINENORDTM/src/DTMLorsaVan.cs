@@ -255,11 +255,11 @@ namespace PRINENOR.DTM
                             {
                                 // Only the HART protocol uses the HART data source. Every other
                                 // protocol ID takes the FF data source.
-                                dataSrcDef = deviceDef.GetDataSource("dpi.dtm.hart");
+                                dataSrcDef = deviceDef.GetDataSource("solrelio.dtm.hart");
                             }
                             else
                             {
-                                dataSrcDef = deviceDef.GetDataSource("dpi.dtm.ff");
+                                dataSrcDef = deviceDef.GetDataSource("solrelio.dtm.ff");
                             }
 
                             if (dataSrcDef == null)

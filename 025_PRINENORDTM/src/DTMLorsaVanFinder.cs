@@ -35,8 +35,8 @@ namespace PRINENOR.DTM
             itemCollection.AddItems(new string[]{ "VA_DeviceType", "VA_ManufacturerId","VA_DeviceId" });
 
             OperationContext context = new OperationContext();
-            // All reads in this method share this offline context.
-            context.OperationMode = OperationMode.Offline;
+            // All reads in this method share this context; they read the device just connected.
+            context.OperationMode = OperationMode.Online;
             StatusCode status = _Dtm.Read(context, itemCollection, out itemValueResults, out diagnosticInfos);
             if (StatusCode.IsGood(status))
             {

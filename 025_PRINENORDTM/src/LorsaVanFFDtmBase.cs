@@ -10,7 +10,7 @@ namespace PRINENOR.DTM
 {
 	/// <summary>
 	/// Foundation Fieldbus device type: loads its database settings and builds offline and online
-	/// device models from the "dpi.dtm.ff" channel definition.
+	/// device models from the "solrelio.dtm.ff" channel definition.
 	/// </summary>
 	public class LorsaVanFFDtmBase : FFDeviceDTMBase
 	{
@@ -45,7 +45,7 @@ namespace PRINENOR.DTM
 		{
 			bool buildState = false;
 
-			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("dpi.dtm.ff");
+			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("solrelio.dtm.ff");
 			if (channel == null)
 			{
 				Log.Error("LorsaVanFFDtmBase :: BuildOfflineDevice : Failed to get channel - {0}}");
@@ -106,7 +106,7 @@ namespace PRINENOR.DTM
 		{
 			bool buildState = false;
 
-			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("dpi.dtm.ff");
+			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("solrelio.dtm.ff");
 			if (channel == null)
 			{
 				Log.Error("LorsaVanFFDtmBase :: BuildOnlineDevice : Failed to get channel - {0}}");
@@ -157,11 +157,11 @@ namespace PRINENOR.DTM
 					// an unmatched protocol keeps the channel default path.
 					if (_ProtocolID == EnumUtility.GetEnumDescription(Protocols.HART))
 					{
-						dataSource = enmDevDefCollection.GetDataSource("dpi.dtm.hart");
+						dataSource = enmDevDefCollection.GetDataSource("solrelio.dtm.hart");
 					}
 					else if (_ProtocolID == EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus))
 					{
-						dataSource = enmDevDefCollection.GetDataSource("dpi.dtm.ff");
+						dataSource = enmDevDefCollection.GetDataSource("solrelio.dtm.ff");
 					}
 					if (dataSource != null)
 					{

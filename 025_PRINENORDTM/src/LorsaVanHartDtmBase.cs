@@ -10,7 +10,7 @@ using System;
 namespace PRINENOR.DTM
 {
 	/// <summary>
-	/// HART device type: same build sequence as the Fieldbus type but reading the "dpi.dtm.hart"
+	/// HART device type: same build sequence as the Fieldbus type but reading the "solrelio.dtm.hart"
 	/// channel definition.
 	/// </summary>
 	public class LorsaVanHartDtmBase : HartDeviceDTMBase
@@ -28,7 +28,7 @@ namespace PRINENOR.DTM
 		{
 			bool buildState = false;
 
-			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("dpi.dtm.hart");
+			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("solrelio.dtm.hart");
 			if (channel == null)
 			{
 				Log.Error("LorsaVanHartDtmBase :: BuildOfflineDevice : Failed to get channel - {0}}");
@@ -88,7 +88,7 @@ namespace PRINENOR.DTM
 		{
 			bool buildState = false;
 
-			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("dpi.dtm.hart");
+			ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition("solrelio.dtm.hart");
 			if (channel == null)
 			{
 				Log.Error("LorsaVanHartDtmBase :: BuildOnlineDevice : Failed to get channel - {0}}");
@@ -136,11 +136,11 @@ namespace PRINENOR.DTM
 					// matches, the channel default path stays.
 					if (_ProtocolID == EnumUtility.GetEnumDescription(Protocols.HART))
 					{
-						dataSource = enmDevDefCollection.GetDataSource("dpi.dtm.hart");
+						dataSource = enmDevDefCollection.GetDataSource("solrelio.dtm.hart");
 					}
 					else if (_ProtocolID == EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus))
 					{
-						dataSource = enmDevDefCollection.GetDataSource("dpi.dtm.ff");
+						dataSource = enmDevDefCollection.GetDataSource("solrelio.dtm.ff");
 					}
 					if (dataSource != null)
 					{

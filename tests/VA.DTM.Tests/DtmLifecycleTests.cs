@@ -58,6 +58,18 @@ namespace VA.DTM.Tests
         }
 
         [Fact]
+        public void Information_ListsTheRegisteredDeviceTypesWithADtmDataSource()
+        {
+            FdtFrame frame = new FdtFrame(App.Path + System.IO.Path.DirectorySeparatorChar);
+            DTMLorsaVan dtm = CreateAsFrame(frame, "maintenance");
+
+            string information = ((IDtmInformation)dtm).GetInformation();
+            Assert.Contains("name=\"LorsaVan\"", information);
+            Assert.Contains("deviceTypeId=\"36864\" subDeviceType=\"HART\"", information);
+            Assert.Contains("devicesmall.ico\"", information);
+        }
+
+        [Fact]
         public void AnObserverIsRefusedADownload()
         {
             FdtFrame frame = new FdtFrame(App.Path + System.IO.Path.DirectorySeparatorChar);

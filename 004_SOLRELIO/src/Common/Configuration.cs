@@ -10,7 +10,7 @@ namespace SOLRELIO.Common
     /// This class is the general representation of PrintDefinition element in <Document>.xml.
     /// </summary>
     [Serializable]
-    public class PrintDefinition : ConfigurationElement
+    public class PrintDefinition : ElementDefinition
     {
         /// <summary>
         /// Gets/Sets the id property in <Document>.xml.
@@ -23,7 +23,7 @@ namespace SOLRELIO.Common
     /// This class is the general representation of PrintItemDefinition element in <Document>.xml.
     /// </summary>
     [Serializable]
-    public class PrintItemDefinition : ConfigurationElement
+    public class PrintItemDefinition : ElementDefinition
     {
     }
 
@@ -31,7 +31,7 @@ namespace SOLRELIO.Common
     /// This class is the general representation of PrintGroupDefinition element in <Document>.xml.
     /// </summary>
     [Serializable]
-    public class PrintGroupDefinition : ConfigurationElement
+    public class PrintGroupDefinition : ElementDefinition
     {
         /// <summary>
         /// Gets/Sets the includeIf property in <Document>.xml.

@@ -85,7 +85,7 @@ namespace SOLRELIO.Feature
             }
             if (_Device.Identity.ConnectionType.Equals("dpi.DortaTro.Hart")
                 || _Device.Identity.ConnectionType.Equals("solrelio.hart.serial.bel202")
-                || _Device.Identity.ConnectionType.Equals("solrelio.multiplexer.rs485") || _Device.Identity.ConnectionType.Equals("dpi.dtm.hart"))
+                || _Device.Identity.ConnectionType.Equals("solrelio.multiplexer.rs485") || _Device.Identity.ConnectionType.Equals("solrelio.dtm.hart"))
             {
                 if (ss.Contains("IsHart"))
                 {
@@ -94,7 +94,7 @@ namespace SOLRELIO.Feature
             }
 
             if (_Device.Identity.ConnectionType.Equals("solrelio.ni.ff")
-                || _Device.Identity.ConnectionType.Equals("solrelio.velledex.ff") || _Device.Identity.ConnectionType.Equals("dpi.dtm.ff"))
+                || _Device.Identity.ConnectionType.Equals("solrelio.velledex.ff") || _Device.Identity.ConnectionType.Equals("solrelio.dtm.ff"))
             {
                 if (ss.Contains("IsFFSOLO"))
                 {
