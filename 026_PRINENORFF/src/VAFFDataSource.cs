@@ -1163,7 +1163,7 @@ namespace PRINENOR.FF
             // type.
             if ((base.ConnectionProperties != null)
                 && base.ConnectionProperties.ContainsKey("CONNECTIONTYPE")
-                && ((base.ConnectionProperties["CONNECTIONTYPE"]) == "dpi.DortaTro.Fieldbus"))
+                && ((base.ConnectionProperties["CONNECTIONTYPE"]) == "solrelio.DortaTro.Fieldbus"))
             {
                 isDortaTro = true;
             }

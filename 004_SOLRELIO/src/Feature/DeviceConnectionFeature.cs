@@ -83,7 +83,7 @@ namespace SOLRELIO.Feature
                     }
                 }
             }
-            if (_Device.Identity.ConnectionType.Equals("dpi.DortaTro.Hart")
+            if (_Device.Identity.ConnectionType.Equals("solrelio.DortaTro.Hart")
                 || _Device.Identity.ConnectionType.Equals("solrelio.hart.serial.bel202")
                 || _Device.Identity.ConnectionType.Equals("solrelio.multiplexer.rs485") || _Device.Identity.ConnectionType.Equals("solrelio.dtm.hart"))
             {
@@ -101,7 +101,7 @@ namespace SOLRELIO.Feature
                     return true;
                 }
             }
-            if (_Device.Identity.ConnectionType.Equals("dpi.DortaTro.Fieldbus"))
+            if (_Device.Identity.ConnectionType.Equals("solrelio.DortaTro.Fieldbus"))
             {
                 if (ss.Contains("IsFFSNAPON"))
                 {
