@@ -29,7 +29,7 @@ namespace SOLRELIO.FFDTM
 
         private HiPerfTimer _Timer = new HiPerfTimer();
 
-        protected FFRequestState _FFRequestState;
+        protected FFRequestState _FFRequestState = FFRequestState.Idle;
 
         protected UInt32 _ErrorCode;
 

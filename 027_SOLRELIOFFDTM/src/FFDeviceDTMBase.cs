@@ -860,6 +860,10 @@ namespace SOLRELIO.FFDTM
 				Log.Error("FFDeviceDTMBase::SendFMSInitiateRequest: Failed to send the SMIdentity Request, FdtCommunication pointer is null");
 				return retVal;
 			}
+			// The state must be FMSInitiate before the request goes out, because the reply may
+			// arrive before TransactionRequest returns and HandleTransactionResponse routes it by
+			// this state.
+			this._FFH1CommunicationState = FFH1CommunicationState.FMSInitiate;
 			retVal = _Communication.TransactionRequest(invokeId, request_Xml);
 			if(! retVal)
 			{
@@ -870,8 +874,6 @@ namespace SOLRELIO.FFDTM
 				Log.Error("FFDeviceDTMBase::SendFMSInitiateRequest TransactionRequest failed");
 				return false;
 			}
-			// The state becomes FMSInitiate only after the frame has accepted the request.
-			this._FFH1CommunicationState = FFH1CommunicationState.FMSInitiate;
 			Log.Debug("FFDeviceDTMBase::SendFMSInitiateRequest:FFH1CommunicationState is set to FMSInitiate");
 			return retVal;
 		}

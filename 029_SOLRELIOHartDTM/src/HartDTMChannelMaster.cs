@@ -38,7 +38,7 @@ namespace SOLRELIO.HartDTM
         protected HartFrame                     _HartFrame;
 
         private IAsyncResult                    _AsyncResult;
-        private HartRequestState                _HartRequestState;
+        private HartRequestState                _HartRequestState = HartRequestState.Startup;
         private HiPerfTimer                     _Timer = new HiPerfTimer();
 
         /// <summary>

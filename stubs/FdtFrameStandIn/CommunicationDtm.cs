@@ -114,7 +114,8 @@ namespace FdtFrameStandIn
             XDocument request = XDocument.Parse(fdtXml);
             XElement root = request.Root;
             XElement disconnect = root.DescendantsAndSelf().FirstOrDefault(e => e.Name.LocalName == "DisconnectRequest");
-            string reference = disconnect == null ? communicationReference : ((string)disconnect.Attribute("communicationReference") ?? communicationReference);
+            XAttribute referenceAttribute = disconnect == null ? null : disconnect.Attributes().FirstOrDefault(a => a.Name.LocalName == "communicationReference");
+            string reference = string.IsNullOrEmpty((string)referenceAttribute) ? communicationReference : (string)referenceAttribute;
             IFdtCommunicationEvents callback;
             lock (_Lock)
             {
@@ -124,7 +125,8 @@ namespace FdtFrameStandIn
                 }
                 _Connections.Remove(reference);
             }
-            string responseXml = Wrap(root, new XElement(root.GetDefaultNamespace() + "DisconnectResponse", new XAttribute("communicationReference", reference)));
+            string responseXml = Wrap(root, new XElement(root.GetDefaultNamespace() + "DisconnectResponse",
+                new XAttribute(referenceAttribute == null ? XName.Get("communicationReference") : referenceAttribute.Name, reference)));
             Answer(() => callback.OnDisconnectResponse(communicationReference, responseXml));
             return true;
         }
@@ -178,7 +180,8 @@ namespace FdtFrameStandIn
         /// </summary>
         private bool FFTransaction(string invokeId, string fdtXml, XElement root)
         {
-            XElement request = root.Descendants().FirstOrDefault(e => e.Name.LocalName == "FmsReadRequest" || e.Name.LocalName == "FmsWriteRequest");
+            XElement request = root.Descendants().FirstOrDefault(e => e.Name.LocalName == "FmsReadRequest" || e.Name.LocalName == "FmsWriteRequest"
+                || e.Name.LocalName == "SmIdentifyRequest" || e.Name.LocalName == "FmsInitiateRequest");
             if (request == null || FFDevice == null)
             {
                 return false;
@@ -186,6 +189,10 @@ namespace FdtFrameStandIn
             XNamespace fdt = root.GetNamespaceOfPrefix("fdt") ?? XNamespace.None;
             XNamespace fms = root.GetNamespaceOfPrefix("fms") ?? XNamespace.None;
             XNamespace fftypes = root.GetNamespaceOfPrefix("fftypes") ?? XNamespace.None;
+            if (request.Name.LocalName == "SmIdentifyRequest" || request.Name.LocalName == "FmsInitiateRequest")
+            {
+                return FFSessionRequest(invokeId, fdtXml, root, request);
+            }
             string reference = (string)request.Attributes().FirstOrDefault(a => a.Name.LocalName == "communicationReference");
             IFdtCommunicationEvents callback;
             lock (_Lock)
@@ -223,6 +230,42 @@ namespace FdtFrameStandIn
                             new XElement(fms + "ErrorInfo", new XAttribute("errorClass", SimulatedFFDevice.AccessErrorClass),
                                 new XAttribute("errorCode", SimulatedFFDevice.ObjectNonExistent))));
                 }
+            }
+            string responseXml = Wrap(root, answer);
+            Answer(() => callback.OnTransactionResponse(invokeId, responseXml));
+            return true;
+        }
+
+        /// <summary>
+        /// The two steps after the FF connect: SM Identify answers the device's tag and device ID,
+        /// FMS Initiate opens the session and answers its communication reference.
+        /// </summary>
+        private bool FFSessionRequest(string invokeId, string fdtXml, XElement root, XElement request)
+        {
+            XNamespace ns = root.GetDefaultNamespace();
+            XNamespace fdt = root.GetNamespaceOfPrefix("fdt") ?? XNamespace.None;
+            XNamespace fms = root.GetNamespaceOfPrefix("fms") ?? XNamespace.None;
+            XNamespace fftypes = root.GetNamespaceOfPrefix("fftypes") ?? XNamespace.None;
+            string reference = (string)request.Attributes().FirstOrDefault(a => a.Name.LocalName == "communicationReference");
+            IFdtCommunicationEvents callback;
+            lock (_Lock)
+            {
+                Transactions.Add(fdtXml);
+                if (reference == null || !_Connections.TryGetValue(reference, out callback))
+                {
+                    return false;
+                }
+            }
+            XElement answer;
+            if (request.Name.LocalName == "SmIdentifyRequest")
+            {
+                answer = new XElement(ns + "SmIdentifyResponse", new XAttribute(fftypes + "communicationReference", reference),
+                    new XElement(ns + "SmIdentifyResponseEntry", new XAttribute(fdt + "tag", FFDevice.Tag),
+                        new XAttribute(fftypes + "devID", FFDevice.DeviceId)));
+            }
+            else
+            {
+                answer = new XElement(fms + "FmsInitiateResponse", new XAttribute(fftypes + "communicationReference", reference));
             }
             string responseXml = Wrap(root, answer);
             Answer(() => callback.OnTransactionResponse(invokeId, responseXml));

@@ -13,6 +13,12 @@ namespace FdtFrameStandIn
         private readonly object _Lock = new object();
         private readonly Dictionary<long, byte[]> _Objects = new Dictionary<long, byte[]>();
 
+        /// <summary>Physical device tag, answered to SM Identify.</summary>
+        public string Tag { get; set; } = "FV-201";
+
+        /// <summary>Device ID, answered to SM Identify.</summary>
+        public string DeviceId { get; set; } = "000000FF01";
+
         public const byte AccessErrorClass = 6;
         public const byte ObjectNonExistent = 7;
 

@@ -9,7 +9,7 @@ using Xunit;
 namespace DPI.Tests
 {
     /// <summary>
-    /// Job 22 for the RTS-ACP, XTE RS232, HART and FF connection types: the program's own path
+    /// Job 22 for the RTS-ACP, XTE RS232, HART, FF and AMS connection types: the program's own path
     /// (ChannelFactory by CONNECTIONTYPE) finds each channel in the shipped
     /// Repositories/DeviceRegistry.xml and loads its provider, finder and connector, and the
     /// device that answers on it has a data source with its data file beside the program.
@@ -33,11 +33,16 @@ namespace DPI.Tests
             };
             foreach (object[] item in cases)
             {
-                Check((string)item[0], (int)item[1]);
+                Check((string)item[0], (int)item[1], true);
             }
+
+            // The AMS connection types (HART and Fieldbus through the AMS OPC server): the AMS
+            // start finds the devices from the AMS topology, so they name no provider or finder.
+            Check("solrelio.ams", 36864, false);
+            Check("solrelio.DortaTro.Fieldbus", 300, false);
         }
 
-        private static void Check(string connectionType, int deviceCode)
+        private static void Check(string connectionType, int deviceCode, bool withFinder)
         {
             NamedProperties properties = new NamedProperties();
             properties["CONNECTIONTYPE"] = connectionType;
@@ -45,11 +50,14 @@ namespace DPI.Tests
             ChannelDefinition channel = DeviceRegistry.Configuration.GetChannelDefinition(connectionType);
             Assert.NotNull(channel);
             Assert.NotNull(TypeLoader.LoadType(channel.Type));
-            Assert.NotNull(ChannelFactory.GetChannelProvider(connectionType));
-            Assert.NotNull(ChannelFactory.GetDeviceFinder(properties));
             Assert.NotNull(ChannelFactory.GetDeviceConnector(properties));
-            Assert.NotNull(TypeLoader.LoadType(channel.DeviceFinderDataSourceType));
-            Assert.True(File.Exists(App.GetAbsoultePath(channel.DeviceFinderDataSourceConfigurationPath)));
+            if (withFinder)
+            {
+                Assert.NotNull(ChannelFactory.GetChannelProvider(connectionType));
+                Assert.NotNull(ChannelFactory.GetDeviceFinder(properties));
+                Assert.NotNull(TypeLoader.LoadType(channel.DeviceFinderDataSourceType));
+                Assert.True(File.Exists(App.GetAbsoultePath(channel.DeviceFinderDataSourceConfigurationPath)));
+            }
 
             DeviceDefinition device = DeviceRegistry.Configuration.GetDeviceDefinition(deviceCode);
             Assert.NotNull(DeviceRegistry.Configuration.GetDeviceInformation(deviceCode.ToString()));
