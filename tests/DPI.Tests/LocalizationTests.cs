@@ -47,6 +47,29 @@ namespace DPI.Tests
         }
 
         [Fact]
+        public void ShippedDeviceLanguageFileServesTheLabelsOfItsFda()
+        {
+            // As a device load does: the device's own provider is set to the culture and the
+            // device model, and variable labels are looked up through it.
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                source.Identity = new DeviceIdentity() { DeviceCode = 352, DeviceModel = "ModbusActuator", DeviceName = "ModbusActuator" };
+                FormattingDevice device = new FormattingDevice(source);
+                device.FDADeviceConfigurationPath = @"Devices\ModbusActuator\FDA.xml";
+                device.InitializeDeviceConfiguration();
+                device.ResourceProvider.SetCurrentUICulture("en-US", source.Identity.DeviceModel);
+
+                // res_TorqueClass is in the device file only, not in Application.lang.
+                Assert.Equal("Torque Class", device.GetLabelForItem("TorqueClass"));
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
+
+        [Fact]
         public void FdaFormattersFormatValues()
         {
             CultureInfo previous = Thread.CurrentThread.CurrentCulture;
