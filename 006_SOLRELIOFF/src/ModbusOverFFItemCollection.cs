@@ -7,9 +7,8 @@ namespace SOLRELIO.FF
     /// Item lists looked up by tag name. Dispose only empties the list and does not dispose the
     /// elements it held.
     /// </summary>
-    public class ModbusOverFFItemCollection : List<ModbusOverFFItem>, IDisposable
+    public class ModbusOverFFItemList<T> : List<T>, IDisposable where T : ModbusOverFFItem
     {
-
         /// <summary>
         /// Linear scan with an ordinal, case-sensitive comparison of Tag.Name. Returns the first
         /// matching index, or -1 when nothing matches, including on an empty list.
@@ -47,110 +46,19 @@ namespace SOLRELIO.FF
         #endregion
     }
 
-    /// <summary>
-    /// This list and the two below follow the same lookup and disposal rules as
-    /// ModbusOverFFItemCollection.
-    /// </summary>
-    public class ModbusOverFFItemResultCollection : List<ModbusOverFFItemResult>, IDisposable
+    public class ModbusOverFFItemCollection : ModbusOverFFItemList<ModbusOverFFItem>
     {
-
-        public int IndexOf(string name)
-        {
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Tag.Name == name)
-                    return i;
-            }
-
-            return -1;
-        }
-
-        #region IDisposable Members
-
-        public void Dispose()
-        {
-            this.Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        private void Dispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                this.Clear();
-            }
-        }
-
-        #endregion
-
     }
 
-    public class ModbusOverFFItemValueCollection : List<ModbusOverFFItemValue>, IDisposable
+    public class ModbusOverFFItemResultCollection : ModbusOverFFItemList<ModbusOverFFItemResult>
     {
-
-        public int IndexOf(string name)
-        {
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Tag.Name == name)
-                    return i;
-            }
-
-            return -1;
-        }
-
-        #region IDisposable Members
-
-        public void Dispose()
-        {
-            this.Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        private void Dispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                this.Clear();
-            }
-        }
-
-        #endregion
-
     }
 
-    public class ModbusOverFFItemValueResultCollection : List<ModbusOverFFItemValueResult>, IDisposable
+    public class ModbusOverFFItemValueCollection : ModbusOverFFItemList<ModbusOverFFItemValue>
     {
+    }
 
-        public int IndexOf(string name)
-        {
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Tag.Name == name)
-                    return i;
-            }
-
-            return -1;
-        }
-
-        #region IDisposable Members
-
-        public void Dispose()
-        {
-            this.Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        private void Dispose(bool isDisposable)
-        {
-            if (isDisposable)
-            {
-                this.Clear();
-            }
-        }
-
-        #endregion
-
-
+    public class ModbusOverFFItemValueResultCollection : ModbusOverFFItemList<ModbusOverFFItemValueResult>
+    {
     }
 }
