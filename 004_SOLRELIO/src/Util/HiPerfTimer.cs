@@ -33,11 +33,7 @@ namespace SOLRELIO.Util
                 {
                     return Kernel32QueryPerformanceCounter(out lpPerformanceCount);
                 }
-                catch (System.DllNotFoundException)
-                {
-                    _UseStopwatch = true;
-                }
-                catch (System.EntryPointNotFoundException)
+                catch (System.Exception ex) when (ex is System.DllNotFoundException || ex is System.EntryPointNotFoundException)
                 {
                     _UseStopwatch = true;
                 }
@@ -54,11 +50,7 @@ namespace SOLRELIO.Util
                 {
                     return Kernel32QueryPerformanceFrequency(out lpFrequency);
                 }
-                catch (System.DllNotFoundException)
-                {
-                    _UseStopwatch = true;
-                }
-                catch (System.EntryPointNotFoundException)
+                catch (System.Exception ex) when (ex is System.DllNotFoundException || ex is System.EntryPointNotFoundException)
                 {
                     _UseStopwatch = true;
                 }
