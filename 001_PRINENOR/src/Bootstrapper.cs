@@ -325,6 +325,8 @@ namespace PRINENOR
                                     string.Format(Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                                     MethodBase.GetCurrentMethod().Name),
                                     ex.StackTrace, ex);
+                // Only the unlicensed branch throws (LicenseManager never does): exit when the message box or the wizard fails.
+                Environment.Exit(1);
             }
         }
 

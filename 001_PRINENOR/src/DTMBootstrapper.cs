@@ -326,6 +326,8 @@ namespace PRINENOR
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.StackTrace, ex);
+                // Only the unlicensed branch throws (LicenseManager never does): exit when the message box or the wizard fails.
+                Environment.Exit(1);
             }
         }
         private string GetOSInfo()

@@ -545,6 +545,8 @@ namespace PRINENOR
             catch (Exception ex)
             {
                 Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, ex);
+                // Only the unlicensed branch throws (LicenseManager never does): exit when the message box or the wizard fails.
+                Environment.Exit(1);
             }
         }
 
