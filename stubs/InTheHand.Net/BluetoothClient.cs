@@ -82,11 +82,6 @@ namespace InTheHand.Net.Sockets
             return _Tcp.BeginConnect(IPAddress.Loopback, device.Port, requestCallback, state);
         }
 
-        public void EndConnect(IAsyncResult asyncResult)
-        {
-            _Tcp.EndConnect(asyncResult);
-        }
-
         public NetworkStream GetStream()
         {
             if (!Connected)

@@ -69,8 +69,6 @@ namespace Opc.Da
         public string Name { get; set; }
 
         public bool Active { get; set; }
-
-        public int UpdateRate { get; set; }
     }
 
     /// <summary>

@@ -48,14 +48,6 @@ namespace Opc
         }
 
         /// <summary>
-        /// True for every result other than an error.
-        /// </summary>
-        public bool Succeeded()
-        {
-            return _Code >= 0;
-        }
-
-        /// <summary>
         /// Data Access results.
         /// </summary>
         public class Da

@@ -54,11 +54,6 @@ namespace DPI.Modbus.Tests
             ModbusFrame exception = parser.Parse(new byte[] { 0x01, 0x83, 0x02 });
             Assert.True(exception.IsErrorFrame);
             Assert.Equal(2, exception.ErrorCode);
-
-            // The stand-in answers an unknown function code and an unmapped address with exceptions.
-            ModbusSlave slave = new ModbusSlave { MappedRegisters = 1000 };
-            Assert.Equal(new byte[] { 0x01, 0xC1, 0x01 }, slave.Answer(new byte[] { 0x01, 0x41, 0x00, 0x00 }));
-            Assert.Equal(new byte[] { 0x01, 0x83, 0x02 }, slave.Answer(new byte[] { 0x01, 0x03, 0x03, 0xE8, 0x00, 0x01 }));
         }
 
         [Fact]

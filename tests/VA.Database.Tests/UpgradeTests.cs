@@ -32,7 +32,6 @@ namespace VA.Database.Tests
                     "CREATE TABLE [TagConfigurationParams] ([TagKey] int NOT NULL, [DatasetID] datetime NOT NULL, [DatasetType] smallint NULL, [CloseSpeedControlONTime] tinyint NULL)",
                     "CREATE TABLE [TagStatusMonitorParams] ([TagKey] int NOT NULL, [DatasetID] datetime NOT NULL, [DatasetType] smallint NOT NULL, [AuxAnalogInput] int NULL, [MaximumHydraulicCircuitPressure] int NULL, [EnableLostCOM1] bit NULL)",
                     "CREATE TABLE [DBVer] ([MajorVer] int NOT NULL, [MinorVer] int NOT NULL, [DBKey] int NOT NULL)",
-                    "INSERT INTO [DBVer] VALUES (" + major + ", " + minor + ", 0)",
                     "INSERT INTO [Tag] ([Tag]) VALUES ('FV-101')",
                     "INSERT INTO [TagConfigurationParams] VALUES (1, '2020-01-01 10:00:00', 1, 7)",
                     "INSERT INTO [TagStatusMonitorParams] VALUES (1, '2020-01-01 10:00:00', 0, 4, 100, 1)",
@@ -42,6 +41,12 @@ namespace VA.Database.Tests
                     {
                         command.ExecuteNonQuery();
                     }
+                }
+                using (var command = new SqliteCommand("INSERT INTO [DBVer] VALUES (@major, @minor, 0)", connection))
+                {
+                    command.Parameters.AddWithValue("@major", major);
+                    command.Parameters.AddWithValue("@minor", minor);
+                    command.ExecuteNonQuery();
                 }
             }
         }

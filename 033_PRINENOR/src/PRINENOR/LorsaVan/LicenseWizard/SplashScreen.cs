@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
+using PRINENOR.LorsaVan.LicenseWizardUtility;
 
 namespace PRINENOR.LorsaVan.LicenseWizard
 {
@@ -20,7 +21,7 @@ namespace PRINENOR.LorsaVan.LicenseWizard
             label.Dock = DockStyle.Fill;
             label.TextAlign = ContentAlignment.MiddleCenter;
             label.Font = new Font(FontFamily.GenericSansSerif, 12f);
-            label.Text = "LorsaVan Registration Wizard";
+            label.Text = GlobalText.LIC_WIZ_SPLASH_TEXT;
             this.Controls.Add(label);
         }
     }

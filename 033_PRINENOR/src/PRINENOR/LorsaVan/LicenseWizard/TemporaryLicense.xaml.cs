@@ -70,7 +70,7 @@ namespace PRINENOR.LorsaVan.LicenseWizard
             {
                 if (IsRemoteSystem)
                 {
-                    statusText.Text = "A temporary licence of a different PC must be requested by running this wizard on that PC.";
+                    statusText.Text = GlobalText.LIC_WIZ_MSG_TEMP_LICENSE_REMOTE_PC;
                     return;
                 }
 
@@ -88,12 +88,12 @@ namespace PRINENOR.LorsaVan.LicenseWizard
                 List<FeaturesStatus> features = new List<FeaturesStatus>();
                 _isFileUploadedToServer = LorsaVanFeatures.IsLorsaVanLicensed(ref isTrialValid, ref trialDaysLeft, ref features, ref customer);
                 statusText.Text = _isFileUploadedToServer
-                    ? "The temporary licence is installed."
-                    : "The licence server did not grant a temporary licence.";
+                    ? GlobalText.LIC_WIZ_MSG_TEMP_LICENSE_INSTALLED
+                    : GlobalText.LIC_WIZ_MSG_TEMP_LICENSE_NOT_GRANTED;
             }
             catch (Exception ex)
             {
-                statusText.Text = "The licence server did not grant a temporary licence.";
+                statusText.Text = GlobalText.LIC_WIZ_MSG_TEMP_LICENSE_NOT_GRANTED;
                 SOLRELIO.Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "", ex);
             }
         }

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PRINENOR.LorsaVan.LicenseWizard.ProceedureDialog;
 using PRINENOR.LorsaVan.LicenseWizard.RegistryManager;
+using PRINENOR.LorsaVan.LicenseWizardUtility;
 
 namespace PRINENOR.LorsaVan.LicenseWizard
 {
@@ -30,7 +31,7 @@ namespace PRINENOR.LorsaVan.LicenseWizard
         {
             if (!RegistryDetails.DicRegValues.ContainsKey("Contact Name") || !RegistryDetails.DicRegValues.ContainsKey("Company"))
             {
-                MessageBox.Show("Please register your user details first.", "LorsaVan Registration Wizard", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(GlobalText.LIC_WIZ_MSG_REGISTER_USER_DETAILS_FIRST, "LorsaVan Registration Wizard", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
             return true;

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PRINENOR.LorsaVan.LicenseWizard.ProceedureDialog;
 using PRINENOR.LorsaVan.LicenseWizard.RegistryManager;
+using PRINENOR.LorsaVan.LicenseWizardUtility;
 
 namespace PRINENOR.LorsaVan.LicenseWizard
 {
@@ -32,7 +33,7 @@ namespace PRINENOR.LorsaVan.LicenseWizard
             if (string.IsNullOrWhiteSpace(contactNameTextBox.Text) || string.IsNullOrWhiteSpace(companyTextBox.Text) ||
                 string.IsNullOrWhiteSpace(countryTextBox.Text) || string.IsNullOrWhiteSpace(emailTextBox.Text))
             {
-                MessageBox.Show("Please enter contact name, company, country and e-mail.", "LorsaVan Registration Wizard", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(GlobalText.LIC_WIZ_MSG_ENTER_USER_DETAILS, "LorsaVan Registration Wizard", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
             return true;

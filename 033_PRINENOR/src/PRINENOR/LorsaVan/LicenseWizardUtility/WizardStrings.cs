@@ -34,5 +34,12 @@ namespace PRINENOR.LorsaVan.LicenseWizardUtility
     public static class GlobalText
     {
         public const string LIC_WIZ_MSG_INVALID_ORDER_NUM = "Please enter a valid order or serial number.";
+        public const string LIC_WIZ_MSG_ENTER_USER_DETAILS = "Please enter contact name, company, country and e-mail.";
+        public const string LIC_WIZ_MSG_REGISTER_USER_DETAILS_FIRST = "Please register your user details first.";
+        public const string LIC_WIZ_MSG_TEMP_LICENSE_REMOTE_PC = "A temporary licence of a different PC must be requested by running this wizard on that PC.";
+        public const string LIC_WIZ_MSG_TEMP_LICENSE_INSTALLED = "The temporary licence is installed.";
+        public const string LIC_WIZ_MSG_TEMP_LICENSE_NOT_GRANTED = "The licence server did not grant a temporary licence.";
+        public const string LIC_WIZ_MSG_LICENSE_NOT_VALIDATED = "The licence was not validated ({0}).";
+        public const string LIC_WIZ_SPLASH_TEXT = "LorsaVan Registration Wizard";
     }
 }

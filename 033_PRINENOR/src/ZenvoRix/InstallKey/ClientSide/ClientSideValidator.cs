@@ -265,7 +265,7 @@ namespace ZenvoRix.InstallKey.ClientSide
 
         private static void ShowResult(EnumValidateAgainstServerResult result)
         {
-            System.Windows.Forms.MessageBox.Show("The licence was not validated (" + result + ").", "LorsaVan Registration Wizard",
+            System.Windows.Forms.MessageBox.Show(string.Format(GlobalText.LIC_WIZ_MSG_LICENSE_NOT_VALIDATED, result), "LorsaVan Registration Wizard",
                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
         }
 

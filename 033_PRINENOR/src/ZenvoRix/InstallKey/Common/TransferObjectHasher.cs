@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
@@ -44,7 +45,7 @@ namespace ZenvoRix.InstallKey.Common
             {
                 throw new InstallKeyException("Transfer object has a wrong format", ex);
             }
-            if (!HashEquals(ComputeHash(content, password), hash))
+            if (!ComputeHash(content, password).SequenceEqual(hash))
                 throw new InstallKeyException("Transfer object hash does not match");
 
             DataContractSerializer serializer = new DataContractSerializer(typeof(T));
@@ -60,16 +61,6 @@ namespace ZenvoRix.InstallKey.Common
             {
                 return hmac.ComputeHash(content);
             }
-        }
-
-        private static bool HashEquals(byte[] a, byte[] b)
-        {
-            if (a.Length != b.Length)
-                return false;
-            int diff = 0;
-            for (int i = 0; i < a.Length; i++)
-                diff |= a[i] ^ b[i];
-            return diff == 0;
         }
     }
 }
