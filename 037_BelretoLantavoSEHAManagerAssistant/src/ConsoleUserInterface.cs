@@ -18,6 +18,7 @@ namespace Belreto.Lantavo.SEHAManager.Assistant
             ActionOnError = actionOnError;
             MessageHandler = message => Console.WriteLine("  " + message);
             MVCErrorsHandler = showErrorsCollected;
+            CommunicationErrors = new List<MVCError>();
         }
 
         public List<IView> Views { get; set; }
@@ -41,6 +42,11 @@ namespace Belreto.Lantavo.SEHAManager.Assistant
 
         public MVCErrorsDelegate MVCErrorsHandler { get; set; }
 
+        /// <summary>
+        /// The failed reads and writes answered with Ignore or Break: they were not done.
+        /// </summary>
+        public List<MVCError> CommunicationErrors { get; private set; }
+
         public void progressBar(string message)
         {
             Console.WriteLine("  " + message);
@@ -50,6 +56,10 @@ namespace Belreto.Lantavo.SEHAManager.Assistant
         {
             Console.WriteLine("  {0} -> {1}", message, ActionOnError);
             error.ActionOnError = ActionOnError;
+            if (ActionOnError != MVCErrorAction.Retry)
+            {
+                CommunicationErrors.Add(error);
+            }
         }
 
         public void showErrorsCollected(IList<MVCError> errors)

@@ -13,6 +13,7 @@ using Belreto.Lantavo.SEHAManager.MVC;
 using SecurityMediator = Belreto.Lantavo.SEHAManager.Mediators.Mediators.SecurityMediator;
 using Belreto.Lantavo.SEHAManager.MVC.View;
 using ChannelType = Belreto.Lantavo.SEHAManager.Mediators.DataAccess.Enum.ChannelType;
+using ExportationObjectType = Belreto.Lantavo.SEHAManager.Mediators.DataAccess.Enum.ExportationObjectType;
 using ImportExportResultState = Belreto.Lantavo.SEHAManager.Mediators.DataAccess.Enum.ImportExportResultState;
 
 namespace Belreto.Lantavo.SEHAManager.Assistant
@@ -144,6 +145,8 @@ namespace Belreto.Lantavo.SEHAManager.Assistant
                     {
                         foundDevices = BluetoothManagerFactory.Current.Search();
                     }
+                    starter.ExitActuator();
+                    starter.EnterActuator();
                     bool connected = communication.CurrentChannelType == ChannelType.Bluetooth
                         ? communication.ConnectToBluetoothDevice(foundDevices[w.Length > 1 ? int.Parse(w[1]) : 0])
                         : communication.ConnectToSerial();
@@ -246,11 +249,13 @@ namespace Belreto.Lantavo.SEHAManager.Assistant
                     break;
                 case "export":
                     ExportResultDTO export;
+                    StandardView values = new StandardView(MVCActionType.Refresh, SecurityMediator.Create().PrepareMVCDictionaryForReadAllAllowedData());
+                    Process(values);
                     if (w.Length > 2 && w[2] == "txt")
                     {
-                        StandardView values = new StandardView(MVCActionType.Refresh, SecurityMediator.Create().PrepareMVCDictionaryForReadAllAllowedData());
-                        Process(values);
-                        export = ImportExportMediator.Instance().ExportCurrentActuatorToFile(w[1], new ObjectsSelectionMVCStructure(values.ViewData, new Dictionary<string, object>()), ImportExportMediator.ExportFileFormat.Txt);
+                        Dictionary<string, object> curves = SecurityMediator.Create().PrepareMVCDictionaryForReadSelectedGraphsData(new List<ExportationObjectDTO> { new ExportationObjectDTO { ExportationObjectType = ExportationObjectType.ALL_GRAPH } });
+                        Process(new GraphCurveView(MVCActionType.Refresh, new Dictionary<string, object>(curves)));
+                        export = ImportExportMediator.Instance().ExportCurrentActuatorToFile(w[1], new ObjectsSelectionMVCStructure(values.ViewData, curves), ImportExportMediator.ExportFileFormat.Txt);
                     }
                     else
                     {
@@ -270,6 +275,34 @@ namespace Belreto.Lantavo.SEHAManager.Assistant
                     break;
                 case "filename":
                     Console.WriteLine(starter.CalculateInitialExportationFileName());
+                    break;
+                case "undo":
+                    StandardView undo = new StandardView(MVCActionType.Undo, SecurityMediator.Create().PrepareMVCDictionaryForUndoAllData());
+                    Process(undo);
+                    SecurityMediator.Create().FillWithMVCDictionaryForAllData(undo.ViewData);
+                    foreach (KeyValuePair<string, object> pair in undo.ViewData)
+                    {
+                        Object(pair.Key).IsModified = false;
+                        Console.WriteLine("{0,4} back to {1}", pair.Key, Convert.ToString(pair.Value, CultureInfo.InvariantCulture));
+                    }
+                    break;
+                case "defaults":
+                    ConfigurationMediator.Create().RestoreDefaultSettings();
+                    ShowSettings();
+                    break;
+                case "language":
+                    ActuatorConfigurationDTO configuration = ConfigurationMediator.Create().LoadConfiguration();
+                    configuration.Lang = w[1];
+                    ConfigurationMediator.Create().SaveConfiguration(configuration);
+                    Console.WriteLine("language {0}", ConfigurationMediator.Create().Localization);
+                    break;
+                case "grant":
+                    bool off = w.Length > 2 && w[2] == "off";
+                    if (w[1] == "read" && !off) starter.TemporaryGrantReadPermissionOnEverything();
+                    else if (w[1] == "read") starter.RevokeTemporaryReadPermissionOnEverything();
+                    else if (!off) starter.TemporaryGrantWritePermissionOnEverything();
+                    else starter.RevokeTemporaryWritePermissionOnEverything();
+                    Console.WriteLine("{0} permission on everything {1}", w[1], off ? "revoked" : "granted");
                     break;
                 default:
                     Console.WriteLine("unknown command, type help");
@@ -299,6 +332,10 @@ import FILE                   import a configuration file (then writeall to send
 offline FILE PWD              open an offline session on an exported file
 onerror break|ignore|retry    answer to a failed read or write
 filename                      suggested export file name
+undo                          put back the values typed but not written
+defaults                      restore the default settings
+language en|it                choose the language and save it
+grant read|write [off]        read/write permission on everything, given before login (off: revoke it)
 quit";
 
         private static void ShowSettings()
@@ -400,6 +437,7 @@ quit";
         {
             ObjectInfoDTO obj = Object(id);
             obj.Value = value;
+            obj.IsModified = true;
             Dictionary<string, object> data = SecurityMediator.Create().PrepareMVCDictionaryForWriteObjectData(obj);
             if (data.Count == 0)
             {
@@ -407,13 +445,16 @@ quit";
                 return;
             }
             ProcessDataResult result = Process(new StandardView(MVCActionType.Update, data));
-            Console.WriteLine(result.ValidationDataErrors.Count + result.ActuatorDataErrors.Count == 0 ? "written" : "not written");
+            obj.IsModified = result.ValidationDataErrors.Count + result.ActuatorDataErrors.Count > 0;
+            Console.WriteLine(obj.IsModified ? "not written" : "written");
         }
 
         private static ProcessDataResult Process(IView view)
         {
             ConsoleUserInterface ui = new ConsoleUserInterface(new List<IView> { view }, actionOnError);
-            return MVCMediator.Create().ProcessData(ui);
+            ProcessDataResult result = MVCMediator.Create().ProcessData(ui);
+            result.ActuatorDataErrors = result.ActuatorDataErrors.Concat(ui.CommunicationErrors).ToList();
+            return result;
         }
 
         private static void PrintTable(DataTable table)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Belreto.Lantavo.SEHAManager.Assistant;
 using Belreto.Lantavo.SEHAManager.Mediators;
 using Belreto.Lantavo.SEHAManager.Mediators.Bluetooth;
 using Belreto.Lantavo.SEHAManager.Mediators.DataAccess.DTO;
@@ -46,12 +47,34 @@ namespace Belreto.Lantavo.SEHAManager.Tests
         }
 
         /// <summary>
-        /// Runs one view through the MVC layer with a non-Form user interface that breaks on errors.
+        /// Runs one view through the MVC layer with the program's console user interface, breaking on errors.
         /// </summary>
         public static ProcessDataResult Process(MVCActionType action, Dictionary<string, object> data, out IView view)
         {
             view = new StandardView(action, data);
-            return MVCMediator.Create().ProcessData(new TestUserInterface(view));
+            return MVCMediator.Create().ProcessData(new ConsoleUserInterface(new List<IView> { view }, MVCErrorAction.Break));
+        }
+
+        /// <summary>
+        /// Runs Assistant.exe on the given command lines (then quit) and returns what it wrote.
+        /// </summary>
+        public static string RunAssistant(params string[] commands)
+        {
+            TextReader input = Console.In;
+            TextWriter output = Console.Out;
+            StringWriter written = new StringWriter();
+            Console.SetIn(new StringReader(string.Join("\n", commands) + "\nquit\n"));
+            Console.SetOut(written);
+            try
+            {
+                Program.Main(new string[0]);
+            }
+            finally
+            {
+                Console.SetIn(input);
+                Console.SetOut(output);
+            }
+            return written.ToString();
         }
 
         public static object Read(string id)
@@ -73,37 +96,6 @@ namespace Belreto.Lantavo.SEHAManager.Tests
             // The offline password set by a test goes back to the settings of the config file.
             ConfigurationMediator.Create().RestoreDefaultSettings();
             server.Dispose();
-        }
-
-        private sealed class TestUserInterface : IMVCGraphicUserInterface
-        {
-            public TestUserInterface(IView view)
-            {
-                Views = new List<IView> { view };
-                MessageHandler = message => { };
-                MVCErrorsHandler = errors => { };
-            }
-
-            public List<IView> Views { get; set; }
-
-            public int ViewsElementsCount { get { return Views[0].ViewData.Count; } }
-
-            public MessageDelegate MessageHandler { get; set; }
-
-            public MVCErrorsDelegate MVCErrorsHandler { get; set; }
-
-            public void progressBar(string message)
-            {
-            }
-
-            public void retryIgnoreCancel(string message, MVCError error)
-            {
-                error.ActionOnError = MVCErrorAction.Break;
-            }
-
-            public void showErrorsCollected(IList<MVCError> errors)
-            {
-            }
         }
     }
 

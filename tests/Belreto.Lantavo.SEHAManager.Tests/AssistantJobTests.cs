@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator;
 using Belreto.Lantavo.SEHAManager.Mediators;
@@ -131,6 +133,33 @@ namespace Belreto.Lantavo.SEHAManager.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void ConnectAfterAFailedConnectReachesTheActuator()
+        {
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            string devices = Environment.GetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES");
+            Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", devices + ";00A0B1C2D3E5|LANTAVO SEHA 02|" + ((IPEndPoint)closed.LocalEndpoint).Port);
+            try
+            {
+                string output = ActuatorSession.RunAssistant("search", "connect 1", "connect 0");
+                Assert.Contains("not connected", output);
+                Assert.Contains("online, serial", output);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", devices);
+            }
+        }
+
+        [Fact]
+        public void UndoPutsBackTheValueOfAWriteNotDone()
+        {
+            string output = ActuatorSession.RunAssistant("search", "connect 0", "login admin adm456", "write 10 40", "write 10 150", "undo");
+            Assert.Contains("10 back to 40", output);
         }
     }
 }
