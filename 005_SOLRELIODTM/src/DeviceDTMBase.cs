@@ -1402,7 +1402,14 @@ namespace SOLRELIO.DTM
             // Runs on every Dispose call, including Dispose(false), and blocks until the full
             // collection finishes.
             GC.Collect();
-            GC.WaitForFullGCComplete();
+            try
+            {
+                GC.WaitForFullGCComplete();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono lacks it; GC.Collect has finished the collection already.
+            }
         }
         #endregion
 

@@ -360,7 +360,14 @@ namespace SOLRELIO.DTM
                 }
 
                 GC.Collect();
-                GC.WaitForFullGCComplete();
+                try
+                {
+                    GC.WaitForFullGCComplete();
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono lacks it; GC.Collect has finished the collection already.
+                }
             }
         }
         #endregion

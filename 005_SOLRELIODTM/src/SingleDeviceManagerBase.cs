@@ -128,7 +128,14 @@ namespace SOLRELIO.DTM
 				// A full collection is forced on every dispose, which blocks the calling thread
 				// until the collection finishes.
 				GC.Collect();
-				GC.WaitForFullGCComplete();
+				try
+				{
+					GC.WaitForFullGCComplete();
+				}
+				catch (NotImplementedException)
+				{
+					// Mono lacks it; GC.Collect has finished the collection already.
+				}
 			}
 		}
 		#endregion

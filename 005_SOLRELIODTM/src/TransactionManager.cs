@@ -152,7 +152,14 @@ namespace SOLRELIO.DTM
             _FdtCommunication = null;
             _DataBaseConfiguration = null;
             GC.Collect();
-            GC.WaitForFullGCComplete();
+            try
+            {
+                GC.WaitForFullGCComplete();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono lacks it; GC.Collect has finished the collection already.
+            }
         }
         # endregion
 

@@ -216,7 +216,14 @@ namespace SOLRELIO.DTM
                 // A full collection is forced and waited on during every explicit dispose, so
                 // Dispose can block the calling thread.
                 GC.Collect();
-                GC.WaitForFullGCComplete();
+                try
+                {
+                    GC.WaitForFullGCComplete();
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono lacks it; GC.Collect has finished the collection already.
+                }
             } 
         }
 

@@ -65,7 +65,14 @@ namespace SOLRELIO.XTERS232
             Dispose(true);
 
             GC.Collect();
-            GC.WaitForFullGCComplete();
+            try
+            {
+                GC.WaitForFullGCComplete();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono lacks it; GC.Collect has finished the collection already.
+            }
         }
 
         /// <summary>

@@ -509,6 +509,7 @@ namespace SOLRELIO.FFDTM
 				channelResourcePath = GetResourcePath("GetChannelParameter");
 			else
 				channelResourcePath = GetResourcePath("GetChannelParameter1_2");
+			channelResourcePath = "036D1691-387B-11D4-86E1-00E0987270B9\\" + channelResourcePath;
 
 			FFChannelParameters channelParameter = new FFChannelParameters(_FrameSchemaPath);
 			if (channelParameter == null)

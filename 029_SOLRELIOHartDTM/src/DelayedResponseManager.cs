@@ -79,7 +79,14 @@ namespace SOLRELIO.HartDTM
 		{
 			Dispose(true);
 			GC.Collect();
-			GC.WaitForFullGCComplete(); 
+			try
+			{
+				GC.WaitForFullGCComplete();
+			}
+			catch (NotImplementedException)
+			{
+				// Mono lacks it; GC.Collect has finished the collection already.
+			}
 		}
 
 		private void Dispose(bool isDisposable)

@@ -56,6 +56,11 @@ namespace VA.DTM.Tests
             Assert.NotNull(dtm.DtmBase.OnlineDevice);
             Assert.Contains(communication.Transactions, t => t.Contains("SmIdentifyRequest"));
             Assert.Contains(communication.Transactions, t => t.Contains("FmsInitiateRequest"));
+            // The channel's parameters name its object dictionary index on this connection.
+            object channelName = "PrimaryVariable";
+            string channelParameters = ((IDtmChannel)dtm).GetChannels().get_Item(ref channelName).GetChannelParameters(string.Empty, "036D1691-387B-11D4-86E1-00E0987270B9");
+            Assert.Contains("fdt:id=\"PrimaryVariable\"", channelParameters);
+            Assert.Contains("index=\"1210\"", channelParameters);
             // The parameters carry the device ID that SM Identify answered.
             string parameters = ((IDtmParameter)dtm).GetParameters(string.Empty);
             Assert.Contains("devID=\"000000FF01\"", parameters);

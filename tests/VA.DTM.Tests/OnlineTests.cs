@@ -188,7 +188,7 @@ namespace VA.DTM.Tests
         private const string SingleDeviceNs = "xmlns=\"urn:fdt:single-device-data-access\" xmlns:fdt=\"urn:fdt:datatypes\"";
 
         [Fact]
-        public void SingleDeviceAccess_ListsReadsAndWritesTheExportedItems()
+        public void SingleDeviceAccess_ListsReadsAndWritesTheExportedItems_AndTheDtmThenGoesOffline()
         {
             GoOnline();
             IDtmSingleDeviceDataAccess access = _Dtm;
@@ -204,6 +204,12 @@ namespace VA.DTM.Tests
             access.WriteRequest("write-1", "<FDT " + SingleDeviceNs + "><DtmItemList><DtmItem fdt:id=\"1\"><fdt:Variant dataType=\"string\"><fdt:StringData string=\"TV-303\"/></fdt:Variant></DtmItem></DtmItemList></FDT>");
             Assert.NotNull(_Frame.WaitForEvent("OnWriteResponse", 10000));
             Assert.Contains(18, _Device.Commands);
+
+            // Going offline waits for the single-device read to have ended; the frame then hears it.
+            System.Threading.Tasks.Task<bool> offline = System.Threading.Tasks.Task.Run(() => ((IDtm)_Dtm).PrepareToReleaseCommunication());
+            Assert.True(offline.Wait(5000) && offline.Result);
+            Assert.True(((IDtm)_Dtm).ReleaseCommunication());
+            Assert.Contains("OnOnlineStateChanged:TV-101:False", _Frame.Events);
         }
     }
 }
