@@ -1,6 +1,10 @@
-// Stand-in for an RTS actuator (RTS-ACP slave): runs the slave on 127.0.0.1 until Enter is pressed.
-// Usage: RTSACPSlaveStandIn.exe [port]
+// Stand-in for an RTS actuator (RTS-ACP slave): runs the slave on 127.0.0.1 until it is killed.
+// Usage: RTSACPSlaveStandIn.exe [port] [--values FILE]
+// FILE lines: "register ADDRESS VALUE" or "string ADDRESS REGISTERS TEXT" (NUL-padded to the registers).
 using System;
+using System.IO;
+using System.Text;
+using System.Threading;
 
 namespace RTSACPSlaveStandIn
 {
@@ -10,9 +14,35 @@ namespace RTSACPSlaveStandIn
         {
             using (RtsAcpSlave slave = new RtsAcpSlave())
             {
-                int port = slave.Start(args.Length > 0 ? int.Parse(args[0]) : 0);
-                Console.WriteLine("RTS-ACP slave on 127.0.0.1:" + port + " (password " + slave.Password + "); Enter stops it.");
-                Console.ReadLine();
+                int port = 0;
+                for (int i = 0; i < args.Length; i++)
+                {
+                    if (args[i] == "--values") LoadValues(slave, args[++i]);
+                    else port = int.Parse(args[i]);
+                }
+                port = slave.Start(port);
+                Console.WriteLine("RTS-ACP slave on 127.0.0.1:" + port + " (password " + slave.Password + "); Ctrl+C stops it.");
+                Thread.Sleep(Timeout.Infinite);
+            }
+        }
+
+        private static void LoadValues(RtsAcpSlave slave, string file)
+        {
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                string[] p = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+                int address = int.Parse(p[1]);
+                switch (p[0])
+                {
+                    case "register": slave.SetRegister(address, (ushort)int.Parse(p[2])); break;
+                    case "string":
+                        byte[] bytes = new byte[int.Parse(p[2]) * 2];
+                        Encoding.ASCII.GetBytes(p.Length > 3 ? p[3] : string.Empty).CopyTo(bytes, 0);
+                        slave.SetBytes(address, bytes);
+                        break;
+                }
             }
         }
     }

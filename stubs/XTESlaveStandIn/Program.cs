@@ -1,6 +1,11 @@
-// Stand-in for an XTE actuator (XTE RS232 object protocol): runs the slave on 127.0.0.1 until Enter is pressed.
-// Usage: XTESlaveStandIn.exe [port]
+// Stand-in for an XTE actuator (XTE RS232 object protocol): runs the slave on 127.0.0.1 until it is killed.
+// Usage: XTESlaveStandIn.exe [port] [--values FILE]
+// FILE lines: "object NUMBER LENGTH VALUE" (VALUE big-endian in LENGTH bytes) or "string NUMBER LENGTH TEXT"
+// (NUL-padded to LENGTH bytes).
 using System;
+using System.IO;
+using System.Text;
+using System.Threading;
 
 namespace XTESlaveStandIn
 {
@@ -10,9 +15,39 @@ namespace XTESlaveStandIn
         {
             using (XteSlave slave = new XteSlave())
             {
-                int port = slave.Start(args.Length > 0 ? int.Parse(args[0]) : 0);
-                Console.WriteLine("XTE slave on 127.0.0.1:" + port + "; Enter stops it.");
-                Console.ReadLine();
+                int port = 0;
+                for (int i = 0; i < args.Length; i++)
+                {
+                    if (args[i] == "--values") LoadValues(slave, args[++i]);
+                    else port = int.Parse(args[i]);
+                }
+                port = slave.Start(port);
+                Console.WriteLine("XTE slave on 127.0.0.1:" + port + "; Ctrl+C stops it.");
+                Thread.Sleep(Timeout.Infinite);
+            }
+        }
+
+        private static void LoadValues(XteSlave slave, string file)
+        {
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                string[] p = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+                int number = int.Parse(p[1]);
+                byte[] value = new byte[int.Parse(p[2])];
+                switch (p[0])
+                {
+                    case "object":
+                        long bigEndian = long.Parse(p[3]);
+                        for (int i = value.Length - 1; i >= 0; i--, bigEndian >>= 8) value[i] = (byte)bigEndian;
+                        slave.SetObject(number, value);
+                        break;
+                    case "string":
+                        Encoding.ASCII.GetBytes(p.Length > 3 ? p[3] : string.Empty).CopyTo(value, 0);
+                        slave.SetObject(number, value);
+                        break;
+                }
             }
         }
     }

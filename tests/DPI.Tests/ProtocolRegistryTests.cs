@@ -26,6 +26,7 @@ namespace DPI.Tests
                 new object[] { "solrelio.rtsacp.serial.rtsacp", 32778 },
                 new object[] { "solrelio.xters232.serial.bluetooth", 36864 },
                 new object[] { "solrelio.xters232.serial.rs232", 36864 },
+                new object[] { "solrelio.xters232.serial.bluetooth", 36866 },
                 new object[] { "solrelio.hart.serial.bel202", 36864 },
                 new object[] { "solrelio.multiplexer.rs485", 36864 },
                 new object[] { "solrelio.ni.ff", 300 },
