@@ -62,11 +62,11 @@ namespace SOLRELIO.WCFService
                 var namedProperties = NamedProperties.Split(connectionString);
                 if (namedProperties != null && namedProperties.ContainsKey(Constants.PORT))
                 {
-                    var port = namedProperties[Constants.PORT];
+                    var port = GetPort(namedProperties);
 
                     if (!string.IsNullOrEmpty(port) && _DeviceConnectors != null)
                     {
-                        dataSrcConnector = _DeviceConnectors.Values.Where(DI => DI.Identity.Port == port)
+                        dataSrcConnector = _DeviceConnectors.Values.Where(DI => GetPort(DI.Identity) == port)
                                                     .FirstOrDefault();
                     }
                 }

@@ -113,9 +113,9 @@ namespace SOLRELIO.WCFService
                 var solrelioService = (_ServiceHost.SingletonInstance as SOLRELIOWcfService);
                 if (solrelioService != null)
                 {
-                    // Only the hosted instance is disposed; the host itself is not closed here.
                     solrelioService.Dispose();
                 }
+                _ServiceHost.Close();
             }
             base.OnStop();
         }

@@ -46,7 +46,9 @@ namespace SOLRELIO.Modbus
                 // IsConnected false.
                 this.IsConnected = false;
                 _IsInProgress = true;
-                return ConnectDevice();
+                DiagnosticInfo diagInfo = ConnectDevice();
+                _IsInProgress = false;
+                return diagInfo;
         }
 
         /// <summary>

@@ -562,7 +562,7 @@ namespace PRINENOR.Modbus
             for (int i = DeviceList.Count - 1; i >= 0; i--)
             {
                 DeviceIdentity deviceIdentity = DeviceList[i];
-                if (deviceIdentity != null && port.Equals(deviceIdentity["IPADDRESS"] + deviceIdentity.Port))
+                if (deviceIdentity != null && port.Equals(deviceIdentity["IPADDRESS"] + deviceIdentity["TCPPORT"]))
                     DeviceList.Remove(deviceIdentity);
             }
         }

@@ -48,10 +48,10 @@ namespace LorsaVanService.Tests
             get { return "CONNECTIONTYPE=solrelio.modbus.serial.tcp;IPADDRESS=127.0.0.1;TCPPORT=" + _Port + ";PORT=TCP;STARTIPADDRESS=127.0.0.1;ENDIPADDRESS=127.0.0.1;ADDRESS=1;DELAY=1000"; }
         }
 
-        private DeviceIdentity Find(out IDeviceFinder finder)
+        private DeviceIdentity Find(out IDeviceFinder finder, string pollString = null)
         {
             finder = null;
-            Assert.True(StatusCode.IsGood(_Client.Poll(PollString, ref finder).StatusCode));
+            Assert.True(StatusCode.IsGood(_Client.Poll(pollString ?? PollString, ref finder).StatusCode));
             IDeviceFinder found = finder;
             Assert.True(TestService.WaitFor(() => !found.IsInProgress() && found.GetDeviceList().Count > 0, 15000), "no device found");
             return finder.GetDeviceList().Single();
@@ -108,6 +108,29 @@ namespace LorsaVanService.Tests
             DiagnosticInfo saved = _Client.PreferenceSettingModel.SaveModbusCommunicationSetting(
                 new ModbusSetting { ID = "t1", Mode = (int)Mode.ModbusRTU, IPAddress = "127.0.0.1", IPPort = _Port.ToString(), State = State.New }, "127.0.0.1" + _Port);
             Assert.True(StatusCode.IsGood(saved.StatusCode));
+        }
+
+        [Fact]
+        public void SecondTcpDeviceIsToldApart()
+        {
+            using (ModbusSlave second = new ModbusSlave())
+            {
+                second.SetHoldingRegister(1, 352);
+                int secondPort = second.StartTcp(0);
+                string secondPoll = PollString.Replace("TCPPORT=" + _Port, "TCPPORT=" + secondPort);
+                IDeviceFinder secondFinder;
+                Find(out secondFinder, secondPoll);
+                IDataSourceConnector connector;
+                Connect(out connector);
+
+                Assert.False(connector.IsInProgress());
+                Assert.True(StatusCode.IsGood(_Client.IsComPortFree(secondPoll).StatusCode));
+
+                secondFinder.RemoveDevices("127.0.0.1" + secondPort);
+
+                Assert.Empty(secondFinder.GetDeviceList());
+                Assert.Single(_Client.GetPolledDeviceList(PollString));
+            }
         }
 
         [Fact]

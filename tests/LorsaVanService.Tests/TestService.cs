@@ -31,16 +31,11 @@ namespace LorsaVanService.Tests
         }
 
         /// <summary>
-        /// OnStop disposes the service object; the host is aborted here, since the process would end
-        /// after OnStop.
+        /// OnStop disposes the service object and closes the host.
         /// </summary>
         public new void Dispose()
         {
             OnStop();
-            if (_ServiceHost != null)
-            {
-                _ServiceHost.Abort();
-            }
             File.Delete(PreferenceFile);
         }
 

@@ -676,6 +676,7 @@ namespace SOLRELIO.Network
             // Start the thread that will service read write request
             Thread thread = new Thread( this.AsyncReadWrite );
             thread.Name = "ReadWriteThread:" + System.Guid.NewGuid().ToString();
+            thread.IsBackground = true;
             thread.Start();
 
             Log.Info( Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Started SOLRELIO.Network.AsyncReadWrite thread" );
