@@ -142,7 +142,9 @@ namespace SOLRELIO.HART
             {
                 string port = this._ConnectionProperties["PORT"].Replace("HART", "COM");
 
-                if (!this.CheckPortExist(port))
+                // The COM port checks are Windows ones (COMn names, kernel32); elsewhere the HART driver opens the port itself.
+                bool isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+                if (isWindows && !this.CheckPortExist(port))
                 {
                     Log.WriteExceptionMessage(string.Format("Port {0} is in invalid state/doesn't exist.", port));
                     diagnosticInfo = new DiagnosticInfo(diagnosticInfo.StatusCode, string.Format("Port {0} is in invalid state/doesn't exist.", port));
@@ -150,7 +152,7 @@ namespace SOLRELIO.HART
                     return diagnosticInfo.StatusCode;
                 }
 
-                if (!ComPortHelper.IsInUse(port))
+                if (isWindows && !ComPortHelper.IsInUse(port))
                 {
                     Log.WriteExceptionMessage(string.Format("Access to the Port '{0}' is denied", port));
                     string errorString = string.Format("Access to the Port '{0}' is denied", port);

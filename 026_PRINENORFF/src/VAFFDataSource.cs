@@ -379,6 +379,7 @@ namespace PRINENOR.FF
         {
             StatusCode result = StatusCode.Good;
             Dictionary<string, List<string>> ffCommands = new Dictionary<string, List<string>>();
+            ModbusOverFFItemValueCollection modbusItems = new ModbusOverFFItemValueCollection();
 
             foreach (ItemValue item in itemsToWrite)
             {
@@ -401,9 +402,20 @@ namespace PRINENOR.FF
                 //Get the write command related to this item
                 string commandName = _FFDeviceConfiguration.GetWriteCommandName(item.Name);
 
-                // Items without a configured write command use their own name as the command name.
+                // Items without a configured write command that are Modbus-over-FF items go to the
+                // Modbus-over-FF write, as the read hands them to the Modbus-over-FF read; others
+                // use their own name as the command name.
                 if (string.IsNullOrEmpty(commandName))
+                {
+                    ModbusOverFFCommandDefinition command = _FFDeviceConfiguration.GetDataItemDefinition(item.Name);
+                    if (command != null)
+                    {
+                        modbusItems.Add(new ModbusOverFFItemValue(command, item.Value));
+                        continue;
+                    }
+
                     commandName = item.Name;
+                }
 
                 if (ffCommands.ContainsKey(commandName))
                 {
@@ -415,6 +427,27 @@ namespace PRINENOR.FF
                     List<string> variableList = new List<string>();
                     variableList.Add(item.Name);
                     ffCommands.Add(commandName, variableList);
+                }
+            }
+
+            if (modbusItems.Count > 0)
+            {
+                ModbusOverFFItemResultCollection modbusResults;
+                DiagnosticInfoCollection modbusDiagnostics;
+                StatusCode modbusResult = Write(context, modbusItems, out modbusResults, out modbusDiagnostics);
+
+                foreach (ModbusOverFFItemResult modbusItemResult in modbusResults)
+                {
+                    int index = itemsToWrite.IndexOf(itemsToWrite[modbusItemResult.Tag.Name]);
+                    if (itemResultCollection != null && index != -1 && index < itemResultCollection.Length)
+                    {
+                        itemResultCollection[index].StatusCode = (StatusCode)modbusItemResult.StatusCode;
+                    }
+                }
+
+                if (!StatusCode.IsGood(modbusResult))
+                {
+                    result = modbusResult;
                 }
             }
 

@@ -7,7 +7,8 @@
  * driver delivers it). The device knows commands 0 (unique identifier), 13 (read tag,
  * descriptor, date), 18 (write them) and 170 (a Modbus RTU request carried in the data, answered
  * by the device's own register table); other commands get response code 64, a frame with a bad
- * check byte gets the communication error 0x88.
+ * check byte gets the communication error 0x88. The device starts with the tag TAG and the
+ * actuator size DESCRIPTOR in the descriptor of command 13, as an actuator leaves the factory.
  *
  * Built as libAmsHartDriverInterface.so, which Mono finds for the DllImport name
  * "AmsHartDriverInterface.dll":
@@ -36,6 +37,8 @@
 #define DEVICE_TYPE 126
 #define DEVICE_ID 0x123456UL
 #define POLLING_ADDRESS 0
+#define TAG ""
+#define DESCRIPTOR "XTE3000"
 
 typedef struct {
     uint16_t master_type;
@@ -71,6 +74,20 @@ typedef struct {
 
 static PORT ports[MAX_PORTS];
 
+/* Packs text into HART packed ASCII (4 characters of 6 bits in 3 bytes), padded with spaces. */
+static void pack_ascii(const char *text, uint8_t *out, int length)
+{
+    int n = (int)strlen(text);
+    for (int i = 0, k = 0; i < length; i += 3) {
+        uint32_t bits = 0;
+        for (int j = 0; j < 4; j++, k++)
+            bits = bits << 6 | ((k < n ? (uint8_t)text[k] : ' ') & 0x3F);
+        out[i] = (uint8_t)(bits >> 16);
+        out[i + 1] = (uint8_t)(bits >> 8);
+        out[i + 2] = (uint8_t)bits;
+    }
+}
+
 static PORT *port_of(short handle)
 {
     if (handle < 1 || handle > MAX_PORTS || !ports[handle - 1].open)
@@ -85,6 +102,8 @@ int hart_open(const char *port_name, short *port_handle)
         if (!ports[i].open) {
             memset(&ports[i], 0, sizeof(PORT));
             ports[i].open = 1;
+            pack_ascii(TAG, ports[i].tag_descriptor_date, 6);
+            pack_ascii(DESCRIPTOR, ports[i].tag_descriptor_date + 6, 12);
             *port_handle = (short)(i + 1);
             return HMSG_SUCCESS;
         }

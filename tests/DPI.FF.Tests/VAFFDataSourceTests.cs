@@ -48,9 +48,9 @@ namespace DPI.FF.Tests
         public void PollingFillsTheRegisterCacheThatCacheReadsAnswer()
         {
             VAFFDataSource dataSource = Connect();
-            ModbusOverFFItemResult result;
+            ItemResult result;
             DiagnosticInfo diagnostic;
-            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), new ModbusOverFFItemValue(dataSource.FFDeviceConfiguration.GetDataItemDefinition("VA_TagCounter"), 77), out result, out diagnostic)));
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), new ItemValue("VA_TagCounter", 77), out result, out diagnostic)));
 
             ItemValueResult[] published = null;
             dataSource.ItemValueResultUpdatedEvent += values => published = values;

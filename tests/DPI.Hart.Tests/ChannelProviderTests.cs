@@ -19,7 +19,7 @@ namespace DPI.Hart.Tests
 
             IChannel first = provider.GetOrCreateChannel(new OperationContext(), properties, out diagnosticInfo);
             IChannel second = provider.GetOrCreateChannel(new OperationContext(), properties, out diagnosticInfo);
-            ObjectRegistry.GetInstance().RemoveComponentInstance(new HartChannelIdentity(properties).UniqueKey, typeof(IChannel));
+            first.ReleaseChannel(null);
 
             Assert.IsType<HartChannelMaster>(first);
             Assert.Same(first, second);

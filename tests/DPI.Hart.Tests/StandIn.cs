@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using SOLRELIO.Common;
 using SOLRELIO.HART;
 using SOLRELIO.Network;
@@ -9,38 +7,29 @@ using SOLRELIO.Network;
 namespace DPI.Hart.Tests
 {
     /// <summary>
-    /// The HART modem channel on the modem stand-in (stubs/AmsHartDriverInterface). Its Connect first
-    /// checks the COM port through kernel32 (ComPortHelper.IsInUse), which Mono lacks; so the port is
-    /// opened on the stand-in here and the master started as Connect does after those checks. All
-    /// else (queue, master loop, hart_write/hart_read, frame parsing, responses) is the channel's own.
+    /// The HART modem channel on the modem stand-in (stubs/AmsHartDriverInterface), opened by its own
+    /// Connect (hart_open, hart_configure, hart_subscribe, master start) and closed by its own
+    /// release (hart_close, master stop), as the channel provider and the data sources do.
     /// </summary>
     internal sealed class StandInModemChannel : HartChannelMaster
     {
-        [DllImport("AmsHartDriverInterface.dll")]
-        private static extern int hart_open(string portName, ref short portHandle);
-
-        [DllImport("AmsHartDriverInterface.dll")]
-        private static extern int hart_close(short portHandle);
-
-        private short _Handle;
-
         public StandInModemChannel(NamedProperties connectionProperties) : base(connectionProperties)
         {
         }
 
         public void Open()
         {
-            hart_open(ConnectionProperties["PORT"], ref _Handle);
-            typeof(HartChannelMaster).GetField("_PortHandler", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this, _Handle);
             Initialize(ConnectionProperties);
-            Start();
+            DiagnosticInfo diagnosticInfo;
+            if (!StatusCode.IsGood(Connect(out diagnosticInfo)) || !ConnectionProperties.ContainsKey("PORTHANDLER"))
+            {
+                throw new InvalidOperationException("The modem channel did not connect");
+            }
         }
 
         public void Close()
         {
-            ObjectRegistry.GetInstance().RemoveComponentInstance(Name, typeof(IChannel));
-            Shutdown();
-            hart_close(_Handle);
+            ReleaseChannel(null);
         }
     }
 
