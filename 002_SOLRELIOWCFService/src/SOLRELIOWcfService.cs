@@ -2429,9 +2429,11 @@ namespace SOLRELIO.WCFService
         private string GetPort(NamedProperties connectionProperties)
         {
             string port = string.Empty;
+            // A connection without a port (an AMS device, reached through its plant server) is
+            // told apart by its device ID.
             if (connectionProperties == null || !(connectionProperties.ContainsKey(Constants.PORT)))
             {
-                return port;
+                return connectionProperties == null ? port : connectionProperties.GetFailSafeString(Constants.HART_UNIQUE_ID);
             }
             // The type test is a substring match on "tcp", and it needs a CONNECTIONTYPE entry.
             if (!(connectionProperties[Constants.CONNECTIONTYPE].Contains("tcp")))

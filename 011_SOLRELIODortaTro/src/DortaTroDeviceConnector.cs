@@ -80,14 +80,16 @@ namespace SOLRELIO.DortaTro
 
             dataSource.Identity = identity;
             dataSource.ConfigurationPath = dataSourceDefinition.ConfigurationPath;
-            dataSource.ConnectionProperties = ConnectionProperties;
+            // The data source, its channel and the server share a copy of the properties, whose
+            // HART_UNIQUE_ID becomes the device's item path below; the connector keeps them as given.
+            dataSource.ConnectionProperties = ConnectionProperties.Clone();
             ChannelBase newChannel = null;
             // Matching is case-insensitive. ProtocolType must not be null, or ToLower throws.
             if (identity.ProtocolType.ToLower() == "HART".ToLower())
             {
                 newChannel = new AMSChannelMaster();
 
-                (newChannel as IAMSChannel).Server.ConnectionProperties = newChannel.ConnectionProperties = this.ConnectionProperties;
+                (newChannel as IAMSChannel).Server.ConnectionProperties = newChannel.ConnectionProperties = dataSource.ConnectionProperties;
                 (newChannel as IAMSChannel).Server.ConnectionProperties.Remove(Constants.HART_UNIQUE_ID);
                 // HART_UNIQUE_ID is always removed and is put back, wrapped in a path, only when
                 // the identity supplies it.
@@ -100,7 +102,7 @@ namespace SOLRELIO.DortaTro
             {
                 newChannel = new AMSFFChannelMaster();
 
-                (newChannel as IAMSChannel).Server.ConnectionProperties = newChannel.ConnectionProperties = this.ConnectionProperties;
+                (newChannel as IAMSChannel).Server.ConnectionProperties = newChannel.ConnectionProperties = dataSource.ConnectionProperties;
                 (newChannel as IAMSChannel).Server.ConnectionProperties.Remove(Constants.HART_UNIQUE_ID);
                 if (identity.ContainsKey(Constants.HART_UNIQUE_ID))
                 {

@@ -610,9 +610,10 @@ namespace PRINENOR.Hart
                     itemGroup.Add(commandName, subItems);
                 }
             }
-            // The first item's name decides the route for the whole batch. If it names a coil,
-            // every item goes through Modbus; otherwise every item goes through HART commands.
-            if (itemsToWrite[0].Name.Contains("Coil_"))
+            // The first item's name decides the route for the whole batch. If it names a coil, or a
+            // Modbus-over-HART item without a HART write command (as the read routes it), every
+            // item goes through Modbus; otherwise every item goes through HART commands.
+            if (itemsToWrite[0].Name.Contains("Coil_") || (string.IsNullOrEmpty(this._HartConfiguration.GetWriteCommandNameForItem(itemsToWrite[0].Name)) && this._HartConfiguration.GetDataItemDefinition(itemsToWrite[0].Name) != null))
             {
                 ItemValueResultCollection writeResultCollection = new ItemValueResultCollection();
                 DiagnosticInfo diagnosticInfo = new DiagnosticInfo((uint)StatusCode.Bad);
