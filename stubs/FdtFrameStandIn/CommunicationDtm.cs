@@ -189,10 +189,6 @@ namespace FdtFrameStandIn
             XNamespace fdt = root.GetNamespaceOfPrefix("fdt") ?? XNamespace.None;
             XNamespace fms = root.GetNamespaceOfPrefix("fms") ?? XNamespace.None;
             XNamespace fftypes = root.GetNamespaceOfPrefix("fftypes") ?? XNamespace.None;
-            if (request.Name.LocalName == "SmIdentifyRequest" || request.Name.LocalName == "FmsInitiateRequest")
-            {
-                return FFSessionRequest(invokeId, fdtXml, root, request);
-            }
             string reference = (string)request.Attributes().FirstOrDefault(a => a.Name.LocalName == "communicationReference");
             IFdtCommunicationEvents callback;
             lock (_Lock)
@@ -202,6 +198,20 @@ namespace FdtFrameStandIn
                 {
                     return false;
                 }
+            }
+            // The two steps after the FF connect: SM Identify answers the device's tag and device ID,
+            // FMS Initiate opens the session and answers its communication reference.
+            if (request.Name.LocalName == "SmIdentifyRequest" || request.Name.LocalName == "FmsInitiateRequest")
+            {
+                XNamespace ns = root.GetDefaultNamespace();
+                XElement session = request.Name.LocalName == "SmIdentifyRequest"
+                    ? new XElement(ns + "SmIdentifyResponse", new XAttribute(fftypes + "communicationReference", reference),
+                        new XElement(ns + "SmIdentifyResponseEntry", new XAttribute(fdt + "tag", FFDevice.Tag),
+                            new XAttribute(fftypes + "devID", FFDevice.DeviceId)))
+                    : new XElement(fms + "FmsInitiateResponse", new XAttribute(fftypes + "communicationReference", reference));
+                string sessionXml = Wrap(root, session);
+                Answer(() => callback.OnTransactionResponse(invokeId, sessionXml));
+                return true;
             }
             XElement indexElement = request.Descendants().First(e => e.Name.LocalName == "Index");
             int index = int.Parse((string)indexElement.Attributes().First(a => a.Name.LocalName == "index"));
@@ -230,42 +240,6 @@ namespace FdtFrameStandIn
                             new XElement(fms + "ErrorInfo", new XAttribute("errorClass", SimulatedFFDevice.AccessErrorClass),
                                 new XAttribute("errorCode", SimulatedFFDevice.ObjectNonExistent))));
                 }
-            }
-            string responseXml = Wrap(root, answer);
-            Answer(() => callback.OnTransactionResponse(invokeId, responseXml));
-            return true;
-        }
-
-        /// <summary>
-        /// The two steps after the FF connect: SM Identify answers the device's tag and device ID,
-        /// FMS Initiate opens the session and answers its communication reference.
-        /// </summary>
-        private bool FFSessionRequest(string invokeId, string fdtXml, XElement root, XElement request)
-        {
-            XNamespace ns = root.GetDefaultNamespace();
-            XNamespace fdt = root.GetNamespaceOfPrefix("fdt") ?? XNamespace.None;
-            XNamespace fms = root.GetNamespaceOfPrefix("fms") ?? XNamespace.None;
-            XNamespace fftypes = root.GetNamespaceOfPrefix("fftypes") ?? XNamespace.None;
-            string reference = (string)request.Attributes().FirstOrDefault(a => a.Name.LocalName == "communicationReference");
-            IFdtCommunicationEvents callback;
-            lock (_Lock)
-            {
-                Transactions.Add(fdtXml);
-                if (reference == null || !_Connections.TryGetValue(reference, out callback))
-                {
-                    return false;
-                }
-            }
-            XElement answer;
-            if (request.Name.LocalName == "SmIdentifyRequest")
-            {
-                answer = new XElement(ns + "SmIdentifyResponse", new XAttribute(fftypes + "communicationReference", reference),
-                    new XElement(ns + "SmIdentifyResponseEntry", new XAttribute(fdt + "tag", FFDevice.Tag),
-                        new XAttribute(fftypes + "devID", FFDevice.DeviceId)));
-            }
-            else
-            {
-                answer = new XElement(fms + "FmsInitiateResponse", new XAttribute(fftypes + "communicationReference", reference));
             }
             string responseXml = Wrap(root, answer);
             Answer(() => callback.OnTransactionResponse(invokeId, responseXml));
