@@ -2,7 +2,6 @@
 // ModbusSlaveStandIn.exe [--tcp PORT] [--rtu PORT] [--unit ID] [--values FILE]
 // FILE lines: "holding|input|coil|discrete ADDRESS VALUE" or "string ADDRESS REGISTERS TEXT".
 using System;
-using System.IO;
 using System.Threading;
 
 namespace ModbusSlaveStandIn
@@ -30,11 +29,8 @@ namespace ModbusSlaveStandIn
 
         private static void LoadValues(ModbusSlave slave, string file)
         {
-            foreach (string raw in File.ReadAllLines(file))
+            foreach (string[] p in ValuesFile.Entries(file))
             {
-                string line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith("#")) continue;
-                string[] p = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
                 int address = int.Parse(p[1]);
                 switch (p[0])
                 {

@@ -2,9 +2,9 @@
 // Usage: RTSACPSlaveStandIn.exe [port] [--values FILE]
 // FILE lines: "register ADDRESS VALUE" or "string ADDRESS REGISTERS TEXT" (NUL-padded to the registers).
 using System;
-using System.IO;
 using System.Text;
 using System.Threading;
+using ModbusSlaveStandIn;
 
 namespace RTSACPSlaveStandIn
 {
@@ -28,11 +28,8 @@ namespace RTSACPSlaveStandIn
 
         private static void LoadValues(RtsAcpSlave slave, string file)
         {
-            foreach (string raw in File.ReadAllLines(file))
+            foreach (string[] p in ValuesFile.Entries(file))
             {
-                string line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith("#")) continue;
-                string[] p = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
                 int address = int.Parse(p[1]);
                 switch (p[0])
                 {

@@ -3,9 +3,9 @@
 // FILE lines: "object NUMBER LENGTH VALUE" (VALUE big-endian in LENGTH bytes) or "string NUMBER LENGTH TEXT"
 // (NUL-padded to LENGTH bytes).
 using System;
-using System.IO;
 using System.Text;
 using System.Threading;
+using ModbusSlaveStandIn;
 
 namespace XTESlaveStandIn
 {
@@ -29,11 +29,8 @@ namespace XTESlaveStandIn
 
         private static void LoadValues(XteSlave slave, string file)
         {
-            foreach (string raw in File.ReadAllLines(file))
+            foreach (string[] p in ValuesFile.Entries(file))
             {
-                string line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith("#")) continue;
-                string[] p = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
                 int number = int.Parse(p[1]);
                 byte[] value = new byte[int.Parse(p[2])];
                 switch (p[0])
