@@ -118,23 +118,25 @@ namespace Velledex.FoundationFieldbus
         /// </summary>
         public byte[] ReadFromIndex(int index)
         {
+            // The object belongs to the block with the greatest directory index at or below it.
+            Block block = null;
             foreach (Node child in Children)
             {
-                Block block = child as Block;
-                if (block == null || index < block.DirectoryIndex)
-                    continue;
-                Node parameter = block.GetParameterByIndex(index - block.DirectoryIndex);
-                if (parameter is ParameterArray)
-                    return ((ParameterArray)parameter).ReadRawValues();
-                if (parameter is Parameter)
-                    return ((Parameter)parameter).Encode();
-                if (parameter is ParameterRecord)
-                {
-                    List<byte> bytes = new List<byte>();
-                    foreach (Node element in parameter.Children)
-                        bytes.AddRange(((Parameter)element).Encode());
-                    return bytes.ToArray();
-                }
+                Block candidate = child as Block;
+                if (candidate != null && candidate.DirectoryIndex <= index && (block == null || candidate.DirectoryIndex > block.DirectoryIndex))
+                    block = candidate;
+            }
+            Node parameter = block == null ? null : block.GetParameterByIndex(index - block.DirectoryIndex);
+            if (parameter is ParameterArray)
+                return ((ParameterArray)parameter).ReadRawValues();
+            if (parameter is Parameter)
+                return ((Parameter)parameter).Encode();
+            if (parameter is ParameterRecord)
+            {
+                List<byte> bytes = new List<byte>();
+                foreach (Node element in parameter.Children)
+                    bytes.AddRange(((Parameter)element).Encode());
+                return bytes.ToArray();
             }
             throw new ArgumentException("No object at index " + index);
         }

@@ -49,6 +49,10 @@ namespace LorsaVanService.Tests
                 // keeps its device after a pause and a new connect.
                 IDataSource ff = Connect(client, FFDevice);
                 Assert.Equal(77, Convert.ToInt32(Read(ff, "VA_TagCounter")));
+                toWrite = new ItemValueCollection();
+                toWrite.Add(new ItemValue("VA_TagCounter", 78));
+                Assert.True(StatusCode.IsGood(ff.Write(new OperationContext(), toWrite, ref results, ref diagnostics)));
+                Assert.Equal(78, Convert.ToInt32(Read(ff, "VA_TagCounter")));
                 ff.PausePolling();
                 ff = Connect(client, FFDevice);
                 Assert.Equal(42.5f, Convert.ToSingle(Read(ff, "VA_Position")));
