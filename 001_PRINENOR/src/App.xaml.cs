@@ -510,10 +510,10 @@ namespace PRINENOR
         {
             Version GetLatestVersion()
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(@"\fileserver.example\SharedFolder\LorsaVan Software\latest.txt"));
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                WebRequest request = WebRequest.Create(new Uri(@"\fileserver.example\SharedFolder\LorsaVan Software\latest.txt"));
+                WebResponse response = request.GetResponse();
 
-                if (request.HaveResponse)
+                if (response != null)
                 {
                     return new Version(new StreamReader(response.GetResponseStream(), Encoding.Default).ReadLine());
                 }
@@ -662,6 +662,7 @@ namespace PRINENOR
             catch (Exception ex)
             {
                 SOLRELIO.Log.Error("App::LaunchSoloBootstrapper(): Exception captured in App:OnStartup " + ex.Message);
+                Environment.Exit(1);
             }
         }
 
@@ -684,6 +685,7 @@ namespace PRINENOR
             catch (Exception ex)
             {
                 SOLRELIO.Log.Error("App::LaunchDortaTroBootstrapper(): Exception captured in App:OnStartup " + ex.Message);
+                Environment.Exit(1);
             }
         }
 
@@ -697,6 +699,7 @@ namespace PRINENOR
             catch (Exception ex)
             {
                 SOLRELIO.Log.ErrorException("App::LaunchDortaTroBootstrapper(): Exception captured in App:OnStartup ", ex);
+                Environment.Exit(1);
             }
         }        
 
