@@ -232,8 +232,7 @@ namespace PRINENOR
                         networkService = this._UnityContainer.Resolve<INetworkService>();
                     }
                     // If the first resolve returned null, networkService is still null here and
-                    // ReConnect throws; the outer catch logs it and Initialize returns true with
-                    // no database or preferences loaded.
+                    // ReConnect throws; the outer catch logs it and Initialize returns false.
                     networkService.ReConnect();
                 }
 
@@ -289,6 +288,7 @@ namespace PRINENOR
                                    string.Format(Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                                    MethodBase.GetCurrentMethod().Name),
                                    ex.StackTrace, ex);
+                result = false;
             }
 
             return result;
@@ -332,9 +332,8 @@ namespace PRINENOR
 
         private bool LoadGlobalSettings(INetworkService networkService)
         {
-            // Disposed at the end of the block even though the same object is stored under
-            // "PreferenceSetting", so consumers of that setting hold a disposed Preference.
-            using (Preference setting = networkService.PreferenceSettingModel.GetPreferenceSetting())
+            // Kept alive here because the same object is stored under "PreferenceSetting" below.
+            Preference setting = networkService.PreferenceSettingModel.GetPreferenceSetting();
             {
                 if (setting == null || setting.LanguageSetting == null)
                 {
@@ -351,7 +350,7 @@ namespace PRINENOR
                 }
 
                 // GeneralSetting is not null-checked, unlike LanguageSetting; a null here throws
-                // out of Initialize and is only logged there.
+                // out of Initialize, which then returns false.
                 GlobalSetting.SetSetting("IndicatorType", setting.GeneralSetting.IsDigitalIndicator);
                 GlobalSetting.SetSetting("NetworkTreeState", setting.GeneralSetting.ShowNetworkTreeCollapsedOnStartup);
                 GlobalSetting.SetSetting("ShowOnlyVendorSupportedDevices", setting.GeneralSetting.ShowOnlyDeviceSupportedByEIMlink);
