@@ -479,9 +479,8 @@ namespace PRINENOR
         /// <returns>bool</returns>
         private bool LoadGlobalSettings(INetworkService networkService)
         {
-            // The preference object is disposed at the end of this block even though it was stored
-            // in GlobalSetting just before.
-            using (Preference preferenceSetting = networkService.PreferenceSettingModel.GetPreferenceSetting())
+            // The preference object is kept alive here because it is stored in GlobalSetting below.
+            Preference preferenceSetting = networkService.PreferenceSettingModel.GetPreferenceSetting();
             {
                 if (preferenceSetting == null || preferenceSetting.LanguageSetting == null)
                 {
