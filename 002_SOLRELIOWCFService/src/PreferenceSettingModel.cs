@@ -637,7 +637,7 @@ namespace SOLRELIO.WCFService
 
         public DiagnosticInfo SaveVelledexFieldbusCommunicationSetting(VelledexFieldbusInterfaceSetting velledexFieldbusSetting)
         {
-            DiagnosticInfo statusCode = null;
+            DiagnosticInfo statusCode = new DiagnosticInfo { StatusCode = StatusCode.Bad };
             if (velledexFieldbusSetting.State == State.New)
             {
                 statusCode = AddVelledexFieldbusCommunicationSetting(velledexFieldbusSetting);
@@ -654,7 +654,7 @@ namespace SOLRELIO.WCFService
         }
         public DiagnosticInfo SaveNICardCommunicationSetting(FieldBusNICardSetting niCardSetting)
         {
-            DiagnosticInfo statusCode = null;
+            DiagnosticInfo statusCode = new DiagnosticInfo { StatusCode = StatusCode.Bad };
             if (niCardSetting.State == State.New)
             {
                 statusCode = AddNICardCommunicationSetting(niCardSetting);
