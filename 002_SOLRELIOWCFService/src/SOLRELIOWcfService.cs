@@ -323,10 +323,10 @@ namespace SOLRELIO.WCFService
                 var currentSession = _CallbackInstances[userName];
                 if (currentSession != null && currentSession.ConnectionProperties != null)
                 {
-                    // This filter keeps only the caller's own key, so the caller is compared with
-                    // itself. It returns true whenever the caller has properties, a widget name
-                    // and a widget type, and isDTM is null.
-                    var otherSessions = _CallbackInstances.Keys.Where(C => C == userName).ToList();
+                    // This filter keeps only the DTM session, so the caller is compared with the
+                    // DTM session. It returns true when the ports match, the caller has a widget
+                    // name and a widget type, and isDTM is null.
+                    var otherSessions = _CallbackInstances.Keys.Where(C => C == Constants.DTM).ToList();
                     if (otherSessions.ToList().Count > 0)
                     {
                         foreach (string session in otherSessions.ToList())
@@ -1929,8 +1929,8 @@ namespace SOLRELIO.WCFService
         {
             WcfDiagnosticInfo wcfDiagnosticInfo = null;
             string comPort = string.Empty;
-            // When nothing conflicts, comPort ends as the port of the last connector checked, and
-            // that port is the one passed to RemoveDeviceTags.
+            // When nothing conflicts, comPort is cleared after the loop, so the setting's own
+            // port is the one passed to RemoveDeviceTags.
             foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
             {
                 if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
@@ -1945,6 +1945,7 @@ namespace SOLRELIO.WCFService
                 }
             }
 
+            comPort = string.Empty;
             wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveModbusCommunicationSetting(modbusSetting, oldValue));
             if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && modbusSetting.State == State.Edit)
             {
@@ -1978,6 +1979,7 @@ namespace SOLRELIO.WCFService
                 }
             }
 
+            comPort = string.Empty;
             wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveXTERS232CommunicationSetting(iconRS232Setting, oldValue));
             if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && iconRS232Setting.State == State.Edit)
             {
@@ -2011,6 +2013,7 @@ namespace SOLRELIO.WCFService
                 }
             }
 
+            comPort = string.Empty;
             wcfDiagnosticInfo = WcfDiagnosticInfo.CloneToWcfDiagnosticInfo(_PreferenceSetting.SaveRTSACPCommunicationSetting(rtsACPSetting, oldValue));
             if (wcfDiagnosticInfo != null && WcfStatusCode.IsGood(wcfDiagnosticInfo.StatusCode) && rtsACPSetting.State == State.Edit)
             {
@@ -2301,14 +2304,15 @@ namespace SOLRELIO.WCFService
             return channel;
         }
         /// <summary>
-        /// Runs on the worker thread from Poll. The traffic handler is added on every run, so a
-        /// reused finder gets one more subscription each time.
+        /// Runs on the worker thread from Poll. The traffic handler is removed and added again on
+        /// every run, so a reused finder keeps a single subscription.
         /// </summary>
         private void RunPoll(object obj)
         {
             IDeviceFinder deviceFinder = obj as IDeviceFinder;
             if (deviceFinder != null)
             {
+                deviceFinder.OnTrafficUpdatedBackEvent -= OnChannelTrafficUpdatedEvent;
                 deviceFinder.OnTrafficUpdatedBackEvent += OnChannelTrafficUpdatedEvent;
                 deviceFinder.Find();
             }
@@ -2318,6 +2322,7 @@ namespace SOLRELIO.WCFService
             IDeviceFinder deviceFinder = obj as IDeviceFinder;
             if (deviceFinder != null)
             {
+                deviceFinder.OnTrafficUpdatedBackEvent -= OnChannelTrafficUpdatedEvent;
                 deviceFinder.OnTrafficUpdatedBackEvent += OnChannelTrafficUpdatedEvent;
                 deviceFinder.Reset();
             }
