@@ -38,6 +38,14 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
                 {
                     appType = ApplicationType.OFFLINE_SOLO_UPDATESELF;
                 }
+                else if (e.Args[0].Equals(ApplicationType.OFFLINE_DORTATRO_UPDATESELF.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                {
+                    appType = ApplicationType.OFFLINE_DORTATRO_UPDATESELF;
+                }
+                else if (e.Args[0].Equals(ApplicationType.OFFLINE_DTM_UPDATESELF.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                {
+                    appType = ApplicationType.OFFLINE_DTM_UPDATESELF;
+                }
             }
             
             // Checks run from the longest argument list down, because a list with more than four
@@ -65,7 +73,8 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
 
                 if (appType.Equals(ApplicationType.OFFLINE_UPDATEOTHERS) ||
                     appType.Equals(ApplicationType.OFFLINE_SOLO_UPDATESELF) ||
-                    appType.Equals(ApplicationType.OFFLINE_DORTATRO_UPDATESELF))
+                    appType.Equals(ApplicationType.OFFLINE_DORTATRO_UPDATESELF) ||
+                    appType.Equals(ApplicationType.OFFLINE_DTM_UPDATESELF))
                 {
                     // For offline editions, argument 3 is the offline update folder and the
                     // culture code stays empty (en-US).
