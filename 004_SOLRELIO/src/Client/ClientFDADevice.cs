@@ -507,8 +507,8 @@ namespace SOLRELIO.Client
         /// </summary>
         public void Stop()
         {
+            RemoveAllSubscription();
             _Isstopped = true;
-            RemoveAllSubscription();       
         }
 
         /// <summary>
@@ -677,11 +677,11 @@ namespace SOLRELIO.Client
                 {
                     foreach (IControl control in _VisibleIfdictionary[strFeature])
                     {
-                        if (!String.IsNullOrEmpty(control.Definition.EnableIf))
+                        if (!String.IsNullOrEmpty(control.Definition.VisibleIf))
                         {
                             try
                             {
-                                control.Visible = IsFeatureSetMatch(control.Definition.EnableIf);
+                                control.Visible = IsFeatureSetMatch(control.Definition.VisibleIf);
                             }
                             catch (Exception e)
                             {
@@ -699,7 +699,7 @@ namespace SOLRELIO.Client
                 {
                     foreach (IControl control in _IncludeIfdictionary[strFeature])
                     {
-                        if (!String.IsNullOrEmpty(control.Definition.EnableIf))
+                        if (!String.IsNullOrEmpty(control.Definition.IncludeIf))
                         {
                             try
                             {
@@ -1826,6 +1826,7 @@ namespace SOLRELIO.Client
             }
             catch (Exception e)
             {
+                status = StatusCode.Bad;
                 Log.ErrorException("Error occurred while Writing Value to actuator.", e);
             }
 
@@ -1854,6 +1855,7 @@ namespace SOLRELIO.Client
             }
             catch (Exception e)
             {
+                status = StatusCode.Bad;
                 Log.ErrorException("Error occurred while Writing Value to actuator.", e);
             }
 
@@ -1920,6 +1922,7 @@ namespace SOLRELIO.Client
             }
             catch (Exception e)
             {
+                status = StatusCode.Bad;
                 Log.ErrorException("Error occurred while Writing Value to actuator.", e);
             }
 
@@ -1980,6 +1983,7 @@ namespace SOLRELIO.Client
             }
             catch (Exception e)
             {
+                status = StatusCode.Bad;
                 Log.ErrorException("Error occurred while Writing Value to actuator.", e);
             }
 
@@ -2009,6 +2013,7 @@ namespace SOLRELIO.Client
             }
             catch (Exception e)
             {
+                status = StatusCode.Bad;
                 Log.ErrorException("Error occurred while Writing Value to actuator.", e);
             }
 
@@ -2046,6 +2051,7 @@ namespace SOLRELIO.Client
             }
             catch (Exception e)
             {
+                status = StatusCode.Bad;
                 Log.ErrorException("Error occurred while Writing Value to actuator.", e);
             }
 
@@ -2082,6 +2088,7 @@ namespace SOLRELIO.Client
             }
             catch (Exception e)
             {
+                status = StatusCode.Bad;
                 Log.ErrorException("Error occurred while Writing Value to actuator.", e);
             }
 
@@ -2550,15 +2557,14 @@ namespace SOLRELIO.Client
                         {
 
                             // A one-time subscription that has already updated is skipped. The
-                            // subscription deactivated here is the first UpdateOneTime entry in
-                            // the collection, found again on each of the three lookups.
+                            // subscription deactivated here is the current one.
                             if (subscription.UpdateOneTime && subscription.IsUpdatedOnce)
                             {
-                                if (_SubscriptionCollection.Where(S => S.UpdateOneTime).FirstOrDefault() != null)
+                                if (subscription != null)
                                 {
-                                    if (_SubscriptionCollection.Where(S => S.UpdateOneTime).FirstOrDefault().IsActive)
+                                    if (subscription.IsActive)
                                     {
-                                        _SubscriptionCollection.Where(S => S.UpdateOneTime).FirstOrDefault().IsActive = false;
+                                        subscription.IsActive = false;
                                     }
                                 }
                                 continue;
@@ -2812,6 +2818,7 @@ namespace SOLRELIO.Client
         {
             if (isDisposable)
             {
+                _Isstopped = true;
                 if (_SubscriptionCollection != null)
                 {
                     _SubscriptionCollection.Dispose();
