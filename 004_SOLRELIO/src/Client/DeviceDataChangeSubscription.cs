@@ -95,8 +95,8 @@ namespace SOLRELIO.Client
 
                         object currentValue = _CurrentValueResultCollection[resultItem.Name].Value;
 
-                        // Throws if the stored value is null, because Equals is called on it.
-                        if (!currentValue.Equals(resultItem.Value))
+                        // Compares the stored value with the new one; either may be null.
+                        if (!object.Equals(currentValue, resultItem.Value))
                         {
                             publish = true;
                         }
