@@ -190,15 +190,14 @@ namespace SOLRELIO.Client
 		/// </returns>
 		public int CompareTo(object obj)
 		{
-			// CompareTo only tests for equal names; it never returns a positive value, so it
-			// cannot give a consistent sort order.
+			// CompareTo orders EnumItems by name, using an ordinal comparison.
 			if (obj == null)
 				return -1;
 
 			if (obj is EnumItem)
 			{
 				EnumItem ei = obj as EnumItem;
-				return (this.Name == ei.Name) ? 0 : -1;
+				return string.Compare(this.Name, ei.Name, StringComparison.Ordinal);
 			}
 			else
 				return -1;
