@@ -200,7 +200,10 @@ namespace SOLRELIO.Client
                     // Gives the feature its value, the device and the configuration through the
                     // container.
                     container.AddComponentInstance(_Device.GetType().ToString(), typeof(IDevice), _Device);
-                    container.AddComponentInstance(_Device.FDADeviceConfiguration.GetType().ToString(), typeof(FDADeviceConfiguration), _Device.FDADeviceConfiguration);
+                    if (_Device.FDADeviceConfiguration != null)
+                    {
+                        container.AddComponentInstance(_Device.FDADeviceConfiguration.GetType().ToString(), typeof(FDADeviceConfiguration), _Device.FDADeviceConfiguration);
+                    }
 
                     // Register and get feature
                     container.AddComponent(typeof(IFeature).ToString(), typeof(IFeature), type);
