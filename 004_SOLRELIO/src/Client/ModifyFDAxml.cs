@@ -163,9 +163,9 @@ namespace SOLRELIO.Client
 
 			if (contectEnumeration != null && contectEnumeration.Children != null && contectEnumeration.Children.Count > 0)
 			{
-				// The first and last values start from the first child and from 0. Example: values
+				// The first value starts just above max and the last from 0. Example: values
 				// 2..5 give first 2 and last 5.
-				int EnumerationFirstValue = Convert.ToInt32(((contectEnumeration.Children[0] as ElementDefinition) as EnumItemDefinition).Value);
+				int EnumerationFirstValue = maxValue + 1;
 				int EnumerationLastValue = 0;
 
 				foreach (ConfigurationElement enumItemConfigElement in contectEnumeration.Children)
@@ -176,9 +176,10 @@ namespace SOLRELIO.Client
 					{
 						if (value < minValue || value > maxValue)
 						{
-							// Items outside [min, max] are removed, but their values still widen
-							// the first and last values below.
+							// Items outside [min, max] are removed and do not affect the first
+							// and last values below.
 							contectEnumeration.RemoveElement(enumItemConfigElement);
+							continue;
 						}
 
 						if (EnumerationFirstValue > value)
@@ -202,7 +203,7 @@ namespace SOLRELIO.Client
 					}
 				}
 
-				if (maxValue > EnumerationLastValue)
+				if (maxValue > EnumerationLastValue && EnumerationFirstValue <= maxValue)
 				{
 					// Fills values above the existing last value up to max. Example: last 5 with
 					// max 7 adds items 6 and 7.
