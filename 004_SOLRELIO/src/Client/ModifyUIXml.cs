@@ -304,14 +304,14 @@ namespace SOLRELIO.Client
                                             }
                                         }
                                     }
-                                    if (!parameter.Name.Equals("VA_ActuatorVariant"))
+                                }
+                                if (!parameter.Name.Equals("VA_ActuatorVariant"))
+                                {
+                                    // Write level zero always locks the control, whatever the
+                                    // user's level.
+                                    if (parameter.WriteUserLevel == 0 || parameter.WriteUserLevel > CurrentUserLevel)
                                     {
-                                        // Write level zero always locks the control, whatever the
-                                        // user's level.
-                                        if (parameter.WriteUserLevel == 0 || parameter.WriteUserLevel > CurrentUserLevel)
-                                        {
-                                            control.Enabled = false;
-                                        }
+                                        control.Enabled = false;
                                     }
                                 }
                             }
@@ -440,7 +440,7 @@ namespace SOLRELIO.Client
         /// </summary>
         private static void RemoveTabItem(IConfigurationElement ParentElement)
         {
-            if (ParentElement is TabItemDefinition && ParentElement.Children.Count == 1)
+            if (ParentElement is TabItemDefinition && ParentElement.Children.Count == 0)
             {
                 TabItemDefinition tabItem = ParentElement as TabItemDefinition;
                 tabItem.Parent.RemoveElement(tabItem);
