@@ -97,6 +97,10 @@ namespace SOLRELIO.Common
                 // Get Condition
                 ConditionDefinition Condition = _ConditionSection.GetElement(name) as ConditionDefinition;
 
+                // Verify If Condition Exists
+                if (Condition == null)
+                    return Result;
+
                 // Get Expression Definition
                 ExpressionDefinition ConditionExprDefn = Condition.Children.ElementAtOrDefault<IConfigurationElement>(0) as ExpressionDefinition;
 
