@@ -1108,8 +1108,8 @@ namespace SOLRELIO.Common
                 {
                     if (child.Value == name)
                     {
-                        result = child.Value;
-                        break;
+                        PropertyDescriptor descriptor = TypeDescriptor.GetProperties(child)[property];
+                        return descriptor != null ? descriptor.GetValue(child) : result;
                     }
                 }
             }
