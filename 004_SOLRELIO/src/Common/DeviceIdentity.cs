@@ -430,10 +430,11 @@ namespace SOLRELIO.Common
         /// </summary>
         public virtual void Initialize()
         {
-            // This runs in both constructors after the base has loaded any dictionary, so HOST and
-            // UID entries passed in are always replaced by the local host name and a new GUID.
+            // This runs in both constructors after the base has loaded any dictionary, so a HOST
+            // entry passed in is always replaced by the local host name, and a new GUID is created
+            // only when no UID entry exists.
             HostName = Dns.GetHostName();
-            UID = Guid.NewGuid();
+            if (!ContainsKey("UID")) { UID = Guid.NewGuid(); }
             // -1 marks an integer setting as not given; Text checks for -1 to leave out the
             // address and type code.
             if (!ContainsKey("ADDRESS")) { Address = -1; }
