@@ -50,16 +50,11 @@ namespace SOLRELIO.Common
         #region Private Methods
 
         /// <summary>
-        /// The configuration is static and shared. Disposing any instance clears it for all
-        /// callers, and the static constructor does not run again to reload it.
+        /// The configuration is static and shared by all callers, so disposing an instance
+        /// leaves it loaded.
         /// </summary>
         private void Dispose(bool isDisposable)
         {
-            if (isDisposable && null != _Configuration)
-            {
-                _Configuration.Dispose();
-                _Configuration = null;
-            }
         }
 
         #endregion Private Methods
