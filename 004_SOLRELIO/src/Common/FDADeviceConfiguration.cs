@@ -38,9 +38,8 @@ namespace SOLRELIO.Common
         {
             Configuration.Section uploadDownloadOrderSectioin = this.GetSection("uploadDownloadOrderSection");
             List<UpDownItemOrderDefinition> upDownItemList = new List<UpDownItemOrderDefinition>();
-            // Throws if the order section is missing, since only its Children collection is
-            // checked for null.
-            if (uploadDownloadOrderSectioin.Children != null)
+            // Both the order section and its Children collection are checked for null.
+            if (uploadDownloadOrderSectioin != null && uploadDownloadOrderSectioin.Children != null)
             {
                 foreach (UpDownItemOrderDefinition definition in uploadDownloadOrderSectioin.Children)
                 {
@@ -56,7 +55,7 @@ namespace SOLRELIO.Common
         {
             Configuration.Section uploadDownloadOrderSectioin = this.GetSection("uploadDownloadOrderSection");
             List<UpDownItemOrderDefinition> upDownItemList = new List<UpDownItemOrderDefinition>();
-            if (uploadDownloadOrderSectioin.Children != null)
+            if (uploadDownloadOrderSectioin != null && uploadDownloadOrderSectioin.Children != null)
             {
                 foreach (UpDownItemOrderDefinition definition in uploadDownloadOrderSectioin.Children)
                 {
