@@ -46,6 +46,10 @@ namespace SOLRELIO.Common
 
         public override string ToString()
         {
+            if (this.Count == 0)
+            {
+                return string.Empty;
+            }
             return NamedProperties.ToString(this);
         }
 
