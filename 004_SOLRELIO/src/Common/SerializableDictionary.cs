@@ -136,6 +136,7 @@ namespace SOLRELIO.Common
             catch (Exception e)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,"Writer failed for: " + writer.ToString(),e);   
+                throw;
             }
 
 
