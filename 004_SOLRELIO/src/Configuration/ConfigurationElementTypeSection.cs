@@ -121,8 +121,8 @@ namespace SOLRELIO.Configuration
             }
 
             // Set before reading so the parent walk stops at this section for its direct children.
-            Depth = configXmlReader.Depth;
-            ProcessDataItems(this, configXmlReader);
+            configSection.Depth = configXmlReader.Depth;
+            ProcessDataItems(configSection, configXmlReader);
         }
 
         #endregion
