@@ -659,11 +659,11 @@ namespace SOLRELIO.Configuration
             {
                 // Depth must be taken before the Read below moves the reader off the section's
                 // start tag. It becomes the floor that the parent walk in Parse climbs to.
-                Depth = configXmlReader.Depth;
+                existingSection.Depth = configXmlReader.Depth;
 
                 configXmlReader.Read(); //move to the first depth element
 
-                Parse(this, configXmlReader);
+                Parse(existingSection, configXmlReader);
 
             }
             catch (Exception ex)
