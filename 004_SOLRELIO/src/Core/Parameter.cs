@@ -340,12 +340,12 @@ namespace SOLRELIO.Core
                     break;
                 case "Int24":
                     {
-                        // For Int24 the value is reversed as 4 bytes and the first Length bytes
-                        // are copied. With Length 3 this takes the high three bytes. Example:
-                        // 0x00123456 gives 00 12 34.
+                        // For Int24 the value is reversed as 4 bytes and the last Length bytes
+                        // are copied. With Length 3 this takes the low three bytes. Example:
+                        // 0x00123456 gives 12 34 56.
                         Byte[] int24Value = BitConverter.GetBytes(Convert.ToInt32(Value));
                         Array.Reverse(int24Value);
-                        Array.Copy(int24Value, 0, data, 0, Length);
+                        Array.Copy(int24Value, 4 - Length, data, 0, Length);
                     }
                     break;
                 case "Int32":
@@ -393,10 +393,8 @@ namespace SOLRELIO.Core
                         {
                             uint64Value[i] = (byte)((val >> i * 8) & 0xFF);
                         }
-                          // The index depends on Length, so a Length above 8 throws
-                          // IndexOutOfRangeException, and other Length values overwrite a
-                          // different byte.
-                          uint64Value[ulength - Length + 3] = (byte)(val & 0xFF);
+                          // The lowest byte sits at index 0 of the little-endian array.
+                          uint64Value[0] = (byte)(val & 0xFF);
                        Array.Reverse(uint64Value);
 
                         // Copy bytes
@@ -458,11 +456,11 @@ namespace SOLRELIO.Core
                     break;
                 case "String":
                     {
-                        // The buffer is reallocated at Length. Text longer than Length throws, and
-                        // characters above 255 make Convert.ToByte throw.
+                        // The buffer is reallocated at Length. Text longer than Length is cut at
+                        // Length, and characters above 255 make Convert.ToByte throw.
                         var stringAsChar = Convert.ToString(Value).ToCharArray();
                         data = new byte[this.Length];
-                        for (var i = 0; i < stringAsChar.Length; i++)
+                        for (var i = 0; i < stringAsChar.Length && i < data.Length; i++)
                         {
                             data[i] = Convert.ToByte(stringAsChar[i]);
                         }
@@ -729,10 +727,9 @@ namespace SOLRELIO.Core
                                 }
                             }
                         }
-                        byte bitdata = 0;
-                        // The register only parses as a byte when it is 255 or less. Larger
-                        // registers and the false fallback all end as false.
-                        bool check = byte.TryParse(_Value.ToString(), out bitdata);
+                        int bitdata = 0;
+                        // The false fallback does not parse as a number and ends as false.
+                        bool check = Int32.TryParse(_Value.ToString(), out bitdata);
                         if (!check)
                         {
                             _Value = false;
@@ -834,7 +831,7 @@ namespace SOLRELIO.Core
                     case "UInt8":
                         {
                             byte tempByte = dataBuffer[0];
-                            _Value = (SByte)tempByte;
+                            _Value = tempByte;
                         }
 
                         break;
