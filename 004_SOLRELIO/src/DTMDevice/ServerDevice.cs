@@ -284,7 +284,7 @@ namespace SOLRELIO.DTMDevice
                 Log.Error("DeviceBase :: Write : Failed to write items, itemsToWrite is null");
                 return StatusCode.Bad;
             }
-            // Unlike the other calls, this path leaves the context's operation mode unchanged.
+            context.OperationMode = _OperationMode;
             return _DataSource.Write(context, itemToWrite, out result, out diagnosticInfo);
         }
 
