@@ -22,19 +22,26 @@ namespace SOLRELIO.Data
 
         public override void RefreshEnumItems()
         {
-            // Holds the remembered device value read below so it can be written back after the
-            // list is rebuilt. It stays null when no remembered item is defined.
+            // Holds the remembered device value read below so it can be written back once the
+            // read completes. It stays null when no remembered item is defined.
             object special_Enum_New_Value = null;
             if (!string.IsNullOrEmpty(this.EnumerationDefinition.RememberableItem))
             {
                 ItemCollection itemsToRead = new ItemCollection();
                 itemsToRead.Add(new Item(this.EnumerationDefinition.RememberableItem));
 
-                // The callback assigns the captured local, and the write at the end of this method
-                // sends whatever value that local holds at that point.
+                // The callback assigns the captured local and then writes that value back.
                 _Device.ReadAsync(new OperationContext(), itemsToRead, delegate(ReadResponse readResponse)
                 {
                     special_Enum_New_Value = readResponse.ResultCollection[this.EnumerationDefinition.RememberableItem].Value;
+
+                    // Writes the remembered value back so that the device setting survives the
+                    // refresh. The write result is ignored.
+                    ItemValueCollection itemsToWrite = new ItemValueCollection();
+                    itemsToWrite.Add(new ItemValue(this.EnumerationDefinition.RememberableItem, special_Enum_New_Value));
+                    _Device.WriteAsync(new OperationContext(), itemsToWrite, delegate(WriteResponse writeResponse)
+                    {
+                    });
                 });
             }
 
@@ -99,8 +106,9 @@ namespace SOLRELIO.Data
                             _Device.ReadAsync(new OperationContext(), itemsToRead, delegate(ReadResponse readResponse)
                             {
                                 object specialEnumValue = readResponse.ResultCollection[enumItemDefinition.SpecialEnumName].Value;
-                                displayText = specialEnumValue.ToString();
+                                AddSpecialEnumItem(enumItemDefinition, enumValue, specialEnumValue.ToString());
                             });
+                            continue;
                         }
                         else
                         {
@@ -127,16 +135,15 @@ namespace SOLRELIO.Data
                 this.CurrentEnumDataValue = null;
             }
 
-            if (!string.IsNullOrEmpty(this.EnumerationDefinition.RememberableItem))
+        }
+
+        private void AddSpecialEnumItem(EnumItemDefinition enumItemDefinition, object enumValue, string displayText)
+        {
+            if (!string.IsNullOrEmpty(enumItemDefinition.PrefixLabel))
             {
-                // Writes the remembered value back so that the device setting survives the
-                // refresh. The write result is ignored.
-                ItemValueCollection itemsToWrite = new ItemValueCollection();
-                itemsToWrite.Add(new ItemValue(this.EnumerationDefinition.RememberableItem, special_Enum_New_Value));
-                _Device.WriteAsync(new OperationContext(), itemsToWrite, delegate(WriteResponse writeResponse)
-                {
-                });
+                displayText = enumItemDefinition.PrefixLabel + " " + displayText;
             }
+            this.AddEnumItem(new EnumItem(enumItemDefinition.Name, enumValue, displayText, -1));
         }
     }
 }
