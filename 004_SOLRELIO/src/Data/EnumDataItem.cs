@@ -69,11 +69,12 @@ namespace SOLRELIO.Data
         public void AttachEnumeration(EnumerationDefinition enumerationDefinition)
         {
             // The old items are cleared first so a rebuild, such as one triggered by a language
-            // change, never leaves duplicates. Clearing also drops CurrentEnumDataValue, and it is
-            // not restored afterwards.
+            // change, never leaves duplicates. Clearing also drops CurrentEnumDataValue, so it is
+            // resolved again from Value afterwards.
             RemoveAllEnumItems();
             EnumerationDefinition = enumerationDefinition;
             RefreshEnumItems();
+            SetCurrentEnumItem();
             OnPropertyChanged("Enumeration");
         }
 
@@ -760,10 +761,12 @@ namespace SOLRELIO.Data
                 {
                     if(item.EnumItemDefinition != null)
                     {
-                        // Text is overwritten on each pass through the loop, so it ends up holding
-                        // the label of the last item, not of the selected one.
+                        // Text is taken only from the label of the selected item.
                         item.Text = this._ResourceProvider.GetString(item.EnumItemDefinition.Label);   
-                        this.Text = this._ResourceProvider.GetString(item.EnumItemDefinition.Label);
+                        if(item == CurrentEnumDataValue)
+                        {
+                            this.Text = this._ResourceProvider.GetString(item.EnumItemDefinition.Label);
+                        }
                     }
                 }
             }
