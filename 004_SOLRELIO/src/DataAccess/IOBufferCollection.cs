@@ -4,11 +4,15 @@ namespace SOLRELIO.DataAccess
 {
   public class IOBufferCollection : KeyedCollection<long, IOBuffer>, System.IDisposable
   {
+    private long lastKey;
+
     protected override long GetKeyForItem(IOBuffer item)
     {
       // Runs before the item is stored, so buffers are keyed 1, 2, 3 as added; item.ID is
-      // overwritten.
-      long i = this.Count + 1;
+      // overwritten. Buffers already stored keep their key.
+      if (this.Items.Contains(item))
+        return item.ID;
+      long i = ++this.lastKey;
       return item.ID = i;
     }
 
