@@ -84,7 +84,7 @@ namespace SOLRELIO.Definitions
         public ConfigurationException ( UInt32 statusCode, string message, Exception innerException ) : base ( message, innerException )
         {
             _StatusCode = statusCode;
-            _DiagnosticInfo = new DiagnosticInfo ( 0x80000000 );
+            _DiagnosticInfo = new DiagnosticInfo ( statusCode );
         }
 
 
