@@ -154,9 +154,9 @@ namespace SOLRELIO.Feature
                         // if the top of the stack contains "and" or "not" then dont wait
                         if (myStk.Count > 0)
                         {
-                            // Only one higher-precedence operator is popped, not the whole run of
-                            // them.
-                            if (myStk.Peek().Equals("And") || myStk.Peek().Equals("Not"))
+                            // The whole run of higher-precedence operators on top of the stack is
+                            // popped.
+                            while (myStk.Count > 0 && (myStk.Peek().Equals("And") || myStk.Peek().Equals("Not")))
                             {
                                 string temp = myStk.Pop();
                                 outputList.Add(temp);
