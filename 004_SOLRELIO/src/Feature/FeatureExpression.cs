@@ -50,64 +50,31 @@ namespace SOLRELIO.Feature
             // not while the tree is built.
             System.Linq.Expressions.Expression<Func<string, bool>> funcEnable = name => this.IsFeatureEnabled(name);
 
-            Stack<string> operators = new Stack<string>();
             Stack<System.Linq.Expressions.Expression> features = new Stack<System.Linq.Expressions.Expression>();
+            // The prefix array is read from its end, so each operator finds its left operand on
+            // top of the stack and its right operand below it.
+            Array.Reverse(operations);
             foreach (string operation in operations)
             {
                 switch (operation)
                 {
                     case "And":
+                        var andLeft = features.Pop();
+                        features.Push(System.Linq.Expressions.Expression.AndAlso(andLeft, features.Pop()));
+                        break;
+
                     case "Or":
+                        var orLeft = features.Pop();
+                        features.Push(System.Linq.Expressions.Expression.OrElse(orLeft, features.Pop()));
+                        break;
+
                     case "Not":
-                        operators.Push(operation);
+                        features.Push(System.Linq.Expressions.Expression.Not(features.Pop()));
                         break;
 
                     default:
-                        // A Not directly before a feature name is applied to that name at once.
-                        // Any other Not stays on the stack to be applied later.
-                        if (operators.Count > 0 && operators.Peek().Equals("Not"))
-                        {
-                            operators.Pop();
-                            var featureExpression = System.Linq.Expressions.Expression.Invoke(funcEnable, System.Linq.Expressions.Expression.Constant(operation));
-                            var notExpression = System.Linq.Expressions.Expression.Not(featureExpression);
-                            features.Push(notExpression);
-                        }
-                        else
-                        {
-                            var featureExpression = System.Linq.Expressions.Expression.Invoke(funcEnable, System.Linq.Expressions.Expression.Constant(operation));
-                            features.Push(featureExpression);
-                        }
-
-                        break;
-                }
-            }
-
-            // Pops the remaining operators in reverse order of their arrival, combining the top
-            // two operands each time. Too few operands makes Pop throw.
-            while (operators.Count != 0)
-            {
-                string operation = operators.Pop();
-                switch (operation)
-                {
-                    case "And":
-                        var right = features.Pop();
-                        var left = features.Pop();
-                        // AndAlso and OrElse short-circuit, so some features may never be queried.
-                        var andExpression = System.Linq.Expressions.Expression.AndAlso(left, right);
-                        features.Push(andExpression);
-                        break;
-
-                    case "Or":
-                        right = features.Pop();
-                        left = features.Pop();
-                        var orExpression = System.Linq.Expressions.Expression.OrElse(left, right);
-                        features.Push(orExpression);
-                        break;
-
-                    case "Not":
-                        var operand = features.Pop();
-                        var oneExpression = System.Linq.Expressions.Expression.Not(operand);
-                        features.Push(oneExpression);
+                        var featureExpression = System.Linq.Expressions.Expression.Invoke(funcEnable, System.Linq.Expressions.Expression.Constant(operation));
+                        features.Push(featureExpression);
                         break;
                 }
             }
