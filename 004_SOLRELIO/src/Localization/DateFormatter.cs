@@ -62,7 +62,7 @@ namespace SOLRELIO.Localization
                 // culture. "03/25/2021" becomes "25-03-2021". It needs at least 10 characters, or
                 // Substring throws.
                 returnVal = returnVal.Substring(3, 2) + "-" + returnVal.Substring(0, 2) + "-" + returnVal.Substring(6, 4);
-                parsed = DateTime.TryParse(returnVal, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time);
+                parsed = DateTime.TryParseExact(returnVal, "dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time);
             }
             else
             {
