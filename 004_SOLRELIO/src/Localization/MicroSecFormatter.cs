@@ -38,7 +38,16 @@ namespace SOLRELIO.Localization
 
             if (value != null && string.IsNullOrEmpty(value.ToString()) == false)
             {
-                return (String.Format("{0:0.00000}", Convert.ToDouble(value)));
+                try
+                {
+                    return (String.Format("{0:0.00000}", Convert.ToDouble(value)));
+                }
+                catch (FormatException)
+                {
+                }
+                catch (InvalidCastException)
+                {
+                }
             }
             return null;
         }
