@@ -718,7 +718,14 @@ namespace SOLRELIO.Network
             // callback, so callers waiting on them are released.
             while (this.RequestQueue.Count > 0)
             {
-                Prio<Request> req = this.RequestQueue.DeleteMin();
+                Prio<Request> req = null;
+                lock (this._RequestQueueLock)
+                {
+                    if (this.RequestQueue.Count > 0)
+                    {
+                        req = this.RequestQueue.DeleteMin();
+                    }
+                }
 
                 if (req != null && req.data != null)
                 {
@@ -755,7 +762,14 @@ namespace SOLRELIO.Network
                 {
                     if (this.RequestQueue != null && this.RequestQueue.Count > 0)
                     {
-                        Prio<Request> request = this.RequestQueue.DeleteMin();
+                        Prio<Request> request = null;
+                        lock (this._RequestQueueLock)
+                        {
+                            if (this.RequestQueue != null && this.RequestQueue.Count > 0)
+                            {
+                                request = this.RequestQueue.DeleteMin();
+                            }
+                        }
 
                         if (request == null || request.data == null)
                         {
@@ -1038,10 +1052,14 @@ namespace SOLRELIO.Network
                     return;
                 }
 
-                cachedParameter = new CachedParameter( variableDefinition );
+                // Only the NamedProperties constructor creates _CacheMap; without it nothing is
+                // stored.
+                if (this._CacheMap == null)
+                {
+                    return;
+                }
 
-                // This assumes _CacheMap was created, which only the NamedProperties constructor
-                // does.
+                cachedParameter = new CachedParameter( variableDefinition );
                 this._CacheMap.Add( cachedParameter );
             }
 
@@ -1296,9 +1314,12 @@ namespace SOLRELIO.Network
 
             // The heap handle is kept on the entry so CancelRequests can delete that entry from
             // the queue later.
-            if (this.RequestQueue.Add( ref handle, req ))
+            lock (this._RequestQueueLock)
             {
-                req.Handle = handle;
+                if (this.RequestQueue.Add( ref handle, req ))
+                {
+                    req.Handle = handle;
+                }
             }
 
             return result;
@@ -1726,7 +1747,16 @@ namespace SOLRELIO.Network
             }
 
             // context must not be null, because its Priority orders the request in the queue.
-            RequestQueue.Add( new Prio<Request>( writeRequest, writeRequest.Context.Priority ) );
+            IPriorityQueueHandle<Prio<Request>> handle = null;
+            Prio<Request> req = new Prio<Request>( writeRequest, writeRequest.Context.Priority );
+
+            lock (this._RequestQueueLock)
+            {
+                if (this.RequestQueue.Add( ref handle, req ))
+                {
+                    req.Handle = handle;
+                }
+            }
 
             return deviceAsyncResult;
         }
@@ -1774,30 +1804,33 @@ namespace SOLRELIO.Network
         {
             // The matches are copied to a list first, because deleting from the heap while
             // enumerating it would change the collection under the query.
-            List<Prio<Request>> requests = this.RequestQueue.Where( R => R.data != null && R.data.Context != null && R.data.Context.SessionID == sessionID ).ToList();
-
-            if (requests != null)
+            lock (this._RequestQueueLock)
             {
-                foreach (Prio<Request> request in requests)
-                {
-                    if (request == null)
-                    {
-                        continue;
-                    }
+                List<Prio<Request>> requests = this.RequestQueue.Where( R => R.data != null && R.data.Context != null && R.data.Context.SessionID == sessionID ).ToList();
 
-                    // Cancelled queued requests are flagged complete and removed, with no
-                    // callback.
-                    request.data.AsyncResult.CancelRequest = true;
-                    request.data.AsyncResult.IsCompleted = true;
-                    this.RequestQueue.Delete( request.Handle );
+                if (requests != null)
+                {
+                    foreach (Prio<Request> request in requests)
+                    {
+                        if (request == null)
+                        {
+                            continue;
+                        }
+
+                        // Cancelled queued requests are flagged complete and removed, with no
+                        // callback.
+                        request.data.AsyncResult.CancelRequest = true;
+                        request.data.AsyncResult.IsCompleted = true;
+                        this.RequestQueue.Delete( request.Handle );
+                    }
                 }
             }
 
-            // The running request is only flagged. Any request that is current is flagged,
-            // whatever its session.
-            if (this.CurrentRequest != null)
+            // The running request is only flagged, and only when it belongs to this session.
+            Request currentRequest = this.CurrentRequest;
+            if (currentRequest != null && currentRequest.Context != null && currentRequest.Context.SessionID == sessionID)
             {
-                this.CurrentRequest.AsyncResult.CancelRequest = true;
+                currentRequest.AsyncResult.CancelRequest = true;
             }
 
 
