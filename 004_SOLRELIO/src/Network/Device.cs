@@ -250,13 +250,13 @@ namespace SOLRELIO.Network
 
 		private StatusCode Read(OperationContext context, ItemCollection itemCollection, out ItemValueResult[] results, out DiagnosticInfo[] di)
 		{
-			// With no data source the arrays are sized to the collection but their elements stay
-			// null. The single-item Read then hands back null, not its Bad defaults.
+			// With no data source the arrays are empty. The single-item Read then keeps its Bad
+			// defaults.
 			if (_DataSource == null)
 			{
 				Log.Error(Thread.CurrentThread.ManagedThreadId, string.Concat(Assembly.GetExecutingAssembly().GetName().Name, ".", MethodBase.GetCurrentMethod().DeclaringType.Name, ".", MethodBase.GetCurrentMethod().Name), ": _DataSource is null");
-				results = new ItemValueResult[itemCollection.Count];
-				di = new DiagnosticInfo[itemCollection.Count];
+				results = new ItemValueResult[0];
+				di = new DiagnosticInfo[0];
 				return (StatusCode)StatusCode.Bad;
 			}
 			return _DataSource.Read(context, itemCollection, out results, out di);
