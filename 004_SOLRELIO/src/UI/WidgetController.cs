@@ -635,8 +635,8 @@ namespace SOLRELIO.UI
         /// <param name="itemName">ItemName</param>
         public void SubscribeItem( string itemName )
         {
-            // Each call creates a separate subscription, and it is not added to _Subscriptions, so
-            // Subscribe and UnSubscribe do not manage it.
+            // Each item gets one subscription named after it, added to _Subscriptions, so Subscribe
+            // and UnSubscribe manage it. A second call for the same item does nothing.
             SubscribeItem( new Item( itemName ) );
         }
 
@@ -646,9 +646,14 @@ namespace SOLRELIO.UI
         /// <param name="item">Name</param>
         public void SubscribeItem( Item item )
         {
+            if( _Subscriptions.Contains( item.Name ) )
+            {
+                return;
+            }
             IDeviceDataSubscription subscription =
-                Device.CreateSubscription( Guid.NewGuid().ToString(), _SessionID );
+                Device.CreateSubscription( item.Name, _SessionID );
             SubscribeItem( item, ref subscription );
+            _Subscriptions.Add( subscription );
         }
 
         /// <summary>
@@ -2521,8 +2526,8 @@ namespace SOLRELIO.UI
         public StatusCode WriteAsync( ItemValueCollection dataItemCollection )
         {
             StatusCode statusCode;
-            // The collection passed in is not used. The whole bindable collection is written.
-            statusCode = WriteItems( _BindableItemCollection );
+            // The collection passed in is written.
+            statusCode = WriteItems( dataItemCollection );
             return statusCode;
         }
 
@@ -2598,9 +2603,11 @@ namespace SOLRELIO.UI
             {
                 foreach( DataItem item in bindableItemCollection )
                 {
-                    // Every item is returned, hot or not. The hot filter is applied by the
-                    // parameterless GetHotItems.
-                    itemValueCollection.Add( GetItemValue( item ) );
+                    // Only hot items are returned.
+                    if( item.IsHot )
+                    {
+                        itemValueCollection.Add( GetItemValue( item ) );
+                    }
                 }
             }
             return itemValueCollection;
