@@ -123,7 +123,7 @@ namespace SOLRELIO.Util
                 while (hasMoreData)
                 {
                     SP_DEVINFO_DATA DeviceInfoData = new SP_DEVINFO_DATA();
-                    DeviceInfoData.cbSize = 28;
+                    DeviceInfoData.cbSize = sizeof(Int32) * 2 + Marshal.SizeOf(typeof(Guid)) + IntPtr.Size;
                     hasMoreData = SetupDiEnumDeviceInfo(hdevInfo, index, out DeviceInfoData);
                     if (hasMoreData == true)
                     {
