@@ -9,6 +9,10 @@ namespace SOLRELIO.Util
         public static string GetEnumDescription(Enum value)
         {
             FieldInfo fi = value.GetType().GetField(value.ToString());
+            if (fi == null)
+            {
+                return value.ToString();
+            }
             DescriptionAttribute[] attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (attributes != null && attributes.Length > 0)
             {
