@@ -58,8 +58,8 @@ namespace SOLRELIO.Util
             #endregion
         }
         /// <summary>
-        /// Cached variant of Load. The caches are static and unlocked, so concurrent callers share
-        /// them unguarded.
+        /// Cached variant of Load. The caches are static and are accessed under a lock, so
+        /// concurrent callers share them safely.
         /// </summary>
         public static void Load2(string path, out Type loadedType, out Assembly loadedAssembly)
         {
@@ -71,6 +71,7 @@ namespace SOLRELIO.Util
 
             string assemblyPath = string.Empty;
 
+            lock (_TypeCache)
             try
             {
                 string[] parts = path.Split(new char[] { ',' });
@@ -84,7 +85,8 @@ namespace SOLRELIO.Util
                 if (_TypeCache.ContainsKey(assemblyType))
                 {
                     loadedType = _TypeCache[assemblyType];
-                    // On a cache hit only the type is returned; loadedAssembly stays null.
+                    // On a cache hit the assembly is taken from the cached type.
+                    loadedAssembly = loadedType.Assembly;
                     return;
                 }
 
