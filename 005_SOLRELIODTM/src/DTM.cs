@@ -964,8 +964,9 @@ namespace SOLRELIO.DTM {
             // whatever it held before.
             var retVal = base.LoadXml(xmlFilePath);
             if (retVal) {
-                // Each successful load adds to the same dictionary without clearing it. An id that
-                // is already present makes Dictionary.Add throw ArgumentException.
+                // Each successful load clears the dictionary before parsing, so only items from
+                // the latest document are kept.
+                _WriteRequests.Clear();
                 ParseRequestData();
             } else {
                 Log.Error(string.Format("SingleDeviceWriteRequest::LoadXml: Failed to Load XmlFile From Path {0}", xmlFilePath));
