@@ -98,7 +98,10 @@ namespace SOLRELIO.DTM
             {
                 Log.Error("UploadManager::Start:Failed to upload the data, Dtm or Device pointer is null");
                 CloseStatusBar();
-                _Dtm.OnUploadFinished(_InvokeId, false);
+                if (_Dtm != null)
+                {
+                    _Dtm.OnDownloadFinished(_InvokeId, false);
+                }
                 return;
             }
 
