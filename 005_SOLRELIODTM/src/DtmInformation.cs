@@ -281,10 +281,12 @@ namespace SOLRELIO.DTM
                     {
                         Log.Error("DtmInformation::GetSupportedBusCategories:Failed to get busCategoryInformation, busCategoryID is empty");
                     }
-                    // Dictionary.Add throws ArgumentException on a duplicate name, including two
-                    // entries with an empty name, and throws ArgumentNullException if the name is
-                    // null.
-                    busCategories.Add(busCategoryInfo, busCategoryId);
+                    // Only the first entry for a given name is kept; later entries with the same
+                    // name, including further empty names, are skipped.
+                    if (busCategoryInfo != null && !busCategories.ContainsKey(busCategoryInfo))
+                    {
+                        busCategories.Add(busCategoryInfo, busCategoryId);
+                    }
                 }
             }
 
