@@ -491,6 +491,7 @@ namespace SOLRELIO.DTM
 
             // The variable is fully built before it is attached, so the earlier returns never
             // leave a half-built variable in the document.
+            updationOk = true;
             dtmVariablesNode.Add(dtmVariableNode);           
 
 
@@ -779,6 +780,7 @@ namespace SOLRELIO.DTM
                 Log.Error("DtmParameter::AddDtmEnumVariableData: Failed to get fdt:DtmVariables attribute");
                 return false;
             }
+            updationOk = true;
 
             dtmVariablesNode.Add(dtmVariableNode);
 
