@@ -49,6 +49,7 @@ namespace SOLRELIO.DTM
         public virtual bool LoadXml(string xmlString)
         {
             bool returnValue = false;
+            XElement loadedRoot = null;
             try
             {
                 // A validation failure sets XmlHasErrors rather than throwing, so the root is only
@@ -57,15 +58,16 @@ namespace SOLRELIO.DTM
                 if (!_ValidationLoader.XmlHasErrors)
                 {
                     _FDTRootNode = _ValidationLoader.ElmentTree as XElement;
+                    loadedRoot = _FDTRootNode;
                 }
             }
             catch (Exception ex)
             {
                 Log.Error(string.Format("FdtXmlParser::LoadFromFile: Failed to load xml string {0}, \n Exception details --> {1}", xmlString, ex.Message));
             }
-            // The check is on the field, so a failed load after an earlier success still returns
-            // true with the old tree kept.
-            if (_FDTRootNode != null)
+            // The check is on the tree from this call, so a failed load returns false even after
+            // an earlier success.
+            if (loadedRoot != null)
             {
                 returnValue = true;
                 _DefaultNameSpace = _FDTRootNode.GetDefaultNamespace();
@@ -84,12 +86,14 @@ namespace SOLRELIO.DTM
         public virtual bool LoadFromFile(string xmlFilePath)
         {
             bool returnValue = false;
+            XElement loadedRoot = null;
             try
             {
                 _ValidationLoader.ValidateAndLoadFromFile(xmlFilePath);
                 if (!_ValidationLoader.XmlHasErrors)
                 {
                     _FDTRootNode = _ValidationLoader.ElmentTree as XElement;
+                    loadedRoot = _FDTRootNode;
                 }
             }
             catch (Exception ex)
@@ -97,7 +101,7 @@ namespace SOLRELIO.DTM
                 Log.Error(string.Format("FdtXmlParser::LoadFromFile: Failed to load xml resource {0} . Exception details --> {1} ", 
                                          xmlFilePath, ex.Message));
             }
-            if (_FDTRootNode != null)
+            if (loadedRoot != null)
             {
                 returnValue = true;
                 _DefaultNameSpace = _FDTRootNode.GetDefaultNamespace();
