@@ -580,7 +580,7 @@ namespace SOLRELIO.DTM
                 {
                 // Observers (Terminal mode) are skipped. Only communication DTMs on the same bus
                 // category as this DTM are checked.
-                if (comDtm != null && comDtm.UserLevel != FDTTerminalServerMode.Terminal && comDtm.ProtocolID == launchedProtocolId)
+                if (comDtm != null && comDtm.DeviceDTMCollection != null && comDtm.UserLevel != FDTTerminalServerMode.Terminal && comDtm.ProtocolID == launchedProtocolId)
                     {
                         var isFind =
                             comDtm.DeviceDTMCollection.Where(D => D.InfoName == _DtmBase.DtmInfo.Name).FirstOrDefault();
@@ -865,7 +865,7 @@ namespace SOLRELIO.DTM
         /// </summary>
         private void UpdateDeviceDTMInformation()
         {
-            if (_NavigationData == null)
+            if (_NavigationData == null || _NavigationData.ComDTMCollection == null)
             {
                 return;
             }
@@ -876,7 +876,7 @@ namespace SOLRELIO.DTM
             {
                 // Only the first device entry with this communication reference is removed from
                 // each communication DTM.
-                var dtmItemFound = comDTM.DeviceDTMCollection.Find(D => D.CommunicationReference == _DtmBase.CommunicationReference);
+                var dtmItemFound = comDTM.DeviceDTMCollection == null ? null : comDTM.DeviceDTMCollection.Find(D => D.CommunicationReference == _DtmBase.CommunicationReference);
                 if (dtmItemFound != null)
                 {
                     comDTM.DeviceDTMCollection.Remove(dtmItemFound);
