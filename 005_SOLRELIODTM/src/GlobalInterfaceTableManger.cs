@@ -21,8 +21,8 @@ namespace SOLRELIO.DTM
         private Dictionary<int, IGlobalInterfaceTable> _ThreadGITMap;
         
         /// <summary>
-        /// The lock covers only fetching the reference; callers then use the dictionary outside the
-        /// lock, so operations on it are not serialized.
+        /// The lock here covers only fetching the reference; the public methods hold the same lock
+        /// while they use the dictionaries, so operations on them are serialized.
         /// </summary>
         private Dictionary<Guid, Object> InterfaceMap
         {
@@ -77,11 +77,14 @@ namespace SOLRELIO.DTM
         /// </summary>
         public void RegisterInterfaceInGlobal(object pUnk, Guid guid)
         {
-            if (InterfaceMap.ContainsKey(guid))
+            lock (_InterfaceMapLockObject)
             {
-                InterfaceMap.Remove(guid);
+                if (InterfaceMap.ContainsKey(guid))
+                {
+                    InterfaceMap.Remove(guid);
+                }
+                InterfaceMap.Add(guid, pUnk);
             }
-            InterfaceMap.Add(guid, pUnk);
         }
 
         /// <summary>
@@ -91,6 +94,8 @@ namespace SOLRELIO.DTM
         public bool UnRegisterInterfaceFromGlobal(Guid guid, bool delete = false)
         {
             bool retVal = false;
+            lock (_InterfaceMapLockObject)
+            {
             if (delete)
             {
                 // Remove the object pointer obtained
@@ -102,6 +107,7 @@ namespace SOLRELIO.DTM
                         retVal = InterfaceMap.Remove(guid);
                     }
                 }
+            }
             }
 
             return retVal;
@@ -116,6 +122,8 @@ namespace SOLRELIO.DTM
             bool retVal = false;
             int threadId = Thread.CurrentThread.ManagedThreadId;
 
+            lock (_InterfaceMapLockObject)
+            {
             // Check if the thread ID is available
             if (ThreadCookieMap.ContainsKey(threadId))
             {
@@ -157,6 +165,7 @@ namespace SOLRELIO.DTM
                     }
                 }
             }
+            }
 
             return retVal;
         }
@@ -168,6 +177,9 @@ namespace SOLRELIO.DTM
         public object GetInterfaceFromGlobal(Guid guid)
         {
             Object retVal = null;
+
+            lock (_InterfaceMapLockObject)
+            {
 
             // A managed object needs no marshalling between apartments: it is handed out as it is.
             Object registered;
@@ -221,6 +233,7 @@ namespace SOLRELIO.DTM
                     uint cookie = gitObject.RegisterInterfaceInGlobal(retVal, ref guid);
                     // Add the cookies to the map
                     cookieMap.Add(guid, cookie);
+                    retVal = gitObject.GetInterfaceFromGlobal(cookie, ref guid);
                 }
             }
             else
@@ -239,7 +252,9 @@ namespace SOLRELIO.DTM
                     cookieMap.Add(guid, cookie);
                     ThreadCookieMap.Add(threadId,cookieMap);
                     ThreadGITMap.Add(threadId,gitObject);
+                    retVal = gitObject.GetInterfaceFromGlobal(cookie, ref guid);
                 }
+            }
             }
 
             return retVal;
