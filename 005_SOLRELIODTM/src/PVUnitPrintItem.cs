@@ -159,16 +159,16 @@ namespace SOLRELIO.DTM
                                                         return;
                                                     }
 
-                                                    // Completion is reported only when the unit is
-                                                    // present with a non-null value.
+                                                    // The unit is set only when it is present with a
+                                                    // non-null value. Completion is reported either way.
                                                     if (readResponse.ResultCollection.Contains(_PVUnitVarValueDefinition.Unit))
                                                     {
                                                         if (readResponse.ResultCollection[_PVUnitVarValueDefinition.Unit].Value != null)
                                                         {
                                                             SetUnit(readResponse.ResultCollection[_PVUnitVarValueDefinition.Unit].Value.ToString());
-                                                            resultCallback(true);
                                                         }
                                                     }
+                                                    resultCallback(true);
                                                 });
 
                                                 // Stops after the first matching entry. The unit
@@ -192,6 +192,14 @@ namespace SOLRELIO.DTM
                         }
                     }
                 }
+                else
+                {
+                    resultCallback(true);
+                }
+            }
+            else
+            {
+                resultCallback(true);
             }
         }
 
