@@ -138,10 +138,9 @@ namespace SOLRELIO.DTM
 
                     foreach (ConfigurationElement groupMemberElem in child.Children)
                     {
-                        if (groupMemberElem != null)
+                        if (groupMemberElem is PrintItemDefinition)
                         {
-                            // Members that are not item definitions are passed as null and will
-                            // throw in GetPrintItem.
+                            // Members that are not item definitions are skipped.
                             PrintItem printItem = this.GetPrintItem(groupMemberElem as PrintItemDefinition);
                             subPrintGroup.PrintableItems.Add(printItem);
                         }
