@@ -163,8 +163,8 @@ namespace SOLRELIO.DTM
         /// <param name="value">The value of the variable.</param>
         protected void SetValue(string value)
         {
-            // Nothing is assigned for a plain non-enum variable, or for an enum with no matching
-            // item. The value is assigned only on a null device, or as an enum label.
+            // A plain non-enum variable, or an enum with no matching item, gets the raw value.
+            // An enum with a matching item gets its localized label.
             if (!String.IsNullOrEmpty(value) && this._VariableDefinition != null)
             {
                 if (this._Device == null)
@@ -189,6 +189,7 @@ namespace SOLRELIO.DTM
                         }
                     }
                 }
+                this._Value = value;
             }
             else
             {
@@ -305,8 +306,11 @@ namespace SOLRELIO.DTM
                     if (!(unitVariableDefinition is FixedUnitVariableDefinition))
                     {
                         // Converts the stored unit text, which is a localized label after SetUnit.
-                        // Non-numeric text throws FormatException.
-                        unitCode = Convert.ToInt32(this._Unit);
+                        // Non-numeric text gives -1.
+                        if (!Int32.TryParse(this._Unit, out unitCode))
+                        {
+                            unitCode = -1;
+                        }
                     }
                 }
             }
@@ -393,7 +397,7 @@ namespace SOLRELIO.DTM
                 // The unit definition is taken from the DTM here, but from the device in SetUnit
                 // and GetUnitCode.
                 VariableDefinition unitVariableDefinition = this._Dtm.GetVariableDefinition(this._VariableDefinition.Unit);
-                if (!(unitVariableDefinition is FixedUnitVariableDefinition))
+                if (unitVariableDefinition != null && !(unitVariableDefinition is FixedUnitVariableDefinition))
                 {
                     if (unitVariableDefinition is SpecialUnitVariableDefinition)
                     {
