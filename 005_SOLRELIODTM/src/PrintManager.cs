@@ -154,7 +154,7 @@ namespace SOLRELIO.DTM
         /// </summary>
         protected virtual string GetPrintXml()
         {
-            string xml = _DocInstanceParser.Build();
+            string xml = _DocInstanceParser != null ? _DocInstanceParser.Build() : string.Empty;
             int totalNoOfItems = 0;
             int noOfitemRead = 0;
 
