@@ -88,9 +88,17 @@ namespace SOLRELIO.DTM
                 SOLRELIO.Data.ItemResult changedItemResult = null;
                 SOLRELIO.Common.DiagnosticInfo diagnosticInfo = null;
 
-                // Can return null for an unknown data type or an empty value. That null is passed
-                // to Write as is.
+                // Can return null for an unknown data type, an empty value or text that does not
+                // parse. Text that does not parse is reported as invalidValue; other nulls are
+                // passed to Write as is.
                 object itemValueObj = GetFormattedValue(variableDefinition, writeReq.Value);
+                if (itemValueObj == null && !string.IsNullOrEmpty(writeReq.Value) &&
+                    Array.IndexOf(new[] { "Bool", "Byte", "Int16", "Int24", "Int32", "UInt16", "UInt32", "Float" }, variableDefinition.DataType) >= 0)
+                {
+                    Log.Error(string.Format("SingleDeviceWriteRequestManager::BuildSingleDeviceWriteResponse: Value {0} is not valid for the ID {1}", writeReq.Value, writeReq.Key));
+                    singleDeviceWriteResponseObj.AddDtmItemInfoWithError(writeReq.Key, timeStamp, "bad", "invalidValue");
+                    continue;
+                }
 
                 SOLRELIO.Data.ItemValue itemValue = new SOLRELIO.Data.ItemValue { Name = variableDefinition.Name, Value = itemValueObj };
                 SOLRELIO.Common.OperationContext operationContext = new SOLRELIO.Common.OperationContext()
@@ -107,6 +115,10 @@ namespace SOLRELIO.DTM
                 {
                     string dataTypeString = Utility.GetFdtDataType(variableDefinition.DataType);
                     singleDeviceWriteResponseObj.AddDtmItemInfo(writeReq.Key, timeStamp, operationStatusCode, dataTypeString, writeReq.Value);
+                }
+                else
+                {
+                    singleDeviceWriteResponseObj.AddDtmItemInfoWithError(writeReq.Key, timeStamp, operationStatusCode, errorCode);
                 }
             }
 
@@ -168,9 +180,7 @@ namespace SOLRELIO.DTM
         }
 
         /// <summary>
-        /// Maps the variable's data type name to a CLR value. If parsing fails, the ignored
-        /// TryParse result leaves the default, so "abc" for Int32 is written as 0 and for Bool as
-        /// false.
+        /// Maps the variable's data type name to a CLR value. If parsing fails, null is returned.
         /// </summary>
         private object GetFormattedValue(SOLRELIO.Common.VariableDefinition variableDefinition, string stringValue)
         {
@@ -185,8 +195,11 @@ namespace SOLRELIO.DTM
                             if (!string.IsNullOrEmpty(stringValue))
                             {
                                 bool boolValue = false;
-                                bool.TryParse(stringValue, out boolValue);
-                                objectValue = boolValue;
+                                if (bool.TryParse(stringValue, out boolValue))
+                                    objectValue = boolValue;
+                                // The item list gives Bool as the FDT type byte, so 0 and 1 come too.
+                                else if (stringValue == "0" || stringValue == "1")
+                                    objectValue = stringValue == "1";
                             }
                             break;
                         }
@@ -195,8 +208,8 @@ namespace SOLRELIO.DTM
                             if (!string.IsNullOrEmpty(stringValue))
                             {
                                 byte byteValue = new byte();
-                                byte.TryParse(stringValue, out byteValue);
-                                objectValue = byteValue;
+                                if (byte.TryParse(stringValue, out byteValue))
+                                    objectValue = byteValue;
                             }
                             break;
                         }
@@ -209,8 +222,8 @@ namespace SOLRELIO.DTM
                             if (!string.IsNullOrEmpty(stringValue))
                             {
                                 int intValue = new int();
-                                int.TryParse(stringValue, out intValue);
-                                objectValue = intValue;
+                                if (int.TryParse(stringValue, out intValue))
+                                    objectValue = intValue;
                             }
                             break;
                         }
@@ -221,8 +234,8 @@ namespace SOLRELIO.DTM
                             if (!string.IsNullOrEmpty(stringValue))
                             {
                                 uint uintValue = new uint();
-                                uint.TryParse(stringValue, out uintValue);
-                                objectValue = uintValue;
+                                if (uint.TryParse(stringValue, out uintValue))
+                                    objectValue = uintValue;
                             }
                             break;
                         }
@@ -238,8 +251,8 @@ namespace SOLRELIO.DTM
                             if (!string.IsNullOrEmpty(stringValue))
                             {
                                 float floatValue = new float();
-                                float.TryParse(stringValue, out floatValue);
-                                objectValue = floatValue;
+                                if (float.TryParse(stringValue, out floatValue))
+                                    objectValue = floatValue;
                             }
                             break;
                         }
