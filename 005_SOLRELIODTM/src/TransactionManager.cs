@@ -175,6 +175,7 @@ namespace SOLRELIO.DTM
             _TransactionEvent = new AutoResetEvent(false);
 
             //Start Request processing
+            _StopRequests = false;
             _TransactionRequestThread = new Thread(ProcessTransactionRequest);
             // Background thread, so it does not keep the process alive on shutdown.
             _TransactionRequestThread.IsBackground = true;
