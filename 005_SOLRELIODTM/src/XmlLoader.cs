@@ -118,6 +118,7 @@ namespace SOLRELIO.DTM
                 Log.Error(XmlParseError);
                 throw new ArgumentNullException(XmlParseError);
             }
+            XmlHasErrors = false;
             // The collection is set to null after each load and rebuilt here, so each file gets
             // its own schema set.
             if (_DynamicSchemaCollection == null)
@@ -202,11 +203,12 @@ namespace SOLRELIO.DTM
             // Here the stored document text is the whole XML, so error messages quote the full
             // string.
             _CurrentXmlDocument = Xml;
+            XmlHasErrors = false;
             PopulateSchemCache(txtReader);
             sreader.Close();
             txtReader.Close();
-            // Does not clear XmlHasErrors beforehand, so an earlier failure carries over unless
-            // validation resets it.
+            // XmlHasErrors is cleared before the first pass, so only errors from this load count
+            // here.
             if (XmlHasErrors)
             {
                 if (_XmlResourceResolver != null)
@@ -474,12 +476,9 @@ namespace SOLRELIO.DTM
 
         private void ValidationCallBack(Object sender, ValidationEventArgs args)
         {
-            // The no-validation notice is not treated as a failure, and it clears any earlier
-            // error.
+            // The no-validation notice is not treated as a failure.
             if (args.Message.Contains("No validation occurred."))
             {
-                XmlHasErrors = false;
-                XmlParseError = "";
                 return;
             }
         
