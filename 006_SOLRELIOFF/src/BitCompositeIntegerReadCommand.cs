@@ -108,6 +108,14 @@ namespace SOLRELIO.FF
                     var compositeIntDataItemDef =
                         _FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(item.Name) as BitCompositeIntegerCommandDefinition;
 
+                    if (compositeIntDataItemDef == null)
+                    {
+                        Log.Error(String.Format("BitCompositeIntegerReadCommand::Read: BitCompositeIntegerCommandDefinition is not defined for {0}.", item.Name));
+                        value = new ItemValueResult { StatusCode = (uint)StatusCode.Bad.Code, Name = item.Name };
+                        statusCode = StatusCode.Bad;
+                        continue;
+                    }
+
                     value = GetItemValueResult(compositeIntDataItemDef);
 
                     diagnosticInfo.StatusCode = value.StatusCode;
@@ -210,6 +218,12 @@ namespace SOLRELIO.FF
                             var bitExpression = (BitEqualExpressionDefinition)bitItemDefinition;
 
                             var modbusItemDef = _FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(bitExpression.Register);
+                            if (modbusItemDef == null)
+                            {
+                                Log.Error(String.Format("BitCompositeIntegerWriteCommand::Write: ModbusDataItemDefinition is not found for {0}.", bitExpression.Register));
+                                i++;
+                                continue;
+                            }
 
                             // Several bit expressions can target the same register. They share one
                             // value, which is taken from the pre-read only the first time, so each
@@ -300,6 +314,7 @@ namespace SOLRELIO.FF
         private ItemValueResult GetItemValueResult(BitCompositeIntegerCommandDefinition compositeIntDataItemDef)
         {
             ItemValueResult itemValueResult = null;
+            bool bitFailed = false;
 
             // The list is rebuilt on every read so bits from an earlier read are not reused.
             compositeIntDataItemDef.BitItemDefinitions = new List<BitItemDefinition>();
@@ -317,10 +332,18 @@ namespace SOLRELIO.FF
                     bitItemDefinitionExpression.Value = itemValueResult.Value.ToString();
                     compositeIntDataItemDef.BitItemDefinitions.Add(bitItemDefinitionExpression);
                 }
+                else
+                {
+                    bitFailed = true;
+                }
             }
 
 
             itemValueResult = GetCompositeDataItemValueResult(compositeIntDataItemDef);
+            if (bitFailed)
+            {
+                itemValueResult.StatusCode = (uint)StatusCode.Bad.Code;
+            }
             //Now apply the mask to the value
             if (compositeIntDataItemDef.MaskValue > 0 && itemValueResult.Value != null)
             {
