@@ -77,9 +77,13 @@ namespace SOLRELIO.FF
                     // A copy is needed because the foreach variable cannot be passed by ref.
                     KeyValuePair<string, string> temp = pdParameter;
                     OPCClientGroup readGroup = AddReadOPCGroup(ref temp);
-                    // Each process data parameter runs its own read group. The result that is kept
-                    // is the status of the last one.
-                    result = ExecuteCommand(ref readGroup, AccessType.ByDevice);
+                    // Each process data parameter runs its own read group. The first failing
+                    // status is kept.
+                    StatusCode groupResult = ExecuteCommand(ref readGroup, AccessType.ByDevice);
+                    if (result.Code.Equals(StatusCode.Good.Code))
+                    {
+                        result = groupResult;
+                    }
                     foreach (var item in readGroup.ItemCollection)
                     {
                         if (itemsToRead.Contains(item.Name))
@@ -105,6 +109,7 @@ namespace SOLRELIO.FF
             foreach (ItemValueResult valueResult in values)
             {
                 FFParameter ffParam2 = null;
+                _ProcessItemValue = string.Empty;
                 if (itemsToRead.Contains(valueResult.Name))
                 {
                     IParameter param = _Responses.Where(x => x.Name == valueResult.Name).FirstOrDefault();
@@ -112,8 +117,8 @@ namespace SOLRELIO.FF
                     if (!string.IsNullOrEmpty(param.ProcessItemName))
                     {
                         ffParam2 = _Responses.Where(x => x.Name == param.ProcessItemName).FirstOrDefault() as FFParameter;
-                        // The reversed packed value is computed once and kept in a field, so every
-                        // later item, and every later Read on this instance, reuses it.
+                        // The reversed packed value is kept in a field and computed again for
+                        // each item.
                         if (string.IsNullOrEmpty(_ProcessItemValue))
                         {
                             // The length must be set before GetReverseData, because that method
@@ -211,6 +216,7 @@ namespace SOLRELIO.FF
             // value.
             if (count != 1)
             {
+                Array.Resize(ref reverseBytes, Math.Max(reverseBytes.Length, 4));
                 result = BitConverter.ToUInt32(reverseBytes, 0).ToString();
             }
             else
