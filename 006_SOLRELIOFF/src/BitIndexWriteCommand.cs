@@ -53,7 +53,7 @@ namespace SOLRELIO.FF
         public override StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo)
         {
             // The single item is wrapped so the collection overload does all the work. Its
-            // per-item results and diagnostics are not copied back into the out parameters here.
+            // per-item result is copied back into result; diagnostics are not copied here.
             ItemValueCollection itemsToWrite = new ItemValueCollection();
             itemsToWrite.Add(itemToWrite);
             StatusCode sc = StatusCode.Good;
@@ -62,7 +62,12 @@ namespace SOLRELIO.FF
             ItemResultCollection resultCollection = new ItemResultCollection();
             DiagnosticInfoCollection diagnosticInfos = new DiagnosticInfoCollection();
 
-            Write(context, itemsToWrite, out resultCollection, out diagnosticInfos);
+            sc = Write(context, itemsToWrite, out resultCollection, out diagnosticInfos);
+            foreach (ItemResult itemResult in resultCollection)
+            {
+                result = itemResult;
+                break;
+            }
 
             return sc;
         }
@@ -124,6 +129,10 @@ namespace SOLRELIO.FF
                             ItemCollection readCollection = new ItemCollection();
                             readCollection.Add(new Item(processItem.Name));
                             status = _FFDataSource.Read(context, readCollection, out resultValues, out diagnosicInfoCollection);
+                            if (!StatusCode.IsGood(status))
+                            {
+                                return status;
+                            }
 
                             if (StatusCode.IsGood(status) && resultValues.Contains(processItem.Name))
                             {
@@ -131,9 +140,13 @@ namespace SOLRELIO.FF
                                 // bytes give 16 bits.
                                 _ProcessItemLength = processItem.Length * 8;
                                 int processItemValue = 0;
-                                // If the value read cannot be parsed as an int, the packed value
-                                // starts from 0.
-                                int.TryParse(resultValues[processItem.Name].Value.ToString(), out processItemValue);
+                                // If the value read cannot be parsed as an int, this bit is
+                                // skipped.
+                                if (!int.TryParse(resultValues[processItem.Name].Value.ToString(), out processItemValue))
+                                {
+                                    Log.Error("BitIndexWriteCommand::Write: Failed to parse the process item value");
+                                    continue;
+                                }
 
                                 // Position counts from the most significant bit. With 16 bits,
                                 // position 0 is bit 15 and position 15 is bit 0.
@@ -154,8 +167,8 @@ namespace SOLRELIO.FF
                         }
                         else
                         {
-                            // Reuses the bit width stored when this process item was first read in
-                            // this call.
+                            // Takes the bit width from this process item.
+                            _ProcessItemLength = processItem.Length * 8;
                             int processItemValue = Convert.ToInt32(dictionary[processItem.Name]);
                             int nPosition = _ProcessItemLength - 1 - param.Position;
                             int bitValue = Convert.ToInt16(item.Value);
@@ -270,10 +283,9 @@ namespace SOLRELIO.FF
                 {
                     if (_FFDataSource == null || _FFDataSource.FFDeviceConfiguration != null)
                     {
-                        // The first remaining request supplies the write DD name for every written
-                        // item. After the removal above, this is a process item or a standalone
-                        // parameter.
-                        IParameter param = _Requests.FirstOrDefault() as FFParameter;
+                        // The request that holds the written item supplies its write DD name: its
+                        // process item, or the parameter itself when standalone.
+                        IParameter param = GetWriteRequest(item.Name);
                         if (param != null)
                         {
                             string wrItemName = _FFDataSource.FFDeviceConfiguration.GetWriteDDParameter(param.Name);
@@ -289,9 +301,9 @@ namespace SOLRELIO.FF
                 foreach (var ddItm in wrDDList)
                 {
                     var t_rem = ddItm;
-                    // Every OPC write sends the value of the first remaining request. For a packed
-                    // item, that is the value with the changed bits.
-                    IParameter param = _Requests.FirstOrDefault() as FFParameter;
+                    // Each OPC write sends the value of the request that holds the item. For a
+                    // packed item, that is the value with the changed bits.
+                    IParameter param = GetWriteRequest(ddItm.Key);
                     if (param != null)
                     {
                         var opcGr = AddWriteOPCGroup(ref t_rem, param.Value);
@@ -354,6 +366,18 @@ namespace SOLRELIO.FF
                 _processItemValue = Convert.ToUInt32(ReverseBits[0].ToString()).ToString();
             }
             return _processItemValue;
+        }
+
+        /// <summary>
+        /// Returns the remaining request that holds the given written item.
+        /// </summary>
+        private IParameter GetWriteRequest(string itemName)
+        {
+            IParameter itemParam = _RequestParamater.ToList().Find(x => x.Name == itemName);
+            if (itemParam == null)
+                return null;
+            string requestName = string.IsNullOrEmpty(itemParam.ProcessItemName) ? itemParam.Name : itemParam.ProcessItemName;
+            return _Requests.FirstOrDefault(x => x.Name == requestName) as FFParameter;
         }
         #endregion
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo)
