@@ -60,8 +60,8 @@ namespace SOLRELIO.FF
                         foreach (ElementDefinition childelement in bitState.Children)
                         {
                             // Only state rules add registers, and each rule's expression is its
-                            // first child.
-                            if (childelement is StateItemDefinition) 
+                            // first child; a rule without children adds none.
+                            if (childelement is StateItemDefinition && childelement.Children.Count > 0)
                             {
                                 this.ParseExprnAndAddModbusItem(childelement.Children.ElementAt(0) as ExpressionDefinition);
                             }
@@ -113,7 +113,7 @@ namespace SOLRELIO.FF
                         // Rules run in configured order, and the first that evaluates true sets
                         // the state. If none holds, the result keeps the last rule's evaluation
                         // and the diagnostic stays Bad.
-                        foreach (StateItemDefinition bitStateItemDef in bitStateDef.Children)
+                        foreach (StateItemDefinition bitStateItemDef in bitStateDef.Children.OfType<StateItemDefinition>())
                         {
                             if (bitStateItemDef.Children.Count > 0)
                             {
@@ -156,10 +156,10 @@ namespace SOLRELIO.FF
                 }
                 finally
                 {
-                    // Each item adds exactly one diagnostic and one value, null if nothing was
+                    // Each item adds exactly one diagnostic and one value, Bad if nothing was
                     // produced, so both collections stay index-aligned with itemsToRead.
                     diagnosticInfoCollection.Add(diagInfo);
-                    values.Add(result);
+                    values.Add(result ?? new ItemValueResult { Name = item.Name, StatusCode = SOLRELIO.Common.StatusCode.Bad.Code });
 
                     foreach (ItemValueResult ivResult in values)
                     {
