@@ -16,8 +16,8 @@ namespace SOLRELIO.FF
 
         int _ProcessItemLength;
         /// <summary>
-        /// Cached packed value as a decimal string. It is filled from the first process item met
-        /// and reused for every later bit in this instance, including later Read calls.
+        /// Packed value as a decimal string. It is worked out again for each bit from that bit's
+        /// own process item.
         /// </summary>
         string _ProcessItemValue = string.Empty;
 
@@ -146,8 +146,8 @@ namespace SOLRELIO.FF
                     if (!String.IsNullOrEmpty(param.ProcessItemName))
                     {
                         processParam = _Responses.ToList().Find(x => x.Name == param.ProcessItemName);
-                        // The packed value is worked out once per instance, from whichever process
-                        // item comes first.
+                        // The packed value is worked out for each bit from its own process item.
+                        _ProcessItemValue = string.Empty;
                         if (String.IsNullOrEmpty(_ProcessItemValue))
                         {
                             _ProcessItemLength = processParam.Length * 8;
@@ -190,6 +190,7 @@ namespace SOLRELIO.FF
                     }
                     else
                     {
+                        _ProcessItemValue = string.Empty;
                         if (String.IsNullOrEmpty(_ProcessItemValue))
                         {
                             _ProcessItemLength = param.Length * 8;
@@ -218,29 +219,29 @@ namespace SOLRELIO.FF
             if (value == null)
                 return string.Empty;
 
-            byte[] AllBytes = new byte[2];
+            byte[] AllBytes = new byte[4];
 
-            // Only the first byte is used, whether it comes from a byte array or from text. The
-            // result is always 0 to 255.
+            // Up to the first four bytes are used, with the first byte as the lowest. Text is
+            // read as a whole number.
             byte[] valData = value as byte[];
 
             if (valData == null)
             {
-                byte tempVal;
-                // Text that is not a byte from 0 to 255 leaves the byte at 0, which gives "0".
-                if (byte.TryParse(value.ToString(), out tempVal))
+                uint tempVal;
+                // Text that is not a whole number from 0 to 4294967295 leaves the value at 0,
+                // which gives "0".
+                if (uint.TryParse(value.ToString(), out tempVal))
                 {
-                    AllBytes[0] = tempVal;
+                    AllBytes = BitConverter.GetBytes(tempVal);
                 }
             }
             else
             {
-                AllBytes[0] = valData[0];
+                Array.Copy(valData, AllBytes, Math.Min(valData.Length, 4));
             }
 
-            // With the high byte left at zero, the UInt16 equals that first byte. For example,
-            // 0xA5 gives "165".
-            return BitConverter.ToUInt16(AllBytes, 0).ToString();
+            // Missing high bytes stay zero. For example, a single byte 0xA5 gives "165".
+            return BitConverter.ToUInt32(AllBytes, 0).ToString();
         }
 
         #endregion
