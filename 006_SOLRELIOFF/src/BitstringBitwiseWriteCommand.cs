@@ -57,6 +57,7 @@ namespace SOLRELIO.FF
         public override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfo)
         {
             StatusCode result = StatusCode.Good;
+            _Requests = GetRequestParameterCollection();
             resultCollection = new ItemResultCollection();
             Dictionary<string, object> ProcessitemValue = new Dictionary<string, object>();
             diagnosticInfo = null;
@@ -93,7 +94,11 @@ namespace SOLRELIO.FF
                             // result is overwritten here, so the status this method returns comes
                             // from the later read or the send.
                             result = _FFDataSource.Read(context, readItemCollection, out readResult, out readDiagnosticInfoCollection);
-                            // When the read fails or gives no value for the item, nothing is
+                            if (!SOLRELIO.Common.StatusCode.IsGood(result))
+                            {
+                                return result;
+                            }
+                            // When the read gives no value for the item, nothing is
                             // cached and the bit is dropped. A later item of the same process item
                             // then reads the device again.
                             if (SOLRELIO.Common.StatusCode.IsGood(result) && readResult.Contains(processItem.Name))
@@ -213,9 +218,9 @@ namespace SOLRELIO.FF
                 {
                     if (_FFDataSource == null || _FFDataSource.FFDeviceConfiguration != null)
                     {
-                        // Every written item maps to the DD item of the first remaining request.
+                        // Each written item maps to the DD item of the request for its process item.
                         // Adding the same item name twice would throw in Dictionary.Add.
-                        FFParameter writeParameter = _Requests.FirstOrDefault() as FFParameter;
+                        FFParameter writeParameter = GetWriteRequest(item.Name);
                         if (writeParameter != null)
                         {
                             string strDDItemID = _FFDataSource.FFDeviceConfiguration.GetWriteDDParameter(writeParameter.Name);
@@ -231,7 +236,7 @@ namespace SOLRELIO.FF
                 foreach (KeyValuePair<string, string> opcItem in opcDDItemList)
                 {
                     KeyValuePair<string, string> tempKeyValuePair = opcItem;
-                    FFParameter writeParameter = _Requests.FirstOrDefault() as FFParameter;
+                    FFParameter writeParameter = GetWriteRequest(opcItem.Key);
                     if (writeParameter != null)
                     {
                         //Adding group to OPC Server and executing the command.
@@ -267,11 +272,25 @@ namespace SOLRELIO.FF
             ItemResultCollection resultCollection = new ItemResultCollection();
             DiagnosticInfoCollection diagnosticInfoCollection = new DiagnosticInfoCollection();
 
-            // The results and status from the collection write are discarded, so this overload
-            // always returns Good and an empty ItemResult.
-            Write(context, itemCollection, out resultCollection, out diagnosticInfoCollection);
+            // The status and the first result from the collection write are returned.
+            statusCode = Write(context, itemCollection, out resultCollection, out diagnosticInfoCollection);
+            foreach (ItemResult itemResult in resultCollection)
+            {
+                result = itemResult;
+                break;
+            }
 
             return statusCode;
+        }
+
+        /// <summary>
+        /// Returns the remaining request that holds the process item of the given item.
+        /// </summary>
+        private FFParameter GetWriteRequest(string itemName)
+        {
+            IParameter param = _RequestParamater.ToList().Find(x => x.Name == itemName);
+            string requestName = (param != null && !string.IsNullOrEmpty(param.ProcessItemName)) ? param.ProcessItemName : itemName;
+            return _Requests.FirstOrDefault(x => x.Name == requestName) as FFParameter;
         }
 
         /// <summary>
