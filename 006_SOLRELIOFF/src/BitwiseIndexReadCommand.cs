@@ -116,6 +116,12 @@ namespace SOLRELIO.FF
                         ItemValueResult readData;
 
                         readData = _ItemResultCollection.Where(MC => MC.Name == relationalItem.Value).FirstOrDefault();
+                        if (readData == null)
+                        {
+                            status = StatusCode.Bad;
+                            Log.Error(String.Format("BitwiseIndexReadCommand::Read: {0} is failed to read", relationalItem.Value));
+                            continue;
+                        }
                         diagnosticInfo.StatusCode = readData.StatusCode;
                         value.Name = item.Name;
                         value.Timestamp = DateTime.Now;
@@ -168,7 +174,14 @@ namespace SOLRELIO.FF
             // the bytes makes index 0 the lowest bit of the last byte. For bytes BA 02, index 1 is
             // 1 and index 8 is 0. An index past the array's bit count throws
             // ArgumentOutOfRangeException.
-            BitArray temp = new BitArray((valueResult.Value as byte[]).Reverse().ToArray());
+            byte[] bytes = valueResult.Value as byte[];
+            if (bytes == null)
+            {
+                bytes = BitConverter.GetBytes(Convert.ToUInt16(valueResult.Value));
+                if (BitConverter.IsLittleEndian)
+                    Array.Reverse(bytes);
+            }
+            BitArray temp = new BitArray(bytes.Reverse().ToArray());
 
             value = System.Convert.ToInt16(temp.Get(index));
             return value;
@@ -217,7 +230,11 @@ namespace SOLRELIO.FF
                     if (readData.Value is byte[])
                         wordValue = readData.Value as byte[];
                     else
+                    {
                         wordValue = BitConverter.GetBytes(Convert.ToUInt16(readData.Value));   // Convert to Word type value
+                        if (BitConverter.IsLittleEndian)
+                            Array.Reverse(wordValue);
+                    }
 
                     int value = ConvertToInteger(wordValue);    //   Convert byte array to Integer
                     // With BitPosition 1 the mask is 0x0002, so on word 0xBA02 true leaves 0xBA02
@@ -260,6 +277,7 @@ namespace SOLRELIO.FF
             StatusCode status = StatusCode.Bad;
             itemResultCollection = new ItemResultCollection();
             diagnosticCollection = new DiagnosticInfoCollection();
+            bool anyFailed = false;
 
             foreach (var item in itemsToWrite)
             {
@@ -275,19 +293,28 @@ namespace SOLRELIO.FF
                     if (tempBitItemDefinition == null)
                     {
                         Log.Error(String.Format("BitwiseIndexWriteCommand::Write: ModbusBitIndexCommandDefinition is not defined for {0}", tempBitItemDefinition));
-                        return status;
+                        anyFailed = true;
+                        diagnosticCollection.Add(diagnosticInfo);
+                        itemResultCollection.Add(result);
+                        continue;
                     }
                     ElementDefinition relationalItem = tempBitItemDefinition.GetElement("DataItem") as ElementDefinition;
                     if (relationalItem == null)
                     {
                         Log.Error(String.Format("BitwiseIndexWriteCommand::Write: Element Definition is not defined for {0}", tempBitItemDefinition));
-                        return status;
+                        anyFailed = true;
+                        diagnosticCollection.Add(diagnosticInfo);
+                        itemResultCollection.Add(result);
+                        continue;
                     }
                     ModbusOverFFCommandDefinition tempWordItemDefinition = _FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(relationalItem.Value);
                     if (tempWordItemDefinition == null)
                     {
                         Log.Error(String.Format("BitwiseIndexWriteCommand::Write: ModbusCommandDefinition is not defined for {0}", relationalItem.Value));
-                        return status;
+                        anyFailed = true;
+                        diagnosticCollection.Add(diagnosticInfo);
+                        itemResultCollection.Add(result);
+                        continue;
                     }
                     ModbusOverFFItem readDataitem2 = new ModbusOverFFItem(tempWordItemDefinition);
                     status = _FFDataSource.Read(context, readDataitem2, out readDataitem, out diagnosticInfo);
@@ -297,7 +324,11 @@ namespace SOLRELIO.FF
                         if (readDataitem.Value is byte[])
                             wordValue = readDataitem.Value as byte[];
                         else
+                        {
                             wordValue = BitConverter.GetBytes(Convert.ToUInt16(readDataitem.Value));   // Convert to Word type value
+                            if (BitConverter.IsLittleEndian)
+                                Array.Reverse(wordValue);
+                        }
 
                         int value = ConvertToInteger(wordValue);    //   Convert byte array to Integer
                         // Same mask rule as the single-item Write: only the low five bits of
@@ -315,21 +346,25 @@ namespace SOLRELIO.FF
                     }
                     else
                     {
+                        anyFailed = true;
                         Log.Error(string.Format("BitwiseIndexWriteCommand::Write: Read item {0} before Write is failed ", tempBitItemDefinition.Name));
                     }
                 }
                 catch (ConfigurationException ex)
                 {
                     Log.ErrorException("Configuration Exception in Read:BitwiseIndexWriteCommand", ex);
+                    anyFailed = true;
                     result.StatusCode = ex.StatusCode;
                     diagnosticInfo = ex.DiagnosticInfo;
                 }
 
+                if (!StatusCode.IsGood(status))
+                    anyFailed = true;
                 diagnosticCollection.Add(diagnosticInfo);
                 itemResultCollection.Add(result);
             }
 
-            return status;
+            return anyFailed ? StatusCode.Bad : status;
         }
   
         /// <summary>
