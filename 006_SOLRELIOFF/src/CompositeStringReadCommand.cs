@@ -143,6 +143,7 @@ namespace SOLRELIO.FF
                 }
 
 				List<ModbusOverFFItemValue> mbItemValues = new List<ModbusOverFFItemValue>();
+				Dictionary<string, byte[]> registerBytes = new Dictionary<string, byte[]>();
 				//Get Data to Write and Data Read
 				string itemvalue = itemToWrite.Value as string;
 				int inputItemValueResultIndex = 0;
@@ -191,6 +192,7 @@ namespace SOLRELIO.FF
 					        // The value is stored reversed to match SwapItemValueResult, so Index
 					        // selects the same byte here as on read.
 					        mbItemValue.Value = bytes.Reverse().ToArray();
+					        registerBytes[mbItemValue.Tag.Name] = mbItemValue.Value as byte[];
 					    }
 
 					}
@@ -219,7 +221,7 @@ namespace SOLRELIO.FF
 					    dataToWrite = Encoding.UTF8.GetBytes("  ");
 					}
 
-					byte[] finalData = mbItemValue.Value as byte[];
+					byte[] finalData = registerBytes[mbItemValue.Tag.Name];
 					
 					// A two-byte item replaces the whole register value. A one-byte item replaces
 					// only its own byte and keeps the other byte as read.
@@ -235,6 +237,7 @@ namespace SOLRELIO.FF
 
 				    // GetHostValue reverses the bytes before the converter sees them, which undoes
 				    // the reversal made when the value was stored.
+				    registerBytes[mbItemValue.Tag.Name] = finalData;
 				    mbItemValue.Value = GetHostValue(finalData, stringBinCmdDefinition.HostToDeviceConverter);
 
 					inputDataIndex += nextByteItemDefinition.Length;
