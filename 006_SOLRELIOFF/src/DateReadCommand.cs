@@ -125,7 +125,7 @@ namespace SOLRELIO.FF
                             return retVal;
                         }
 
-                        var parameter = _Responses.Where(P => P.Name == item.Name).FirstOrDefault();
+                        var parameter = _Responses.Where(P => item != null && P.Name == item.Name).FirstOrDefault();
 
                         if (parameter != null)
                         {
