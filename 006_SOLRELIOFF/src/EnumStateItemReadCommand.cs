@@ -86,6 +86,12 @@ namespace SOLRELIO.FF
                 try
                 {
                     var enumStateDefinition = _FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(item.Name) as EnumStateCommandDefinition;
+                    if (enumStateDefinition == null)
+                    {
+                        Log.Error(String.Format("EnumStateItemReadCommand::Read: EnumStateCommandDefinition is not found for {0}", item.Name));
+                        enumStateVariableDiagnostics.AdditionalInfo = String.Format("EnumStateCommandDefinition is not found for {0}", item.Name);
+                        continue;
+                    }
                     // First call the base read to get the Bit Item Value for the command.
                     itemResult = base.GetItemValueResult(enumStateDefinition);
 
@@ -120,7 +126,8 @@ namespace SOLRELIO.FF
                 catch (ConfigurationException ex)
                 {
                     Log.ErrorException("Error while Configuring",ex);
-                    itemResult.StatusCode = ex.StatusCode;
+                    if (itemResult != null)
+                        itemResult.StatusCode = ex.StatusCode;
                     enumStateVariableDiagnostics = ex.DiagnosticInfo;
                 }
 
@@ -129,7 +136,7 @@ namespace SOLRELIO.FF
                     // Exactly one diagnostic and one value are added per item, keeping both
                     // collections in step with itemsToRead, also after a ConfigurationException.
                     diagnosticInfoCollection.Add(enumStateVariableDiagnostics);
-                    values.Add(itemResult);
+                    values.Add(itemResult ?? new ItemValueResult { Name = item.Name, StatusCode = StatusCode.Bad.Code });
                 }
             }
 
