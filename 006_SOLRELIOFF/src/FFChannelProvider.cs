@@ -27,10 +27,9 @@ namespace SOLRELIO.FF
                 channel = Activator.CreateInstance(TypeLoader.LoadType(connType.Type)) as IFFChannel;
                 channel.Initialize(connectionProperties);
                 channel.Name = identity.UniqueKey;
-                // The connect result is not checked; the channel is registered even if it reports
-                // Bad.
-                channel.Connect(out diagnosticInfo);
-                ObjectRegistry.GetInstance().RegisterComponentInstance(identity.UniqueKey, typeof(IFFChannel), channel);
+                // The channel is registered only when the connect result reports Good.
+                if (StatusCode.IsGood(channel.Connect(out diagnosticInfo)))
+                    ObjectRegistry.GetInstance().RegisterComponentInstance(identity.UniqueKey, typeof(IFFChannel), channel);
             }
             else
             {
@@ -55,8 +54,8 @@ namespace SOLRELIO.FF
                 channel = Activator.CreateInstance(TypeLoader.LoadType(connType.Type)) as IFFChannel;
                 channel.Initialize(connectionProperties);
                 channel.Name = identity.UniqueKey;
-                channel.ConnectFF(out diagnosticInfo);
-                ObjectRegistry.GetInstance().RegisterComponentInstance(identity.UniqueKey, typeof(IFFChannel), channel);
+                if (StatusCode.IsGood(channel.ConnectFF(out diagnosticInfo)))
+                    ObjectRegistry.GetInstance().RegisterComponentInstance(identity.UniqueKey, typeof(IFFChannel), channel);
             }
             else
             {
