@@ -130,8 +130,8 @@ namespace SOLRELIO.FF
                 System.Threading.Thread.Sleep(10);
             }
             // A missing response returns at once. On a timeout with a response present, the data
-            // is cleared and the result is forced to completed, so the empty-data checks below
-            // report the error.
+            // is cleared and the result is forced to completed. Outside DTM mode Bad is returned
+            // at once; in DTM mode the empty-data checks below report the error.
             if (TimeOutTimer.IsExpired == true || result.Response == null)
             {
                 if (result.Response == null)
@@ -143,6 +143,10 @@ namespace SOLRELIO.FF
                 status = StatusCode.Bad;
                 this._FFDataSource.SetCommunicationStatus(CommunicationStatus.COMMUNICATION_ERROR);
                 result.IsCompleted = true;
+                if (CurrentApplicationType.ISDTM == false)
+                {
+                    return status;
+                }
             }
             if (result.Response.Data == null)
             {
@@ -746,7 +750,7 @@ namespace SOLRELIO.FF
             {
                 Log.Error(string.Format("FFCommand :: GetValue : Failed to parameter value {0} ", operandExpressionDefinition.Name));
             }
-            return parameter.Value;
+            return parameter == null ? null : parameter.Value;
         }
         /// <summary>
         /// Expression.And is the non-short-circuit form, so every child is evaluated. On integral
@@ -908,12 +912,12 @@ namespace SOLRELIO.FF
             IParameter parameter = _Responses.Where(I => I.Name == bitExprn.Name).FirstOrDefault();
             if (parameter == null || parameter.Value == null)
             {
-                ItemValueResult itemValueResult = _ItemResultCollection.Where(I => I.Name == bitExprn.Name).FirstOrDefault();
+                ItemValueResult itemValueResult = _ItemResultCollection == null ? null : _ItemResultCollection.Where(I => I.Name == bitExprn.Name).FirstOrDefault();
                 if (itemValueResult == null || (itemValueResult).Value == null)
                 {
                     Log.Error(string.Format("FFCommand :: GetBitValue : Failed to get the parameter value {0} ", bitExprn.Name));
                 }
-                if (itemValueResult != null)
+                if (itemValueResult != null && (itemValueResult).Value != null)
                 {
                     bool.TryParse((itemValueResult).Value.ToString(), out bitValue);
                     return bitValue;
