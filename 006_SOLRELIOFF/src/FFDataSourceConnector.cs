@@ -86,6 +86,8 @@ namespace SOLRELIO.FF
             // Delays are assigned after Initialize, so anything Initialize does with ReadDelay,
             // WriteDelay or RetryDelay sees their prior values.
             di = dataSource.Initialize();
+            if (di != null && StatusCode.IsError(di.StatusCode))
+                return di;
             dataSource.ReadDelay = dataSourceDefinition.ReadDelay;
             dataSource.WriteDelay = dataSourceDefinition.WriteDelay;
             dataSource.RetryDelay = dataSourceDefinition.RetryDelay;
@@ -97,7 +99,7 @@ namespace SOLRELIO.FF
             // Setup the device connector with the device setup object for the device.
             if (DeviceSetup != null)
                 DeviceSetup.SetupDevice(this);
-            // Set regardless of the status Initialize returned; callers must check the returned
+            // Set only when Initialize did not return a Bad status; callers must check the returned
             // DiagnosticInfo, not only IsConnected.
             IsConnected = true;
             return di;
