@@ -96,6 +96,12 @@ namespace SOLRELIO.FF
             // polling from starting.
             if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode) && !_IsStop)
             {
+                if (_DataSource != null)
+                {
+                    if (_DataSource.Channel != null)
+                        _DataSource.Channel.OnTrafficUpdatedEvent -= new OnTrafficUpdateDelegate(ChannelTrafficUpdatedEvent);
+                    _DataSource.Dispose();
+                }
                 _DataSource = dataSource;
                 // Traffic from the channel is relayed to subscribers of OnTrafficUpdatedBackEvent.
                 dataSource.Channel.OnTrafficUpdatedEvent += new OnTrafficUpdateDelegate(ChannelTrafficUpdatedEvent);
@@ -105,6 +111,8 @@ namespace SOLRELIO.FF
             {
                 if (diagnosticInfo != null)
                     ErrorCollection.Add(diagnosticInfo);
+                dataSource.Dispose();
+                IsInProgres = false;
             }
         }
 
