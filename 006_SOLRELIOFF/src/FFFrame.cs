@@ -208,8 +208,8 @@ namespace SOLRELIO.FF
                    dateValue.DayOfMonth = dataValueArray[0];
                    dateValue.Month = dataValueArray[1];
                    // The raw year byte is taken to be offset by 100, so a raw 115 gives 15. Raw
-                   // values below 100 make Convert.ToByte throw.
-                   dateValue.Year = Convert.ToByte(dataValueArray[2] - 100);
+                   // values below 100 are kept as they are.
+                   dateValue.Year = dataValueArray[2] >= 100 ? Convert.ToByte(dataValueArray[2] - 100) : dataValueArray[2];
                    break;
                case ElementType.Float:
                    // Multi-byte numbers arrive big-endian and are reversed before BitConverter
