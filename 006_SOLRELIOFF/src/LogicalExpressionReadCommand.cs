@@ -53,6 +53,12 @@ namespace SOLRELIO.FF
                     // are no children or the child is not an ExpressionDefinition.
                     var expDefn = modbusCompositeBool.Children.ElementAtOrDefault(0) as ExpressionDefinition;
 
+                    if (expDefn == null)
+                    {
+                        Log.Error(String.Format("LogicalExpressionReadCommand::GetModbusItemCollection: ExpressionDefinition is not found for {0}", item.Name));
+                        continue;
+                    }
+
                     ParseExprnAndAddModbusItem(expDefn);
                 }
 
@@ -83,10 +89,15 @@ namespace SOLRELIO.FF
                 try
                 {
                     var modbusCompositeBool = _FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(item.Name) as LogicalExpressionCommandDefinition;
+                    if (modbusCompositeBool == null)
+                    {
+                        Log.Error(String.Format("LogicalExpressionReadCommand::Read: LogicalExpressionCommandDefinition is not found for {0}", item.Name));
+                        continue;
+                    }
                     var expressionDefinition = modbusCompositeBool.Children.ElementAtOrDefault(0) as ExpressionDefinition;
 
                     // Run Expression
-                    itemResult = RunExpression(expressionDefinition);
+                    itemResult = RunExpression(expressionDefinition) ?? new ItemValueResult { StatusCode = StatusCode.Bad.Code };
 
                     itemResult.Name = item.Name;
 
@@ -103,7 +114,7 @@ namespace SOLRELIO.FF
                     // One diagnostic and one value are added per item, so both collections stay in
                     // step with itemsToRead.
                     diagnosticInfoCollection.Add(silVariableDiagnostics);
-                    values.Add(itemResult);
+                    values.Add(itemResult ?? new ItemValueResult { Name = item.Name, StatusCode = StatusCode.Bad.Code });
 
 					//Check if there are any errors on individual reads
                     foreach (var resultValue in values)
