@@ -47,8 +47,8 @@ namespace SOLRELIO.FF
                 return oFFFrame;
             }
 
-            // Any exception below is logged and swallowed. The caller then receives whatever
-            // fields were set before it, such as an address and function code with no Data.
+            // Any exception below is logged and rethrown, so the caller never receives a
+            // partly filled frame from it.
             try
             {
                 oFFFrame.SlaveAddress = (byte)address;
@@ -97,6 +97,7 @@ namespace SOLRELIO.FF
             catch (Exception ex)
             {
                 Log.ErrorException("Error while writing", ex);
+                throw;
             }
 
             return oFFFrame;
