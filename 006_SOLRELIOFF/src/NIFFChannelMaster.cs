@@ -187,6 +187,7 @@ namespace SOLRELIO.FF
             catch (Exception ex)
             {
                 Log.ErrorException("FFChannelMaster:: Connect(): Error while initializing FF channel. " + ex.Message, ex);
+                diagnosticInfo.StatusCode = StatusCode.Bad;
             }
             return diagnosticInfo.StatusCode;
         }
@@ -381,6 +382,7 @@ namespace SOLRELIO.FF
             catch (Exception ex)
             {
                 Log.ErrorException("FFChannelMaster:: ConnectFF(): Error while initializing FF channel. " + ex.Message, ex);
+                diagnosticInfo.StatusCode = StatusCode.Bad;
             }
             return diagnosticInfo.StatusCode;
         }
@@ -580,8 +582,8 @@ namespace SOLRELIO.FF
                 return isSuccess = false;
             }
             // Array, Record, SimpleType and SimpleVariable report results. The Domain, Event,
-            // ProfileInformation, Structure and VariableList cases read a value but never store
-            // it, and isSuccess stays true.
+            // ProfileInformation, Structure and VariableList cases read a value into DataValue,
+            // and isSuccess stays true.
             switch (_Parameter.Type)
             {
                 //ParameterType.AR2
@@ -616,11 +618,11 @@ namespace SOLRELIO.FF
                             result.Response.StatusCode = (StatusCode)StatusCode.Bad.Code;
                             result.IsCompleted = true;
                             _FFRequestState = FFRequestState.Retry;
+                            break;
                         }
                     }
-                    // sourceArr is never null, so this block always runs and marks the response
-                    // Good, even after a failed element.
-                    if (sourceArr != null)
+                    // The response is marked Good only when every element succeeded.
+                    if (sourceArr != null && isSuccess)
                     {
                         result.Response.DataValue = parameterValue;
                         result.Response.Data = sourceArray == null ? sourceArr : sourceArray;
@@ -633,16 +635,19 @@ namespace SOLRELIO.FF
                 case ParameterType.Domain:
                     DomainParameterFrame domainParameterFrame = new DomainParameterFrame(_Parameter, index, subIndex);
                     domainParameterFrame.ReadData(out parameterValue);
+                    result.Response.DataValue = parameterValue;
                     break;
                 //ParameterType.DS2:
                 case ParameterType.Event:
                     EventParameterFrame eventParameterFrame = new EventParameterFrame(_Parameter, index, subIndex);
                     eventParameterFrame.ReadData(out parameterValue);
+                    result.Response.DataValue = parameterValue;
                     break;
                 //ParameterType.PI2:
                 case ParameterType.ProfileInformation:
                     PIParameterFrame pIParameterFrame = new PIParameterFrame(_Parameter, index, subIndex);
                     pIParameterFrame.ReadData(out parameterValue);
+                    result.Response.DataValue = parameterValue;
                     break;
                 case ParameterType.Record:
                     if (!CurrentRequest.IsWriteRequest)
@@ -664,9 +669,10 @@ namespace SOLRELIO.FF
                                 result.Response.Data = null;
                                 result.Response.StatusCode = (StatusCode)StatusCode.Bad.Code;
                                 _FFRequestState = FFRequestState.Retry;
+                                break;
                             }
                         }
-                        if (parameterValues != null)
+                        if (parameterValues != null && isSuccess)
                         {
                             result.Response.Data = null;
                             result.Response.DataValue = null;
@@ -740,11 +746,13 @@ namespace SOLRELIO.FF
                 case ParameterType.Structure:
                     StructureParameterFrame structureParameterFrame = new StructureParameterFrame(_Parameter, index, subIndex);
                     structureParameterFrame.ReadData(out parameterValue);
+                    result.Response.DataValue = parameterValue;
                     break;
                 //ParameterType.VL2:
                 case ParameterType.VariableList:
                     VarListParameterFrame varListParameterFrame = new VarListParameterFrame(_Parameter, index, subIndex);
                     varListParameterFrame.ReadData(out parameterValue);
+                    result.Response.DataValue = parameterValue;
                     break;
             }
             return isSuccess;
