@@ -79,8 +79,9 @@ namespace SOLRELIO.FF
                             // the first byte, so only one byte of the value counts.
                             param.WriteStringValue(data[0].ToString());
                             bResult = true;
-                            // The list read before the child's own write is written back, which
-                            // stores the values as they were when read.
+                            // The list is read again after the child's own write, so writing it
+                            // back keeps the new enumeration value.
+                            valueList = _ParameterArray.ReadValues();
                             _ParameterArray.WriteValues(valueList);
                         }
                         break;
@@ -286,9 +287,8 @@ namespace SOLRELIO.FF
 
             byte[] result = _ParameterArray.ReadRawValues();
 
-            // The loop stops one short of the end, so the last raw byte always keeps the value
-            // read from the device.
-            for (int i = 0; i < result.Length - 1; i++)
+            // Every raw byte is replaced by the payload byte at the same position.
+            for (int i = 0; i < result.Length; i++)
             {
                 result[i] = data[i];
             }
