@@ -182,6 +182,7 @@ namespace SOLRELIO.FF
                         elementValue = Convert.ToDateTime(curValue);
                         break;
                     case ParameterType.Timestamp:
+                    case ParameterType.Boolean:
                         elementValue = curValue;
                         break;
                     case ParameterType.Unsigned16:
