@@ -78,9 +78,18 @@ namespace SOLRELIO.FF
                     object value = itemToWrite.Value;
                     if (commandDef.Minimum >= 0 && commandDef.Maximum > 0)
                     {
-                        // Engineering value * Maximum / ScalingFactor, with Minimum not used. For
-                        // example, 50 with Maximum 1000 and factor 100 writes 500.0.
-                        itemToWrite.Value = Convert.ToDouble(Convert.ToSingle(value) * Convert.ToSingle(commandDef.Maximum) / Convert.ToDouble(commandDef.ScalingFactor));
+                        // With ParameterType set: engineering value * Maximum / ScalingFactor, with
+                        // Minimum not used. For example, 50 with Maximum 1000 and factor 100 writes
+                        // 500.0. Otherwise value * (Maximum - Minimum) / ScalingFactor + Minimum.
+                        CompositeIntegerCommandDefinition compositeDef = commandDef as CompositeIntegerCommandDefinition;
+                        if (compositeDef != null && string.IsNullOrEmpty(compositeDef.ParameterType))
+                        {
+                            itemToWrite.Value = Convert.ToDouble(Convert.ToSingle(value) * Convert.ToSingle(commandDef.Maximum - commandDef.Minimum) / Convert.ToDouble(commandDef.ScalingFactor) + commandDef.Minimum);
+                        }
+                        else
+                        {
+                            itemToWrite.Value = Convert.ToDouble(Convert.ToSingle(value) * Convert.ToSingle(commandDef.Maximum) / Convert.ToDouble(commandDef.ScalingFactor));
+                        }
                     }
                     statusCode = base.Write(context,itemToWrite, out result, out diagnosticInfo);
 
