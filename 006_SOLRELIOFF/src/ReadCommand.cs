@@ -126,12 +126,12 @@ namespace SOLRELIO.FF
                                 if (!BitConverter.IsLittleEndian) Array.Reverse(ba);
                                 BitArray bitArray = new BitArray(ba);
                                 string Bits = string.Empty;
-                                // Reads BitLength bits starting at BitPosition, most significant
-                                // first. Example: bits 1,0,1 give "101", which becomes 5. More
+                                // Reads BitLength bits starting at BitPosition and writes them most
+                                // significant first. Example: bits 1,0,1 give "101", which becomes 5. More
                                 // than 16 bits overflow Int16.
                                 for (int i = _Parameter.BitPosition; i - _Parameter.BitPosition < _Parameter.BitLength; i++)
                                 {
-                                    Bits += bitArray[i] ? "1" : "0";
+                                    Bits = (bitArray[i] ? "1" : "0") + Bits;
                                 }
                                 itemValueResult.Value = Convert.ToInt16(Bits, 2);
                             }
