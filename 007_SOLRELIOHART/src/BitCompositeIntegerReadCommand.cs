@@ -79,6 +79,18 @@ namespace SOLRELIO.HART
                 {
                     var itemDefinition =
                         _HartDataSource.HartConfiguration.GetDataItemDefinition(item.Name) as BitCompositeIntegerCommandDefinition;
+                    if (itemDefinition == null)
+                    {
+                        Log.Error(String.Format("BitCompositeIntegerReadCommand::Read: BitCompositeIntegerCommandDefinition is not found for {0}.", item.Name));
+                        result = new ItemValueResult()
+                                                  {
+                                                      StatusCode =
+                                                          StatusCode.Bad.Code,
+                                                      Name = item.Name
+                                                  };
+                        statusCode = StatusCode.Bad;
+                        continue;
+                    }
                     result = GetItemValueResult(itemDefinition);
                     diagnosticInfo.StatusCode = result.StatusCode;
                     // The returned status is Good unless an item fails, and then it is the status
@@ -117,6 +129,7 @@ namespace SOLRELIO.HART
         {
             // With an empty item collection, Write returns Bad.
             StatusCode statusCode = StatusCode.Bad;
+            StatusCode preReadStatus = StatusCode.Good;
             itemResultCollection = new ItemResultCollection();
             diagnosticCollection = new DiagnosticInfoCollection();
             ItemResult itemResult;
@@ -145,12 +158,15 @@ namespace SOLRELIO.HART
                     // definition keep their device values.
                     statusCode = _HartDataSource.Read(context, modbusItems, out modbusReadReult, out modbusDiagInfo);
 
-                    // Returns at once, so neither this item nor any later item gets an entry in
-                    // the result collections.
+                    // This item is recorded as failed and the remaining items are still written.
                     if (!StatusCode.IsGood(statusCode))
                     {
                         Log.Error(String.Format("BitCompositeIntegerWriteCommand::Write: Read Item {0} before write is failed.", itemValue.Name));
-                        return statusCode;
+                        itemResult.StatusCode = statusCode.Code;
+                        itemResultCollection.Add(itemResult);
+                        diagnosticCollection.Add(new DiagnosticInfo(statusCode.Code));
+                        preReadStatus = statusCode;
+                        continue;
                     }
 
                     // Bit i of the written value goes to the i-th bit definition in document
@@ -160,6 +176,7 @@ namespace SOLRELIO.HART
                     byte[] converted = BitConverter.GetBytes(
                                                 Convert.ToInt32(itemValue.Value));                   
                     var bitArray = new BitArray(converted);
+                    bool preReadMissing = false;
                     int bitIndex = 0;
 
                     var modbusModbusItems = new List<ModbusOverHartItemValue>();
@@ -186,8 +203,11 @@ namespace SOLRELIO.HART
                                 modbusModbusItems.Add(modbusItemValue);
                                 // Read item value from device
                                 var readResult = modbusReadReult.Where(RC => RC.Tag.Name == bitItemDefinition.Register).FirstOrDefault();
-                                var value = readResult.Value as byte[];
-                                modbusItemValue.Value = ConvertToInteger(value);
+                                var value = readResult == null ? null : readResult.Value as byte[];
+                                if (value == null)
+                                    preReadMissing = true;
+                                else
+                                    modbusItemValue.Value = ConvertToInteger(value);
                             }
 
                             // Set or Reset bit
@@ -202,7 +222,13 @@ namespace SOLRELIO.HART
 
                     // In continuous mode, all touched registers go out in one write call, and the
                     // first diagnostic of that call stands for the item.
-                    if (cmDef.IsContinuous)
+                    if (preReadMissing)
+                    {
+                        Log.Error(String.Format("BitCompositeIntegerWriteCommand::Write: Read value before write is missing for {0}.", itemValue.Name));
+                        statusCode = StatusCode.Bad;
+                        itemResult.StatusCode = statusCode.Code;
+                    }
+                    else if (cmDef.IsContinuous)
                     {
                         // Success only all Write operation is sucessfull.
                         var modbusItemsToWrite = new ModbusOverHartItemValueCollection();
@@ -219,12 +245,14 @@ namespace SOLRELIO.HART
                     }
                     else
                     {
-                        // Otherwise each register is written on its own. The status and item
-                        // result keep whatever the last register's write returned.
+                        // Otherwise each register is written on its own. Writing stops at the first
+                        // failing register, and the status and item result keep what it returned.
                         foreach (var item in modbusModbusItems)
                             {                            
                                 statusCode = _HartDataSource.Write(context, item, out modbusResult, out diagnosticInfo);                            
                                 itemResult.StatusCode = modbusResult.StatusCode;
+                                if (!StatusCode.IsGood(statusCode))
+                                    break;
                             }
                     }
 
@@ -244,7 +272,8 @@ namespace SOLRELIO.HART
                 diagnosticCollection.Add(diagnosticInfo);
             }
             
-            return statusCode;
+            // A failed pre-read stays in the returned status even when later items are written.
+            return StatusCode.IsGood(preReadStatus) ? statusCode : preReadStatus;
         }
        
         #endregion
@@ -260,8 +289,8 @@ namespace SOLRELIO.HART
             foreach (ExpressionDefinition exprnDefn in compositeIntDataItemDef.Children)
             {
                 ExpressionDefinition exprnDefn1 = exprnDefn;
-                // A bit whose expression fails has a null value and is left out of the list, so
-                // the bits after it move down one position in the packed integer.
+                // A bit whose expression fails has a null value, and the whole item is then
+                // reported Bad.
                 result = RunExpression(exprnDefn1);
                 if (result != null && result.Value != null)
                 {
@@ -269,6 +298,14 @@ namespace SOLRELIO.HART
                     bitItem.Name = exprnDefn.Name;
                     bitItem.Value = result.Value.ToString();
                     compositeIntDataItemDef.BitItemDefinitions.Add(bitItem);
+                }
+                else
+                {
+                    return new ItemValueResult()
+                    {
+                        StatusCode = StatusCode.Bad.Code,
+                        Name = compositeIntDataItemDef.Name
+                    };
                 }
             }
 
@@ -427,6 +464,14 @@ namespace SOLRELIO.HART
             var itemDiagnostic = new DiagnosticInfo(0u);            
             itemValue.ClientHandle = itemToRead.ClientHandle;
             itemValue.ServerHandle = itemToRead.ServerHandle;
+
+            if (itemDefinition == null)
+            {
+                Log.Debug(String.Format("BitCompositeIntegerWriteCommand::GetModbusItemCollection. ModbusDataItemDefinition is not found for {0} ", itemToRead.Name));
+                values.Add(itemValue);
+                diagnosticInfo = itemDiagnostic;
+                return hartItemColletcion;
+            }
 
             foreach (OrExprDefinition orDef in (itemDefinition.GetChildren()))
             {
