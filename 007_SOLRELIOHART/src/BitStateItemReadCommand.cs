@@ -40,7 +40,10 @@ namespace SOLRELIO.HART
                     {
                         foreach (StateItemDefinition stateItem in bitStateCommandDefinition.Children)
                         {
-                            ParseExprnAndAddModbusItem(stateItem.Children.ElementAt(0) as ExpressionDefinition);
+                            if (stateItem.Children.Count > 0)
+                            {
+                                ParseExprnAndAddModbusItem(stateItem.Children.ElementAt(0) as ExpressionDefinition);
+                            }
                         }
 
                     }
