@@ -189,6 +189,11 @@ namespace SOLRELIO.HART
             else
             {
                 var data = valueResult.Value as byte[];
+                if (data == null)
+                {
+                    // A numeric register value is read bit by bit directly.
+                    return (int)((Convert.ToInt64(valueResult.Value) >> index) & 1);
+                }
                 // The bytes are reversed so BitArray index 0 is the lowest bit of the last byte.
                 // This matches ConvertToInteger, which treats the first byte as most significant.
                 // For bytes {0x12, 0x34}, index 2 reads bit 2 of 0x34, which is 1, the same as bit
@@ -260,6 +265,10 @@ namespace SOLRELIO.HART
                         // Only ConfigurationException is caught here, so other exceptions
                         // propagate to the caller.
                         byteArr = BitConverter.GetBytes(Convert.ToUInt16(readResult.Value));
+                        if (BitConverter.IsLittleEndian)
+                        {
+                            Array.Reverse(byteArr);
+                        }
                     }
                     int intValue = this.ConvertToInteger(byteArr);
                     // Mask for the target bit. For BitPosition 3 the mask is 8, so 0x1234 becomes
@@ -281,6 +290,7 @@ namespace SOLRELIO.HART
                 }
                 else
                 {
+                    status = Common.StatusCode.Bad;
                     Log.Error(string.Format("BitwiseIndexWriteCommand::Write: Read item {0} before Write is failed ", ((ConfigurationElement)dataItemDefinition).Name));
                 }
             }
@@ -351,6 +361,10 @@ namespace SOLRELIO.HART
                         else
                         {
                             byteArr = BitConverter.GetBytes(Convert.ToUInt16(readResult.Value));
+                            if (BitConverter.IsLittleEndian)
+                            {
+                                Array.Reverse(byteArr);
+                            }
                         }
                         int intValue = this.ConvertToInteger(byteArr);
                         int bitValue = (0x1 << dataItemDefinition.BitPosition);
@@ -366,6 +380,7 @@ namespace SOLRELIO.HART
                     }
                     else
                     {
+                        status = Common.StatusCode.Bad;
                         Log.Error(string.Format("BitwiseIndexWriteCommand::Write: Read item {0} before Write is failed ", ((ConfigurationElement)dataItemDefinition).Name));
                     }
                 }
