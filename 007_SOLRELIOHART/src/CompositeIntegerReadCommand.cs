@@ -116,6 +116,14 @@ namespace SOLRELIO.HART
                     try
                     {
                         CompositeIntegerCommandDefinition defItem = _HartDataSource.HartConfiguration.GetDataItemDefinition(item.Name) as CompositeIntegerCommandDefinition;
+                        if (defItem == null)
+                        {
+                            Log.Error(string.Format("CompositeIntegerReadCommand::Read: CompositeIntegerCommandDefinition is not found for {0}", item.Name));
+                            itemResult = new ItemValueResult { StatusCode = (uint)StatusCode.Bad.Code, Name = item.Name };
+                            statusCode = StatusCode.Bad;
+                            continue;
+                        }
+
                         itemResult = GetItemValueResult(defItem);
                         diagInfo.StatusCode = itemResult.StatusCode;
                         if (StatusCode.IsError(itemResult.StatusCode))
@@ -170,6 +178,7 @@ namespace SOLRELIO.HART
                  if (!StatusCode.IsGood(statusCode))
                  {
                      Log.Error(string.Format("CompositeIntegerWriteCommand::Write: Read Item {0} before write is failed.", itemToWrite.Name));
+                     itemResult.StatusCode = statusCode.Code;
                      return statusCode;
                  }
 
@@ -187,6 +196,7 @@ namespace SOLRELIO.HART
                 {
                     Log.Error(string.Format("CompositeIntegerWriteCommand::Write: ModbusCompositeIntegerCommandDefinition is not defined for {0}.", itemToWrite.Name));
                     statusCode = StatusCode.Bad;
+                    itemResult.StatusCode = statusCode.Code;
                     return statusCode;
                 }
 
@@ -216,6 +226,13 @@ namespace SOLRELIO.HART
 
                         //Check and read existing value
                         ModbusOverHartItemValueResult PredivedItemValue = PredivedItemResult.Where(RC => RC.Tag.Name == bitItemDefinition.Register).FirstOrDefault();
+                        if (PredivedItemValue == null)
+                        {
+                            Log.Error(string.Format("CompositeIntegerWriteCommand::Write: Register {0} was not read before write for {1}.", bitItemDefinition.Register, itemToWrite.Name));
+                            statusCode = StatusCode.Bad;
+                            itemResult.StatusCode = statusCode.Code;
+                            return statusCode;
+                        }
                                 
                         byte[] PredivedArray = null;
                         if (PredivedItemValue.Value is byte[])
@@ -224,7 +241,7 @@ namespace SOLRELIO.HART
                         }
                         else
                         {
-                            PredivedArray = BitConverter.GetBytes(Convert.ToUInt16(PredivedItemValue.Value));
+                            PredivedArray = BitConverter.GetBytes(Convert.ToUInt16(PredivedItemValue.Value)).Reverse().ToArray();
                         }
 
                         // A byte array is read most significant byte first, so {0x12, 0x34}
@@ -247,8 +264,8 @@ namespace SOLRELIO.HART
 
                 // A continuous item sends all touched registers in one request and takes the
                 // overall status and the first diagnostic entry. Otherwise each register is
-                // written on its own, and statusCode, itemResult and diagnosticInfo end up showing
-                // only the last register written.
+                // written on its own; writing stops at the first failing register, and statusCode,
+                // itemResult and diagnosticInfo keep what it returned.
                 if (modbusCompositeIntDataDef.IsContinuous)
                 {
                     ModbusOverHartItemValueCollection itemValueCollection = new ModbusOverHartItemValueCollection();
@@ -271,6 +288,8 @@ namespace SOLRELIO.HART
                     {
                         statusCode = _HartDataSource.Write(context, (ModbusOverHartItemValue)I, out modbusItemResult, out diagnosticInfo);
                         itemResult.StatusCode = modbusItemResult.StatusCode;
+                        if (!StatusCode.IsGood(statusCode))
+                            break;
                     }
                 }
 
@@ -337,6 +356,13 @@ namespace SOLRELIO.HART
             itemResult = new ItemResult(new ItemIdentifier(itemToRead.Name), StatusCode.Good.Code);
             itemResult.ClientHandle = itemToRead.ClientHandle;
             itemResult.ServerHandle = itemToRead.ServerHandle;
+            if (modbusDataDef == null)
+            {
+                Log.Debug(string.Format("CompositeIntegerWriteCommand::GetModbusItemCollection. ModbusDataItemDefinition is not found for {0} ", itemToRead.Name));
+                itemResult.StatusCode = StatusCode.Bad.Code;
+                return returnCollection;
+            }
+
             foreach (BitItemDefinition bitItem in modbusDataDef.GetChildren())
             {
                 try
