@@ -167,11 +167,12 @@ namespace SOLRELIO.HART
                 if (!StatusCode.IsGood(statusCode))
                 {
                     Log.Error(string.Format("CompositeStringWriteCommand::Write: Read Item {0} before write is failed.", itemToWrite.Name));
+                    itemResult.StatusCode = statusCode.Code;
                     return statusCode;
                 }
 
                 List<ModbusOverHartItemValue> modbusItemValueCollection = new List<ModbusOverHartItemValue>();
-                string itemStringValue = itemToWrite.Value as string;
+                string itemStringValue = Convert.ToString(itemToWrite.Value);
                 int PredicvedArrayCount = CompositeStringReadCommand.LowerByteIndex;
                 int stringIndex = CompositeStringReadCommand.LowerByteIndex;
                 var compositeStringDef = _HartDataSource.HartConfiguration.GetDataItemDefinition(itemToWrite.Name) as CompositeStringCommandDefinition;
@@ -180,6 +181,7 @@ namespace SOLRELIO.HART
                 {
                     Log.Error(string.Format("CompositeStringWriteCommand::Write: ModbusCompositeStringDataItemDefinition is not defined for {0}.", itemToWrite.Name));
                     statusCode = StatusCode.Bad;
+                    itemResult.StatusCode = statusCode.Code;
                     return statusCode;
                 }
 
@@ -252,13 +254,15 @@ namespace SOLRELIO.HART
                     // A later byte item on the same register reads back the converted value stored
                     // below, so this cast needs that value to still be a byte array.
                     var modbusItemValueArray = modbusItemValue.Value as byte[];
-                    // A two-byte item replaces the whole register with the string bytes. A
+                    // A two-byte item replaces the whole register with the string bytes, cut
+                    // short or zero-padded to two bytes. A
                     // single-byte item changes only its own byte of the pre-read value, at
                     // position 0 for Index 0 and position 1 otherwise, and uses only the first
                     // string byte.
                     if (byteItemDefinition.Length == 2)
                     {
-                        modbusItemValueArray = stringArray;
+                        modbusItemValueArray = new byte[byteItemDefinition.Length];
+                        Array.Copy(stringArray, modbusItemValueArray, Math.Min(stringArray.Length, modbusItemValueArray.Length));
                     }
                     else if (stringArray != null)
                     {
@@ -276,7 +280,8 @@ namespace SOLRELIO.HART
                 }
 
                 // Reporting matches the integer write: one request and the first diagnostic entry
-                // when continuous, otherwise the status and result of the last register written.
+                // when continuous, otherwise the status and result of the first failing register,
+                // or of the last one when all succeed.
                 if (compositeStringDef.IsContinuous)
                 {
                     //Writing as a collection
@@ -298,6 +303,8 @@ namespace SOLRELIO.HART
                     {
                         statusCode = _HartDataSource.Write(context, (ModbusOverHartItemValue)I, out modbusItemResult, out diagnosticInfo);
                         itemResult.StatusCode = modbusItemResult.StatusCode;
+                        if (!StatusCode.IsGood(statusCode))
+                            break;
                     }
                 }
 
