@@ -58,6 +58,7 @@ namespace SOLRELIO.HART
             var statusCode = StatusCode.Good;
             values = new ItemValueResultCollection();
             diagnosticInfo = new DiagnosticInfoCollection();
+            _TransactionElements.Clear();
             // First pass: collect each transaction whose reply parameters hold at least one
             // requested item.
             var transactions = GetTransactionCollection();
@@ -84,8 +85,8 @@ namespace SOLRELIO.HART
                    }
                 }
 
-            // _TransactionElements is never cleared here, so transactions picked up by an earlier
-            // Read on this instance run again.
+            // _TransactionElements is cleared at the start of each Read, so only transactions
+            // picked up by this Read run.
             foreach (var transaction in _TransactionElements.Values)
             {
 
