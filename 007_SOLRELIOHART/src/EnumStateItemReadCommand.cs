@@ -90,7 +90,7 @@ namespace SOLRELIO.HART
 
                     StateItemDefinition stateItem = null;
                      
-                    if (itemResult.Value != null)
+                    if (itemResult.Value != null && enumStateCommandDefinition.EnumStateItems != null)
                     {
                         // Matching compares string forms, so an enum value of 3 matches a raw 3
                         // whatever its numeric type. When values are duplicated, the first listed
