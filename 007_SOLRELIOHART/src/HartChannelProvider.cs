@@ -58,7 +58,10 @@ namespace SOLRELIO.HART
                     channel.Initialize(connectionProperties);
                     channel.Name = channelProperties.UniqueKey;
                     channel.Connect(out diagnosticInfo);
-                    ObjectRegistry.GetInstance().RegisterComponentInstance(channelProperties.UniqueKey, typeof(IChannel), channel);
+                    if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode))
+                    {
+                        ObjectRegistry.GetInstance().RegisterComponentInstance(channelProperties.UniqueKey, typeof(IChannel), channel);
+                    }
                 }
                 else
                 {
