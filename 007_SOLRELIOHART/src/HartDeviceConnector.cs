@@ -183,9 +183,14 @@ namespace SOLRELIO.HART
             hartDataSource.Identity = deviceIdentity;
             hartDataSource.ConfigurationPath = dsDefinition.ConfigurationPath;
             hartDataSource.ConnectionProperties = ConnectionProperties;
-            // The result of Initialize is returned but not checked, so a failed Initialize still
-            // leads to the connector being marked connected below.
+            // A failed Initialize is returned at once, so the connector is not marked connected.
             diagnoInfo = hartDataSource.Initialize();
+            if (diagnoInfo == null || !StatusCode.IsGood(diagnoInfo.StatusCode))
+            {
+                Log.Error(string.Format("Failed to initialize HartDataSource for the device {0}.", deviceIdentity.DeviceModel));
+
+                return diagnoInfo;
+            }
 
             // The delays are set after Initialize, so they are not in place while Initialize runs.
             hartDataSource.ReadDelay = dsDefinition.ReadDelay;
