@@ -131,6 +131,8 @@ namespace SOLRELIO.HART
             // its status is good.
             if (di != null && StatusCode.IsGood(di.StatusCode) && !_IsStop)
             {
+                if (_DataSource != null && _DataSource.Channel != null)
+                    _DataSource.Channel.OnTrafficUpdatedEvent -= new OnTrafficUpdateDelegate(ChannelTrafficUpdatedEvent);
                 _DataSource = hdds;
                 // Traffic from the channel is forwarded to this finder's own event so listeners
                 // can subscribe before any data source exists.
@@ -200,6 +202,8 @@ namespace SOLRELIO.HART
             // The data source is replaced only here, after a good status and no stop.
             if (di != null && StatusCode.IsGood(di.StatusCode) && !_IsStop)
             {
+                if (_DataSource != null && _DataSource.Channel != null)
+                    _DataSource.Channel.OnTrafficUpdatedEvent -= new OnTrafficUpdateDelegate(ChannelTrafficUpdatedEvent);
                 _DataSource = hdds;
                 hdds.Channel.OnTrafficUpdatedEvent += new OnTrafficUpdateDelegate(ChannelTrafficUpdatedEvent);
                 PollDevice();
