@@ -440,10 +440,14 @@ namespace SOLRELIO.HART
         public object Clone()
         {
             // Manufacturer ID, device type code, device ID, polling address and master type are
-            // not copied, so the copy takes the defaults and PackAddress would rebuild a different
-            // address.
+            // copied, so PackAddress rebuilds the same address.
             HartFrame copy = new HartFrame();
             copy._Address = _Address;
+            copy._ManufactureID = _ManufactureID;
+            copy._DeviceTypeCode = _DeviceTypeCode;
+            copy._DeviceID = _DeviceID;
+            copy._PollingAddress = _PollingAddress;
+            copy._MasterType = _MasterType;
             copy._CheckSum = CheckSum;
             copy._Command = _Command;
             copy._CommaFDAtaLength = _CommaFDAtaLength;
@@ -609,8 +613,8 @@ namespace SOLRELIO.HART
                         // the check byte.
                         for (int i = 0; i < index; i++)
                             checksum ^= commandBuffer[i];
-                        // When the buffer ends before the check byte, CheckSumError keeps its
-                        // earlier value.
+                        // When the buffer ends before the check byte, CheckSumError is set after
+                        // the loop.
                         CheckSumError = false;
                         if (checksum != CheckSum)
                             CheckSumError = true; 
@@ -621,6 +625,8 @@ namespace SOLRELIO.HART
                         break;
                 }
             }
+            if (state != HartFrameState.Ready)
+                CheckSumError = true;
         }
 
         /// <summary>
