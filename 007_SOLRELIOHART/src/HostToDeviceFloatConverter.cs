@@ -38,6 +38,7 @@ namespace SOLRELIO.HART {
             if (isDisposable) {
                 _FloatByteOrders = null;
             }
+            base.Dispose(isDisposable);
         }
     }
 }
