@@ -27,15 +27,15 @@ namespace SOLRELIO.HART
         {
             try
             {
-                // Out-of-range or unparsable values are swallowed, and nothing is written. The
-                // stream then ends up shorter than other items.
+                // Out-of-range or unparsable values are passed on to the caller as a configuration
+                // error, and nothing is written.
                 ushort uShortHostValue = System.Convert.ToUInt16(hartItem.Value);
                 memStream.WriteByte((byte)(uShortHostValue >> 8));
                 memStream.WriteByte((byte)(uShortHostValue & 0xff));
             }
-            catch (Exception)
+            catch (Exception e)
             {
-               
+                throw new SOLRELIO.Definitions.ConfigurationException(e.Message, e);
             }
         }
 
@@ -51,9 +51,9 @@ namespace SOLRELIO.HART
                 memStream.WriteByte((byte)(uShortHostValue >> 8));
                 memStream.WriteByte((byte)(uShortHostValue & 0xff));
             }
-            catch (Exception)
+            catch (Exception e)
             {
-              
+                throw new SOLRELIO.Definitions.ConfigurationException(e.Message, e);
             }
         }
 
