@@ -107,8 +107,8 @@ namespace SOLRELIO.HART
         {
             Guard.CollectionNotNullOrEmpty(itemsToRead, "itemsToRead");
 
-            // Stays Good unless an item carries an error status. When several items fail, the
-            // status of the last failing one is returned.
+            // Stays Good unless an item has no result or carries an error status. When several
+            // items fail, the status of the last failing one is returned.
             StatusCode resultCode = StatusCode.Good;
             diagnosticInfoCollection = new DiagnosticInfoCollection();
             values = new ItemValueResultCollection();
@@ -129,6 +129,13 @@ namespace SOLRELIO.HART
 
                     // If the results hold duplicate tag names, the first match is used.
                     var itemValueResult = result.FirstOrDefault();
+
+                    if (itemValueResult == null)
+                    {
+                        resultValue = new ItemValueResult { StatusCode = (StatusCode)StatusCode.Bad.Code, Name = itemToRead.Name };
+                        resultCode = StatusCode.Bad;
+                        continue;
+                    }
 
                     resultValue = GetItemValueResult(itemValueResult);
                     diagInfo.StatusCode = (StatusCode) resultValue.StatusCode;
