@@ -48,9 +48,9 @@ namespace SOLRELIO.HART
 
         /// <summary>
         /// The scaled value is turned back into counts before the base write: 50 * 1000 / 100 =
-        /// 500. Minimum is not added back. The caller's ItemValue is changed in place and holds the
-        /// count afterwards. A null value is logged and returns Bad with null result and
-        /// diagnostic.
+        /// 500. Without ParameterType, Minimum is applied as on read. The caller's ItemValue is
+        /// changed in place and holds the count afterwards. A null value is logged and returns Bad
+        /// with null result and diagnostic.
         /// </summary>
         public override StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo)
         {
@@ -67,7 +67,10 @@ namespace SOLRELIO.HART
 
                     if (modbusCommandDefinition.Minimum >= 0 && modbusCommandDefinition.Maximum > 0)
                     {
-                        itemToWrite.Value = Convert.ToDouble(Convert.ToSingle(itemValue) * Convert.ToSingle(modbusCommandDefinition.Maximum) / Convert.ToDouble(modbusCommandDefinition.ScalingFactor));
+                        if (!string.IsNullOrEmpty(modbusCommandDefinition.ParameterType))
+                            itemToWrite.Value = Convert.ToDouble(Convert.ToSingle(itemValue) * Convert.ToSingle(modbusCommandDefinition.Maximum) / Convert.ToDouble(modbusCommandDefinition.ScalingFactor));
+                        else
+                            itemToWrite.Value = Convert.ToDouble(Convert.ToSingle(itemValue) * Convert.ToSingle(modbusCommandDefinition.Maximum - modbusCommandDefinition.Minimum) / Convert.ToDouble(modbusCommandDefinition.ScalingFactor) + modbusCommandDefinition.Minimum);
                     }
 
                     returnCode = base.Write(context, itemToWrite, out result, out diagnosticInfo);
