@@ -71,10 +71,17 @@ namespace SOLRELIO.Modbus
                 try
                 {
                     // If the definition is not a BitCompositeIntegerCommandDefinition, the cast
-                    // yields null and GetItemValueResult returns null without building any bits.
+                    // yields null and the item is reported as Bad without building any bits.
                     var compositeIntDataItemDef = _DataSource.ModbusConfiguration.GetDataItemDefinition(item.Name) as BitCompositeIntegerCommandDefinition;
 
-                    itemValue = GetItemValueResult(compositeIntDataItemDef);
+                    itemValue = (compositeIntDataItemDef == null) ? null : GetItemValueResult(compositeIntDataItemDef);
+                    if (itemValue == null)
+                    {
+                        itemValue = new ItemValueResult
+                        {
+                            StatusCode = StatusCode.Bad.Code, Name = item.Name
+                        };
+                    }
                     diagnosticInfoElement.StatusCode = itemValue.StatusCode;
 
                     if (StatusCode.IsError(itemValue.StatusCode))
@@ -113,6 +120,7 @@ namespace SOLRELIO.Modbus
             // The bit list is rebuilt on every read because it lives on the shared definition;
             // stale entries from an earlier read would otherwise be packed again.
             compositeIntDataItemDef.BitItemDefinitions = new List<BitItemDefinition>();
+            bool allBitsRead = true;
             try
             {
                 foreach (var element in compositeIntDataItemDef.Children)
@@ -131,8 +139,16 @@ namespace SOLRELIO.Modbus
                         };
                         compositeIntDataItemDef.BitItemDefinitions.Add(bitItemDefinition);
                     }
+                    else
+                    {
+                        allBitsRead = false;
+                    }
                 }
                 itemValue = GetCompositeDataItemValueResult(compositeIntDataItemDef);
+                if (!allBitsRead)
+                {
+                    itemValue.StatusCode = StatusCode.Bad.Code;
+                }
 
                 // A MaskValue of zero or less means no mask. Otherwise the value is cut to the
                 // mask's bits, so a value of 0x1F with a mask of 0x0F gives 0x0F.
@@ -150,7 +166,7 @@ namespace SOLRELIO.Modbus
                     "Exception raised:" + ex.Message, ex);
             }
             // This is null if any exception was raised before the first child finished; Read then
-            // fails on itemValue.StatusCode, because only ConfigurationException is caught there.
+            // reports the item as Bad.
             return itemValue;
         }
 
@@ -254,6 +270,7 @@ namespace SOLRELIO.Modbus
                     System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name + "." +
                     System.Reflection.MethodInfo.GetCurrentMethod().Name,
                     "Exception raised:" + ex.Message, ex);
+                throw;
             }
             return expression;
         }
@@ -267,8 +284,8 @@ namespace SOLRELIO.Modbus
                 return expression;
             }
 
-            // Built the same way as the AND chain. Unlike CreateAndExpression, errors here are not
-            // caught, so they reach RunExpression's handler.
+            // Built the same way as the AND chain. Errors here are not caught, so they reach
+            // RunExpression's handler.
             expression = Expression.Or(BuildExpression(orExprn.Children.ElementAtOrDefault(0) as ExpressionDefinition),
                     BuildExpression(orExprn.Children.ElementAtOrDefault(1) as ExpressionDefinition));
 
