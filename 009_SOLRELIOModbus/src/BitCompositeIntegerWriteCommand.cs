@@ -75,6 +75,12 @@ namespace SOLRELIO.Modbus
                     foreach (BitEqualExpressionDefinition bitItemDefinition in element.Children)
                     {
                         ModbusCommandDefinition commandDefinition = _DataSource.ModbusConfiguration.GetDataItemDefinition(bitItemDefinition.Register);
+                        if (commandDefinition == null)
+                        {
+                            Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("BitCompositeIntegerWriteCommand::Write: ModbusDataItemDefinition is not found for {0}.", bitItemDefinition.Register));
+                            statusCode = StatusCode.Bad;
+                            return statusCode;
+                        }
                         // Several bits can share a register; reusing its entry stacks every change
                         // on one value.
                         ModbusItemValue modbusItemValue = collection.Where(I => I.Tag.Name == bitItemDefinition.Register).FirstOrDefault<ModbusItemValue>();
@@ -120,10 +126,16 @@ namespace SOLRELIO.Modbus
                 {
                     foreach (ModbusItemValue modbusItem in collection)
                     {
-                        // Each write replaces the status, so the outcome reflects the last
-                        // register.
-                        statusCode = _DataSource.Write(context, modbusItem, out writeItemResult, out diagnosticInfo);
-                        result.StatusCode = writeItemResult.StatusCode;
+                        // The first failed write keeps its status, so the outcome is good only
+                        // when every register is written.
+                        DiagnosticInfo writeDiagnosticInfo;
+                        StatusCode writeStatus = _DataSource.Write(context, modbusItem, out writeItemResult, out writeDiagnosticInfo);
+                        if (StatusCode.IsGood(statusCode))
+                        {
+                            statusCode = writeStatus;
+                            result.StatusCode = writeItemResult.StatusCode;
+                            diagnosticInfo = writeDiagnosticInfo;
+                        }
                     }
                 }
 
