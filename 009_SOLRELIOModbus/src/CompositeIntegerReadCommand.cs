@@ -86,11 +86,9 @@ namespace SOLRELIO.Modbus
                  try
                  {
                      var modbusDataItemDef = this._DataSource.ModbusConfiguration.GetDataItemDefinition(item.Name) as CompositeIntegerCommandDefinition;
-                     // A null definition from the cast throws a NullReferenceException inside
-                     // GetItemValueResult, where it is caught and logged, and a null result is
-                     // returned. The next line then throws a NullReferenceException that this
-                     // method does not catch.
-                     itemValueResult = GetItemValueResult(modbusDataItemDef);
+                     // A missing definition, or one that is not composite, gives a Bad result
+                     // for the item.
+                     itemValueResult = modbusDataItemDef != null ? GetItemValueResult(modbusDataItemDef) : new ItemValueResult {StatusCode =  SOLRELIO.Common.StatusCode.Bad, Name = item.Name };
                      diagnosticInfo.StatusCode = itemValueResult.StatusCode;
                      if (SOLRELIO.Common.StatusCode.IsError(itemValueResult.StatusCode))
                      {
@@ -157,6 +155,7 @@ namespace SOLRELIO.Modbus
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                itemValueResult = new ItemValueResult(compositeIntDataItemDef.Name) {StatusCode =  SOLRELIO.Common.StatusCode.Bad};
             }
             return itemValueResult;
         }
@@ -263,6 +262,7 @@ namespace SOLRELIO.Modbus
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                itemValueResult.StatusCode =  SOLRELIO.Common.StatusCode.Bad;
             }
             return itemValueResult;
         }
