@@ -63,6 +63,7 @@ namespace SOLRELIO.Modbus
             catch (Exception ex)
             {
                 Log.Error(string.Format("DateReadCommand::GetCompositeDataItemValueResult: Failed to read composite item {0} {1}", compositeIntDataItemDef.Name, ex.Message));
+                compositeDataItemValueResult.StatusCode = (StatusCode)StatusCode.Bad.Code;
             }
             return compositeDataItemValueResult;
         }
