@@ -38,17 +38,17 @@ namespace SOLRELIO.Modbus
             {
                 buffer[i] = (byte)(messageStream.ReadByte());
             }
-            // The register order is reversed while each register keeps its two bytes as sent, for
-            // a little-endian decode. For example 00 01 00 00 00 00 00 00 gives 0x0000000000000100
-            // = 256.
-            reverseBuffer[0] = buffer[6];
-            reverseBuffer[1] = buffer[7];
-            reverseBuffer[2] = buffer[4];
-            reverseBuffer[3] = buffer[5];
-            reverseBuffer[4] = buffer[2];
-            reverseBuffer[5] = buffer[3];
-            reverseBuffer[6] = buffer[0];
-            reverseBuffer[7] = buffer[1];
+            // The register order is reversed and the two bytes of each register are swapped, for
+            // a little-endian decode. For example 00 00 00 00 00 00 00 01 gives 0x0000000000000001
+            // = 1.
+            reverseBuffer[0] = buffer[7];
+            reverseBuffer[1] = buffer[6];
+            reverseBuffer[2] = buffer[5];
+            reverseBuffer[3] = buffer[4];
+            reverseBuffer[4] = buffer[3];
+            reverseBuffer[5] = buffer[2];
+            reverseBuffer[6] = buffer[1];
+            reverseBuffer[7] = buffer[0];
 
             returnValue = BitConverter.ToUInt64(reverseBuffer, 0);
 
