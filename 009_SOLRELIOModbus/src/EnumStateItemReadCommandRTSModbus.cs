@@ -74,6 +74,14 @@ namespace SOLRELIO.Modbus
                 try
                 {
                     var enumStateDataItemDef = _DataSource.ModbusConfiguration.GetDataItemDefinition(item.Name) as EnumStateCommandDefinitionRTSModbus;
+                    if (enumStateDataItemDef == null)
+                    {
+                        Log.Error(String.Format("EnumStateItemReadCommand::Read: No enum state definition found for {0}", item.Name));
+                        itemResult = new ItemValueResult { Name = item.Name };
+                        itemResult.StatusCode = (StatusCode)diagnosticInfo.StatusCode.Code;
+                        diagnosticInfo.AdditionalInfo = string.Format("No enum state definition found for {0}", item.Name);
+                        continue;
+                    }
 
                     itemResult = GetItemValueResult(enumStateDataItemDef);
                     StateItemDefinition stateItem = null;
