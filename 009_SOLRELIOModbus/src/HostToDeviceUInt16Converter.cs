@@ -15,8 +15,8 @@ namespace SOLRELIO.Modbus
         }
         public void Convert(ModbusItemValue modbusItem, ref System.IO.MemoryStream memStream)
         {
-            // A value that fails conversion is logged and nothing is written, so the stream stays
-            // short.
+            // A value that fails conversion is logged and passed on to the caller as a
+            // configuration error, so the write of that item fails.
             try
             {
                 ushort value = System.Convert.ToUInt16(modbusItem.Value);
@@ -26,6 +26,7 @@ namespace SOLRELIO.Modbus
             catch (Exception e)
             {
                 Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Exception captured in HostToDeviceConverter", e);
+                throw new SOLRELIO.Definitions.ConfigurationException(e.Message, e);
             }
         }
     }
