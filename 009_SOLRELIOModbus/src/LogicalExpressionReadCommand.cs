@@ -68,10 +68,8 @@ namespace SOLRELIO.Modbus
                 try
                 {
                     var bitExprDef = this._DataSource.ModbusConfiguration.GetDataItemDefinition(item.Name) as LogicalExpressionCommandDefinition;
-                    var rootBitExpression = bitExprDef.Children.ElementAtOrDefault(0) as ExpressionDefinition;
-                    // RunExpression returns null when the root cannot be built, and the next line
-                    // then throws a NullReferenceException, which is not caught by the
-                    // ConfigurationException handler here.
+                    var rootBitExpression = bitExprDef != null ? bitExprDef.Children.ElementAtOrDefault(0) as ExpressionDefinition : null;
+                    // RunExpression returns a result with status Bad when the root cannot be built.
                     itemValueResult = RunExpression(rootBitExpression);
                     itemValueResult.Name = item.Name;
                     diagnosticInfo.StatusCode = itemValueResult.StatusCode;
@@ -80,14 +78,14 @@ namespace SOLRELIO.Modbus
                 {
                     Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception occurred while calculating LogicalExpressionCommandDefinition", ex);
                     diagnosticInfo = ex.DiagnosticInfo;
+                    itemValueResult = new ItemValueResult { StatusCode = SOLRELIO.Common.StatusCode.Bad, Name = item.Name };
                 }
                 finally
                 {
                     diagnosticInfoCollection.Add(diagnosticInfo);
                     values.Add(itemValueResult);
                     // Rescans every value gathered so far after each item, so one error makes the
-                    // overall result Bad for the rest of the loop. A null entry added from a
-                    // failed item would throw here.
+                    // overall result Bad for the rest of the loop.
                     foreach (ItemValueResult item1 in values)
                     {
                         if (SOLRELIO.Common.StatusCode.IsError(item1.StatusCode))
@@ -116,7 +114,7 @@ namespace SOLRELIO.Modbus
                 var resolvedExpression = BuildExpression(expressionDefinition);
                 if (resolvedExpression == null)
                 {
-                    return null;
+                    return itemResult;
                 }
                 var expr = System.Linq.Expressions.Expression.Lambda(resolvedExpression);
                 // The cast holds because every leaf is a bool constant and And, Or and Not over
@@ -177,9 +175,9 @@ namespace SOLRELIO.Modbus
             }
             catch (Exception ex)
             {
-                // A failure here is logged and null is returned, so the parent expression then
-                // fails when it receives a null operand.
+                // A failure here is logged and passed on, so no partial AND is returned.
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                throw;
             }
             return resolvedExpression;
         }
