@@ -295,7 +295,7 @@ namespace SOLRELIO.Modbus
 
                                             if (readBytes > 0)
                                             {
-                                                VAModbusBluetoothEncryption.Decrypt_Packet(ref _DataBuffer, 0);
+                                                VAModbusBluetoothEncryption.Decrypt_Packet(ref _DataBuffer, _CurrentPosition);
                                             }
 
                                             _CurrentPosition += readBytes;
@@ -320,9 +320,14 @@ namespace SOLRELIO.Modbus
                                                         break;
                                                     }
                                                 }
-                                            } while (frameProcessStatus != FrameProcessStatus.Error && frameProcessStatus != FrameProcessStatus.Completed);
+                                            } while (frameProcessStatus != FrameProcessStatus.Error && frameProcessStatus != FrameProcessStatus.Completed && frameProcessStatus != FrameProcessStatus.SlaveDeviceBusy);
                                             if (frameProcessStatus == FrameProcessStatus.Completed)
                                             {
+                                                _SendState = ModbusMasterRequestState.Completed;
+                                            }
+                                            if (frameProcessStatus == FrameProcessStatus.SlaveDeviceBusy)
+                                            {
+                                                _ErrorCode = StatusCode.DeviceBusy.Code;
                                                 _SendState = ModbusMasterRequestState.Completed;
                                             }
                                             if (frameProcessStatus == FrameProcessStatus.Error)
