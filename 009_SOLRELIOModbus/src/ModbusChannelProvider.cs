@@ -41,7 +41,7 @@ namespace SOLRELIO.Modbus
                     chanel.Connect(out diagnosticInfo);
                     // This indexer is used without a key check, so a missing CONNECTIONTYPE throws
                     // here and ends up in the catch as Bad.
-                    if (!connectionProperties["CONNECTIONTYPE"].Contains("tcp"))
+                    if (!connectionProperties["CONNECTIONTYPE"].Contains("tcp") && (diagnosticInfo == null || StatusCode.IsGood(diagnosticInfo.StatusCode)))
                     {
                         ObjectRegistry.GetInstance().RegisterComponentInstance(ci.UniqueKey, typeof(IChannel), chanel);
                     }
