@@ -442,12 +442,16 @@ namespace SOLRELIO.Modbus
         }
 
         /// <summary>
-        /// This assumes every written item has a data item definition. An unknown item name gives a
-        /// null definition here.
+        /// An item without a data item definition or a registered write command raises a
+        /// ConfigurationException. An unknown item name gives a null definition here.
         /// </summary>
         protected IWriteCommand GetWriteCommandForItem(string itemName)
         {
             ModbusCommandDefinition itemDefinition = _ModbusConfiguration.GetDataItemDefinition(itemName);
+            if (itemDefinition == null || itemDefinition.WriteCommand == null || !_WriteCommandDictionay.ContainsKey(itemDefinition.WriteCommand))
+            {
+                throw new ConfigurationException((uint)StatusCode.BadConfigurationError, itemName + " Write handler not found");
+            }
             return GetWriteCommand(itemDefinition.WriteCommand);
         }
 
