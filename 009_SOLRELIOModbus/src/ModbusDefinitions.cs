@@ -12,21 +12,23 @@ namespace SOLRELIO.Modbus
     {
         /// <summary>
         /// Orders items by address, where Length is halved into registers; an item whose end
-        /// touches the next start sorts before it. This never returns 0.
+        /// touches the next start sorts before it. Items with the same start are ordered by end,
+        /// and 0 is returned when both start and end are equal.
         /// </summary>
         public int Compare(ModbusItem x, ModbusItem y)
         {
             // For example, an item at address 10 with length 4 ends at 12.
             int addr1 = x.Tag.Address + (x.Tag.Length/2);
-            if (addr1 == y.Tag.Address)
+            if (x.Tag.Address != y.Tag.Address)
+            {
+                return x.Tag.Address < y.Tag.Address ? -1 : 1;
+            }
+            int addr2 = y.Tag.Address + (y.Tag.Length/2);
+            if (addr1 < addr2)
             {
                 return -1;
             }
-            if (addr1 < y.Tag.Address)
-            {
-                return -1;
-            }
-            return 1;
+            return addr1 == addr2 ? 0 : 1;
         }
     }
 
