@@ -94,6 +94,7 @@ namespace SOLRELIO.Modbus
         /// </summary>
         public virtual void Find()
         {
+            IModbusDataSource modbusDataSource = null;
             try
             {
                 base.ErrorCollection.Clear();
@@ -132,7 +133,7 @@ namespace SOLRELIO.Modbus
 
                 // The finder's data source type comes from the channel definition for the
                 // connection type and is created by reflection.
-                IModbusDataSource modbusDataSource = Activator.CreateInstance(TypeLoader.LoadType(channelDefinition.DeviceFinderDataSourceType)) as IModbusDataSource;
+                modbusDataSource = Activator.CreateInstance(TypeLoader.LoadType(channelDefinition.DeviceFinderDataSourceType)) as IModbusDataSource;
                 if (modbusDataSource == null)
                 {
                     Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to Initialize ModbusDataSource");
@@ -162,6 +163,7 @@ namespace SOLRELIO.Modbus
                 {
                     // A null status from Initialize is neither recorded nor followed by a
                     // disconnect.
+                    base.IsInProgres = false;
                     if (error != null)
                     {
                         this.ErrorCollection.Add(error);
@@ -178,6 +180,13 @@ namespace SOLRELIO.Modbus
             catch (Exception exception)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + exception.Message, exception);
+                base.IsInProgres = false;
+                if (modbusDataSource != null && modbusDataSource != _DataSource)
+                {
+                    modbusDataSource.Disconnect();
+                    modbusDataSource.Dispose();
+                    modbusDataSource = null;
+                }
             }
         }
 
