@@ -8,7 +8,7 @@ namespace SOLRELIO.Modbus
         /// <summary>
         /// The coils read error
         /// </summary>
-        ReadCoilsError = 0x80,
+        ReadCoilsError = 0x81,
 
         /// <summary>
         /// The holding registers read error
