@@ -110,17 +110,17 @@ namespace SOLRELIO.Modbus
                     index += 4;
                     frame.PartID = ModbusHelper.ConvertByteDataToInt(frame.Data, index, 4);
                     index += 4;
-                    // All four build date and time fields get the whole Data array, while only
-                    // index moves by each field's width.
-                    frame.ApplicationBuildDate = frame.Data;
+                    // Each build date and time field gets its own slice of Data, and index moves
+                    // by each field's width.
+                    frame.ApplicationBuildDate = Slice(frame.Data, index, 13);
                     // Widths are 13 for each date and 10 for each time, so the CRC sits at 8 + 16
                     // + 46 = 70.
                     index += 13;
-                    frame.BootloaderBuildDate = frame.Data;
+                    frame.BootloaderBuildDate = Slice(frame.Data, index, 13);
                     index += 13;
-                    frame.ApplicationBuildTime = frame.Data;
+                    frame.ApplicationBuildTime = Slice(frame.Data, index, 10);
                     index += 10;
-                    frame.BootloaderBuildTime = frame.Data;
+                    frame.BootloaderBuildTime = Slice(frame.Data, index, 10);
                     index += 10;
                     frame.ComputedCRC = ModbusHelper.ModbusComputeRTUCRC(buffer, position, index + 8);
                     frame.frameCRC = ModbusHelper.ConvertRtuToInt(buffer, index + 8, 2);
@@ -155,6 +155,14 @@ namespace SOLRELIO.Modbus
             }
 
             return frame;
+        }
+
+        private static byte[] Slice(byte[] data, int offset, int length)
+        {
+            var result = new byte[length];
+            for (var i = 0; i < length; i++)
+                result[i] = data[offset + i];
+            return result;
         }
 
         #endregion // parse
