@@ -147,6 +147,7 @@ namespace SOLRELIO.Modbus
                 }
                 else if (!ComPortHelper.IsInUse(portName))
                 {
+                    diagnosticInfo.StatusCode = new StatusCode(BadSerialPortCode);
                     Log.WriteExceptionMessage(string.Format("Access to the Port '{0}' is denied", portName));
                     activityMessage = string.Format("Access to the Port '{0}' is denied", portName);
                     activityMessage += "\r\nPort Attributes: \r\n";
@@ -169,8 +170,8 @@ namespace SOLRELIO.Modbus
                 parity = Convert.ToByte(_ConnectionProperties["PARITY"]);
                 stopBits = Convert.ToByte(_ConnectionProperties["STOPBITS"]);
                 // A missing or empty ISENCRYPTED value comes through as a null or empty string;
-                // Convert.ToBoolean gives false for null and throws on an empty string.
-                _IsEncryptedData = Convert.ToBoolean(_ConnectionProperties["ISENCRYPTED"]);
+                // either is taken as false.
+                _IsEncryptedData = !string.IsNullOrEmpty(_ConnectionProperties["ISENCRYPTED"]) && Convert.ToBoolean(_ConnectionProperties["ISENCRYPTED"]);
             }
             catch (Exception ex)
             {
@@ -554,10 +555,8 @@ namespace SOLRELIO.Modbus
 										int bytesRead = _SerialPort.Read(_DataBuffer, _CurrentPosition, bytes);
                                         if(bytesRead > 0 && _IsEncryptedData==true)
                                         {
-                                            // Decryption always starts at buffer offset 0, so the
-                                            // whole buffer is decrypted again each time new bytes
-                                            // arrive.
-                                            VAModbusBluetoothEncryption.Decrypt_Packet(ref _DataBuffer,0);
+                                            // Only the bytes that just arrived are decrypted.
+                                            VAModbusBluetoothEncryption.Decrypt_Packet(ref _DataBuffer, _CurrentPosition);
                                         }
 										// update new data data
 										_CurrentPosition += bytesRead;
@@ -591,15 +590,14 @@ namespace SOLRELIO.Modbus
                                                 bytesRead = _SerialPort.Read(_DataBuffer, _CurrentPosition, bytes);
                                                 if (bytesRead > 0 && _IsEncryptedData == true)
                                                 {
-                                                    VAModbusBluetoothEncryption.Decrypt_Packet(ref _DataBuffer, 0);
+                                                    VAModbusBluetoothEncryption.Decrypt_Packet(ref _DataBuffer, _CurrentPosition);
                                                 }
                                                 _CurrentPosition += bytesRead;
                                             }
                                             else if (retValue == FrameProcessStatus.SlaveDeviceBusy)
                                             {
-                                                // A SlaveDeviceBusy status does not end the do-while
-                                                // loop by itself. The loop runs until the parser
-                                                // returns Error or Completed.
+                                                // A SlaveDeviceBusy status ends the do-while loop, so
+                                                // the exception byte is not parsed again.
                                                 _ErrorCode = IncompatibleSlaveDeviceCode;
                                                 _SendState = ModbusMasterRequestState.Completed;
                                             }
@@ -608,7 +606,7 @@ namespace SOLRELIO.Modbus
                                                 _ErrorCode = DynamicAddressFailureCode;
                                                 _SendState = ModbusMasterRequestState.Completed;
                                             }
-                                        } while (retValue != FrameProcessStatus.Error && retValue != FrameProcessStatus.Completed);
+                                        } while (retValue != FrameProcessStatus.Error && retValue != FrameProcessStatus.Completed && retValue != FrameProcessStatus.SlaveDeviceBusy);
 
 									    if (retValue == FrameProcessStatus.Completed)
                                         {
@@ -811,16 +809,15 @@ namespace SOLRELIO.Modbus
         {
             if (isDisposable)
             {
+                // Make sure the background thread stops
+                Shutdown();
                 // free managed resources
                 if (_SerialPort != null)
                 {
-                    // The port is disposed before Shutdown waits, so the run loop may hit a null
-                    // or closed port while it stops.
+                    // The port is disposed after Shutdown waits for the run loop to stop.
                     _SerialPort.Dispose();
                     _SerialPort = null;
                 }
-                // Make sure the background thread stops
-                Shutdown();
             }
         }
 
