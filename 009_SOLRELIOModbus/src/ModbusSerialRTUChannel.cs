@@ -250,7 +250,7 @@ namespace SOLRELIO.Modbus
                     // cursor skips them by these counts.
                     if (HasRequiredData(13))
                     {
-                        _ResponseFrame.ApplicationBuildDate = _DataBuffer;
+                        _ResponseFrame.ApplicationBuildDate = _DataBuffer.Skip(_ProcessCursorPosition).Take(13).ToArray();
                         _ProcessCursorPosition = _ProcessCursorPosition + 13;
                         _FrameState = ModbusFrameState.BootloaderBuildDate;
 
@@ -262,7 +262,7 @@ namespace SOLRELIO.Modbus
 
                     if (HasRequiredData(13))
                     {
-                        _ResponseFrame.BootloaderBuildDate = _DataBuffer;
+                        _ResponseFrame.BootloaderBuildDate = _DataBuffer.Skip(_ProcessCursorPosition).Take(13).ToArray();
                         _ProcessCursorPosition = _ProcessCursorPosition + 13;
                         _FrameState = ModbusFrameState.ApplicationBuildTime;
 
@@ -274,7 +274,7 @@ namespace SOLRELIO.Modbus
 
                     if (HasRequiredData(10))
                     {
-                        _ResponseFrame.ApplicationBuildTime = _DataBuffer;
+                        _ResponseFrame.ApplicationBuildTime = _DataBuffer.Skip(_ProcessCursorPosition).Take(10).ToArray();
                         _ProcessCursorPosition = _ProcessCursorPosition + 10;
                         _FrameState = ModbusFrameState.BootloaderBuildTime;
 
@@ -286,7 +286,7 @@ namespace SOLRELIO.Modbus
 
                     if (HasRequiredData(10))
                     {
-                        _ResponseFrame.BootloaderBuildTime = _DataBuffer;
+                        _ResponseFrame.BootloaderBuildTime = _DataBuffer.Skip(_ProcessCursorPosition).Take(10).ToArray();
                         _ProcessCursorPosition = _ProcessCursorPosition + 10;
                         _FrameState = ModbusFrameState.CheckByte;
 
@@ -759,7 +759,7 @@ namespace SOLRELIO.Modbus
                         if (ResponseFrame.FunctionCode == 5)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = ResponseFrame.Address;
+                            int byte2 = (ushort)ResponseFrame.Address;
                             if (byte1 != byte2)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 05. Invalid Coil written by device.");
@@ -780,7 +780,7 @@ namespace SOLRELIO.Modbus
                         else if (ResponseFrame.FunctionCode == 6)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = ResponseFrame.Address;
+                            int byte2 = (ushort)ResponseFrame.Address;
                             if (byte1 != byte2)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 06. Invalid address written by device.");
@@ -801,7 +801,7 @@ namespace SOLRELIO.Modbus
                         else if (ResponseFrame.FunctionCode == 15)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = ResponseFrame.Address;
+                            int byte2 = (ushort)ResponseFrame.Address;
                             if (byte1 != byte2)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 15. Invalid first coil addrees written by device.");
@@ -822,7 +822,7 @@ namespace SOLRELIO.Modbus
                         else if (ResponseFrame.FunctionCode == 16)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = ResponseFrame.Address;
+                            int byte2 = (ushort)ResponseFrame.Address;
                             if (byte1 != byte2)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 16. Invalid first address written by device.");
