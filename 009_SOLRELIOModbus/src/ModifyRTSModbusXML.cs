@@ -76,9 +76,8 @@ namespace SOLRELIO.Modbus
 
        private void ModifyCommandAttributes(RegisterMappingParameter[] Parameters)
        {
-           // When no composite integer commands exist, nothing is changed, plain commands
-           // included.
-           if (_RTSModbusCompositeIntegerCmdList.Count > 0)
+           // When no composite integer or plain commands exist, nothing is changed.
+           if (_RTSModbusCompositeIntegerCmdList.Count > 0 || _RTSModbusCommandList.Count > 0)
            {
                foreach (var Parameter in Parameters)
                {
