@@ -30,7 +30,7 @@ namespace SOLRELIO.Modbus
         {
             ItemValueResult result = base.GetItemValueResult(compositeIntDataItemDef);
 
-            if ((compositeIntDataItemDef.Minimum >= 0) && (compositeIntDataItemDef.Maximum > 0) && (result != null) && (result.Value != null))
+            if ((compositeIntDataItemDef.Minimum >= 0) && (compositeIntDataItemDef.Maximum > 0) && (result != null) && (result.Value != null) && !string.IsNullOrEmpty(compositeIntDataItemDef.ScalingFactor))
             {
 
 
