@@ -128,14 +128,19 @@ namespace SOLRELIO.Modbus
                                 // Each listed name must match a collected result holding a byte
                                 // array; the status reported is the one of the item itself, not of
                                 // its dependents.
+                                if (modItem == null)
+                                    break;
                                 list.Add(modItem.Value as byte[]);
                             }
 
-                            MemoryStream mstream = new MemoryStream();
-                            foreach (var item in list)
-                                mstream.Write(item, 0, item.Length);
-                            result.Value = GetHostValue(mstream.ToArray(), modbusItemRes.Tag.DeviceToHostConverter);
-                            result.StatusCode = modbusItemRes.StatusCode;
+                            if (list.Count == strSplit.Length)
+                            {
+                                MemoryStream mstream = new MemoryStream();
+                                foreach (var item in list)
+                                    mstream.Write(item, 0, item.Length);
+                                result.Value = GetHostValue(mstream.ToArray(), modbusItemRes.Tag.DeviceToHostConverter);
+                                result.StatusCode = modbusItemRes.StatusCode;
+                            }
                         }
 
                         // The match is case sensitive, so only the exact text "Float" triggers
