@@ -69,8 +69,8 @@ namespace SOLRELIO.Modbus
 			diagnosticInfo = null;
 			try
 			{
-				// A missing definition is only logged here; execution continues and the null
-				// definition is passed on to ModbusItemValue.
+				// A missing definition is logged here and the write returns the bad status
+				// without reaching ModbusItemValue.
 				ModbusCommandDefinition definition = _DataSource.ModbusConfiguration.GetDataItemDefinition(itemToWrite.Name);
 				if (definition == null)
 				{
@@ -78,6 +78,7 @@ namespace SOLRELIO.Modbus
 								  Assembly.GetExecutingAssembly().GetName().Name + Constants.PERIOD +
 								  MethodBase.GetCurrentMethod().DeclaringType.Name + Constants.PERIOD +
 								  MethodBase.GetCurrentMethod().Name, string.Format("WriteCommand::Write: ModbusCommandDefinition is not found for {0}", itemToWrite.Name));
+					return writeStatus;
 				}
 				ModbusItemValue modbusItemToWrite = new ModbusItemValue(definition) { Value = itemToWrite.Value };
 				ModbusItemResult modbusWriteResult = null;
