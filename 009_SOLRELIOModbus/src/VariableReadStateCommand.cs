@@ -44,9 +44,12 @@ namespace SOLRELIO.Modbus
                         foreach (StateItemDefinition statedef in varReadCmd.Children)
                         {
                             // Gathers the registers used by each state's first condition so they
-                            // are read before Read evaluates them; states with no children will
-                            // throw here.
-                            ParseExprnAndAddModbusItem(statedef.Children.ElementAt(0) as ExpressionDefinition);
+                            // are read before Read evaluates them; states with no children are
+                            // skipped.
+                            if (statedef != null && statedef.Children != null && statedef.Children.Count > 0)
+                            {
+                                ParseExprnAndAddModbusItem(statedef.Children.ElementAt(0) as ExpressionDefinition);
+                            }
                         }
                     }
                     else
@@ -87,6 +90,7 @@ namespace SOLRELIO.Modbus
                 try
                 {
                     VariableReadStateCommandDefinition varReadCmd = _DataSource.ModbusConfiguration.GetDataItemDefinition(item.Name) as VariableReadStateCommandDefinition;
+                    bool stateMatched = false;
 
                     if (varReadCmd != null)
                     {
@@ -107,6 +111,7 @@ namespace SOLRELIO.Modbus
                                     // condition result.
                                     result.Value = statedef.Value;
                                     diagnosticInfo.StatusCode = result.StatusCode;
+                                    stateMatched = true;
                                     // States are tried in configured order and the first match
                                     // wins, so a broader condition placed earlier hides later
                                     // states.
@@ -114,10 +119,16 @@ namespace SOLRELIO.Modbus
                                 }
                             }
                         }
-                        // When no state matches, result keeps the last condition's evaluation, or
-                        // stays null if no state had a condition; in that case this throws and the
-                        // general catch records a null value for the item.
-                        result.Name = item.Name;
+                        // When no state matches, the item is recorded as Bad with no value and its
+                        // diagnostic stays Bad.
+                        if (stateMatched)
+                        {
+                            result.Name = item.Name;
+                        }
+                        else
+                        {
+                            result = new ItemValueResult { Name = item.Name, StatusCode = StatusCode.Bad };
+                        }
                     }
                     else
                     {
