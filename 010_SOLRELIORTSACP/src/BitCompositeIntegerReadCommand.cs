@@ -89,11 +89,10 @@ namespace SOLRELIO.RTSACP
                 // Get the ItemDefinition for the RTSACPCommand
                 try
                 {
-                    // A definition that is missing or has another type becomes null here.
-                    // GetItemValueResult then throws a NullReferenceException, which the
-                    // ConfigurationException handler does not catch.
+                    // A definition that is missing or has another type becomes null here and the
+                    // item is reported Bad.
                     var dataItemDef = _DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name) as BitCompositeIntegerCommandDefinition;
-                    itemValueResult = GetItemValueResult(dataItemDef);
+                    itemValueResult = dataItemDef != null ? GetItemValueResult(dataItemDef) : new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = item.Name };
 
                     diagInfo.StatusCode =  itemValueResult.StatusCode;
                     // The total status keeps the last error seen, not the first.
@@ -136,9 +135,8 @@ namespace SOLRELIO.RTSACP
                 //Run through each expressions and read the data items listed in configurationfiles and fill the BitItemDefinitions in current BitCompositeIntegerDataItemDefinition.
                 foreach (ExpressionDefinition CompositeIntDataItemDef in compositeIntDataItemDef.Children)
                 {
-                    // Children whose evaluation fails return a null Value and are skipped. The
-                    // positions of the remaining bits then shift down, which moves every later bit
-                    // in the composite integer.
+                    // Children whose evaluation fails return a null Value, and the whole item is
+                    // then reported Bad.
                     itemValueResult = RunExpression(CompositeIntDataItemDef);
                     if (itemValueResult != null && itemValueResult.Value != null)
                     {
@@ -146,6 +144,10 @@ namespace SOLRELIO.RTSACP
                         bitItemDefinition.Name = CompositeIntDataItemDef.Name;
                         bitItemDefinition.Value = itemValueResult.Value.ToString();
                         compositeIntDataItemDef.BitItemDefinitions.Add(bitItemDefinition);
+                    }
+                    else
+                    {
+                        return new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = compositeIntDataItemDef.Name };
                     }
                 }
                 #endregion
@@ -166,10 +168,9 @@ namespace SOLRELIO.RTSACP
             }
             catch (Exception e)
             {
-                // Any failure is only logged here. The result built so far is still returned and
-                // may be null, which Read then dereferences outside its ConfigurationException
-                // catch.
+                // Any failure is logged here and the item is reported Bad.
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "Exception raised:" + e.Message, e);
+                itemValueResult = new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = compositeIntDataItemDef.Name };
             }
 
             return itemValueResult;
@@ -293,6 +294,7 @@ namespace SOLRELIO.RTSACP
             catch(Exception e)
             {
                 Log.ErrorException( Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "Exception raised:" + e.Message, e);
+                throw;
             }
            
 
@@ -313,7 +315,7 @@ namespace SOLRELIO.RTSACP
             }
           
             // The OR expression uses the same left fold as the AND expression. Unlike the AND
-            // path, exceptions here are not caught; they reach RunExpression and are logged there.
+            // path, exceptions here are not logged locally; they reach RunExpression and are logged there.
             ex = Expression.Or(this.BuildExpression(orExprn.Children.ElementAtOrDefault(0) as ExpressionDefinition), this.BuildExpression(orExprn.Children.ElementAtOrDefault(1) as ExpressionDefinition));
 
             if (orExprn.Children.Count > 2)
