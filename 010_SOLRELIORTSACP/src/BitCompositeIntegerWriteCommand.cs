@@ -71,6 +71,11 @@ namespace SOLRELIO.RTSACP
                     {
                         //Find the RTSACPCommandDefinition from Configuration
                         RTSACPCommandDefinition tempDef = _DataSource.RTSACPConfiguration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
+                        if (tempDef == null)
+                        {
+                            bitVarIndex++;
+                            continue;
+                        }
 
                         //If there is already such item, update it. Otherwise add a new item.
                         RTSACPItemValue rtsacpItemValue = rtsacpItemValueCollection.Where(I => I.Tag.Name == bitItemDefinition.Number.ToString()).FirstOrDefault();
@@ -125,10 +130,16 @@ namespace SOLRELIO.RTSACP
                 {
                     foreach (RTSACPItemValue itemValue in rtsacpItemValueCollection)
                     {
-                        // Each write overwrites statusCode, so a failure on an early register is
-                        // hidden if a later one succeeds.
-                        statusCode = _DataSource.Write(context, itemValue, out rtsacpCommandResult, out diagnosticInfo);
-                        result.StatusCode = rtsacpCommandResult.StatusCode;
+                        // The first failing register's status is kept, so a later success does
+                        // not hide it.
+                        DiagnosticInfo itemDiagnosticInfo;
+                        StatusCode itemStatusCode = _DataSource.Write(context, itemValue, out rtsacpCommandResult, out itemDiagnosticInfo);
+                        if (StatusCode.IsGood(statusCode))
+                        {
+                            statusCode = itemStatusCode;
+                            result.StatusCode = rtsacpCommandResult.StatusCode;
+                            diagnosticInfo = itemDiagnosticInfo;
+                        }
                     }
                 }
 
