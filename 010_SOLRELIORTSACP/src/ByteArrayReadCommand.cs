@@ -107,8 +107,8 @@ namespace SOLRELIO.RTSACP
                         _DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name) as ByteArrayCommandDefinition;
 
                     // A definition that is missing or not a ByteArrayCommandDefinition arrives
-                    // here as null. That leads to an exception which is caught only if it is a
-                    // ConfigurationException.
+                    // here as null. That leads to an exception which is caught below and marks
+                    // the item Bad.
                     itemValueResult = GetItemValueResult(compositeIntItemDef);
                     diagnosticInfo.StatusCode = itemValueResult.StatusCode; 
                     if(StatusCode.IsError(itemValueResult.StatusCode))
@@ -117,6 +117,22 @@ namespace SOLRELIO.RTSACP
                 catch (ConfigurationException e)
                 {
                     diagnosticInfo = e.DiagnosticInfo;
+                    overAllStatusCode = StatusCode.Bad;
+                    itemValueResult = new ItemValueResult()
+                    {
+                        StatusCode = (SOLRELIO.Common.StatusCode)StatusCode.Bad,
+                        Name = item.Name
+                    };
+
+                    Log.ErrorException(
+                        System.Threading.Thread.CurrentThread.ManagedThreadId, 
+                        Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
+                        MethodBase.GetCurrentMethod().Name, "Error :", e);
+                }
+                catch (Exception e)
+                {
+                    diagnosticInfo.StatusCode = StatusCode.Bad;
+                    overAllStatusCode = StatusCode.Bad;
                     itemValueResult = new ItemValueResult()
                     {
                         StatusCode = (SOLRELIO.Common.StatusCode)StatusCode.Bad,
@@ -318,6 +334,7 @@ namespace SOLRELIO.RTSACP
             }
             catch (Exception e)
             {
+                itemValueResult.StatusCode = StatusCode.Bad;
                 Log.ErrorException(
                     System.Threading.Thread.CurrentThread.ManagedThreadId, 
                     Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
