@@ -556,7 +556,7 @@ namespace PRINENOR
         /// </summary>
         private bool LoadGlobalSettings(INetworkService networkService)
         {
-            using (SOLRELIO.Data.Preference preferenceModel = networkService.PreferenceSettingModel.GetPreferenceSetting())
+            SOLRELIO.Data.Preference preferenceModel = networkService.PreferenceSettingModel.GetPreferenceSetting();
             {
                 if (preferenceModel == null || preferenceModel.LanguageSetting == null)
                 {
