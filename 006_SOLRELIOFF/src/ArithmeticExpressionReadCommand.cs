@@ -43,7 +43,7 @@ namespace SOLRELIO.FF
                     var logicalExprnDef = _FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(item.Name) as LogicalExpressionCommandDefinition;
                     if (logicalExprnDef == null)
                     {
-                        // The finally block still runs on this return, so this item gets a null
+                        // The finally block still runs on this return, so this item gets a Bad
                         // result and a Bad diagnostic, and the remaining items are skipped.
                         return result = StatusCode.Bad;
                     }
@@ -67,7 +67,7 @@ namespace SOLRELIO.FF
                 }
                 finally
                 {
-                    values.Add(itemResult);
+                    values.Add(itemResult ?? new ItemValueResult { Name = item.Name, StatusCode = StatusCode.Bad.Code });
                     diagnosticInfoCollection.Add(diagInfo);
                 }
             }

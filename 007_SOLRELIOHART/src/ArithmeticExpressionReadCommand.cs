@@ -66,6 +66,12 @@ namespace SOLRELIO.HART
 				try
 				{
 					LogicalExpressionCommandDefinition commandDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(item.Name) as LogicalExpressionCommandDefinition;
+					if (commandDefinition == null)
+					{
+						Log.Error(String.Format("ArithmeticExpressionReadCommand::Read: LogicalExpressionCommandDefinition is not found for {0}", item.Name));
+						retVal = StatusCode.Bad;
+						continue;
+					}
 					// Only the first child expression is evaluated, and further children are
 					// ignored.
 					ExpressionDefinition expressionDefinition = commandDefinition.Children.ElementAtOrDefault(0) as ExpressionDefinition;
@@ -87,7 +93,7 @@ namespace SOLRELIO.HART
 				{
 					// Adding in finally keeps values and diagnostics at one entry per requested
 					// item, in input order.
-					values.Add(valueResult);
+					values.Add(valueResult ?? new ItemValueResult() { StatusCode = (StatusCode)StatusCode.Bad.Code, Name = item.Name });
 					diagnosticInfoCollection.Add(diagnosticInfo);
 				}
 			}

@@ -63,7 +63,7 @@ namespace SOLRELIO.HART
 
         /// <summary>
         /// Adds one value and one diagnostic per item, in finally. An item that is not a
-        /// logical-expression definition gets a null value and a Bad diagnostic without a log
+        /// logical-expression definition gets a Bad value and a Bad diagnostic without a log
         /// entry.
         /// </summary>
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
@@ -97,7 +97,7 @@ namespace SOLRELIO.HART
                 finally
                 {
                     diagnosticInfoCollection.Add(diagnosticInfo);
-                    values.Add(itemResult);
+                    values.Add(itemResult ?? new ItemValueResult { Name = item.Name, StatusCode = StatusCode.Bad.Code });
                     // Rescans every value collected so far. Once any of them has an error status,
                     // the return code is Bad and is never set back to Good.
                     foreach (ItemValueResult _itemValueResult in values)
