@@ -17,7 +17,7 @@ namespace SOLRELIO.FF
             // Read codes: 1 reads coils, 3 holding registers, 4 input registers.
             _LocationReadFunctionCodeMap[LocationType.Coil] = 1;
             _LocationReadFunctionCodeMap[LocationType.HoldingRegister] = 3;
-            _LocationReadFunctionCodeMap[LocationType.InputBit] = 1;
+            _LocationReadFunctionCodeMap[LocationType.InputBit] = 2;
             _LocationReadFunctionCodeMap[LocationType.InputRegister] = 4;
             // Only Coil and HoldingRegister are writable; looking up another type here throws
             // KeyNotFoundException. Codes 5 and 6 write a single coil or register.
