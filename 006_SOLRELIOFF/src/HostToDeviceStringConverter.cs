@@ -47,7 +47,7 @@ namespace SOLRELIO.FF
                 // Copies all but the last character, then puts the last one back, so the space
                 // lands at the end.
                 Array.Copy(eBytes, tempBytes, eBytes.Length - 1);
-                tempBytes[tempBytes.Length - 1] = eBytes[eBytes.Length - 1];
+                tempBytes[eBytes.Length - 1] = eBytes[eBytes.Length - 1];
                 eBytes = tempBytes;
             }
 
