@@ -74,10 +74,11 @@ namespace SOLRELIO.FF
                 try
                 {
                     var varReadStatusDef = this._FFDataSource.FFDeviceConfiguration.GetDataItemDefinition(itemToRead.Name) as VariableReadStateCommandDefinition;
+                    bool stateMatched = false;
                     if (varReadStatusDef != null)
                     {
-                        // Order matters: the first true expression wins. If none is true, the last
-                        // evaluated result is returned with its own value.
+                        // Order matters: the first true expression wins. If none is true, the item
+                        // is returned as Bad with no value.
                         foreach (StateItemDefinition stateItem in varReadStatusDef.Children)
                         {
                             if (stateItem != null && stateItem.Children != null && stateItem.Children.Count > 0)
@@ -89,9 +90,14 @@ namespace SOLRELIO.FF
                                     // value.
                                     varReadStatus.Value = stateItem.Value;
                                     diagnosticInfoCollectionResult.StatusCode = varReadStatus.StatusCode;
+                                    stateMatched = true;
                                     break;
                                 }
                             }
+                        }
+                        if (!stateMatched)
+                        {
+                            varReadStatus = new ItemValueResult { StatusCode = StatusCode.Bad };
                         }
                         varReadStatus.Name = itemToRead.Name;
                     }

@@ -89,6 +89,7 @@ namespace SOLRELIO.RTSACP
                 try
                 {
                     VariableReadStateCommandDefinition compositeBoolItemDefn = _DataSource.RTSACPConfiguration.GetDataItemDefinition(itemToRead.Name) as VariableReadStateCommandDefinition;
+                    bool stateMatched = false;
                     if (compositeBoolItemDefn != null)
                     {
                         // States are tried in configuration order, and the first one whose
@@ -100,20 +101,22 @@ namespace SOLRELIO.RTSACP
                             {
                                 value = RunExpression(stateItem.Children.ElementAt(0) as SOLRELIO.Definitions.ExpressionDefinition);
                                 // The expression result is read as a boolean and then replaced
-                                // with the state's own value. If no state matches, value keeps the
-                                // last evaluated false result, or null when nothing was evaluated.
+                                // with the state's own value.
                                 if (value != null && value.Value != null && Convert.ToBoolean(value.Value))
                                 {
                                     value.Value = stateItem.Value;
                                     diagnosticInfo.StatusCode = value.StatusCode;
+                                    stateMatched = true;
                                     break;
                                 }
                             }
                         }
+                        // When no state matches, the item is recorded as Bad with no value.
+                        if (!stateMatched)
+                            value = new SOLRELIO.Data.ItemValueResult() { StatusCode = StatusCode.Bad };
                         // The result is renamed to the requested item so callers see the variable
                         // name rather than the expression's name.
-                        if (value != null)
-                            value.Name = itemToRead.Name;
+                        value.Name = itemToRead.Name;
                     }
                     else
                     {
