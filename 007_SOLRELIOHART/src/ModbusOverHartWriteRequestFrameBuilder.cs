@@ -44,9 +44,10 @@ namespace SOLRELIO.HART
             }
             catch (Exception ex)
             {
-                // Any failure is logged and the frame is still returned partly filled, so callers
-                // get no exception.
+                // Any failure is logged and rethrown, so callers never receive a partly filled
+                // frame.
                 Log.ErrorException("Error while writing", ex);
+                throw;
             }
 
             return modbusFrame;
