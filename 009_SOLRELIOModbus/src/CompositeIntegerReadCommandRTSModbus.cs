@@ -104,7 +104,9 @@ namespace SOLRELIO.Modbus
                     var compositeIntDataItemDef = _DataSource.ModbusConfiguration.GetDataItemDefinition(item.Name) as
                         CompositeIntegerCommandDefinitionRTSModbus;
 
-                    itemResult = GetItemValueResult(compositeIntDataItemDef);
+                    // A missing definition, or one of another type, gives a Bad result for the
+                    // item.
+                    itemResult = compositeIntDataItemDef != null ? GetItemValueResult(compositeIntDataItemDef) : new ItemValueResult { StatusCode = (StatusCode)StatusCode.Bad.Code, Name = item.Name };
 
                     diagnosticInfo.StatusCode = itemResult.StatusCode;
                     if (StatusCode.IsError(itemResult.StatusCode))
@@ -132,7 +134,7 @@ namespace SOLRELIO.Modbus
 
         /// <summary>
         /// Reassembles one composite item from the read registers, then applies mask and scaling;
-        /// returns null if an exception is raised before a result exists.
+        /// returns a Bad result if an exception is raised.
         /// </summary>
         protected virtual ItemValueResult GetItemValueResult(CompositeIntegerCommandDefinitionRTSModbus compositeIntDataItemDef)
         {
@@ -204,9 +206,9 @@ namespace SOLRELIO.Modbus
             }
             catch (Exception ex)
             {
-                // Errors are logged, not rethrown; the caller then receives whatever result was
-                // built so far, possibly null.
+                // Errors are logged, not rethrown; the caller then receives a Bad result.
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                itemValueResult = new ItemValueResult(compositeIntDataItemDef.Name) { StatusCode = (StatusCode)StatusCode.Bad.Code };
             }
 
             return itemValueResult;
@@ -390,6 +392,7 @@ namespace SOLRELIO.Modbus
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                compositeDataItemValueResult.StatusCode = (StatusCode)StatusCode.Bad.Code;
             }
 
             return compositeDataItemValueResult;
