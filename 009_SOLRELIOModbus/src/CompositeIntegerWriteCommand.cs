@@ -127,7 +127,7 @@ namespace SOLRELIO.Modbus
                 }
 
                 // One batched write for continuous registers. Otherwise there are separate writes,
-                // where the final status and result are those of the last register.
+                // where the first failed write keeps its status and result.
                 if( compIntCmdDef.IsContinuous )
                 {
                     ModbusItemValueCollection modbusWriteItemValueCollection = new ModbusItemValueCollection();
@@ -148,8 +148,14 @@ namespace SOLRELIO.Modbus
                     foreach( ModbusItemValue modbusItemVal in modbusItemValue )
                     {
                         //Write the updated item's complete content by using the calculated bit array
-                        statusCode = this._DataSource.Write( context, modbusItemVal, out modbusResult, out diagnosticInfo );
-                        result.StatusCode = modbusResult.StatusCode;
+                        DiagnosticInfo writeDiagnosticInfo;
+                        StatusCode writeStatus = this._DataSource.Write( context, modbusItemVal, out modbusResult, out writeDiagnosticInfo );
+                        if( StatusCode.IsGood( statusCode ) )
+                        {
+                            statusCode = writeStatus;
+                            result.StatusCode = modbusResult.StatusCode;
+                            diagnosticInfo = writeDiagnosticInfo;
+                        }
                     }
                 }
 

@@ -196,7 +196,7 @@ namespace SOLRELIO.Modbus
                 }
 
                 // Continuous registers go out in one batched write. Otherwise each register is
-                // written separately, and the status and result reflect only the last write.
+                // written separately, and the first failed write keeps its status and result.
                 if( compIntCmdDefRTSModbus.IsContinuous )
                 {
                     ModbusItemValueCollection modbusWriteItemValueCollection = new ModbusItemValueCollection();
@@ -217,8 +217,14 @@ namespace SOLRELIO.Modbus
                     foreach (ModbusItemValue modbusItemVal in modbusItemValue)
                     {
                         //Write the updated item's complete content by using the calculated bit array
-                        statusCode = this._DataSource.Write(context, modbusItemVal, out modbusResult, out diagnosticInfo);
-                        result.StatusCode = modbusResult.StatusCode;
+                        DiagnosticInfo writeDiagnosticInfo;
+                        StatusCode writeStatus = this._DataSource.Write(context, modbusItemVal, out modbusResult, out writeDiagnosticInfo);
+                        if (StatusCode.IsGood(statusCode))
+                        {
+                            statusCode = writeStatus;
+                            result.StatusCode = modbusResult.StatusCode;
+                            diagnosticInfo = writeDiagnosticInfo;
+                        }
                     }
                 }
 

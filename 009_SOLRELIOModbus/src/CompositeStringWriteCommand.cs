@@ -196,7 +196,7 @@ namespace SOLRELIO.Modbus
                 #endregion
 
                 // Continuous registers go out in one write call; otherwise each register is
-                // written alone and the last call's status is what is returned.
+                // written alone and the first failed call's status is what is returned.
                 if (commandDef.IsContinuous)
                 {
                     ModbusItemValueCollection ModbusItemValueCollection = new ModbusItemValueCollection();
@@ -217,10 +217,14 @@ namespace SOLRELIO.Modbus
                     foreach (ModbusItemValue mdbValue in modbusItemList)
                     {
                         //Using modbus write here
-                        returnValue = _DataSource.Write(context, mdbValue, out itemResult, out diagnosticInfo);
-                        // Each pass overwrites result.StatusCode, so a failure before a later
-                        // success is not visible in the result.
-                        result.StatusCode = (StatusCode)(uint)itemResult.StatusCode;
+                        DiagnosticInfo writeDiagnosticInfo;
+                        StatusCode writeStatus = _DataSource.Write(context, mdbValue, out itemResult, out writeDiagnosticInfo);
+                        if (StatusCode.IsGood(returnValue))
+                        {
+                            returnValue = writeStatus;
+                            result.StatusCode = (StatusCode)(uint)itemResult.StatusCode;
+                            diagnosticInfo = writeDiagnosticInfo;
+                        }
                     }
                 }
 
