@@ -26,14 +26,17 @@ namespace SOLRELIO.Modbus
         }
 
         /// <summary>
-        /// Sets the host name, a new UID and defaults for the missing identity values.
+        /// Sets the host name, a new UID when none is stored and defaults for the missing identity
+        /// values.
         /// </summary>
         public override void Initialize()
         {
-            // Every call gives a new UID, so two identities built from the same data never share
-            // one.
+            // A UID from the persisted data is kept; a new one is created only when none exists.
             this.HostName = Dns.GetHostName();
-            this.UID = Guid.NewGuid();
+            if (!ContainsKey("UID"))
+            {
+                this.UID = Guid.NewGuid();
+            }
 
             // -1 marks a value that was absent from the persisted data; present values are left as
             // loaded.

@@ -25,9 +25,12 @@ namespace SOLRELIO.RTSACP
 
         public override void Initialize()
         {
-            // Every instance gets a fresh UID, even for the same device.
+            // A UID from the dictionary is kept; a new one is created only when none exists.
             HostName = Dns.GetHostName();
-            this.UID = Guid.NewGuid();
+            if (ContainsKey("UID") == false)
+            {
+                this.UID = Guid.NewGuid();
+            }
 
             // Keys missing from the dictionary are set to -1 to mean unknown.
             if (ContainsKey("ADDRESS") == false)
