@@ -314,13 +314,20 @@ namespace SOLRELIO.Modbus
                                                     }
                                                 }
                                             } while (resp != FrameProcessStatus.Error &&
-                                                     resp != FrameProcessStatus.Completed);
-                                            // Any other status, such as SlaveDeviceBusy or
+                                                     resp != FrameProcessStatus.Completed &&
+                                                     resp != FrameProcessStatus.SlaveDeviceBusy);
+                                            // A busy slave completes the request with the device
+                                            // busy status. Any other status, such as
                                             // IllegalDataAddress, leaves the state at Receive, so
                                             // those requests wait until the timer expires and then
                                             // retry.
                                             if (resp == FrameProcessStatus.Completed)
                                             {
+                                                _SendState = ModbusMasterRequestState.Completed;
+                                            }
+                                            if (resp == FrameProcessStatus.SlaveDeviceBusy)
+                                            {
+                                                _ErrorCode = StatusCode.DeviceBusy.Code;
                                                 _SendState = ModbusMasterRequestState.Completed;
                                             }
                                             if (resp == FrameProcessStatus.Error)
