@@ -37,10 +37,12 @@ public class BitStateItemReadCommand : LogicalExpressionReadCommand
                     bitStateCommandDefinition.Children.Count > 0)
                     foreach (StateItemDefinition stateItem in bitStateCommandDefinition.Children)
                     {
-                        // ElementAt(0) throws on a state with no children; that exception is not a
-                        // ConfigurationException and is not caught here.
-                        var exprnItem = stateItem.Children.ElementAt(0) as ExpressionDefinition;
-                        ParseExprnAndAddRTSACPItem(exprnItem);
+                        // A state with no children adds no items.
+                        if (stateItem.Children.Count > 0)
+                        {
+                            var exprnItem = stateItem.Children.ElementAt(0) as ExpressionDefinition;
+                            ParseExprnAndAddRTSACPItem(exprnItem);
+                        }
                                 }
                 else
                 {
