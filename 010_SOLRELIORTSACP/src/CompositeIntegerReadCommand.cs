@@ -110,8 +110,8 @@ namespace SOLRELIO.RTSACP
                 try
                 {
                     // The "as" cast yields null for a definition of another kind, which makes
-                    // GetItemValueResult throw a NullReferenceException that this catch does not
-                    // handle.
+                    // GetItemValueResult throw a NullReferenceException that is caught below and
+                    // marks the item Bad.
                     CompositeIntegerCommandDefinition dataItemDefinition = _DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name)
                                                                            as CompositeIntegerCommandDefinition;
                     itemValueResult = GetItemValueResult(dataItemDefinition);
@@ -122,6 +122,7 @@ namespace SOLRELIO.RTSACP
                 catch (ConfigurationException ce)
                 {
                     diagInfo = ce.DiagnosticInfo;
+                    foundStatusCode = StatusCode.Bad;
                     itemValueResult = new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = item.Name };
                     Log.ErrorException(
                         Thread.CurrentThread.ManagedThreadId,
@@ -129,6 +130,18 @@ namespace SOLRELIO.RTSACP
                         + MethodBase.GetCurrentMethod().Name,
                         "Error :",
                         ce);
+                }
+                catch (Exception e)
+                {
+                    diagInfo.StatusCode = StatusCode.Bad;
+                    foundStatusCode = StatusCode.Bad;
+                    itemValueResult = new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = item.Name };
+                    Log.ErrorException(
+                        Thread.CurrentThread.ManagedThreadId,
+                        Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "."
+                        + MethodBase.GetCurrentMethod().Name,
+                        "Error :",
+                        e);
                 }
                 finally
                 {
@@ -406,6 +419,7 @@ namespace SOLRELIO.RTSACP
             }
             catch (Exception ex)
             {
+                valueResult.StatusCode = StatusCode.Bad.Code;
                 Log.ErrorException(
                     Thread.CurrentThread.ManagedThreadId,
                     Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "."

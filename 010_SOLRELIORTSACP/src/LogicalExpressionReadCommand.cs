@@ -202,6 +202,7 @@ public class LogicalExpressionReadCommand : ReadCommand, IReadCommand
                 .GetCurrentMethod()?.Name,
                 "Exception raised:" + ex.Message,
                 ex);
+            throw;
         }
 
         return expression;

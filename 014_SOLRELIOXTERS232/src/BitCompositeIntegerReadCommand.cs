@@ -63,12 +63,11 @@ namespace SOLRELIO.XTERS232
                 DiagnosticInfo diagnosticInfo = new DiagnosticInfo() { StatusCode = StatusCode.Bad };
                 try
                 {
-                    // The cast yields null for a definition of another type; GetItemValueResult
-                    // then fails on it and catches that itself, so the item gets a null value
-                    // rather than an error status.
+                    // The cast yields null for a definition of another type, and the item is
+                    // then reported Bad.
                     BitCompositeIntegerCommandDefinition xTERS232DataItemDef = _DataSource.XTERS232Configuration.GetDataItemDefinition(i.Name) as BitCompositeIntegerCommandDefinition;
 
-                    itemValueResult = GetItemValueResult(xTERS232DataItemDef);
+                    itemValueResult = xTERS232DataItemDef != null ? GetItemValueResult(xTERS232DataItemDef) : new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = i.Name };
                     diagnosticInfo.StatusCode = itemValueResult.StatusCode;
 
                     if (StatusCode.IsError(itemValueResult.StatusCode))
@@ -102,8 +101,8 @@ namespace SOLRELIO.XTERS232
             {
                 foreach (ExpressionDefinition expressionDef in compositeIntDataItemDef.Children)
                 {
-                    // An expression that fails still yields a result with a null Value, and it is
-                    // skipped below, so it adds no bit at all.
+                    // An expression that fails yields a result with a null Value, and the whole
+                    // item is then reported Bad.
                     itemValueResult = RunExpression(expressionDef);
                     {
                         if (itemValueResult != null && itemValueResult.Value != null)
@@ -112,6 +111,10 @@ namespace SOLRELIO.XTERS232
                             bitItemDefinition.Name = expressionDef.Name;
                             bitItemDefinition.Value = itemValueResult.Value.ToString();
                             compositeIntDataItemDef.BitItemDefinitions.Add(bitItemDefinition);
+                        }
+                        else
+                        {
+                            return new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = compositeIntDataItemDef.Name };
                         }
                     }
                 }
@@ -128,6 +131,7 @@ namespace SOLRELIO.XTERS232
             catch (Exception ex)
             {
                 Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                itemValueResult = new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = compositeIntDataItemDef.Name };
             }
             return itemValueResult;
         }
@@ -238,10 +242,10 @@ namespace SOLRELIO.XTERS232
             }
             catch (Exception ex)
             {
-                // Unlike the Or path, failures here are logged and give a null expression. That
-                // null makes the enclosing Expression.And or Lambda throw, so RunExpression still
-                // reports Bad.
+                // Unlike the Or path, failures here are logged before they reach RunExpression,
+                // which reports Bad.
                 Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                throw;
             }
             return binaryExpression;
         }

@@ -66,6 +66,11 @@ namespace SOLRELIO.XTERS232
                     foreach (BitEqualExpressionDefinition bitItemDefinition in (IEnumerable<IConfigurationElement>)orExprDefinition.Children)
                     {
                         XTERS232CommandDefinition dataItemDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(((ComparisionExpressionDefinition)bitItemDefinition).Number.ToString());
+                        if (dataItemDefinition == null)
+                        {
+                            ++index;
+                            continue;
+                        }
                         // Several expressions can name the same register. The first one seeds the
                         // value from the read result and later ones change that same copy, so
                         // every bit lands in one write per register.
@@ -91,7 +96,7 @@ namespace SOLRELIO.XTERS232
                     }
                 }
                 // Continuous registers go out in one block write. Otherwise each register is
-                // written alone, and result and statusCode end up holding only the last write's
+                // written alone, and result and statusCode keep the first failing write's
                 // outcome.
                 if (definition.IsContinuous)
                 {
@@ -109,8 +114,14 @@ namespace SOLRELIO.XTERS232
                 {
                     foreach (XTERS232ItemValue itemValue in itemValues)
                     {
-                        statusCode = _DataSource.Write(context, itemValue, out singleResult, out diagnosticInfo);
-                        result.StatusCode = (MessageId)singleResult.StatusCode;
+                        DiagnosticInfo itemDiagnosticInfo;
+                        StatusCode itemStatusCode = _DataSource.Write(context, itemValue, out singleResult, out itemDiagnosticInfo);
+                        if (StatusCode.IsGood(statusCode))
+                        {
+                            statusCode = itemStatusCode;
+                            result.StatusCode = (MessageId)singleResult.StatusCode;
+                            diagnosticInfo = itemDiagnosticInfo;
+                        }
                     }
                 }
                 if (!StatusCode.IsGood(statusCode))

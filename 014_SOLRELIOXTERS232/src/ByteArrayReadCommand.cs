@@ -102,6 +102,16 @@ namespace SOLRELIO.XTERS232
                 catch (ConfigurationException ex)
                 {
                     diagnosticInfo = ex.DiagnosticInfo;
+                    cumulativeStatusCode = StatusCode.Bad;
+                    itemValueResult = new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = tagItem.Name };
+
+                    Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Error :",
+                       ex);
+                }
+                catch (Exception ex)
+                {
+                    diagnosticInfo.StatusCode = StatusCode.Bad;
+                    cumulativeStatusCode = StatusCode.Bad;
                     itemValueResult = new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = tagItem.Name };
 
                     Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Error :",
@@ -297,6 +307,7 @@ namespace SOLRELIO.XTERS232
             }
             catch (Exception ex)
             {
+                itemValueResult.StatusCode = StatusCode.Bad.Code;
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
             }
 
