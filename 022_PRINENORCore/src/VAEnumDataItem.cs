@@ -85,11 +85,12 @@ namespace PRINENOR.Core
         public void AttachEnumeration(EnumerationDefinition enumerationDefinition)
         {
             // Clearing first also drops the cached current item, so a reattach never keeps a
-            // selection that points into the old list.
+            // selection that points into the old list; it is resolved again from Value afterwards.
             RemoveAllEnumItems();
             EnumerationDefinition = enumerationDefinition;
 
             RefreshEnumItems();
+            SetCurrentEnumItem();
 
             // Raised once after the whole rebuild, so bound lists redraw a single time rather than
             // per added item.
@@ -791,7 +792,10 @@ namespace PRINENOR.Core
                     // RefreshEnumItems are not reapplied.
                     item.Text = _ResourceProvider.GetString(item.EnumItemDefinition.Label);
                     
-                    this.Text = _ResourceProvider.GetString(item.EnumItemDefinition.Label); 
+                    if (item == CurrentEnumDataValue)
+                    {
+                        this.Text = _ResourceProvider.GetString(item.EnumItemDefinition.Label); 
+                    }
                         
                 }
             }
