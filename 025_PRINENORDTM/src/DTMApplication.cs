@@ -70,7 +70,7 @@ namespace PRINENOR.DTM
 			{
 				foreach (ComDTM comDtm in GenericDeviceDTM.NavigationData.ComDTMCollection)
 				{
-					if (comDtm != null)
+					if (comDtm != null && comDtm.DeviceDTMCollection != null)
 					{
 						comDtm.DeviceDTMCollection.ForEach(D => D.IsSelected = false);
 					}

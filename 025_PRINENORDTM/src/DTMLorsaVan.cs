@@ -364,7 +364,7 @@ namespace PRINENOR.DTM
                         comDTM.UserLevel = (int)_DtmBase.DtmUser.UserLevel;
                         userName = comDTM.UserName;
 
-                        deviceDtm = comDTM.DeviceDTMCollection.Where(D => D.CommunicationReference == _DtmBase.CommunicationReference).FirstOrDefault();
+                        deviceDtm = comDTM.DeviceDTMCollection == null ? null : comDTM.DeviceDTMCollection.Where(D => D.CommunicationReference == _DtmBase.CommunicationReference).FirstOrDefault();
                         if (deviceDtm != null)
                         {
                             break;
