@@ -57,6 +57,16 @@ namespace DPI.DTMCore.Tests
         }
 
         [Fact]
+        public void LoadXml_AgainOnTheSameParser_AnswersForTheNewDocumentOnly()
+        {
+            Parser parser = new Parser();
+            Assert.True(parser.LoadXml(UserMessage));
+            Assert.False(parser.LoadXml(UserMessage.Replace("urn:fdt:dtm", "x-schema:NoSuchSchema.xml")));
+            Assert.True(parser.LoadXml(UserMessage.Replace("title=\"LorsaVan\"", "title=\"Valve\"")));
+            Assert.Equal("Valve", parser.Get("title", "FDTUserMessage"));
+        }
+
+        [Fact]
         public void UserMessage_ReadsTheFramesAnswer()
         {
             FDTUserMessage message = new FDTUserMessage("/tmp/");
