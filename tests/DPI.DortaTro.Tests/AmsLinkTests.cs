@@ -162,6 +162,31 @@ namespace DPI.DortaTro.Tests
         }
 
         [Fact]
+        public void EachFFItemWrittenInOneCallReachesItsOwnParameter()
+        {
+            DortaTroDeviceConnector connector = Connect(FFProperties());
+            try
+            {
+                ItemValueCollection items = new ItemValueCollection();
+                items.Add(new ItemValue(new ItemIdentifier("VA_LimitLow")) { Value = 20 });
+                items.Add(new ItemValue(new ItemIdentifier("VA_LimitHigh")) { Value = 80 });
+                ItemResultCollection results;
+                DiagnosticInfoCollection diagnostics;
+                Assert.True(StatusCode.IsGood(((DataSource)connector.DataSource).Write(new OperationContext(), items, out results, out diagnostics)));
+
+                object low, high;
+                Assert.True(StatusCode.IsGood(Read(connector.DataSource, "VA_LimitLow", out low)));
+                Assert.True(StatusCode.IsGood(Read(connector.DataSource, "VA_LimitHigh", out high)));
+                Assert.Equal(20, low);
+                Assert.Equal(80, high);
+            }
+            finally
+            {
+                Close(connector);
+            }
+        }
+
+        [Fact]
         public void TheAmsTopologyExportDeserialises()
         {
             // The export the program asks AMS for (VLServicesClass.GetDeviceLocations), read as

@@ -117,6 +117,25 @@ namespace DPI.FF.Tests
         }
 
         [Fact]
+        public void BitsAboveTheFirstByteOfABitStringAreRead()
+        {
+            FFDataSource dataSource = Connect();
+            ItemValueCollection itemsToWrite = new ItemValueCollection();
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("VA_Strategy")) { Value = 0x1234 });
+            ItemResultCollection writeResults;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), itemsToWrite, out writeResults, out diagnostics)));
+
+            ItemCollection itemsToRead = new ItemCollection();
+            itemsToRead.Add(new Item("VA_StrategyBit8"));
+            itemsToRead.Add(new Item("VA_StrategyBit9"));
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), itemsToRead, out values, out diagnostics)));
+            Assert.Equal(false, values["VA_StrategyBit8"].Value);
+            Assert.Equal(true, values["VA_StrategyBit9"].Value);
+        }
+
+        [Fact]
         public void ReadCommandsTakeSimpleVariableAndRecordValues()
         {
             FFDataSource dataSource = Connect();
