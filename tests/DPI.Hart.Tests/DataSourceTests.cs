@@ -72,5 +72,38 @@ namespace DPI.Hart.Tests
             Assert.True(StatusCode.IsGood(status), "read status " + status.Code.ToString("X"));
             Assert.Equal(new byte[] { 0x00, 0x01, 0x11, 0x70 }, (byte[])result.Value);
         }
+
+        [Fact]
+        public void AnOddLengthTextIsWrittenWithThePadAfterItsLastCharacter()
+        {
+            IHartDeviceConfiguration configuration = _DataSource.HartConfiguration;
+            ModbusOverHartItemResult itemResult;
+            DiagnosticInfo diagnosticInfo;
+            StatusCode status = _DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(configuration.GetDataItemDefinition("Label"), "ABC"), out itemResult, out diagnosticInfo);
+            Assert.True(StatusCode.IsGood(status), "write status " + status.Code.ToString("X"));
+
+            ModbusOverHartItemValueResult result;
+            status = _DataSource.Read(new OperationContext(), new ModbusOverHartItem(configuration.GetDataItemDefinition("Label")), out result, out diagnosticInfo);
+            Assert.True(StatusCode.IsGood(status), "read status " + status.Code.ToString("X"));
+            Assert.Equal("ABC ", System.Text.Encoding.ASCII.GetString((byte[])result.Value));
+        }
+
+        [Fact]
+        public void APercentOfARangeIsWrittenAsItsCountInTheRange()
+        {
+            ItemValueCollection itemsToWrite = new ItemValueCollection();
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("Opening")) { Value = 50 });
+            ItemResult[] results = new ItemResult[1];
+            DiagnosticInfo[] diagnostics = new DiagnosticInfo[1];
+            StatusCode status = _DataSource.Write(new OperationContext(), itemsToWrite, ref results, ref diagnostics);
+            Assert.True(StatusCode.IsGood(status), "write status " + status.Code.ToString("X"));
+
+            // 50 % of 200..1000 is the count 600, the count that reads back as 50 %.
+            ModbusOverHartItemValueResult register;
+            DiagnosticInfo diagnosticInfo;
+            status = _DataSource.Read(new OperationContext(), new ModbusOverHartItem(_DataSource.HartConfiguration.GetDataItemDefinition("Setpoint")), out register, out diagnosticInfo);
+            Assert.True(StatusCode.IsGood(status), "read status " + status.Code.ToString("X"));
+            Assert.Equal(new byte[] { 0x02, 0x58 }, (byte[])register.Value);
+        }
     }
 }
