@@ -57,6 +57,14 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void UInt64RegistersAreDecodedHighByteFirst()
+        {
+            ModbusItemValueResult item = new ModbusItemValueResult();
+            new DeviceToHostUInt64Converter(null).Convert(new System.IO.MemoryStream(new byte[] { 0, 0, 0, 0, 0, 0, 0x01, 0x02 }), ref item);
+            Assert.Equal(0x0102UL, item.Value);
+        }
+
+        [Fact]
         public void WriteFramesOfRegistersAndCoils()
         {
             IModbusWriteRequestFrameBuilder builder = WriteFrameBuilder();

@@ -186,6 +186,24 @@ namespace DPI.Modbus.Tests
             Assert.Contains("refused", info.AdditionalInfo);
         }
         [Fact]
+        public void ASerialChannelThatFailedToConnectIsNotReused()
+        {
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.modbus.serial.rtu";
+            properties["PORT"] = "COM" + (200 + new Random().Next(50));
+            properties["BAUDRATE"] = "19200";
+            properties["PARITY"] = "0";
+            properties["STOPBITS"] = "1";
+            properties["ADDRESS"] = "1";
+            properties["DELAY"] = "100";
+            DiagnosticInfo info;
+
+            ChannelFactory.GetChannel(new OperationContext(), properties, out info);
+            Assert.False(StatusCode.IsGood(info.StatusCode));
+            ChannelFactory.GetChannel(new OperationContext(), properties, out info);
+            Assert.False(StatusCode.IsGood(info.StatusCode));
+        }
+        [Fact]
         public void DeviceIsConnectedThroughTheRegistryConnector()
         {
             NamedProperties properties = TestSetup.TcpProperties(_Port);

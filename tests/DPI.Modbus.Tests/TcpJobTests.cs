@@ -100,6 +100,30 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void ItemsThatCannotBeWrittenFailAloneInABatch()
+        {
+            // TorqueClass names a write command the device file does not register, and 70000 does
+            // not fit the 16-bit Setpoint: both fail without a frame, and Relay1 is still written.
+            int requests = _Slave.RequestCount;
+            ItemValueCollection items = new ItemValueCollection();
+            items.Add(new ItemValue(new ItemIdentifier("TorqueClass")) { Value = 3 });
+            items.Add(new ItemValue(new ItemIdentifier("Setpoint")) { Value = 70000 });
+            items.Add(new ItemValue(new ItemIdentifier("Relay1")) { Value = true });
+            ItemResult[] results = new ItemResult[3];
+            DiagnosticInfo[] diagnostics = new DiagnosticInfo[3];
+
+            StatusCode status = _DataSource.Write(new OperationContext(), items, ref results, ref diagnostics);
+
+            Assert.False(StatusCode.IsGood(status));
+            Assert.False(StatusCode.IsGood(results[0].StatusCode));
+            Assert.False(StatusCode.IsGood(results[1].StatusCode));
+            Assert.True(StatusCode.IsGood(results[2].StatusCode));
+            Assert.True(_Slave.GetCoil(5));
+            Assert.Equal(1234, _Slave.GetHoldingRegister(100));
+            Assert.Equal(requests + 1, _Slave.RequestCount);
+        }
+
+        [Fact]
         public void ExceptionReplyIsRetriedAndTheReadFails()
         {
             _Slave.MappedRegisters = 100;
