@@ -138,6 +138,37 @@ namespace DPI.Tests
         }
 
         [Fact]
+        public void CancelDropsTheQueuedWriteOfItsSessionAndLeavesTheRunningReadOfAnother()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                source.Gate.Reset();
+                Guid reader = Guid.NewGuid();
+                Guid writer = Guid.NewGuid();
+                ManualResetEvent readDone = new ManualResetEvent(false);
+                bool written = false;
+                source.ReadAsync(new OperationContext() { SessionID = reader }, new ItemCollection() { new Item("Tag") }, response => { readDone.Set(); });
+                Thread.Sleep(100);
+                ItemValueCollection toWrite = new ItemValueCollection();
+                toWrite.Add(new ItemValue("Setpoint", 12.5f));
+                source.WriteAsync(new OperationContext() { SessionID = writer }, toWrite, response => { written = true; });
+
+                source.CancelRequests(writer);
+                source.Gate.Set();
+
+                Assert.True(readDone.WaitOne(5000));
+                Thread.Sleep(100);
+                Assert.False(written);
+                Assert.False(source.Values.ContainsKey("Setpoint"));
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
+
+        [Fact]
         public void FdaLoadGivesOrderAndCacheOfTheDevice()
         {
             MemoryDataSource source = new MemoryDataSource();

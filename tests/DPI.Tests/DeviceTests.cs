@@ -103,5 +103,36 @@ namespace DPI.Tests
                 LogManager.Configuration = previous;
             }
         }
+
+        private class FailingWriteDataSource : MemoryDataSource
+        {
+            public override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, ref ItemResult[] results, ref DiagnosticInfo[] diagnosticInfos)
+            {
+                throw new InvalidOperationException("The link to the device is lost.");
+            }
+        }
+
+        [Fact]
+        public void AWriteThatFailsInTheDataSourceIsNotReportedGood()
+        {
+            FailingWriteDataSource source = new FailingWriteDataSource();
+            try
+            {
+                ClientFDADevice device = new ClientFDADevice(source);
+                Assert.False(StatusCode.IsGood(device.Write("Setpoint", 12.5f)));
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AnIdentityMadeFromSavedEntriesKeepsItsUid()
+        {
+            DeviceIdentity saved = new DeviceIdentity() { DeviceName = "Generic" };
+            DeviceIdentity loaded = new DeviceIdentity(saved);
+            Assert.Equal(saved.UID, loaded.UID);
+        }
     }
 }

@@ -118,5 +118,40 @@ namespace DPI.Tests
             Parameter unsigned = new Parameter("D", "UInt32", 4) { Value = "x" };
             Assert.Equal(new byte[4], unsigned.Pack());
         }
+
+        [Fact]
+        public void ParametersPackTheLowBytesAndUnpackUnsignedValuesAndHighBits()
+        {
+            Assert.Equal(new byte[] { 0x12, 0x34, 0x56 }, new Parameter("A", "Int24", 3) { Value = 0x123456 }.Pack());
+            Assert.Equal(new byte[] { 0x12, 0x34, 0x56 }, new Parameter("B", "UInt64", 3) { Value = 0x123456 }.Pack());
+            Assert.Equal(new byte[] { 0x54, 0x41 }, new Parameter("C", "String", 2) { Value = "TAG" }.Pack());
+
+            Parameter unsigned = new Parameter("D", "UInt8", 1);
+            unsigned.Unpack(new byte[] { 200 });
+            Assert.Equal(200, System.Convert.ToInt32(unsigned.Value));
+
+            Parameter bit = new Parameter("E", "Bit", 2) { BitPosition = 9 };
+            bit.Unpack(new byte[] { 0x02, 0x00 });
+            Assert.Equal(true, bit.Value);
+        }
+
+        [Fact]
+        public void HartDatesReadMonthFirstAndTextThatIsNoNumberIsNoMicroseconds()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                source.Identity = new DeviceIdentity() { DeviceCode = 0, DeviceModel = "Generic", ProtocolType = "HART" };
+                DateFormatter dates = new DateFormatter() { Device = new FormattingDevice(source) };
+                Assert.Equal("2021-03-25", dates.Format("03/25/2021", "yyyy-MM-dd"));
+                Assert.Equal("2021-03-05", dates.Format("03/05/2021", "yyyy-MM-dd"));
+
+                Assert.Null(new MicroSecFormatter().Format("Closed", "0"));
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
     }
 }

@@ -13,6 +13,19 @@ namespace DPI.Tests
     /// </summary>
     public class RulesTests
     {
+        /// <summary>
+        /// Features A, B and C are enabled, every other feature is not.
+        /// </summary>
+        private class ThreeFeatures : SOLRELIO.Client.IFeatureManager
+        {
+            public bool IsFeatureEnabled(string name) { return name == "A" || name == "B" || name == "C"; }
+            public bool IsFeatureSetMatch(string expressionString) { return new SOLRELIO.Feature.FeatureExpression(this).Evaluate(expressionString); }
+            public void InitializeFeatures() { }
+            public void Clear() { }
+            public bool IsFeatureInitialized() { return true; }
+            public void Dispose() { }
+        }
+
         [Fact]
         public void ProgramPathsAreUsableFilePaths()
         {
@@ -47,6 +60,17 @@ namespace DPI.Tests
             // 1234 is taken as 123, then counted down to 100, the Generic device's maxVersion.
             Assert.Equal("Generic", registry.GetDeviceDefinition("0", "0", "1234", "Generic").Name);
             Assert.Null(registry.GetDeviceDefinition("0", "0", "5", "OtherType"));
+        }
+
+        [Fact]
+        public void FeatureExpressionsGroupAndBeforeOr()
+        {
+            ThreeFeatures features = new ThreeFeatures();
+            // A Or (B And C And D), not ((A Or (B And C)) And D).
+            Assert.True(features.IsFeatureSetMatch("A Or B And C And D"));
+            // (A And D) Or D, not A Or (D And D).
+            Assert.False(features.IsFeatureSetMatch("(A And D) Or D"));
+            Assert.True(features.IsFeatureSetMatch("(D Or A) And Not D"));
         }
 
         [Fact]

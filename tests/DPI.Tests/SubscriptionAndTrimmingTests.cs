@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
@@ -53,6 +54,66 @@ namespace DPI.Tests
         }
 
         [Fact]
+        public void ChangeSubscriptionPublishesItemsWhoseValueIsNull()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                source.Values["Tag"] = null;
+                ClientFDADevice device = new ClientFDADevice(source);
+                DeviceDataChangeSubscription subscription = new DeviceDataChangeSubscription("Changes", device);
+                subscription.AddItem(new Item("Tag"));
+                int events = 0;
+                subscription.DeviceSubscriptionEvent += (sender, args) => { events++; };
+                subscription.Subscribe();
+
+                subscription.Execute();
+                source.Values["Tag"] = "TT-101";
+                subscription.Execute();
+                Assert.Equal(2, events);
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
+
+        [Fact]
+        public void SubscriptionThreadEndsTheUpdatedOneTimeSubscriptionAndStopEndsThemAll()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            ClientFDADevice device = new ClientFDADevice(source);
+            try
+            {
+                DeviceDataIntervalSubscription waiting = new DeviceDataIntervalSubscription("Waiting", device, Guid.NewGuid()) { UpdateOneTime = true };
+                DeviceDataIntervalSubscription updated = new DeviceDataIntervalSubscription("Updated", device, Guid.NewGuid()) { UpdateOneTime = true, IsUpdatedOnce = true };
+                DeviceDataIntervalSubscription polling = new DeviceDataIntervalSubscription("Polling", device, Guid.NewGuid());
+                device.AddSubscription(waiting);
+                device.AddSubscription(updated);
+                device.AddSubscription(polling);
+                updated.Subscribe();
+                polling.Subscribe();
+                device.InitializeSubscriptionThread();
+
+                DateTime deadline = DateTime.Now.AddSeconds(5);
+                while (updated.IsActive && DateTime.Now < deadline)
+                {
+                    Thread.Sleep(10);
+                }
+                Assert.False(updated.IsActive);
+
+                device.Stop();
+                Assert.False(polling.IsActive);
+                Assert.Null(device.GetSubscription("Polling"));
+            }
+            finally
+            {
+                device.Stop();
+                source.Dispose();
+            }
+        }
+
+        [Fact]
         public void RegisterMapTrimsTheFdaForTheUserLevel()
         {
             TestRegistry.Load();
@@ -74,12 +135,17 @@ namespace DPI.Tests
   <variableSection>
     <add typeof=""Variable"" name=""VA_Torque"" dataType=""UInt16"" unit=""%"" />
     <add typeof=""EnumVariable"" name=""VA_Speed"" dataType=""UInt8"" enum=""VA_Speed_Enumeration"" />
+    <add typeof=""EnumVariable"" name=""VA_Mode"" dataType=""UInt8"" enum=""VA_Mode_Enumeration"" />
   </variableSection>
   <enumerationSection>
     <add typeof=""Enumeration"" name=""VA_Speed_Enumeration"">
       <add typeof=""EnumItem"" name=""Slow"" value=""1"" label=""res_Slow"" />
       <add typeof=""EnumItem"" name=""Medium"" value=""2"" label=""res_Medium"" />
       <add typeof=""EnumItem"" name=""Fast"" value=""3"" label=""res_Fast"" />
+    </add>
+    <add typeof=""Enumeration"" name=""VA_Mode_Enumeration"">
+      <add typeof=""EnumItem"" name=""Service"" value=""7"" label=""res_Service"" />
+      <add typeof=""EnumItem"" name=""Test"" value=""8"" label=""res_Test"" />
     </add>
   </enumerationSection>
 </configuration>");
@@ -88,6 +154,7 @@ namespace DPI.Tests
   <Parameters>
     <Parameter Name=""VA_Torque"" RegisterNumber=""10"" DataType=""Float"" MinValue=""10"" MaxValue=""90"" FormatString=""0.0"" Formatter=""Float"" Unit=""Nm"" ReadUserLevel=""1"" WriteUserLevel=""3"" />
     <Parameter Name=""VA_Speed"" RegisterNumber=""11"" MinValue=""2"" MaxValue=""5"" FormatString=""0"" Formatter=""Int"" ReadUserLevel=""1"" WriteUserLevel=""2"" />
+    <Parameter Name=""VA_Mode"" RegisterNumber=""12"" MinValue=""1"" MaxValue=""3"" FormatString=""0"" Formatter=""Int"" ReadUserLevel=""1"" WriteUserLevel=""2"" />
   </Parameters>
 </RegisterMapping>");
 
@@ -107,6 +174,10 @@ namespace DPI.Tests
 
                 EnumerationDefinition speeds = fda.GetEnumeration("VA_Speed_Enumeration");
                 Assert.Equal(new[] { "2", "3", "4", "5" }, speeds.Children.Cast<EnumItemDefinition>().Select(item => item.Value).OrderBy(value => value));
+
+                // Every item lies above the new maximum: the items are made from the range alone.
+                EnumerationDefinition modes = fda.GetEnumeration("VA_Mode_Enumeration");
+                Assert.Equal(new[] { "1", "2", "3" }, modes.Children.Cast<EnumItemDefinition>().Select(item => item.Value).OrderBy(value => value));
             }
             finally
             {
