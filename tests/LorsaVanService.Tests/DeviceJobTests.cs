@@ -134,6 +134,51 @@ namespace LorsaVanService.Tests
         }
 
         [Fact]
+        public void EditingASettingDropsTheDevicesOfItsOwnPort()
+        {
+            using (ModbusSlave second = new ModbusSlave())
+            {
+                second.SetHoldingRegister(1, 352);
+                int secondPort = second.StartTcp(0);
+                string secondPoll = PollString.Replace("TCPPORT=" + _Port, "TCPPORT=" + secondPort);
+                IDeviceFinder secondFinder;
+                Find(out secondFinder, secondPoll);
+                IDataSourceConnector connector;
+                Connect(out connector);
+
+                ModbusSetting setting = new ModbusSetting { ID = "t2", Mode = (int)Mode.ModbusRTU, IPAddress = "127.0.0.1", IPPort = secondPort.ToString(), State = State.New };
+                Assert.True(StatusCode.IsGood(_Client.PreferenceSettingModel.SaveModbusCommunicationSetting(setting, string.Empty).StatusCode));
+                setting.State = State.Edit;
+                Assert.True(StatusCode.IsGood(_Client.PreferenceSettingModel.SaveModbusCommunicationSetting(setting, "127.0.0.1" + secondPort).StatusCode));
+
+                Assert.Empty(_Client.GetPolledDeviceList(secondPoll));
+                Assert.Single(_Client.GetPolledDeviceList(PollString));
+            }
+        }
+
+        [Fact]
+        public void DeviceIsNotInUseWhenTheDtmSessionHoldsNone()
+        {
+            WcfNetworkService dtm = new WcfNetworkService();
+            try
+            {
+                _Client.RegisterCallback("alice");
+                IDeviceFinder finder;
+                DeviceIdentity device = Find(out finder);
+                IDataSourceConnector connector = null;
+                Assert.True(StatusCode.IsGood(_Client.ConnectDevice(device.ToString() + ";UserName=alice", ref connector).StatusCode));
+                connector.DataSource.UpdateWidgetInfo("alice", WidgetType.Monitoring, "Overview");
+                dtm.RegisterCallback(Constants.DTM, true);
+
+                Assert.Equal(false, _Client.IsDeviceAvailable("alice", null));
+            }
+            finally
+            {
+                dtm.Dispose();
+            }
+        }
+
+        [Fact]
         public void DeviceDataIsReadAndWritten()
         {
             IDataSourceConnector connector;

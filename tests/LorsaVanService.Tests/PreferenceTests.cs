@@ -75,6 +75,11 @@ namespace LorsaVanService.Tests
                     DiagnosticInfo missing = model.SaveModbusCommunicationSetting(master, "COM3");
                     Assert.Equal("res_CommunicationSettingNotDeleteExist", missing.AdditionalInfo);
                     Assert.Empty(model.GetPreferenceSetting().CommunicationSetting.ModbusSettings);
+
+                    // A fieldbus interface saved in a state the model does not handle is refused, not failed.
+                    PreferenceSettingModel store = new PreferenceSettingModel();
+                    Assert.False(StatusCode.IsGood(store.SaveNICardCommunicationSetting(new FieldBusNICardSetting { ID = "n1", State = State.Edit }).StatusCode));
+                    Assert.False(StatusCode.IsGood(store.SaveVelledexFieldbusCommunicationSetting(new VelledexFieldbusInterfaceSetting { ID = "v1", State = State.Delete }).StatusCode));
                 }
                 finally
                 {
