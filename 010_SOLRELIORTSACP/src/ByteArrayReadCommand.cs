@@ -114,24 +114,12 @@ namespace SOLRELIO.RTSACP
                     if(StatusCode.IsError(itemValueResult.StatusCode))
                         overAllStatusCode = itemValueResult.StatusCode;
                 }
-                catch (ConfigurationException e)
-                {
-                    diagnosticInfo = e.DiagnosticInfo;
-                    overAllStatusCode = StatusCode.Bad;
-                    itemValueResult = new ItemValueResult()
-                    {
-                        StatusCode = (SOLRELIO.Common.StatusCode)StatusCode.Bad,
-                        Name = item.Name
-                    };
-
-                    Log.ErrorException(
-                        System.Threading.Thread.CurrentThread.ManagedThreadId, 
-                        Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
-                        MethodBase.GetCurrentMethod().Name, "Error :", e);
-                }
                 catch (Exception e)
                 {
-                    diagnosticInfo.StatusCode = StatusCode.Bad;
+                    if (e is ConfigurationException configurationException)
+                        diagnosticInfo = configurationException.DiagnosticInfo;
+                    else
+                        diagnosticInfo.StatusCode = StatusCode.Bad;
                     overAllStatusCode = StatusCode.Bad;
                     itemValueResult = new ItemValueResult()
                     {

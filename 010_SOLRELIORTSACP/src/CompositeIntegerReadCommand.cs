@@ -119,21 +119,12 @@ namespace SOLRELIO.RTSACP
                     if (StatusCode.IsError(itemValueResult.StatusCode))
                         foundStatusCode = itemValueResult.StatusCode;
                 }
-                catch (ConfigurationException ce)
-                {
-                    diagInfo = ce.DiagnosticInfo;
-                    foundStatusCode = StatusCode.Bad;
-                    itemValueResult = new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = item.Name };
-                    Log.ErrorException(
-                        Thread.CurrentThread.ManagedThreadId,
-                        Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "."
-                        + MethodBase.GetCurrentMethod().Name,
-                        "Error :",
-                        ce);
-                }
                 catch (Exception e)
                 {
-                    diagInfo.StatusCode = StatusCode.Bad;
+                    if (e is ConfigurationException ce)
+                        diagInfo = ce.DiagnosticInfo;
+                    else
+                        diagInfo.StatusCode = StatusCode.Bad;
                     foundStatusCode = StatusCode.Bad;
                     itemValueResult = new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = item.Name };
                     Log.ErrorException(

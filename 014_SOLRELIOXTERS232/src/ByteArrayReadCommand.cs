@@ -99,18 +99,12 @@ namespace SOLRELIO.XTERS232
                     if (StatusCode.IsError(itemValueResult.StatusCode))
                         cumulativeStatusCode = itemValueResult.StatusCode;
                 }
-                catch (ConfigurationException ex)
-                {
-                    diagnosticInfo = ex.DiagnosticInfo;
-                    cumulativeStatusCode = StatusCode.Bad;
-                    itemValueResult = new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = tagItem.Name };
-
-                    Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Error :",
-                       ex);
-                }
                 catch (Exception ex)
                 {
-                    diagnosticInfo.StatusCode = StatusCode.Bad;
+                    if (ex is ConfigurationException configurationException)
+                        diagnosticInfo = configurationException.DiagnosticInfo;
+                    else
+                        diagnosticInfo.StatusCode = StatusCode.Bad;
                     cumulativeStatusCode = StatusCode.Bad;
                     itemValueResult = new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = tagItem.Name };
 
