@@ -300,6 +300,7 @@ namespace SOLRELIO.RTSACP
             itemValueResult.ClientHandle = itemToRead.ClientHandle;
             itemValueResult.ServerHandle = itemToRead.ServerHandle;
 
+            if (dataItemDefinition != null)
             foreach (BitItemDefinition bitItemDefinition in dataItemDefinition.GetChildren())
             {
                 try
