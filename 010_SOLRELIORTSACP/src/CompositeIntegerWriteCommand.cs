@@ -52,6 +52,11 @@ namespace SOLRELIO.RTSACP
                 foreach (ItemValue item in itemsToWriteMultiple)
                 {
                     RTSACPCommandDefinition dataItemDefinition = this._DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name);
+                    if (dataItemDefinition == null)
+                    {
+                        returnStatus = StatusCode.Bad;
+                        return returnStatus;
+                    }
                     byte[] byteVal = null;
 
                     if (dataItemDefinition.DataType.Equals("KKSNumber"))
@@ -374,6 +379,7 @@ namespace SOLRELIO.RTSACP
                 result.ClientHandle = item.ClientHandle;
                 result.ServerHandle = item.ServerHandle;
 
+                if (compositeCommandDefinition != null)
                 foreach (BitItemDefinition byteItemDefinition in compositeCommandDefinition.GetChildren())
                 {
                     try
