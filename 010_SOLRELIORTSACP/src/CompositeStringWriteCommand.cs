@@ -97,7 +97,7 @@ namespace SOLRELIO.RTSACP
                         rtsItemValue = new RTSACPItemValue(rtsACPItem);
                         rtsItemValueList.Add(rtsItemValue);
                         // Replace the bits read before write
-                        byte[] bitsToReplace = rtsReadResult[index].Value as byte[];
+                        byte[] bitsToReplace = rtsReadResult[rtsItemValueList.Count - 1].Value as byte[];
                         if (bitsToReplace != null)
                         {
                             // Read data is reversed into host order here; GetHostValue reverses it
@@ -195,11 +195,17 @@ namespace SOLRELIO.RTSACP
                 else
                 {
                     // Each register is written separately; the final status and result reflect
-                    // only the last write, and earlier failures are overwritten.
+                    // the first failed write, or the last write when all succeed.
                     foreach (RTSACPItemValue rtsItemValue in rtsItemValueList)
                     {
-                        returnStatus = this._DataSource.Write(context, rtsItemValue, out rtsItemResult, out diagnosticInfo);
-                        result.StatusCode = (StatusCode)rtsItemResult.StatusCode;
+                        DiagnosticInfo writeDi;
+                        StatusCode writeStatus = this._DataSource.Write(context, rtsItemValue, out rtsItemResult, out writeDi);
+                        if (StatusCode.IsGood(returnStatus))
+                        {
+                            returnStatus = writeStatus;
+                            result.StatusCode = (StatusCode)rtsItemResult.StatusCode;
+                            diagnosticInfo = writeDi;
+                        }
                     }
                 }
 
