@@ -82,7 +82,7 @@ namespace SOLRELIO.RTSACP
                     StateItemDefinition enumStateItem = null;
                     // The match is by string form, so the 16-bit value 3 matches an EnumValue of 3
                     // whatever its numeric type.
-                    if (itemResult.Value != null)
+                    if (itemResult.Value != null && dataItemDefinition.EnumStateItems != null)
                     {
                         enumStateItem = dataItemDefinition.EnumStateItems.Where(E => E.EnumValue.ToString() == itemResult.Value.ToString())
                             .FirstOrDefault();
