@@ -544,7 +544,7 @@ namespace SOLRELIO.RTSACP
             }
             catch(Exception)
             {
-
+                throw;
             }
         }
         #endregion
