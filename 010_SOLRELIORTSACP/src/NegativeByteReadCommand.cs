@@ -92,6 +92,8 @@ namespace SOLRELIO.RTSACP
 					var negativeIntDataItemDef = _DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name) as CompositeIntegerCommandDefinition;
 
 					itemValue = GetItemValueResult(negativeIntDataItemDef);
+					if (itemValue == null)
+						itemValue = new SOLRELIO.Data.ItemValueResult() { StatusCode = (SOLRELIO.Common.StatusCode)SOLRELIO.Common.StatusCode.Bad.Code, Name = item.Name };
 					diagnosticInfo.StatusCode = itemValue.StatusCode;
 
 					// The returned status is the last error status seen; a later good item does
@@ -128,6 +130,9 @@ namespace SOLRELIO.RTSACP
 
 			// Refreshes the bit item definitions before they are walked, so the loop below sees
 			// the current list.
+			if (compositeIntDataItemDef == null)
+				return null;
+
 			compositeIntDataItemDef.UpdateCompositeItemDefinitions();
 
 			try
