@@ -47,6 +47,7 @@ public class PercentRangeReadCommand : CompositeIntegerReadCommand
         } //if raw value is a double also and needs a multiplication/division factor
 
         else if (compositeIntDataItemDef.Minimum == 0 && compositeIntDataItemDef.Maximum == 0 &&
+                 itemValueResult != null && itemValueResult.Value != null &&
                  !string.IsNullOrEmpty(compositeIntDataItemDef.ScalingFactor))
         {
             if (!string.IsNullOrEmpty(compositeIntDataItemDef.ParameterType))
@@ -69,6 +70,7 @@ public class PercentRangeReadCommand : CompositeIntegerReadCommand
         } //if raw value is a number and needs a multiplication/division factor
 
         else if (compositeIntDataItemDef.Minimum <= 0 && compositeIntDataItemDef.Maximum > 0 &&
+                 itemValueResult != null && itemValueResult.Value != null &&
                  !string.IsNullOrEmpty(compositeIntDataItemDef.ScalingFactor))
         {
             if (!string.IsNullOrEmpty(compositeIntDataItemDef.ParameterType))
