@@ -690,7 +690,7 @@ namespace SOLRELIO.RTSACP
                     }
 
                 case RTSACPFrameState.DataLength:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(2))
                     {
                         // The length field is two bytes. Its top bit marks an error frame and is
                         // masked off before use. For example, 0x8003 gives 3, and 0x0003 also
@@ -740,7 +740,7 @@ namespace SOLRELIO.RTSACP
                     }
 
                 case RTSACPFrameState.FrameCRC:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(4))
                     {
                         // The checksum covers everything from buffer index 0, not from
                         // _FrameStart, up to and including the 4 trailing CRC bytes. VerifyCRC is
@@ -800,7 +800,7 @@ namespace SOLRELIO.RTSACP
                         return FrameProcessStatus.NotEnoughData;
                     }
                 case RTSACPFrameState.DataLength:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(2))
                     {
                         ushort len = (ushort)RTSACPHelper.ConvertRtuToInt(_DataBuffer, _ProcessCursorPosition, 2);
                         _ResponseFrame.DataLength = len;
@@ -877,7 +877,7 @@ namespace SOLRELIO.RTSACP
                     }
 
                 case RTSACPFrameState.FrameCRC:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(4))
                     {
                         Byte[] crcArrayValue = new byte[_ProcessCursorPosition + 4];
                         Array.Copy(_DataBuffer, 0, crcArrayValue, 0, _ProcessCursorPosition + 4);
