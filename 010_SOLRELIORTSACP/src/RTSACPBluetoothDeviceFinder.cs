@@ -147,14 +147,16 @@ namespace SOLRELIO.RTSACP
 					}
 				}
 				// A failed initialize or a failed poll disconnects and disposes the data source. A
-				// null diagnostic counts as no failure.
-				if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode))
+				// null diagnostic counts as no failure. A data source that was not published is
+				// disconnected as well.
+				if ((diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) || rTSACPDataSource != _DataSource)
 				{
-					ErrorCollection.Add(diagnosticInfo);
+					if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) ErrorCollection.Add(diagnosticInfo);
 					if (rTSACPDataSource != null)
 					{
+						if (_DataSource == rTSACPDataSource) _DataSource = null;
 						rTSACPDataSource.Disconnect();
-						((IDisposable)rTSACPDataSource).Dispose();
+						if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) ((IDisposable)rTSACPDataSource).Dispose();
 						rTSACPDataSource = null;
 					}
 				}
@@ -163,6 +165,7 @@ namespace SOLRELIO.RTSACP
 			catch (Exception ex2)
 			{
 				Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex2.Message, ex2);
+				IsInProgres = false;
 			}
 		}
 
