@@ -500,6 +500,10 @@ namespace SOLRELIO.RTSACP
                 data = new byte[dataBuffer.Length - dataLength];
                 System.Array.Copy(dataBuffer, dataLength, data, 0, data.Length);
             }
+            else
+            {
+                data = dataBuffer;
+            }
 
             foreach (Parameter rParam in _Responses)
             {
@@ -527,7 +531,7 @@ namespace SOLRELIO.RTSACP
                     // DT8880-22434 Since we are adding 2 bytes to the expected response Transaction Parameter position because CCHeader is 
                     // there in the firmware dispatcher, while checking ChannelFraming if the command number is greater than 255 then send 
                     // block is deleted and added while unpacking data here.
-                    if (!(data.Length > rParam.Position + 2))
+                    if (!(data.Length >= rParam.Position + 2 + rParam.Length))
                     {
                         System.Array.Copy(data, rParam.Position, src, 0, rParam.Length);
                     }
