@@ -133,6 +133,11 @@ namespace SOLRELIO.RTSACP
                             ObjectHostToDeviceConvertor();
                             LoadFDAConfiguration();
                         }
+                        else
+                        {
+                            Log.Error("Could not load configuration from " + ConfigurationPath);
+                            diagnosticInfo = new DiagnosticInfo() { StatusCode = StatusCode.Bad };
+                        }
                     }
                 }
             }
@@ -417,10 +422,14 @@ namespace SOLRELIO.RTSACP
                         }
                         else
                         {
-                            // On a failed frame, the slot at running index i is marked Bad. i
-                            // counts frames across all location types in the order they are sent.
-                            resultCollection[i].StatusCode = StatusCode.Bad.Code;
-                            infoCollection[i].StatusCode = StatusCode.Bad;
+                            // On a failed frame, the slots created for the frame's tags are
+                            // marked Bad, found by tag name.
+                            foreach (RTSACPItem failedItem in collection)
+                            {
+                                int failedIndex = resultCollection.IndexOf(failedItem.Tag.Name);
+                                resultCollection[failedIndex].StatusCode = StatusCode.Bad.Code;
+                                infoCollection[failedIndex].StatusCode = StatusCode.Bad;
+                            }
                         }
                         i++;
                     }
@@ -830,6 +839,7 @@ namespace SOLRELIO.RTSACP
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResult[] values, out DiagnosticInfo[] diagnosticInfos)
         {
             StatusCode statusCode = StatusCode.Bad;
+            uint? failedCode = null;
             Guard.ArgumentNotNull(itemsToRead, "itemsToRead");
             values = new ItemValueResult[itemsToRead.Count];
             diagnosticInfos = new DiagnosticInfo[itemsToRead.Count];
@@ -879,8 +889,12 @@ namespace SOLRELIO.RTSACP
                     Log.ErrorException("Failed to load Item in keyvaluePair", ex);
 
                 }
+                if (!failedCode.HasValue && !StatusCode.IsGood(statusCode))
+                {
+                    failedCode = statusCode.Code;
+                }
             }
-            return statusCode;
+            return failedCode.HasValue ? new StatusCode(failedCode.Value) : statusCode;
         }
 
         /// <summary>
@@ -2084,7 +2098,7 @@ namespace SOLRELIO.RTSACP
 
             // The level is parsed with byte.Parse, which throws for text that is not a number from
             // 0 to 255.
-            if (properties.ContainsKey("USER_LEVEL") && ConnectionProperties.ContainsKey("USER_PASSWORD"))
+            if (properties.ContainsKey("USER_LEVEL") && properties.ContainsKey("USER_PASSWORD"))
             {
                 _UserEnteredPassword = properties["USER_PASSWORD"];
                 _UserLevel = byte.Parse(properties["USER_LEVEL"]);
