@@ -225,6 +225,11 @@ namespace SOLRELIO.RTSACP
 
                 if ((retValue != null) && StatusCode.IsGood(retValue.StatusCode) && !_IsStop)
                 {
+                    if (_DataSource != null && _DataSource.Channel != null)
+                    {
+                        _DataSource.Channel.OnTrafficUpdatedEvent -= new OnTrafficUpdateDelegate(ChannelTrafficUpdatedEvent);
+                    }
+
                     _DataSource = dataSource;
 
                     dataSource.Channel.OnTrafficUpdatedEvent += new OnTrafficUpdateDelegate(ChannelTrafficUpdatedEvent);
@@ -240,8 +245,9 @@ namespace SOLRELIO.RTSACP
                         Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "Exception raised:" + e.Message, e);
                     }
                 }
-                // Only error codes release the data source; the one already stored in _DataSource
-                // is disposed but the field still refers to it.
+                // Error codes release the data source; one already stored in _DataSource is
+                // disposed but the field still refers to it. A data source that was not stored is
+                // only disconnected, as disposing it would clear the finder's shared properties.
                 if ((retValue != null) && StatusCode.IsError(retValue.StatusCode))
                 {
                     ErrorCollection.Add(retValue);
@@ -252,6 +258,11 @@ namespace SOLRELIO.RTSACP
                         dataSource.Dispose();
                         dataSource = null;
                     }
+                }
+                else if (dataSource != _DataSource)
+                {
+                    dataSource.Disconnect();
+                    dataSource = null;
                 }
             }
             catch (Exception e)
