@@ -47,6 +47,7 @@ namespace SOLRELIO.RTSACP
         public RTSACPFrame(byte readWriteOperation, byte objMSB, byte objLSB, byte dataLength, byte[] data)
         {
             ReadWriteOperation = readWriteOperation;
+            Address = (short)((objMSB << 8) | objLSB);
             DataLength = dataLength;
             Data = data;
         }
