@@ -312,9 +312,9 @@ namespace SOLRELIO.RTSACP
 
                 if (extensionReply == null)
                 {
-                    // One transaction without an ExtensionReply makes the whole call return null,
-                    // even if other transactions have one.
-                    return null;
+                    // A transaction without an ExtensionReply is skipped, and the other
+                    // transactions are still searched.
+                    continue;
                 }
 
                 ConfigurationElement extensionReplyElement = extensionReply as ConfigurationElement;
@@ -363,9 +363,11 @@ namespace SOLRELIO.RTSACP
                         }
                         else
                         {
-                            // The list built for this child replaces any names gathered earlier
-                            // rather than adding to them.
-                            items = GetDependencyParameters(expression);
+                            // The names found for this child are added to those gathered earlier.
+                            foreach (Item dependencyItem in dependecyParameters)
+                            {
+                                items.Add(dependencyItem);
+                            }
                         }
                     }
                 }
@@ -394,9 +396,12 @@ namespace SOLRELIO.RTSACP
                     {
                         Log.Info(string.Format("RTSACPCommand :: GetDependencyParameters : Expression definition {0} does not have children available", expression.Name));
                     }
-                    // Recursion returns on the first non-leaf child. Later siblings of that child
-                    // are not visited.
-                    return dependencyItems = GetDependencyParameters(expressionDefinition);
+                    // Names found under a non-leaf child are added, and later siblings are still
+                    // visited.
+                    foreach (Item nestedItem in GetDependencyParameters(expressionDefinition))
+                    {
+                        dependencyItems.Add(nestedItem);
+                    }
                 }
             }
             return dependencyItems;
@@ -1088,6 +1093,7 @@ namespace SOLRELIO.RTSACP
                     if (parameterDefinition == null)
                     {
                         Log.Error(string.Format("RTSACPCommand :: GetExpressionFromExtensionReply : Expression Definition {0} is null or children is empty", paramName));
+                        return null;
                     }
                    
                     // The first child of the extension parameter is taken as the root of its
