@@ -314,6 +314,7 @@ namespace SOLRELIO.RTSACP
                     System.Threading.Thread.CurrentThread.ManagedThreadId, 
                     System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                     System.Reflection.MethodBase.GetCurrentMethod().Name, "Exception raised:" + e.Message, e);
+                throw;
             }
 
             return frame;
