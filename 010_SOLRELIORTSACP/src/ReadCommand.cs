@@ -179,11 +179,12 @@ namespace SOLRELIO.RTSACP
                     // is used.
                     var message = this._RTSACPItemResultCollection.Where(MD => MD.Tag.Name == itemToRead.Name).FirstOrDefault();
                     itemValueResult = this.GetItemValueResult(message);                    
+                    itemValueResult.Name = itemToRead.Name;
                     diagnosticInfo.StatusCode = itemValueResult.StatusCode;
                     // Each item with an error status overwrites the overall status, so the last
                     // error wins. For example, item A with error X, item B good and item C with
                     // error Y gives Y. Statuses that are not errors leave it Good.
-                    if (StatusCode.IsError(message.StatusCode))
+                    if (message != null && StatusCode.IsError(message.StatusCode))
                         overallStatusCode = message.StatusCode;
                 }
                 catch (ConfigurationException ce)
@@ -235,11 +236,12 @@ namespace SOLRELIO.RTSACP
                    Timestamp = System.DateTime.Now,
                    TimestampSpecified = true,                 
                    QualitySpecified= false,
-                   Name = itemValueResult.Tag.Name,
-                   StatusCode=itemValueResult.StatusCode
+                   StatusCode = StatusCode.Bad.Code
                };
             if(itemValueResult != null)
             {
+                returnValue.Name = itemValueResult.Tag.Name;
+                returnValue.StatusCode = itemValueResult.StatusCode;
                 byte[] bytes=itemValueResult.Value == null ? null : itemValueResult.Value as byte[];
                 // Only a byte[] raw value is converted. Any other value, or null, leaves Value
                 // null.
