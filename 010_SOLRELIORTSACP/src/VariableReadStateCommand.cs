@@ -43,10 +43,10 @@ namespace SOLRELIO.RTSACP
                         foreach(SOLRELIO.Common.StateItemDefinition stateItem in compositeBoolItemDefn.Children)
                         {
                             // Only the first child of each state holds its expression, and it is
-                            // parsed to collect the registers that must be read. Unlike Read,
-                            // states with no children are not skipped here, so ElementAt throws;
-                            // that exception is caught only if it is a ConfigurationException.
-                            ParseExprnAndAddRTSACPItem(stateItem.Children.ElementAt(0) as SOLRELIO.Definitions.ExpressionDefinition);
+                            // parsed to collect the registers that must be read. As in Read,
+                            // states with no children are skipped.
+                            if (stateItem != null && stateItem.Children != null && stateItem.Children.Count > 0)
+                                ParseExprnAndAddRTSACPItem(stateItem.Children.ElementAt(0) as SOLRELIO.Definitions.ExpressionDefinition);
                         }
                     }
                     else
