@@ -54,7 +54,7 @@ namespace SOLRELIO.RTSACP
                     Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                               MethodBase.GetCurrentMethod().Name,
                               "WriteCommand::Write: Write item {0} is failed ",
-                              rtsACPCommandDefinition.Name);
+                              itemToWrite.Name);
                 }
 
             }
