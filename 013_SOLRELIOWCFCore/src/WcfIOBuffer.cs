@@ -75,8 +75,8 @@ namespace SOLRELIO.WCFCore
                            Address = Address,
                            ID = ID,
                            DateTime = DateTime,
-                           RequestData = RequestData.CloneToRequest(),
-                           ResponseData = ResponseData.CloneToResponse()
+                           RequestData = RequestData == null ? null : RequestData.CloneToRequest(),
+                           ResponseData = ResponseData == null ? null : ResponseData.CloneToResponse()
                        };
         }
 
