@@ -96,8 +96,7 @@ namespace SOLRELIO.WCFCore
         }
 
         /// <summary>
-        /// ServerHandle is not copied here, so the returned ItemResult keeps whatever its own
-        /// constructor sets.
+        /// ServerHandle is copied here, so the returned ItemResult keeps the same handle.
         /// </summary>
         public SOLRELIO.Data.ItemResult CloneToItemResult()
         {
@@ -105,6 +104,7 @@ namespace SOLRELIO.WCFCore
             ir.Active = base.Active;
             ir.ActiveSpecified = base.ActiveSpecified;
             ir.ClientHandle = base.ClientHandle;
+            ir.ServerHandle = base.ServerHandle;
             ir.Deadband = base.Deadband;
             ir.DeadbandSpecified = base.DeadbandSpecified;
             ir.ItemPath = base.ItemPath;
