@@ -12,6 +12,7 @@ namespace SOLRELIO.WCFCore
     public class WcfResponse
     {
         private object _Data;
+        [DataMember]
         public object Data
         {
             get { return _Data; }
@@ -20,6 +21,7 @@ namespace SOLRELIO.WCFCore
 
         private DateTime _TimeStamp = DateTime.MinValue;
 
+        [DataMember]
         public DateTime TimeStamp
         {
             get { return _TimeStamp; }
@@ -27,6 +29,7 @@ namespace SOLRELIO.WCFCore
         }
 
         private bool _IsValid = true;
+        [DataMember]
         public bool IsValid
         {
             get { return _IsValid; }
