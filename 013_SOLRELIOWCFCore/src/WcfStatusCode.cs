@@ -81,7 +81,7 @@ namespace SOLRELIO.WCFCore
         /// </summary>
         public static bool operator !=(WcfStatusCode a, WcfStatusCode b)
         {
-            return a._Code != b._Code;
+            return !(a == b);
         }
         public static bool operator !=(WcfStatusCode a, uint b)
         {
@@ -90,6 +90,8 @@ namespace SOLRELIO.WCFCore
 
         public static bool operator ==(WcfStatusCode a, WcfStatusCode b)
         {
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+                return ReferenceEquals(a, b);
             return a._Code == b._Code;
         }
 
