@@ -171,6 +171,10 @@ namespace SOLRELIO.XTERS232
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                itemValueResult = new ItemValueResult(compositeIntDataItemDef.Name)
+                {
+                    StatusCode = StatusCode.Bad.Code
+                };
             }
 
             return itemValueResult;
