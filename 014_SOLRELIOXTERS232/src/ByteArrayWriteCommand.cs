@@ -66,6 +66,9 @@ namespace SOLRELIO.XTERS232
                 foreach (BitItemDefinition bitItemDefinition in byteArrayCommandDefinition.BitItemDefinitions)
                 {
                     XTERS232CommandDefinition airSpeedCommandDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
+                    if (airSpeedCommandDefinition == null)
+                        continue;
+                    object bitValue = itemToWrite.Value;
                             // Find item in values for this DM command
                            XTERS232ItemValue itemValue = ln_values.Where(I => I.Tag.Name == bitItemDefinition.Number.ToString()).FirstOrDefault(); 
 
@@ -82,16 +85,15 @@ namespace SOLRELIO.XTERS232
                         }
 
 
-                        // A ConstValue that parses as a byte replaces the value to write. It is
-                        // stored in itemToWrite.Value, so it also applies to later bit items in
-                        // this loop.
+                        // A ConstValue that parses as a byte replaces the value to write for this
+                        // bit item only.
                         if (!string.IsNullOrEmpty(bitItemDefinition.ConstValue))
                         {
                             byte bits;
                             String strValue = Convert.ToString(bitItemDefinition.ConstValue);
                             if (Byte.TryParse(strValue, out bits))
                             {
-                                itemToWrite.Value = bitItemDefinition.ConstValue;
+                                bitValue = bitItemDefinition.ConstValue;
                             }
                         }
           
@@ -106,13 +108,13 @@ namespace SOLRELIO.XTERS232
                             userByte = new byte[1];
                             // A single byte must parse as 0 to 255. Otherwise byte.Parse throws,
                             // and that exception is not caught here.
-                            userByte[0] = byte.Parse(itemToWrite.Value.ToString());
+                            userByte[0] = byte.Parse(bitValue.ToString());
                         }
                         else if (length == 2)
                         {
                             // Big-endian 16-bit value, for example 784 = 0x0310 gives {0x03,
                             // 0x10}. The accepted range is -32768 to 32767.
-                            userByte = BitConverter.GetBytes(Convert.ToInt16(itemToWrite.Value)); //784->2byte
+                            userByte = BitConverter.GetBytes(Convert.ToInt16(bitValue)); //784->2byte
                             if (BitConverter.IsLittleEndian)
                                 Array.Reverse(userByte);
                         }
@@ -122,7 +124,7 @@ namespace SOLRELIO.XTERS232
                             // decides both the bytes and how many there are.
                             IHostToDeviceConverter hostToDeviceConverter = _DataSource.GetHostToDeviceConvertor(byteArrayCommandDefinition.DataType);
                             XTERS232ItemValue itemValuew = new XTERS232ItemValue();
-                            itemValuew.Value = itemToWrite.Value;
+                            itemValuew.Value = bitValue;
 
                             MemoryStream elements = new MemoryStream();
                             hostToDeviceConverter.Convert(itemValuew, ref elements);
@@ -158,10 +160,15 @@ namespace SOLRELIO.XTERS232
                     //Write
                     foreach (XTERS232ItemValue XtersItem in ln_values)
                     {
-                        // Status and result are overwritten on every pass, so only the last write
-                        // is reported.
-                        status = _DataSource.Write(context, XtersItem, out writeResult, out diagnosticInfo);
-                        result.StatusCode = writeResult.StatusCode;
+                        // The first failed write decides the status and result that are reported.
+                        DiagnosticInfo writeDiagnostic;
+                        StatusCode writeStatus = _DataSource.Write(context, XtersItem, out writeResult, out writeDiagnostic);
+                        if (StatusCode.IsGood(status))
+                        {
+                            status = writeStatus;
+                            result.StatusCode = writeResult.StatusCode;
+                            diagnosticInfo = writeDiagnostic;
+                        }
 
                     }
                 }
