@@ -93,11 +93,11 @@ namespace SOLRELIO.XTERS232
                 try
                 {
                     // If the definition is not a CompositeIntegerCommandDefinition, the cast
-                    // yields null, and the NullReferenceException that follows escapes this method
-                    // because only ConfigurationException is caught.
+                    // yields null, and the item is returned as Bad.
                     CompositeIntegerCommandDefinition compositeIntDataItemDef = _DataSource.XTERS232Configuration.GetDataItemDefinition(item.Name) as CompositeIntegerCommandDefinition;
 
-                    itemValueResult = GetItemValueResult(compositeIntDataItemDef);
+                    itemValueResult = (compositeIntDataItemDef != null ? GetItemValueResult(compositeIntDataItemDef) : null)
+                                      ?? new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = item.Name };
 
                     diagnosticInfo.StatusCode = (StatusCode)itemValueResult.StatusCode;
 
