@@ -72,6 +72,12 @@ namespace SOLRELIO.XTERS232
                         xters232ItemValue = new XTERS232ItemValue(dataItemDefinition);
                         itemValues.Add(xters232ItemValue);
                         XTERS232ItemValueResult xters232ItemValueResult = results.Where<XTERS232ItemValueResult>((Func<XTERS232ItemValueResult, bool>)(RC => ((ConfigurationElement)RC.Tag).Name == bitItemDefinition.Number.ToString())).FirstOrDefault<XTERS232ItemValueResult>();
+                        if (xters232ItemValueResult == null)
+                        {
+                            Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: Read result is not found for {0}.", (object)bitItemDefinition.Number.ToString()));
+                            statusCode = StatusCode.Bad;
+                            return statusCode;
+                        }
                         byte[] data = xters232ItemValueResult.Value as byte[];
                         xters232ItemValue.Value = (object)ConvertToInteger(data);
                     }
@@ -89,7 +95,8 @@ namespace SOLRELIO.XTERS232
                     }
                 }
                 // Continuous registers go out in one block write. Otherwise each is written alone,
-                // and the returned status and result come only from the last write.
+                // and the returned status and result come from the first failed write, or from the
+                // last write when all succeed.
                 if (definition.IsContinuous)
                 {
                     XTERS232ItemValueCollection values1 = new XTERS232ItemValueCollection();
@@ -106,8 +113,13 @@ namespace SOLRELIO.XTERS232
                 {
                     foreach (XTERS232ItemValue itemValue in itemValues)
                     {
-                        statusCode = _DataSource.Write(context, itemValue, out singleResult, out diagnosticInfo);
-                        result.StatusCode = (MessageId)singleResult.StatusCode;
+                        StatusCode itemStatus = _DataSource.Write(context, itemValue, out singleResult, out DiagnosticInfo itemDiagnostic);
+                        if (StatusCode.IsGood(statusCode))
+                        {
+                            statusCode = itemStatus;
+                            result.StatusCode = (MessageId)singleResult.StatusCode;
+                            diagnosticInfo = itemDiagnostic;
+                        }
                     }
                 }
                 if (!StatusCode.IsGood(statusCode))
