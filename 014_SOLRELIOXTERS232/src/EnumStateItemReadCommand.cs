@@ -77,7 +77,7 @@ namespace SOLRELIO.XTERS232
 
                     StateItemDefinition enumerationStateItemDef = null;
 
-                    if (itemResult.Value != null)
+                    if (itemResult.Value != null && compositeIntDataItemDef.EnumStateItems != null)
                     {
                         // The match compares the ToString forms, so the configured EnumValue has
                         // to print exactly as the integer result does.
