@@ -13,8 +13,8 @@ namespace SOLRELIO.XTERS232
 
         public void Convert(XTERS232ItemValue iconRS232Item, ref MemoryStream memStream)
         {
-            // A value that is out of range or not numeric is dropped without any error, so this
-            // field adds no bytes and the following fields move forward by two.
+            // A value that is out of range or not numeric raises an error, so this
+            // field is never written short and the following fields keep their place.
             try
             {
                 UInt16 tmpValue = System.Convert.ToUInt16(iconRS232Item.Value);
@@ -24,7 +24,7 @@ namespace SOLRELIO.XTERS232
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }
