@@ -93,7 +93,7 @@ namespace SOLRELIO.XTERS232
 
 
                     // Get the value for the tag
-                    itemValueResult = GetItemValueResult(compositeIntDataItemDef);
+                    itemValueResult = compositeIntDataItemDef != null ? GetItemValueResult(compositeIntDataItemDef) : new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = tagItem.Name };
 
                     diagnosticInfo.StatusCode = itemValueResult.StatusCode;
                     if (StatusCode.IsError(itemValueResult.StatusCode))
@@ -147,8 +147,10 @@ namespace SOLRELIO.XTERS232
                             string.Format("NegativeByteReadCommand::GetItemValueResult: Failed to read object {0} for  {1}", childItem.Number.ToString(), compositeIntDataItemDef.Name));
                         itemValueResult = new ItemValueResult(compositeIntDataItemDef.Name)
                         {
-                            StatusCode = readItem.StatusCode
+                            StatusCode = StatusCode.Bad.Code
                         };
+                        if (readItem != null)
+                            itemValueResult.StatusCode = readItem.StatusCode;
                         return itemValueResult;
                     }
 
@@ -167,6 +169,10 @@ namespace SOLRELIO.XTERS232
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                itemValueResult = new ItemValueResult(compositeIntDataItemDef.Name)
+                {
+                    StatusCode = StatusCode.Bad.Code
+                };
             }
 
             return itemValueResult;
