@@ -1070,9 +1070,9 @@ namespace SOLRELIO.XTERS232
                                                 {
                                                     // Parsing runs up to the byte count the notification
                                                     // handler has appended. NotEnoughData sleeps 10 ms
-                                                    // and picks up any newer count. This loop has no
-                                                    // deadline of its own, so it ends only when the
-                                                    // parser returns Completed or Error.
+                                                    // and picks up any newer count. The loop ends when
+                                                    // the parser returns Completed or Error, or when
+                                                    // _Timer expires, and the next pass then retries.
                                                     _CurrentPosition = _telitBLENumberOfBytesRecieved;
                                                     do
                                                     {
@@ -1083,7 +1083,7 @@ namespace SOLRELIO.XTERS232
                                                             _CurrentPosition = _telitBLENumberOfBytesRecieved;
                                                         }
                                                     }
-                                                    while (frameProcessStatus != FrameProcessStatus.Error && frameProcessStatus != FrameProcessStatus.Completed);
+                                                    while (frameProcessStatus != FrameProcessStatus.Error && frameProcessStatus != FrameProcessStatus.Completed && !_Timer.IsExpired);
                                                 }
                                                 else
                                                 {
