@@ -297,8 +297,8 @@ namespace SOLRELIO.XTERS232
         {
             ItemCollection dependencyParamNameColl = new ItemCollection();
 
-            // Every transaction is visited, but a missing ExtensionReply or a missing entry for
-            // the name ends the whole search with null.
+            // Every transaction is visited; one without ExtensionReply is skipped, but a missing
+            // entry for the name ends the whole search with null.
             ConfigurationElementCollection transactionCollection = GetTransactionCollection();
 
             ItemCollection dependantparamNames = new ItemCollection();
@@ -313,13 +313,13 @@ namespace SOLRELIO.XTERS232
 
                 if (element2 == null)
                 {
-                    return null;
+                    continue;
                 }
                 ConfigurationElement element1 = element2 as ConfigurationElement;
 
                 if (element1 == null)
                 {
-                    return null;
+                    continue;
                 }
 
                 // _Responses is replaced with this transaction's reply parameters, which later
@@ -364,9 +364,11 @@ namespace SOLRELIO.XTERS232
                         }
                         else
                         {
-                            // The collection built so far is replaced by the nested result, not
-                            // extended, so earlier leaf names are lost.
-                            dependencyParamNameColl = GetDependencyParameters(expression);
+                            // The nested result is added to the collection built so far.
+                            foreach (Item item in dependantparamNames)
+                            {
+                                dependencyParamNameColl.Add(item);
+                            }
                         }
                     }
                 }
@@ -384,8 +386,8 @@ namespace SOLRELIO.XTERS232
         {
             ItemCollection dependencyParamNameColl = new ItemCollection();
 
-            // Recursion stops at the first non-leaf child and returns only that child's
-            // dependencies; later siblings are not visited.
+            // Each non-leaf child is searched recursively and its dependencies are added to the
+            // collection.
             foreach (ExpressionDefinition expressionDefinition in expression.Children)
             {
                 if (expressionDefinition is BitEqualExpressionDefinition || expressionDefinition is OperandExpressionDefinition || expressionDefinition is AndExprDefinition)
@@ -403,7 +405,10 @@ namespace SOLRELIO.XTERS232
                     }
                     else
                     {
-                       return dependencyParamNameColl = GetDependencyParameters(expressionDefinition);
+                       foreach (Item item in GetDependencyParameters(expressionDefinition))
+                       {
+                           dependencyParamNameColl.Add(item);
+                       }
                     }
                 }
             }
@@ -489,9 +494,9 @@ namespace SOLRELIO.XTERS232
 
             HiPerfTimer commandExecutionTimer = new HiPerfTimer();
 
-            if (_XTERS232DataSource.ConnectionProperties != null)
+            if (_XTERS232DataSource.ConnectionProperties != null && _XTERS232DataSource.ConnectionProperties.ContainsKey("CONNECTIONTYPE"))
             {
-                // The indexer expects a CONNECTIONTYPE key whenever connection properties exist.
+                // The channel definition is looked up by the CONNECTIONTYPE key.
                 SOLRELIO.Common.ChannelDefinition channelDefinition = DeviceRegistry.Configuration.GetChannelDefinition(_XTERS232DataSource.ConnectionProperties["CONNECTIONTYPE"]);
                 if (channelDefinition != null)
                 {
@@ -508,8 +513,8 @@ namespace SOLRELIO.XTERS232
             }
             else
             {
-                // Without connection properties the wait is limited to 20000, in the timer's own
-                // units.
+                // Without connection properties or a connection type the wait is limited to 20000,
+                // in the timer's own units.
                 commandExecutionTimer.Start(20000);
             }
             AsyncQueryResult result = new AsyncQueryResult();
@@ -526,8 +531,8 @@ namespace SOLRELIO.XTERS232
             }
             
             // Polls every 10 ms until the reply completes, the timer expires or the channel stops.
-            // _Channel is read here even on the DTM path where it may be null.
-            while (!result.IsCompleted && !commandExecutionTimer.IsExpired && _Channel.IsRunning)
+            // On the DTM path without a channel only completion and the timer end the wait.
+            while (!result.IsCompleted && !commandExecutionTimer.IsExpired && (_Channel == null || _Channel.IsRunning))
             {
                 Thread.Sleep(10);
             }
@@ -536,11 +541,15 @@ namespace SOLRELIO.XTERS232
             if (commandExecutionTimer.IsExpired && (result.Response == null || result.Response.Data == null))
             {
                 // With a known connection type the timeout returns this fixed status at once,
-                // before the communication status is set; a null Response makes this assignment
-                // throw.
+                // before the communication status is set; it is stored on the Response when one
+                // exists.
                 if (_XTERS232DataSource.ConnectionProperties != null && _XTERS232DataSource.ConnectionProperties.ContainsKey("CONNECTIONTYPE"))
                 {
-                    retValue = result.Response.StatusCode = (StatusCode)0x80AC0000u;
+                    retValue = (StatusCode)0x80AC0000u;
+                    if (result.Response != null)
+                    {
+                        result.Response.StatusCode = retValue;
+                    }
                     return retValue;
                 }
 
@@ -635,14 +644,18 @@ namespace SOLRELIO.XTERS232
             // already rejected above.
             int startOffset = 2;
 
-            // inputBuffer is filled only when the command number exceeds 0xFF; for numbers up to
-            // 0xFF it stays null, and the length check inside the loop dereferences it.
+            // When the command number exceeds 0xFF the reply is shifted into a copy; for numbers
+            // up to 0xFF the reply is used as it is.
             if (_CommandNumber > 0xFF)
             {
                 // The copy keeps the original length, so the last two bytes of inputBuffer stay
                 // zero after the shift by startOffset.
                 inputBuffer = new byte[dataBuffer.Length];
                 Array.Copy(dataBuffer, startOffset, inputBuffer, 0, dataBuffer.Length - startOffset);
+            }
+            else
+            {
+                inputBuffer = dataBuffer;
             }
 
             foreach (Parameter parameter in _Responses)
