@@ -881,9 +881,13 @@ namespace SOLRELIO.XTERS232
 
             if (!string.IsNullOrEmpty(val))
             {
-                // Parse throws for text the BCD step let through but that is not a valid time
-                // (hour 25, or reversed '/' text), and nothing here catches it.
-                val = System.DateTime.Parse(val.ToString().Replace("\0", " "), System.Globalization.CultureInfo.InvariantCulture).ToString("hh:mm:ss tt");
+                // Text the BCD step let through but that is not a valid time (hour 25, or reversed
+                // '/' text) gives an empty string.
+                System.DateTime parsedTime;
+                if (System.DateTime.TryParse(val.ToString().Replace("\0", " "), System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedTime))
+                    val = parsedTime.ToString("hh:mm:ss tt");
+                else
+                    val = string.Empty;
             }
             XTERS232Item.Value = val;
         }
@@ -1013,13 +1017,12 @@ namespace SOLRELIO.XTERS232
         /// <param name="dataItem">The data item.</param>
         public void Convert(MemoryStream messageStream, ref XTERS232ItemValueResult dataItem)
         {
-            // Only seven bytes are read, into slots 7 down to 1; slot 0, the lowest byte on a
-            // little-endian host, stays zero, so the value comes from the first seven big-endian
-            // bytes.
+            // Eight bytes are read, into slots 7 down to 0, so the big-endian device value is
+            // placed in little-endian host order.
             var DoubleBytes = new byte[8];
             int iDoubleBytes = 7;
 
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < 8; i++)
             {
                 DoubleBytes[iDoubleBytes--] = (byte)messageStream.ReadByte();
             }
