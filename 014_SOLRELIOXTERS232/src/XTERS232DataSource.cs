@@ -876,6 +876,7 @@ namespace SOLRELIO.XTERS232
             {
                 Log.ErrorException("Exception while writing ", e);
                 result.StatusCode = StatusCode.Bad.Code;
+                statusCode = new StatusCode(BadStatus);
             }
             return statusCode;
         }
@@ -906,6 +907,7 @@ namespace SOLRELIO.XTERS232
             {
                 Log.ErrorException("Exception while writing ", e);
                 result.StatusCode = StatusCode.Bad.Code;
+                statusCode = new StatusCode(BadStatus);
             }
             return statusCode;
         }
