@@ -123,6 +123,7 @@ namespace SOLRELIO.XTERS232
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                diagnosticInfo = new DiagnosticInfo() { StatusCode = StatusCode.Bad };
             }
             return diagnosticInfo;
         }
