@@ -106,6 +106,10 @@ namespace SOLRELIO.XTERS232
             // nothing is added to ErrorCollection on that path.
             if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode) && !_IsStop)
             {
+                if (_DataSource != null && _DataSource != DataSource && _DataSource.Channel != null)
+                {
+                    _DataSource.Channel.OnTrafficUpdatedEvent -= ChannelTrafficUpdatedEvent;
+                }
                 _DataSource = DataSource;
                 // note may not be required as it is single threaded and the port is shared through this finder in the global invokerata source
                 DataSource.Channel.OnTrafficUpdatedEvent += ChannelTrafficUpdatedEvent;
@@ -179,6 +183,10 @@ namespace SOLRELIO.XTERS232
 
                 if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode) && !_IsStop)
                 {
+                    if (_DataSource != null && _DataSource != DataSource && _DataSource.Channel != null)
+                    {
+                        _DataSource.Channel.OnTrafficUpdatedEvent -= ChannelTrafficUpdatedEvent;
+                    }
                     _DataSource = DataSource;
                     // note may not be required as it is single threaded and the port is shared through this finder in the global invokerata source
                     DataSource.Channel.OnTrafficUpdatedEvent += ChannelTrafficUpdatedEvent;
