@@ -291,7 +291,7 @@ namespace SOLRELIO.XTERS232
                 loop = (byte)(loop + 1);
             }
 
-            // lowWord takes byte1:byte0, highWord takes byte2:byte3 shifted by 8. For example,
+            // lowWord takes byte1:byte0, highWord takes byte3:byte2 shifted by 16. For example,
             // {0x34, 0x12, 0x00, 0x00} gives 0x1234.
             byte0 = (byte)bytebuffer[0];
             byte1 = (byte)bytebuffer[1];
@@ -299,9 +299,9 @@ namespace SOLRELIO.XTERS232
 
             byte2 = (byte)bytebuffer[2];
             byte3 = (byte)bytebuffer[3];
-            highWord = (int)(byte2 << 8 | byte3);
+            highWord = (int)(byte3 << 8 | byte2);
 
-            shiftedHighWord = (int)(highWord << 8);
+            shiftedHighWord = (int)(highWord << 16);
             finalValue = (int)(shiftedHighWord | lowWord);
 
             return finalValue;
