@@ -313,9 +313,8 @@ namespace SOLRELIO.XTERS232
         /// <returns></returns>
         public Data.ItemCollection GetDependyParameterNameCollection(string parameterName)
         {
-            // This collection is returned. It is replaced, not merged, by the result of each
-            // nested expression found below, so only the last transaction and last nested
-            // expression decide what is returned.
+            // This collection is returned. The names found in each nested expression below are
+            // merged into it, across all transactions.
             Data.ItemCollection parameterCollection = new Data.ItemCollection();
             var transactionCollection = GetTransactionCollection();
             var dependencyParameterNameCollection = new Data.ItemCollection();
@@ -381,8 +380,7 @@ namespace SOLRELIO.XTERS232
                         }
                         continue;
                     }
-                    // The nested result is computed here to test for emptiness and again below to
-                    // keep it, so GetDependencyParameters runs twice for each nested node.
+                    // The nested result is computed here, tested for emptiness and merged below.
                     dependencyParameterNameCollection = GetDependencyParameters(expressionDefinition);
                     if (expressionDefinition.Children.Count < 0)
                     {
@@ -394,9 +392,11 @@ namespace SOLRELIO.XTERS232
                         continue;
                     }
 
-                    // Assignment replaces any names collected so far, including leaf names added
-                    // in this loop.
-                    parameterCollection = GetDependencyParameters(expressionDefinition);
+                    // The nested names are added to those collected so far.
+                    foreach (Data.Item dependencyItem in dependencyParameterNameCollection)
+                    {
+                        parameterCollection.Add(dependencyItem);
+                    }
                 }
             }
 
@@ -404,9 +404,8 @@ namespace SOLRELIO.XTERS232
         }
         /// <summary>
         /// Walks the children of an expression. Leaf names (bit, operand, AND) not found in
-        /// _Responses are collected, but the first non-leaf child ends the walk: its own result is
-        /// returned and any leaves gathered before it are dropped. Requires _Responses to have been
-        /// set.
+        /// _Responses are collected, and the names found under each non-leaf child are added to
+        /// them. Requires _Responses to have been set.
         /// </summary>
         private Data.ItemCollection GetDependencyParameters(Definitions.ExpressionDefinition expression)
         {
@@ -428,7 +427,10 @@ namespace SOLRELIO.XTERS232
                     Log.Info($"XTERS232Command :: GetDependencyParameters : Expression definition {expression.Name} does not have children available");
                     continue;
                 }
-                return GetDependencyParameters(expressionDefinition);
+                foreach (Data.Item dependencyItem in GetDependencyParameters(expressionDefinition))
+                {
+                    parameterCollection.Add(dependencyItem);
+                }
             }
             return parameterCollection;
         }
@@ -868,13 +870,12 @@ namespace SOLRELIO.XTERS232
         {
             // find the paramter value in the response collection whose name is same as operandExpressionDefinition name
             var param = _Responses.Where(I => I.Name == operandExpressionDefinition.Name).FirstOrDefault();
-            // A missing parameter is only logged. The return below then reads param.Value, which
-            // throws NullReferenceException when param itself is null.
+            // A missing parameter is only logged, and null is returned for it.
             if (param == null || param.Value == null)
             {
                 Log.Error($"XTERS232Command :: GetValue : Failed to parameter value {operandExpressionDefinition.Name} ");
             }
-            return param.Value;
+            return param?.Value;
         }
 
         /// <summary>
