@@ -98,8 +98,13 @@ namespace SOLRELIO.XTERS232
                     ByteItemDefinition byteItem = item.Tag.Children[0] as ByteItemDefinition;
                     if (byteItem != null)
                     {
-                        Boolean bIsSucceed = int.TryParse(byteItem.Number, out MSBNumber);
-                        bIsSucceed = int.TryParse(byteItem.Number, out LSBNumber);
+                        int parsedNumber;
+                        Boolean bIsSucceed = int.TryParse(byteItem.Number, out parsedNumber);
+                        if (bIsSucceed)
+                        {
+                            MSBNumber = parsedNumber;
+                            LSBNumber = parsedNumber;
+                        }
                     } 
                 }
 
@@ -112,7 +117,7 @@ namespace SOLRELIO.XTERS232
                 if (item.Tag.DataType.Equals("ByteArray"))
                 {
                     byte[] sByte = item.Value as byte[];
-                    if(sByte[6] == 0x54)
+                    if(sByte.Length > 15 && sByte[6] == 0x54)
                     {
                         sByte[15] = 0;
                     }
