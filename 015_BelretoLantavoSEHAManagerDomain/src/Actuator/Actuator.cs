@@ -1458,11 +1458,11 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
             {
                 throw new ArgumentNullException("lowLevel");
             }
-            // Returns early only when the object is not a P command and the actuator is offline;
-            // every other case goes on to send.
-            if (!lowLevel.IsPCommand && !OnLine)
+            // An object that is not a P command is refused, as its poll would never end; a P
+            // command goes on to send, and offline its first poll fails and is reported.
+            if (!lowLevel.IsPCommand)
             {
-                return;
+                throw new ArgumentException("SendPCommand for an object that is not a P command");
             }
 
             try
@@ -1476,6 +1476,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
                 pCommandGoing = false;
 
                 // attivazione timer di interrogazione risposta
+                DestroyCommandPTimer();
                 pCommandTimer = new Timer((o) =>
                 {
                     try
