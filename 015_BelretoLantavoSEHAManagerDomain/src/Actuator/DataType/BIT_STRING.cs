@@ -82,18 +82,18 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
         /// <returns></returns>
         private byte[] ConvertDictionaryToStringBitArray(Dictionary<Int16, String> value)
         {
-            // One bit per known entry, placed by enumeration position rather than by key, so keys
-            // 0, 1, 2... in order give bit i equal to key i.
-            BitArray bits = new BitArray(_valuesList.Count);
+            // One bit per index up to the highest known key, each entry placed at its key, so
+            // key i always gives bit i.
+            BitArray bits = new BitArray(_valuesList.Count == 0 ? 0 : _valuesList.Keys.Max() + 1);
 
             int i = 0;
             foreach (var fa in _valuesList)
             {
                 // A known bit absent from the value is written as 0.
                 if (value.ContainsKey(fa.Key))
-                    bits[i] = true;
+                    bits[fa.Key] = true;
                 else
-                    bits[i] = false;
+                    bits[fa.Key] = false;
                 i++;
             }
             return ToByteArray(bits);
