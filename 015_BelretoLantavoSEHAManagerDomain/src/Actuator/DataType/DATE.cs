@@ -126,9 +126,14 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
             catch
             {
                 ErrorList.Add(new ObjectExceptionToLog(this.ID, this.ShortName, LanguageManager.GetString(LanguageManager.Message.DateNotValid, ID)));
-                // An unreadable date is replaced with a fixed date through Value, so the Min/Max
-                // range check still applies and may throw if that date is outside the limits.
-                Value = new DateTime(2012, 1, 1);
+                // An unreadable date is replaced with a fixed date through Value, kept within the
+                // Min/Max limits so the range check still applies.
+                DateTime fallback = new DateTime(2012, 1, 1);
+                if (fallback < Min)
+                    fallback = Min;
+                else if (fallback > Max)
+                    fallback = Max;
+                Value = fallback;
                 return false;
             }
         }
