@@ -210,6 +210,8 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
                             // Only the first byte is read at first, so that a one-byte NACK or ACK
                             // can be told apart from the start of a data frame.
                             iCurrentAttempt = m_commChannel.ReceiveData(RXBuff, iCurrBuffLen, 1);
+                            if (iCurrentAttempt == 0)
+                                continue;
                             if (RXBuff[0] == Convert.ToByte(0x15))  // message "NACK" obj not supported from device
                                 throw new ObjectNotSupportedException(objToRead.ID);
 
@@ -253,9 +255,8 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
                     if (iCurrBuffLen <= 10)
                         throw new Exception(LanguageManager.GetString(LanguageManager.Message.BufferNotCorrect));
 
-                    // This checks for strictly greater, so a wait that ends exactly at
-                    // Channel_Timeout is not treated as a timeout.
-                    if (iWaitingTime > m_commChannel.Channel_Timeout)
+                    // A wait that ends with bytes still missing is treated as a timeout.
+                    if (iMessageLength > 0 || iWaitingTime > m_commChannel.Channel_Timeout)
                     {
                         if (iAttemptToRead == 3)
                             throw new Exception(LanguageManager.GetString(LanguageManager.Message.Timeout));
@@ -427,6 +428,9 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
                 }
                 catch (Exception exWr)
                 {
+                    if (lastRXBuffer == null)
+                        iPackets = 0;
+
                     if (iAttemptToRead == 3)
                     {
                         throw new ProcessReadException(exWr.Message, objToRead.ID);
@@ -465,9 +469,9 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
                 readOffset += readBytes;
             }
 
-            // If the loop stops on the timeout with bytes still missing, no exception is raised
-            // unless the waited time has gone past the limit.
-            if (waitingTime > m_commChannel.Channel_Timeout)
+            // If the loop stops on the timeout with bytes still missing, a timeout exception is
+            // raised.
+            if (remainBytesToRead > 0 || waitingTime > m_commChannel.Channel_Timeout)
                 throw new Exception(LanguageManager.GetString(LanguageManager.Message.Timeout));
         }
 
@@ -674,20 +678,22 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
 
                         secondRXBuff = new byte[secondBufferLength];
 
-                        SequentialRead(iWriteWaitingTime, secondBufferLength, secondRXBuff);
-
-                        // The first reply byte is read as part of this 5-byte block, so the NACK
-                        // check comes after the whole block has been read.
-                        int returnLength = (int)GetUnsignedInt(secondRXBuff[secondBufferLength - 2], secondRXBuff[secondBufferLength - 1]);
+                        // The first reply byte is read alone, so a one-byte NACK (still running) is
+                        // told apart from the start of the 5-byte block.
+                        SequentialRead(iWriteWaitingTime, 1, secondRXBuff);
 
                         if(secondRXBuff[0] == 0x15)
                         {
                             return false;
                         }
 
+                        SequentialRead(iWriteWaitingTime, secondBufferLength - 1, 1, secondRXBuff);
+                        int returnLength = (int)GetUnsignedInt(secondRXBuff[secondBufferLength - 2], secondRXBuff[secondBufferLength - 1]);
+
                         RXBuff = new byte[returnLength];
 
                         SequentialRead(iWriteWaitingTime, returnLength, RXBuff);
+                        SequentialRead(iWriteWaitingTime, READ_ENDING_BYTES_LENGHT, new byte[READ_ENDING_BYTES_LENGHT]);
                         // A reply length below 2 makes this array size negative and throws; the
                         // attempt is then retried like any other failure.
                         resultBytes = new byte[returnLength - 2];
