@@ -447,7 +447,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
                 if (_obj == null)
                     return;
 
-                (_obj as STRING_TABLE).Value = "A\tB\n" + SecurityManager.CurrentUserInfo.UserId + "\t" + SecurityManager.CurrentUserInfo.Password + "\n\n";
+                (_obj as STRING_TABLE).Value = "A\tB\n" + SecurityManager.CurrentUserInfo.UserId + "\t" + "\n\n";
 
                 LowLevelObject _writeObj = GetLowLevelObject(-10);
                 base.ActuatorProtocol.WriteObject(_writeObj);
