@@ -186,6 +186,10 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Configuration
             Properties.Settings.Default.Baud_Rate_485 = Baud_Rate_485;
             Properties.Settings.Default.Read_Timeout = Read_Timeout;
             Properties.Settings.Default.Read_NoFixedLenghtObject_Timeout = Read_NoFixedLenghtObject_Timeout;
+            Properties.Settings.Default.Write_Timeout = Write_Timeout;
+            Properties.Settings.Default.Flush_Timeout = Flush_Timeout;
+            Properties.Settings.Default.Read_ADS_WaitingTime = Read_ADS_WaitingTime;
+            Properties.Settings.Default.ChannelTimer_Timeout = ChannelTimerTimeout;
             Properties.Settings.Default.Com_Parity = Com_Parity;
             Properties.Settings.Default.Com_DataBits = Com_DataBits;
             Properties.Settings.Default.Com_StopBits = Com_StopBits;
