@@ -161,13 +161,12 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Language
 
                         ParseMinMaxComplexObject (param, out minStr, out maxStr, out defaultStr, out min, out max, out def, out obj);
 
-                        // obj is read for its ObjectType without a null check here, while its
-                        // Value is guarded, so this step relies on the parameter's ID resolving to
-                        // a StandardActuatorObject.
+                        // obj's Value and ObjectType are both guarded here, since the parameter's
+                        // ID may not resolve to a StandardActuatorObject.
                         ObjectInfo _obj = ObjectInfo.Create (param.ID, param.Name, param.Help, param.ShortName, param.Flags,
                         param.DataType, param.DisplayFormat, LowLevelObject.ParsePasswordLevel (param.PasswordLevel), param.Unit,
                         defaultStr, minStr, maxStr, min, max, def, obj != null ? obj.Value : null, llo.CanRead,
-                        llo.CanWrite, _block, _tab, llo.Length, llo.ReadOnly, llo.WriteOnly, llo.IsCommand, llo.ParamType, obj.ObjectType, llo.IsStandardCyclicalWritingSupported, llo.IsStandardCyclicalReadingSupported, llo.IsPCommand);
+                        llo.CanWrite, _block, _tab, llo.Length, llo.ReadOnly, llo.WriteOnly, llo.IsCommand, llo.ParamType, obj != null ? obj.ObjectType : default (StandardType), llo.IsStandardCyclicalWritingSupported, llo.IsStandardCyclicalReadingSupported, llo.IsPCommand);
 
                         if (Actuator.Actuator.CurrentActuator.EnumerationResolver.HasEnumeration (param))
                         {
@@ -205,7 +204,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Language
                             ObjectInfo _obj = ObjectInfo.Create (param.ID, param.Name, param.Help, param.ShortName, param.Flags,
                             param.DataType, param.DisplayFormat, LowLevelObject.ParsePasswordLevel (param.PasswordLevel), param.Unit,
                             defaultStr, minStr, maxStr, min, max, def, obj != null ? obj.Value : null, llo.CanRead,
-                            llo.CanWrite, _block, _tab, llo.Length, llo.ReadOnly, llo.WriteOnly, llo.IsCommand, llo.ParamType, obj.ObjectType, llo.IsStandardCyclicalWritingSupported, llo.IsStandardCyclicalReadingSupported, llo.IsPCommand);
+                            llo.CanWrite, _block, _tab, llo.Length, llo.ReadOnly, llo.WriteOnly, llo.IsCommand, llo.ParamType, obj != null ? obj.ObjectType : default (StandardType), llo.IsStandardCyclicalWritingSupported, llo.IsStandardCyclicalReadingSupported, llo.IsPCommand);
 
                             if (Actuator.Actuator.CurrentActuator.EnumerationResolver.HasEnumeration (param))
                             {
@@ -232,7 +231,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Language
                             ObjectInfo _obj = ObjectInfo.Create (param.ID, param.Name, param.Help, param.ShortName, param.Flags,
                             param.DataType, param.DisplayFormat, LowLevelObject.ParsePasswordLevel (param.PasswordLevel), param.Unit,
                             defaultStr, minStr, maxStr, min, max, def, obj != null ? obj.Value : null, llo.CanRead,
-                            llo.CanWrite, _block, _tab, llo.Length, llo.ReadOnly, llo.WriteOnly, llo.IsCommand, llo.ParamType, obj.ObjectType, llo.IsStandardCyclicalWritingSupported, llo.IsStandardCyclicalReadingSupported, llo.IsPCommand);
+                            llo.CanWrite, _block, _tab, llo.Length, llo.ReadOnly, llo.WriteOnly, llo.IsCommand, llo.ParamType, obj != null ? obj.ObjectType : default (StandardType), llo.IsStandardCyclicalWritingSupported, llo.IsStandardCyclicalReadingSupported, llo.IsPCommand);
 
                             if (Actuator.Actuator.CurrentActuator.EnumerationResolver.HasEnumeration (param))
                             {
