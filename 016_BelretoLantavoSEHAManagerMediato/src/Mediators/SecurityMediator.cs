@@ -203,8 +203,8 @@ namespace Belreto.Lantavo.SEHAManager.Mediators.Mediators {
             var root = new SObjectDTO(null) { ID = "", Name = tabInfo.Name };
             tabInfo.Objects.ForEach(objectInfo => {
                 if (!objectInfo.Hidden && Actuator.CurrentActuator.SecurityManager.IsAWritableSObjectAllowed((int)objectInfo.ID) && objectInfo.DisplayFormat != DataAccess.Enum.DisplayFormat.PASSWORD) {
-                    // Value.ToString() throws if an object's value is null.
-                    root.SubOjects.Add(new SObjectDTO(root) { ID = objectInfo.ID.ToString(), Value = objectInfo.Value.ToString(), Name = objectInfo.Name });
+                    // An object whose value is null is exported with a null value.
+                    root.SubOjects.Add(new SObjectDTO(root) { ID = objectInfo.ID.ToString(), Value = objectInfo.Value?.ToString(), Name = objectInfo.Name });
                 }
             }
             );
@@ -216,7 +216,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators.Mediators {
                 var tabRoot = new SObjectDTO(root) { ID = "", Name = tabInfo.Name };
                 tabInfo.Objects.ForEach(objectInfo => {
                     if (!objectInfo.Hidden && Actuator.CurrentActuator.SecurityManager.IsAWritableSObjectAllowed((int)objectInfo.ID) && objectInfo.DisplayFormat != DataAccess.Enum.DisplayFormat.PASSWORD) {
-                        tabRoot.SubOjects.Add(new SObjectDTO(tabRoot) { ID = objectInfo.ID.ToString(), Value = objectInfo.Value.ToString(), Name = objectInfo.Name });
+                        tabRoot.SubOjects.Add(new SObjectDTO(tabRoot) { ID = objectInfo.ID.ToString(), Value = objectInfo.Value?.ToString(), Name = objectInfo.Name });
                     }
                 }
                 );
@@ -264,7 +264,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators.Mediators {
                     var tabRoot = new SObjectDTO(blockRoot) { ID = "", Name = tabInfo.Name };
                     tabInfo.Objects.ForEach(objectInfo => {
                         if (!objectInfo.Hidden && Actuator.CurrentActuator.SecurityManager.IsAWritableSObjectAllowed((int)objectInfo.ID) && objectInfo.DisplayFormat != DataAccess.Enum.DisplayFormat.PASSWORD) {
-                            tabRoot.SubOjects.Add(new SObjectDTO(tabRoot) { ID = objectInfo.ID.ToString(), Value = objectInfo.Value.ToString(), Name = objectInfo.Name });
+                            tabRoot.SubOjects.Add(new SObjectDTO(tabRoot) { ID = objectInfo.ID.ToString(), Value = objectInfo.Value?.ToString(), Name = objectInfo.Name });
                         }
                     }
                     );
@@ -336,9 +336,9 @@ namespace Belreto.Lantavo.SEHAManager.Mediators.Mediators {
                     data = this.PrepareMVCDictionaryForReadAllAllowedData();
                     break;
                 } else if (obj.ExportationObjectType == ExportationObjectType.ALL_PARAM) {
-                    // The helpers below call Dictionary.Add. If two selections name the same
-                    // object, for example parameters plus one log that is also a parameter, Add
-                    // throws on the duplicate key.
+                    // The helpers below skip or merge an object that an earlier selection has
+                    // already added, for example parameters plus one log that is also a
+                    // parameter.
                     SecurityMediator.PreapreDataDictionaryWithFilterForPositiveObjectIDs(data);
                 } else if (obj.ExportationObjectType == ExportationObjectType.ALL_LOG) {
                     // Log objects are passed to the list overload, which returns at once when the
@@ -380,7 +380,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators.Mediators {
                     tabInfo.Objects.ForEach(objectInfo => {
                         // Only IDs above zero are included as parameters, so zero and negative IDs
                         // never appear.
-                        if (!objectInfo.Hidden && Actuator.CurrentActuator.SecurityManager.CanReadObject((int)objectInfo.ID) && objectInfo.ID > 0) {
+                        if (!objectInfo.Hidden && Actuator.CurrentActuator.SecurityManager.CanReadObject((int)objectInfo.ID) && objectInfo.ID > 0 && !data.ContainsKey(objectInfo.ID.ToString())) {
                             data.Add(objectInfo.ID.ToString(), null);
                         }
                     });
