@@ -204,9 +204,11 @@ namespace Belreto.Lantavo.SEHAManager.MVC
 
         private void UserDataErrorsHandler(IList<MVCError> listUserDataError)
         {
-            // This replaces the list rather than adding to it, so a later Clear in ProcessData
-            // acts on whichever list the controller sent last.
-            this.ListUserDataError = listUserDataError;
+            // The errors are added to the list, so errors of every view in one run are kept.
+            foreach (var aMVCError in listUserDataError)
+            {
+                this.ListUserDataError.Add(aMVCError);
+            }
         }
 
         private void sendUserDataErrorToForm(IList<MVCError> listMVCError)
