@@ -8,7 +8,7 @@ namespace Belreto.Framework.Cryptography
     {
         public static string GetHash(string text)
         {
-            var asciiBytes = Encoding.ASCII.GetBytes(text);
+            var asciiBytes = Encoding.UTF8.GetBytes(text);
             var sha1 = new SHA1Managed();
             var bytes = sha1.ComputeHash(asciiBytes);
             return BitConverter.ToString(bytes);
