@@ -45,8 +45,8 @@ namespace Belreto.Framework.Report.Excel
         {
             get
             {
-                return (int)comObject.GetType().InvokeMember("Zoom",
-                        BindingFlags.GetProperty, null, comObject, null);
+                return Convert.ToInt32(comObject.GetType().InvokeMember("Zoom",
+                        BindingFlags.GetProperty, null, comObject, null));
             }
             set
             {
