@@ -208,10 +208,11 @@ namespace NationalInstruments.FieldBus
 					throw new FBUnknownException();
 			}
 
-			// The ordinal string itself becomes the object name, replacing whatever
-			// nifGetObjectName returned; the type lookup and the cached Parameter.Name both use
+			// When nifGetObjectName found no name, the ordinal string itself becomes the object
+			// name; the type lookup and the cached Parameter.Name both use
 			// it.
-			objName = interMac.NIFB_ORDINAL(index);
+			if(error == ErrorCode.E_NOT_FOUND)
+				objName = interMac.NIFB_ORDINAL(index);
 			
 			switch((ErrorCode)nifb.nifGetObjectType(this.ud, objName, out objectTypeList_t))
 			{
