@@ -164,6 +164,7 @@ namespace PRINENOR.Core
                     {
                         return;
                     }
+                    object previousUserValue = _UserValue;
                     foreach (EnumItem enumdata in Enumeration)
                     {
                         if (enumdata.Value.ToString() == value.ToString())
@@ -176,7 +177,7 @@ namespace PRINENOR.Core
                     }
                     // Whether or not a match was found, the raw value given is what ends up stored
                     // as the user value, replacing the matched item's value.
-                    OldValue = _UserValue;
+                    OldValue = previousUserValue;
                     _UserValue = value;
                 }
             }
