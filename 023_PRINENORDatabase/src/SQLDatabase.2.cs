@@ -116,6 +116,7 @@ namespace PRINENOR.Database
             {
                 Log.ErrorException("SQLDatabase :: AddRows() :: Error occurred while adding rows. " + e.StackTrace, e);
                 CloseConnection();
+                throw;
             }
 
         }
@@ -164,6 +165,7 @@ namespace PRINENOR.Database
             {
                 Log.ErrorException("SQLDatabase :: AddRows() :: Error occurred while adding rows "+ e.StackTrace, e);
                 CloseConnection();
+                throw;
             }
         }
 
@@ -197,7 +199,7 @@ namespace PRINENOR.Database
                                 }
 
                                 // Update runs once per row, so earlier rows of the same table are
-                                // already stored if a later row fails; the catch logs and returns
+                                // already stored if a later row fails; the catch logs and rethrows
                                 // without undoing them.
                                 sqlAdapter.Update(dataset);
                             }
@@ -211,6 +213,7 @@ namespace PRINENOR.Database
             {
                 Log.ErrorException("SQLDatabase :: AddRowsWithPrimaryKeys() :: Error occurred while adding rows "+ e.StackTrace, e);
                 CloseConnection();
+                throw;
             }
         }
 
@@ -243,7 +246,7 @@ namespace PRINENOR.Database
 
                                     // Update runs once per row; if a later row fails, earlier rows
                                     // of this table and all earlier tables remain inserted, as the
-                                    // catch only logs.
+                                    // catch logs and rethrows without undoing them.
                                     sqlAdapter.Update(dataset);
                                 }
                             }
@@ -256,6 +259,7 @@ namespace PRINENOR.Database
             {
                 Log.ErrorException("SQLDatabase :: AddMultipleRows() :: Error occurred while adding Multiple rows " + e.StackTrace, e);
                 CloseConnection();
+                throw;
             }
 
         }
