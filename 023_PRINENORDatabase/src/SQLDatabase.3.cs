@@ -85,6 +85,9 @@ namespace PRINENOR.Database
                     catch
                     {
                         Log.Error("CreateSqlCeConnection:Corrupted or UnKnown SQLCE Database File Found");
+                        // Keep a copy of the existing file before it is rebuilt. If the copy
+                        // fails, the file is left untouched.
+                        File.Copy(fileLocation, fileLocation + ".bak", true);
                         File.Delete(fileLocation);
                         // The recursive call finds no file, so it rebuilds the database with
                         // constraints always applied, whatever the caller passed. When it returns,
