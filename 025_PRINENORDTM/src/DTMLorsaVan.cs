@@ -299,8 +299,8 @@ namespace PRINENOR.DTM
             if (this._DtmBase.OnlineDevice != null && this._DtmBase.OnlineDevice.ResourceProvider != null)
             {
                 string messageParam1 = this._DtmBase.OnlineDevice.ResourceProvider.GetString(validationMessagePart2);
-                // DtmInfo is dereferenced here although it may be null on this path.
-                string messageArg = string.IsNullOrEmpty(_DtmBase.DtmInfo.Name) == true ? _DtmBase.SystemGuiLabel : _DtmBase.DtmInfo.Name;
+                // DtmInfo may be null on this path, in which case the GUI label is used.
+                string messageArg = (_DtmBase.DtmInfo == null || string.IsNullOrEmpty(_DtmBase.DtmInfo.Name)) ? _DtmBase.SystemGuiLabel : _DtmBase.DtmInfo.Name;
                 validationMessagePart2 = string.Format(messageParam1, messageArg);
             }
 
