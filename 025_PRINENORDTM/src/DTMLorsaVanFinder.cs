@@ -90,7 +90,7 @@ namespace PRINENOR.DTM
                                     deviceIdentity.HartDeviceMfgID = Convert.ToInt32(Convert.ToString(result.Value));
                                 else
                                     // Device Manufacturer Code not found.
-                                    deviceIdentity.HartDeviceMfgID = Convert.ToInt32(itemValueResults["VA_MfgId"].Value);
+                                    deviceIdentity.HartDeviceMfgID = result != null ? Convert.ToInt32(result.Value) : -1;
                                 result = itemValueResults.Where(I => I.Name == "VA_RevLevelUnivCmdDoc").FirstOrDefault();
                                 if (result != null && result.Value != null)
                                     deviceIdentity.HARTRevision = Convert.ToInt32(result.Value.ToString());
