@@ -328,8 +328,7 @@ namespace PRINENOR.FF
         }
 
         /// <summary>
-        /// Only the first segment that has children is searched; devices on later segments are not
-        /// found.
+        /// Every segment that has children is searched until a device at the address is found.
         /// </summary>
         private Device GetFieldbusDevice(int address)
         {
@@ -339,7 +338,11 @@ namespace PRINENOR.FF
                 {
                     if (segment != null && segment.Children != null && segment.Children.Count > 0)
                     {
-                        return segment.Children.Where(D => D is Device && (D as Device).Address == address).FirstOrDefault() as Device;
+                        Device foundDevice = segment.Children.Where(D => D is Device && (D as Device).Address == address).FirstOrDefault() as Device;
+                        if (foundDevice != null)
+                        {
+                            return foundDevice;
+                        }
                     }
                 }
             }
@@ -429,7 +432,7 @@ namespace PRINENOR.FF
                 DiagnosticInfo diagnosticInfo = null;
 
                 OperationContext context = new OperationContext { NumberOfRetry = 0 };
-                statusCode = _DataSource.Read(context, parameterSetVersionItem, out parameterSetVersionItemValueResult, out diagnosticInfo);
+                StatusCode optionalStatus = _DataSource.Read(context, parameterSetVersionItem, out parameterSetVersionItemValueResult, out diagnosticInfo);
 
                 if (_IsStop)
                 {
@@ -437,7 +440,7 @@ namespace PRINENOR.FF
                     Log.Info(string.Format("Polling is stopped for port {0} at address {1}", ConnectionProperties["PORT"], address));
                     return;
                 }
-                if (StatusCode.IsGood(statusCode) && parameterSetVersionItemValueResult != null && parameterSetVersionItemValueResult.Value != null && deviceIdentity != null)
+                if (StatusCode.IsGood(optionalStatus) && parameterSetVersionItemValueResult != null && parameterSetVersionItemValueResult.Value != null && deviceIdentity != null)
                 {
                     Log.Info(string.Format("Parameter set version is: {0}", Convert.ToString(parameterSetVersionItemValueResult.Value)));
                     deviceIdentity.ParameterSetVersion = Convert.ToString(parameterSetVersionItemValueResult.Value);
@@ -451,7 +454,7 @@ namespace PRINENOR.FF
                 DiagnosticInfo diagnosticInfo = null;
 
                 OperationContext context = new OperationContext { NumberOfRetry = 0 };
-                statusCode = _DataSource.Read(context, devRevisionItem, out devRevisionItemValueResult, out diagnosticInfo);
+                StatusCode optionalStatus = _DataSource.Read(context, devRevisionItem, out devRevisionItemValueResult, out diagnosticInfo);
 
                 if (_IsStop)
                 {
@@ -459,7 +462,7 @@ namespace PRINENOR.FF
                     Log.Info(string.Format("Polling is stopped for port {0} at address {1}", ConnectionProperties["PORT"], address));
                     return;
                 }
-                if (StatusCode.IsGood(statusCode) && devRevisionItemValueResult != null && devRevisionItemValueResult.Value != null && deviceIdentity != null)
+                if (StatusCode.IsGood(optionalStatus) && devRevisionItemValueResult != null && devRevisionItemValueResult.Value != null && deviceIdentity != null)
                 {
                     Log.Info(string.Format("Dev Revision is: {0}", Convert.ToString(devRevisionItemValueResult.Value)));
                     deviceIdentity.DevRevision = Convert.ToInt32(devRevisionItemValueResult.Value);
@@ -473,8 +476,7 @@ namespace PRINENOR.FF
                 DeviceList.Remove(DeviceList.Where(D => D.Address == address && D["CONNECTIONTYPE"] == ConnectionProperties["CONNECTIONTYPE"]).FirstOrDefault());
             }
 
-            // statusCode holds the last read made, so a failed revision read alone keeps the
-            // device out of the list.
+            // statusCode holds the tag read result; the optional revision reads do not change it.
             if (StatusCode.IsGood(statusCode) && !string.IsNullOrEmpty(deviceIdentity.DeviceModel))
             {
                 AddDeviceList(deviceIdentity);
