@@ -341,7 +341,7 @@ namespace PRINENOR.FF
                         for (int cnt = 0; cnt < value.Length; /*Nothing*/ )
                         {
                             // Each group reads exactly three characters. A value whose length is
-                            // not a multiple of 3 indexes past its end and throws.
+                            // not a multiple of 3 is padded with zero bytes.
                             int processed = cnt + 3; 
 
                             // combine first three characters into 24 bits in target ulong
@@ -352,7 +352,10 @@ namespace PRINENOR.FF
                                 target <<= 8;
                                 // Each char is ORed in whole. Only characters below 256 fit in the
                                 // 8 bits that the shift leaves free.
-                                target |= value[cnt];
+                                if (cnt < value.Length)
+                                {
+                                    target |= value[cnt];
+                                }
                             }
                             // shift extra 8 bits over so that all 32 are used
                             target <<= 8;
