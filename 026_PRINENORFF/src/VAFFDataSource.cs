@@ -833,7 +833,8 @@ namespace PRINENOR.FF
             ListMonitoringItems();
 
             // A new thread is created only when none is alive. Only a new thread starts with empty
-            // register and parameter caches and with one-time publishing enabled again.
+            // register and parameter caches and with one-time publishing enabled again. A thread
+            // still alive after PausePolling or Disconnect is kept, with its stop flag cleared.
             if ((_PollingThread == null) || (!_PollingThread.IsAlive))
             {
                 OneTimeReadUpdateCompleted = _StartPollingThread = false;
@@ -844,6 +845,8 @@ namespace PRINENOR.FF
                 _PollingThread.IsBackground = true;
                 _PollingThread.Start();
             }
+            else
+                _StartPollingThread = false;
 
             // These flags are set on every call, so calling this again after StopPolling resumes
             // the existing thread.
@@ -1144,7 +1147,7 @@ namespace PRINENOR.FF
         public override FFParameter GetFFParameter(string name)
         {
             FFParameter ffParameter = null;
-            lock (_VAModbusRegisterReadObject)
+            lock (_VAFFParameterReadObject)
             {
                 ffParameter = _VAFFParameter.Where(R => R.Name == name).FirstOrDefault();
             }
