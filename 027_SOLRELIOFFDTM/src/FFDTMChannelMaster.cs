@@ -137,14 +137,13 @@ namespace SOLRELIO.FFDTM
                     _Devices.Remove(dataSource);
                 }
             }
-            // Every release stops the master thread, even if other devices still hold a reference.
-            Shutdown();
-
+            // The master thread is stopped only when the last device releases the channel.
             _ReferenceCount -= 1;
             // The channel is unregistered only when the last reference is released, so
             // GetOrCreateChannel builds a new one next time.
             if (_ReferenceCount <= 0)
             {
+                Shutdown();
                 ObjectRegistry.GetInstance().RemoveComponentInstance(_Name, typeof(IChannel));
                 Log.Info("Channel is closed for the port");
             }
@@ -226,17 +225,18 @@ namespace SOLRELIO.FFDTM
                             {
                                 if (CurrentRequest.AsyncResult != null)
                                 {
-                                    // A failure here leaves the state at Send, so the same request
-                                    // is sent again on the next pass.
+                                    // A failure here completes the caller's result as Bad and the
+                                    // machine returns to Idle.
                                     var statusCode = StatusCode.Bad;
-                                    var res = new AsyncQueryResult
+                                    var res = CurrentRequest.AsyncResult as AsyncQueryResult;
+                                    if (res != null)
                                     {
-                                        IsCompleted = true
-                                    };
-                                    res.Response.StatusCode = statusCode.Code;
-                                    CurrentRequest.AsyncResult = res;
+                                        res.Response.StatusCode = statusCode.Code;
+                                        res.IsCompleted = true;
+                                    }
                                 }
                             }
+                            _FFRequestState = FFRequestState.Idle;
                         }
                         break;
 
@@ -320,8 +320,8 @@ namespace SOLRELIO.FFDTM
         /// </summary>
         private void Send()
         {
-            // Zeroes the shared buffer so bytes from the previous request cannot leak into this
-            // one.
+            // Starts from a fresh zeroed buffer so bytes from the previous request cannot leak
+            // into this one.
             Reset();
             if (OnDTMExecuteCommandEvent != null && _CurrentRequest != null)
             {
@@ -362,10 +362,7 @@ namespace SOLRELIO.FFDTM
 
         private void Reset()
         {
-            for (int ctr = 0; ctr < _DataBuffer.Length; ctr++)
-            {
-                _DataBuffer[ctr] = 0;
-            }
+            _DataBuffer = new byte[_DataBuffer.Length];
         }
 
         protected override void SetIOBufferRequest()
