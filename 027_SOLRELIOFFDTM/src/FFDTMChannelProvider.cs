@@ -50,8 +50,9 @@ namespace SOLRELIO.FFDTM
                     channel.Connect(out diagnosticInfo);
 
 
-                    ObjectRegistry.GetInstance().RegisterComponentInstance(channelIdentity.UniqueKey, typeof(IChannel),
-                        channel);
+                    if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode))
+                        ObjectRegistry.GetInstance().RegisterComponentInstance(channelIdentity.UniqueKey, typeof(IChannel),
+                            channel);
 
                 }
                 else
