@@ -747,11 +747,13 @@ namespace SOLRELIO.FFDTM
 				if(!_Communication.TransactionRequest(invokeId, smIdentityResponseXml))
 				{
 					this._ConnectionStatus = CommunicationStatus.NotConnected;
+					_DtmState = DTMState.Online;
 					Log.Debug(string.Format("FFDeviceDTMBase::SendSMIdentityRequest ConnectionStatus changed to {0}",this._ConnectionStatus));
 					OnFunctionChanged();
 					// If the request is not accepted, the state is reset so that later responses
 					// are not taken as identity replies.
 					this._FFH1CommunicationState = FFH1CommunicationState.NoIdentity;
+					SetOnlineSignalEvent();
 					Log.Error("FFDeviceDTMBase::SendSMIdentityRequest TransactionRequest failed");
 					return;
 				}
@@ -788,6 +790,11 @@ namespace SOLRELIO.FFDTM
 			if(retVal)
 			{
 				Log.Error("FFDeviceDTMBase::HandleSMIdentifyResponse:CommunicationError");
+				this._ConnectionStatus = CommunicationStatus.NotConnected;
+				_DtmState = DTMState.Online;
+				this._FFH1CommunicationState = FFH1CommunicationState.NoIdentity;
+				OnFunctionChanged();
+				SetOnlineSignalEvent();
 				return retVal;
 			}
 			this._DeviceID = smIdentityParser.GetResponseEntryDeviceID();
@@ -1453,6 +1460,8 @@ namespace SOLRELIO.FFDTM
 			}
 			// If the enqueue fails, the result is already completed with an error, but the method
 			// still falls through to the blocking wait below and waits for the timeout.
+			AutoResetEvent waitForResponse = new AutoResetEvent(false);
+			_WaitForResponse = waitForResponse;
 			if (!_TransactionManager.Enqueue(query))
 			{
 				result.Response.StatusCode = StatusCode.BadUnknownResponse;
@@ -1465,8 +1474,7 @@ namespace SOLRELIO.FFDTM
 				};
 			}
 			//this blocking call is required because single transaction worker thread is there
-			_WaitForResponse = new AutoResetEvent(false);
-			_WaitForResponse.WaitOne(Convert.ToInt32(_FFCommunicationTimeout));
+			waitForResponse.WaitOne(Convert.ToInt32(_FFCommunicationTimeout));
 			return result;
 		}
 
