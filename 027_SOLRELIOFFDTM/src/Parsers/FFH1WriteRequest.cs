@@ -16,7 +16,7 @@ namespace SOLRELIO.FFDTM.Parsers
 
         /// <summary>
         /// A failed index or sub-index stops here with false. The data and reference steps both run
-        /// regardless, and the returned value is the reference step's result.
+        /// regardless, and false is returned if either of them fails.
         /// </summary>
         public bool SetWriteRequestData(int index, int subIndex, string commRef, string cmdData)
         {
@@ -38,12 +38,12 @@ namespace SOLRELIO.FFDTM.Parsers
             {
                 Log.Error("FFH1WriteRequest::SetWriteRequestData: Failed to set CommunicationData");
             }
-            bRet = SetCommunicationReference(commRef);
-            if (!bRet)
+            bool bRefRet = SetCommunicationReference(commRef);
+            if (!bRefRet)
             {
                 Log.Error("FFH1WriteRequest::SetWriteRequestData: Failed to set Communication Reference");
             }
-            return bRet;
+            return bRet && bRefRet;
         }
 
         /// <summary>
