@@ -87,9 +87,12 @@ namespace PRINENOR.Hart
 
             this.InitializeData();
             // Order matters: data is initialised before the register range is read, and the raw
-            // command group is added last.
+            // command group is added last when the channel is a master channel.
             this.GetRegisterRange();
-            this.AddRawHartCommand();
+            if (_Channel is AMSChannelMaster)
+            {
+                this.AddRawHartCommand();
+            }
             return diagnosticInfo;
         }
 
