@@ -250,6 +250,7 @@ namespace PRINENOR.Hart
         public VAHartDataSource(NamedProperties connectionProperties)
             : base(connectionProperties)
         {
+            _ItemCollection = new ItemCollection();
         }
              
 
@@ -285,15 +286,15 @@ namespace PRINENOR.Hart
             int kk = 26;
             try
             {
-                // Each group starts itemsPerGroup items after the previous one, but the group size
-                // starts at 26 and shrinks by one per group. Example with 101 items and a step of
-                // 26: groups start at 0, 26, 52 and 78, and their end limits are 26, 51, 75 and
-                // 98. If an index runs past the end, the exception is logged and false is
-                // returned, with the groups built so far kept.
+                // Each group starts itemsPerGroup items after the previous one and holds up to
+                // itemsPerGroup items. Example with 101 items and a step of 26: groups start at
+                // 0, 26, 52 and 78, and the last group holds the remaining 23 items. If an
+                // exception occurs, it is logged and false is returned, with the groups built so
+                // far kept.
                 for (int groupIndex  = 0; groupIndex < itemValueCollection.Count; groupIndex += itemsPerGroup )
                 {
                     ModbusOverHartItemCollection tempCollection = new ModbusOverHartItemCollection();
-                    for (int j = groupIndex; j < kk + groupIndex; j++)
+                    for (int j = groupIndex; j < itemsPerGroup + groupIndex && j < itemValueCollection.Count; j++)
                     {
                         tempCollection.Add(itemValueCollection[j]);
                     }
@@ -993,8 +994,9 @@ namespace PRINENOR.Hart
             try
             {
                 // A new thread and a fresh empty cache are created only when no polling thread is
-                // alive. Otherwise the existing thread and cache are reused, and only the pause
-                // and update flags are reset.
+                // alive. Otherwise the existing thread and cache are reused, and only the stop,
+                // pause and update flags are reset.
+                _StartPollingThread = false;
                 if (_PollingThread == null || !_PollingThread.IsAlive)
                 {
                     //The Onetime Read should be done only once during the Polling Thread
@@ -1457,7 +1459,7 @@ namespace PRINENOR.Hart
         public override void PausePolling()
         {
             // Pause sets the stop flag too, so the polling thread exits. A later StartPolling then
-            // creates a new thread with an empty cache.
+            // creates a new thread with an empty cache, or keeps the thread if it is still alive.
             _StartPollingThread = this.PausePollingThread = true;
             this.OneTimeReadCompleted = this.IsAutoStopAfterOneCompleRead = this.CanReadAndUpdate = false;
         }
