@@ -189,7 +189,7 @@ namespace PRINENOR.Hart
                                 break;
                             }
 
-                            if (instUniqueAddressResults != null && instUniqueAddressResults.Count > 0)
+                            if (instUniqueAddressResults != null && instUniqueAddressResults.Count > 0 && instChannelInfoResults != null)
                             {
                                 string addressSet = string.Empty;
                                 ConnectionProperties.TryGetValue("ADDRESSSET", out addressSet);
@@ -295,9 +295,9 @@ namespace PRINENOR.Hart
                             else
                             {
                                 Log.Error("Failed to read Instrument unique address parameter");
-                                // If unique addresses are missing, the loop moves to the next mux
-                                // and skips both the LDM revision read and the stale-record
-                                // cleanup at 322.
+                                // If unique addresses or channel info are missing, the loop
+                                // moves to the next mux and skips both the LDM revision read and
+                                // the stale-record cleanup at 322.
                                 continue;
                             }
                             
@@ -510,7 +510,8 @@ namespace PRINENOR.Hart
             _OperationContext = new OperationContext { NumberOfRetry = 0 };
             // This clears the collection from the previous read. It throws if no read has yet
             // produced a collection.
-            _ValueResultCollection.Clear();
+            if (_ValueResultCollection != null)
+                _ValueResultCollection.Clear();
             Log.Info("FindTransmitters Step: 11-" + 3);
             _StatusCode = _DataSource.Read(_OperationContext, _ItemsToRead, out _ValueResultCollection, out _DiagnosticInfoCollection);
             Log.Info("FindTransmitters Step: 11-" + 4);
