@@ -175,12 +175,14 @@ namespace SOLRELIO.HartDTM
             if (channel == null)
             {
                 Log.Error("ChannelParameters::AddDummyFDTRanges: Failed to get FDTChannel element");
+                return false;
             }
 
             var ranges = CreateElement("fdt:Ranges");
             if (ranges == null)
             {
                 Log.Error("ChannelParameters::AddDummyFDTRanges: Failed to create Ranges");
+                return false;
             }
             channel.Add(ranges);
 
@@ -188,6 +190,7 @@ namespace SOLRELIO.HartDTM
             if (range == null)
             {
                 Log.Error("ChannelParameters::AddDummyFDTRanges: Failed to create Range");
+                return false;
             }
             ranges.Add(range);
 
@@ -195,6 +198,7 @@ namespace SOLRELIO.HartDTM
             if (lowerRange == null)
             {
                 Log.Error("ChannelParameters::AddDummyFDTRanges: Failed to create LowerRange");
+                return false;
             }
             range.Add(lowerRange);
 
@@ -202,6 +206,7 @@ namespace SOLRELIO.HartDTM
             if (upperRange == null)
             {
                 Log.Error("ChannelParameters::AddDummyFDTRanges: Failed to create UpperRange");
+                return false;
             }
             range.Add(upperRange);
             
