@@ -146,8 +146,8 @@ namespace SOLRELIO.HartDTM
         }
 
         /// <summary>
-        /// Every release shuts the worker down, even when other devices still hold references. The
-        /// channel is removed from the registry only when the count reaches zero or below.
+        /// The worker is shut down and the channel is removed from the registry only when the count
+        /// reaches zero or below.
         /// </summary>
         public override void ReleaseChannel(IDataSource dataSource)
         {
@@ -155,10 +155,10 @@ namespace SOLRELIO.HartDTM
             {
                 _Devices.Remove(dataSource);
             }
-            Shutdown();
             _ReferenceCount--;
             if (_ReferenceCount <= 0)
             {
+                Shutdown();
                 ObjectRegistry.GetInstance().RemoveComponentInstance(_Name, typeof(IChannel));
                 Log.Info("Channel is closed for the port");
             }
@@ -242,23 +242,24 @@ namespace SOLRELIO.HartDTM
                         catch (Exception ex)
                         {
                             Log.Error(string.Format("HartDTMChannelMaster->Run: Exception occured {0}", ex.Message));
-                            // After a send exception the state stays SendRequest, so the same
-                            // request is sent again on the next pass.
-                            if (CurrentRequest != null && CurrentRequest.AsyncResult != null)
+                            // After a send exception the request is completed as Bad and the
+                            // state returns to Startup.
+                            if (CurrentRequest != null && CurrentRequest.AsyncResult is AsyncQueryResult)
                             {
                                 var resultCode = StatusCode.Bad;
-                                AsyncQueryResult asyncResult = new AsyncQueryResult();
+                                AsyncQueryResult asyncResult = (AsyncQueryResult)CurrentRequest.AsyncResult;
                                 asyncResult.Response.StatusCode = (StatusCode)resultCode.Code;
                                 asyncResult.IsCompleted = true;
                                 CurrentRequest.AsyncResult = asyncResult;
                             }
+                            _HartRequestState = HartRequestState.Startup;
                         }
                         break;
 
                     case HartRequestState.CheckResponse:
                         // The result is polled once per pass until the 2000 ms timer expires. A
-                        // result without data moves straight to a retry and does not wait for the
-                        // rest of the timeout.
+                        // completed result without data moves straight to a retry; otherwise
+                        // polling continues until the timeout.
                         if (!_Timer.IsExpired)
                         {
                             try
@@ -277,7 +278,10 @@ namespace SOLRELIO.HartDTM
                                     // The empty buffer is what makes Respond mark the response
                                     // invalid and attach a BadTimeout diagnostic.
                                     _DataBuffer = new byte[0];
-                                    _HartRequestState = HartRequestState.RetryCommand;
+                                    if (queryResult == null || queryResult.IsCompleted)
+                                    {
+                                        _HartRequestState = HartRequestState.RetryCommand;
+                                    }
                                     _ErrorCode = (queryResult != null && queryResult.Response != null && queryResult.Response.StatusCode != null) ? queryResult.Response.StatusCode.Code : StatusCode.Bad.Code;
                                 }
                             }
@@ -329,8 +333,8 @@ namespace SOLRELIO.HartDTM
 
         private void Send()
         {
-            // Zeroes the current buffer in place before the next send. Because CheckResponse
-            // reassigns _DataBuffer, this clears the previous response array.
+            // Takes a fresh zeroed buffer before the next send, so the previous response array
+            // handed to its caller is left untouched.
             Reset();
             if (OnDTMExecuteCommandEvent != null && CurrentRequest != null)
             {
@@ -344,10 +348,7 @@ namespace SOLRELIO.HartDTM
 
         private void Reset()
         {
-            for (int i = 0; i < _DataBuffer.Length; i++)
-            {
-                _DataBuffer[i] = 0x00;
-            }
+            _DataBuffer = new byte[_DataBuffer.Length];
         }
 
         /// <summary>
