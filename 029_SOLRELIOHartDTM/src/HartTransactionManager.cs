@@ -218,12 +218,15 @@ namespace SOLRELIO.HartDTM
                 Log.Error("HartTransactionManager::HandleTransactionResponse: Bad Timeout");
                 // Inform transactiondata
                 var query                                           = _CurrentRequest.AsyncResult as AsyncQueryResult;
-                // A timeout is resent until RetryCount reaches NumberOfRetry, and each resend
-                // returns without signalling the event.
+                // A timeout is resent until RetryCount reaches NumberOfRetry, and each resend that
+                // is sent returns without signalling the event.
                 if (query.RetryCount < _CurrentRequest.Context.NumberOfRetry)
                 {
                     query.RetryCount++;
-                    ExecuteRequest();
+                    if (!ExecuteRequest() && _TransactionEvent != null)
+                    {
+                        _TransactionEvent.Set();
+                    }
                     return; // Transaction is executed one more time                                
                 }
 
@@ -272,7 +275,11 @@ namespace SOLRELIO.HartDTM
                     }
                     else
                     {
-                        ExecuteRequest();
+                        query.RetryCount++;
+                        if (!ExecuteRequest() && _TransactionEvent != null)
+                        {
+                            _TransactionEvent.Set();
+                        }
                         return; // Transaction is executed one more time 
                     }
                 }
@@ -347,7 +354,14 @@ namespace SOLRELIO.HartDTM
             {
                 if (_DRResponseManager.IsDRActive)
                 {
-                    ExecuteRequest();
+                    if (!ExecuteRequest())
+                    {
+                        DisposeDelayedResponse();
+                        if (_TransactionEvent != null)
+                        {
+                            _TransactionEvent.Set();
+                        }
+                    }
                     return;
                 }
                 if (_CurrentRequest == null)
