@@ -172,15 +172,18 @@ namespace PRINENOR.Modbus
                 if (channelConfiguration == null)
                 {
                     Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("Failed to Initialize the ChannelDefinition for the type {0}", ConnectionProperties["CONNECTIONTYPE"]));
+                    IsInProgres = false;
+                    return;
                 }
 
                 // Creates the data source type named in the channel definition. A missing channel
-                // definition or a type that does not cast still continues, and the null
-                // dereference that follows is caught and logged.
+                // definition or a type that does not cast is logged and ends the search.
                 var modbusDataSource = Activator.CreateInstance(TypeLoader.LoadType(channelConfiguration.DeviceFinderDataSourceType)) as IModbusDataSource;
                 if (modbusDataSource == null)
                 {
                     Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to Initialize ModbusDataSource");
+                    IsInProgres = false;
+                    return;
                 }
 
                 modbusDataSource.ConfigurationPath = channelConfiguration.DeviceFinderDataSourceConfigurationPath;
@@ -201,13 +204,13 @@ namespace PRINENOR.Modbus
                 {
                     ErrorCollection.Add(errorDiagnosticInfo);
                 }
-                // Not reset when an exception occurs, so IsInProgres can stay true after a
-                // failure.
+                // Also reset in the catch below when an exception occurs.
                 IsInProgres = false;
             }
             catch (Exception ex)
             {
-                Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Find function not worked. Issue details: " + ex.Message);
+                Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Find function not worked. Issue details: " + ex.Message);
+                IsInProgres = false;
             }
         }
 
@@ -307,13 +310,17 @@ namespace PRINENOR.Modbus
                     AddBluetoothDeviceToDeviceList(deviceIdentity);
                     Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "26");
                 }
-                // Disconnects after both a successful poll and a failed first read. It is skipped
-                // when an exception is thrown.
+                // Disconnects after both a successful poll and a failed first read. After an
+                // exception the catch below disconnects.
                 _DataSource.Disconnect();
             }
             catch (Exception ex)
             {
                 Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Poll device not worked. Issue details: " + ex.Message);
+                if (_DataSource != null)
+                {
+                    _DataSource.Disconnect();
+                }
             }
         }
 
