@@ -269,11 +269,13 @@ namespace PRINENOR.Modbus
                     && !CurrentApplicationType.ISSNAPON)
                 {
                     List<string> readLines = new List<string>();
+                    // The lines below use a comma, so the separator is set to match them.
+                    _SplictChar = ',';
                     foreach (CONFIGREGISTER register in parameteters.REGISTERS)
                     {
                         // Builds the same "address,value" lines a text file would give, so both
-                        // paths share ValidateRegisterRange. The split uses _SplictChar, which a
-                        // text import may have changed to a space.
+                        // paths share ValidateRegisterRange. The split uses _SplictChar, which is
+                        // set to a comma above.
                         readLines.Add(register.Number.ToString() + ","+register.Value.ToString());
                     }
                     if (readLines.Count == 0 || ConnectionProperties == null || !ConnectionProperties.ContainsKey("DEVICENAME"))
