@@ -185,6 +185,25 @@ namespace PRINENOR.Modbus
                     }
                     break;
                 case SOLRELIO.Modbus.FunctionCodes.ForceMultipleCoils:
+                    {
+                        frame.Quantity = (short)ModbusHelper.ConvertRtuToInt(ModbusData, 4, 2);
+                        if (frame.Quantity < 0 || 7 + (frame.Quantity + 7) / 8 > ModbusData.Length)
+                        {
+                            frame.IsErrorFrame = true;
+                            frame.Quantity = 0;
+                            frame.Data = new byte[0];
+                        }
+                        else
+                        {
+                            frame.Data = new byte[frame.Quantity];
+                            for (int i = 0; i < frame.Quantity; i++)
+                            {
+                                frame.Data[i] = (byte)((ModbusData[7 + i / 8] >> (i % 8)) & 0x01);
+                            }
+                        }
+                        frame.CheckSum = ModbusHelper.ConvertRtuToInt(ModbusData, ModbusData.Length - 2, 2);
+                    }
+                    break;
                 case SOLRELIO.Modbus.FunctionCodes.PresetMuliRegister:
                     {
                         frame.Quantity = (short)ModbusHelper.ConvertRtuToInt(ModbusData, 4, 2);
@@ -284,6 +303,13 @@ namespace PRINENOR.Modbus
             catch (Exception ex)
             {
                 SOLRELIO.Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+                AsyncQueryResult failedResult = (CurrentRequest != null) ? CurrentRequest.AsyncResult as AsyncQueryResult : null;
+                if (failedResult != null)
+                {
+                    failedResult.Response.DiagnosticInfo = new DiagnosticInfo(_TimeoutStatusCode);
+                    failedResult.Response.StatusCode = _TimeoutStatusCode;
+                    failedResult.IsCompleted = true;
+                }
             }
         }
 
@@ -491,7 +517,7 @@ namespace PRINENOR.Modbus
             {
                 Thread.Sleep(1);
                 VAModbusRegister objRegister = GetRegister(address);
-                if (objRegister == null)
+                if (objRegister == null || objRegister.Data == null)
                 {
                     SOLRELIO.Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, string.Format("VAModbusSlaveChannelMaster::WriteDataToRegisterMap::Register {0} does not exist in the Register's Map", address));
                 }
@@ -530,6 +556,7 @@ namespace PRINENOR.Modbus
             }
             else if (
                      responseFrame.FunctionCode == FunctionCodes.ForceSingleCoil ||
+                     responseFrame.FunctionCode == FunctionCodes.ForceMultipleCoils ||
                      responseFrame.FunctionCode == FunctionCodes.PresetSingleRegister ||
                      responseFrame.FunctionCode == FunctionCodes.PresetMuliRegister)
             {
