@@ -373,10 +373,21 @@ namespace PRINENOR.Modbus
                 // is later copied into the device identity as its address.
                 _Source.Address = 254;
                 StatusCode statusCode = _Source.Read(operCtx, item, out itemValueResult, out diagInfo);
+                // If the device does not answer the current function code, the other one is tried
+                // once before the address is treated as empty.
+                if (!StatusCode.IsGood(statusCode) || itemValueResult == null || itemValueResult.Value == null || !itemValueResult.IsSuccess())
+                {
+                    Item alternateItem = new Item(_useFC4ForRTSScanning ? "VA_SoftwareVersionID" : "VA_SoftwareVersionIDFC4");
+                    statusCode = _Source.Read(operCtx, alternateItem, out itemValueResult, out diagInfo);
+                    if (StatusCode.IsGood(statusCode) && itemValueResult != null && itemValueResult.Value != null && itemValueResult.IsSuccess())
+                    {
+                        _useFC4ForRTSScanning = !_useFC4ForRTSScanning;
+                    }
+                }
                 // A failed read, a null value or an unsuccessful result all count as no device at
                 // this address. Any entry already listed under the same polling address is
                 // dropped, so a stale match does not survive a later failed read.
-                if (!StatusCode.IsGood(statusCode) || itemValueResult.Value == null || !itemValueResult.IsSuccess())
+                if (!StatusCode.IsGood(statusCode) || itemValueResult == null || itemValueResult.Value == null || !itemValueResult.IsSuccess())
                 {
                     //In MODBUS overlaping address issue Micom P30 version is read first instead of MC16 version
                     //To avoid the above issue from DeviceFinder, removing the previously identified MC16 device (if any) from DeviceList.
@@ -505,7 +516,7 @@ namespace PRINENOR.Modbus
                             {
                                 // The value is trimmed first, so a tag made only of spaces counts
                                 // as empty and falls back to the Model_IP form.
-                                tagItemValueResult.Value = tagItemValueResult.Value.ToString().Trim();
+                                tagItemValueResult.Value = tagItemValueResult.Value?.ToString().Trim() ?? string.Empty;
                                 if (tagItemValueResult.Value.ToString() != string.Empty)
                                 {
                                     // Control characters from 0x01 to 0x1F in the device tag are
@@ -538,13 +549,15 @@ namespace PRINENOR.Modbus
                     AddDeviceList(deviceIdentity);
                     Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("Device found at the IP address {0} and Device Model is {1}", _PollingIPAddress, deviceIdentity.DeviceModel));
                 }
-                // Disconnect device connection after fetching the device information.
-                _Source.Disconnect();
-
             }
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
+            }
+            finally
+            {
+                // Disconnect device connection after fetching the device information.
+                _Source.Disconnect();
             }
         }
 
