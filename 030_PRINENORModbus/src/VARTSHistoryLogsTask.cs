@@ -102,9 +102,9 @@ namespace PRINENOR.Modbus
                         }
                         if (ReadRegisterInChunk(modbusDataSource, lastExportedRegister, chunkRegCount, out resFrame))
                         {
-                            // The offset is counted from the start of the buffer using this
-                            // range's own count, so every range copies into offset zero onward.
-                            Array.Copy(resFrame.Data, 0, _dataBytes, maxCount * 2, resFrame.Data.Length);
+                            // The offset is counted from the start of the buffer using the
+                            // count exported so far, so each range follows the one before it.
+                            Array.Copy(resFrame.Data, 0, _dataBytes, ExportedRegisterCount * 2, resFrame.Data.Length);
                             maxCount += chunkRegCount;
                             ExportedRegisterCount += chunkRegCount;
                             // Once the end is reached, the address stays put and maxCount has
