@@ -64,6 +64,7 @@ namespace PRINENOR.RTSACP
 
         public override void Find()
         {
+            IRTSACPDataSource source = null;
             try
             {
                 IsInProgres = true;
@@ -90,7 +91,7 @@ namespace PRINENOR.RTSACP
 
                 // The data source type comes from the channel definition and is created by
                 // reflection. Anything that does not implement IRTSACPDataSource is rejected here.
-                IRTSACPDataSource source = Activator.CreateInstance(TypeLoader.LoadType(channelDefinition.DeviceFinderDataSourceType)) as IRTSACPDataSource;
+                source = Activator.CreateInstance(TypeLoader.LoadType(channelDefinition.DeviceFinderDataSourceType)) as IRTSACPDataSource;
                 if (source == null)
                 {
                     Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, string.Format("Failed to Initialize RTSACPDataSource"));
@@ -106,8 +107,8 @@ namespace PRINENOR.RTSACP
                 diagnosticInfo = source.Initialize();
                 if (diagnosticInfo != null)
                 {
-                    // A Stop() that arrives during Initialize skips polling. The initialized
-                    // source is then left as it is unless the diagnostic is not good.
+                    // A Stop() that arrives during Initialize skips polling, and the source,
+                    // not published, is released below.
                     if (StatusCode.IsGood(diagnosticInfo.StatusCode) && _IsStop == false)
                     {
                         _DataSource = source;
@@ -118,15 +119,17 @@ namespace PRINENOR.RTSACP
 
 
 
-                // Only a failing diagnostic adds an error and releases the source. A null
-                // diagnostic from a failed protocol read leaves no error recorded.
-                if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode))
+                // Only a failing diagnostic adds an error and disposes the source; a source that
+                // was not published is disconnected as well. A null diagnostic from a failed
+                // protocol read leaves no error recorded.
+                if ((diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) || source != _DataSource)
                 {
-                    this.ErrorCollection.Add(diagnosticInfo);
+                    if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) this.ErrorCollection.Add(diagnosticInfo);
                     if (source != null)
                     {
+                        if (_DataSource == source) _DataSource = null;
                         source.Disconnect();
-                        source.Dispose();
+                        if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) source.Dispose();
                         source = null;
                     }
                 }
@@ -134,9 +137,16 @@ namespace PRINENOR.RTSACP
             }
             catch (Exception ex)
             {
-                // Exceptions are logged at debug level only, and IsInProgres stays true on this
-                // path.
-                Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Find function not worked. Issue details: " + ex.Message);
+                // Exceptions are logged as errors, the created source is released and
+                // IsInProgres is cleared on this path.
+                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Find function not worked.", ex);
+                if (source != null)
+                {
+                    source.Disconnect();
+                    source.Dispose();
+                    source = null;
+                }
+                IsInProgres = false;
             }
         }
 
@@ -265,6 +275,14 @@ namespace PRINENOR.RTSACP
             catch (Exception ex)
             {
                 Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, "Poll device not worked. Issue details: " + ex.Message);
+                if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode))
+                {
+                    diagnosticInfo = new DiagnosticInfo()
+                    {
+                        StatusCode = StatusCode.DeviceRegisterMapReadingNotWorking,
+                        AdditionalInfo = "res_FailedToReadRegisterMap"
+                    };
+                }
             }
             return diagnosticInfo;
         }
