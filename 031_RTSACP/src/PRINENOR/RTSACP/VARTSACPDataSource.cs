@@ -534,7 +534,8 @@ namespace PRINENOR.RTSACP
                         {
                            // Items are sliced one after another in collection order, so each
                            // item's Tag.Length must match its share of the response. If a slice
-                           // fails, the item keeps the value of the previous slice.
+                           // fails, the item gets no value.
+                           memstream = null;
                            memstream = new MemoryStream(resFrame.Data
                                                            , dataStreamIndex
                                                            , itemResult.Tag.Length);
@@ -721,9 +722,9 @@ namespace PRINENOR.RTSACP
                 {
                     foreach (RTSACPItemValue itemValueResult in RTSACPItemValues)
                     {
-                        // The frame is built from the full value collection for each item. The
+                        // The frame is built from this item's own bundle. The
                         // returned status is the last write's status.
-                        reqFrame = _WriteFrameBuilder.BuildFrame(rtsACPItemValueCollection);
+                        reqFrame = _WriteFrameBuilder.BuildFrame(RTSACPItemValues);
 
                         statusCode = base.Write(context, reqFrame, out resFrame, out info);
 
@@ -800,6 +801,12 @@ namespace PRINENOR.RTSACP
 
             try
             {
+                // A thread already told to end is waited for, so a new one can start.
+                if (_PollingThread != null && _StartPollingThread && _PollingThread != Thread.CurrentThread)
+                {
+                    _PollingThread.Join();
+                }
+
                 // A new thread starts with an empty register cache. A live thread is only resumed
                 // through the flags below.
                 if (_PollingThread == null || !_PollingThread.IsAlive)
