@@ -179,8 +179,8 @@ namespace PRINENOR.RTSACP
                     Log.Debug(Thread.CurrentThread.ManagedThreadId, string.Concat(Assembly.GetExecutingAssembly().GetName().Name, ".", MethodBase.GetCurrentMethod().DeclaringType.Name, ".", MethodBase.GetCurrentMethod().Name), "First time reading: ProtocolVersion failed...");
                 }
 
-                // The device is disconnected on every path that does not throw. When an exception
-                // is thrown, it is skipped.
+                // The device is disconnected here on every path that does not throw. When an
+                // exception is thrown, the catch below disconnects it.
                 this._DataSource.Disconnect();
 
                 // Progress is cleared only once at least one device is known, so polling continues
@@ -201,6 +201,8 @@ namespace PRINENOR.RTSACP
                     MethodBase.GetCurrentMethod().Name,
                     "Poll device not worked. Issue details: " + exp.Message
                     );
+
+                this._DataSource.Disconnect();
             }
             return diagnosticInfo;
         }
