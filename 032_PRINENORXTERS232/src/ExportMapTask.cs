@@ -156,13 +156,14 @@ namespace PRINENOR.XTERS232
 
                 _xmlWriter.WriteEndElement();//</OBJLIST>
                 _xmlWriter.WriteEndElement();//</CONFIG>
-                // _Data is swapped to the finished stream only after both end tags are written, so
-                // callers see either the empty stream or a complete map.
+                // _Data is swapped to the finished stream only after both end tags are written and
+                // flushed, so callers see either the empty stream or a complete map.
+                _xmlWriter.Flush();
                 _Data = _ms;
             }
             catch (Exception ex)
             {
-                _ms.Close();
+                _Status = SOLRELIOTaskStatus.Exiting;
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
                     Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,
                     "Exception raised:" + ex.Message, ex);
@@ -179,6 +180,10 @@ namespace PRINENOR.XTERS232
                 // before it is used.
                 _xmlWriter.Flush();
                 _xmlWriter.Close();
+                if (_Data != _ms)
+                {
+                    _ms.Close();
+                }
             }
         }
 
