@@ -61,16 +61,16 @@ namespace PRINENOR.XTERS232
                 ItemValueResult actuatorTypeResult = itemValueResultCollection.FirstOrDefault<ItemValueResult>((ItemValueResult itemValueResult) => itemValueResult.Name.Equals("VA_LantavoBettisActuatorType"));
                 ItemValueResult baseBoardRevisionResult = itemValueResultCollection.FirstOrDefault<ItemValueResult>((ItemValueResult itemValueResult) => itemValueResult.Name.Equals("VA_BaseBoardRevision"));
                 int deviceTypeCode = -1;
+                Version baseBoardVersion = null;
                 // The software version must parse as an integer and the board revision must be
-                // non-empty. The board revision is later passed to Version, which throws on text
-                // that is not a dotted version.
-                if (softwareVersionResult == null || actuatorTypeResult == null || baseBoardRevisionResult == null || softwareVersionResult != null && !int.TryParse(Convert.ToString(softwareVersionResult.Value), out deviceTypeCode) || baseBoardRevisionResult != null && string.IsNullOrEmpty(Convert.ToString(baseBoardRevisionResult.Value)))
+                // non-empty. The board revision must also parse as a dotted version.
+                if (softwareVersionResult == null || actuatorTypeResult == null || baseBoardRevisionResult == null || softwareVersionResult != null && !int.TryParse(Convert.ToString(softwareVersionResult.Value), out deviceTypeCode) || baseBoardRevisionResult != null && string.IsNullOrEmpty(Convert.ToString(baseBoardRevisionResult.Value)) || !Version.TryParse(Convert.ToString(baseBoardRevisionResult.Value), out baseBoardVersion))
                 {
                     Log.Debug(Thread.CurrentThread.ManagedThreadId, string.Concat(Assembly.GetExecutingAssembly().GetName().Name, ".", MethodBase.GetCurrentMethod().DeclaringType.Name, ".", MethodBase.GetCurrentMethod().Name), "Failed to read values of initial parameters.");
                 }
                 else
                 {
-                    Version baseBoardVersion = new Version(Convert.ToString(baseBoardRevisionResult.Value));
+
                     string actuatorType = Convert.ToString(actuatorTypeResult.Value);
                     xTERS232DeviceIdentity.DeviceTypeCode = deviceTypeCode;
                     // Software revision and device code start equal to the raw type code. The
