@@ -213,6 +213,12 @@ namespace PRINENOR.XTERS232
                     dataSource.Channel.OnTrafficUpdatedEvent += ChannelTrafficUpdatedEvent;
                     PollDevice();
                 }
+                else if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode))
+                {
+                    dataSource.Disconnect();
+                    dataSource.Dispose();
+                    dataSource = null;
+                }
                 // On an initialization error the data source is released here, as it was never
                 // kept in _DataSource.
                 if (diagnosticInfo != null && StatusCode.IsError(diagnosticInfo.StatusCode))
@@ -232,6 +238,7 @@ namespace PRINENOR.XTERS232
                 Log.Debug(Thread.CurrentThread.ManagedThreadId,
                           Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                           MethodBase.GetCurrentMethod().Name, "Find function not worked. Issue details: " + exception.Message);
+                IsInProgres = false;
 
             }
 
@@ -469,13 +476,16 @@ namespace PRINENOR.XTERS232
                     }
                 }
                 
-                ((IDataSource)_DataSource).Disconnect();
             }
             catch (Exception exception)
             {
                 Log.Debug(Thread.CurrentThread.ManagedThreadId,
                           Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                           MethodBase.GetCurrentMethod().Name, "Poll device not worked. Issue details: " + exception.Message);
+            }
+            finally
+            {
+                ((IDataSource)_DataSource)?.Disconnect();
             }
         }
         /// <summary>
