@@ -285,7 +285,7 @@ namespace PRINENOR.Modbus
 
                         if (StatusCode.IsGood(_DataSource.Read(context, tagItem, out tagValueResult, out diagInfo)) && tagValueResult != null)
                         {
-                            tagValueResult.Value = tagValueResult.Value.ToString().Trim();
+                            tagValueResult.Value = tagValueResult.Value?.ToString().Trim() ?? string.Empty;
                             if ((tagValueResult.Value).ToString() != string.Empty)
                             {
                                 // Control characters 0x01 to 0x1F are replaced with underscores,

@@ -39,8 +39,8 @@ namespace PRINENOR.Modbus
         {
             base.Start();
 
-            // Holds 8000 sixteen-bit registers. Every range writes from offset 0 of this buffer,
-            // so with several ranges a later range overwrites an earlier one.
+            // Holds 8000 sixteen-bit registers. Each range follows the one before it in this
+            // buffer.
             _DataBytes = new byte[16000];
             _Status = SOLRELIOTaskStatus.Running;
             // Taken when the task starts, before its thread runs. IsClientAlive measures one minute
@@ -86,6 +86,7 @@ namespace PRINENOR.Modbus
                 }
 
                 _Status = SOLRELIOTaskStatus.Running;
+                int bufferRegisterIndex = 0;
                 foreach (RegisterInfoToRead range in RegisterRangeList)
                 {
                     // When the configured chunk size covers the whole range, 32 registers are used
@@ -95,8 +96,9 @@ namespace PRINENOR.Modbus
                     int startAddress = range.StartAddress;
                     int endAddress = range.EndAddress;
                     int registerCountIndex = 0;
-                    // Counts registers already copied. Its value times two is the byte offset into
-                    // _DataBytes for the next reply.
+                    // Counts this range's registers already copied. bufferRegisterIndex counts those
+                    // of all ranges; its value times two is the byte offset into _DataBytes for the
+                    // next reply.
                     while (registerCountIndex < range.TotalRegisterCount)
                     {
                         ModbusFrame resFrame = null;
@@ -111,8 +113,9 @@ namespace PRINENOR.Modbus
                         {
                             // Copies the reply's data bytes, two per register, and expects the
                             // reply to carry exactly the requested quantity.
-                            Array.Copy(resFrame.Data, 0, _DataBytes, registerCountIndex * 2, resFrame.Data.Length);
+                            Array.Copy(resFrame.Data, 0, _DataBytes, bufferRegisterIndex * 2, resFrame.Data.Length);
                             registerCountIndex = registerCountIndex + resisterPerTransaction;
+                            bufferRegisterIndex = bufferRegisterIndex + resisterPerTransaction;
                             // After the final chunk startAddress is not advanced, and
                             // registerCountIndex has already reached the total, so the loop exits.
                             if ((startAddress + resisterPerTransaction) > endAddress)
