@@ -54,6 +54,19 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void BluetoothSearchEndsWhenTheConnectionTypeHasNoChannel()
+        {
+            NamedProperties properties = Properties();
+            properties["CONNECTIONTYPE"] = "solrelio.modbus.serial.unknown";
+            VAModbusBluetoothDeviceFinder finder = new VAModbusBluetoothDeviceFinder();
+            finder.Initialize(properties);
+
+            finder.Find();
+
+            Assert.False(finder.IsInProgress());
+        }
+
+        [Fact]
         public void ItemsAreReadAndWrittenOverTheBluetoothLink()
         {
             using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(Properties()))

@@ -64,6 +64,23 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void SearchAfterAnAddressWithoutDeviceStillFindsTheSlave()
+        {
+            NamedProperties properties = TestSetup.TcpProperties(_Port);
+            properties["STARTIPADDRESS"] = properties["ENDIPADDRESS"] = "127.0.0.1";
+            IDeviceFinder finder = ChannelFactory.GetDeviceFinder(properties);
+            finder.Initialize(properties);
+            _Slave.MappedRegisters = 1;
+            finder.Find();
+            Assert.Empty(finder.GetDeviceList());
+
+            _Slave.MappedRegisters = 65536;
+            finder.Find();
+
+            Assert.Equal(352, finder.GetDeviceList().Single().DeviceCode);
+        }
+
+        [Fact]
         public void EventLogTaskReadsTheLogRegisters()
         {
             for (int i = 0; i < 64; i++)
@@ -84,6 +101,47 @@ namespace DPI.Modbus.Tests
                 Assert.Equal(1063, (data[126] << 8) | data[127]);
                 Assert.True(dataSource.CloseTask(id));
                 dataSource.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void HistoryLogTasksPutEachRangeAfterTheOneBefore()
+        {
+            string config = Path.Combine(Path.GetTempPath(), "modbus-history-" + Guid.NewGuid().ToString("N") + ".xml");
+            string ranges = "<add typeof=\"registerRange\" name=\"A\" startAddress=\"500\" endAddress=\"503\" registersPerTransaction=\"8\" />"
+                + "<add typeof=\"registerRange\" name=\"B\" startAddress=\"600\" endAddress=\"601\" registersPerTransaction=\"8\" /></add>";
+            File.WriteAllText(config, File.ReadAllText(TestSetup.ConfigurationPath).Replace("</taskSection>",
+                "<add typeof=\"exportMapTask\" name=\"History\" type=\"PRINENOR.Modbus.VARTSHistoryLogsTask, VA.Modbus\">" + ranges
+                + "<add typeof=\"exportMapTask\" name=\"ExtendedHistory\" type=\"PRINENOR.Modbus.VARTSExtendedHistoryLogsTask, VA.Modbus\">" + ranges + "</taskSection>"));
+            ushort[] expected = { 1, 2, 3, 4, 7, 8 };
+            for (int i = 0; i < 4; i++)
+            {
+                _Slave.SetHoldingRegister(500 + i, expected[i]);
+            }
+            _Slave.SetHoldingRegister(600, 7);
+            _Slave.SetHoldingRegister(601, 8);
+            try
+            {
+                using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port), config))
+                {
+                    foreach (string task in new[] { "History", "ExtendedHistory" })
+                    {
+                        string id = (string)dataSource.ExecuteTask(task).Data;
+                        SOLRELIOTaskStatus status = WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000);
+                        Assert.NotEqual(SOLRELIOTaskStatus.Error, status);
+                        byte[] data = (byte[])dataSource.GetData(id, 0, dataSource.GetDataLength(id));
+                        if (task == "ExtendedHistory")
+                        {
+                            data = (byte[])new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(new MemoryStream(data));
+                        }
+                        Assert.Equal(expected, Enumerable.Range(0, 6).Select(i => (ushort)((data[2 * i] << 8) | data[2 * i + 1])).ToArray());
+                    }
+                    dataSource.Disconnect();
+                }
+            }
+            finally
+            {
+                File.Delete(config);
             }
         }
 

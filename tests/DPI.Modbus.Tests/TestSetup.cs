@@ -44,10 +44,10 @@ namespace DPI.Modbus.Tests
             return properties;
         }
 
-        public static T DataSource<T>(NamedProperties properties) where T : ModbusDataSource
+        public static T DataSource<T>(NamedProperties properties, string configurationPath = null) where T : ModbusDataSource
         {
             T dataSource = (T)Activator.CreateInstance(typeof(T), properties);
-            dataSource.ConfigurationPath = ConfigurationPath;
+            dataSource.ConfigurationPath = configurationPath ?? ConfigurationPath;
             dataSource.ReadDelay = 0;
             dataSource.WriteDelay = 0;
             dataSource.RetryDelay = 10;
