@@ -26,6 +26,14 @@ namespace Belreto.Framework.Tests
             Assert.Equal(new[] { "Open template.xlsx 2", "SaveAs report.xlsx", "Close" }, excel.Calls.ToArray());
         }
 
+        [Fact]
+        public void ZoomOfASheetFittedToPagesReadsAsZero()
+        {
+            PageSetup pageSetup = (PageSetup)FormatterServices.GetUninitializedObject(typeof(PageSetup));
+            typeof(PageSetup).GetField("comObject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pageSetup, new { Zoom = false });
+            Assert.Equal(0, pageSetup.Zoom);
+        }
+
         public class FakeApplication
         {
             public List<string> Calls = new List<string>();

@@ -110,8 +110,11 @@ namespace VA.Database.Tests
                 Assert.True(database.CheckDuplicateWithTwoKeys("Notes", "TagKey", "DatasetID", 1, dataset));
                 Assert.False(database.CheckDuplicateWithTwoKeys("Notes", "TagKey", "DatasetID", 2, dataset));
 
-                // A second row with the same keys is refused by the primary key and not stored.
-                database.AddRows("Notes", new List<object[]> { new object[] { 1, dataset, "again" } });
+                // A second row with the same keys is refused by the primary key, reported and not stored.
+                Assert.ThrowsAny<Exception>(() => database.AddRows("Notes", new List<object[]> { new object[] { 1, dataset, "again" } }));
+                DataRow again = database.GetDataTable("Notes").NewRow();
+                again.ItemArray = new object[] { 1, dataset, "again" };
+                Assert.ThrowsAny<Exception>(() => database.AddMultipleRows(new Dictionary<string, List<DataRow>> { { "Notes", new List<DataRow> { again } } }));
                 Assert.Equal(new List<string> { "checked" }, database.ReadSingleColumnValues("Notes", "Notes"));
 
                 database.DeleteReferencedTag("1", "TagKey", new List<string> { "Notes" });

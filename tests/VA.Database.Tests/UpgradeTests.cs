@@ -119,5 +119,17 @@ namespace VA.Database.Tests
                 Assert.Equal(new[] { "Default" }, database.ReadSingleColumnValues("TagGroup", "GroupLabel"));
             }
         }
+
+        [Fact]
+        public void KeepsACopyOfAFileThatDoesNotOpen()
+        {
+            TestDatabase.Delete();
+            File.Delete(TestDatabase.FilePath + ".bak");
+            File.WriteAllText(TestDatabase.FilePath, "stored data that the engine can't open as a database");
+            using (SQLDatabase database = TestDatabase.Open())
+            {
+                Assert.Equal("stored data that the engine can't open as a database", File.ReadAllText(TestDatabase.FilePath + ".bak"));
+            }
+        }
     }
 }
