@@ -254,7 +254,7 @@ namespace SOLRELIO.FFDTM
                                     // back to Bad otherwise.
                                     _ErrorCode = result != null && (result.Response != null) && ((result.Response.StatusCode) != null) ? result.Response.StatusCode.Code : (StatusCode.Bad.Code);
                                 }
-                                else
+                                else if (result.IsCompleted)
                                 {
                                     // Write requests keep the cleared buffer, so no read data is
                                     // copied into the response.

@@ -1259,6 +1259,8 @@ namespace SOLRELIO.HartDTM
             return asyncResult;
          }
 
+         var waitForResponse = new AutoResetEvent(false);
+         _WaitForResponse = waitForResponse;
          //Put the query on the transaction queue.
          if (_TransactionManager.Enqueue(query) == false)
          {
@@ -1274,12 +1276,11 @@ namespace SOLRELIO.HartDTM
                AdditionalInfo = "No Connection",
             };
          }
-         _WaitForResponse = new AutoResetEvent(false);
          // The caller blocks here for up to _HartCommunicationTimeout milliseconds even when the
          // enqueue failed or the result is already marked completed, so every call costs at least
          // that wait unless the event is set elsewhere. A new event is created on each call, which
          // replaces any event a previous call was still waiting on.
-         _WaitForResponse.WaitOne(Convert.ToInt32(_HartCommunicationTimeout));
+         waitForResponse.WaitOne(Convert.ToInt32(_HartCommunicationTimeout));
          return asyncResult;
       }
 
