@@ -142,9 +142,10 @@ namespace SOLRELIO.Modbus
             }
             catch (Exception exception)
             {
-                // Any exception is logged and the method returns whatever status was last
-                // assigned, Bad unless Initialize had already returned one.
+                // Any exception is logged and the method returns Bad, even when Initialize had
+                // already returned a good status.
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + exception.Message, exception);
+                diagInfo = new DiagnosticInfo { StatusCode = StatusCode.Bad };
             }
 
             return diagInfo;

@@ -73,7 +73,7 @@ namespace SOLRELIO.XTERS232
                 {
                     EnumStateCommandDefinition compositeIntDataItemDef = _DataSource.XTERS232Configuration.GetDataItemDefinition(item.Name) as EnumStateCommandDefinition;
 
-                    itemResult = GetItemValueResult(compositeIntDataItemDef);
+                    itemResult = GetItemValueResult(compositeIntDataItemDef) ?? new ItemValueResult() { StatusCode = StatusCode.Bad.Code, Name = item.Name };
 
                     StateItemDefinition enumerationStateItemDef = null;
 
