@@ -43,6 +43,20 @@ namespace DPI.XTERS232.Tests
         }
 
         [Fact]
+        public void DoublesUseAllEightBytesAndInvalidBcdTimesGiveEmptyText()
+        {
+            XTERS232ItemValueResult result = new XTERS232ItemValueResult();
+            new DeviceToHostDoubleConverter(null).Convert(new MemoryStream(Bytes("3FB999999999999A")), ref result);
+            Assert.Equal(0.1, result.Value);
+
+            DeviceToHostBCDTime12HrFormateConverter time = new DeviceToHostBCDTime12HrFormateConverter(null);
+            time.Convert(new MemoryStream(Bytes("003013")), ref result);
+            Assert.Equal("01:30:00 PM", result.Value);
+            time.Convert(new MemoryStream(Bytes("003025")), ref result);
+            Assert.Equal(string.Empty, result.Value);
+        }
+
+        [Fact]
         public void DeviceCommandIsAnsweredByOneAck()
         {
             using (XteSlave slave = TestSetup.Slave())
