@@ -378,14 +378,14 @@ namespace PRINENOR.FF
                 Item LDMAddressItem = new Item("VA_LDMRevision");
                 ItemValueResult ldmAddressValue = null;
                 DiagnosticInfo diag = null;
-                statusCode = _DataSource.Read(new OperationContext() { NumberOfRetry = 0 }, LDMAddressItem, out ldmAddressValue, out diag);
+                StatusCode optionalStatus = _DataSource.Read(new OperationContext() { NumberOfRetry = 0 }, LDMAddressItem, out ldmAddressValue, out diag);
                 if (this._IsStop)
                 {
                     this.IsInProgres = false;
                     Log.Info(string.Format("Polling is stopped for port {0} at address {1}", this.ConnectionProperties["PORT"], address));
                     return;
                 }
-                if (StatusCode.IsGood(statusCode) && ldmAddressValue != null && ldmAddressValue.Value != null && deviceIdentity != null)
+                if (StatusCode.IsGood(optionalStatus) && ldmAddressValue != null && ldmAddressValue.Value != null && deviceIdentity != null)
                 {
                     Log.Info(string.Format("Parameter set version is: {0}", Convert.ToString(ldmAddressValue.Value)));
                     deviceIdentity.ParameterSetVersion = Convert.ToString(ldmAddressValue.Value);
@@ -396,14 +396,14 @@ namespace PRINENOR.FF
                 Item rawDevRevItem = new Item("VA_EIMDevRevision");
                 ItemValueResult DevRevisionValue = null;
                 DiagnosticInfo diag = null;
-                statusCode = _DataSource.Read(new OperationContext() { NumberOfRetry = 0 }, rawDevRevItem, out DevRevisionValue, out diag);
+                StatusCode optionalStatus = _DataSource.Read(new OperationContext() { NumberOfRetry = 0 }, rawDevRevItem, out DevRevisionValue, out diag);
                 if (this._IsStop)
                 {
                     this.IsInProgres = false;
                     Log.Info(string.Format("Polling is stopped for port {0} at address {1}", this.ConnectionProperties["PORT"], address));
                     return;
                 }
-                if (StatusCode.IsGood(statusCode) && DevRevisionValue != null && DevRevisionValue.Value != null && deviceIdentity != null)
+                if (StatusCode.IsGood(optionalStatus) && DevRevisionValue != null && DevRevisionValue.Value != null && deviceIdentity != null)
                 {
                     Log.Info(string.Format("Dev Revision is: {0}", Convert.ToString(DevRevisionValue.Value)));
                     deviceIdentity.DevRevision = Convert.ToInt32(DevRevisionValue.Value);
@@ -419,9 +419,7 @@ namespace PRINENOR.FF
                 this.DeviceList.Remove(this.DeviceList.Where(D => D.Address == address && D["CONNECTIONTYPE"] == this.ConnectionProperties["CONNECTIONTYPE"]).FirstOrDefault());
             }
 
-            // statusCode comes from the last read that ran, which is the tag, LDM revision or EIM
-            // revision read. If that read failed, the device is not added, even though its old
-            // entry was removed above.
+            // statusCode holds the tag read result; the optional revision reads do not change it.
             if (StatusCode.IsGood(statusCode) && !string.IsNullOrEmpty(deviceIdentity.DeviceModel))
             {
                 this.AddDeviceList(deviceIdentity);

@@ -1312,8 +1312,7 @@ namespace PRINENOR.Hart
         public override HartParameter GetHartParameter(string name)
         {
             HartParameter hartParameter = null;
-            // This takes the register lock, while parameter writes take the parameter lock.
-            lock (_VAModbusRegisterReadObject)
+            lock (_VAHartParameterReadObject)
             {
                 hartParameter = _VAHartParameter.Where(R => R.Name == name).FirstOrDefault();
             }

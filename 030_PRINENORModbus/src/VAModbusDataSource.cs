@@ -1431,8 +1431,9 @@ namespace PRINENOR.Modbus
             try
             {
                 // A new thread and an empty register cache are created only when no poller is
-                // alive. Calling this while one is running just clears the pause and allows reads
-                // again, and the cache is kept.
+                // alive. Calling this while one is running just clears the stop and pause flags and
+                // allows reads again, and the cache is kept.
+                _StartPollingThread = false;
                 if (_PollingThread == null || !_PollingThread.IsAlive)
                 {
                     // The stop flag must be cleared before Start, or the new thread's loop would
