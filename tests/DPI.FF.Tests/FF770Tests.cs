@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
@@ -63,6 +64,37 @@ namespace DPI.FF.Tests
             Assert.Equal("564100 0001 VAFF0001", found.FFDeviceID);
             Velledex.FoundationFieldbus.Segment segment = (Velledex.FoundationFieldbus.Segment)Velledex.FoundationFieldbus.Fieldbus.Instance.Children[0].Children[0];
             Assert.True(segment.IsPowerSegment());
+        }
+
+        [Fact]
+        public void DeviceSearchOverThe770FindsTheDeviceOnALaterSegment()
+        {
+            FFDataSourceTests.Init();
+            Velledex.FoundationFieldbus.Fieldbus.Instance.StartServices();
+            // A first segment holding only another device, at address 5.
+            Velledex.FoundationFieldbus.Segment first = new Velledex.FoundationFieldbus.Segment("770-0001-S0", 0x11);
+            first.Children.Add(new Velledex.FoundationFieldbus.Device("564100 0001 OTHER0005", 5));
+            List<Velledex.FoundationFieldbus.Node> segments = Velledex.FoundationFieldbus.Fieldbus.Instance.Children[0].Children;
+            segments.Insert(0, first);
+            try
+            {
+                NamedProperties properties = new NamedProperties();
+                properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
+                properties["PORT"] = "770";
+                properties["MODBUSSLAVEADDRESS"] = "1";
+                properties["ISPOWERMODEENABLED"] = "false";
+                properties["ADDRESSSET"] = "20";
+                SOLRELIO.Network.IDeviceFinder finder = SOLRELIO.Network.ChannelFactory.GetDeviceFinder(properties);
+                finder.ConnectionProperties = properties;
+                finder.Find();
+
+                DeviceIdentity found = Assert.Single(finder.GetDeviceList());
+                Assert.Equal("564100 0001 VAFF0001", found.FFDeviceID);
+            }
+            finally
+            {
+                segments.Remove(first);
+            }
         }
     }
 }

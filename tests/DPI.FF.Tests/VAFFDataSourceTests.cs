@@ -75,6 +75,40 @@ namespace DPI.FF.Tests
         }
 
         [Fact]
+        public void PollingResumesWhenStartedRightAfterAPause()
+        {
+            VAFFDataSource dataSource = Connect();
+            ItemResult result;
+            DiagnosticInfo diagnostic;
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("VA_TagCounter"));
+            Func<int, bool> cached = expected =>
+            {
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diagnostics;
+                return StatusCode.IsGood(dataSource.Read(new OperationContext { Source = Source.Cache }, items, out values, out diagnostics)) && Equals(expected, Convert.ToInt32(values["VA_TagCounter"].Value));
+            };
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), new ItemValue("VA_TagCounter", 5), out result, out diagnostic)));
+            Assert.True(dataSource.StartPolling("tester"));
+            try
+            {
+                Assert.True(WaitFor(() => cached(5)));
+                // The polling thread is still alive when polling starts again; the read it has
+                // in flight ends before the value is changed.
+                dataSource.PausePolling();
+                Assert.True(dataSource.StartPolling("tester"));
+                Thread.Sleep(500);
+                Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), new ItemValue("VA_TagCounter", 6), out result, out diagnostic)));
+                Assert.True(WaitFor(() => cached(6)));
+            }
+            finally
+            {
+                dataSource.StopPolling();
+                dataSource.Disconnect();
+            }
+        }
+
+        [Fact]
         public void EventLogTaskExportsTheEventRegisters()
         {
             VAFFDataSource dataSource = Connect();
@@ -130,6 +164,20 @@ namespace DPI.FF.Tests
             ItemCollection unknown = new ItemCollection();
             unknown.Add(new Item("VA_NotInTheDataSet"));
             Assert.False(StatusCode.IsGood(offline.Read(new OperationContext(), unknown, out values, out diagnostics)));
+        }
+
+        [Fact]
+        public void OfflinePackedTextWhoseLengthIsNoMultipleOfThreeIsRead()
+        {
+            VAFFDTMOfflineDataSource offline = new VAFFDTMOfflineDataSource("FFTestValve_1");
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("VA_Tag"));
+            items.Add(new Item("VA_Descriptor"));
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(offline.Read(new OperationContext(), items, out values, out diagnostics)));
+            Assert.Equal("VALVE-1", values["VA_Tag"].Value);
+            Assert.StartsWith("PTIC", (string)values["VA_Descriptor"].Value);
         }
     }
 }

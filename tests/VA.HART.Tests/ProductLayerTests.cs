@@ -62,6 +62,36 @@ namespace VA.HART.Tests
         }
 
         [Fact]
+        public void PollingResumesWhenStartedRightAfterAPause()
+        {
+            Func<uint, bool> polled = expected =>
+            {
+                ModbusOverHartItemResult itemResult;
+                DiagnosticInfo diagnosticInfo;
+                Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(_DataSource.HartConfiguration.GetDataItemDefinition("Span"), expected), out itemResult, out diagnosticInfo)));
+                Stopwatch watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 15000)
+                {
+                    Thread.Sleep(200);
+                    ItemCollection items = new ItemCollection();
+                    items.Add(new Item("Span"));
+                    ItemValueResultCollection values;
+                    DiagnosticInfoCollection diagnostics;
+                    if (StatusCode.IsGood(_DataSource.Read(new OperationContext { Source = Source.Cache }, items, out values, out diagnostics)) && Equals(values["Span"].Value, expected))
+                        return true;
+                }
+                return false;
+            };
+
+            _DataSource.StartPolling("Test");
+            Assert.True(polled(60000u));
+            // The polling thread is still alive when polling starts again.
+            _DataSource.PausePolling();
+            _DataSource.StartPolling("Test");
+            Assert.True(polled(61000u));
+        }
+
+        [Fact]
         public void TheEventLogTaskExportsTheEventRegisters()
         {
             // Registers 0..64 hold 3 * address.
