@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Belreto.Lantavo.SEHAManager.Assistant;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator;
 using Belreto.Lantavo.SEHAManager.Mediators;
 using Belreto.Lantavo.SEHAManager.Mediators.DataAccess.DTO;
@@ -75,6 +76,28 @@ namespace Belreto.Lantavo.SEHAManager.Tests
             }
             Assert.Equal(CommandResult.CommandResultState.Ok, result.ResultState);
             Assert.Equal("Calibration done: stroke 90.0 deg", result.Message.TrimEnd('\0'));
+        }
+
+        [Fact]
+        public void AnOrdinaryCommandIsNotPolledAsAPCommand()
+        {
+            session.ConnectAndLogin("admin", "adm456", false);
+            ObjectInfoDTO reset = StarterMediator.Instance().GetObjectInfo("30");
+            reset.Value = 1;
+            Assert.Throws<ArgumentException>(() => CommandMediator.Create().StartSendPCommand(reset));
+        }
+
+        [Fact]
+        public void ErrorsOfEveryViewAreKeptAndALogListedBeforeAllParametersIsExportedOnce()
+        {
+            session.ConnectAndLogin("admin", "adm456", false);
+            IView[] views = { new StandardView(MVCActionType.Update, new Dictionary<string, object> { { "10", "150" } }), new StandardView(MVCActionType.Update, new Dictionary<string, object> { { "11", "x" } }) };
+            Assert.Equal(2, MVCMediator.Create().ProcessData(new ConsoleUserInterface(views, MVCErrorAction.Break)).ValidationDataErrors.Count);
+
+            ExportationObjectDTO log = new ExportationObjectDTO { ExportationObjectType = ExportationObjectType.LOG_X, ObjectInfo = CommandMediator.Create().CalculateLogIdObjectList()[0] };
+            Dictionary<string, object> data = SecurityMediator.Create().PrepareMVCDictionaryForReadSelectedObjectsData(new List<ExportationObjectDTO> { log, new ExportationObjectDTO { ExportationObjectType = ExportationObjectType.ALL_PARAM } });
+            Assert.Contains("40", data.Keys);
+            Assert.Contains("10", data.Keys);
         }
 
         [Fact]

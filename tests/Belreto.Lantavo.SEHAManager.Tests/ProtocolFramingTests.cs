@@ -72,6 +72,38 @@ namespace Belreto.Lantavo.SEHAManager.Tests
             Assert.Equal(new byte[] { 0x02, 0x00, (byte)'W', 0x00, 0x04, 0x00, 0x63, 0x12, 0x34 }, write.Take(9).ToArray());
         }
 
+        [Fact]
+        public void ShortReplyIsATimeoutAndAFailedFirstPacketIsAskedForAgain()
+        {
+            ScriptedChannel channel = new ScriptedChannel();
+            for (int i = 0; i < 3; i++) channel.Replies.Enqueue(Frame('R', 10, new byte[] { 0x01, 0xF4 }).Take(11).ToArray());
+            LowLevelObject obj = LowLevelObject.Create(10, true, 2, AdsBlockParamType.PARAM, "RW", "PSW_1", "B", "T");
+            Assert.Throws<ProcessReadException>(() => new ActuatorProtocol(channel).ReadObject(obj));
+
+            channel.Replies.Enqueue(new byte[] { 0x02, 0x00, (byte)'r' });
+            channel.Replies.Enqueue(Frame('r', -5, Encoding.ASCII.GetBytes("A\tB\n\n")));
+            LowLevelObject table = LowLevelObject.Create(-5, false, null, AdsBlockParamType.TABLE, "R", "PSW_0", "", "");
+            new ActuatorProtocol(channel).ReadObject(table);
+            Assert.Equal(new[] { (byte)'r', (byte)'r' }, channel.Sent.Skip(3).Select(f => f[2]).ToArray());
+        }
+
+        [Fact]
+        public void PCommandPollTellsARunningCommandFromItsReplyAndReadsTheWholeReply()
+        {
+            ScriptedChannel channel = new ScriptedChannel();
+            LowLevelObject command = LowLevelObject.Create(31, true, 1, AdsBlockParamType.CMD, "W", "PSW_1", "B", "T");
+            command.Bytes = new byte[] { 0x01 };
+            ActuatorProtocol protocol = new ActuatorProtocol(channel);
+            byte[] reply;
+            channel.Replies.Enqueue(new byte[] { 0x15 });
+            Assert.False(protocol.WriteObject_WithP(command, out reply));
+
+            channel.Replies.Enqueue(Frame('P', 31, Encoding.ASCII.GetBytes("Done")));
+            Assert.True(protocol.WriteObject_WithP(command, out reply));
+            Assert.Equal("Done", Encoding.ASCII.GetString(reply));
+            Assert.Equal(0, channel.Unread);
+        }
+
         private static byte[] Crc(byte[] frame, int count)
         {
             int high, low;
@@ -103,6 +135,8 @@ namespace Belreto.Lantavo.SEHAManager.Tests
             public Queue<byte[]> Replies { get; } = new Queue<byte[]>();
 
             public List<byte[]> Sent { get; } = new List<byte[]>();
+
+            public int Unread => pending.Count;
 
             public override void OpenChannel(IDeviceInfo device)
             {
