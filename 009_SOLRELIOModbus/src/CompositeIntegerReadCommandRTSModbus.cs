@@ -343,11 +343,10 @@ namespace SOLRELIO.Modbus
                 {
                     if (myBytes.Length > 2)
                     {
-                        for (var i = 0; i < myBytes.Length; i++)
+                        for (var i = 0; i + 1 < myBytes.Length; i++)
                         {
                             // The loop variable advances twice per pass, so each adjacent byte
-                            // pair is swapped; an odd final byte makes Array.Reverse throw, which
-                            // is caught below.
+                            // pair is swapped; an odd final byte stays in place.
                             Array.Reverse(myBytes, i++, 2);
                         }
                     }

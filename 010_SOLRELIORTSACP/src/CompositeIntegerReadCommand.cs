@@ -368,8 +368,8 @@ namespace SOLRELIO.RTSACP
                 if (compositeIntDataItemDef.IsBigEndian && byteArray.Length > 2)
                 {
                     // The loop swaps byte pairs and steps by two; with an odd length the last
-                    // Array.Reverse runs past the end and throws.
-                    for (int i = 0; i < byteArray.Length; i++)
+                    // byte stays in place.
+                    for (int i = 0; i + 1 < byteArray.Length; i++)
                     {
                         Array.Reverse(byteArray, i, 2); i++;
                     }
