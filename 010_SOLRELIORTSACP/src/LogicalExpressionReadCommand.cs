@@ -92,14 +92,12 @@ public class LogicalExpressionReadCommand : ReadCommand, IReadCommand
                     var logicalExpressionCommandDefinition =
                         _DataSource.RTSACPConfiguration.GetDataItemDefinition(
                             item.Name) as LogicalExpressionCommandDefinition;
-                    // If the item is not a LogicalExpressionCommandDefinition, this dereference
-                    // throws NullReferenceException, which the ConfigurationException handler does
-                    // not catch.
+                    // If the item is not a LogicalExpressionCommandDefinition, exprn is null and
+                    // the item is reported with a Bad status.
                     var exprn = logicalExpressionCommandDefinition
-                        .Children.ElementAtOrDefault(0) as ExpressionDefinition;
+                        ?.Children.ElementAtOrDefault(0) as ExpressionDefinition;
                     value = RunExpression(exprn);
-                    // RunExpression returns null when the root builds to no expression, and this
-                    // line then throws before the finally block adds the item.
+                    // RunExpression returns a Bad result when the root builds to no expression.
                     value.Name = item.Name;
                     diagnosticInfo.StatusCode = value.StatusCode;
                 }
@@ -122,7 +120,7 @@ public class LogicalExpressionReadCommand : ReadCommand, IReadCommand
                 //Overall error code will be latest unhealthy
                 //(ie, greater than success code)
                 foreach (var v in values)
-                    if (StatusCode.IsError(v.StatusCode))
+                    if (v == null || StatusCode.IsError(v.StatusCode))
                     {
                         error = StatusCode.Bad;
                         break;
@@ -140,7 +138,7 @@ public class LogicalExpressionReadCommand : ReadCommand, IReadCommand
         try
         {
             var expression = BuildExpression(expressionDefinition);
-            if (expression == null) return null;
+            if (expression == null) return itemValueResult;
             // The tree is compiled and run on every read; nothing is cached between calls.
             var expressionToBeCompiled = Expression.Lambda<Func<bool>>(expression);
             var func = expressionToBeCompiled.Compile();
