@@ -815,7 +815,7 @@ namespace SOLRELIO.RTSACP
                     }
 
                 case RTSACPFrameState.DataLength:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(2))
                     {
                         // Two-byte length. The top bit flags a composite reply and is removed, so
                         // 0x8003 gives a length of 3.
@@ -869,7 +869,7 @@ namespace SOLRELIO.RTSACP
                     }
 
                 case RTSACPFrameState.FrameCRC:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(4))
                     {
                         // The checksum covers everything from buffer offset 0, not from the frame
                         // start, followed by the 4 checksum bytes.
@@ -929,7 +929,7 @@ namespace SOLRELIO.RTSACP
                         return FrameProcessStatus.NotEnoughData;
                     }
                 case RTSACPFrameState.DataLength:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(2))
                     {                       
                         // In the FW layout the length counts the whole frame. The address, the two
                         // length bytes and the function byte are already consumed here.
@@ -1002,7 +1002,7 @@ namespace SOLRELIO.RTSACP
                         return FrameProcessStatus.NotEnoughData;
                     }
                 case RTSACPFrameState.FrameCRC:
-                    if (HasRequiredData(1))
+                    if (HasRequiredData(4))
                     {
                         // As in the normal layout, the checksum covers everything from buffer
                         // offset 0 plus the 4 trailing bytes.

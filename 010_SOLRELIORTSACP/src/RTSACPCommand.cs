@@ -207,7 +207,7 @@ namespace SOLRELIO.RTSACP
                     continue;
                 IConfigurationElement extReply = transaction.GetElement("ExtensionReply");
                 if (extReply == null)
-                    return null;
+                    continue;
                 var reply = extReply as ConfigurationElement;
                 if (reply == null)
                     return null;
@@ -254,9 +254,10 @@ namespace SOLRELIO.RTSACP
 						}
 						else
 						{
-							// A nested expression's dependencies replace the items gathered so far
-							// instead of being added to them.
-							itemsToRead = GetDependencyParameters(et);
+							// A nested expression's dependencies are added to the items gathered so
+							// far.
+							foreach (Item depItem in depParamCollection)
+								itemsToRead.Add(depItem);
 						}
 					}
 				}
@@ -290,10 +291,10 @@ namespace SOLRELIO.RTSACP
                         continue;
                     }
 
-                    // Recursion returns at the first nested expression, so later siblings are not
+                    // Names under a nested expression are added, and later siblings are still
                     // visited.
-                    itemColl = GetDependencyParameters(expressionDefinition);
-                    return itemColl;
+                    foreach (Item nestedItem in GetDependencyParameters(expressionDefinition))
+                        itemColl.Add(nestedItem);
                 }
 
             }

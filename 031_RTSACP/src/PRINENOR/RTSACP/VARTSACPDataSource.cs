@@ -358,6 +358,7 @@ namespace PRINENOR.RTSACP
         {
 
             StatusCode statusCode = StatusCode.Bad; // Initialize status code
+            uint? failedCode = null;
 
             Guard.ArgumentNotNull(itemsToRead, "itemsToRead");
 
@@ -456,6 +457,10 @@ namespace PRINENOR.RTSACP
                         {
                             Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to load Item in keyvaluePair", ex);
                         }
+                        if (!failedCode.HasValue && !StatusCode.IsGood(statusCode))
+                        {
+                            failedCode = statusCode.Code;
+                        }
                     }
                 }
             }
@@ -464,7 +469,7 @@ namespace PRINENOR.RTSACP
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:"+ex.Message, ex);
             }
 
-            return statusCode;
+            return failedCode.HasValue ? new StatusCode(failedCode.Value) : statusCode;
 
         }
 
