@@ -118,6 +118,36 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void PollingResumesRightAfterAPause()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(_DataSource.StartPolling("test"));
+            try
+            {
+                Thread.Sleep(300);
+                _DataSource.PausePolling();
+                Assert.True(_DataSource.StartPolling("test"));
+                Thread.Sleep(1000);
+                _Slave.SetRegister(100, 888);
+                Stopwatch watch = Stopwatch.StartNew();
+                ItemValueResult[] values = null;
+                do
+                {
+                    Thread.Sleep(200);
+                    DiagnosticInfo[] diagnostics;
+                    _DataSource.Read(new OperationContext() { Source = Source.Cache }, new ItemCollection() { new Item("Setpoint") }, out values, out diagnostics);
+                }
+                while ((values[0] == null || Convert.ToInt32(values[0].Value) != 888) && watch.ElapsedMilliseconds < 10000);
+                Assert.Equal(888, Convert.ToInt32(values[0].Value));
+            }
+            finally
+            {
+                _DataSource.StopPolling();
+            }
+        }
+
+        [Fact]
         public void HistoryLogTaskReadsTheRangesInChunks()
         {
             DiagnosticInfo info;

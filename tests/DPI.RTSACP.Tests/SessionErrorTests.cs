@@ -39,6 +39,14 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void MissingConfigurationFailsTheInitialize()
+        {
+            _DataSource = new VARTSACPDataSource(TestSetup.BluetoothProperties(null, null));
+            _DataSource.ConfigurationPath = TestSetup.ConfigurationPath + ".missing";
+            Assert.False(StatusCode.IsGood(_DataSource.Initialize().StatusCode));
+        }
+
+        [Fact]
         public void UnknownRegisterIsReportedBad()
         {
             DiagnosticInfo info;
