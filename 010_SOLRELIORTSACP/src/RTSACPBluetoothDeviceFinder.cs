@@ -149,14 +149,15 @@ namespace SOLRELIO.RTSACP
 				// A failed initialize or a failed poll disconnects and disposes the data source. A
 				// null diagnostic counts as no failure. A data source that was not published is
 				// disconnected as well.
-				if ((diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) || rTSACPDataSource != _DataSource)
+				bool failed = diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode);
+				if (failed || rTSACPDataSource != _DataSource)
 				{
-					if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) ErrorCollection.Add(diagnosticInfo);
+					if (failed) ErrorCollection.Add(diagnosticInfo);
 					if (rTSACPDataSource != null)
 					{
 						if (_DataSource == rTSACPDataSource) _DataSource = null;
 						rTSACPDataSource.Disconnect();
-						if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) ((IDisposable)rTSACPDataSource).Dispose();
+						if (failed) ((IDisposable)rTSACPDataSource).Dispose();
 						rTSACPDataSource = null;
 					}
 				}

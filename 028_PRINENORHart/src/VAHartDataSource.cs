@@ -283,7 +283,6 @@ namespace PRINENOR.Hart
         {
             bool toRet = false;
             lst_ItemValueCollection = new List<ModbusOverHartItemCollection>();
-            int kk = 26;
             try
             {
                 // Each group starts itemsPerGroup items after the previous one and holds up to
@@ -298,7 +297,6 @@ namespace PRINENOR.Hart
                     {
                         tempCollection.Add(itemValueCollection[j]);
                     }
-                    kk--;
                     lst_ItemValueCollection.Add(tempCollection);
                 }
                 toRet = true;

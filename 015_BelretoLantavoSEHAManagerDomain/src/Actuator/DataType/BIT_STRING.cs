@@ -86,7 +86,6 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
             // key i always gives bit i.
             BitArray bits = new BitArray(_valuesList.Count == 0 ? 0 : _valuesList.Keys.Max() + 1);
 
-            int i = 0;
             foreach (var fa in _valuesList)
             {
                 // A known bit absent from the value is written as 0.
@@ -94,7 +93,6 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
                     bits[fa.Key] = true;
                 else
                     bits[fa.Key] = false;
-                i++;
             }
             return ToByteArray(bits);
         }

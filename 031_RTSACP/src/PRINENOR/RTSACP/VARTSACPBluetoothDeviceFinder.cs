@@ -122,14 +122,15 @@ namespace PRINENOR.RTSACP
                 // Only a failing diagnostic adds an error and disposes the source; a source that
                 // was not published is disconnected as well. A null diagnostic from a failed
                 // protocol read leaves no error recorded.
-                if ((diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) || source != _DataSource)
+                bool failed = diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode);
+                if (failed || source != _DataSource)
                 {
-                    if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) this.ErrorCollection.Add(diagnosticInfo);
+                    if (failed) this.ErrorCollection.Add(diagnosticInfo);
                     if (source != null)
                     {
                         if (_DataSource == source) _DataSource = null;
                         source.Disconnect();
-                        if (diagnosticInfo != null && !StatusCode.IsGood(diagnosticInfo.StatusCode)) source.Dispose();
+                        if (failed) source.Dispose();
                         source = null;
                     }
                 }
