@@ -1,6 +1,6 @@
 /*
  * Stand-in for nifb.dll, the native NI-FBUS Communications Manager API that
- * 021_NationalInstrumentsFieldBus (Wrapper/nifb.cs) calls through DllImport.
+ * NationalInstruments.FieldBus (Wrapper/nifb.cs) calls through DllImport.
  *
  * It simulates one H1 link ("interface0-0") holding one device with one function-block VFD
  * and three blocks (resource, transducer, analog input) in an in-memory object dictionary,
