@@ -241,7 +241,7 @@ namespace PRINENOR.Modbus
                             // A failed tag read is overridden to Good so the unit is still listed
                             // below with its default tag.
                             status = StatusCode.Good;
-                            Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Error while reading the Tag register. Hence applied default Tag name to device");//Defect Num 8940  9-Feb-2010
+                            Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Error while reading the Tag register. Hence applied default Tag name to device");
                         }
                     }
 
@@ -309,7 +309,7 @@ namespace PRINENOR.Modbus
             // the caller skip the read.
             if (deviceIdentity.DeviceCode == 200)
             {
-                item.Name = string.Empty;//Defect 17226
+                item.Name = string.Empty;
             }
             return item;
 

@@ -30,7 +30,7 @@ namespace PRINENOR.Modbus
         private List<string> _DeviceAddressList;
         private int _Address;
 
-        //#185308 : To keep track of the FC used for communication and poll the device accordingly
+        //To keep track of the FC used for communication and poll the device accordingly
         private bool _useFC4ForRTSScanning = false;
         
         #endregion
@@ -361,7 +361,7 @@ namespace PRINENOR.Modbus
                 operCtx.NumberOfRetry = 3;
                 DiagnosticInfo diagInfo = null;
 
-                //#185308 : To get the Modbus communication with the device by sending FC4 instead of FC3
+                //To get the Modbus communication with the device by sending FC4 instead of FC3
                 Item item = new Item("VA_SoftwareVersionID");
                 if (_useFC4ForRTSScanning == true)
                 {
@@ -398,7 +398,7 @@ namespace PRINENOR.Modbus
                     }
                     Log.Info("deviceIdentity.IsSupported = false");
                     
-                    //#185308 : To keep track of the FC used for communication and poll the device accordingly
+                    //To keep track of the FC used for communication and poll the device accordingly
                     if (_useFC4ForRTSScanning != true)
                     {
                         Log.Info("useFC4ForRTSScanning == false");
@@ -438,7 +438,7 @@ namespace PRINENOR.Modbus
                         deviceIdentity.DeviceModel = deviceIdentity.DeviceTag = "Unknown";
                         deviceIdentity.IsSupported = false;
                         Log.Info("deviceIdentity.IsSupported = false");
-                        //#185308 : To keep track of the FC used for communication and poll the device accordingly
+                        //To keep track of the FC used for communication and poll the device accordingly
                         if (_useFC4ForRTSScanning != true)
                         {
                             Log.Info("useFC4ForRTSScanning == false");
