@@ -550,12 +550,12 @@ namespace SOLRELIO.Modbus
 							Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid modbus function code " + nimpEx);
 							return FrameProcessStatus.Error;
 						}
-						if (_ResponseFrame.FunctionCode == 5 || _ResponseFrame.FunctionCode == 6)
+						if (_ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister)
 						{
 							_ResponseFrame.DataCount = 2;
 						}
 
-						if (_ResponseFrame.FunctionCode == 133 || _ResponseFrame.FunctionCode == 134 || _ResponseFrame.FunctionCode == 143 || _ResponseFrame.FunctionCode == 144)
+						if (_ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteSingleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteSingleRegister || _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteMultipleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteMultipleRegister)
 						{
 							byte exceptionCode = _DataBuffer[_ProcessCursorPosition];
 							if (exceptionCode == ModbusExceptions.SlaveDeviceBusy)
@@ -564,7 +564,7 @@ namespace SOLRELIO.Modbus
 								return FrameProcessStatus.SlaveDeviceBusy;
 							}
 						}
-						if (_ResponseFrame.FunctionCode == 131)
+						if (_ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorReadHoldingRegisters)
 						{
 							byte exceptionCode = _DataBuffer[_ProcessCursorPosition];
 							if (exceptionCode == ModbusExceptions.IllegelDataAddress)

@@ -26,7 +26,7 @@ namespace SOLRELIO.Modbus
                 frame.ErrorCode = (byte)stream.ReadByte();
                 frame.IsErrorFrame = true;
             }
-            else if (frame.FunctionCode == 20)
+            else if (frame.FunctionCode == ModbusFunctionCode.ReadLANTAVOFileRecord)
             {
                 // Function code 20 is the read file record response: response length, sub-request
                 // length, reference type, then the record data.

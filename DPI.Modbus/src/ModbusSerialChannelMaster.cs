@@ -565,7 +565,7 @@ namespace SOLRELIO.Modbus
                                         {
                                             // The function code is at byte 1 of the buffer.
                                             // Function 100 has its own parser.
-                                            if (_DataBuffer[1] == 100)
+                                            if (_DataBuffer[1] == SOLRELIOConstant.CCMFunctionCode)
                                             {
                                                 retValue = ProcessFC100();
                                             }

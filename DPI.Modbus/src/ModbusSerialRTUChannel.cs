@@ -489,7 +489,7 @@ namespace SOLRELIO.Modbus
                         // Write single coil (0x05) and write single register (0x06) echo a
                         // two-byte value without a count byte. The Data state therefore needs a
                         // preset length of 2.
-                        if (_ResponseFrame.FunctionCode == 0x05 || _ResponseFrame.FunctionCode == 0x06)
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister)
                         {
                             _ResponseFrame.DataCount = 0x02;
                         }
@@ -498,7 +498,7 @@ namespace SOLRELIO.Modbus
                         // code is read without advancing the cursor, so only busy, or an illegal
                         // address for 0x83, is reported early. Any other exception code continues
                         // through the pattern.
-                        if (_ResponseFrame.FunctionCode == 0x85 || _ResponseFrame.FunctionCode == 0x86 || _ResponseFrame.FunctionCode == 0x8f || _ResponseFrame.FunctionCode == 0x90)
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteSingleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteSingleRegister || _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteMultipleCoil || _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteMultipleRegister)
                         {
                             byte ExceptionCode = _DataBuffer[_ProcessCursorPosition];
                             if (ExceptionCode == ModbusExceptions.SlaveDeviceBusy)
@@ -508,7 +508,7 @@ namespace SOLRELIO.Modbus
                             }
                         }
 
-                        if (_ResponseFrame.FunctionCode == 0x83)
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorReadHoldingRegisters)
                         {
                             byte ExceptionCode = _DataBuffer[_ProcessCursorPosition];
                             if (ExceptionCode == ModbusExceptions.IllegelDataAddress)
@@ -756,7 +756,7 @@ namespace SOLRELIO.Modbus
                     // come back unchanged in the reply. For other function codes the address is
                     // only logged as not checkable, and the walk continues.
                     case ModbusFrameState.Address:
-                        if (ResponseFrame.FunctionCode == 5)
+                        if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
                             int byte2 = (ushort)ResponseFrame.Address;
@@ -777,7 +777,7 @@ namespace SOLRELIO.Modbus
                                 break;
                             }
                         }
-                        else if (ResponseFrame.FunctionCode == 6)
+                        else if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
                             int byte2 = (ushort)ResponseFrame.Address;
@@ -798,7 +798,7 @@ namespace SOLRELIO.Modbus
                                 break;
                             }
                         }
-                        else if (ResponseFrame.FunctionCode == 15)
+                        else if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteMultipleCoils)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
                             int byte2 = (ushort)ResponseFrame.Address;
@@ -819,7 +819,7 @@ namespace SOLRELIO.Modbus
                                 break;
                             }
                         }
-                        else if (ResponseFrame.FunctionCode == 16)
+                        else if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteMultipleRegisters)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
                             int byte2 = (ushort)ResponseFrame.Address;
@@ -874,7 +874,7 @@ namespace SOLRELIO.Modbus
                     // For reads, the byte count in the reply must match the quantity in request
                     // bytes 4 and 5. Other function codes are not checked and continue.
                     case ModbusFrameState.ByteCount:
-                        if (ResponseFrame.FunctionCode == 3)
+                        if (ResponseFrame.FunctionCode == ModbusFunctionCode.ReadHoldingRegisters)
                         {
                             // Registers are two bytes each. For example, a request for 10
                             // registers expects a byte count of 20.
@@ -897,7 +897,7 @@ namespace SOLRELIO.Modbus
                                 break;
                             }
                         }
-                        else if (ResponseFrame.FunctionCode == 1)
+                        else if (ResponseFrame.FunctionCode == ModbusFunctionCode.ReadCoils)
                         {
                             // Coils and inputs are packed eight per byte, rounded up. For example,
                             // 1 to 8 give 1, 10 give 2, 16 give 2 and 17 give 3. A quantity of 0
@@ -929,7 +929,7 @@ namespace SOLRELIO.Modbus
                                 break;
                             }
                         }
-                        else if (ResponseFrame.FunctionCode == 2)
+                        else if (ResponseFrame.FunctionCode == ModbusFunctionCode.ReadDiscreteInputs)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2);
                             if (byte1 <= 8)
@@ -958,7 +958,7 @@ namespace SOLRELIO.Modbus
                                 break;
                             }
                         }
-                        else if (ResponseFrame.FunctionCode == 4)
+                        else if (ResponseFrame.FunctionCode == ModbusFunctionCode.ReadInputRegisters)
                         {
                             int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2) * 2;
                             int byte2 = ResponseFrame.DataCount;

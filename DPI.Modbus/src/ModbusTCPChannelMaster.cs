@@ -656,8 +656,8 @@ namespace SOLRELIO.Modbus
                         }
 
                         // Write single coil (5) or write single register (6)
-                        if (_ResponseFrame.FunctionCode == 5 ||
-                            _ResponseFrame.FunctionCode == 6)
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil ||
+                            _ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister)
                         {
                             // Replies to function codes 5 and 6 echo a 2-byte address and a 2-byte
                             // value; this sets the Data field length.
@@ -666,10 +666,10 @@ namespace SOLRELIO.Modbus
                         #region Required to handle condition when Echeilon protocol sends Communication Timeout - Slave Device Busy
 
                         // Exception responses of function codes 5, 6, 15 and 16
-                        if (_ResponseFrame.FunctionCode == 0x85 ||
-                            _ResponseFrame.FunctionCode == 0x86 ||
-                            _ResponseFrame.FunctionCode == 0x8F ||
-                            _ResponseFrame.FunctionCode == 0x90
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteSingleCoil ||
+                            _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteSingleRegister ||
+                            _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteMultipleCoil ||
+                            _ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorWriteMultipleRegister
                             )
                         {
                             // This peeks at the exception code without checking that the byte has
@@ -686,7 +686,7 @@ namespace SOLRELIO.Modbus
                         #region Required to handle condition when Echeilon protocol sends Illegel Data Address Exception Response
 
                         // Exception response of function code 3
-                        if (_ResponseFrame.FunctionCode == 0x83
+                        if (_ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorReadHoldingRegisters
                             )
                         {
                             var data2 = _DataBuffer[_ProcessCursorPosition];

@@ -24,7 +24,7 @@ namespace SOLRELIO.Modbus
 
             // Function code 100 carries no two-byte register address; its body starts straight
             // with the four unlock key bytes.
-            if (frame.FunctionCode != 100)
+            if (frame.FunctionCode != SOLRELIOConstant.CCMFunctionCode)
             {
                 // Address goes big-endian, high byte first, as in every standard Modbus request.
                 stream.WriteByte((byte) ((frame.Address >> 8) & 0xFF));
@@ -52,7 +52,7 @@ namespace SOLRELIO.Modbus
                         stream.Write(frame.Data, 0, frame.Data.Length);
                         break;
 
-                    case 100:
+                    case SOLRELIOConstant.CCMFunctionCode:
                         stream.WriteByte(frame.UNLOCK_KEY_1);
                         stream.WriteByte(frame.UNLOCK_KEY_2);
                         stream.WriteByte(frame.UNLOCK_KEY_3);

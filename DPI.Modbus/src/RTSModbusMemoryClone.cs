@@ -667,7 +667,7 @@ namespace SOLRELIO.Modbus
         {
             ModbusFrame request = new ModbusFrame();
             request.SlaveAddress = (byte)address;
-            request.FunctionCode = 3; // Read Holding Registers
+            request.FunctionCode = ModbusFunctionCode.ReadHoldingRegisters;
             // Addresses are sent as 16-bit values, so only the low 16 bits of the register number
             // are used.
             request.Address = (short)(startRegister & 0xffff);
