@@ -352,7 +352,7 @@ namespace PRINENOR.Modbus
 		{
 			ModbusFrame byteFrame = new ModbusFrame();
 			byteFrame.SlaveAddress = (byte)address;
-			byteFrame.FunctionCode = 3;
+			byteFrame.FunctionCode = ModbusFunctionCode.ReadHoldingRegisters;
 			byteFrame.Address = (short)(register & 0xFFFF);
 			byteFrame.Quantity += (short)(((noOfBytes + 1) / 2));
 			return byteFrame;

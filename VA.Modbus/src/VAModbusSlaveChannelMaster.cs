@@ -744,7 +744,7 @@ namespace PRINENOR.Modbus
         private void DecodeReceivedPacket()
         {
             //Repeated command
-            if (_SlaveResponseFrame.MasterAddress == 0x03 && _SlaveResponseFrame.FunctionCode == 0x45)
+            if (_SlaveResponseFrame.MasterAddress == 0x03 && _SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.ReceiveMapFunctionCode)
             {
                 GetMap = true;
             }
@@ -752,15 +752,15 @@ namespace PRINENOR.Modbus
             if (_SlaveResponseFrame.MasterAddress != 0x00)
                 return;
 
-            if (_SlaveResponseFrame.FunctionCode == 0x47)
+            if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.StandardMapFunctionCode)
             {
                 DecodeStandardPacket();
             }
-            else if (_SlaveResponseFrame.FunctionCode == 0x45)
+            else if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.ReceiveMapFunctionCode)
             {
                 DecodeReceivedMapPacket();
             }
-            else if (_SlaveResponseFrame.FunctionCode == 0x46)
+            else if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.SendMapFunctionCode)
             {
                 DecodeSendMapPacket();
             }
@@ -937,15 +937,15 @@ namespace PRINENOR.Modbus
 
         private void ReplyAsRDM()
         {
-            if (_SlaveResponseFrame.FunctionCode == 0x47 && _SlaveResponseFrame.MasterAddress == 0x00)
+            if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.StandardMapFunctionCode && _SlaveResponseFrame.MasterAddress == 0x00)
             {
                 SendStandardMap();
             }
-            else if (_SlaveResponseFrame.FunctionCode == 0x45 && _SlaveResponseFrame.MasterAddress == 0x00)
+            else if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.ReceiveMapFunctionCode && _SlaveResponseFrame.MasterAddress == 0x00)
             {
                 SendSlaveReceiveMap();
             }
-            else if (_SlaveResponseFrame.FunctionCode == 0x46 && _SlaveResponseFrame.MasterAddress == 0x00)
+            else if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.SendMapFunctionCode && _SlaveResponseFrame.MasterAddress == 0x00)
             {
                 SendSlaveMap();
             }
@@ -1265,16 +1265,16 @@ namespace PRINENOR.Modbus
                                     _SlaveResponseFrame.FunctionCode = fnCode;
                                     ++_ProcessCursorPosition;
 
-                                    if (_SlaveResponseFrame.FunctionCode == 0x47)
+                                    if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.StandardMapFunctionCode)
                                     {
                                         _SlaveResponseFrame.DataCount = (byte)((_SlaveResponseFrame.MasterAddress == 0x00) ? 6 : 7);
                                     }
-                                    else if (_SlaveResponseFrame.FunctionCode == 0x45)
+                                    else if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.ReceiveMapFunctionCode)
                                     {
                                         _SlaveResponseFrame.DataCount = (byte)0x10;
 
                                     }
-                                    else if (_SlaveResponseFrame.FunctionCode == 0x44 || _SlaveResponseFrame.FunctionCode == 0x46)
+                                    else if (_SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.DebugWriteFunctionCode || _SlaveResponseFrame.FunctionCode == VAModbusSlaveFunctionCodes.SendMapFunctionCode)
                                     {
                                         _SlaveResponseFrame.DataCount = (byte)1;
                                     }

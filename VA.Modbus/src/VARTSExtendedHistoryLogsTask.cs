@@ -221,7 +221,7 @@ namespace PRINENOR.Modbus
 
         private ModbusFrame BuildFrame(int address, int register, int noOfBytes)
         {
-            ModbusFrame frame = new ModbusFrame() { SlaveAddress = (byte)address, FunctionCode = 0x03, Address = (short)(register & 0xFFFF) };
+            ModbusFrame frame = new ModbusFrame() { SlaveAddress = (byte)address, FunctionCode = ModbusFunctionCode.ReadHoldingRegisters, Address = (short)(register & 0xFFFF) };
             // Rounds bytes up to whole registers, so 64 bytes gives 32. The += relies on a new
             // frame starting with Quantity at 0.
             frame.Quantity += (short)((noOfBytes + 1) / 2);

@@ -113,7 +113,7 @@ namespace  PRINENOR.Modbus.Slave
 
             // The block number is written only for function codes 0x46 and 0x45, so for every
             // other function it never appears in the text, even when set.
-            if (FunctionCode == 0x46 || FunctionCode == 0x45)
+            if (FunctionCode == VAModbusSlaveFunctionCodes.SendMapFunctionCode || FunctionCode == VAModbusSlaveFunctionCodes.ReceiveMapFunctionCode)
                 strData.Append(BlockNumber.ToString());
 
             strData.Append(ByteArrayToString(_Data));
