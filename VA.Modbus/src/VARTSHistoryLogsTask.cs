@@ -194,7 +194,7 @@ namespace PRINENOR.Modbus
             ModbusFrame modbusFrame = new ModbusFrame()
             {
                 SlaveAddress = (byte)address,
-                FunctionCode = (byte)ModbusFunctionCode.ReadHoldingRegisters,
+                FunctionCode = ModbusFunctionCode.ReadHoldingRegisters,
                 Address = (short)(register & VAModbusConstants.MAX_REGISTER_VALUE),
             };
 
