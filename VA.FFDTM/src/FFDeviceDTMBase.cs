@@ -83,7 +83,7 @@ namespace SOLRELIO.FFDTM
 
 			string deviceIdResoucePath = GetResourcePath("GetDeviceIdentification");
 			SOLRELIO.DTM.FdtXmlParser deviceIdentificationParser = new SOLRELIO.DTM.FdtXmlParser(_FrameSchemaPath, protocolID);
-			if ((object)deviceIdentificationParser == null)
+			if (deviceIdentificationParser == null)
 			{
 				Log.Error("FFDeviceDTMBase::HandleDeviceIdentificationInformation: Unable to prepare deviceIdentification information xml, Parser is null");
 				return response;
@@ -133,7 +133,7 @@ namespace SOLRELIO.FFDTM
 			parameterInstanceResourcePath = "036D1691-387B-11D4-86E1-00E0987270B9\\" + parameterInstanceResourcePath;
 
 			FFDTMParameter parameterObject = new FFDTMParameter(_FrameSchemaPath, _FdtReleaseVersion, _FDADeviceConfiguration);
-			if ((object)parameterObject == null)
+			if (parameterObject == null)
 			{
 				Log.Error(string.Format("FFDeviceDTMBase::HandleGetParameters: Failed to load {0}", parameterInstanceResourcePath));
 				return parameterXmlDocument;
@@ -145,7 +145,7 @@ namespace SOLRELIO.FFDTM
 				return parameterXmlDocument;
 			}
 
-			if ((object)_DtmInfo == null)
+			if (_DtmInfo == null)
 			{
 				Log.Error(string.Format("FFDeviceDTMBase::HandleGetParameters: Failed to load {0}, _DtmInfo is null", parameterInstanceResourcePath));
 				return parameterXmlDocument;
@@ -218,7 +218,7 @@ namespace SOLRELIO.FFDTM
 		{
 			FFDTMParameter ffDTMParameter = new FFDTMParameter(_FrameSchemaPath, _FdtReleaseVersion,
 			                                                   _FDADeviceConfiguration);
-			if ((object)ffDTMParameter == null)
+			if (ffDTMParameter == null)
 			{
 				Log.Error("FFDeviceDTMBase::HandleSetParameters: Unable to set parameter xml, ffDTMParameter parser is null");
 				return false;
@@ -301,7 +301,7 @@ namespace SOLRELIO.FFDTM
 			{
 				// Persistent channels are only recreated when at least one stored module exists;
 				// an empty configuration is logged and leaves no channels.
-				if((object)_ChannelConfiguration != null && _ChannelConfiguration.FDTDTMModules != null && _ChannelConfiguration.FDTDTMModules.Count > 0 )
+				if(_ChannelConfiguration != null && _ChannelConfiguration.FDTDTMModules != null && _ChannelConfiguration.FDTDTMModules.Count > 0 )
 				{
 					CreateChannels(_ChannelConfiguration.FDTDTMModules);
 				}
@@ -739,7 +739,7 @@ namespace SOLRELIO.FFDTM
 			this._FFH1CommunicationState = FFH1CommunicationState.SMIdentify;
 			Log.Debug("FFDeviceDTMBase::SendSMIdentityRequest TransactionRequest _FFH1CommunicationState changed to SMIdentify");
 			string invokeId = Guid.NewGuid().ToString();
-			if ((object)_Communication == null)
+			if (_Communication == null)
 			{
 				Log.Error("FFDeviceDTMBase::SendSMIdentityRequest: Failed to send the SMIdentity Request, FdtCommunication pointer is null");
 				return;
@@ -772,7 +772,7 @@ namespace SOLRELIO.FFDTM
 				return retVal;
 			}
 			FFH1SMIdentityResponse smIdentityParser = new FFH1SMIdentityResponse(_FrameSchemaPath, _ProtocolID);
-			if ((object)smIdentityParser == null)
+			if (smIdentityParser == null)
 			{
 				Log.Error("FFDeviceDTMBase::HandleSMIdentityResponse:Failed to parse the response, SMIdentityParser is null");
 				return retVal;
@@ -829,7 +829,7 @@ namespace SOLRELIO.FFDTM
 		{
 			bool retVal = false;
 			FFFMSInitiateRequest request = new FFFMSInitiateRequest(_FrameSchemaPath);
-			if ((object)request == null)
+			if (request == null)
 			{
 				Log.Error("FFDeviceDTMBase::SendFMSInitiateRequest: Failed to send the request, FMSInitiateRequest parser pointer is null");
 				return retVal;
@@ -863,7 +863,7 @@ namespace SOLRELIO.FFDTM
 			}
 			string request_Xml = request.Build();
 			string invokeId = Guid.NewGuid().ToString();
-			if ((object)_Communication == null)
+			if (_Communication == null)
 			{
 				Log.Error("FFDeviceDTMBase::SendFMSInitiateRequest: Failed to send the SMIdentity Request, FdtCommunication pointer is null");
 				return retVal;
@@ -899,7 +899,7 @@ namespace SOLRELIO.FFDTM
 				return retVal;
 			}
 			FFFMSInitiateResponse fmsInitiateResponse = new FFFMSInitiateResponse(_FrameSchemaPath);
-			if ((object)fmsInitiateResponse == null)
+			if (fmsInitiateResponse == null)
 			{
 				Log.Error("FFDeviceDTMBase::HandleFMSInitiateResponse:Failed to parse the response, fmsInitiateResponse parser pointer is null");
 				return retVal;
@@ -910,7 +910,7 @@ namespace SOLRELIO.FFDTM
 				Log.Error("FFDeviceDTMBase::HandleFMSInitiateResponse: Unable to load the response xml, returning false");
 				return retVal;
 			}
-			if ((object)_DtmEvents == null)
+			if (_DtmEvents == null)
 			{
 				Log.Error("FFDeviceDTMBase::HandleFMSInitiateResponse:DtmEvents pointer is null, returning false");
 				return false;
@@ -982,7 +982,7 @@ namespace SOLRELIO.FFDTM
 			// still releases the waiter below.
 			if (_FFH1CommunicationState == FFH1CommunicationState.FMSInitiateDone)
 			{
-				if ((object)_TransactionManager == null)
+				if (_TransactionManager == null)
 				{
 					Log.Error("FFDeviceDTMBase::HandleTransactionResponse:Failed to parse the response, Transaction Manager is null");
 					return;
@@ -1408,7 +1408,7 @@ namespace SOLRELIO.FFDTM
 		private Dictionary<string, string> GetDtmParameter(FFDTMParameter dtmParameter)
 		{
 			Dictionary<String, String> compareDict = new Dictionary<string, string>();
-			if ((object)dtmParameter == null)
+			if (dtmParameter == null)
 				return compareDict;
 
 			// The map returned by GetExportedVariables is filled in directly. Dictionary.Add
@@ -1437,14 +1437,14 @@ namespace SOLRELIO.FFDTM
 		public override AsyncQueryResult ExecuteCommand(IChannelQuery query)
 		{
 			// This returns null for a null query; callers must check for it.
-			if ((object)query == null)
+			if (query == null)
 			{
 				Log.Error("DeviceDTMBase::ExecuteCommand: IChannelQuery pointer is Null.");
 				return null;
 			}
 			AsyncQueryResult result = new AsyncQueryResult();
 			query.AsyncResult = result;
-			if ((object)_TransactionManager == null)
+			if (_TransactionManager == null)
 			{
 				// With no transaction manager, meaning no completed connection, the query fails at
 				// once without blocking.
