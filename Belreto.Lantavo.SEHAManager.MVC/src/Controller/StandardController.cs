@@ -26,7 +26,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
     /// </summary>
     public override void Refresh(IView view, out bool stopAllProcess)
     {
-      IList<MVCError> listMvcError = (IList<MVCError>) new List<MVCError>();
+      IList<MVCError> listMvcError = new List<MVCError>();
       stopAllProcess = false;
       foreach (string key in view.Keys)
       {
@@ -69,7 +69,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
             // The value is taken only after the read loop, so a key whose reads were given up on
             // shows the value already held by the actuator object.
             StandardActuatorObject actuatorObject = this.actuator.GetObject(int.Parse(key));
-            view.ViewData[key] = (object) actuatorObject.Value;
+            view.ViewData[key] = actuatorObject.Value;
           }
           catch (Exception ex)
           {
@@ -83,7 +83,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
       {
         if (view.NotificateErrorOnView)
           this.RaiseActuatorDataErrorsEvent(listMvcError);
-        listMvcError = (IList<MVCError>) null;
+        listMvcError = null;
       }
     }
 
@@ -94,8 +94,8 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
     public override void Update(IView view, out bool stopAllProcess)
     {
       stopAllProcess = false;
-      IList<MVCError> listValidateDataError = (IList<MVCError>) new List<MVCError>();
-      IList<MVCError> listMvcError = (IList<MVCError>) new List<MVCError>();
+      IList<MVCError> listValidateDataError = new List<MVCError>();
+      IList<MVCError> listMvcError = new List<MVCError>();
       this.validateData(view, listValidateDataError);
       if (listValidateDataError.Count > 0)
       {
@@ -143,7 +143,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
         {
           if (view.NotificateErrorOnView)
             this.RaiseActuatorDataErrorsEvent(listMvcError);
-          listMvcError = (IList<MVCError>) null;
+          listMvcError = null;
         }
       }
     }
@@ -153,13 +153,13 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
     /// </summary>
     public override void Undo(IView view)
     {
-      IList<MVCError> listMvcError = (IList<MVCError>) new List<MVCError>();
+      IList<MVCError> listMvcError = new List<MVCError>();
       foreach (string key in view.Keys)
       {
         try
         {
           StandardActuatorObject actuatorObject = this.actuator.GetObject(int.Parse(key));
-          view.ViewData[key] = (object) actuatorObject.Value;
+          view.ViewData[key] = actuatorObject.Value;
         }
         catch (Exception ex)
         {
@@ -170,7 +170,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
         return;
       if (view.NotificateErrorOnView)
         this.RaiseActuatorDataErrorsEvent(listMvcError);
-      listMvcError = (IList<MVCError>) null;
+      listMvcError = null;
     }
 
     /// <summary>
@@ -201,7 +201,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 // failure.
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.INT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.INT8) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > ((Domain.Actuator.DataType.INT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < ((Domain.Actuator.DataType.INT8) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
@@ -225,7 +225,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
               }
               // Only here the upper bound is compared through a float parse; the lower bound uses
               // double as elsewhere.
-              if ((double) float.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.INT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.INT16) actuatorObject).Min)
+              if ((double) float.Parse(view.ViewData[key].ToString()) > ((Domain.Actuator.DataType.INT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < ((Domain.Actuator.DataType.INT16) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
@@ -247,7 +247,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 listValidateDataError.Add(mvcError);
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.UINT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.UINT8) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > ((Domain.Actuator.DataType.UINT8) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < ((Domain.Actuator.DataType.UINT8) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
@@ -269,7 +269,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 listValidateDataError.Add(mvcError);
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.UINT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.UINT16) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > ((Domain.Actuator.DataType.UINT16) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < ((Domain.Actuator.DataType.UINT16) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {
@@ -291,7 +291,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 listValidateDataError.Add(mvcError);
                 break;
               }
-              if (double.Parse(view.ViewData[key].ToString()) > (double) ((Domain.Actuator.DataType.UINT32) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < (double) ((Domain.Actuator.DataType.UINT32) actuatorObject).Min)
+              if (double.Parse(view.ViewData[key].ToString()) > ((Domain.Actuator.DataType.UINT32) actuatorObject).Max || double.Parse(view.ViewData[key].ToString()) < ((Domain.Actuator.DataType.UINT32) actuatorObject).Min)
               {
                 MVCError mvcError = new MVCError(key, MVCErrorType.ValueInsertedNotValid, LanguageManager.getString(LanguageManager.Message.ValueRangeFail, new string[2]
                 {

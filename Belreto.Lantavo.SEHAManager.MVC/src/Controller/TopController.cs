@@ -30,8 +30,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
     {
       if (TopController.instance == null)
       {
-        object syncRoot = TopController.syncRoot;
-        lock (syncRoot)
+        lock (TopController.syncRoot)
         {
           if (TopController.instance == null)
             TopController.instance = new TopController();
@@ -49,11 +48,11 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
       switch (viewName)
       {
         case "standard":
-          return (IController) new StandardController();
+          return new StandardController();
         case "graphCurve":
-          return (IController) new GraphCurveController();
+          return new GraphCurveController();
         default:
-          return (IController) null;
+          return null;
       }
     }
 
