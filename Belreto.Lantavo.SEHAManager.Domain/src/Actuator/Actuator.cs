@@ -252,8 +252,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
             {
                 if (CommunicationChannel != null)
                 {
-                    var val = CommunicationChannel.currentSpeed.ToString();
-                    return val;
+                    return CommunicationChannel.currentSpeed.ToString();
                 }
 
                 return "";
@@ -602,8 +601,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
 
         public IList<IComplexObject> GetGraphObjectList()
         {
-            var list = ComplexObjectList.Where(go => go is StandardActuatorObject && ((StandardActuatorObject)go).ObjectType == StandardType.GRAPH).OrderBy(go => go.ID).ToList();
-            return list;
+            return ComplexObjectList.Where(go => go is StandardActuatorObject && ((StandardActuatorObject)go).ObjectType == StandardType.GRAPH).OrderBy(go => go.ID).ToList();
         }
 
         public IComplexObject FindObject(string id)

@@ -161,17 +161,15 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
 
         public static Dictionary<Int16, String> ParseString(string value, Dictionary<Int16, String> valuesList)
         {
-            String valueString = (String)value;
-
-            if (valueString == null)
+            if (value == null)
                 throw new ArgumentException("Paramiter 'value' must be a string whit 0 or 1");
 
             // An empty string also fails this pattern and is rejected.
-            if (!Regex.IsMatch(valueString, "^[01]+$"))//che sia composta da soli 0 e 1
+            if (!Regex.IsMatch(value, "^[01]+$"))//che sia composta da soli 0 e 1
                 throw new ArgumentException("Paramiter 'value' must be a string whit 0 or 1");
 
             // Character i sets bit i, so the leftmost character is bit 0: "101" sets bits 0 and 2.
-            var test = valueString.ToArray().Select(s => s == '1').ToList();
+            var test = value.ToArray().Select(s => s == '1').ToList();
 
             BitArray bitArray = new BitArray(test.ToArray());
 
