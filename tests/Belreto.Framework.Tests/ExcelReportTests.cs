@@ -7,7 +7,7 @@ using Xunit;
 namespace Belreto.Framework.Tests
 {
     /// <summary>
-    /// The Excel automation (job 71) needs the "Excel.Application" COM server, which no host here
+    /// The Excel automation needs the "Excel.Application" COM server, which no host here
     /// has: the wrappers are given a test double of it in place of the object the constructor finds.
     /// </summary>
     public class ExcelReportTests

@@ -18,7 +18,7 @@ using SecurityMediator = Belreto.Lantavo.SEHAManager.Mediators.Mediators.Securit
 namespace Belreto.Lantavo.SEHAManager.Tests
 {
     /// <summary>
-    /// The jobs of the SEHA Manager (job 5), through the mediators against the actuator stand-in.
+    /// The jobs of the SEHA Manager, through the mediators against the actuator stand-in.
     /// </summary>
     [Collection("actuator")]
     public class AssistantJobTests
