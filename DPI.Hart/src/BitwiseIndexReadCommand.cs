@@ -322,7 +322,7 @@ namespace SOLRELIO.HART
 
             foreach (var itemToWrite in itemsToWrite)
             {
-                ItemResult result = new ItemResult(new ItemIdentifier(((ItemIdentifier)itemToWrite).Name), (uint)SOLRELIO.Common.StatusCode.Bad.Code);
+                ItemResult result = new ItemResult(new ItemIdentifier(itemToWrite.Name), SOLRELIO.Common.StatusCode.Bad.Code);
                 DiagnosticInfo diagnosticInfo = new DiagnosticInfo(0x80000000);
                 ModbusOverHartItemValueResult readResult = null;
                 ModbusOverHartItemResult writeResult = null;

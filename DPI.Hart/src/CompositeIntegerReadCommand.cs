@@ -119,7 +119,7 @@ namespace SOLRELIO.HART
                         if (defItem == null)
                         {
                             Log.Error(string.Format("CompositeIntegerReadCommand::Read: CompositeIntegerCommandDefinition is not found for {0}", item.Name));
-                            itemResult = new ItemValueResult { StatusCode = (uint)StatusCode.Bad.Code, Name = item.Name };
+                            itemResult = new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = item.Name };
                             statusCode = StatusCode.Bad;
                             continue;
                         }
@@ -136,7 +136,7 @@ namespace SOLRELIO.HART
                         diagInfo = ex.DiagnosticInfo;
                         // A configuration failure gives a Bad result under the item's name, so the
                         // positions in values still line up with itemsToRead.
-                        itemResult = new ItemValueResult { StatusCode = (uint)StatusCode.Bad.Code, Name = item.Name };
+                        itemResult = new ItemValueResult { StatusCode = StatusCode.Bad.Code, Name = item.Name };
                         Log.ErrorException("Error :", ex);
                     }
                     finally
@@ -544,7 +544,7 @@ namespace SOLRELIO.HART
                                                       TimestampSpecified = true,
                                                       QualitySpecified = false,
                                                       Name = compositeIntDataItemDef.Name,
-                                                      StatusCode = (uint)StatusCode.Good.Code
+                                                      StatusCode = StatusCode.Good.Code
                                                   };
             
             // The composite is the bit items laid end to end in definition order, with the first
@@ -564,7 +564,7 @@ namespace SOLRELIO.HART
                 }
                 else
                 {
-                    itemValueResult.StatusCode = (uint)StatusCode.Bad.Code; 
+                    itemValueResult.StatusCode = StatusCode.Bad.Code; 
                     return itemValueResult;
                 }
             }

@@ -112,7 +112,7 @@ namespace SOLRELIO.HART
                                                       TimestampSpecified = true,
                                                       QualitySpecified = false,
                                                       Name = compositeIntDataItemDef.Name,
-                                                      StatusCode = (uint)StatusCode.Good.Code
+                                                      StatusCode = StatusCode.Good.Code
                                                   };
             
             // Byte items are joined in definition order. At the first item without Data the result
@@ -131,7 +131,7 @@ namespace SOLRELIO.HART
                 }
                 else
                 {
-                    itemValueResult.StatusCode = (uint)StatusCode.Bad.Code;
+                    itemValueResult.StatusCode = StatusCode.Bad.Code;
                     break;
                 }
             }

@@ -452,7 +452,7 @@ namespace PRINENOR.Hart
                                 value.Value = byteData != null ? GetHostValue(byteData, modbusRegisters.Where(M => M.Tag.Name == commandName).FirstOrDefault().Tag.DataType) : null;
                             }
                             itemValueResultCollection[value.Name].Value = value.Value;
-                            itemValueResultCollection[value.Name].StatusCode = (uint)StatusCode.Good.Code;
+                            itemValueResultCollection[value.Name].StatusCode = StatusCode.Good.Code;
                             continue;
                         }
                     }
@@ -502,7 +502,7 @@ namespace PRINENOR.Hart
                                 }
                                 // Each sub-item takes the status of its command, even when no
                                 // value came back for it.
-                                value.StatusCode = (uint)cmdStatusCode.Code;
+                                value.StatusCode = cmdStatusCode.Code;
                             }
                         }
                     }
@@ -758,7 +758,7 @@ namespace PRINENOR.Hart
                         {
                             value.Value = subItemResultCollection[item.Name].Value;
                         }
-                        value.StatusCode = (uint)statusCode.Code;
+                        value.StatusCode = statusCode.Code;
                     }
                 }
             }
