@@ -264,8 +264,8 @@ namespace SOLRELIO.Core
                         if (!string.IsNullOrEmpty(ProcessItemName) && _ProcessItemValue != null)
                         {
                             int processItem = 0;
-                            bool flag = int.TryParse(_ProcessItemValue.ToString(), out processItem);
-                            if (!flag)
+                            bool processItemParsed = int.TryParse(_ProcessItemValue.ToString(), out processItem);
+                            if (!processItemParsed)
                             {
                                 Log.Error(string.Format("Parameter :: Pack : Failed to convert value from {0} to Byte type for the parameter {1}", _Value, Name));
                                 return data;
@@ -385,11 +385,11 @@ namespace SOLRELIO.Core
                         // The 64-bit value is built up, reversed to big-endian, and then its last
                         // Length bytes are copied. With Length 3 the bytes copied are the low
                         // three. Example: 0x123456 gives 12 34 56.
-                        int ulength = sizeof(Int64);
+                        int int64Size = sizeof(Int64);
                         uint64Value = BitConverter.GetBytes(val);
 
                         // Since Length of the value is 3. Assigning value at 1st byte is not no need.
-                        for (int i = ulength - 1; i > 0; i--)
+                        for (int i = int64Size - 1; i > 0; i--)
                         {
                             uint64Value[i] = (byte)((val >> i * 8) & 0xFF);
                         }
@@ -398,7 +398,7 @@ namespace SOLRELIO.Core
                        Array.Reverse(uint64Value);
 
                         // Copy bytes
-                        Array.Copy(uint64Value, ulength - Length, data, 0, Length);
+                        Array.Copy(uint64Value, int64Size - Length, data, 0, Length);
                     }
                     break;
                 case "Packed":
@@ -910,20 +910,19 @@ namespace SOLRELIO.Core
                         break;
                     case "Packed":
                         {
-                            var num = new byte[Length];
+                            var packedBytes = new byte[Length];
                             // Each 3 bytes yield 4 six-bit codes. Length must be a multiple of 3
-                            // or the inner loop overruns num.
-                            int mascharlength = Length * 4 / 3; // 6 bits per original character in packed format
+                            // or the inner loop overruns packedBytes.
+                            int charCount = Length * 4 / 3; // 6 bits per original character in packed format
 
-                            var charArray = new Char[mascharlength];
-                            int numLength = Length;
-                            Array.Copy(dataBuffer, 0, num, 0, num.Length);
+                            var charArray = new Char[charCount];
+                            Array.Copy(dataBuffer, 0, packedBytes, 0, packedBytes.Length);
 
                             int i = 0;
                             int k = 0;
 
 
-                            while (i < num.Length)
+                            while (i < packedBytes.Length)
                             {
                                 int end = i + 3;
 
@@ -931,7 +930,7 @@ namespace SOLRELIO.Core
                                 for (; i < end; i++)
                                 {
                                     wideResult <<= 8;
-                                    wideResult |= num[i];
+                                    wideResult |= packedBytes[i];
                                 }
                                 wideResult <<= 8;
 
@@ -998,11 +997,11 @@ namespace SOLRELIO.Core
                             {
                                 break;
                             }
-                            var num = new byte[2];
-                            Array.Copy(dataBuffer, 0, num, 0, 2);
+                            var hourBytes = new byte[2];
+                            Array.Copy(dataBuffer, 0, hourBytes, 0, 2);
                             // The hour is read little-endian from the first two bytes, while
                             // minutes and seconds come from single bytes.
-                            int newresult = BitConverter.ToUInt16(num,0);
+                            int newresult = BitConverter.ToUInt16(hourBytes,0);
                            string result = newresult.ToString().PadLeft(2,'0') + ":" + Convert.ToInt16(dataBuffer[2].ToString()).ToString().PadLeft(2,'0') + ":" + Convert.ToInt16(dataBuffer[3].ToString()).ToString().PadLeft(2, '0');
                            Value = result;
                             break;
