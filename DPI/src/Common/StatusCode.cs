@@ -187,7 +187,7 @@ namespace SOLRELIO.Common
         {
             get
             {
-                return new StatusCode(0);
+                return new StatusCode(FDAStatusCodes.Good);
             }
         }
 
@@ -195,7 +195,7 @@ namespace SOLRELIO.Common
         {
             get
             {
-                return new StatusCode(0x80000000);
+                return new StatusCode(FDAStatusCodes.Bad);
             }
         }
 
@@ -206,7 +206,7 @@ namespace SOLRELIO.Common
         {
             get
             {
-                return new StatusCode(0x80730000);
+                return new StatusCode(FDAStatusCodes.BadWriteNotSupported);
             }
         }
 
@@ -316,7 +316,7 @@ namespace SOLRELIO.Common
             {
                 //0x00000008: Device Parameter Set not compatible with the device (revision mismatch)
 
-                return new StatusCode(0x8); 
+                return new StatusCode(FDAStatusCodes.DeviceParameterSetVersionNotCompatible);
             }
         }
 
@@ -325,7 +325,7 @@ namespace SOLRELIO.Common
             get
             {
                 //0x0000000A: Device communication encryption not working
-                return new StatusCode(0xA); ; 
+                return new StatusCode(FDAStatusCodes.DeviceCommunicationEncryptionNotWorking);
             }
         }
 
@@ -333,7 +333,7 @@ namespace SOLRELIO.Common
         {
             get
             {
-                return new StatusCode(0xB);
+                return new StatusCode(FDAStatusCodes.DeviceRegisterMapReadingNotWorking);
             }
         }
 
@@ -342,7 +342,7 @@ namespace SOLRELIO.Common
             get
             {
                 //0x00000002: Faulty, value cancelled
-                return new StatusCode(0x2);
+                return new StatusCode(FDAStatusCodes.Cancelled);
  
             }
         }
@@ -351,7 +351,7 @@ namespace SOLRELIO.Common
         {
             get
             {
-                return new StatusCode(0x40910002);
+                return new StatusCode(FDAStatusCodes.SlaveDeviceBusy);
  
             }
         }
@@ -361,7 +361,7 @@ namespace SOLRELIO.Common
         {
             get
             {
-                return new StatusCode(0x7);
+                return new StatusCode(FDAStatusCodes.DeviceInWriteProtect);
 
             }
         }
@@ -418,7 +418,7 @@ namespace SOLRELIO.Common
 
                 // Example: 0x40910002, the DeviceBusy code, has bit 0x40000000 set, so it counts
                 // as uncertain.
-                status = (((uint)code & 0x40000000) == 0x40000000);
+                status = (((uint)code & FDAStatusCodes.Uncertain) == FDAStatusCodes.Uncertain);
             }
 
             return status;
@@ -450,7 +450,7 @@ namespace SOLRELIO.Common
         {
             get
             {
-                return new StatusCode(0x4090FFFE);
+                return new StatusCode(FDAStatusCodes.IllegalDataAddressValue);
             }
         }
     }

@@ -22,14 +22,14 @@ namespace SOLRELIO.Definitions
         /// <summary>
         /// Default status code, used by every constructor that is not given one.
         /// </summary>
-        protected uint _StatusCode = 0x80000000;
+        protected uint _StatusCode = FDAStatusCodes.Bad;
         #endregion
         
         #region Constructors
         /// <summary>
         /// Initializes a new instance of the ConfigurationException class.
         /// </summary>
-        public ConfigurationException ( ) : this ( 0x80000000, string.Empty )
+        public ConfigurationException ( ) : this ( FDAStatusCodes.Bad, string.Empty )
         {
         }
 
@@ -47,7 +47,7 @@ namespace SOLRELIO.Definitions
         /// Initializes a new instance of the ConfigurationException class.
         /// </summary>
         /// <param name="message">Message for this Exception.</param>
-        public ConfigurationException ( string message ) : this ( 0x80000000, message )
+        public ConfigurationException ( string message ) : this ( FDAStatusCodes.Bad, message )
         {
         }
 
@@ -70,7 +70,7 @@ namespace SOLRELIO.Definitions
         /// </summary>
         /// <param name="message">Message for this Exception.</param>
         /// <param name="innerException">Inner Exception for this Exception.</param>
-        public ConfigurationException ( string message, Exception innerException ) : this ( 0x80000000, message, innerException )
+        public ConfigurationException ( string message, Exception innerException ) : this ( FDAStatusCodes.Bad, message, innerException )
         {
         }
 

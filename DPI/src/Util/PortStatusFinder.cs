@@ -42,7 +42,7 @@ namespace SOLRELIO.Util
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, @"Error while getting Port information in GetPortStatus", ex);
                 // 0x80000000 sets the severity bit of the status code, which marks the result as
                 // bad.
-                status = new StatusCode(0x80000000);
+                status = new StatusCode(FDAStatusCodes.Bad);
                 DiagnosticInfo di = new DiagnosticInfo();
                 di.StatusCode = status;
                 di.AdditionalInfo = "Error while getting Port information " + ex.Message;
@@ -117,7 +117,7 @@ namespace SOLRELIO.Util
                         catch (Exception ex)
                         {
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, @"Error while getting Port information ", ex);
-                            status = new StatusCode(0x80000000);
+                            status = new StatusCode(FDAStatusCodes.Bad);
                             DiagnosticInfo di = new DiagnosticInfo();
                             di.StatusCode = status;
                             di.AdditionalInfo = "Error while getting Port information " + ex.Message;
