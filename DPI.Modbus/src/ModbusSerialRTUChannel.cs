@@ -721,12 +721,12 @@ namespace SOLRELIO.Modbus
                     case ModbusFrameState.FunctionCode:
                         {
                             // Byte 1 of the request is the function code.
-                            int byte2 = ((byte[])RequestFrame.Data)[1];
+                            int requestFunctionCode = ((byte[])RequestFrame.Data)[1];
                             try
                             {
                                 _FrameEnum = ModbusFrameStateMap.GetEnumerator(ResponseFrame.FunctionCode);
 
-                                if (byte2 != ResponseFrame.FunctionCode)
+                                if (requestFunctionCode != ResponseFrame.FunctionCode)
                                 {
                                     Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid function code in response frame");
                                     _FrameState = ModbusFrameState.Error;
@@ -758,9 +758,9 @@ namespace SOLRELIO.Modbus
                     case ModbusFrameState.Address:
                         if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleCoil)
                         {
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = (ushort)ResponseFrame.Address;
-                            if (byte1 != byte2)
+                            int requestAddress = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
+                            int responseAddress = (ushort)ResponseFrame.Address;
+                            if (requestAddress != responseAddress)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 05. Invalid Coil written by device.");
                                 _FrameState = ModbusFrameState.Error;
@@ -779,9 +779,9 @@ namespace SOLRELIO.Modbus
                         }
                         else if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteSingleRegister)
                         {
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = (ushort)ResponseFrame.Address;
-                            if (byte1 != byte2)
+                            int requestAddress = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
+                            int responseAddress = (ushort)ResponseFrame.Address;
+                            if (requestAddress != responseAddress)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 06. Invalid address written by device.");
                                 _FrameState = ModbusFrameState.Error;
@@ -800,9 +800,9 @@ namespace SOLRELIO.Modbus
                         }
                         else if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteMultipleCoils)
                         {
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = (ushort)ResponseFrame.Address;
-                            if (byte1 != byte2)
+                            int requestAddress = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
+                            int responseAddress = (ushort)ResponseFrame.Address;
+                            if (requestAddress != responseAddress)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 15. Invalid first coil addrees written by device.");
                                 _FrameState = ModbusFrameState.Error;
@@ -821,9 +821,9 @@ namespace SOLRELIO.Modbus
                         }
                         else if (ResponseFrame.FunctionCode == ModbusFunctionCode.WriteMultipleRegisters)
                         {
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
-                            int byte2 = (ushort)ResponseFrame.Address;
-                            if (byte1 != byte2)
+                            int requestAddress = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 2, 2);
+                            int responseAddress = (ushort)ResponseFrame.Address;
+                            if (requestAddress != responseAddress)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 16. Invalid first address written by device.");
                                 _FrameState = ModbusFrameState.Error;
@@ -878,9 +878,9 @@ namespace SOLRELIO.Modbus
                         {
                             // Registers are two bytes each. For example, a request for 10
                             // registers expects a byte count of 20.
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2) * 2;
-                            int byte2 = ResponseFrame.DataCount;
-                            if (byte1 != byte2)
+                            int expectedByteCount = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2) * 2;
+                            int responseByteCount = ResponseFrame.DataCount;
+                            if (expectedByteCount != responseByteCount)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 03. Invalid length of data in response frame");
                                 _FrameState = ModbusFrameState.Error;
@@ -902,17 +902,17 @@ namespace SOLRELIO.Modbus
                             // Coils and inputs are packed eight per byte, rounded up. For example,
                             // 1 to 8 give 1, 10 give 2, 16 give 2 and 17 give 3. A quantity of 0
                             // also gives 1 through the first branch.
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2);
-                            if (byte1 <= 8)
+                            int expectedByteCount = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2);
+                            if (expectedByteCount <= 8)
                             {
-                                byte1 = 1;
+                                expectedByteCount = 1;
                             }
                             else
                             {
-                                byte1 = (byte1 + 7) / 8;
+                                expectedByteCount = (expectedByteCount + 7) / 8;
                             }
-                            int byte2 = ResponseFrame.DataCount;
-                            if (byte1 != byte2)
+                            int responseByteCount = ResponseFrame.DataCount;
+                            if (expectedByteCount != responseByteCount)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 01. Invalid length of data in response frame");
                                 _FrameState = ModbusFrameState.Error;
@@ -931,17 +931,17 @@ namespace SOLRELIO.Modbus
                         }
                         else if (ResponseFrame.FunctionCode == ModbusFunctionCode.ReadDiscreteInputs)
                         {
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2);
-                            if (byte1 <= 8)
+                            int expectedByteCount = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2);
+                            if (expectedByteCount <= 8)
                             {
-                                byte1 = 1;
+                                expectedByteCount = 1;
                             }
                             else
                             {
-                                byte1 = (byte1 + 7) / 8;
+                                expectedByteCount = (expectedByteCount + 7) / 8;
                             }
-                            int byte2 = ResponseFrame.DataCount;
-                            if (byte1 != byte2)
+                            int responseByteCount = ResponseFrame.DataCount;
+                            if (expectedByteCount != responseByteCount)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 02. Invalid length of data in response frame");
                                 _FrameState = ModbusFrameState.Error;
@@ -960,9 +960,9 @@ namespace SOLRELIO.Modbus
                         }
                         else if (ResponseFrame.FunctionCode == ModbusFunctionCode.ReadInputRegisters)
                         {
-                            int byte1 = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2) * 2;
-                            int byte2 = ResponseFrame.DataCount;
-                            if (byte1 != byte2)
+                            int expectedByteCount = ModbusHelper.ConvertRtuToInt(((byte[])RequestFrame.Data), 4, 2) * 2;
+                            int responseByteCount = ResponseFrame.DataCount;
+                            if (expectedByteCount != responseByteCount)
                             {
                                 Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Invalid Response from device for Function Code 04. Invalid length of data in response frame");
                                 _FrameState = ModbusFrameState.Error;

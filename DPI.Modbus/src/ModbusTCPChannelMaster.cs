@@ -281,7 +281,7 @@ namespace SOLRELIO.Modbus
                                     {
                                         if (_Client.Available > 0)
                                         {
-                                            var count1 = ReadAvailableData();
+                                            var bytesRead = ReadAvailableData();
                                             do
                                             {
                                                 resp = ProcessIncomingData();
@@ -294,11 +294,11 @@ namespace SOLRELIO.Modbus
                                                     Thread.Sleep(5);
                                                     if (_Client.Available > 0)
                                                     {
-                                                        count1 = ReadAvailableData();
+                                                        bytesRead = ReadAvailableData();
                                                         // A read of zero bytes means the buffer is full or
                                                         // nothing came back, so the frame is treated as
                                                         // failed rather than looping forever.
-                                                        if (count1 <= 0)
+                                                        if (bytesRead <= 0)
                                                         {
                                                             resp = FrameProcessStatus.Error;
                                                             break;
@@ -467,17 +467,17 @@ namespace SOLRELIO.Modbus
                 var available = _Client.Available;
                 if (available > 0)
                 {
-                    var tmp = new byte[available];
-                    _Reader.Read(tmp, 0, available);
-                    tmp = null;
+                    var staleBytes = new byte[available];
+                    _Reader.Read(staleBytes, 0, available);
+                    staleBytes = null;
                 }
 
                 // The buffer cursors and frame state are reset before writing, so parsing always
                 // starts at position 0 for the new reply.
                 Reset();
                 _FrameState = ModbusFrameState.None;
-                var o = CurrentRequest.Data as byte[];
-                _Writer.Write(o, 0, o.Length);
+                var requestBytes = CurrentRequest.Data as byte[];
+                _Writer.Write(requestBytes, 0, requestBytes.Length);
                 SetIOBufferRequest();
                 // The per-request Delay runs after the write and before the receive timer starts,
                 // so it does not count against _TimeoutPeriod.
@@ -674,10 +674,10 @@ namespace SOLRELIO.Modbus
                         {
                             // This peeks at the exception code without checking that the byte has
                             // arrived and without moving the cursor.
-                            var data2 = _DataBuffer[_ProcessCursorPosition];
-                            if (data2 == ModbusExceptions.SlaveDeviceBusy)
+                            var exceptionCode = _DataBuffer[_ProcessCursorPosition];
+                            if (exceptionCode == ModbusExceptions.SlaveDeviceBusy)
                             {
-                                _ResponseFrame.ErrorCode = data2;
+                                _ResponseFrame.ErrorCode = exceptionCode;
                                 return FrameProcessStatus.SlaveDeviceBusy;
                             }
                         }
@@ -689,10 +689,10 @@ namespace SOLRELIO.Modbus
                         if (_ResponseFrame.FunctionCode == ModbusFunctionCode.ErrorReadHoldingRegisters
                             )
                         {
-                            var data2 = _DataBuffer[_ProcessCursorPosition];
-                            if (data2 == ModbusExceptions.IllegelDataAddress)
+                            var exceptionCode = _DataBuffer[_ProcessCursorPosition];
+                            if (exceptionCode == ModbusExceptions.IllegelDataAddress)
                             {
-                                _ResponseFrame.ErrorCode = data2;
+                                _ResponseFrame.ErrorCode = exceptionCode;
                                 return FrameProcessStatus.IllegalDataAddress;
                             }
                         }
@@ -736,10 +736,10 @@ namespace SOLRELIO.Modbus
                         _ResponseFrame.IsErrorFrame = true;
                         _FrameEnum.MoveNext();
                         _FrameState = _FrameEnum.Current;
-                        var val = _DataBuffer[_ProcessCursorPosition];
+                        var exceptionCode = _DataBuffer[_ProcessCursorPosition];
                         Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." +
                                                     MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
-                                                    MethodBase.GetCurrentMethod().Name, "Process Exception, Modbus Exception code = " + val);
+                                                    MethodBase.GetCurrentMethod().Name, "Process Exception, Modbus Exception code = " + exceptionCode);
                         return FrameProcessStatus.More;
                     }
                     return FrameProcessStatus.NotEnoughData;
