@@ -208,7 +208,7 @@ namespace SOLRELIO.Modbus
                     }
 
                     returnValue = _DataSource.Write(context, ModbusItemValueCollection, out ModbusItemResultCollection, out DiagnosticInfoCollection);
-                    result.StatusCode = (StatusCode)(uint)returnValue.Code;
+                    result.StatusCode = (StatusCode)returnValue.Code;
                     // Only the first diagnostic entry of the batch write is reported.
                     diagnosticInfo = DiagnosticInfoCollection[0];
                 }
@@ -222,7 +222,7 @@ namespace SOLRELIO.Modbus
                         if (StatusCode.IsGood(returnValue))
                         {
                             returnValue = writeStatus;
-                            result.StatusCode = (StatusCode)(uint)itemResult.StatusCode;
+                            result.StatusCode = (StatusCode)itemResult.StatusCode;
                             diagnosticInfo = writeDiagnosticInfo;
                         }
                     }
@@ -239,7 +239,7 @@ namespace SOLRELIO.Modbus
                 Log.ErrorException( Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Write:CompositeStringWriteCommand", e);
                 // A configuration error sets the result status, but the method still returns the
                 // last returnValue, which may be Bad from the start.
-                result.StatusCode = (StatusCode)(uint)e.StatusCode;
+                result.StatusCode = (StatusCode)e.StatusCode;
                 diagnosticInfo = e.DiagnosticInfo;
             }
 
@@ -316,7 +316,7 @@ namespace SOLRELIO.Modbus
                     Log.ErrorException( Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Write:CompositeStringWriteCommand", e1);
                     // A configuration error on one child marks the returned item status but does
                     // not stop the loop.
-                    value.StatusCode = (StatusCode)(uint)e1.StatusCode;
+                    value.StatusCode = (StatusCode)e1.StatusCode;
                     DiagInfo = e1.DiagnosticInfo;
                 }
             }
