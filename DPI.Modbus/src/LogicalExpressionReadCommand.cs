@@ -232,8 +232,7 @@ namespace SOLRELIO.Modbus
             {
                 return System.Linq.Expressions.Expression.Constant(boolRegisterValue);
             }
-            var resolvedExpression = System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Constant(boolRegisterValue), System.Linq.Expressions.Expression.Constant(Convert.ToBoolean(bitEqualExprn.PreCondition)));
-            return resolvedExpression;
+            return System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Constant(boolRegisterValue), System.Linq.Expressions.Expression.Constant(Convert.ToBoolean(bitEqualExprn.PreCondition)));
         }
 
         /// <summary>
