@@ -15,14 +15,14 @@ namespace SOLRELIO.HART
         {
             _DataSource = dataSource;
             // Read codes: 1 reads coils, 3 holding registers, 4 input registers.
-            _LocationReadFunctionCodeMap[LocationType.Coil] = 1;
-            _LocationReadFunctionCodeMap[LocationType.HoldingRegister] = 3;
-            _LocationReadFunctionCodeMap[LocationType.InputBit] = 2;
-            _LocationReadFunctionCodeMap[LocationType.InputRegister] = 4;
+            _LocationReadFunctionCodeMap[LocationType.Coil] = ModbusFunctionCode.ReadCoils;
+            _LocationReadFunctionCodeMap[LocationType.HoldingRegister] = ModbusFunctionCode.ReadHoldingRegisters;
+            _LocationReadFunctionCodeMap[LocationType.InputBit] = ModbusFunctionCode.ReadDiscreteInputs;
+            _LocationReadFunctionCodeMap[LocationType.InputRegister] = ModbusFunctionCode.ReadInputRegisters;
             // Only Coil and HoldingRegister are writable; looking up another type here throws
             // KeyNotFoundException. Codes 5 and 6 write a single coil or register.
-            _LocationWriteFunctionCodeMap[LocationType.Coil] = 5;
-            _LocationWriteFunctionCodeMap[LocationType.HoldingRegister] = 6;
+            _LocationWriteFunctionCodeMap[LocationType.Coil] = ModbusFunctionCode.WriteSingleCoil;
+            _LocationWriteFunctionCodeMap[LocationType.HoldingRegister] = ModbusFunctionCode.WriteSingleRegister;
         }
 
         #region "Dispose"

@@ -33,7 +33,7 @@ namespace SOLRELIO.HART
                 // Datatype length greater than 1 , need to change function code.
                 if (modbusFrame.Quantity > 1)
                 {
-                    modbusFrame.FunctionCode = item.Tag.LocationType == LocationType.HoldingRegister ? (byte)0x10 : (byte)0x0F;
+                    modbusFrame.FunctionCode = item.Tag.LocationType == LocationType.HoldingRegister ? ModbusFunctionCode.WriteMultipleRegisters : ModbusFunctionCode.WriteMultipleCoils;
                 }
                 IHostToDeviceConverter hostToPLCCOnvertor = _DataSource.GetHostToDeviceConvertor(((ElementDefinition)item.Tag).DataType);
                 MemoryStream stream = new MemoryStream();
@@ -72,7 +72,7 @@ namespace SOLRELIO.HART
             MemoryStream dataStream = new MemoryStream();
             if (first.Tag.LocationType == LocationType.HoldingRegister)
             {
-                modbusFrame.FunctionCode = 0x10;
+                modbusFrame.FunctionCode = ModbusFunctionCode.WriteMultipleRegisters;
                 foreach (ModbusOverHartItemValue item in itemCollection)
                 {
                     modbusFrame.Quantity = (short)(modbusFrame.Quantity + ((item.Tag.Length + 1) / 2));
@@ -82,7 +82,7 @@ namespace SOLRELIO.HART
             }
             else
             {
-                modbusFrame.FunctionCode = 0x0F;
+                modbusFrame.FunctionCode = ModbusFunctionCode.WriteMultipleCoils;
                 // One bit per coil, rounded up to whole bytes, for example 10 coils need 2 bytes.
                 short byteCount = (short)(itemCollection.Count / 8);
                 if ((itemCollection.Count % 8) != 0)

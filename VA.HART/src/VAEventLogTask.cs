@@ -443,7 +443,7 @@ namespace PRINENOR.Hart
             };
 
             // Function code 3 reads holding registers.
-            frame.FunctionCode = 0x03;
+            frame.FunctionCode = ModbusFunctionCode.ReadHoldingRegisters;
             // Keeps only the low 16 bits of the register number, so register 65536 is sent as 0.
             frame.Address = (short)(register & 0xFFFF);
             //// Quantity = number of registers * 16 bits.
