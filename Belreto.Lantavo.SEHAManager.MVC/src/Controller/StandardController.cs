@@ -40,7 +40,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
           // per-key error, so the loop goes on with the next key.
           try
           {
-            bool flag = false;
+            bool retryRead = false;
             // Repeats the read while the retry handler returns true; a successful read clears the
             // flag and ends the loop.
             do
@@ -48,15 +48,15 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
               try
               {
                 this.actuator.ReadObject(int.Parse(key));
-                if (flag)
-                  flag = false;
+                if (retryRead)
+                  retryRead = false;
               }
               catch (Exception ex)
               {
-                bool stopAllProcess1 = false;
+                bool stop = false;
                 // The handler decides between retrying, moving on (false) and stopping everything.
-                flag = this.RetryProcessReadWrite(key, ex.Message, out stopAllProcess1);
-                if (stopAllProcess1)
+                retryRead = this.RetryProcessReadWrite(key, ex.Message, out stop);
+                if (stop)
                 {
                   // Stopping returns at once, so errors collected for earlier keys are never
                   // raised.
@@ -65,7 +65,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 }
               }
             }
-            while (flag);
+            while (retryRead);
             // The value is taken only after the read loop, so a key whose reads were given up on
             // shows the value already held by the actuator object.
             StandardActuatorObject actuatorObject = this.actuator.GetObject(int.Parse(key));
@@ -110,21 +110,21 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
             // The object's value is set before the write, so it already holds the new value even
             // when the write is given up on.
             this.actuator.GetObject(int.Parse(key)).Value = view.ViewData[key];
-            bool flag = false;
+            bool retryWrite = false;
             // Same retry loop as Refresh, around WriteObject.
             do
             {
               try
               {
                 this.actuator.WriteObject(int.Parse(key));
-                if (flag)
-                  flag = false;
+                if (retryWrite)
+                  retryWrite = false;
               }
               catch (Exception ex)
               {
-                bool stopAllProcess1 = false;
-                flag = this.RetryProcessReadWrite(key, ex.Message, out stopAllProcess1);
-                if (stopAllProcess1)
+                bool stop = false;
+                retryWrite = this.RetryProcessReadWrite(key, ex.Message, out stop);
+                if (stop)
                 {
                   // Stopping returns before raising errors from keys already written.
                   stopAllProcess = true;
@@ -132,7 +132,7 @@ namespace Belreto.Lantavo.SEHAManager.MVC.Controller
                 }
               }
             }
-            while (flag);
+            while (retryWrite);
           }
           catch (Exception ex)
           {
