@@ -343,12 +343,12 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Language
 
             stdActObj = null;
 
-            var classe = Actuator.Actuator.CurrentActuator.FindObject (param.ID.ToString ());
-            if (classe != null)
+            var complexObject = Actuator.Actuator.CurrentActuator.FindObject (param.ID.ToString ());
+            if (complexObject != null)
             {
-                if (classe is StandardActuatorObject)
+                if (complexObject is StandardActuatorObject)
                 {
-                    StandardActuatorObject stdObj = (StandardActuatorObject) classe;
+                    StandardActuatorObject stdObj = (StandardActuatorObject) complexObject;
 
                     stdActObj = stdObj;
 

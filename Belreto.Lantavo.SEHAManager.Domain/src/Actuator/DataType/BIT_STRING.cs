@@ -149,9 +149,9 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
             if (!(value is byte[]))
                 throw new ArgumentException("value must be Byte[]");
 
-            byte[] valueStringBit = (byte[])value;
+            byte[] valueBytes = (byte[])value;
 
-            BitArray bitArray = new BitArray(valueStringBit);
+            BitArray bitArray = new BitArray(valueBytes);
 
             // Every key must be below 8 times the byte count, or BitArray indexing throws
             // ArgumentOutOfRangeException.
@@ -169,9 +169,9 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
                 throw new ArgumentException("Paramiter 'value' must be a string whit 0 or 1");
 
             // Character i sets bit i, so the leftmost character is bit 0: "101" sets bits 0 and 2.
-            var test = value.ToArray().Select(s => s == '1').ToList();
+            var bits = value.ToArray().Select(s => s == '1').ToList();
 
-            BitArray bitArray = new BitArray(test.ToArray());
+            BitArray bitArray = new BitArray(bits.ToArray());
 
             return valuesList.Where(w => bitArray[w.Key] == true).ToDictionary(k => k.Key, v => v.Value);
         }
