@@ -360,9 +360,9 @@ public class MediatorDomainParser
 		public static IList<ObjectLightInfoDTO> ParseObjectLightInfo(IList<ObjectLightInfo> objectLightInfoList)
 		{
 			IList<ObjectLightInfoDTO> result = new List<ObjectLightInfoDTO>();
-			objectLightInfoList.ToList().ForEach(delegate(ObjectLightInfo dto)
+			objectLightInfoList.ToList().ForEach(delegate(ObjectLightInfo objectLightInfo)
 			{
-				result.Add(ParseObjectLightInfo(dto));
+				result.Add(ParseObjectLightInfo(objectLightInfo));
 			});
 			return result;
 		}
@@ -379,9 +379,9 @@ public class MediatorDomainParser
 		public static IList<UserInfoDTO> ParseUserInfo(IList<IUserInfo> userInfoList)
 		{
 			IList<UserInfoDTO> result = new List<UserInfoDTO>();
-			userInfoList.ToList().ForEach(delegate(IUserInfo dto)
+			userInfoList.ToList().ForEach(delegate(IUserInfo userInfo)
 			{
-				result.Add(ParseUserInfo(dto));
+				result.Add(ParseUserInfo(userInfo));
 			});
 			return result;
 		}
