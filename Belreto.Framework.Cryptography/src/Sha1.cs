@@ -8,9 +8,9 @@ namespace Belreto.Framework.Cryptography
     {
         public static string GetHash(string text)
         {
-            var asciiBytes = Encoding.UTF8.GetBytes(text);
+            var textBytes = Encoding.UTF8.GetBytes(text);
             var sha1 = new SHA1Managed();
-            var bytes = sha1.ComputeHash(asciiBytes);
+            var bytes = sha1.ComputeHash(textBytes);
             return BitConverter.ToString(bytes);
         }
     }
