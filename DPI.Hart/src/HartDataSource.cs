@@ -1245,12 +1245,12 @@ namespace SOLRELIO.HART
                     }
                     break;
 
-                case 0x80050000: //communicationError
+                case FDAStatusCodes.BadCommunicationError:
                     SetCommunicationStatus(1);
                     Log.Debug("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + queryResult.Response.StatusCode);
                     break;
 
-                case 0x800A0000: //Timeout
+                case FDAStatusCodes.BadTimeout:
                     SetCommunicationStatus(1);
                     Log.Debug("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + queryResult.Response.StatusCode);
                     break;
@@ -1404,12 +1404,12 @@ namespace SOLRELIO.HART
                     }
                     break;
 
-                case 0x80050000: //communicationError
+                case FDAStatusCodes.BadCommunicationError:
                     if (!ignoreSettingCommunicationStatus) SetCommunicationStatus(1);
                     Log.Debug("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + queryResult.Response.StatusCode);
                     break;
 
-                case 0x800A0000: //Timeout
+                case FDAStatusCodes.BadTimeout:
                     if (!ignoreSettingCommunicationStatus) SetCommunicationStatus(1);
                     Log.Debug("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + queryResult.Response.StatusCode);
                     break;
@@ -1715,11 +1715,11 @@ namespace SOLRELIO.HART
 
                     break;
 
-                case 0x80050000: //communicationError
+                case FDAStatusCodes.BadCommunicationError:
                     Log.Error("Failed to write data to device.. Error Code " + queryResult.Response.StatusCode);
                     break;
 
-                case 0x800A0000: //Timeout
+                case FDAStatusCodes.BadTimeout:
                     Log.Error("Failed to write data to device due to timeout.. Error Code " + queryResult.Response.StatusCode);
                     break;
 

@@ -1244,7 +1244,7 @@ namespace PRINENOR.Hart
 
             // The same _DiagnosticInfo instance is added on each error, so entries in
             // ErrorCollection share one object and show the latest message.
-            _DiagnosticInfo.StatusCode = (StatusCode)0x80050000;
+            _DiagnosticInfo.StatusCode = (StatusCode)FDAStatusCodes.BadCommunicationError;
 
             string message = string.Empty;
             Log.Info("FindTransmitters Step: 33-" + 1);
