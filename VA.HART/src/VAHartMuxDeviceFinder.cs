@@ -1211,7 +1211,7 @@ namespace PRINENOR.Hart
                     //Sleep 300 ms before trying again
                     Thread.Sleep(300);
                 }
-            } //Resolution for Bug -#2326-After working TIU 307is showing two erros
+            }
             else
             {
                 _ItemsToRead.Clear();
