@@ -86,8 +86,7 @@ namespace SOLRELIO.Common
         public override bool Load(string configurationFilePath)
         {
             Guard.ArgumentNotNullOrEmptyString(configurationFilePath, "configurationFilePath");
-            bool success = base.Load(configurationFilePath);
-            return success;
+            return base.Load(configurationFilePath);
         }
 
         public override void Initialize()

@@ -379,8 +379,7 @@ namespace SOLRELIO.Common
         /// </summary>
         public NamedProperties Clone()
         {
-            NamedProperties properties = new NamedProperties(this);
-            return properties;
+            return new NamedProperties(this);
         }
         #endregion
 

@@ -175,8 +175,7 @@ namespace SOLRELIO.Common
 
         public static implicit operator StatusCode(uint code)
         {
-            var sc = new StatusCode(code);
-            return sc;
+            return new StatusCode(code);
         }
 
 

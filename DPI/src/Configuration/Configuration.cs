@@ -37,9 +37,7 @@ namespace SOLRELIO.Configuration
         public Boolean HasSection(String sectionName)
         {
             // Section lookup is by exact name through the keyed child collection.
-            Boolean hasSection = ContainsElement(sectionName);
-
-            return hasSection;
+            return ContainsElement(sectionName);
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace SOLRELIO.Localization
                     // "X" applies only to integral types. For example 255 gives "0xFF" and int -1
                     // gives "0xFFFFFFFF". A double throws FormatException, which falls through to
                     // its decimal text.
-                    string str = "0x" + String.Format("{0:X}", value);
-                    return str;
+                    return "0x" + String.Format("{0:X}", value);
                 }
             }
             catch (Exception ex)

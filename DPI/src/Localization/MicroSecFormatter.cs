@@ -27,8 +27,7 @@ namespace SOLRELIO.Localization
                     // Scales by 1,000,000, so 0.000125 gives 125. Single precision keeps only
                     // about seven significant digits.
                     samples = samples * 1000000;
-                    string str = string.Format("{0:" + formatString + "}", samples);
-                    return (str);
+                    return string.Format("{0:" + formatString + "}", samples);
                 }
             }
             catch (Exception ex)

@@ -2497,8 +2497,7 @@ namespace SOLRELIO.UI
         public StatusCode WriteItems( DataItemCollection bindableItemCollection )
         {
             ItemValueCollection collection = GetWritableItems( bindableItemCollection );
-            StatusCode statusCode = WriteItems( collection );
-            return statusCode;
+            return WriteItems( collection );
         }
 
         ///<summary>
@@ -2510,9 +2509,7 @@ namespace SOLRELIO.UI
         /// </param>
         public StatusCode WriteSync( DataItemCollection bindableItemCollection )
         {
-            StatusCode statusCode = WriteItems( bindableItemCollection );
-
-            return statusCode;
+            return WriteItems( bindableItemCollection );
         }
 
         /// <summary>
