@@ -66,7 +66,7 @@ namespace SOLRELIO.Data
         {
             var languages = new ObservableCollectionEx<Language>();
             // The ID is the Windows locale ID that matches the culture code, 1033 for en-US.
-            languages.Add(new Language { ID = 1033, Code = "en-US", Name = "English (English)" });
+            languages.Add(new Language { ID = English, Code = "en-US", Name = "English (English)" });
             languages.Add(new Language { ID = 2052, Code = "zh-CHS", Name = "中文 (Chinese)" });
             languages.Add(new Language { ID = 1034, Code = "es-ES", Name = "Español (Spanish)" });
             return languages;
