@@ -26,11 +26,11 @@ namespace SOLRELIO.Core
         /// </summary>
         public static object GetSetting(string key)
         {
-            object obj = null;
+            object setting = null;
             // A missing key returns null, so null cannot be told apart from a stored null. A null
             // key throws.
-            _Settings.TryGetValue(key, out obj);
-            return obj;
+            _Settings.TryGetValue(key, out setting);
+            return setting;
         }
 
         /// <summary>
