@@ -96,8 +96,8 @@ namespace SOLRELIO.Modbus
                         }
                         // Sets or clears only the configured bit: index 3 makes mask 0x08.
                         int toSet = 1 << bitItemDefinition.Index;
-                        int result1 = Convert.ToInt32(modbusItemValue.Value);
-                        modbusItemValue.Value = Convert.ToBoolean(bitArray.Get(jj)) ? result1 | toSet : (result1 & ~toSet);
+                        int registerValue = Convert.ToInt32(modbusItemValue.Value);
+                        modbusItemValue.Value = Convert.ToBoolean(bitArray.Get(jj)) ? registerValue | toSet : (registerValue & ~toSet);
 
                         jj++;
                     }

@@ -18,13 +18,13 @@ namespace SOLRELIO.Modbus
         public void Convert(ModbusItemValue modbusItem, ref System.IO.MemoryStream memStream)
         {
             // Support writing a HEX string as a byte array when the value is a string
-            string date1 = System.Convert.ToString(modbusItem.Value);
-            if (!string.IsNullOrEmpty(date1) && date1.Contains(":"))
+            string timeText = System.Convert.ToString(modbusItem.Value);
+            if (!string.IsNullOrEmpty(timeText) && timeText.Contains(":"))
             {
-                string[] time = date1.Split(':').ToArray();
+                string[] time = timeText.Split(':').ToArray();
                 // A trailing colon writes a zero byte ahead of the first part: "12:" gives 0x00,
                 // 0x12.
-                if (date1.EndsWith(":"))
+                if (timeText.EndsWith(":"))
                 {
                     if (time.Count() > 0)
                     {

@@ -18,17 +18,17 @@ namespace SOLRELIO.Modbus
         public int Compare(ModbusItem x, ModbusItem y)
         {
             // For example, an item at address 10 with length 4 ends at 12.
-            int addr1 = x.Tag.Address + (x.Tag.Length/2);
+            int xEnd = x.Tag.Address + (x.Tag.Length/2);
             if (x.Tag.Address != y.Tag.Address)
             {
                 return x.Tag.Address < y.Tag.Address ? -1 : 1;
             }
-            int addr2 = y.Tag.Address + (y.Tag.Length/2);
-            if (addr1 < addr2)
+            int yEnd = y.Tag.Address + (y.Tag.Length/2);
+            if (xEnd < yEnd)
             {
                 return -1;
             }
-            return addr1 == addr2 ? 0 : 1;
+            return xEnd == yEnd ? 0 : 1;
         }
     }
 
