@@ -531,13 +531,13 @@ namespace PRINENOR.Modbus
             // Each pair becomes one 16-bit register value.
             for (int Index = 0; Index < itemsToWrite.Count; )
             {
-                int value1 = Convert.ToInt32(itemsToWrite[Index].Value);
-                int value2 = Convert.ToInt32(itemsToWrite[Index + 1].Value);
+                int lowByte = Convert.ToInt32(itemsToWrite[Index].Value);
+                int highByte = Convert.ToInt32(itemsToWrite[Index + 1].Value);
 
                 // This concatenates two hex strings: the second value gives the high byte and the
-                // first the low byte. For example, value1 = 0x34 and value2 = 0x12 give 0x1234.
+                // first the low byte. For example, lowByte = 0x34 and highByte = 0x12 give 0x1234.
                 // Values above 0xFF widen their part instead of being masked.
-                int concatInt16Value = Convert.ToInt32(value2.ToString("X2") + value1.ToString("X2"), 16);
+                int concatInt16Value = Convert.ToInt32(highByte.ToString("X2") + lowByte.ToString("X2"), 16);
 
                 CompositeIntegerCommandDefinition definition = _ModbusConfiguration.GetDataItemDefinition(itemsToWrite[Index].Name) as CompositeIntegerCommandDefinition;
                 // The register written is the one named by the first bit item of the first
@@ -830,16 +830,16 @@ namespace PRINENOR.Modbus
                             foreach (Item item in pair.Value)
                             {
                                 int Index = itemsToRead.IndexOf(item);
-                                int index1 = pair.Value.IndexOf(item);
+                                int resultIndex = pair.Value.IndexOf(item);
                                 // The overall Good status is demoted the first time, either by a
                                 // missing value (0x80890000) or by the first item that has a value
                                 // but a non-Good status. Later items do not change it again.
-                                if (itemValueResultCollection[index1].Value == null && statusCode.Code == StatusCode.Good.Code)
+                                if (itemValueResultCollection[resultIndex].Value == null && statusCode.Code == StatusCode.Good.Code)
                                     statusCode.Code = 0x80890000;
-                                if (itemValueResultCollection[index1].Value != null && itemValueResultCollection[index1].StatusCode != StatusCode.Good.Code && statusCode.Code == StatusCode.Good.Code)
-                                    statusCode.Code = itemValueResultCollection[index1].StatusCode.Code;
-                                values.SetValue(itemValueResultCollection[index1], Index);
-                                diagnosticInfos.SetValue(diagnosticInfoCollection[index1], Index);
+                                if (itemValueResultCollection[resultIndex].Value != null && itemValueResultCollection[resultIndex].StatusCode != StatusCode.Good.Code && statusCode.Code == StatusCode.Good.Code)
+                                    statusCode.Code = itemValueResultCollection[resultIndex].StatusCode.Code;
+                                values.SetValue(itemValueResultCollection[resultIndex], Index);
+                                diagnosticInfos.SetValue(diagnosticInfoCollection[resultIndex], Index);
 
                                 if (item.Name == "VA_EHOVarient")
                                 {

@@ -292,7 +292,7 @@ namespace PRINENOR.Modbus
         public List<string> ParseToStringList(string startIPAddress, string endIPAddress)
         {
             List<string> _IpAddressList = new List<string>();
-            var startaddr1 = 0;
+            var startHostNumber = 0;
             // A null or empty start address gives an empty list, so Find polls nothing.
             if (string.IsNullOrEmpty(startIPAddress))
             {
@@ -308,13 +308,13 @@ namespace PRINENOR.Modbus
             }
             else
             {
-                startaddr1 = Convert.ToInt16(startIPAddress.Split('.')[3]);
+                startHostNumber = Convert.ToInt16(startIPAddress.Split('.')[3]);
             }
-            var endaddr1 = Convert.ToInt16(endIPAddress.Split('.')[3]);
+            var endHostNumber = Convert.ToInt16(endIPAddress.Split('.')[3]);
             string[] addrStart = startIPAddress.Split('.');
             string connectionString = addrStart[0] + "." + addrStart[1] + "." + addrStart[2] + ".";
 
-            for (int i = startaddr1; i <= endaddr1; i++)
+            for (int i = startHostNumber; i <= endHostNumber; i++)
             {
                 _IpAddressList.Add(connectionString + i.ToString());
             }
