@@ -54,8 +54,7 @@ namespace SOLRELIO.HART
                 // expressions can be evaluated from one read.
                 foreach (ExpressionDefinition exprnDefn in definition.Children)
                 {
-                    ExpressionDefinition definition1 = exprnDefn;
-                    ParseExprnAndAddModbusItem(definition1);
+                    ParseExprnAndAddModbusItem(exprnDefn);
                 }
             }
 
@@ -288,10 +287,9 @@ namespace SOLRELIO.HART
             compositeIntDataItemDef.BitItemDefinitions = new List<BitItemDefinition>();
             foreach (ExpressionDefinition exprnDefn in compositeIntDataItemDef.Children)
             {
-                ExpressionDefinition exprnDefn1 = exprnDefn;
                 // A bit whose expression fails has a null value, and the whole item is then
                 // reported Bad.
-                result = RunExpression(exprnDefn1);
+                result = RunExpression(exprnDefn);
                 if (result != null && result.Value != null)
                 {
                     var bitItem = new BitItemDefinition();
