@@ -321,7 +321,7 @@ namespace SOLRELIO.HartDTM
                 return isRetryRequired;
             }
             int commandResponse = responseParser.GetCommandResposne();
-            if (commandResponse == 32 || commandResponse == 33 || commandResponse == 34)
+            if (commandResponse == (int)DelayedResponse.Busy || commandResponse == (int)DelayedResponse.Initiate || commandResponse == (int)DelayedResponse.Running)
             {
                 isRetryRequired                                     = true;
             }
@@ -337,7 +337,7 @@ namespace SOLRELIO.HartDTM
             }
 
             int commandResponse = responseParser.GetCommandResposne();
-            if (commandResponse == 35)
+            if (commandResponse == (int)DelayedResponse.Dead)
             {
                 isDRDead                                            = true;
             }
@@ -372,7 +372,7 @@ namespace SOLRELIO.HartDTM
                 var queryResponse = _CurrentRequest.AsyncResult as AsyncQueryResult;
                 queryResponse.Response.Data = null;
                 queryResponse.Response.StatusCode = (uint)Status.BadCommunicationError;
-                queryResponse.Response.StatusCode = (uint)35;
+                queryResponse.Response.StatusCode = (uint)DelayedResponse.Dead;
                 queryResponse.Response.DiagnosticInfo = new DiagnosticInfo { StatusCode = (uint)Status.BadCommunicationError, AdditionalInfo = "Delayed Response Dead" };
                 queryResponse.IsCompleted = true;
                 DisposeDelayedResponse();
