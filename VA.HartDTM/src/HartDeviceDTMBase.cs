@@ -213,11 +213,11 @@ namespace SOLRELIO.HartDTM
                if (persisChannelDef == null)
                   continue;
 
-               var temp = new GenricFDTDTMChannel();
-               temp.Init(persisChannelDef.Name, _GenericDtm);
+               var channel = new GenricFDTDTMChannel();
+               channel.Init(persisChannelDef.Name, _GenericDtm);
                // The same uniqueness rule applies as for default creation: a duplicate persisted
                // channel name throws on Add.
-               _ChannelsDictionary.Add(persisChannelDef.Name, temp);
+               _ChannelsDictionary.Add(persisChannelDef.Name, channel);
             }
          }
       }
@@ -1174,21 +1174,21 @@ namespace SOLRELIO.HartDTM
       /// </summary>
       protected override bool HandleOfflineCompare(string currentParameterXml, string otherParameterXml)
       {
-         var flag = false;
+         var result = false;
          var currentParam = new HartDTMParameter(_FrameSchemaPath, _FdtReleaseVersion, _OfflineDevice.FDADeviceConfiguration);
-         flag = currentParam.LoadXml(currentParameterXml);
-         if (!flag)
+         result = currentParam.LoadXml(currentParameterXml);
+         if (!result)
          {
             Log.Error("FFDeviceDtmBase::HandleOfflineCompare:Failed to load the currentDtmParameter xml");
-            return flag;
+            return result;
          }
 
          var otherDtmParam = new HartDTMParameter(_FrameSchemaPath, _FdtReleaseVersion, _OfflineDevice.FDADeviceConfiguration);
-         flag = otherDtmParam.LoadXml(otherParameterXml);
-         if (!flag)
+         result = otherDtmParam.LoadXml(otherParameterXml);
+         if (!result)
          {
             Log.Error("FFDeviceDtmBase::HandleOfflineCompare:Failed to load the currentDtmParameter xml");
-            return flag;
+            return result;
          }
 
          var currentParamList = GetDtmParameter(currentParam);
@@ -1196,17 +1196,17 @@ namespace SOLRELIO.HartDTM
          {
             Log.Error(string.Format("FFDeviceDtmBase::HandleOfflineCompare:Identification parameters are not available in the current dtm parameter xml of systemTag {0}",
                                 _SystemTag));
-            return flag;
+            return result;
          }
 
          var otherParamList = GetDtmParameter(otherDtmParam);
          if (otherParamList.Count <= 0)
          {
             Log.Error("FFDeviceDtmBase::HandleOfflineCompare:Identification parameters are not available in the other dtm parameter xml");
-            return flag;
+            return result;
          }
-         flag = CompareDtmParameters(currentParamList, otherParamList);
-         return flag;
+         result = CompareDtmParameters(currentParamList, otherParamList);
+         return result;
       }
 
       private Dictionary<string, string> GetDtmParameter(HartDTMParameter dtmParameter)
