@@ -53,13 +53,13 @@ namespace PRINENOR.DTM
 
             // The protocol categories are keyed by the enum description, and each key's default
             // value is the enum name.
-            string os = EnumUtility.GetEnumDescription(Protocols.HART);
-            Microsoft.Win32.RegistryKey FDTDTMHartCategoryKey = FDTKey.CreateSubKey(os, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+            string hartCategoryId = EnumUtility.GetEnumDescription(Protocols.HART);
+            Microsoft.Win32.RegistryKey FDTDTMHartCategoryKey = FDTKey.CreateSubKey(hartCategoryId, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
             FDTDTMHartCategoryKey.SetValue("", Protocols.HART.ToString());
             FDTDTMHartCategoryKey.Close();
 
-            string os2 = EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus);
-            Microsoft.Win32.RegistryKey FDTDTMFFCategoryKey = FDTKey.CreateSubKey(os2, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+            string ffCategoryId = EnumUtility.GetEnumDescription(Protocols.FoundationFieldbus);
+            Microsoft.Win32.RegistryKey FDTDTMFFCategoryKey = FDTKey.CreateSubKey(ffCategoryId, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
             FDTDTMFFCategoryKey.SetValue("", Protocols.FoundationFieldbus.ToString());
             FDTDTMFFCategoryKey.Close();
         }
