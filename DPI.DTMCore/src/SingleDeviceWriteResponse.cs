@@ -228,12 +228,12 @@ namespace SOLRELIO.DTM
 			// attribute still leaves a partial CommunicationError in the item.
 			itemErrorElement.Add(comErrorElement);
 
-            var dtmItemElement1 = GetElement("DtmItemList");
-			if (dtmItemElement1 == null)
+            var dtmItemListElement = GetElement("DtmItemList");
+			if (dtmItemListElement == null)
 			{
 				return false;
 			}
-			dtmItemElement1.Add(dtmItemElement);
+			dtmItemListElement.Add(dtmItemElement);
 			return true;
         }
 
@@ -302,12 +302,12 @@ namespace SOLRELIO.DTM
 
             // Nothing reaches the document until this point, so a missing DtmItemList discards the
             // built item and returns false.
-            var dtmItemElement1 = GetElement("DtmItemList");
-			if (dtmItemElement1 == null)
+            var dtmItemListElement = GetElement("DtmItemList");
+			if (dtmItemListElement == null)
 			{
 				return false;
 			}
-			dtmItemElement1.Add(dtmItemElement);
+			dtmItemListElement.Add(dtmItemElement);
 			return true;
 		}
 	}
