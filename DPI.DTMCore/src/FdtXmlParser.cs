@@ -141,27 +141,27 @@ namespace SOLRELIO.DTM
         {
             // "fdt:tag" gives prefix "fdt" and local name "tag". A name without a colon gets no
             // namespace, because unprefixed attributes are not in the default namespace.
-            string[] ar = parameter.Split(new char[] { ':' });
-            if (ar == null || ar.Count() < 1)
+            string[] parts = parameter.Split(new char[] { ':' });
+            if (parts == null || parts.Count() < 1)
             {
                 Log.Error("FdtXmlParser::GetAttributeXName: parameters attribute is NULL");
                 return string.Empty;
             }
-            string prefx = ar.FirstOrDefault();
-            string prefixValue = ar.FirstOrDefault();
-            if (ar.Count() > 1)
+            string name = parts.FirstOrDefault();
+            string prefix = parts.FirstOrDefault();
+            if (parts.Count() > 1)
             {
-                prefx = ar.LastOrDefault();
+                name = parts.LastOrDefault();
             }
             else
             {
-                prefixValue = string.Empty;
+                prefix = string.Empty;
             }
             // An undeclared prefix gives null here and the combination below throws; the root must
             // be loaded before this is called.
-            XNamespace ns = string.IsNullOrEmpty(prefixValue) ? string.Empty : _FDTRootNode.GetNamespaceOfPrefix(prefixValue);
+            XNamespace ns = string.IsNullOrEmpty(prefix) ? string.Empty : _FDTRootNode.GetNamespaceOfPrefix(prefix);
             
-            return ns + prefx;
+            return ns + name;
         }
        
         protected bool AddAttribute(string name, string value, string elementName)
@@ -399,17 +399,17 @@ namespace SOLRELIO.DTM
         protected XName GetElementXName(string parameter)
         {
             XName prop = null;
-            string[] ar = parameter.Split(new char[] { ':' });
-            if (ar == null || ar.Count() < 1)
+            string[] parts = parameter.Split(new char[] { ':' });
+            if (parts == null || parts.Count() < 1)
             {
                 Log.Error("FdtXmlParser::GetElementXName: parameters attribute is NULL");
                 return prop;
             }
-            string name = ar.FirstOrDefault();
-            string prefix = ar.FirstOrDefault();
-            if (ar.Count() > 1)
+            string name = parts.FirstOrDefault();
+            string prefix = parts.FirstOrDefault();
+            if (parts.Count() > 1)
             {
-                name = ar.LastOrDefault();
+                name = parts.LastOrDefault();
             }
             else
             {
@@ -430,17 +430,17 @@ namespace SOLRELIO.DTM
         protected XName GetElementXName(string parameter, XElement subRootNote)
         {
             XName prop = null;
-            string[] ar = parameter.Split(new char[] { ':' });
-            if (ar == null || ar.Count() < 1)
+            string[] parts = parameter.Split(new char[] { ':' });
+            if (parts == null || parts.Count() < 1)
             {
                 Log.Error("FdtXmlParser::GetElementXName: parameters attribute is NULL");
                 return prop;
             }
-            string name = ar.FirstOrDefault();
-            string prefix = ar.FirstOrDefault();
-            if (ar.Count() > 1)
+            string name = parts.FirstOrDefault();
+            string prefix = parts.FirstOrDefault();
+            if (parts.Count() > 1)
             {
-                name = ar.LastOrDefault();
+                name = parts.LastOrDefault();
             }
             else
             {
