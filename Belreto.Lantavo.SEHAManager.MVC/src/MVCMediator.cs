@@ -102,9 +102,9 @@ namespace Belreto.Lantavo.SEHAManager.MVC
                         m_topController.Undo(view);
                         break;
                     case MVCActionType.Update:
-                        Actuator.CurrentActuator.ObjectWrittenReadEvent += objectWriteEvent;
+                        Actuator.CurrentActuator.ObjectWrittenEvent += objectWriteEvent;
                         m_topController.Update(view, out stopProcess);
-                        Actuator.CurrentActuator.ObjectWrittenReadEvent -= objectWriteEvent;
+                        Actuator.CurrentActuator.ObjectWrittenEvent -= objectWriteEvent;
                         break;
                 }
                 if (stopProcess == true) break;

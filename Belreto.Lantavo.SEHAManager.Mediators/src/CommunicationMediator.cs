@@ -64,7 +64,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
                                                                        StarterMediator.Instance().CurrentActuator.StatusDisconnectedEvent += CurrentActuator_DisconnectedEvent;
                                                                        StarterMediator.Instance().CurrentActuator.StatusConnectedEvent += CurrentActuator_ConnectedEvent;
                                                                        StarterMediator.Instance().CurrentActuator.ObjectReadEvent += CurrentActuator_ObjectReadEvent;
-                                                                       StarterMediator.Instance().CurrentActuator.ObjectWrittenReadEvent += CurrentActuator_ObjectWrittenReadEvent;
+                                                                       StarterMediator.Instance().CurrentActuator.ObjectWrittenEvent += CurrentActuator_ObjectWrittenEvent;
                                                                    };
             // Detaches the same four handlers before the actuator is disposed; this must stay
             // symmetric with the attach block above, or the old actuator keeps calling into this
@@ -72,7 +72,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
             StarterMediator.Instance().BeforeActuatorDisposedEvent += delegate
                                                                               {
                                                                                   StarterMediator.Instance().CurrentActuator.ObjectReadEvent -= CurrentActuator_ObjectReadEvent;
-                                                                                  StarterMediator.Instance().CurrentActuator.ObjectWrittenReadEvent -= CurrentActuator_ObjectWrittenReadEvent;
+                                                                                  StarterMediator.Instance().CurrentActuator.ObjectWrittenEvent -= CurrentActuator_ObjectWrittenEvent;
                                                                                   StarterMediator.Instance().CurrentActuator.StatusDisconnectedEvent -= CurrentActuator_DisconnectedEvent;
                                                                                   StarterMediator.Instance().CurrentActuator.StatusConnectedEvent -= CurrentActuator_ConnectedEvent;
                                                                               };
@@ -468,7 +468,7 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
             RaiseActuatorMessageEvent(new ActuatorMessageDTO { Message = e.Message });
 
         }
-        private void CurrentActuator_ObjectWrittenReadEvent(IComplexObject e, Domain.Actuator.Actuator sender)
+        private void CurrentActuator_ObjectWrittenEvent(IComplexObject e, Domain.Actuator.Actuator sender)
         {
             // Only the ID and short name are passed on; the object's value is not part of the
             // event.

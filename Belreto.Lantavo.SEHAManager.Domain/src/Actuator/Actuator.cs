@@ -279,7 +279,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
         public event StatusDisconnectedEventHandler StatusDisconnectedEvent;
         public event StatusConnectedEventHandler StatusConnectedEvent;
         public event ObjectReadEventHandler ObjectReadEvent;
-        public event ObjectWrittenEventHandler ObjectWrittenReadEvent;
+        public event ObjectWrittenEventHandler ObjectWrittenEvent;
         public event LowLevelObjectReadEventHandler LowLevelObjectReadEvent;
         public event LowLevelObjectWrittenEventHandler LowLevelObjectWrittenEvent;
         public event BinaryObjectReadEventHandler BinaryObjectReadEvent;
@@ -1036,9 +1036,9 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator
 
         protected void RaiseObjectWrittenEvent(IComplexObject obj)
         {
-            if (ObjectWrittenReadEvent != null)
+            if (ObjectWrittenEvent != null)
             {
-                ObjectWrittenReadEvent(obj, this);
+                ObjectWrittenEvent(obj, this);
             }
         }
 
