@@ -214,9 +214,9 @@ namespace SOLRELIO.FF
                         // not parse gives 0.
                         _ProcessItemLength = itemPro.Length * 8;
                         object tempValue = item.Value;
-                        int tempValue1 = 0;
-                        int.TryParse(tempValue.ToString(), out tempValue1);
-                        itemPro.Value = tempValue1;
+                        int intValue = 0;
+                        int.TryParse(tempValue.ToString(), out intValue);
+                        itemPro.Value = intValue;
                     }
                     else
                     {

@@ -107,17 +107,17 @@ namespace SOLRELIO.FF
                     {
                         if (itemsToRead.Contains(currentOpcItem.Name))
                         {
-                            IParameter param1;
+                            IParameter processItem;
                             IParameter ffPara = _Responses.ToList().FindAll(x => x.Name == currentOpcItem.Name).ToList().FirstOrDefault();
                             ffPara = _Responses.ToList().FindAll(x => x.Name == currentOpcItem.Name).ToList().FirstOrDefault();
                             // The OPC value is stored on the process item named by the bit
                             // parameter, not on the bit parameter. The bit is pulled out of it
                             // below.
-                            param1 = _Responses.ToList().FindAll(x => x.Name == ffPara.ProcessItemName).ToList().FirstOrDefault();
+                            processItem = _Responses.ToList().FindAll(x => x.Name == ffPara.ProcessItemName).ToList().FirstOrDefault();
 
-                            if (param1 != null)
+                            if (processItem != null)
                             {
-                                param1.Value = currentOpcItem.Value;
+                                processItem.Value = currentOpcItem.Value;
                             }
 
                         }

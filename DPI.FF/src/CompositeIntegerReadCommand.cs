@@ -239,9 +239,9 @@ namespace SOLRELIO.FF
 					{
 						// C# masks int shift counts to five bits, so a bitIndex of 32 would
 						// address bit 0 again. Index plus Size must stay within 32.
-						int num1 = 1 << bitIndex;
-                        int num2 = Convert.ToInt32(mbItemValue.Value);
-						mbItemValue.Value = Convert.ToBoolean(numBitArray.Get(numIndex))?(num2|num1):(num2&~num1);
+						int bitMask = 1 << bitIndex;
+                        int registerValue = Convert.ToInt32(mbItemValue.Value);
+						mbItemValue.Value = Convert.ToBoolean(numBitArray.Get(numIndex))?(registerValue|bitMask):(registerValue&~bitMask);
 						numIndex++;
 					}
 				}

@@ -447,10 +447,10 @@ namespace SOLRELIO.FF
                         {
                             if (responseFrame != null && responseFrame.Data != null)
                             {
-                                // counter is the byte offset into the response data for register
-                                // items. counter2 is the position of a bit item within the block.
-                                int counter = 0;
-                                int counter2 = 0;
+                                // byteIndex is the byte offset into the response data for register
+                                // items. bitIndex is the position of a bit item within the block.
+                                int byteIndex = 0;
+                                int bitIndex = 0;
                                 foreach (ModbusOverFFItem item in pItemCollection)
                                 {
                                     MemoryStream data = null;
@@ -458,20 +458,20 @@ namespace SOLRELIO.FF
                                     if (keyValuePair.Key == LocationType.Coil || keyValuePair.Key == LocationType.InputBit)
                                     {
                                         // Bit items are packed eight per byte, lowest bit first,
-                                        // in block order. The tenth item (counter2 = 9) is read
+                                        // in block order. The tenth item (bitIndex = 9) is read
                                         // from byte 1 with mask 0x02.
-                                        counter = counter2 / 8;
+                                        byteIndex = bitIndex / 8;
                                         byte mask = 1;
-                                        mask = (byte)(mask << (counter2 % 8));
+                                        mask = (byte)(mask << (bitIndex % 8));
                                         byte parameterValue = 0x00;
-                                        if ((responseFrame.Data[counter] & mask) == mask)
+                                        if ((responseFrame.Data[byteIndex] & mask) == mask)
                                         {
                                             parameterValue = 0x01;
                                         }
                                         data = new MemoryStream();
                                         data.WriteByte(parameterValue);
                                         data.Position = 0;
-                                        counter2++;
+                                        bitIndex++;
                                     }
                                     else //Copy value for other types
                                     {
@@ -482,8 +482,8 @@ namespace SOLRELIO.FF
                                             // block, MemoryStream throws, the error is logged and
                                             // the item's value stays null. The offset is then not
                                             // advanced for that item.
-                                            data = new MemoryStream(responseFrame.Data, counter, item.Tag.Length); 
-                                            counter += item.Tag.Length;
+                                            data = new MemoryStream(responseFrame.Data, byteIndex, item.Tag.Length); 
+                                            byteIndex += item.Tag.Length;
                                         }
                                         catch (Exception ex)
                                         {
@@ -611,8 +611,8 @@ namespace SOLRELIO.FF
                         {
                             if (responseFrame != null && responseFrame.Data != null)
                             {
-                                int counter = 0;
-                                int counter2 = 0;
+                                int byteIndex = 0;
+                                int bitIndex = 0;
                                 foreach (ModbusOverFFItem item in pItemCollection)
                                 {
                                     MemoryStream data = null;
@@ -621,18 +621,18 @@ namespace SOLRELIO.FF
                                     {
                                         // Packed bits are taken in block order, eight per byte,
                                         // lowest bit first.
-                                        counter = counter2 / 8;
+                                        byteIndex = bitIndex / 8;
                                         byte mask = 1;
-                                        mask = (byte)(mask << (counter2 % 8));
+                                        mask = (byte)(mask << (bitIndex % 8));
                                         byte parameterValue = 0x00;
-                                        if ((responseFrame.Data[counter] & mask) == mask)
+                                        if ((responseFrame.Data[byteIndex] & mask) == mask)
                                         {
                                             parameterValue = 0x01;
                                         }
                                         data = new MemoryStream();
                                         data.WriteByte(parameterValue);
                                         data.Position = 0;
-                                        counter2++;
+                                        bitIndex++;
                                     }
                                     else //Copy value for other types
                                     {
@@ -640,8 +640,8 @@ namespace SOLRELIO.FF
                                         {
                                             // The next Length bytes belong to this item. A short
                                             // response throws here and leaves the value null.
-                                            data = new MemoryStream(responseFrame.Data, counter, item.Tag.Length);
-                                            counter += item.Tag.Length;
+                                            data = new MemoryStream(responseFrame.Data, byteIndex, item.Tag.Length);
+                                            byteIndex += item.Tag.Length;
                                         }
                                         catch (Exception ex)
                                         {

@@ -184,11 +184,11 @@ namespace SOLRELIO.FF
                    value = dataValueArray[0];
                    // When Size is 1 a fresh one-byte array is stored. Otherwise the whole payload
                    // is stored, whatever Size says.
-                   byte[] array1 = new byte[element.Size];
+                   byte[] singleByte = new byte[element.Size];
                    if (element.Size == 1)
                    {
-                       array1[0] = (byte)value;
-                       element.Value = array1;
+                       singleByte[0] = (byte)value;
+                       element.Value = singleByte;
                    }
                    else
                        element.Value = dataValueArray;

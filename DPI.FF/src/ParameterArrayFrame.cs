@@ -120,10 +120,10 @@ namespace SOLRELIO.FF
                                 // 127 become Latin-1 characters rather than UTF-8.
                                 s[i] = Convert.ToChar(data[i]);
                             }
-                            string s2 = new string(s);
+                            string paddedText = new string(s);
                             // Space and NUL padding is cut from both ends of the fixed-width
                             // field.
-                            valueList[this.SubIndex] = s2.Trim(new char[] { ' ', '\0' });
+                            valueList[this.SubIndex] = paddedText.Trim(new char[] { ' ', '\0' });
                             _ParameterArray.WriteValues(valueList);
                             break;
                         }
@@ -201,8 +201,8 @@ namespace SOLRELIO.FF
                         {
                             s[i] = Convert.ToChar(((byte[])valueList[this.SubIndex])[i]);
                         }
-                        string s2 = new string(s);
-                        elementValue = s2.Trim(new char[] { ' ', '\0' });
+                        string paddedText = new string(s);
+                        elementValue = paddedText.Trim(new char[] { ' ', '\0' });
                         break;
                 }
                 return (true);

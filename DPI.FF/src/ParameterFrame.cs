@@ -141,8 +141,8 @@ namespace SOLRELIO.FF
                         {
                             s[i] = Convert.ToChar(data[i]);
                         }
-                        string s2 = new string(s);
-                        value = s2.Trim(new char[] { ' ', '\0' });
+                        string paddedText = new string(s);
+                        value = paddedText.Trim(new char[] { ' ', '\0' });
                         break;
                     case ParameterType.OctetString:
                         char[] s1 = new char[data.Length];

@@ -197,8 +197,8 @@ namespace SOLRELIO.FF
                         {
                             s[i] = Convert.ToChar(((byte[])valueList[this.SubIndex])[i]);
                         }
-                        string s2 = new string(s);
-                        elementValue = s2.Trim(new char[] { ' ', '\0' });
+                        string paddedText = new string(s);
+                        elementValue = paddedText.Trim(new char[] { ' ', '\0' });
                         break;
                     case ParameterType.OctetString:
                         // NUL padding is trimmed only from the ends; other characters are kept.
@@ -289,8 +289,8 @@ namespace SOLRELIO.FF
                             {
                                 s1[j] = Convert.ToChar(s[j]);
                             }
-                            string s2 = new string(s1);
-                            elementValue[i] = s2.Trim(new char[] { ' ', '\0' });
+                            string paddedText = new string(s1);
+                            elementValue[i] = paddedText.Trim(new char[] { ' ', '\0' });
                             continue;
                         case ParameterType.Date:
                             DateTime read = Convert.ToDateTime(value);
