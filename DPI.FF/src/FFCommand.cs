@@ -110,7 +110,7 @@ namespace SOLRELIO.FF
             }
             else
             {
-                TimeOutTimer.Start(15000); 
+                TimeOutTimer.Start(FFConstants.TransactionTimeOut); 
             }
             AsyncQueryResult result = new AsyncQueryResult();
             // In DTM mode without a channel, the data source runs the query itself. Otherwise the
@@ -260,7 +260,7 @@ namespace SOLRELIO.FF
                     query.Context.Priority = OpPriority.High;
                 }
                 HiPerfTimer TimeOutTimer = new HiPerfTimer();
-                TimeOutTimer.Start(15000); 
+                TimeOutTimer.Start(FFConstants.TransactionTimeOut); 
                 this._Channel.ExecuteQuerySync(query);
                 AMSAsyncQueryResult result = query.AsyncResult as AMSAsyncQueryResult;
                 while (result.IsCompleted == false && TimeOutTimer.IsExpired == false)

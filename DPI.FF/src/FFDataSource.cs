@@ -717,7 +717,7 @@ namespace SOLRELIO.FF
             // The query runs asynchronously, so this thread polls every 10 ms until it completes
             // or the timer passed 15000 expires.
             HiPerfTimer timerTimeOut = new HiPerfTimer();
-            timerTimeOut.Start(15000);
+            timerTimeOut.Start(FFConstants.TransactionTimeOut);
             // The cast gives null for any result that is not an AsyncQueryResult, and the loop
             // below reads it without a check.
             AsyncQueryResult result = _Channel.ExecuteQuery(query) as AsyncQueryResult;
@@ -874,7 +874,7 @@ namespace SOLRELIO.FF
                 return statusCode;
             }
             HiPerfTimer timerTimeOut = new HiPerfTimer();
-            timerTimeOut.Start(15000);
+            timerTimeOut.Start(FFConstants.TransactionTimeOut);
             AsyncQueryResult result = _Channel.ExecuteQuery(query) as AsyncQueryResult;
 
             // Polling every 10 ms until completion or timer expiry.
@@ -1676,7 +1676,7 @@ namespace SOLRELIO.FF
                 // configuration error there returns its own status and diagnostic info.
                 query.Data = _WriteMessageBuilder.BuildMessage(reqFrame, Identity, this);
                 HiPerfTimer timerTimeOut = new HiPerfTimer();
-                timerTimeOut.Start(15000);
+                timerTimeOut.Start(FFConstants.TransactionTimeOut);
                 result = _Channel.ExecuteQuery(query) as AsyncQueryResult;
                 while (result.IsCompleted == false && !timerTimeOut.IsExpired)
                 {
