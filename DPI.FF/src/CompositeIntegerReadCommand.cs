@@ -212,14 +212,14 @@ namespace SOLRELIO.FF
 					if(mbItemValue==null)
 					{
 					   
-                        // P373632 changes -- Create a new mbItemValue 
+                        // Create a new mbItemValue 
 						mbItemValue =new ModbusOverFFItemValue(modbusCmdDefinition);
 						mbItemValues.Add(mbItemValue);
 
-						// P373632 changes -- Get read result for modbus command definition
+						// Get read result for modbus command definition
 						ModbusOverFFItemValueResult readResult = readResultCollection.Where(RC => RC.Tag.Name == bitItemDefinition.Register).FirstOrDefault();
 
-						// P373632 changes -- Convert as bytes
+						// Convert as bytes
 						byte[] bytVal = null;
 						if (readResult.Value is byte[]) {
 							bytVal = readResult.Value as byte[];
@@ -227,7 +227,7 @@ namespace SOLRELIO.FF
 							bytVal = BitConverter.GetBytes(Convert.ToUInt16(readResult.Value));
 						}
 						
-						// P373632 changes -- Convert to int and setup as the mbvalue
+						// Convert to int and setup as the mbvalue
 						mbItemValue.Value=this.ConvertToInteger(bytVal);
 					}
 					
