@@ -210,11 +210,11 @@ namespace SOLRELIO.HART
                             }
 
                             // Set or Reset bit
-                            int num = 1 << bitItemDefinition.Index;
+                            int bitMask = 1 << bitItemDefinition.Index;
                             int numResult = Convert.ToInt32(modbusItemValue.Value);                           
                             modbusItemValue.Value = Convert.ToBoolean(bitArray.Get(bitIndex)) 
-                                                            ? numResult | num 
-                                                            : numResult & ~num;
+                                                            ? numResult | bitMask 
+                                                            : numResult & ~bitMask;
                             bitIndex++;
                         }
                     }

@@ -437,18 +437,18 @@ namespace SOLRELIO.HART
                         {
                             try
                             {
-                                NativeMethods.HART_MESSAGE HartMsg1;
-                                HartMsg1 = new NativeMethods.HART_MESSAGE();
-                                HartMsg1.packet = new byte[284];
+                                NativeMethods.HART_MESSAGE hartMessage;
+                                hartMessage = new NativeMethods.HART_MESSAGE();
+                                hartMessage.packet = new byte[284];
                                 //hart_read method will read data from the channel (com port) and returns as HART_MESSAGE object
-                                int iStatus = NativeMethods.hart_read(this._PortHandler, ref HartMsg1);
+                                int iStatus = NativeMethods.hart_read(this._PortHandler, ref hartMessage);
                                 
-                                if (iStatus == 0 && HartMsg1.size > 0)
+                                if (iStatus == 0 && hartMessage.size > 0)
                                 {   //convert the payload content into byte[] so that it can be further processed
-                                    byte[] dataMessage = new byte[HartMsg1.size];
-                                    for (int i = 0; i < HartMsg1.size; i++)
+                                    byte[] dataMessage = new byte[hartMessage.size];
+                                    for (int i = 0; i < hartMessage.size; i++)
                                     {
-                                        dataMessage[i] = HartMsg1.packet[i];
+                                        dataMessage[i] = hartMessage.packet[i];
                                     }
 
                                     this._DataBuffer = dataMessage;
@@ -551,16 +551,16 @@ namespace SOLRELIO.HART
                     Thread.Sleep(this.CurrentRequest.Delay == 0 ? 800 : this.CurrentRequest.Delay);
                     byte[] sendCommand = this.CurrentRequest.DataBytes;
 
-                    NativeMethods.HART_MESSAGE HartMsg1;
-                    HartMsg1 = new NativeMethods.HART_MESSAGE();
-                    HartMsg1.id = HartID++;
-                    HartMsg1.size = (short)sendCommand.Length;
-                    HartMsg1.type = 0;
-                    HartMsg1.status = 0;
-                    HartMsg1.packet = new byte[284];
-                    Buffer.BlockCopy(sendCommand, 0, HartMsg1.packet, 0, sendCommand.Length);
+                    NativeMethods.HART_MESSAGE hartMessage;
+                    hartMessage = new NativeMethods.HART_MESSAGE();
+                    hartMessage.id = HartID++;
+                    hartMessage.size = (short)sendCommand.Length;
+                    hartMessage.type = 0;
+                    hartMessage.status = 0;
+                    hartMessage.packet = new byte[284];
+                    Buffer.BlockCopy(sendCommand, 0, hartMessage.packet, 0, sendCommand.Length);
                     //Will send the command to device 
-                    int iStatus = NativeMethods.hart_write(this._PortHandler, ref HartMsg1);
+                    int iStatus = NativeMethods.hart_write(this._PortHandler, ref hartMessage);
                     if (iStatus != 0)
                     {
                         Log.Error(string.Format("ExecuteQuery method returns error code {0}!", iStatus));
@@ -669,15 +669,15 @@ namespace SOLRELIO.HART
                     break;
                 case HartFrameState.CheckByte:
                     this._HartFrame.CheckSum = this._DataBuffer[this._ProcessCursorPosition];
-                    int temp = 0;
+                    int checksum = 0;
                     for (int i = this._FrameStart; i < this._ProcessCursorPosition; i++)
                     {
-                        temp ^= this._DataBuffer[i];
+                        checksum ^= this._DataBuffer[i];
                     }
 
                     this._HartFrame.EndTime = DateTime.Now;
                     this._HartFrame.CheckSumError = false;
-                    if (temp != this._HartFrame.CheckSum)
+                    if (checksum != this._HartFrame.CheckSum)
                     {
                         this._HartFrame.CheckSumError = true;
                     }

@@ -349,7 +349,7 @@ namespace SOLRELIO.HART
         /// <returns></returns>
         private ItemCollection GetDependencyParameters(ExpressionDefinition expression)
         {
-            ItemCollection params1 = new ItemCollection();
+            ItemCollection dependencyParameters = new ItemCollection();
             foreach (ExpressionDefinition expressionDefinition in expression.Children)
             {
                 if ((
@@ -361,7 +361,7 @@ namespace SOLRELIO.HART
                 {
                     if (_Responses.Where(p => p.Name == expressionDefinition.Name).FirstOrDefault() == null)
                     {
-                        params1.Add(new Item() { Name = expressionDefinition.Name });
+                        dependencyParameters.Add(new Item() { Name = expressionDefinition.Name });
                     }
                     continue;
                 }
@@ -372,12 +372,12 @@ namespace SOLRELIO.HART
                 }
                 // Recursion returns the first non-leaf child's result at once. Leaves collected
                 // before it are dropped, and later siblings are not visited.
-                return params1 = GetDependencyParameters(expressionDefinition);
+                return dependencyParameters = GetDependencyParameters(expressionDefinition);
 
 
             }
 
-            return params1;
+            return dependencyParameters;
         }
 
 
@@ -836,10 +836,10 @@ namespace SOLRELIO.HART
                             i++;
                             if (j == i)
                             {
-                                byte num = 0;
-                                foreach (int pValue2 in processvalueArray)
+                                byte combinedByte = 0;
+                                foreach (int subValue in processvalueArray)
                                 {
-                                    num |= (byte)(pValue2);
+                                    combinedByte |= (byte)(subValue);
                                 }
 
                                 IParameter procParam = _Requests.Where(P => P.Name.Equals(param.ProcessItemName)).FirstOrDefault();
@@ -850,7 +850,7 @@ namespace SOLRELIO.HART
                                     // carrier is expected to complete one group.
                                     pos -= procParam.Length;
                                     byte[] buff = new byte[procParam.Length];
-                                    buff[(procParam.Length - 1)] = num;
+                                    buff[(procParam.Length - 1)] = combinedByte;
                                     Array.Copy(buff, 0, bytes, pos, procParam.Length);
 
                                 }
@@ -869,16 +869,16 @@ namespace SOLRELIO.HART
                             if (j == i)
                             {
 
-                                byte num = 0;
+                                byte carrierByte = 0;
                                 IParameter procParam = _Requests.Where(P => P.Name.Equals(param.ProcessItemName)).FirstOrDefault();
                                 if (procParam != null)
                                 {
                                     pos -= procParam.Length;
                                     // If the carrier value is not a byte-sized integer, TryParse
-                                    // leaves num at 0 and the slot is written as zeros.
-                                    Byte.TryParse(procParam.Value.ToString(), out num);
+                                    // leaves carrierByte at 0 and the slot is written as zeros.
+                                    Byte.TryParse(procParam.Value.ToString(), out carrierByte);
                                     byte[] buff = new byte[procParam.Length];
-                                    buff[(procParam.Length - 1)] = num;
+                                    buff[(procParam.Length - 1)] = carrierByte;
                                     Array.Copy(buff, 0, bytes, pos, procParam.Length);
 
                                 }
@@ -1399,9 +1399,9 @@ namespace SOLRELIO.HART
                 //Get the lambda expression
                 Expression<Func<object>> le = Expression.Lambda<Func<object>>(objectExpression);
                 // Compile the lambda expression. Now we will have the functional representation of a given lambda expression
-                Func<object> obj = le.Compile();
+                Func<object> evaluate = le.Compile();
                 // Run the compiled Expression
-                itemResult.Value = obj.Invoke();
+                itemResult.Value = evaluate.Invoke();
                 // NaN, for example from 0/0, is reported as 0 rather than NaN.
                 if (itemResult.Value != null && itemResult.Value.ToString() == "NaN")
                 {
@@ -1765,8 +1765,8 @@ namespace SOLRELIO.HART
 
             Expression<Func<object>> le = Expression.Lambda<Func<object>>(convertExpression);
 
-            Func<object> obj = le.Compile();
-            object rootValue = obj.Invoke();
+            Func<object> evaluate = le.Compile();
+            object rootValue = evaluate.Invoke();
             // The subtree is compiled and run once while the tree is being built, so the sign is
             // fixed by the reply values present now. For example, a subtree giving -3.5 is wrapped
             // as -3.5 * -1 and yields 3.5, while 2.0 is returned unchanged.

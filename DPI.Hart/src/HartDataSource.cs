@@ -905,22 +905,22 @@ namespace SOLRELIO.HART
                         if (StatusCode.IsGood(retVal) && readResponse != null && readResponse.Data != null)
                         {
                             int position = 0;
-                            int counter1 = 0;
+                            int bitIndex = 0;
                             foreach (ModbusOverHartItem tag in collection)
                             {
                                 MemoryStream memStream = null;
 
                                 // For bit locations, the bits come packed eight per byte, least
                                 // significant bit first. Each item is unpacked to one byte holding
-                                // 0 or 1. For example, the tenth item (counter1 = 9) reads bit 1
+                                // 0 or 1. For example, the tenth item (bitIndex = 9) reads bit 1
                                 // of Data[1].
                                 if (kvp.Key == LocationType.Coil || kvp.Key == LocationType.InputBit)
                                 {
-                                    position = counter1 / 8;
+                                    position = bitIndex / 8;
 
                                     byte mask = 1;
 
-                                    mask <<= (counter1 % 8);
+                                    mask <<= (bitIndex % 8);
 
                                     byte res = 0;
                                     if ((readResponse.Data[position] & mask) == mask)
@@ -931,7 +931,7 @@ namespace SOLRELIO.HART
                                     memStream.WriteByte(res);
                                     memStream.Position = 0;
 
-                                    counter1++;
+                                    bitIndex++;
                                 }
                                 else
                                 {
@@ -1048,18 +1048,18 @@ namespace SOLRELIO.HART
                         if (StatusCode.IsGood(retVal) && readResponse != null && readResponse.Data != null)
                         {
                             int position = 0;
-                            int counter1 = 0;
+                            int bitIndex = 0;
                             foreach (ModbusOverHartItem tag in collection)
                             {
                                 MemoryStream memStream = null;
 
                                 if (kvp.Key == LocationType.Coil || kvp.Key == LocationType.InputBit)
                                 {
-                                    position = counter1 / 8;
+                                    position = bitIndex / 8;
 
                                     byte mask = 1;
 
-                                    mask <<= (counter1 % 8);
+                                    mask <<= (bitIndex % 8);
 
                                     byte res = 0;
                                     if ((readResponse.Data[position] & mask) == mask)
@@ -1070,7 +1070,7 @@ namespace SOLRELIO.HART
                                     memStream.WriteByte(res);
                                     memStream.Position = 0;
 
-                                    counter1++;
+                                    bitIndex++;
                                 }
                                 else
                                 {

@@ -273,21 +273,21 @@ namespace SOLRELIO.HART
                                             // Counts leading 0xFF preamble bytes among indices 0
                                             // to 3, but only when byte 0 is 0xFF. Example: FF FF
                                             // FF 86 ... gives 3, so the copy starts at index 3.
-                                            int numZeros = 0;
+                                            int preambleCount = 0;
                                             //Remove 255 from the response
                                             for (var i = 0; i <= 3; i++)
                                             {
                                                 if (responseBytes[0] == 0xff && responseBytes[i] == 0xff)
                                                 {
-                                                    numZeros++;
+                                                    preambleCount++;
 
                                                 }
                                             }
 
-                                            dataLength = responseBytes.Length - numZeros;
+                                            dataLength = responseBytes.Length - preambleCount;
 
                                             byte[] tempCopyTRFSU = new byte[dataLength];
-                                            Buffer.BlockCopy(responseBytes, numZeros, tempCopyTRFSU, 0, tempCopyTRFSU.Length);
+                                            Buffer.BlockCopy(responseBytes, preambleCount, tempCopyTRFSU, 0, tempCopyTRFSU.Length);
 
                                             //Read responseBytes into _DataBuffer
                                             _DataBuffer = tempCopyTRFSU;
