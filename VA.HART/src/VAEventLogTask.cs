@@ -129,10 +129,10 @@ namespace PRINENOR.Hart
                     // unsigned 16-bit number from 0 to 65535.
                     byte[] total = new byte[4];
                     Array.Copy(regValue, 0, total, 0, 2);
-                    var temp2 = BitConverter.ToInt32(total, 0);
+                    var registerValue = BitConverter.ToInt32(total, 0);
                     // Each line is "register,value" with five-digit zero padding; register 12
                     // holding 300 gives "00012,00300".
-                    this._Exportfile.WriteLine(this.ExportedRegisterCount.ToString("00000") + "," + temp2.ToString("00000"));
+                    this._Exportfile.WriteLine(this.ExportedRegisterCount.ToString("00000") + "," + registerValue.ToString("00000"));
                     this.ExportedRegisterCount++;
                     Log.Info(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "_RegNumber in WriteConfigFile : " + this.ExportedRegisterCount.ToString());
 

@@ -202,21 +202,21 @@ namespace PRINENOR.Hart
                                     // VA_Loop results are zero-based channel indexes, while
                                     // ADDRESSSET holds one-based channel numbers. Example: a loop
                                     // value of 2 matches channel 3.
-                                    var value1 = instChannelInfoResults.Where(c => (Convert.ToInt16(c.Value) + 1) == channelNumber).FirstOrDefault();
-                                    if (value1 != null)
+                                    var channelInfo = instChannelInfoResults.Where(c => (Convert.ToInt16(c.Value) + 1) == channelNumber).FirstOrDefault();
+                                    if (channelInfo != null)
                                     {
                                         // The data source channel list only gains entries here and
                                         // never drops them. ScanMux later replays it through
                                         // _ChannelNumberList.
-                                        if (!(_DataSource as HartDataSource).ChannelList.Any(c => c == Convert.ToUInt16(value1.Value)))
+                                        if (!(_DataSource as HartDataSource).ChannelList.Any(c => c == Convert.ToUInt16(channelInfo.Value)))
                                         {
-                                            (_DataSource as HartDataSource).ChannelList.Add(Convert.ToUInt16(value1.Value));
+                                            (_DataSource as HartDataSource).ChannelList.Add(Convert.ToUInt16(channelInfo.Value));
                                         }
                                         // The index is parsed from the result name after the
                                         // "VA_Loop" prefix (7 characters). Example: "VA_Loop4"
                                         // gives 4. That index selects the matching
                                         // VA_InstrumentUniqueAddress entry.
-                                        var index = Convert.ToUInt16(value1.Name.ToString().Substring(7));
+                                        var index = Convert.ToUInt16(channelInfo.Name.ToString().Substring(7));
                                         //set the channel number list 
                                         _ChannelNumberList = (_DataSource as HartDataSource).ChannelList;
                                         //Poll the channel for unique address
@@ -361,10 +361,10 @@ namespace PRINENOR.Hart
                 }
 
                 // Code to delete repeated records for mux with no device connected
-                var dev1 = DeviceList.Where(D => (D["MUXADDRESS"] == ConnectionProperties["MUXADDRESS"]) && (D["CONNECTIONTYPE"] == ConnectionProperties["CONNECTIONTYPE"])).FirstOrDefault();
-                if (dev1 != null)
+                var repeatedDevice = DeviceList.Where(D => (D["MUXADDRESS"] == ConnectionProperties["MUXADDRESS"]) && (D["CONNECTIONTYPE"] == ConnectionProperties["CONNECTIONTYPE"])).FirstOrDefault();
+                if (repeatedDevice != null)
                 {
-                    DeviceList.Remove(dev1);
+                    DeviceList.Remove(repeatedDevice);
                 }
             }
 
