@@ -10,7 +10,7 @@ using Xunit;
 namespace DPI.Modbus.Tests
 {
     /// <summary>
-    /// Job 30 over Bluetooth: the Bluetooth SPP channel (32feet stand-in) carries RTU frames to the
+    /// Over Bluetooth, the Bluetooth SPP channel (32feet stand-in) carries RTU frames to the
     /// slave stand-in; items are read and written through the data source.
     /// </summary>
     public class BluetoothJobTests : IDisposable

@@ -7,8 +7,8 @@ using Xunit;
 namespace DPI.Modbus.Tests
 {
     /// <summary>
-    /// Frame building and parsing, the RTU CRC, exception replies and job 14 (FC 100 firmware
-    /// frames) through the program's builders, the slave stand-in and the program's parser.
+    /// Frame building and parsing, the RTU CRC, exception replies and the FC 100 firmware
+    /// frames through the program's builders, the slave stand-in and the program's parser.
     /// </summary>
     public class FrameTests
     {

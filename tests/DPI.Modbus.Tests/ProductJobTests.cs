@@ -14,7 +14,7 @@ using Xunit;
 namespace DPI.Modbus.Tests
 {
     /// <summary>
-    /// Jobs of the product layer (030) and the service jobs 11, 15, 16 over Modbus TCP: the address
+    /// The product layer and its services over Modbus TCP: the address
     /// range search, tasks, the polled cache and the offline channel from an exported map.
     /// </summary>
     public class ProductJobTests : IDisposable

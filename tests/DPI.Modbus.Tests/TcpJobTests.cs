@@ -9,7 +9,7 @@ using Xunit;
 namespace DPI.Modbus.Tests
 {
     /// <summary>
-    /// Job 13 (through 009): items read and written over Modbus TCP against the slave stand-in.
+    /// Items read and written over Modbus TCP against the slave stand-in.
     /// </summary>
     public class TcpJobTests : IDisposable
     {
