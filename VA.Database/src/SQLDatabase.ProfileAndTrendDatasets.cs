@@ -22,7 +22,7 @@ namespace PRINENOR.Database
             ObservableCollectionEx<DataSetValue> myDataSetValues = new ObservableCollectionEx<DataSetValue>();
 
             DataTable dataTable = new DataTable();
-            string row1 = null, row2 = null;
+            string overlayLabel = null, dataSetLabel = null;
 
             string TagKey = GetTagKey(tag);
 
@@ -44,11 +44,11 @@ namespace PRINENOR.Database
                         // Description rows are read by column position: 0 is the tag key, 1 is the
                         // DatasetID and 2 is the text. The DatasetID is matched by its string
                         // form. Only the first matching row is used.
-                        DataRow dataRow2 = (from dtRow in GetDataTable("Description").Select() where dtRow.ItemArray[0].ToString() == tagKey && dtRow.ItemArray[1].ToString() == dataRow["DatasetID"].ToString() select dtRow).FirstOrDefault();
+                        DataRow descriptionRow = (from dtRow in GetDataTable("Description").Select() where dtRow.ItemArray[0].ToString() == tagKey && dtRow.ItemArray[1].ToString() == dataRow["DatasetID"].ToString() select dtRow).FirstOrDefault();
 
                         // A dataset with no description row still gets an entry, with an empty
                         // description at the end of its label.
-                        string description = dataRow2 == null ? String.Empty : dataRow2[2].ToString();
+                        string description = descriptionRow == null ? String.Empty : descriptionRow[2].ToString();
 
                         // This chain is order-sensitive, because the first branch whose type and
                         // widget both match handles the row. A PST torque row in
@@ -59,27 +59,27 @@ namespace PRINENOR.Database
                             // M2CP devices list no PST torque datasets in TorqueProfileWidget. The
                             // row is dropped rather than passed on to a later branch.
                             if (!(device.Identity.DeviceModel == ActuatorModelType.M2CP.ToString())) {
-                                row2 = value + " (" + ResourceProvider.GetString("res_PSTTorque") + ") " + description;
-                                row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTTorque") + ") " + description;
-                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                                dataSetLabel = value + " (" + ResourceProvider.GetString("res_PSTTorque") + ") " + description;
+                                overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTTorque") + ") " + description;
+                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                             }
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.FSTTorqueProfileType) && device.WidgetSetName.Equals("TorqueProfileWidget"))
                         {
                             // Same M2CP exclusion as for PST torque in this widget.
                             if (!(device.Identity.DeviceModel == ActuatorModelType.M2CP.ToString())) {
-                                row2 = value + " (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
-                                row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
-                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                                dataSetLabel = value + " (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
+                                overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
+                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                             }
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.EFSCurve) && device.WidgetSetName.Equals("EFSCurveWidget"))
                         {
                             // EFS curve labels append the CurveID right after the resource text,
                             // so several curves stored for one timestamp can be told apart.
-                            row2 = value + " (" + ResourceProvider.GetString("res_EFSCurve") + Convert.ToString(dataRow["CurveID"]) + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_EFSCurve") + Convert.ToString(dataRow["CurveID"]) + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_EFSCurve") + Convert.ToString(dataRow["CurveID"]) + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_EFSCurve") + Convert.ToString(dataRow["CurveID"]) + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.PSTTorqueProfileType))
                         {
@@ -104,18 +104,18 @@ namespace PRINENOR.Database
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.FSTTorqueProfileType) && device.WidgetSetName.Equals("PSTFSTTorqueProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTTorque") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.PSTArchiveTorqueProfileType) && device.WidgetSetName.Equals("TorqueProfileWidget"))
                         {
                             // M2CP devices also get no PST archive torque datasets in
                             // TorqueProfileWidget.
                             if (!(device.Identity.DeviceModel == ActuatorModelType.M2CP.ToString())) {
-                                row2 = value + " (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
-                                row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
-                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                                dataSetLabel = value + " (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
+                                overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
+                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                             }
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.FSTArchiveTorqueProfileType) && device.WidgetSetName.Equals("TorqueProfileWidget"))
@@ -123,29 +123,29 @@ namespace PRINENOR.Database
                             // M2CP devices also get no FST archive torque datasets in
                             // TorqueProfileWidget.
                             if (!(device.Identity.DeviceModel == ActuatorModelType.M2CP.ToString())) {
-                                row2 = value + " (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
-                                row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
-                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                                dataSetLabel = value + " (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
+                                overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
+                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                             }
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.PSTArchiveTorqueProfileType) && device.WidgetSetName.Equals("PSTFSTTorqueProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTArchiveTorque") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.FSTArchiveTorqueProfileType) && device.WidgetSetName.Equals("PSTFSTTorqueProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_FSTArchiveTorque") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.TorqueProfileType) && device.WidgetSetName.Equals("TorqueProfileWidget")
                             && !(device.Identity.DeviceModel == ActuatorModelType.XTE3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON2000.ToString() || device.Identity.DeviceModel == ActuatorModelType.EFS.ToString() || device.Identity.DeviceModel == ActuatorModelType.F01.ToString()))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_Torque") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_Torque") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_Torque") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_Torque") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.TorqueProfileType) && device.WidgetSetName.Equals("TorqueProfileWidget"))
                         {
@@ -153,9 +153,9 @@ namespace PRINENOR.Database
                             // model was already taken by the branch above.
                             if (device.Identity.DeviceModel == ActuatorModelType.XTE3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON2000.ToString() || device.Identity.DeviceModel == ActuatorModelType.EFS.ToString() || device.Identity.DeviceModel == ActuatorModelType.F01.ToString())
                             {
-                                row2 = value + " (" + ResourceProvider.GetString("res_TorqueProfile") + ") " + description;
-                                row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_TorqueProfile") + ") " + description;
-                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                                dataSetLabel = value + " (" + ResourceProvider.GetString("res_TorqueProfile") + ") " + description;
+                                overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_TorqueProfile") + ") " + description;
+                                myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                             }
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.TorqueCurveType))
@@ -164,9 +164,9 @@ namespace PRINENOR.Database
                             {
                                 if (device.Identity.DeviceModel == ActuatorModelType.XTE3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON2000.ToString() || device.Identity.DeviceModel == ActuatorModelType.EFS.ToString() || device.Identity.DeviceModel == ActuatorModelType.F01.ToString())
                                 {
-                                    row2 = value + " (" + ResourceProvider.GetString("res_TorqueCurve") + ") " + description;
-                                    row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_TorqueCurve") + ") " + description;
-                                    myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                                    dataSetLabel = value + " (" + ResourceProvider.GetString("res_TorqueCurve") + ") " + description;
+                                    overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_TorqueCurve") + ") " + description;
+                                    myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                                 }
                             }
                         }
@@ -176,53 +176,53 @@ namespace PRINENOR.Database
                             {
                                 if (device.Identity.DeviceModel == ActuatorModelType.XTE3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON3000.ToString() || device.Identity.DeviceModel == ActuatorModelType.ICON2000.ToString() || device.Identity.DeviceModel == ActuatorModelType.EFS.ToString() || device.Identity.DeviceModel == ActuatorModelType.F01.ToString())
                                 {
-                                    row2 = value + " (" + ResourceProvider.GetString("res_ReferenceTorqueCurve") + ") " + description;
-                                    row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_ReferenceTorqueCurve") + ") " + description;
-                                    myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                                    dataSetLabel = value + " (" + ResourceProvider.GetString("res_ReferenceTorqueCurve") + ") " + description;
+                                    overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_ReferenceTorqueCurve") + ") " + description;
+                                    myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                                 }
                             }
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.ArchiveTorqueProfileType) && device.WidgetSetName.Equals("TorqueProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_ArchiveTorque") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_ArchiveTorque") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_ArchiveTorque") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_ArchiveTorque") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.PSTPressureProfileType) && device.WidgetSetName.Equals("PressureProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_Pressure") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_Pressure") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_Pressure") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_Pressure") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.PSTArchivePressureProfileType) && device.WidgetSetName.Equals("PressureProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_ArchivePressure") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_ArchivePressure") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_ArchivePressure") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_ArchivePressure") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.MaxTorqueProfileType) && device.WidgetSetName.Equals("MaxTorqueProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_MaxTorque") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_MaxTorque") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_MaxTorque") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_MaxTorque") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.PSTReferenceCurveProfileType) && device.WidgetSetName.Equals("PSTCurveWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_PSTReferenceCurve") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTReferenceCurve") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_PSTReferenceCurve") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_PSTReferenceCurve") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.EFSReferenceCurve) && device.WidgetSetName.Equals("EFSCurveWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_EFSReferenceCurve") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_EFSReferenceCurve") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_EFSReferenceCurve") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_EFSReferenceCurve") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                         else if (profileType == Convert.ToInt16(ProfileType.SelfCalibrationPressureProfileType) && device.WidgetSetName.Equals("SelfCalibrationPressureProfileWidget"))
                         {
-                            row2 = value + " (" + ResourceProvider.GetString("res_SelfCalibrationPressure") + ") " + description;
-                            row1 = tag + "  " + value + "  (" + ResourceProvider.GetString("res_SelfCalibrationPressure") + ") " + description;
-                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = row2, OverlayDataSetValue = row1 });
+                            dataSetLabel = value + " (" + ResourceProvider.GetString("res_SelfCalibrationPressure") + ") " + description;
+                            overlayLabel = tag + "  " + value + "  (" + ResourceProvider.GetString("res_SelfCalibrationPressure") + ") " + description;
+                            myDataSetValues.Add(new DataSetValue { ActualValue = key, DisplayValue = value, DataSetValues = dataSetLabel, OverlayDataSetValue = overlayLabel });
                         }
                     }
                 }
@@ -282,9 +282,9 @@ namespace PRINENOR.Database
 
                     // Trend descriptions are matched on the resolved tag key, the same way as for
                     // profile datasets.
-                    DataRow dataRow2 = (from dtRow in GetDataTable("Description").Select() where dtRow.ItemArray[0].ToString() == TagKey && dtRow.ItemArray[1].ToString() == dataRow["DatasetID"].ToString() select dtRow).FirstOrDefault();
+                    DataRow descriptionRow = (from dtRow in GetDataTable("Description").Select() where dtRow.ItemArray[0].ToString() == TagKey && dtRow.ItemArray[1].ToString() == dataRow["DatasetID"].ToString() select dtRow).FirstOrDefault();
 
-                    string description = dataRow2 == null ? String.Empty : dataRow2[2].ToString();
+                    string description = descriptionRow == null ? String.Empty : descriptionRow[2].ToString();
 
                     string dataSetName = value + " (" + analysisType + ") " + description;
                     // The overlay label starts with the tag, so datasets from different actuators
