@@ -881,17 +881,17 @@ namespace PRINENOR.Device
                             return StatusCode.Good;
                     }
 
-                    string bias = itemsToWrite.Where(z => z.Name.Equals("VA_Date")).Select(z => z.Value.ToString()).FirstOrDefault();
+                    string dateText = itemsToWrite.Where(z => z.Name.Equals("VA_Date")).Select(z => z.Value.ToString()).FirstOrDefault();
 
-                    if (!string.IsNullOrEmpty(bias) && bias.Length == 10)
+                    if (!string.IsNullOrEmpty(dateText) && dateText.Length == 10)
                     {
                         // The first two fields of the date are swapped before the write, so
                         // "03-15-2024" goes to the device as "15-03-2024". The same swap runs
                         // again after the write (see the block near the end), which puts the
                         // caller's collection back to its original text. Both swaps apply only
                         // when the text is exactly 10 characters long.
-                        bias = bias.Substring(3, 2) + "-" + bias.Substring(0, 2) + "-" + bias.Substring(6, 4);
-                        itemsToWrite.Where(z => z.Name.Equals("VA_Date")).FirstOrDefault().Value = bias;
+                        dateText = dateText.Substring(3, 2) + "-" + dateText.Substring(0, 2) + "-" + dateText.Substring(6, 4);
+                        itemsToWrite.Where(z => z.Name.Equals("VA_Date")).FirstOrDefault().Value = dateText;
                     }
                 }
             }
