@@ -221,10 +221,10 @@ namespace PRINENOR.Controls
             {
                 return false;
             }
-            bool flag;
-            if (bool.TryParse(value.ToString(), out flag))
+            bool boolValue;
+            if (bool.TryParse(value.ToString(), out boolValue))
             {
-                return flag;
+                return boolValue;
             }
             double number;
             return double.TryParse(value.ToString(), out number) && number != 0;
