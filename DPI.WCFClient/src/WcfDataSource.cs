@@ -64,19 +64,19 @@ namespace SOLRELIO.WCFClient
         /// </summary>
         public override int GetCommunicationStatus()
         {
-            int num = 0;
+            int communicationStatus = 0;
             try
             {
                 if (this._WcfNetworkService.IsServiceRunning)
                 {
-                    num = this._WcfNetworkService.PipeProxy.GetCommunicationStatus(this._ConnectionID);
+                    communicationStatus = this._WcfNetworkService.PipeProxy.GetCommunicationStatus(this._ConnectionID);
                 }
             }
             catch (Exception exception)
             {
                 Log.Error(exception.Message);
             }
-            return num;
+            return communicationStatus;
         }
 
         /// <summary>
