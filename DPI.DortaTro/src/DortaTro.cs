@@ -868,29 +868,29 @@ namespace SOLRELIO.DortaTro
                 case "Int64":
                 case "UInt64":
                     {
-                        long num1 = 0;
+                        long longValue = 0;
 
                         // Text that is not a valid long leaves a zero buffer. UInt64 values above
                         // long.MaxValue also fail here.
-                        if (!long.TryParse(_DataBuffer.ToString(), out num1))
+                        if (!long.TryParse(_DataBuffer.ToString(), out longValue))
                         {
                             Log.Error(string.Format("AMSFFChannelMaster :: GetBytes :Failed to convert value {0} from string to long", _DataBuffer));
                             return bufferArray;
                         }
 
-                        byte[] bytes = BitConverter.GetBytes(num1);
-                        int num2 = 8;
+                        byte[] bytes = BitConverter.GetBytes(longValue);
+                        int longSize = 8;
 
-                        for (int index = num2 - 1; index > 0; index--)
+                        for (int index = longSize - 1; index > 0; index--)
                         {
-                            bytes[index] = (byte)((num1 >> index * 8) & 0xFF);
+                            bytes[index] = (byte)((longValue >> index * 8) & 0xFF);
                         }
 
-                        bytes[num2 - length + 3] = (byte)(num1 & 0xFF);
+                        bytes[longSize - length + 3] = (byte)(longValue & 0xFF);
                         // After reversal the bytes are big-endian. Copying from 8 - length keeps
                         // the lowest-order length bytes.
                         Array.Reverse(bytes);
-                        Array.Copy(bytes, num2 - length, bufferArray, 0, length);
+                        Array.Copy(bytes, longSize - length, bufferArray, 0, length);
                         return bufferArray;
                     }
 
