@@ -67,8 +67,7 @@ namespace SOLRELIO.FF
                     var bitItemDefinition in
                         itemDefinition.Children.Select(ci => (OrExprDefinition)ci))
                 {
-                    ExpressionDefinition o = bitItemDefinition;
-                    ParseExprnAndAddModbusItem(o);
+                    ParseExprnAndAddModbusItem(bitItemDefinition);
                 }
             }
 

@@ -65,9 +65,9 @@ namespace SOLRELIO.FF
                             {
                                 ModbusOverFFItem mbItem = new ModbusOverFFItem(modbusBinCmdDefinition);
 
-                                // The cast to object makes this a reference comparison of Tag, so
+                                // This is a reference comparison of Tag (it has no == operator), so
                                 // a duplicate is dropped only when its Tag is the same instance.
-                                if (_ModbusOverFFReadItemCollection.Find(p => (object)p.Tag == (object)mbItem.Tag) == null)
+                                if (_ModbusOverFFReadItemCollection.Find(p => p.Tag == mbItem.Tag) == null)
                                 {
                                     _ModbusOverFFReadItemCollection.Add(mbItem);
                                 }
@@ -350,7 +350,7 @@ namespace SOLRELIO.FF
                     {
                         ModbusOverFFItem mbItem = new ModbusOverFFItem(modbusBinCmdDefinition);
 
-                        if (mbItemCollection.Find(p => (object)p.Tag == (object)mbItem.Tag) == null)
+                        if (mbItemCollection.Find(p => p.Tag == mbItem.Tag) == null)
                         {
                             mbItemCollection.Add(mbItem);
                         }

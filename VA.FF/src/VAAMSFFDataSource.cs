@@ -34,7 +34,7 @@ namespace PRINENOR.FF
 			_Channel = channel;
 			_FFDeviceConfiguration = new FFDeviceConfiguration( this );
 
-			if( (object)_Channel != null )
+			if( _Channel != null )
 			{
 				// The channel is requested before the configuration is loaded and the server
 				// properties are set.
@@ -51,7 +51,7 @@ namespace PRINENOR.FF
 		{
 			DiagnosticInfo diagnosticInfo = new DiagnosticInfo( StatusCode.Good );
 
-			if( (object)_Channel != null )
+			if( _Channel != null )
 			{
 				_Channel.RequestChannel( this );
 			}
@@ -211,7 +211,7 @@ namespace PRINENOR.FF
 		{
 			try
 			{
-				if( (object)_DataSource == null )
+				if( _DataSource == null )
 				{
 					_Status = SOLRELIOTaskStatus.Aborted;
 					return;
@@ -219,9 +219,9 @@ namespace PRINENOR.FF
 
 				VAFFDataSource vaFFDataSource = _DataSource as VAFFDataSource;
 
-				if( (object)vaFFDataSource == null ||
+				if( vaFFDataSource == null ||
 					String.IsNullOrEmpty( Name ) ||
-					(object)vaFFDataSource.FFDeviceConfiguration == null )
+					vaFFDataSource.FFDeviceConfiguration == null )
 				{
 					_Status = SOLRELIOTaskStatus.Aborted;
 					return;
