@@ -199,7 +199,7 @@ namespace SOLRELIO.Network
 			// Pre-set to Bad so that an empty result array from the data source still leaves the
 			// caller a Bad result named after the item.
 			resultValue = new ItemValueResult(itemToRead.Name);
-			resultValue.StatusCode = (StatusCode)StatusCode.Bad;
+			resultValue.StatusCode = StatusCode.Bad;
 			diagnosticInfo = new DiagnosticInfo();
 			diagnosticInfo.StatusCode = StatusCode.Bad;
 			ItemCollection itemCollection = new ItemCollection();
@@ -228,7 +228,7 @@ namespace SOLRELIO.Network
 			ItemValueResult[] results = new ItemValueResult[1];
 			DiagnosticInfo[] diagnosticInfos = new DiagnosticInfo[1];
 			resultValue = new ItemValueResult(itemToRead.Name);
-			resultValue.StatusCode = (StatusCode)StatusCode.Bad;
+			resultValue.StatusCode = StatusCode.Bad;
 			diagnosticInfo = new DiagnosticInfo();
 			diagnosticInfo.StatusCode = StatusCode.Bad;
 			ItemCollection itemCollection = new ItemCollection();
@@ -257,7 +257,7 @@ namespace SOLRELIO.Network
 				Log.Error(Thread.CurrentThread.ManagedThreadId, string.Concat(Assembly.GetExecutingAssembly().GetName().Name, ".", MethodBase.GetCurrentMethod().DeclaringType.Name, ".", MethodBase.GetCurrentMethod().Name), ": _DataSource is null");
 				results = new ItemValueResult[0];
 				di = new DiagnosticInfo[0];
-				return (StatusCode)StatusCode.Bad;
+				return StatusCode.Bad;
 			}
 			return _DataSource.Read(context, itemCollection, out results, out di);
 		}
