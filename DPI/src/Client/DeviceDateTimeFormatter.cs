@@ -37,12 +37,12 @@ namespace SOLRELIO.Client
         {
             Guard.ArgumentNotNull(deviceMonthValue, "deviceMonthValue");
             int month = 1;
-            int deviceMonthValue1 = Convert.ToInt32(deviceMonthValue);
+            int deviceMonth = Convert.ToInt32(deviceMonthValue);
             // An unset month of 0 becomes January.
-            if (deviceMonthValue1 == 0)
+            if (deviceMonth == 0)
                 month = 1;
             else
-                month = deviceMonthValue1;
+                month = deviceMonth;
             return month;
         }
 
@@ -71,15 +71,15 @@ namespace SOLRELIO.Client
             Guard.ArgumentNotNull(deviceMonthYearValue, "deviceMonthYearValue");
 
             int rawValue = Convert.ToInt32(deviceMonthYearValue);
-            int modifiedDate2 = 1;
-            int modifiedDate1 = 1;
-            int modifyYear1 = 1900;
+            int day = 1;
+            int month = 1;
+            int year = 1900;
 
             // The high byte holds the month and the low byte the year offset, and the day is
             // always the 1st; 0x037D gives March 2025.
-            modifiedDate1 = (rawValue & 0xFF00) >> 8;
-            modifyYear1 += (rawValue & 0x00FF);
-            DateTime modifiedDateValue = new DateTime(modifyYear1, modifiedDate1, modifiedDate2);
+            month = (rawValue & 0xFF00) >> 8;
+            year += (rawValue & 0x00FF);
+            DateTime modifiedDateValue = new DateTime(year, month, day);
             return modifiedDateValue;
         }
 
