@@ -248,8 +248,7 @@ namespace SOLRELIO.Localization
 					}
 				}
 			}
-			string[] a = lines.ToArray();
-			text = string.Join("\r\n", a);
+			text = string.Join("\r\n", lines.ToArray());
 
 			// Line breaks are expanded only after the blank-line removal, so intentional empty
 			// lines made with <br/> survive.
@@ -274,16 +273,16 @@ namespace SOLRELIO.Localization
 
 			StringReader r = new StringReader(text);
 			string line;
-			string texto = string.Empty;
+			string trimmedText = string.Empty;
             while ((line = r.ReadLine()) != null)
 			{
-				if (texto != string.Empty)
+				if (trimmedText != string.Empty)
 				{
-					texto = texto + "\r\n";
+					trimmedText = trimmedText + "\r\n";
 				}
-				texto = texto + line.Trim();
+				trimmedText = trimmedText + line.Trim();
 			}
-			text = texto;
+			text = trimmedText;
 
             if (_ReplaceMap != null)
             {
