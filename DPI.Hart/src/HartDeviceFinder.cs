@@ -273,20 +273,19 @@ namespace SOLRELIO.HART
             bitsPerByte += 1;//CheckBit
 
 
-            // Despite the name, this is seconds per byte. At 1200 baud with 11 bits it is about
-            // 0.00917.
-            float bitsCountInMillSec = (float)bitsPerByte / (float)baudrate;
+            // At 1200 baud with 11 bits a byte takes about 0.00917 s.
+            float secondsPerByte = (float)bitsPerByte / (float)baudrate;
             int RtuTimeout = 1000;
             string strConnectionType = ConnectionProperties["CONNECTIONTYPE"];
             if (strConnectionType.Contains("solrelio.hart.serial.bel202"))
             {
                 // For example, 1200 baud with 11 bits gives 1000 * 1 * (0.00917 * 257), which is
                 // about 2355 ms. A baud rate below 1200 gives 0.
-                RtuTimeout = (int)(1000 * (GetRtuTimeOutDelta(baudrate) * (bitsCountInMillSec + bitsCountInMillSec * 256)));
+                RtuTimeout = (int)(1000 * (GetRtuTimeOutDelta(baudrate) * (secondsPerByte + secondsPerByte * 256)));
             }
             else
             {
-                RtuTimeout = (int)(1000 * (bitsCountInMillSec + 1));
+                RtuTimeout = (int)(1000 * (secondsPerByte + 1));
             }
         
             _SingleDevicePollTimeOut = 5600;
