@@ -454,13 +454,13 @@ namespace Belreto.Lantavo.SEHAManager.Mediators
                         objectSelections.ReferencedObjectIDs[kvp.Key].ToString() != string.Empty)
                     {
                         string[] selections = objectSelections.ReferencedObjectIDs[kvp.Key].ToString().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                        int currentAppViewIndex;
+                        int curveNumber;
 
                         foreach (string selection in selections)
                         {
-                            if (int.TryParse(selection, out currentAppViewIndex))
+                            if (int.TryParse(selection, out curveNumber))
                             {
-                                selectedCurves.Add(currentAppViewIndex);
+                                selectedCurves.Add(curveNumber);
                             }
                         }
                     }
