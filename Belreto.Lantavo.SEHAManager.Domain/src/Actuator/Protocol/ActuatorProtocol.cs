@@ -186,7 +186,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
 
                     // Expected reply size is the 7-byte header, the object data and the 3-byte
                     // ending; for a 4-byte object that is 14 bytes.
-                    iMessageLength = 7 + bytesToRead + 3;
+                    iMessageLength = READ_TRAILER_BYTES_LENGHT + bytesToRead + READ_ENDING_BYTES_LENGHT;
                     RXBuff = new byte[iMessageLength];
 
                     int iCurrentAttempt = 0;
@@ -850,7 +850,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol
 
         private void SetObjectValue(LowLevelObject objToRead, byte[] bRxBuffer)
         {
-            objToRead.SetValue(bRxBuffer, 7, 0, objToRead.Length);
+            objToRead.SetValue(bRxBuffer, READ_TRAILER_BYTES_LENGHT, 0, objToRead.Length);
         }
 
         private void SetObjectWithoutFixedLenghtValue(LowLevelObject objToRead, List<byte[]> bRxBuffers)
