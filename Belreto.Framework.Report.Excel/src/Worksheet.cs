@@ -11,7 +11,7 @@ namespace Belreto.Framework.Report.Excel
 		/// Missing.Value tells late binding that an optional argument is left out, which is how
 		/// Copy skips before or after.
 		/// </summary>
-		object nullValue = System.Reflection.Missing.Value;
+		object missingValue = System.Reflection.Missing.Value;
 
 		#region Constructors
 
@@ -266,8 +266,8 @@ namespace Belreto.Framework.Report.Excel
 		{
 			// A null before or after becomes Missing.Value, so that position is left out of the
 			// Copy call.
-			object wbefore = before != null ? before.comObject : this.nullValue,
-				wafter = after != null ? after.comObject : this.nullValue;
+			object wbefore = before != null ? before.comObject : this.missingValue,
+				wafter = after != null ? after.comObject : this.missingValue;
 
 			this.comObject.GetType().InvokeMember("Copy",
 				System.Reflection.BindingFlags.InvokeMethod, null, this.comObject,
