@@ -244,7 +244,7 @@ namespace SOLRELIO.HART
             Guard.ArgumentNotNull(baudrate, "baudrate");
             // Integer division, so baud rates below 1200 give 0. For example, 1200 gives 1 and
             // 9600 gives 8.
-            int timeoutDelta = baudrate / (int)1200;
+            int timeoutDelta = baudrate / 1200;
             return timeoutDelta;
         }
 
