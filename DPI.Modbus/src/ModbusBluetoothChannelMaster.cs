@@ -130,28 +130,28 @@ namespace SOLRELIO.Modbus
                 errorMessage = string.Format("The Name parameter is null.");
                 _ExceptionMessage = ex.Message;
                 Log.Info(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex.Message);
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             catch (ArgumentOutOfRangeException ex)
             {
                 errorMessage = string.Format("The Name {0} and LocalAddress {1} parameter is not in range.", _DestinationName, _DestinationAddress);
                 _ExceptionMessage = ex.Message;
                 Log.Info(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex.Message);
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             catch (SocketException ex)
             {
                 errorMessage = string.Format("No connection could be made because the target device actively refused it {0} : {1} ", _DestinationName, _DestinationAddress);
                 _ExceptionMessage = ex.Message;
                 Log.Info(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex.Message);
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             catch (Exception ex)
             {
                 errorMessage = string.Format("Error occurred while connecting to Name {0} and LocalAddress {1}.", _DestinationName, _DestinationAddress);
                 _ExceptionMessage = ex.Message;
                 Log.Info(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, ex.Message);
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             finally
             {
@@ -268,7 +268,7 @@ namespace SOLRELIO.Modbus
 
                                 asyncQueryResult.Response.DiagnosticInfo = new DiagnosticInfo(_ErrorCode);
                                 asyncQueryResult.Response.DiagnosticInfo.AdditionalInfo = "Error While writing to serial port";
-                                _ErrorCode = 0x80050000;
+                                _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                 _SendState = ModbusMasterRequestState.Completed;
 
                             }
@@ -277,7 +277,7 @@ namespace SOLRELIO.Modbus
                                 AsyncQueryResult asyncQueryResult = CurrentRequest.AsyncResult as AsyncQueryResult;
                                 asyncQueryResult.Response.DiagnosticInfo = new DiagnosticInfo(_ErrorCode);
                                 asyncQueryResult.Response.DiagnosticInfo.AdditionalInfo = "Error While writing to Bluetooth port";
-                                _ErrorCode = 0x80050000;
+                                _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                 _SendState = ModbusMasterRequestState.Completed;
                             }
                             break;
@@ -340,7 +340,7 @@ namespace SOLRELIO.Modbus
                                 catch (Exception ex)
                                 {
                                     Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Error while reading from serial port " + ex.Message);
-                                    _ErrorCode = 0x80050000;
+                                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                     _SendState = ModbusMasterRequestState.Completed;
                                 }
                             }
@@ -364,7 +364,7 @@ namespace SOLRELIO.Modbus
                                 else
                                 {
                                     _SendState = ModbusMasterRequestState.Completed;
-                                    _ErrorCode = 0x800A0000;
+                                    _ErrorCode = FDAStatusCodes.BadTimeout;
                                     ayncResult.IsCompleted = true;
                                 }
                             }
@@ -424,7 +424,7 @@ namespace SOLRELIO.Modbus
                 if (asyncQueryResult.Response.Data == null || asyncQueryResult.Response.Data.Length < 5)
                 {
                     validFrame = false;
-                    asyncQueryResult.Response.DiagnosticInfo = new DiagnosticInfo(0x800A0000u);
+                    asyncQueryResult.Response.DiagnosticInfo = new DiagnosticInfo(FDAStatusCodes.BadTimeout);
                     asyncQueryResult.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform Modbus IO Operation : Number of retries " + asyncQueryResult.RetryCount.ToString();
                 }
                 SetIOBufferResponse(validFrame);

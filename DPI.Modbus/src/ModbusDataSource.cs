@@ -471,7 +471,7 @@ namespace SOLRELIO.Modbus
         {
             // This is the same code that the lower-level read paths assign as a generic failure.
             // It is replaced by whatever the collection read returns.
-            StatusCode ret_value = new StatusCode(0x80000000u);
+            StatusCode ret_value = new StatusCode(FDAStatusCodes.Bad);
 
             result = null;
             diagnosticInfo = null;
@@ -676,13 +676,13 @@ namespace SOLRELIO.Modbus
                 }
                 switch (response.StatusCode.Code)
                 {
-                    case 0u:
+                    case FDAStatusCodes.Good:
                         {
                             if (response.Data == null)
                             {
                                 Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Null data error");
                                 SetCommunicationStatus(1);
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                                 break;
                             }
 
@@ -690,7 +690,7 @@ namespace SOLRELIO.Modbus
                             {
                                 SetCommunicationStatus(1);
                                 Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Insufficient data error. Data received " + response.Data.Length);
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                                 break;
                             }
 
@@ -701,7 +701,7 @@ namespace SOLRELIO.Modbus
                                 if (reqFrame.SlaveAddress != resFrame.SlaveAddress || reqFrame.FunctionCode != resFrame.FunctionCode)
                                 {
                                     Log.Error("Failed to get data from device.. Invalid response");
-                                    returnValue = new StatusCode(0x80000000u);
+                                    returnValue = new StatusCode(FDAStatusCodes.Bad);
                                 }
                                 if (resFrame.IsErrorFrame)
                                 {
@@ -715,23 +715,23 @@ namespace SOLRELIO.Modbus
                             catch (Exception ex)
                             {
                                 Log.ErrorException(string.Format("Exception while parsing Modbus frame data, for address {0}", reqFrame.Address), ex);
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                             }
                             break;
                         }
-                    case 0x80050000u:
+                    case FDAStatusCodes.BadCommunicationError:
                         {
                             SetCommunicationStatus(1);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + response.StatusCode);
                             break;
                         }
-                    case 0x800A0000u:
+                    case FDAStatusCodes.BadTimeout:
                         {
                             SetCommunicationStatus(1);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + response.StatusCode);
                             break;
                         }
-                    case 0x809D0000u:
+                    case FDAStatusCodes.BadDataLost:
                         {
                             SetCommunicationStatus(1);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + response.StatusCode);
@@ -782,7 +782,7 @@ namespace SOLRELIO.Modbus
                 Thread.Sleep(30);
                 switch (response.StatusCode.Code)
                 {
-                    case 0u:
+                    case FDAStatusCodes.Good:
                         {
                             if (response.Data == null)
                             {
@@ -791,7 +791,7 @@ namespace SOLRELIO.Modbus
                                 {
                                     SetCommunicationStatus(1);
                                 }
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                                 break;
                             }
 
@@ -802,7 +802,7 @@ namespace SOLRELIO.Modbus
                                     SetCommunicationStatus(1);
                                 }
                                 Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Insufficient data error. Data received " + response.Data.Length);
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                                 break;
                             }
 
@@ -813,7 +813,7 @@ namespace SOLRELIO.Modbus
                                 if (reqFrame.SlaveAddress != resFrame.SlaveAddress || reqFrame.FunctionCode != resFrame.FunctionCode)
                                 {
                                     Log.Error("Failed to get data from device.. Invalid response");
-                                    returnValue = new StatusCode(0x80000000u);
+                                    returnValue = new StatusCode(FDAStatusCodes.Bad);
                                 }
                                 if (resFrame.IsErrorFrame)
                                 {
@@ -825,11 +825,11 @@ namespace SOLRELIO.Modbus
                             catch (Exception ex)
                             {
                                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, String.Format("Exception while parsing Modbus frame data, for address {0}", reqFrame.Address), ex);
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                             }
                             break;
                         }
-                    case 0x80050000u:
+                    case FDAStatusCodes.BadCommunicationError:
                         {
                             if (!ignoreSettingCommunicationStatus)
                             {
@@ -838,7 +838,7 @@ namespace SOLRELIO.Modbus
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " .. Error Code " + response.StatusCode);
                             break;
                         }
-                    case 0x800A0000u:
+                    case FDAStatusCodes.BadTimeout:
                         {
                             if (!ignoreSettingCommunicationStatus)
                             {
@@ -847,7 +847,7 @@ namespace SOLRELIO.Modbus
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + response.StatusCode);
                             break;
                         }
-                    case 0x809D0000u:
+                    case FDAStatusCodes.BadDataLost:
                         {
                             if (!ignoreSettingCommunicationStatus)
                             {
@@ -876,7 +876,7 @@ namespace SOLRELIO.Modbus
             StatusCode returnValue = StatusCode.Good;
             info = null;
 
-            result = new ModbusItemResult(item.Tag, 0x80000000u);
+            result = new ModbusItemResult(item.Tag, FDAStatusCodes.Bad);
             ModbusFrame frame = _WriteFrameBuilder.BuildFrame((short)this.Address, item);
             result.RequestFrame = frame;
             try
@@ -1008,19 +1008,19 @@ namespace SOLRELIO.Modbus
 
             switch (response.StatusCode.Code)
             {
-                case 0u:
+                case FDAStatusCodes.Good:
                     {
                         if (response.Data == null)
                         {
                             Log.Error("Device returned null data during write");
-                            returnValue = new StatusCode(0x80000000u);
+                            returnValue = new StatusCode(FDAStatusCodes.Bad);
                             break;
                         }
 
                         if (response.Data != null && response.Data.Length <= 3)
                         {
                             Log.Error("Device returned insufficient data during write Response length : " + response.Data.Length.ToString());
-                            returnValue = new StatusCode(0x809D0000u);
+                            returnValue = new StatusCode(FDAStatusCodes.BadDataLost);
                             break;
                         }
                         try
@@ -1030,12 +1030,12 @@ namespace SOLRELIO.Modbus
                             if (reqFrame.FunctionCode != resFrame.FunctionCode)
                             {
                                 Log.Error("Failed to get data from device.. Invalid response");
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                             }
                             if (reqFrame.UNLOCK_KEY_1 != resFrame.UNLOCK_KEY_1 || reqFrame.UNLOCK_KEY_2 != resFrame.UNLOCK_KEY_2 || reqFrame.UNLOCK_KEY_3 != resFrame.UNLOCK_KEY_3 || reqFrame.UNLOCK_KEY_4 != resFrame.UNLOCK_KEY_4)
                             {
                                 Log.Error("Invalid unlock key");
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                             }
                             if (resFrame.IsErrorFrame)
                             {
@@ -1050,17 +1050,17 @@ namespace SOLRELIO.Modbus
                         }
                         break;
                     }
-                case 0x80050000u:
+                case FDAStatusCodes.BadCommunicationError:
                     {
                         Log.Error("Failed to write data to device.. Error Code " + response.StatusCode);
                         break;
                     }
-                case 0x800A0000u:
+                case FDAStatusCodes.BadTimeout:
                     {
                         Log.Error("Failed to write data to device due to timeout.. Error Code " + response.StatusCode);
                         break;
                     }
-                case 0x809D0000u:
+                case FDAStatusCodes.BadDataLost:
                     {
                         Log.Error("Failed to write data to device due to insufficient data.. Error Code " + response.StatusCode);
                         break;
@@ -1156,19 +1156,19 @@ namespace SOLRELIO.Modbus
 
             switch (response.StatusCode.Code)
             {
-                case 0u:
+                case FDAStatusCodes.Good:
                     {
                         if (response.Data == null)
                         {
                             Log.Error("Device returned null data during write");
-                            returnValue = new StatusCode(0x80000000u);
+                            returnValue = new StatusCode(FDAStatusCodes.Bad);
                             break;
                         }
 
                         if (response.Data != null && response.Data.Length <= 3)
                         {
                             Log.Error("Device returned insufficient data during write Response length : " + response.Data.Length.ToString());
-                            returnValue = new StatusCode(0x809D0000u);
+                            returnValue = new StatusCode(FDAStatusCodes.BadDataLost);
                             break;
                         }
                         try
@@ -1178,7 +1178,7 @@ namespace SOLRELIO.Modbus
                             if (reqFrame.SlaveAddress != resFrame.SlaveAddress || reqFrame.FunctionCode != resFrame.FunctionCode)
                             {
                                 Log.Error("Failed to get data from device.. Invalid response");
-                                returnValue = new StatusCode(0x80000000u);
+                                returnValue = new StatusCode(FDAStatusCodes.Bad);
                             }
                             if (resFrame.IsErrorFrame)
                             {
@@ -1193,17 +1193,17 @@ namespace SOLRELIO.Modbus
                         }
                         break;
                     }
-                case 0x80050000u:
+                case FDAStatusCodes.BadCommunicationError:
                     {
                         Log.Error("Failed to write data to device.. Error Code " + response.StatusCode);
                         break;
                     }
-                case 0x800A0000u:
+                case FDAStatusCodes.BadTimeout:
                     {
                         Log.Error("Failed to write data to device due to timeout.. Error Code " + response.StatusCode);
                         break;
                     }
-                case 0x809D0000u:
+                case FDAStatusCodes.BadDataLost:
                     {
                         Log.Error("Failed to write data to device due to insufficient data.. Error Code " + response.StatusCode);
                         break;
