@@ -73,7 +73,7 @@ namespace PRINENOR.FF
 
         ItemCollection _HighFreqItemsToRead, _MediumFreqItemsToRead, _LowFreqItemsToRead, _OneTimeFreqItemsToRead;
         System.Threading.Thread _PollingThread;
-        private bool _StartPollingThread;
+        private bool _StopPollingThread;
         private ItemCollection _ItemCollection;
 
         private List<FFParameter> _VAFFParameter;
@@ -759,9 +759,9 @@ namespace PRINENOR.FF
         /// </summary>
         public override void Disconnect()
         {
-            // Setting the start flag makes the polling loop exit, so the thread ends. Pausing and
+            // Setting the stop flag makes the polling loop exit, so the thread ends. Pausing and
             // disabling reads beforehand means an in-progress cycle stops at its next check.
-            CanReadAndUpdate = !(_StartPollingThread = PausePollingThread = true);
+            CanReadAndUpdate = !(_StopPollingThread = PausePollingThread = true);
             base.Disconnect();
         }
 
@@ -837,7 +837,7 @@ namespace PRINENOR.FF
             // still alive after PausePolling or Disconnect is kept, with its stop flag cleared.
             if ((_PollingThread == null) || (!_PollingThread.IsAlive))
             {
-                OneTimeReadUpdateCompleted = _StartPollingThread = false;
+                OneTimeReadUpdateCompleted = _StopPollingThread = false;
                 _VAModbusOverFFRegister = new List<VAModbusOverFFRegister>();
                 _VAFFParameter = new List<FFParameter>();
 
@@ -846,7 +846,7 @@ namespace PRINENOR.FF
                 _PollingThread.Start();
             }
             else
-                _StartPollingThread = false;
+                _StopPollingThread = false;
 
             // These flags are set on every call, so calling this again after StopPolling resumes
             // the existing thread.
@@ -858,9 +858,9 @@ namespace PRINENOR.FF
 
         private void PollingAlgorithmThread()
         {
-            // The loop runs until the start flag is set by Disconnect or PausePolling. While
+            // The loop runs until the stop flag is set by Disconnect or PausePolling. While
             // paused it sleeps 30 ms per pass instead of reading.
-            while (!_StartPollingThread)
+            while (!_StopPollingThread)
             {
                 if (!_PausePollingThread)
                     ReadPollingAlgorithmSequence();
@@ -982,7 +982,7 @@ namespace PRINENOR.FF
                 PRINENOR.Core.PollingRangeDefinition registerRange = (PRINENOR.Core.PollingRangeDefinition)register;
                 // The stop and pause flags are checked before every range, so a request from the
                 // UI takes effect between ranges and never in the middle of a frame.
-                if (_StartPollingThread || PausePollingThread)
+                if (_StopPollingThread || PausePollingThread)
                     //If polling has been stopped through property set from UI, then break the loop
                     break;
 
@@ -1345,7 +1345,7 @@ namespace PRINENOR.FF
         {
             // Ends the polling thread and clears the first-read, auto-stop and read-enable flags,
             // so a later StartPolling starts a fresh session.
-            _StartPollingThread = PausePollingThread = true;
+            _StopPollingThread = PausePollingThread = true;
             // Clearing OneTimeReadCompleted makes the next session read the one-time ranges again
             // and raise the first-read event once more.
             OneTimeReadCompleted = IsAutoStopAfterOneCompleRead = CanReadAndUpdate = false;
