@@ -463,8 +463,7 @@ namespace SOLRELIO.DTM {
         /// <returns>Attribute major version</returns>
         public int GetMajorVersion() {
             // This class reads nothing from its document. Each version getter always returns 0.
-            var majorVersion = 0;
-            return majorVersion;
+            return 0;
         }
 
         /// <summary>
@@ -473,8 +472,7 @@ namespace SOLRELIO.DTM {
         /// <returns>Attribute minor version</returns>
         public int GetMinorVersion() {
             // Always 0, whatever was loaded.
-            var minorVersion = 0;
-            return minorVersion;
+            return 0;
         }
 
         /// <summary>
@@ -483,8 +481,7 @@ namespace SOLRELIO.DTM {
         /// <returns>Attribute ReleaseVersion</returns>
         public int GetReleaseVersion() {
             // Always 0, whatever was loaded.
-            var releaseVersion = 0;
-            return releaseVersion;
+            return 0;
         }
 
         /// <summary>
@@ -493,8 +490,7 @@ namespace SOLRELIO.DTM {
         /// <returns>BuildVersion attribute</returns>
         public int GetBuildVersion() {
             // Always 0, whatever was loaded.
-            var buildVersion = 0;
-            return buildVersion;
+            return 0;
         }
     }
 

@@ -4043,8 +4043,7 @@ namespace SOLRELIO.DTM
                 Log.Error(string.Format("DeviceDTMBase::GetFunctionCallID: Failed to load FunctionCall xml from {0}", functionCall));
                 return -1;
             }
-            int functionId = call.FunctionID;
-            return functionId;
+            return call.FunctionID;
         }
         private PrintDefinition GetPrintMenuDefinition(string groupName)
         {
@@ -4652,8 +4651,7 @@ namespace SOLRELIO.DTM
                 Log.Error("DeviceDTMBase::GetVariableDefinition: Failed to get VariableDefinition. FDADeviceConfiguration object is null");
                 return null;
             }
-            VariableDefinition variableDefinition = _FDADeviceConfiguration.GetVariableDefinition(name);
-            return variableDefinition;
+            return _FDADeviceConfiguration.GetVariableDefinition(name);
         }
         #endregion
         #region Implements IFdtChannel methods

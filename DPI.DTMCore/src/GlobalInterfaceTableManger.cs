@@ -67,8 +67,7 @@ namespace SOLRELIO.DTM
         private IGlobalInterfaceTable GetGlobalInterfaceObject()
         {
             GlobalInterfaceTable gitTable = new GlobalInterfaceTable();
-            IGlobalInterfaceTable gitObject = gitTable.GetRunningObjectTable();
-            return gitObject;
+            return gitTable.GetRunningObjectTable();
         }
 
         /// <summary>

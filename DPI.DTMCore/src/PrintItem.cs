@@ -381,8 +381,7 @@ namespace SOLRELIO.DTM
         /// <returns>returns an Item object.</returns>
         private Item GetVariable()
         {
-            Item item = new Item(_Name);
-            return item;
+            return new Item(_Name);
         }
 
         /// <summary>

@@ -62,8 +62,7 @@ namespace SOLRELIO.DTM
 		{
 			// This gives local time with no offset and no fractional seconds, for example
 			// 2024-03-05T14:07:09.
-			string currentTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-			return currentTime;
+			return DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 		}
 
 		//Function to call GetLocalizedString function in different class
