@@ -277,8 +277,7 @@ namespace SOLRELIO.HartDTM
       /// </summary>
       private string PrepareExtendedConnectRequest()
       {
-         string connectRequestXML = string.Empty;
-         return connectRequestXML;
+         return string.Empty;
       }
 
       protected override string PrepareDisconnectRequest()
