@@ -408,7 +408,7 @@ namespace SOLRELIO.Core
                         str = str.ToUpper();
                         // Each group of 4 six-bit characters fills 3 bytes. Example: Length 6
                         // allows 8 characters and runs two loop passes.
-                        int maschars = Length * 8 / 6;
+                        int charCount = Length * 8 / 6;
 
                         var sixbits = new byte[str.Length];
                         var chars = str.ToCharArray();
@@ -418,7 +418,7 @@ namespace SOLRELIO.Core
                             sixbits[i] = (byte)((i < str.Length) ? chars[i] : ' ');
                         int k = 0;
 
-                        int len = maschars;
+                        int len = charCount;
 
                         while (len > 0)
                         {
