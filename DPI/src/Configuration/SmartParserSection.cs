@@ -216,7 +216,7 @@ namespace SOLRELIO.Configuration
         }
 
 
-        private void ExtractElementDefinition2(ConfigXmlReader configXmlReader, IConfigurationElement configurationElement)
+        private void ExtractElementDefinitionByProperty(ConfigXmlReader configXmlReader, IConfigurationElement configurationElement)
         {
             try
             {
