@@ -31,8 +31,8 @@ namespace SOLRELIO.Modbus
         public override SOLRELIO.Common.StatusCode Write(SOLRELIO.Common.OperationContext context, SOLRELIO.Data.ItemValue itemToWrite, out SOLRELIO.Data.ItemResult result, out SOLRELIO.Common.DiagnosticInfo diagnosticInfo)
         {
             SOLRELIO.Common.StatusCode returnValue = SOLRELIO.Common.StatusCode.Bad;
-            result = new SOLRELIO.Data.ItemResult(new SOLRELIO.Data.ItemIdentifier(itemToWrite.Name), 0x80000000u);
-            diagnosticInfo = new SOLRELIO.Common.DiagnosticInfo(0x80000000u);
+            result = new SOLRELIO.Data.ItemResult(new SOLRELIO.Data.ItemIdentifier(itemToWrite.Name), SOLRELIO.Common.FDAStatusCodes.Bad);
+            diagnosticInfo = new SOLRELIO.Common.DiagnosticInfo(SOLRELIO.Common.FDAStatusCodes.Bad);
 
             ModbusItemValueResult itemValueResult = null;
             ModbusItemResult modbusResult = null;

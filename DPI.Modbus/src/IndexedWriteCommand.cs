@@ -24,8 +24,8 @@ namespace SOLRELIO.Modbus
             var statusCode = StatusCode.Bad;
             // Result and diagnostics start as a bad status, so an early exception still leaves a
             // failure code in both.
-            result = new ItemResult(new ItemIdentifier(itemToWrite.Name), 0x80000000u);
-            diagnosticInfo = new DiagnosticInfo(0x80000000u);
+            result = new ItemResult(new ItemIdentifier(itemToWrite.Name), FDAStatusCodes.Bad);
+            diagnosticInfo = new DiagnosticInfo(FDAStatusCodes.Bad);
             try
             {
                 var definition = _DataSource.ModbusConfiguration.GetDataItemDefinition(itemToWrite.Name) as IndexCommandDefinition;

@@ -487,7 +487,7 @@ namespace SOLRELIO.Modbus
         {
             // Defaults to 0x80000000 when no read result exists for the register, so a status rule
             // written against that code also matches registers that were never read.
-            uint statuscode = 0x80000000u;
+            uint statuscode = FDAStatusCodes.Bad;
             ModbusItemValueResult modBusResult = _ModbusItemResultCollection.Where(I => ((ConfigurationElement)I.Tag).Name == operandExprn.Register).FirstOrDefault();
 
             if (modBusResult != null)

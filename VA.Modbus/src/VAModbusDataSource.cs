@@ -434,8 +434,8 @@ namespace PRINENOR.Modbus
             {
                 // Each item starts with the error code 0x803B0000. It is replaced only if its
                 // group's write succeeds with a response carrying data.
-                modbusItemResultCollection.Add(new ModbusItemResult(modbusItem.Tag) { StatusCode = 0x803B0000 });
-                diagnosticInfoCollection.Add(new DiagnosticInfo() { StatusCode = new StatusCode(0x803B0000) });
+                modbusItemResultCollection.Add(new ModbusItemResult(modbusItem.Tag) { StatusCode = FDAStatusCodes.BadNotWritable });
+                diagnosticInfoCollection.Add(new DiagnosticInfo() { StatusCode = new StatusCode(FDAStatusCodes.BadNotWritable) });
 
                 try
                 {
