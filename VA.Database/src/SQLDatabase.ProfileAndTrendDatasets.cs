@@ -255,17 +255,17 @@ namespace PRINENOR.Database
 
                 if (device.WidgetSetName.Equals("TimestampAdvancedDiagnosticsWidget"))
                 {
-                    datasetType = 5;
+                    datasetType = (int)DatasetType.DiagnosticsTimestampMultiAxes;
                     analysisType = device.ResourceProvider.GetString("res_TrendsAnalysisByTimestamp");
                 }
                 else if (device.WidgetSetName.Equals("PositionAdvancedDiagnosticsWidget"))
                 {
-                    datasetType = 6;
+                    datasetType = (int)DatasetType.DiagnosticsPositionMultiAxes;
                     analysisType = device.ResourceProvider.GetString("res_TrendsAnalysisByPosition");
                 }
                 else
                 {
-                    datasetType = 7;
+                    datasetType = (int)DatasetType.DiagnosticsElapsedTimeMultipleAxes;
                     analysisType = device.ResourceProvider.GetString("res_TrendsAnalysisByElapsedTime");
                 }
 
