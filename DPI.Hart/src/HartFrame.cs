@@ -65,7 +65,7 @@ namespace SOLRELIO.HART
         /// <summary>
         ///Frame data length. 
         /// </summary>
-        private byte _CommaFDAtaLength = 0;
+        private byte _ByteCount = 0;
 
         /// <summary>
         /// Status Data 1
@@ -230,10 +230,10 @@ namespace SOLRELIO.HART
         /// <summary>
         /// Length of FDATA fields. Valid range 0-255.
         /// </summary>
-        public byte CommaFDAtaLength
+        public byte ByteCount
         {
-            get { return _CommaFDAtaLength; }
-            set { _CommaFDAtaLength = value; }
+            get { return _ByteCount; }
+            set { _ByteCount = value; }
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace SOLRELIO.HART
             copy._MasterType = _MasterType;
             copy._CheckSum = CheckSum;
             copy._Command = _Command;
-            copy._CommaFDAtaLength = _CommaFDAtaLength;
+            copy._ByteCount = _ByteCount;
             if (_Data != null)
                 copy._Data = (byte[])_Data.Clone();
             copy._DataSize = _DataSize;
@@ -475,7 +475,7 @@ namespace SOLRELIO.HART
             _Delimiter = 0;
             _Address = 0;
             _Command = 0;
-            _CommaFDAtaLength = 0;
+            _ByteCount = 0;
             _DataSize = 0;
             _Status1 = 0;
             _Status2 = 0;
@@ -569,13 +569,13 @@ namespace SOLRELIO.HART
                         state = HartFrameState.ByteCount;
                         break;
                     case HartFrameState.ByteCount:
-                        CommaFDAtaLength = commandBuffer[index];
-                        DataSize = CommaFDAtaLength;
+                        ByteCount = commandBuffer[index];
+                        DataSize = ByteCount;
                         AllocDataBuffer();
                         ++index;
                         // A byte count of 0 goes straight to the check byte, so the status bytes
                         // are never read.
-                        if (CommaFDAtaLength == 0)
+                        if (ByteCount == 0)
                             state = HartFrameState.CheckByte;
                         else
                             state = HartFrameState.Status;
@@ -647,7 +647,7 @@ namespace SOLRELIO.HART
             {
                 length += this.Data.Length;
                 // A data length over 255 wraps when cast to byte.
-                CommaFDAtaLength = (byte)this.Data.Length;
+                ByteCount = (byte)this.Data.Length;
             }
             byte[] commandBuffer = new byte[length];
             for (; index < _PreampleCount; index++)
@@ -680,7 +680,7 @@ namespace SOLRELIO.HART
             commandBuffer[index] = Command;
             ++index;
 
-            commandBuffer[index] = CommaFDAtaLength;
+            commandBuffer[index] = ByteCount;
             ++index;
 
             if (this.Data != null)
@@ -688,7 +688,7 @@ namespace SOLRELIO.HART
                 Array.Copy(this.Data, 0, commandBuffer, index, this.Data.Length);
             }
 
-            index += CommaFDAtaLength;
+            index += ByteCount;
 
             // The checksum starts after the preamble, covering delimiter through data.
             for (int ii = PreampleCount; ii < index; ii++)
