@@ -78,13 +78,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			get
 			{
 				String szPDTag = String.Empty;
-				XElement ffManageNMIBNodes = GetNMAVFDNodes("ffmanage:SMIB");
-				if (ffManageNMIBNodes == null)
+				XElement smibNode = GetNMAVFDNodes("ffmanage:SMIB");
+				if (smibNode == null)
 				{
 					Log.Error("FFDTMParameter:PDTag:Failed to get a PDTag Value, Unable to retrive the SMIB Node");
 					return szPDTag;
 				}
-				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", ffManageNMIBNodes);
+				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", smibNode);
 				if(addressAssignment == null)
 				{
 					Log.Error("FFDTMParameter:PDTag:Failed to get a PDTag Value, Unable to retrive the Addressing Assignment Node");
@@ -108,13 +108,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			// exception, so a caller cannot detect that the tag was not stored.
 			set
 			{
-				XElement ffManageNMIBNodes = GetNMAVFDNodes("ffmanage:SMIB");
-				if (ffManageNMIBNodes == null)
+				XElement smibNode = GetNMAVFDNodes("ffmanage:SMIB");
+				if (smibNode == null)
 				{
 					Log.Error("FFDTMParameter:PDTag:Failed to set a PDTag Value, Unable to retrive the SMIB Node");
 					return;
 				}
-				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", ffManageNMIBNodes);
+				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", smibNode);
 				if(addressAssignment == null)
 				{
 					Log.Error("FFDTMParameter:PDTag:Failed to set a PDTag Value, Unable to retrive the Addressing Assignment Node");
@@ -141,13 +141,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			get
 			{
 				String szDeviceId = String.Empty;
-				XElement ffManageNMIBNodes = GetNMAVFDNodes("ffmanage:SMIB");
-				if (ffManageNMIBNodes == null)
+				XElement smibNode = GetNMAVFDNodes("ffmanage:SMIB");
+				if (smibNode == null)
 				{
 					Log.Error("FFDTMParameter:smDeviceID:Failed to get a DeviceID Value, Unable to retrive the ffmanage:SMIB Node");
 					return szDeviceId;
 				}
-				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", ffManageNMIBNodes);
+				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", smibNode);
 				if(addressAssignment == null)
 				{
 					Log.Error("FFDTMParameter:smDeviceID:Failed to get a DeviceID Value, Unable to retrive the ffmanage:AddressAssignment Node");
@@ -171,13 +171,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			// path is missing.
 			set
 			{
-				XElement ffManageNMIBNodes = GetNMAVFDNodes("ffmanage:SMIB");
-				if (ffManageNMIBNodes == null)
+				XElement smibNode = GetNMAVFDNodes("ffmanage:SMIB");
+				if (smibNode == null)
 				{
 					Log.Error("FFDTMParameter:smDeviceID:Failed to set a DeviceID Value, Unable to retrive the ffmanage:SMIB Node");
 					return;
 				}
-				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", ffManageNMIBNodes);
+				XElement addressAssignment = GetElement("ffmanage:AddressAssignment", smibNode);
 				if(addressAssignment == null)
 				{
 					Log.Error("FFDTMParameter:smDeviceID:Failed to set a DeviceID Value, Unable to retrive the ffmanage:AddressAssignment Node");
@@ -213,13 +213,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			get
 			{
 				int thisNode = 0;
-				XElement ffManageNMIBNodes = GetDlmeBasicInfoNode("ffmanage:NMIB");
-				if (ffManageNMIBNodes == null)
+				XElement dlmeBasicInfoNode = GetDlmeBasicInfoNode("ffmanage:NMIB");
+				if (dlmeBasicInfoNode == null)
 				{
 					Log.Error("FFDTMParameter:ThisNode:Failed to get a thisNode Value, Unable to retrive the ffmanage:NMIB Node");
 					return thisNode;
 				}
-				XElement thisNodeElement = GetElement("ffmanage:ThisNode", ffManageNMIBNodes);
+				XElement thisNodeElement = GetElement("ffmanage:ThisNode", dlmeBasicInfoNode);
 				if (thisNodeElement == null)
 				{
 					Log.Error("FFDTMParameter:ThisNode:Failed to get a thisNode Value, Unable to retrive the ffmanage:ThisNode Node");
@@ -243,13 +243,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			// The value is written as decimal text; no range check is made before it is stored.
 			set
 			{
-				XElement ffManageNMIBNodes = GetDlmeBasicInfoNode("ffmanage:NMIB");
-				if (ffManageNMIBNodes == null)
+				XElement dlmeBasicInfoNode = GetDlmeBasicInfoNode("ffmanage:NMIB");
+				if (dlmeBasicInfoNode == null)
 				{
 					Log.Error("FFDTMParameter:ThisNode:Failed to set a thisNode Value, Unable to retrive the ffmanage:NMIB Node");
 					return;
 				}
-				XElement thisNodeElement = GetElement("ffmanage:ThisNode", ffManageNMIBNodes);
+				XElement thisNodeElement = GetElement("ffmanage:ThisNode", dlmeBasicInfoNode);
 				if (thisNodeElement == null)
 				{
 					Log.Error("FFDTMParameter:ThisNode:Failed to set a thisNode Value, Unable to retrive the ffmanage:ThisNode Node");
@@ -276,13 +276,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			get
 			{
 				int thisLink = 0;
-				XElement ffManageNMIBNodes = GetDlmeBasicInfoNode("ffmanage:NMIB");
-				if (ffManageNMIBNodes == null)
+				XElement dlmeBasicInfoNode = GetDlmeBasicInfoNode("ffmanage:NMIB");
+				if (dlmeBasicInfoNode == null)
 				{
 					Log.Error("FFDTMParameter:ThisLink:Failed to get a thisLink Value, Unable to retrive the ffmanage:NMIB Node");
 					return thisLink;
 				}
-				XElement thisLinkElement = GetElement("ffmanage:ThisLink", ffManageNMIBNodes);
+				XElement thisLinkElement = GetElement("ffmanage:ThisLink", dlmeBasicInfoNode);
 				if (thisLinkElement == null)
 				{
 					Log.Error("FFDTMParameter:ThisLink:Failed to get a thisLink Value, Unable to retrive the ffmanage:ThisLink Node");
@@ -304,13 +304,13 @@ namespace SOLRELIO.FFDTM.Parsers
 			// Failures are logged and ignored, so the earlier thisLink value remains.
 			set
 			{
-				XElement ffManageNMIBNodes = GetDlmeBasicInfoNode("ffmanage:NMIB");
-				if (ffManageNMIBNodes == null)
+				XElement dlmeBasicInfoNode = GetDlmeBasicInfoNode("ffmanage:NMIB");
+				if (dlmeBasicInfoNode == null)
 				{
 					Log.Error("FFDTMParameter:ThisLink:Failed to set a thisLink Value, Unable to retrive the ffmanage:NMIB Node");
 					return;
 				}
-				XElement thisLinkElement = GetElement("ffmanage:ThisLink", ffManageNMIBNodes);
+				XElement thisLinkElement = GetElement("ffmanage:ThisLink", dlmeBasicInfoNode);
 				if (thisLinkElement == null)
 				{
 					Log.Error("FFDTMParameter:ThisLink:Failed to set a thisLink Value, Unable to retrive the ffmanage:ThisLink Node");
