@@ -118,8 +118,8 @@ namespace PRINENOR.DTM
                     // Codes 126 and 127, and CI devices whose DtmInfo.ManufacturerID is "4344134",
                     // take the actuator path. There the DeviceCode comes from the prefix of a size
                     // or manufacturer string, not from VA_SoftwareVersionID.
-                    if (deviceIdentity.DeviceTypeCode == 126
-                        || deviceIdentity.DeviceTypeCode == 127
+                    if (deviceIdentity.DeviceTypeCode == Constants.LegacyDeviceTypeCodeForXTEOrICON
+                        || deviceIdentity.DeviceTypeCode == Constants.LatestDeviceTypeCodeForXTEOrICON
                         || (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI) && _Dtm.DtmInfo.ManufacturerID.Equals("4344134")))
                     {
                         if (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI))
@@ -128,11 +128,11 @@ namespace PRINENOR.DTM
                         }
                         else
                         {
-                            if (deviceIdentity.DeviceTypeCode == 126)
+                            if (deviceIdentity.DeviceTypeCode == Constants.LegacyDeviceTypeCodeForXTEOrICON)
                             {
                                 itemCollection.AddItems(new string[] { "VA_ActuatorSize", "VA_PollingAddress" });
                             }
-                            else if (deviceIdentity.DeviceTypeCode == 127)
+                            else if (deviceIdentity.DeviceTypeCode == Constants.LatestDeviceTypeCodeForXTEOrICON)
                             {
                                 itemCollection.AddItems(new string[] { "VA_LogicCardManufacturer", "VA_PollingAddress" });
                             }
@@ -144,7 +144,7 @@ namespace PRINENOR.DTM
                             // VA_ActuatorSize and any other code reads VA_LogicCardManufacturer.
                             // For the CI protocol the next line overrides this with
                             // VA_ActuatorSize.
-                            ItemValueResult result2 = itemValueResults.Where(I => I.Name == (deviceIdentity.DeviceTypeCode == 126 ? "VA_ActuatorSize" : "VA_LogicCardManufacturer")).FirstOrDefault();
+                            ItemValueResult result2 = itemValueResults.Where(I => I.Name == (deviceIdentity.DeviceTypeCode == Constants.LegacyDeviceTypeCodeForXTEOrICON ? "VA_ActuatorSize" : "VA_LogicCardManufacturer")).FirstOrDefault();
                             if (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI))
                             {
                                 result2 = itemValueResults.Where(I => I.Name == "VA_ActuatorSize").FirstOrDefault();
@@ -207,11 +207,11 @@ namespace PRINENOR.DTM
                             Log.Error("DTMLorsaVanFinder :: Find : Status Code is Bad, reading parameters VA_ActuatorSize & VA_PollingAddress.");
                         }
                     }
-                    else if (deviceIdentity.DeviceTypeCode == 114)
+                    else if (deviceIdentity.DeviceTypeCode == Constants.DeviceTypeCodeForRTS_HART)
                     {
                         // DeviceTypeCode 114 needs no further reads. Its DeviceCode is fixed and
                         // its polling address is forced to 0.
-                        deviceIdentity.DeviceCode = deviceIdentity.SoftwareRevision = 32778;
+                        deviceIdentity.DeviceCode = deviceIdentity.SoftwareRevision = Constants.RTSSoftwareRevision;
                         deviceIdentity.PollingAddress = 0;
                         status = ReadDeviceTag(deviceIdentity, context, status);
                     }
@@ -229,7 +229,7 @@ namespace PRINENOR.DTM
                             // Only software revision 32771 carries a parameter set version. CI
                             // returns it as one value, while other protocols return three parts
                             // that are joined with dots.
-                            if (deviceIdentity.SoftwareRevision == 32771)
+                            if (deviceIdentity.SoftwareRevision == Constants.EHOSoftwareRevision)
                             {
                                 itemCollection.Clear();
                                 if (_Dtm.ProtocolID == EnumUtility.GetEnumDescription(Protocols.CI))
