@@ -43,12 +43,12 @@ namespace SOLRELIO.Modbus
             try
             {
                 ModbusItemCollection modbusReadCollection = this.GetModbusItemCollection( itemToWrite, out values, out diagnosticInfo );
-                DiagnosticInfoCollection diagnosticInfoTemp = null;
+                DiagnosticInfoCollection readDiagnosticInfos = null;
                 //Get the collection of ModbusItem
                 ModbusItemValueResultCollection modbusValues = null;
 
                 //Read the item's content before write
-                statusCode = this._DataSource.Read( context, modbusReadCollection, out modbusValues, out diagnosticInfoTemp );
+                statusCode = this._DataSource.Read( context, modbusReadCollection, out modbusValues, out readDiagnosticInfos );
                 // The pre-write read supplies the bits outside the fields, which are written back
                 // unchanged.
                 if( !StatusCode.IsGood( statusCode ) )
@@ -132,16 +132,16 @@ namespace SOLRELIO.Modbus
                 {
                     ModbusItemValueCollection modbusWriteItemValueCollection = new ModbusItemValueCollection();
                     ModbusItemResultCollection modbusWriteItemResultCollection = null;
-                    DiagnosticInfoCollection diagnosticInfoTemp2 = null;
+                    DiagnosticInfoCollection writeDiagnosticInfos = null;
                     foreach( ModbusItemValue modbusItemVal in modbusItemValue )
                     {
                         modbusWriteItemValueCollection.Add( modbusItemVal );
                     }
 
                     //Write the updated item's complete content by using the calculated bit array
-                    statusCode = this._DataSource.Write( context, modbusWriteItemValueCollection, out modbusWriteItemResultCollection, out diagnosticInfoTemp2 );
+                    statusCode = this._DataSource.Write( context, modbusWriteItemValueCollection, out modbusWriteItemResultCollection, out writeDiagnosticInfos );
                     result.StatusCode = statusCode.Code;
-                    diagnosticInfo = diagnosticInfoTemp2[0];
+                    diagnosticInfo = writeDiagnosticInfos[0];
                 }
                 else
                 {
