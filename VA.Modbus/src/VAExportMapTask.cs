@@ -519,11 +519,11 @@ namespace PRINENOR.Modbus
             switch (locationType)
             {
                 case LocationType.InputRegister:
-                    return 4;
+                    return ModbusFunctionCode.ReadInputRegisters;
                 case LocationType.HoldingRegister:
-                    return 3;
+                    return ModbusFunctionCode.ReadHoldingRegisters;
                 default:
-                    return 3;
+                    return ModbusFunctionCode.ReadHoldingRegisters;
             }
         }
 

@@ -1248,19 +1248,19 @@ namespace PRINENOR.Modbus
         }
         #endregion
 
-        #region private byte GetModbusLocationType(string value)
-        private byte GetModbusLocationType(string value)
+        #region private byte GetReadFunctionCode(string value)
+        private byte GetReadFunctionCode(string value)
         {
             // This maps location names to Modbus read function codes. A null or empty name and
             // HoldingRegister give 3, InputRegister gives 4, InputBit gives 2, and anything else
             // gives 1.
             if (string.IsNullOrEmpty(value) || value.Contains("HoldingRegister"))
-                return 3;
+                return ModbusFunctionCode.ReadHoldingRegisters;
             else if (value.Contains("InputRegister"))
-                return 4;
+                return ModbusFunctionCode.ReadInputRegisters;
             else if (value.Contains("InputBit"))
-                return 2;
-            return 1;
+                return ModbusFunctionCode.ReadDiscreteInputs;
+            return ModbusFunctionCode.ReadCoils;
         }
         #endregion
         #region private StatusCode ReadAndUpdateRegisterValues(string subscriptionName, ReadOnlyObservableConfigurationElementCollection collection)
@@ -1306,7 +1306,7 @@ namespace PRINENOR.Modbus
                     // The byte count is (End - Start + 1) * 2 because each register holds two
                     // bytes, and BuildFrame halves it back into a register quantity. For example,
                     // Start 10 and End 14 give 10 bytes, which is quantity 5.
-                    reqFrame = BuildFrame(this.Address, element.StartAddress, (element.EndAddress - element.StartAddress + 1) * 2, GetModbusLocationType(element.LocationType));
+                    reqFrame = BuildFrame(this.Address, element.StartAddress, (element.EndAddress - element.StartAddress + 1) * 2, GetReadFunctionCode(element.LocationType));
 
 
 
@@ -1385,7 +1385,7 @@ namespace PRINENOR.Modbus
             DiagnosticInfo info = null;
             // This builds a function code 3 read of registers 32 and 33: four bytes give a
             // quantity of 2.
-            ModbusFrame request = BuildFrame(this.Address, 32, 4, 3);
+            ModbusFrame request = BuildFrame(this.Address, 32, 4, ModbusFunctionCode.ReadHoldingRegisters);
             StatusCode status = Read(new OperationContext(), request, out response, out info);
             // This replaces the status with Bad only when the read failed and still produced
             // response data. Other failures keep the original error code, which stops the range
