@@ -228,7 +228,7 @@ namespace SOLRELIO.RTSACP
 
 
 				//Since there is no proper design implemented with expression and parameter collection, we need to 
-				//go with the current managed design. Please refer PRISM-45687
+				//go with the current managed design.
 
 				foreach (ExpressionDefinition et in expression.Children)
 				{
@@ -516,7 +516,6 @@ namespace SOLRELIO.RTSACP
 				if (rParam.Position < 0)
 					continue;
 
-                // bug fix #16586
                 // create a new array to avoid contention during a multi-use case
                 byte[] src = new byte[rParam.Length];
 

@@ -12,7 +12,7 @@ using Xunit;
 namespace DPI.RTSACP.Tests
 {
     /// <summary>
-    /// Job 33 device search over Bluetooth: version check, session, memory clone of the actuator's tables into the
+    /// Device search over Bluetooth: version check, session, memory clone of the actuator's tables into the
     /// register mapping, identification from the device registry. Needs MONO_IOMAP=all (the clone's paths use '\').
     /// </summary>
     public class SearchTests : IDisposable

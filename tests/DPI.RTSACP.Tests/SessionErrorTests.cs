@@ -8,7 +8,7 @@ using Xunit;
 namespace DPI.RTSACP.Tests
 {
     /// <summary>
-    /// Error paths of job 33: a refused login and a register the actuator does not have.
+    /// Error paths of the Bluetooth session: a refused login and a register the actuator does not have.
     /// </summary>
     public class SessionErrorTests : IDisposable
     {

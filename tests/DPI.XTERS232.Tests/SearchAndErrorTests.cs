@@ -10,7 +10,7 @@ using Xunit;
 namespace DPI.XTERS232.Tests
 {
     /// <summary>
-    /// Job 34 device search and identification, the BLE (Telit Terminal I/O) link, and an unknown object.
+    /// Device search and identification, the BLE (Telit Terminal I/O) link, and an unknown object.
     /// </summary>
     public class SearchAndErrorTests : IDisposable
     {

@@ -13,9 +13,9 @@ using Xunit;
 namespace DPI.RTSACP.Tests
 {
     /// <summary>
-    /// Job 33: connect over the Bluetooth stand-in, start the enciphered session with a user level, read and write items.
+    /// Connect over the Bluetooth stand-in, start the enciphered session with a user level, read and write items.
     /// </summary>
-    public class BluetoothJobTests : IDisposable
+    public class BluetoothReadWriteTests : IDisposable
     {
         private readonly RtsAcpSlave _Slave = TestSetup.Slave();
         private VARTSACPDataSource _DataSource;

@@ -13,9 +13,9 @@ using Xunit;
 namespace DPI.XTERS232.Tests
 {
     /// <summary>
-    /// Job 34: connect over the Bluetooth SPP stand-in, read and write objects, export the object map.
+    /// Connect over the Bluetooth SPP stand-in, read and write objects, export the object map.
     /// </summary>
-    public class BluetoothJobTests : IDisposable
+    public class BluetoothReadWriteTests : IDisposable
     {
         private readonly XteSlave _Slave = TestSetup.Slave();
         private VAXTERS232DataSource _DataSource;
