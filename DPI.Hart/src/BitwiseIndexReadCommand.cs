@@ -45,10 +45,10 @@ namespace SOLRELIO.HART
             {
                 try
                 {
-                    ModbusOverHartCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(((ItemIdentifier)item).Name);
+                    ModbusOverHartCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(item.Name);
                     if (dataItemDefinition == null)
                     {
-                        Log.Error(string.Format("BitwiseIndexReadCommand::GetModbusItemCollection: ModbusBitIndexDataItemDefinition is not found for {0}", ((ItemIdentifier)item).Name));
+                        Log.Error(string.Format("BitwiseIndexReadCommand::GetModbusItemCollection: ModbusBitIndexDataItemDefinition is not found for {0}", item.Name));
                         continue;
                     }
                     // The "DataItem" element names the register item that holds this bit. An empty
@@ -56,7 +56,7 @@ namespace SOLRELIO.HART
                     ElementDefinition elementDefinition = dataItemDefinition.GetElement("DataItem") as ElementDefinition;
                     if (elementDefinition == null || String.IsNullOrEmpty(elementDefinition.Value))
                     {
-                        Log.Error(string.Format("BitwiseIBitwiseIndexReadCommand::GetModbusItemCollection: Element definition not found for {0}", ((ItemIdentifier)item).Name));
+                        Log.Error(string.Format("BitwiseIBitwiseIndexReadCommand::GetModbusItemCollection: Element definition not found for {0}", item.Name));
                         continue;
                     }
                     ModbusOverHartCommandDefinition relationalItem = _HartDataSource.HartConfiguration.GetDataItemDefinition(elementDefinition.Value);
@@ -109,18 +109,18 @@ namespace SOLRELIO.HART
                 {
                     // Definitions of any type other than BitIndexCommandDefinition become null
                     // here and are treated as not found.
-                    BitIndexCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(((ItemIdentifier)item).Name) as BitIndexCommandDefinition;
+                    BitIndexCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(item.Name) as BitIndexCommandDefinition;
                     if (dataItemDefinition == null)
                     {
                         status = Common.StatusCode.Bad;
-                        Log.Error(string.Format("BitwiseIndexReadCommand:: Read : ModbusBitIndexCommandDefinition is not found for {0}", ((ItemIdentifier)item).Name));
+                        Log.Error(string.Format("BitwiseIndexReadCommand:: Read : ModbusBitIndexCommandDefinition is not found for {0}", item.Name));
                         continue;
                     }
                     ElementDefinition relationalItem = dataItemDefinition.GetElement("DataItem") as ElementDefinition;
                     if (relationalItem == null)
                     {
                         status = Common.StatusCode.Bad;
-                        Log.Error(string.Format("BitwiseIndexReadCommand::Read: ElementDefinition is not found for {0}", ((ItemIdentifier)item).Name));
+                        Log.Error(string.Format("BitwiseIndexReadCommand::Read: ElementDefinition is not found for {0}", item.Name));
                         continue;
                     }
                     // Rebuilds the shared read list from all items in the call, so the lookup
@@ -134,7 +134,7 @@ namespace SOLRELIO.HART
                         ItemValueResult valueResult = this._ItemResultCollection.Where(MC => (MC.Name == relationalItem.Value)).FirstOrDefault();
                         diagInfo.StatusCode = valueResult.StatusCode;
 
-                        value.Name = ((ItemIdentifier)item).Name;
+                        value.Name = item.Name;
                         value.Timestamp = DateTime.Now;
                         value.TimestampSpecified = true;
                         // Only the timestamp is flagged as set. Quality is explicitly marked as
@@ -219,7 +219,7 @@ namespace SOLRELIO.HART
         {
             // Starts as Bad, so every early return reports failure.
             Common.StatusCode status = Common.StatusCode.Bad;
-            result = new ItemResult(new ItemIdentifier(((ItemIdentifier)itemToWrite).Name));
+            result = new ItemResult(new ItemIdentifier(itemToWrite.Name));
             diagnosticInfo = new DiagnosticInfo();
 
             ModbusOverHartItemValueResult readResult = null;
@@ -227,7 +227,7 @@ namespace SOLRELIO.HART
 
             try
             {
-                BitIndexCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(((ItemIdentifier)itemToWrite).Name) as BitIndexCommandDefinition;
+                BitIndexCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(itemToWrite.Name) as BitIndexCommandDefinition;
                 if (dataItemDefinition == null)
                 {
                     Log.Error(string.Format("BitwiseIndexWriteCommand::Write: ModbusBitIndexCommandDefinition is not defined for {0}", dataItemDefinition));
@@ -329,7 +329,7 @@ namespace SOLRELIO.HART
 
                 try
                 {
-                    BitIndexCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(((ItemIdentifier)itemToWrite).Name) as BitIndexCommandDefinition;
+                    BitIndexCommandDefinition dataItemDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(itemToWrite.Name) as BitIndexCommandDefinition;
                     if (dataItemDefinition == null)
                     {
                         Log.Error(string.Format("BitwiseIndexWriteCommand::Write: ModbusBitIndexCommandDefinition is not defined for {0}", dataItemDefinition));
