@@ -52,7 +52,7 @@ namespace SOLRELIO.Modbus
                     // byte first.
                     ushort value = (ushort)((tempArray[j] * 1369) + (tempArray[j + 1] * 37) + (tempArray[j + 2]));
                     j = j + 3;
-                    byte[] tempArr = System.BitConverter.GetBytes(value); encToBytes[i] = (byte)tempArr[0]; encToBytes[i + 1] = (byte)tempArr[1];
+                    byte[] tempArr = System.BitConverter.GetBytes(value); encToBytes[i] = tempArr[0]; encToBytes[i + 1] = tempArr[1];
                 }
 
                 for (int i = 0; i < encToBytes.Length; i++)

@@ -88,7 +88,7 @@ namespace SOLRELIO.Modbus
 				// BitConverter gives the host byte order, little-endian on .NET Framework, low
 				// byte first.
 				var array = BitConverter.GetBytes(value); 
-				byteData[i] = (byte)array[0]; byteData[i + 1] = (byte)array[1];}
+				byteData[i] = array[0]; byteData[i + 1] = array[1];}
 			return byteData;
 
 		}

@@ -288,16 +288,16 @@ namespace SOLRELIO.Modbus
 
             // lowWord takes byte1:byte0, highWord takes byte2:byte3 shifted by 8. For example,
             // {0x34, 0x12, 0x00, 0x00} gives 0x1234.
-            byte0 = (byte)bytebuffer[0];
-            byte1 = (byte)bytebuffer[1];
-            lowWord = (int)(byte1 << 8 | byte0);
+            byte0 = bytebuffer[0];
+            byte1 = bytebuffer[1];
+            lowWord = byte1 << 8 | byte0;
 
-            byte2 = (byte)bytebuffer[2];
-            byte3 = (byte)bytebuffer[3];
-            highWord = (int)(byte2 << 8 | byte3);
+            byte2 = bytebuffer[2];
+            byte3 = bytebuffer[3];
+            highWord = byte2 << 8 | byte3;
 
-            shiftedHighWord = (int)(highWord << 8);
-            finalValue = (int)(shiftedHighWord | lowWord);
+            shiftedHighWord = highWord << 8;
+            finalValue = shiftedHighWord | lowWord;
 
             return finalValue;
         }
