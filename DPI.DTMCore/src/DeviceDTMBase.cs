@@ -549,10 +549,10 @@ namespace SOLRELIO.DTM
             {
                 // With no transaction manager the result comes back already completed and failed,
                 // with the "No Connection" diagnostic.
-                _CommandResult.Response.StatusCode = (StatusCode)0x80090000u;
+                _CommandResult.Response.StatusCode = FDAStatusCodes.BadUnknownResponse;
                 _CommandResult.Response.Data = null;
                 _CommandResult.IsCompleted = true;
-                _CommandResult.Response.DiagnosticInfo = new DiagnosticInfo() { StatusCode = (StatusCode)0x80050000u, AdditionalInfo = "No Connection" };
+                _CommandResult.Response.DiagnosticInfo = new DiagnosticInfo() { StatusCode = FDAStatusCodes.BadCommunicationError, AdditionalInfo = "No Connection" };
                 return _CommandResult;
             }
             bool result = _TransactionManager.Enqueue(query);
@@ -560,10 +560,10 @@ namespace SOLRELIO.DTM
             // the full timeout even for this failure.
             if (!result)
             {
-                _CommandResult.Response.StatusCode = (StatusCode)0x80090000u;
+                _CommandResult.Response.StatusCode = FDAStatusCodes.BadUnknownResponse;
                 _CommandResult.Response.Data = null;
                 _CommandResult.IsCompleted = true;
-                _CommandResult.Response.DiagnosticInfo = new DiagnosticInfo() { StatusCode = (StatusCode)0x80050000u, AdditionalInfo = "No Connection" };
+                _CommandResult.Response.DiagnosticInfo = new DiagnosticInfo() { StatusCode = FDAStatusCodes.BadCommunicationError, AdditionalInfo = "No Connection" };
             }
             _WaitForResponse = new AutoResetEvent(false);
             _WaitForResponse.WaitOne(Convert.ToInt32(_HartCommunicationTimeout));
