@@ -81,7 +81,7 @@ namespace SOLRELIO.FFDTM
             if (String.IsNullOrEmpty(requestXml))
             {
                 asyncResult.Response.Data = null;
-                asyncResult.Response.StatusCode = (SOLRELIO.Common.StatusCode)0x80050000u;
+                asyncResult.Response.StatusCode = SOLRELIO.Common.FDAStatusCodes.BadCommunicationError;
                 asyncResult.IsCompleted = true;
                 return bRetVal;
             }
@@ -97,7 +97,7 @@ namespace SOLRELIO.FFDTM
                 Log.Error(String.Format("FFTransactionManager::ExecuteCommand:Communication pointer is rejecting transaction request for the frame {0}", frame));
                 asyncResult.IsCompleted = true;
                 asyncResult.Response.Data = null;
-                asyncResult.Response.StatusCode = (SOLRELIO.Common.StatusCode)0x80050000u;
+                asyncResult.Response.StatusCode = SOLRELIO.Common.FDAStatusCodes.BadCommunicationError;
             }
             return true;
         }
@@ -310,7 +310,7 @@ namespace SOLRELIO.FFDTM
         public override void HandleTransactionResponse(string invokeId, string responseXml)
         {
             AsyncQueryResult asyncResult = _CurrentRequest.AsyncResult as AsyncQueryResult;
-            asyncResult.Response.StatusCode = (SOLRELIO.Common.StatusCode)0x80050000u;
+            asyncResult.Response.StatusCode = SOLRELIO.Common.FDAStatusCodes.BadCommunicationError;
 
             using (FFFMSResponse readResponse = new FFFMSResponse(_SchemaPath))
             {
