@@ -123,8 +123,8 @@ namespace PRINENOR.Modbus
                      // with a null value leaves Convert.ToInt32 returning 0.
                      _isModelFound = false;
                     ItemValueResult itemValueResult = null;
-                    Item item1 = new Item("VA_UserLevelLogged");
-                    status = _DataSource.Read(operation, item1, out itemValueResult, out diagnosticInfo);
+                    Item userLevelItem = new Item("VA_UserLevelLogged");
+                    status = _DataSource.Read(operation, userLevelItem, out itemValueResult, out diagnosticInfo);
                     if (StatusCode.IsGood(status) && itemValueResult != null)
                     {
                         _deviceIdentity.UserLevel = Convert.ToInt32(itemValueResult.Value);
@@ -134,22 +134,22 @@ namespace PRINENOR.Modbus
                         _deviceIdentity.UserLevel = 1;
                     }
 
-                    Item item2 = new Item("VA_LogicCardManufacturer");
-                    ItemValueResult itemValueResult2 = null;
+                    Item manufacturerItem = new Item("VA_LogicCardManufacturer");
+                    ItemValueResult manufacturerResult = null;
                     operation.NumberOfRetry = 3;
-                    status = _DataSource.Read(operation, item2, out itemValueResult2, out diagnosticInfo);
+                    status = _DataSource.Read(operation, manufacturerItem, out manufacturerResult, out diagnosticInfo);
                     // A manufacturer text containing "1" keeps code 36866; otherwise text
                     // containing "ICO" or "0" recodes the unit as 36867. This order matters: "10"
                     // matches the first test and stays 36866.
-                    if (StatusCode.IsGood(status) && itemValueResult2 != null && itemValueResult2.Value != null &&
-                     itemValueResult2.Value.ToString().Trim() != string.Empty && itemValueResult2.Value.ToString().Trim().Contains("1"))
+                    if (StatusCode.IsGood(status) && manufacturerResult != null && manufacturerResult.Value != null &&
+                     manufacturerResult.Value.ToString().Trim() != string.Empty && manufacturerResult.Value.ToString().Trim().Contains("1"))
                     {
                         _isModelFound = true;
                     }
-                    else if (StatusCode.IsGood(status) && itemValueResult2 != null && itemValueResult2.Value != null &&
-                        itemValueResult2.Value.ToString().Trim() != string.Empty)
+                    else if (StatusCode.IsGood(status) && manufacturerResult != null && manufacturerResult.Value != null &&
+                        manufacturerResult.Value.ToString().Trim() != string.Empty)
                     {
-                        if (itemValueResult2.Value.ToString().Trim().Contains("ICO") || itemValueResult2.Value.ToString().Trim().Contains("0"))
+                        if (manufacturerResult.Value.ToString().Trim().Contains("ICO") || manufacturerResult.Value.ToString().Trim().Contains("0"))
                         {
                             _deviceIdentity.SoftwareRevision = _deviceIdentity.DeviceTypeCode = _deviceIdentity.DeviceCode = 36867;
                             _isModelFound = true;

@@ -285,20 +285,20 @@ namespace PRINENOR.Modbus
 
                 byte[] responseBytes = GetBinaryResponse(response);
 
-                AsyncQueryResult response1 = CurrentRequest.AsyncResult as AsyncQueryResult;
-                response1.Response.Data = responseBytes;
-                response1.Response.StatusCode = StatusCode.Good;
+                AsyncQueryResult asyncQueryResult = CurrentRequest.AsyncResult as AsyncQueryResult;
+                asyncQueryResult.Response.Data = responseBytes;
+                asyncQueryResult.Response.StatusCode = StatusCode.Good;
 
                 //Check for errors.
-                if (response1.Response.Data == null ||
-                    response1.Response.Data.Length < 5)
+                if (asyncQueryResult.Response.Data == null ||
+                    asyncQueryResult.Response.Data.Length < 5)
                 {
-                    response1.Response.DiagnosticInfo = new DiagnosticInfo(_TimeoutStatusCode);
-                    response1.Response.StatusCode = _TimeoutStatusCode;
-                    response1.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform Modbus IO Operation : Number of retries " +
-                                                                        response1.RetryCount.ToString();
+                    asyncQueryResult.Response.DiagnosticInfo = new DiagnosticInfo(_TimeoutStatusCode);
+                    asyncQueryResult.Response.StatusCode = _TimeoutStatusCode;
+                    asyncQueryResult.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform Modbus IO Operation : Number of retries " +
+                                                                        asyncQueryResult.RetryCount.ToString();
                 }
-                response1.IsCompleted = true;
+                asyncQueryResult.IsCompleted = true;
             }
             catch (Exception ex)
             {
