@@ -11,7 +11,7 @@ using Xunit;
 namespace LorsaVan.Tests
 {
     /// <summary>
-    /// Job 1, the parts of the start that run without WPF: the licence check of all three start
+    /// The parts of the start that run without WPF: the licence check of all three start
     /// paths and the shell's title, refresh and close.
     /// </summary>
     public class StartTests

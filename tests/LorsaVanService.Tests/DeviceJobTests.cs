@@ -14,7 +14,7 @@ using Xunit;
 namespace LorsaVanService.Tests
 {
     /// <summary>
-    /// Jobs 11-17 with a device: the client polls for the Modbus TCP slave stand-in on 127.0.0.1
+    /// Work with a device: the client polls for the Modbus TCP slave stand-in on 127.0.0.1
     /// through the service, connects to it and works with it through the WcfDataSource it gets back,
     /// as the program does (the device type comes from Repositories/DeviceRegistry.xml).
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace LorsaVanService.Tests
 {
     /// <summary>
-    /// Job 18: preferences read and saved through the client's preference model, kept in
+    /// Preferences read and saved through the client's preference model, kept in
     /// PreferenceSetting.xml, and the communication settings added, refused, updated and deleted.
     /// </summary>
     public class PreferenceTests

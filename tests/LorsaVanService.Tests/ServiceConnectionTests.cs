@@ -15,7 +15,7 @@ using Xunit;
 namespace LorsaVanService.Tests
 {
     /// <summary>
-    /// Job 10: the client finds and reaches the service at the address of DPI.WCFClient.dll.config;
+    /// The client finds and reaches the service at the address of DPI.WCFClient.dll.config;
     /// with the service down or unable to listen, every proxy answers Bad without throwing.
     /// </summary>
     public class ServiceConnectionTests
@@ -70,7 +70,7 @@ namespace LorsaVanService.Tests
         }
 
         /// <summary>
-        /// Job 1 as the README starts it: mono-service runs LorsaVanService.exe, a client polls two
+        /// The service as the README starts it: mono-service runs LorsaVanService.exe, a client polls two
         /// addresses (a device answers at one), connects, reads and disconnects, and the stop ends
         /// the service process.
         /// </summary>

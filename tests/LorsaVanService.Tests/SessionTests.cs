@@ -6,7 +6,7 @@ using Xunit;
 namespace LorsaVanService.Tests
 {
     /// <summary>
-    /// Job 17: callback sessions per user, the service asking a client whether it is still active,
+    /// Callback sessions per user, the service asking a client whether it is still active,
     /// the DTM session and the DTM navigation refresh pushed to a client. (Mono answers a two-way
     /// callback only on the channel of the running call, so each client here is asked during its
     /// own call.)

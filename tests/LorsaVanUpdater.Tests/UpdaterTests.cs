@@ -10,7 +10,7 @@ using Xunit;
 namespace LorsaVanUpdater.Tests
 {
     /// <summary>
-    /// Job 3: check for an update against a folder standing in for the server, and the offline
+    /// Check for an update against a folder standing in for the server, and the offline
     /// package; then the comparison rules.
     /// </summary>
     public class UpdaterTests

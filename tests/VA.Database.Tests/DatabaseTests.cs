@@ -13,7 +13,7 @@ using Xunit;
 namespace VA.Database.Tests
 {
     /// <summary>
-    /// Job 60: the program's database on the SQL Server Compact stand-in (SQLite): dlink.sdf made
+    /// The program's database on the SQL Server Compact stand-in (SQLite): dlink.sdf made
     /// from the embedded schema scripts, opened again, rows written, read and deleted, the saved
     /// data-set lists of the widgets, and the duplicate checks.
     /// </summary>

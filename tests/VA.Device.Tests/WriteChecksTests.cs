@@ -19,7 +19,7 @@ using Xunit;
 namespace VA.Device.Tests
 {
     /// <summary>
-    /// Job 61: VADevice's checks before a parameter write, against a data source. The write itself
+    /// VADevice's checks before a parameter write, against a data source. The write itself
     /// runs on a background worker under a WPF progress window (Write), which Mono cannot show; the
     /// worker's step (WriteItems) is run directly here. Checks that ask the user (stop mode, lock,
     /// protocol mode, the duplicate-tag message) need a WPF dialog and are followed in the code.

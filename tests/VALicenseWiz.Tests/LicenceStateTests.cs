@@ -11,7 +11,7 @@ using ZenvoRix.InstallKey.Common;
 namespace VALicenseWiz.Tests
 {
     /// <summary>
-    /// The licence state that LorsaVanFeatures keeps (job 4) and that 001 reads: never licensed
+    /// The licence state that LorsaVanFeatures keeps and that 001 reads: never licensed
     /// without a licence signed by the licence server.
     /// </summary>
     [Collection("Licence store")]
