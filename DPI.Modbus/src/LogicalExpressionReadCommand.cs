@@ -86,9 +86,9 @@ namespace SOLRELIO.Modbus
                     values.Add(itemValueResult);
                     // Rescans every value gathered so far after each item, so one error makes the
                     // overall result Bad for the rest of the loop.
-                    foreach (ItemValueResult item1 in values)
+                    foreach (ItemValueResult gatheredValue in values)
                     {
-                        if (SOLRELIO.Common.StatusCode.IsError(item1.StatusCode))
+                        if (SOLRELIO.Common.StatusCode.IsError(gatheredValue.StatusCode))
                         {
                             result = SOLRELIO.Common.StatusCode.Bad;
                             break;
