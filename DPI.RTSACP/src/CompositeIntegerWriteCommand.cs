@@ -170,12 +170,12 @@ namespace SOLRELIO.RTSACP
                     itemValuesWriteList.Add(rtsItemValue);
                 }
 
-                // Every entry is pre-filled with status 0x803B0000 so that anything not updated
+                // Every entry is pre-filled with BadNotWritable so that anything not updated
                 // after the write reports that status.
                 foreach(RTSACPItemValue command in itemValuesToWrite)
                 {
-                    result.Add(new RTSACPItemResult(command.Tag) { StatusCode = 0x803B0000u });
-                    diagnosticInfo.Add(new SOLRELIO.Common.DiagnosticInfo() { StatusCode = (StatusCode)0x803B0000u });
+                    result.Add(new RTSACPItemResult(command.Tag) { StatusCode = FDAStatusCodes.BadNotWritable });
+                    diagnosticInfo.Add(new SOLRELIO.Common.DiagnosticInfo() { StatusCode = (StatusCode)FDAStatusCodes.BadNotWritable });
                 }
 
                 DiagnosticInfoCollection diag = null;

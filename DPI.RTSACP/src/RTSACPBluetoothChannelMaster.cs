@@ -171,14 +171,14 @@ namespace SOLRELIO.RTSACP
                     }
                     else
                     {
-                        diagnosticInfo.StatusCode = (StatusCode)0x80050000u;
+                        diagnosticInfo.StatusCode = (StatusCode)FDAStatusCodes.BadCommunicationError;
                         error = string.Format("No connection could be made because the target device actively refused it {0} : {1} ", _DestinationName, _DestinationAddress);
                     }
                     Log.Debug(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", "35");
                 }
                 else
                 {
-                    diagnosticInfo.StatusCode = (StatusCode)0x80050000u;
+                    diagnosticInfo.StatusCode = (StatusCode)FDAStatusCodes.BadCommunicationError;
                     error = string.Format("Unable to establish a connection because the device pairing failed. {0} : {1} ", _DestinationName, _DestinationAddress);
                 }
 
@@ -192,21 +192,21 @@ namespace SOLRELIO.RTSACP
             }
             catch (ArgumentOutOfRangeException exe2)
             {
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                 error = string.Format("The Name {0} and LocalAddress {1} parameter is not in range.", _DestinationName, _DestinationAddress);
                 _ExceptionMessage = exe2.Message;
                 Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe2.Message);
             }
             catch (SocketException exe3)
             {
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                 error = string.Format("No connection could be made because the target device actively refused it {0} : {1} ", _DestinationName, _DestinationAddress);
                 _ExceptionMessage = exe3.Message;
                 Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe3.Message);
             }
             catch (Exception exe4)
             {
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                 error = string.Format("Error occurred while connecting to Name {0} and LocalAddress {1}.", _DestinationName, _DestinationAddress);
                 _ExceptionMessage = exe4.Message;
                 Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe4.Message);
@@ -355,7 +355,7 @@ namespace SOLRELIO.RTSACP
                                 // Any write failure completes the request with a bad status and
                                 // uses no retries. The DiagnosticInfo is built from _ErrorCode
                                 // before that code is set.
-                                _ErrorCode = 0x80050000u;
+                                _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                 _SendState = RTSACPRequestState.Completed;
                             }
                             catch (Exception)
@@ -364,7 +364,7 @@ namespace SOLRELIO.RTSACP
                                 asyncResult.Response.DiagnosticInfo = new DiagnosticInfo(_ErrorCode);
                                 asyncResult.Response.DiagnosticInfo.AdditionalInfo = "Error While writing to Bluetooth port";
 
-                                _ErrorCode = 0x80050000u;
+                                _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                 _SendState = RTSACPRequestState.Completed;
                             }
 
@@ -454,7 +454,7 @@ namespace SOLRELIO.RTSACP
                                     Log.Error(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", "Error while reading from Bluetooth  port " + exe.Message);
                                     // A read failure ends the request with a bad status at once
                                     // and uses no retries.
-                                    _ErrorCode = 0x80050000u;
+                                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                     _SendState = RTSACPRequestState.Completed;
                                 }
 
@@ -486,7 +486,7 @@ namespace SOLRELIO.RTSACP
                                 // Once the retries are used up, the request completes with this
                                 // status code, and Respond reports no data unless a frame reached
                                 // Ready.
-                                _ErrorCode = 0x800A0000u;
+                                _ErrorCode = FDAStatusCodes.BadTimeout;
                                 result.IsCompleted = true;
                             }
                             break;
@@ -540,7 +540,7 @@ namespace SOLRELIO.RTSACP
                 if (result.Response.Data == null)
                 {
                     isOperationValid = false;
-                    result.Response.DiagnosticInfo = new DiagnosticInfo(0x800A0000u);
+                    result.Response.DiagnosticInfo = new DiagnosticInfo(FDAStatusCodes.BadTimeout);
                     result.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform RTSACP IO Operation.";
                 }
 

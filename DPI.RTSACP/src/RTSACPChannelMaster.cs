@@ -183,7 +183,7 @@ namespace SOLRELIO.RTSACP
                 port = _ConnectionProperties["PORT"];
                 if (!CheckPortExist(port))
                 {
-                    diagnosticInfo.StatusCode = new StatusCode(0x80050000);
+                    diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                     Log.WriteExceptionMessage(string.Format("Port {0} is in invalid state/doesn't exist.", port));
                     diagnosticInfo = new DiagnosticInfo(diagnosticInfo.StatusCode, string.Format("Port {0} is in invalid state/doesn't exist.", port));
                     return diagnosticInfo.StatusCode;
@@ -197,7 +197,7 @@ namespace SOLRELIO.RTSACP
                     ExceptionString += "\r\nPort Attributes: \r\n";
                     ExceptionString += NamedProperties.ToActivityLogString(_ConnectionProperties);
                     ExceptionString += "\r\n";
-                    diagnosticInfo = new DiagnosticInfo(new StatusCode(0x80050000), ExceptionString);
+                    diagnosticInfo = new DiagnosticInfo(new StatusCode(FDAStatusCodes.BadCommunicationError), ExceptionString);
                     return diagnosticInfo.StatusCode;
                 }
             }
@@ -205,7 +205,7 @@ namespace SOLRELIO.RTSACP
             {
                 ExceptionString = string.Format("Serial port {0} is invalid.", port);
                 _ExceptionMessage = ex.Message;
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             try
             {
@@ -290,19 +290,19 @@ namespace SOLRELIO.RTSACP
                 ExceptionString += NamedProperties.ToActivityLogString(_ConnectionProperties);
                 ExceptionString += "\r\n";
                 _ExceptionMessage = ex.Message;
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             catch (IOException ex)
             {
                 ExceptionString = string.Format("Port {0} is in invalid state/doesn't exist.", port);
                 _ExceptionMessage = ex.Message;
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             catch (Exception ex)
             {
                 ExceptionString = string.Format("Serial port {0} is invalid.", port);
                 _ExceptionMessage = ex.Message;
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             finally
             {
@@ -420,7 +420,7 @@ namespace SOLRELIO.RTSACP
             if (result.Response.Data == null)
             {
                 isPass = false;
-                result.Response.DiagnosticInfo = new DiagnosticInfo(0x800A0000);
+                result.Response.DiagnosticInfo = new DiagnosticInfo(FDAStatusCodes.BadTimeout);
                 result.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform RTSACP IO Operation.";
             }
 
@@ -510,7 +510,7 @@ namespace SOLRELIO.RTSACP
                                 result.Response.DiagnosticInfo = new DiagnosticInfo(_ErrorCode);
                                 result.Response.DiagnosticInfo.AdditionalInfo = "Error While writing to Bluetooth serial port";
 
-                                _ErrorCode = 0x80050000;
+                                _ErrorCode = FDAStatusCodes.BadCommunicationError;
 
                                 // set next state
                                 _SendState = RTSACPRequestState.Completed;
@@ -520,7 +520,7 @@ namespace SOLRELIO.RTSACP
                                 AsyncQueryResult result = (CurrentRequest.AsyncResult as AsyncQueryResult);
                                 result.Response.DiagnosticInfo = new DiagnosticInfo(_ErrorCode);
                                 result.Response.DiagnosticInfo.AdditionalInfo = "Error While writing to Bluetooth serial port";
-                                _ErrorCode = 0x80050000;
+                                _ErrorCode = FDAStatusCodes.BadCommunicationError;
 
                                 // set next state
                                 _SendState = RTSACPRequestState.Completed;
@@ -603,14 +603,14 @@ namespace SOLRELIO.RTSACP
                                 {
                                     // error reading from serial port
                                     Log.Error("Error while reading from serial port " + ex.Message);
-                                    _ErrorCode = 0x80050000;
+                                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                     _SendState = RTSACPRequestState.Completed;
                                 }
                                 catch (Exception ex)
                                 {
                                     // error reading from serial port
                                     Log.Error("Error while reading from serial port " + ex.Message);
-                                    _ErrorCode = 0x80050000;
+                                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                     _SendState = RTSACPRequestState.Completed;
                                 }
                             }
@@ -639,7 +639,7 @@ namespace SOLRELIO.RTSACP
                             else
                             {
                                 _SendState = RTSACPRequestState.Completed;
-                                _ErrorCode = 0x800A0000;
+                                _ErrorCode = FDAStatusCodes.BadTimeout;
                                 // When the retries run out the request is finished with
                                 // 0x800A0000; Respond still runs next and sets the final status.
                                 response.IsCompleted = true;

@@ -564,9 +564,8 @@ namespace SOLRELIO.RTSACP
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + channelResponse.StatusCode);
                             break;
 
-                        // This is a raw status code value with its own branch. It is logged as
-                        // insufficient data.
-                        case 0x809D0000:
+                        // A reply with too little data is logged as insufficient data.
+                        case (uint)StatusCodeType.ExtendedStatusCodeDataFieldEmpty:
                             SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + channelResponse.StatusCode);
                             break;
@@ -688,7 +687,7 @@ namespace SOLRELIO.RTSACP
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + channelResponse.StatusCode);
                             break;
 
-                        case 0x809D0000:
+                        case (uint)StatusCodeType.ExtendedStatusCodeDataFieldEmpty:
                             SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + channelResponse.StatusCode);
                             break;
@@ -815,7 +814,7 @@ namespace SOLRELIO.RTSACP
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + channelResponse.StatusCode);
                             break;
 
-                        case 0x809D0000:
+                        case (uint)StatusCodeType.ExtendedStatusCodeDataFieldEmpty:
                             if (!ignoreCommunicationStatus)
                                 SetCommunicationStatus(RTSCommunicationStatus.Error);
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + channelResponse.StatusCode);
@@ -871,7 +870,7 @@ namespace SOLRELIO.RTSACP
                         // require it to still be Good.
                         if (itemValueResultCollection[index2].Value == null && statusCode.Code == StatusCode.Good.Code)
                         {
-                            statusCode.Code = 0x80890000;
+                            statusCode.Code = FDAStatusCodes.BadConfigurationError;
                         }
                         else if (itemValueResultCollection[index2].Value != null && itemValueResultCollection[index2].StatusCode != StatusCode.Good && statusCode.Code == StatusCode.Good.Code)
                         {
@@ -1186,7 +1185,7 @@ namespace SOLRELIO.RTSACP
                         Log.Error("Failed to write data to device due to timeout.. Error Code " + channelResponse.StatusCode);
                         break;
 
-                    case 0x809D0000:
+                    case (uint)StatusCodeType.ExtendedStatusCodeDataFieldEmpty:
                         SetCommunicationStatus(RTSCommunicationStatus.Error);
                         Log.Error("Failed to write data to device due to insufficient data.. Error Code " + channelResponse.StatusCode);
                         break;
@@ -1465,7 +1464,7 @@ namespace SOLRELIO.RTSACP
                     Log.Error("Failed to write data to device due to timeout.. Error Code " + channelResponse.StatusCode);
                     break;
 
-                case 0x809D0000:
+                case (uint)StatusCodeType.ExtendedStatusCodeDataFieldEmpty:
                     SetCommunicationStatus(RTSCommunicationStatus.Error);
                     Log.Error("Failed to write data to device due to insufficient data.. Error Code " + channelResponse.StatusCode);
                     break;
@@ -1490,7 +1489,7 @@ namespace SOLRELIO.RTSACP
             IHostToDeviceConverter hostToDeviceConvertor = _HostToDeviceConvertorDictionay[name];
             if (hostToDeviceConvertor == null)
             {
-                throw new ConfigurationException(0x80890000u, name + " Host to Device Converter not found");
+                throw new ConfigurationException(FDAStatusCodes.BadConfigurationError, name + " Host to Device Converter not found");
             }
             return hostToDeviceConvertor;
         }
@@ -1500,7 +1499,7 @@ namespace SOLRELIO.RTSACP
             IDeviceToHostConverter deviceToHostConvertor = _DeviceToHostConvertorDictionay[name];
             if (deviceToHostConvertor == null)
             {
-                throw new ConfigurationException(0x80890000u, name + " Device To Host Converter not found");
+                throw new ConfigurationException(FDAStatusCodes.BadConfigurationError, name + " Device To Host Converter not found");
             }
             return deviceToHostConvertor;
         }
@@ -1514,7 +1513,7 @@ namespace SOLRELIO.RTSACP
             IReadCommand readCommand = _ReadCommandDictionay[name];
             if (readCommand == null)
             {
-                throw new ConfigurationException(0x80890000u, name + " Read handler not found");
+                throw new ConfigurationException(FDAStatusCodes.BadConfigurationError, name + " Read handler not found");
             }
             else
             {
@@ -1537,7 +1536,7 @@ namespace SOLRELIO.RTSACP
             IWriteCommand writeCommand = _WriteCommandDictionay[name];
             if (writeCommand == null)
             {
-                throw new ConfigurationException(0x80890000u, name + " Write handler not found");
+                throw new ConfigurationException(FDAStatusCodes.BadConfigurationError, name + " Write handler not found");
             }
             else
             {

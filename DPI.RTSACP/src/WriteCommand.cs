@@ -28,7 +28,7 @@ namespace SOLRELIO.RTSACP
             result = new ItemResult(new ItemIdentifier(itemToWrite.Name));
             // Preset failure code. It is replaced only when the data source returns an item
             // result.
-            result.StatusCode = (StatusCode)0x80730000u;
+            result.StatusCode = (StatusCode)FDAStatusCodes.BadWriteNotSupported;
             diagnosticInfo = null;
 
             try

@@ -35,7 +35,7 @@ namespace SOLRELIO.XTERS232
             var retStatus = StatusCode.Bad;
 
             result = new ItemResult(new ItemIdentifier(itemToWrite.Name));
-            result.StatusCode = (StatusCode)0x80730000u;
+            result.StatusCode = (StatusCode)FDAStatusCodes.BadWriteNotSupported;
             diagnosticInfo = null;
 
             try

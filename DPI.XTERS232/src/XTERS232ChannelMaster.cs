@@ -122,7 +122,7 @@ namespace SOLRELIO.XTERS232
                     // once, without opening the port or calling Startup.
                     if (!CheckPortExist(portName))
                     {
-                        diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                        diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                         Log.WriteExceptionMessage($"Port {portName} is in invalid state/doesn't exist.");
                         diagnosticInfo = new DiagnosticInfo(diagnosticInfo.StatusCode, $"Port {portName} is in invalid state/doesn't exist.");
                         return diagnosticInfo.StatusCode;
@@ -136,7 +136,7 @@ namespace SOLRELIO.XTERS232
                         diagnostics += "\r\nPort Attributes: \r\n";
                         diagnostics += NamedProperties.ToActivityLogString(_ConnectionProperties);
                         diagnostics += "\r\n";
-                        diagnosticInfo = new DiagnosticInfo(new StatusCode(0x80050000u), diagnostics);
+                        diagnosticInfo = new DiagnosticInfo(new StatusCode(FDAStatusCodes.BadCommunicationError), diagnostics);
                         return diagnosticInfo.StatusCode;
                     }
                 }
@@ -147,7 +147,7 @@ namespace SOLRELIO.XTERS232
                     // block.
                     diagnostics = $"Serial port {portName} is invalid.";
                     _ExceptionMessage = ex.Message;
-                    diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                    diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                 }
             }           
 
@@ -207,19 +207,19 @@ namespace SOLRELIO.XTERS232
                 diagnostics += NamedProperties.ToActivityLogString(_ConnectionProperties);
                 diagnostics += "\r\n";
                 _ExceptionMessage = ex.Message;
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             catch (System.IO.IOException ex)
             {
                 diagnostics = $"Port {portName} is in invalid state/doesn't exist.";
 				_ExceptionMessage = ex.Message;
-				diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+				diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             catch (Exception ex)
             {
                 diagnostics = $"Serial port {portName} is invalid.";
                 _ExceptionMessage = ex.Message;
-                diagnosticInfo.StatusCode = new StatusCode(0x80050000u);
+                diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
             }
             finally {
                 // Failure details go into diagnosticInfo only here, so that every catch above
@@ -344,7 +344,7 @@ namespace SOLRELIO.XTERS232
             if (result.Response.Data == null)
             {
                 isValidMessage = false;
-                result.Response.DiagnosticInfo = new DiagnosticInfo(0x800A0000u);
+                result.Response.DiagnosticInfo = new DiagnosticInfo(FDAStatusCodes.BadTimeout);
                 result.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform XTERS232 IO Operation.";
             }
             else
@@ -358,7 +358,7 @@ namespace SOLRELIO.XTERS232
                     else
                     {
                         isValidMessage = false;
-                        result.Response.DiagnosticInfo = new DiagnosticInfo(0x800A0000u);
+                        result.Response.DiagnosticInfo = new DiagnosticInfo(FDAStatusCodes.BadTimeout);
                         result.Response.DiagnosticInfo.AdditionalInfo = "Failed to perform XTERS232 IO Operation.";
                     }
                 }
@@ -456,7 +456,7 @@ namespace SOLRELIO.XTERS232
                                     // the write-failure code, so it carries the previous value.
                                     asyncResult.Response.DiagnosticInfo = new DiagnosticInfo(_ErrorCode);
                                     asyncResult.Response.DiagnosticInfo.AdditionalInfo = "Error While writing to serial port";
-                                   _ErrorCode = 0x80050000u;
+                                   _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                    _SendState = XTERS232RequestState.Completed;
                              }
                              break;
@@ -523,12 +523,12 @@ namespace SOLRELIO.XTERS232
                                 catch (Win32Exception ex)
                                 {
                                     Log.Error("Error while reading from serial port " + ex.Message);
-                                    _ErrorCode = 0x80050000u;
+                                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                     _SendState = XTERS232RequestState.Completed;
                                 }
                                 catch (Exception ex) {
                                     Log.Error("Error while reading from serial port " + ex.Message);
-                                    _ErrorCode = 0x80050000u;
+                                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                                     _SendState = XTERS232RequestState.Completed;
                                 }
                             }
@@ -554,7 +554,7 @@ namespace SOLRELIO.XTERS232
                             else
                             {
                                 _SendState = XTERS232RequestState.Completed;
-                                _ErrorCode = 0x800A0000u;
+                                _ErrorCode = FDAStatusCodes.BadTimeout;
                                 //final retry complete
                                 result.IsCompleted = true;
                             }

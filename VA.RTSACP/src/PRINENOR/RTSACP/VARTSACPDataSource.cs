@@ -437,7 +437,7 @@ namespace PRINENOR.RTSACP
                                 if (commandResultCollection[commandResultIndex].Value == null &&
                                     statusCode.Code == StatusCode.Good.Code)
                                 {
-                                    statusCode.Code = 0x80890000u;
+                                    statusCode.Code = FDAStatusCodes.BadConfigurationError;
                                 }
 
                                 // A value carrying a non-good status sets the overall code only
@@ -701,8 +701,8 @@ namespace PRINENOR.RTSACP
             {
                 // Every item starts with this status. Only items that get a response with data are
                 // overwritten below.
-                rtsACPItemResultCollection.Add(new RTSACPItemResult(item.Tag) { StatusCode = 0x803B0000u });
-                diagnosticInfoCollection.Add(new DiagnosticInfo() { StatusCode = new StatusCode(0x803B0000u) });
+                rtsACPItemResultCollection.Add(new RTSACPItemResult(item.Tag) { StatusCode = FDAStatusCodes.BadNotWritable });
+                diagnosticInfoCollection.Add(new DiagnosticInfo() { StatusCode = new StatusCode(FDAStatusCodes.BadNotWritable) });
             }
 
             List<RTSACPItemValueCollection> rtsACPItemValueCollections = new List<RTSACPItemValueCollection>();
