@@ -50,17 +50,17 @@ namespace PRINENOR.Modbus
         static VAModbusSlaveFrameStateMap()
         {
             // Fill mapps for specific function codes
-            List<VAModbusSlaveFrameState> l = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.BlockNumber, VAModbusSlaveFrameState.Data, VAModbusSlaveFrameState.CheckByte });
-            List<VAModbusSlaveFrameState> l0 = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.BlockNumber, VAModbusSlaveFrameState.CheckByte });
-            List<VAModbusSlaveFrameState> l1 = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.Data, VAModbusSlaveFrameState.CheckByte });
-            // Same steps as l1 but a separate list, so changing one code's sequence leaves the
+            List<VAModbusSlaveFrameState> receiveMapStates = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.BlockNumber, VAModbusSlaveFrameState.Data, VAModbusSlaveFrameState.CheckByte });
+            List<VAModbusSlaveFrameState> sendMapStates = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.BlockNumber, VAModbusSlaveFrameState.CheckByte });
+            List<VAModbusSlaveFrameState> standardMapStates = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.Data, VAModbusSlaveFrameState.CheckByte });
+            // Same steps as standardMapStates but a separate list, so changing one code's sequence leaves the
             // other untouched.
-            List<VAModbusSlaveFrameState> l2 = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.Data, VAModbusSlaveFrameState.CheckByte});
+            List<VAModbusSlaveFrameState> debugWriteStates = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.Data, VAModbusSlaveFrameState.CheckByte});
             // Each list fixes the order in which the parsing steps run for that code.
-            _StateMap[(int)VAModbusFrame.ReadRango01FunctionCode] = l;
-            _StateMap[(int)VAModbusFrame.ReadRango02FunctionCode] = l0;
-            _StateMap[(int)VAModbusFrame.ReadRango04FunctionCode] = l1;
-            _StateMap[(int)VAModbusFrame.ReadHoldingRegInputFunctionCode] = l2;
+            _StateMap[(int)VAModbusFrame.ReadRango01FunctionCode] = receiveMapStates;
+            _StateMap[(int)VAModbusFrame.ReadRango02FunctionCode] = sendMapStates;
+            _StateMap[(int)VAModbusFrame.ReadRango04FunctionCode] = standardMapStates;
+            _StateMap[(int)VAModbusFrame.ReadHoldingRegInputFunctionCode] = debugWriteStates;
 
             // Fill mapps for generic RTU type. Because there is no function code so pattern is used.
             List<VAModbusSlaveFrameState> slaveId = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.MasterAddress, VAModbusSlaveFrameState.FunctionCode });
