@@ -274,7 +274,7 @@ namespace SOLRELIO.DTM
             valReader.Schemas.Add(_DynamicSchemaCollection);
             valReader.ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);
 
-            XmlReader myXmlReader = (XmlReader)valReader;
+            XmlReader myXmlReader = valReader;
             // Skips the declaration and other leading nodes so that XElement.Load starts at the
             // root element.
             while (myXmlReader.NodeType != XmlNodeType.Element)
@@ -304,7 +304,7 @@ namespace SOLRELIO.DTM
             valReader.Schemas.Add(_DynamicSchemaCollection);
             valReader.ValidationEventHandler += new ValidationEventHandler(SchemaLoadEventCallBack);
 
-            XmlReader myXmlReader = (XmlReader)valReader;
+            XmlReader myXmlReader = valReader;
             // Stops early once a schema is missing, rather than reading on.
             while (myXmlReader.NodeType != XmlNodeType.Element)
             {
