@@ -33,7 +33,7 @@ namespace PRINENOR.Hart
         private ItemCollection _LowFreqItemsToRead;
         private ItemCollection _OneTimeFreqItemsToRead;
         private Thread _PollingThread;
-        private bool _StartPollingThread;
+        private bool _StopPollingThread;
         private ItemCollection _ItemCollection;
 
         /// <summary>
@@ -930,7 +930,7 @@ namespace PRINENOR.Hart
         public override void Disconnect()
         {
             //Dispose the thread
-            _StartPollingThread = this.PausePollingThread = true;
+            _StopPollingThread = this.PausePollingThread = true;
             // Disconnect sets the stop flag, so the thread exits, and blocks cache updates before
             // the base connection is closed.
             CanReadAndUpdate = false;
@@ -994,11 +994,11 @@ namespace PRINENOR.Hart
                 // A new thread and a fresh empty cache are created only when no polling thread is
                 // alive. Otherwise the existing thread and cache are reused, and only the stop,
                 // pause and update flags are reset.
-                _StartPollingThread = false;
+                _StopPollingThread = false;
                 if (_PollingThread == null || !_PollingThread.IsAlive)
                 {
                     //The Onetime Read should be done only once during the Polling Thread
-                    OneTimeReadUpdateCompleted = _StartPollingThread = false;
+                    OneTimeReadUpdateCompleted = _StopPollingThread = false;
                     _VAModbusOverHartRegister = new List<VAModbusOverHartRegister>();
                     _VAHartParameter = new List<HartParameter>();
                     _PollingThread = new Thread(PollingAlgorithmThread) { IsBackground = true };
@@ -1019,9 +1019,9 @@ namespace PRINENOR.Hart
 
         private void PollingAlgorithmThread()
         {
-            // _StartPollingThread works as a stop flag. While it is true, the loop exits and the
+            // While _StopPollingThread is true, the loop exits and the
             // thread ends. Pause only idles the thread, checking every 30 ms.
-            while (!_StartPollingThread)
+            while (!_StopPollingThread)
             {
                 if (!PausePollingThread)
                 {
@@ -1139,7 +1139,7 @@ namespace PRINENOR.Hart
             {
                 // The loop checks the stop and pause flags before every range, so a stop request
                 // takes effect between frames rather than after the whole collection.
-                if (_StartPollingThread || PausePollingThread)
+                if (_StopPollingThread || PausePollingThread)
                     break;
                 if (StatusCode.IsError(resultStatusCode))
                     break;
@@ -1457,7 +1457,7 @@ namespace PRINENOR.Hart
         {
             // Pause sets the stop flag too, so the polling thread exits. A later StartPolling then
             // creates a new thread with an empty cache, or keeps the thread if it is still alive.
-            _StartPollingThread = this.PausePollingThread = true;
+            _StopPollingThread = this.PausePollingThread = true;
             this.OneTimeReadCompleted = this.IsAutoStopAfterOneCompleRead = this.CanReadAndUpdate = false;
         }
 

@@ -44,7 +44,7 @@ namespace PRINENOR.Modbus
         ItemCollection _MediumFreqItemsToRead;
         ItemCollection _LowFreqItemsToRead;
         ItemCollection _OneTimeFreqItemsToRead;
-        bool _StartPollingThread;
+        bool _StopPollingThread;
         List<VAModbusRegister> _VAModbusRegisters;
 
         private bool OneTimeReadCompleted
@@ -1290,7 +1290,7 @@ namespace PRINENOR.Modbus
                     // This checks for a stop request, a pause, or a failure from a previous range
                     // (or from the M2CP pre-read) before each range is sent. The loop then ends at
                     // once, so no more frames go to an unresponsive device.
-                    if (_StartPollingThread || this.PausePollingThread || StatusCode.IsError(statusCode)) { break; }
+                    if (_StopPollingThread || this.PausePollingThread || StatusCode.IsError(statusCode)) { break; }
 
                     if ((Convert.ToString(element.IncludeIf) == "IsRDMSlave") && (base.Identity.ConnectionType != "solrelio.modbus.serial.rtuSlave"))
                         continue;
@@ -1433,12 +1433,12 @@ namespace PRINENOR.Modbus
                 // A new thread and an empty register cache are created only when no poller is
                 // alive. Calling this while one is running just clears the stop and pause flags and
                 // allows reads again, and the cache is kept.
-                _StartPollingThread = false;
+                _StopPollingThread = false;
                 if (_PollingThread == null || !_PollingThread.IsAlive)
                 {
                     // The stop flag must be cleared before Start, or the new thread's loop would
                     // exit at once.
-                    OneTimeReadUpdateCompleted = _StartPollingThread = false;
+                    OneTimeReadUpdateCompleted = _StopPollingThread = false;
                     _VAModbusRegisters = new List<VAModbusRegister>();
                     _PollingThread = new Thread(PollingAlgorithmThread);
                     _PollingThread.IsBackground = true;
@@ -1521,10 +1521,10 @@ namespace PRINENOR.Modbus
         {
             try
             {
-                // _StartPollingThread works as a stop flag: the thread exits only when it becomes
+                // The thread exits only when _StopPollingThread becomes
                 // true (Disconnect or PausePolling). A pause alone keeps the thread alive and
                 // idling in 30 ms steps.
-                while (!_StartPollingThread)
+                while (!_StopPollingThread)
                 {
                     if (!PausePollingThread)
                     {
@@ -1552,7 +1552,7 @@ namespace PRINENOR.Modbus
             // This sets the stop flag and the pause, and blocks cache reads, before the base
             // disconnects. The polling loop then leaves at its next check instead of reading
             // through a closed channel.
-            CanReadAndUpdate = !(_StartPollingThread = this.PausePollingThread = true);
+            CanReadAndUpdate = !(_StopPollingThread = this.PausePollingThread = true);
             base.Disconnect();
         }
         #endregion
@@ -1707,7 +1707,7 @@ namespace PRINENOR.Modbus
         {
             // Unlike StopPolling, this also ends the thread and resets the one-time and auto-stop
             // state. The next StartPolling re-reads the one-time ranges.
-            _StartPollingThread = this.PausePollingThread = true;
+            _StopPollingThread = this.PausePollingThread = true;
             OneTimeReadCompleted = IsAutoStopAfterOneCompleRead = CanReadAndUpdate = false;
         }
 
