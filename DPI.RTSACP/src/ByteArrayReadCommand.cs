@@ -160,10 +160,10 @@ namespace SOLRELIO.RTSACP
                     var index = _RTSACPItemResultCollection.IndexOf(bitItemDefinition.Number.ToString());
                     if (index < 0) continue;
 
-                    var itemValueResult1 = _RTSACPItemResultCollection.ElementAt(index);
+                    var rtsacpItemValueResult = _RTSACPItemResultCollection.ElementAt(index);
                     // A null result would throw when its status is used below; the outer catch
                     // logs it and the method returns null.
-                    if (itemValueResult1 == null || !StatusCode.IsGood(itemValueResult1.StatusCode))
+                    if (rtsacpItemValueResult == null || !StatusCode.IsGood(rtsacpItemValueResult.StatusCode))
                     {
                         Log.Error(
                             System.Threading.Thread.CurrentThread.ManagedThreadId, 
@@ -171,12 +171,12 @@ namespace SOLRELIO.RTSACP
                             MethodBase.GetCurrentMethod().Name,
                             (string.Format("ByteArrayReadCommand::GetItemValueResult: Failed to read object {0} for  {1}",
                                 bitItemDefinition.Number, compositeIntDataItemDef.Name)));
-                        itemValueResult = new ItemValueResult(compositeIntDataItemDef.Name) {StatusCode = (SOLRELIO.Common.StatusCode)itemValueResult1.StatusCode};
+                        itemValueResult = new ItemValueResult(compositeIntDataItemDef.Name) {StatusCode = (SOLRELIO.Common.StatusCode)rtsacpItemValueResult.StatusCode};
                         return itemValueResult;
                     }
 
                     // initialize bit data for this definition
-                    SetCompositeChildItemData(bitItemDefinition, itemValueResult1);
+                    SetCompositeChildItemData(bitItemDefinition, rtsacpItemValueResult);
                 }
 
                 // calculate and return composite data item result value

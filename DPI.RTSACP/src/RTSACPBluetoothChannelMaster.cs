@@ -127,17 +127,17 @@ namespace SOLRELIO.RTSACP
                 Log.Debug(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", "32");
 
                 _Client = new BluetoothClient();
-                BluetoothDeviceInfo dev1 = Pairing();
+                BluetoothDeviceInfo pairedDevice = Pairing();
                 Thread.Sleep(1000);
                 _isDeviceConnected = false;
-                if (dev1 != null && dev1.Authenticated)
+                if (pairedDevice != null && pairedDevice.Authenticated)
                 {
                     DateTime timeOutCheck = DateTime.Now;
                     _Client.Authenticate = false;
                     Thread.Sleep(1000);
                     // The connect runs asynchronously. Its callback only raises a flag, and this
                     // thread polls for that flag.
-                    _Client.BeginConnect(dev1.DeviceAddress, BluetoothService.SerialPort, new AsyncCallback(BTDeviceConnected), dev1);
+                    _Client.BeginConnect(pairedDevice.DeviceAddress, BluetoothService.SerialPort, new AsyncCallback(BTDeviceConnected), pairedDevice);
                     while (!_isDeviceConnected)
                     {
                         Thread.Sleep(1000);
@@ -183,33 +183,33 @@ namespace SOLRELIO.RTSACP
                 }
 
             }
-            catch (ArgumentNullException exe1)
+            catch (ArgumentNullException exe)
             {
                 diagnosticInfo.StatusCode = StatusCode.Bad;
                 error = string.Format("The Name parameter is null.");
-                _ExceptionMessage = exe1.Message;
-                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe1.Message);
+                _ExceptionMessage = exe.Message;
+                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe.Message);
             }
-            catch (ArgumentOutOfRangeException exe2)
+            catch (ArgumentOutOfRangeException exe)
             {
                 diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                 error = string.Format("The Name {0} and LocalAddress {1} parameter is not in range.", _DestinationName, _DestinationAddress);
-                _ExceptionMessage = exe2.Message;
-                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe2.Message);
+                _ExceptionMessage = exe.Message;
+                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe.Message);
             }
-            catch (SocketException exe3)
+            catch (SocketException exe)
             {
                 diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                 error = string.Format("No connection could be made because the target device actively refused it {0} : {1} ", _DestinationName, _DestinationAddress);
-                _ExceptionMessage = exe3.Message;
-                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe3.Message);
+                _ExceptionMessage = exe.Message;
+                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe.Message);
             }
-            catch (Exception exe4)
+            catch (Exception exe)
             {
                 diagnosticInfo.StatusCode = new StatusCode(FDAStatusCodes.BadCommunicationError);
                 error = string.Format("Error occurred while connecting to Name {0} and LocalAddress {1}.", _DestinationName, _DestinationAddress);
-                _ExceptionMessage = exe4.Message;
-                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe4.Message);
+                _ExceptionMessage = exe.Message;
+                Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", exe.Message);
             }
             finally
             {
@@ -503,9 +503,9 @@ namespace SOLRELIO.RTSACP
 
                 Log.Info(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", "RTSACP Bluetooth protocol channel is closed for port " + _DestinationAddress);
             }
-            catch (Exception exe1)
+            catch (Exception exe)
             {
-                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", "Exception captured while processing request in Run function", exe1);
+                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, $"{Assembly.GetExecutingAssembly().GetName().Name}.{MethodInfo.GetCurrentMethod().DeclaringType.Name}.{MethodInfo.GetCurrentMethod().Name}", "Exception captured while processing request in Run function", exe);
             }
 
             _IsRunning = false;

@@ -93,10 +93,10 @@ namespace SOLRELIO.RTSACP
 				}
 				// Defaults to 1000 when MAX_TIMEOUT is absent. The value is read here but not used
 				// later in this method.
-				int num = 1000;
+				int maxTimeOut = 1000;
 				if (ConnectionProperties.ContainsKey("MAX_TIMEOUT"))
 				{
-					num = ConnectionProperties.GetAsInteger("MAX_TIMEOUT");
+					maxTimeOut = ConnectionProperties.GetAsInteger("MAX_TIMEOUT");
 				}
 				// The destination name and address are written back into the shared properties
 				// before the data source copies them, so the data source and identity see the
@@ -104,8 +104,8 @@ namespace SOLRELIO.RTSACP
 				ConnectionProperties["BT_DEST_DEVICE_NAME"] = _Name;
 				ConnectionProperties["BT_DEST_DEVICE_ADDRESS"] = _Address.ToString();
 				Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "29");
-				string text = ConnectionProperties["CONNECTIONTYPE"];
-				ChannelDefinition channelDefinition = DeviceRegistry.Configuration.GetChannelDefinition(text);
+				string connectionType = ConnectionProperties["CONNECTIONTYPE"];
+				ChannelDefinition channelDefinition = DeviceRegistry.Configuration.GetChannelDefinition(connectionType);
 				if (channelDefinition == null)
 				{
 					Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("Failed to Initialize the ChannelDefinition for the type {0}", ConnectionProperties["CONNECTIONTYPE"]));
@@ -163,9 +163,9 @@ namespace SOLRELIO.RTSACP
 				}
 				IsInProgres = false;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex2.Message, ex2);
+				Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
 				IsInProgres = false;
 			}
 		}

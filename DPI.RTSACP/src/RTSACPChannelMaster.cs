@@ -374,10 +374,10 @@ namespace SOLRELIO.RTSACP
         public override void Shutdown()
         {
             _StopMaster = true;
-            HiPerfTimer _onwartDelayTime = new HiPerfTimer();
-            _onwartDelayTime.Start(_DefaultDelay);
+            HiPerfTimer masterTimer = new HiPerfTimer();
+            masterTimer.Start(_DefaultDelay);
 
-            while (_IsRunning && !_onwartDelayTime.IsExpired)
+            while (_IsRunning && !masterTimer.IsExpired)
             {
                 Thread.Sleep(10);
             }

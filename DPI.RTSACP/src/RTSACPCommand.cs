@@ -230,23 +230,23 @@ namespace SOLRELIO.RTSACP
 				//Since there is no proper design implemented with expression and parameter collection, we need to 
 				//go with the current managed design.
 
-				foreach (ExpressionDefinition et in expression.Children)
+				foreach (ExpressionDefinition childExpression in expression.Children)
 				{
 					// Leaf operands (bit, operand, and) whose names are not reply parameters
 					// become items that must be read separately.
-					if (et is BitEqualExpressionDefinition || et is OperandExpressionDefinition || et is AndExprDefinition)
+					if (childExpression is BitEqualExpressionDefinition || childExpression is OperandExpressionDefinition || childExpression is AndExprDefinition)
 					{
-						if (_Responses.Where(p => p.Name == et.Name).FirstOrDefault() == null)
+						if (_Responses.Where(p => p.Name == childExpression.Name).FirstOrDefault() == null)
 						{
-							itemsToRead.Add(new Item() { Name = et.Name });
+							itemsToRead.Add(new Item() { Name = childExpression.Name });
 						}
 					}
 					else
 					{
-						depParamCollection = GetDependencyParameters(et);
-						if(et.Children.Count < 0)
+						depParamCollection = GetDependencyParameters(childExpression);
+						if(childExpression.Children.Count < 0)
 						{
-							Log.Info(string.Format("RTSACPCommand :: GetDependyParameterNameCollection : Expression Definition {0} is null or children is empty", et.Name));
+							Log.Info(string.Format("RTSACPCommand :: GetDependyParameterNameCollection : Expression Definition {0} is null or children is empty", childExpression.Name));
 						}
 						if (depParamCollection == null || depParamCollection.Count <= 0)
 						{
@@ -1035,18 +1035,18 @@ namespace SOLRELIO.RTSACP
 
         protected System.Linq.Expressions.Expression CreateBitEqualExpression(BitEqualExpressionDefinition bitEqualExprn)
         {
-            bool b = false;
+            bool bitValue = false;
             System.Linq.Expressions.Expression bitExpr = null;
 
-             b = GetBitValue(bitEqualExprn);
+             bitValue = GetBitValue(bitEqualExprn);
              // This required to verify the condition whether the bit returned is as expected or not.
              if (bitEqualExprn.PreCondition == null)
-                 return System.Linq.Expressions.Expression.Constant(b);
+                 return System.Linq.Expressions.Expression.Constant(bitValue);
 
              
             // With a PreCondition, the node is true only when the read bit matches the
             // PreCondition converted to bool. Without one, the bit itself is the value.
-            bitExpr = System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Constant(b),
+            bitExpr = System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Constant(bitValue),
                  System.Linq.Expressions.Expression.Constant(Convert.ToBoolean(bitEqualExprn.PreCondition)));
 
             return bitExpr;

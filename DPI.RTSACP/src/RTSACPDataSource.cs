@@ -863,23 +863,23 @@ namespace SOLRELIO.RTSACP
                 {
                     foreach (Item item in kvp.Value)
                     {
-                        int index1 = itemsToRead.IndexOf(item);
-                        int index2 = kvp.Value.IndexOf(item);
+                        int requestIndex = itemsToRead.IndexOf(item);
+                        int groupIndex = kvp.Value.IndexOf(item);
                         // A null value turns an otherwise Good overall status into 0x80890000.
                         // Only the first problem found changes the status, because later checks
                         // require it to still be Good.
-                        if (itemValueResultCollection[index2].Value == null && statusCode.Code == StatusCode.Good.Code)
+                        if (itemValueResultCollection[groupIndex].Value == null && statusCode.Code == StatusCode.Good.Code)
                         {
                             statusCode.Code = FDAStatusCodes.BadConfigurationError;
                         }
-                        else if (itemValueResultCollection[index2].Value != null && itemValueResultCollection[index2].StatusCode != StatusCode.Good && statusCode.Code == StatusCode.Good.Code)
+                        else if (itemValueResultCollection[groupIndex].Value != null && itemValueResultCollection[groupIndex].StatusCode != StatusCode.Good && statusCode.Code == StatusCode.Good.Code)
                         {
-                            statusCode.Code = itemValueResultCollection[index2].StatusCode.Code;
+                            statusCode.Code = itemValueResultCollection[groupIndex].StatusCode.Code;
                         }
                         // Results are put back at the item's position in the original request, not
                         // at its position in the command group.
-                        values.SetValue(itemValueResultCollection[index2], index1);
-                        diagnosticInfos.SetValue(infoCollection[index2], index1);
+                        values.SetValue(itemValueResultCollection[groupIndex], requestIndex);
+                        diagnosticInfos.SetValue(infoCollection[groupIndex], requestIndex);
 
                     }
                 }

@@ -295,8 +295,8 @@ namespace SOLRELIO.XTERS232
                 }
 
                 // Create a bit array from the bool array
-                BitArray bitArr1 = new BitArray(boolArray);
-                bitArr1.CopyTo(byteData, 0);
+                BitArray combinedBits = new BitArray(boolArray);
+                combinedBits.CopyTo(byteData, 0);
 
                 if (byteData.Length == 2)
                     byteData = byteData.Reverse().ToArray();

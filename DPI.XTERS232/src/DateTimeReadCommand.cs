@@ -65,8 +65,8 @@ namespace SOLRELIO.XTERS232
                 }
             }
 
-            BitArray bitArr1 = new BitArray(boolArray);
-            bitArr1.CopyTo(byteData, 0);
+            BitArray combinedBits = new BitArray(boolArray);
+            combinedBits.CopyTo(byteData, 0);
 
             if (byteData[4] > 0 && byteData[4] < 13)
                 itemValueResult.Value = byteData[3].ToString("00") + "-" + DateTimeFormatInfo.CurrentInfo.GetAbbreviatedMonthName(byteData[4]) + "-" + byteData[5].ToString("00") + " " + byteData[2].ToString("00") + ":" + byteData[1].ToString("00") + ":" + byteData[0].ToString("00");

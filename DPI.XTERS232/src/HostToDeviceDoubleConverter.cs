@@ -13,14 +13,14 @@ namespace SOLRELIO.XTERS232
 
         public void Convert(XTERS232ItemValue iconRS232Item, ref MemoryStream memStream)
         {
-            byte[] em = BitConverter.GetBytes(System.Convert.ToDouble(iconRS232Item.Value));
+            byte[] bytes = BitConverter.GetBytes(System.Convert.ToDouble(iconRS232Item.Value));
             // BitConverter follows the host byte order, which is little-endian on the usual
             // platforms; reversing it sends the eight IEEE 754 bytes most significant first.
-            byte[] ett = em.Reverse().ToArray();
+            byte[] byteList = bytes.Reverse().ToArray();
 
-            foreach (byte et in ett)
+            foreach (byte byteValue in byteList)
             {
-                memStream.WriteByte(et);
+                memStream.WriteByte(byteValue);
             }
         }
     }

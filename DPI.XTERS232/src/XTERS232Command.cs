@@ -309,15 +309,15 @@ namespace SOLRELIO.XTERS232
                     continue;
                 }
 
-                IConfigurationElement element2 = transaction.GetElement("ExtensionReply");
+                IConfigurationElement extReply = transaction.GetElement("ExtensionReply");
 
-                if (element2 == null)
+                if (extReply == null)
                 {
                     continue;
                 }
-                ConfigurationElement element1 = element2 as ConfigurationElement;
+                ConfigurationElement reply = extReply as ConfigurationElement;
 
-                if (element1 == null)
+                if (reply == null)
                 {
                     continue;
                 }
@@ -326,15 +326,15 @@ namespace SOLRELIO.XTERS232
                 // operand and bit lookups read.
                 _Responses = GetReplyParameters(transaction);
 
-                IConfigurationElement element3 = element1.Children.Where(d => d.Name == parameterName).FirstOrDefault();
-                if (element3 == null)
+                IConfigurationElement parameter = reply.Children.Where(d => d.Name == parameterName).FirstOrDefault();
+                if (parameter == null)
                 {
                     return null;
                 }
 
                 // Only the first child of the named entry is taken as the root expression; a
                 // non-expression child gives null and the next line throws.
-                ExpressionDefinition expressionDefinition = element3.Children.FirstOrDefault() as ExpressionDefinition;
+                ExpressionDefinition expressionDefinition = parameter.Children.FirstOrDefault() as ExpressionDefinition;
 
                 if (expressionDefinition.Children.Count < 0)
                 {

@@ -362,20 +362,20 @@ namespace SOLRELIO.XTERS232
                 {
                     foreach (var item in kvPair.Value)
                     {
-                        int mainIndex = itemsToRead.IndexOf(item);
-                        int startIndex = kvPair.Value.IndexOf(item);
+                        int requestIndex = itemsToRead.IndexOf(item);
+                        int groupIndex = kvPair.Value.IndexOf(item);
                         // Only the first problem found while the code is still good is recorded. A
                         // null value becomes BadConfigurationErrorStatus, and a non-good item code
                         // is copied as is.
-                        if (keyValResults[startIndex].Value == null && statusCode.Code == GoodStatus)
+                        if (keyValResults[groupIndex].Value == null && statusCode.Code == GoodStatus)
                             statusCode.Code = BadConfigurationErrorStatus;
-                        if (keyValResults[startIndex].Value != null &&
-                            keyValResults[startIndex].StatusCode != GoodStatus &&
+                        if (keyValResults[groupIndex].Value != null &&
+                            keyValResults[groupIndex].StatusCode != GoodStatus &&
                             statusCode.Code == GoodStatus)
-                            statusCode.Code = keyValResults[startIndex].StatusCode.Code;
+                            statusCode.Code = keyValResults[groupIndex].StatusCode.Code;
                         //Set the item to the result
-                        values.SetValue(keyValResults[startIndex], mainIndex);
-                        diagnosticInfos.SetValue(keyValInfos[startIndex], mainIndex);
+                        values.SetValue(keyValResults[groupIndex], requestIndex);
+                        diagnosticInfos.SetValue(keyValInfos[groupIndex], requestIndex);
                     }
                 }
                 catch (Exception e)
@@ -1618,17 +1618,17 @@ namespace SOLRELIO.XTERS232
                 {
                     foreach (var item in kvPair.Value)
                     {
-                        int mainIndex = itemsToRead.IndexOf(item);
-                        int startIndex = kvPair.Value.IndexOf(item);
-                        if (keyValResults[startIndex].Value == null && statusCode.Code == GoodStatus)
+                        int requestIndex = itemsToRead.IndexOf(item);
+                        int groupIndex = kvPair.Value.IndexOf(item);
+                        if (keyValResults[groupIndex].Value == null && statusCode.Code == GoodStatus)
                             statusCode.Code = BadConfigurationErrorStatus;
-                        if (keyValResults[startIndex].Value != null && 
-                            keyValResults[startIndex].StatusCode != GoodStatus && 
+                        if (keyValResults[groupIndex].Value != null && 
+                            keyValResults[groupIndex].StatusCode != GoodStatus && 
                             statusCode.Code == GoodStatus)
-                            statusCode.Code = keyValResults[startIndex].StatusCode.Code;
+                            statusCode.Code = keyValResults[groupIndex].StatusCode.Code;
                         //Set the item to the result
-                        values.SetValue(keyValResults[startIndex], mainIndex);
-                        diagnosticInfos.SetValue(keyValInfos[startIndex], mainIndex);
+                        values.SetValue(keyValResults[groupIndex], requestIndex);
+                        diagnosticInfos.SetValue(keyValInfos[groupIndex], requestIndex);
                     }
                 }
                 catch (Exception e)

@@ -1238,14 +1238,14 @@ namespace SOLRELIO.XTERS232
                 throw new Exception($"ArithmeticExpressionReadCommand::CreateAbsExpression: absExprDefinition {absExprDefinition.Name}, must have atmost one parameter");
             }
             var expr = BuildExpression(absExprDefinition.Children.ElementAtOrDefault(0) as Definitions.ExpressionDefinition);
-            System.Linq.Expressions.Expression lambdaExpression = System.Linq.Expressions.Expression.Convert(expr, typeof(Object));
+            System.Linq.Expressions.Expression convertedExpression = System.Linq.Expressions.Expression.Convert(expr, typeof(Object));
 
-            System.Linq.Expressions.Expression<Func<dynamic>> lambdaExpression2 = System.Linq.Expressions.Expression.Lambda<Func<dynamic>>(lambdaExpression);
+            System.Linq.Expressions.Expression<Func<dynamic>> lambda = System.Linq.Expressions.Expression.Lambda<Func<dynamic>>(convertedExpression);
 
             // The operand is compiled and run while the tree is being built, so the sign is fixed
             // at build time. The negation below is added only when that run gives a negative
             // value.
-            Func<dynamic> func = lambdaExpression2.Compile();
+            Func<dynamic> func = lambda.Compile();
 
             var res = func();
 

@@ -315,13 +315,13 @@ namespace PRINENOR.XTERS232
                     ItemValueResult actuator = itemValueResultCollection.FirstOrDefault(itemValueResult => itemValueResult.Name.Equals("VA_LantavoBettisActuatorType"));
                     ItemValueResult parameterSetVersion = itemValueResultCollection.FirstOrDefault(itemValueResult => itemValueResult.Name.Equals("VA_BaseBoardRevision"));
 
-                    int _actautortype = -1;
+                    int deviceTypeCode = -1;
 
                     // The software version value, not the actuator value, is parsed into the
                     // actuator type code; any missing result, a non-integer version or an empty
                     // board revision stops the device from being identified.
                     if (softwareRevison == null || actuator == null || parameterSetVersion == null ||
-                        (softwareRevison != null && !Int32.TryParse(Convert.ToString(softwareRevison.Value), out _actautortype)) || (parameterSetVersion != null && string.IsNullOrEmpty(Convert.ToString(parameterSetVersion.Value))))
+                        (softwareRevison != null && !Int32.TryParse(Convert.ToString(softwareRevison.Value), out deviceTypeCode)) || (parameterSetVersion != null && string.IsNullOrEmpty(Convert.ToString(parameterSetVersion.Value))))
                     {
                         Log.Debug(Thread.CurrentThread.ManagedThreadId,
                              Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
@@ -336,12 +336,12 @@ namespace PRINENOR.XTERS232
                         Version vaVersion = new Version(Convert.ToString(parameterSetVersion.Value));
                         string actuatorName = Convert.ToString(actuator.Value);
                         deviceIdentity.Address = _DataSource.Address;
-                        deviceIdentity.DeviceTypeCode = _actautortype;
+                        deviceIdentity.DeviceTypeCode = deviceTypeCode;
                         deviceIdentity.SoftwareRevision = deviceIdentity.DeviceTypeCode;
                         deviceIdentity.DeviceCode = deviceIdentity.DeviceTypeCode;
                         // Type codes other than 0 to 4 keep the device code equal to the type
                         // code, so the registry lookup uses that number as it stands.
-                        switch (_actautortype)
+                        switch (deviceTypeCode)
                         {
                             case 0:
                                 if (actuatorName.Equals("XTE"))

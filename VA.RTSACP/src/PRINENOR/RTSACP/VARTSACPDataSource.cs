@@ -1237,7 +1237,7 @@ namespace PRINENOR.RTSACP
 
                 foreach (IConfigurationElement element in collection)//Frequency Group H,M,L
                 {
-                    PollingRangeDefinition pollE = (PollingRangeDefinition)element;
+                    PollingRangeDefinition pollingRange = (PollingRangeDefinition)element;
 
                     //Break If user cancel the polling (or) read failed
                     if ((_StartPollingThread || PausePollingThread || StatusCode.IsError(statusCode)))
@@ -1255,7 +1255,7 @@ namespace PRINENOR.RTSACP
                     DiagnosticInfo info = null;
                     // The range is inclusive at both ends. For example, start 100 and end 109
                     // request 10 registers.
-                    RTSACPFrame readFrame = BuildFrame(pollE.StartAddress, (pollE.EndAddress - pollE.StartAddress + 1));
+                    RTSACPFrame readFrame = BuildFrame(pollingRange.StartAddress, (pollingRange.EndAddress - pollingRange.StartAddress + 1));
 
                     //read the block of data between stratAddress and EndAddress
                     statusCode = base.Read(new OperationContext(), readFrame, out resFrame, out info);
@@ -1268,7 +1268,7 @@ namespace PRINENOR.RTSACP
                         int regIndex = 0;
 
                         // read the number of registers indicated by the read frame
-                        for (int address = pollE.StartAddress; address <= pollE.EndAddress; address++, regIndex += 2)//increment by 2 since data is 2byte (short) by default
+                        for (int address = pollingRange.StartAddress; address <= pollingRange.EndAddress; address++, regIndex += 2)//increment by 2 since data is 2byte (short) by default
                         {
 
                             // get the particular register from the register list
@@ -1308,7 +1308,7 @@ namespace PRINENOR.RTSACP
                     }
                     else if (StatusCode.IsError(statusCode))
                     {
-                        Log.Debug(string.Format("Failed to read data for register range {0} - {1}", pollE.StartAddress, pollE.EndAddress));
+                        Log.Debug(string.Format("Failed to read data for register range {0} - {1}", pollingRange.StartAddress, pollingRange.EndAddress));
 
                         // A failed range read pauses polling and blocks cache reads until
                         // StartPolling runs again.
