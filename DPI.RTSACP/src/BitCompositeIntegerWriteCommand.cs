@@ -85,24 +85,24 @@ namespace SOLRELIO.RTSACP
                             rtsacpItemValueCollection.Add(rtsacpItemValue);
 
                             //Need to update current values of Items
-                            RTSACPItemValueResult result0 = rtsacpItemValueResultCollection.Where(RC => RC.Tag.Name == bitItemDefinition.Number.ToString()).FirstOrDefault();
-                            var value0 = result0.Value as byte[];
+                            RTSACPItemValueResult rtsacpItemValueResult = rtsacpItemValueResultCollection.Where(RC => RC.Tag.Name == bitItemDefinition.Number.ToString()).FirstOrDefault();
+                            var data = rtsacpItemValueResult.Value as byte[];
                             // Register bytes are folded big-endian, first byte highest, so { 0x01,
                             // 0x02 } becomes 0x0102 = 258. A value's current bits are loaded only
                             // when it is first seen, so later bits for the same register build on
                             // earlier changes in this call.
-                            rtsacpItemValue.Value = ConvertToInteger(value0);
+                            rtsacpItemValue.Value = ConvertToInteger(data);
                         }
                         // Index picks the bit within the register: index 3 gives mask 8 (binary
                         // 1000), which is OR-ed in to set the bit and AND-ed out through its
                         // complement to clear it.
-                        int bitvalue = 1 << bitItemDefinition.Index;
+                        int bitMask = 1 << bitItemDefinition.Index;
                         int itemvalue = Convert.ToInt32(rtsacpItemValue.Value);
 
                         // Client bits are consumed in definition order across all OR groups. The
                         // first listed bit takes the client value's lowest bit, so client value 5
                         // (binary 101) sets the first and third listed bits and clears the second.
-                        rtsacpItemValue.Value = Convert.ToBoolean(bitValues[bitVarIndex]) ? itemvalue | bitvalue : itemvalue & ~bitvalue;
+                        rtsacpItemValue.Value = Convert.ToBoolean(bitValues[bitVarIndex]) ? itemvalue | bitMask : itemvalue & ~bitMask;
 
                         //Update the bit index.
                         bitVarIndex++;
@@ -113,18 +113,18 @@ namespace SOLRELIO.RTSACP
                 if (rtsacpBitCompositeIntegerCommandDefinition.IsContinuous)
                 {
                     //Update RTSACPCollection
-                    RTSACPItemValueCollection rtsacpItemValueUpteateCollection = new RTSACPItemValueCollection();
-                    RTSACPItemResultCollection rtsacpItemResultCollection1 = null;
-                    DiagnosticInfoCollection diagnosticinfoCollection1 = null;
+                    RTSACPItemValueCollection writeValues = new RTSACPItemValueCollection();
+                    RTSACPItemResultCollection writeResults = null;
+                    DiagnosticInfoCollection writeDiagnostics = null;
                     foreach (RTSACPItemValue itemValue in rtsacpItemValueCollection)
                     {
-                        rtsacpItemValueUpteateCollection.Add(itemValue);
+                        writeValues.Add(itemValue);
                     }
 
-                    statusCode = _DataSource.Write(context, rtsacpItemValueUpteateCollection, out rtsacpItemResultCollection1, out diagnosticinfoCollection1);
+                    statusCode = _DataSource.Write(context, writeValues, out writeResults, out writeDiagnostics);
                     result.StatusCode = (StatusCode)statusCode.Code;
                     // Only the first diagnostic of the batch is reported for the whole item.
-                    diagnosticInfo = diagnosticinfoCollection1[0];
+                    diagnosticInfo = writeDiagnostics[0];
                 }
                 else
                 {
@@ -178,10 +178,10 @@ namespace SOLRELIO.RTSACP
                 {
                     try
                     {
-                        RTSACPCommandDefinition rtsacpCommandDefinition1 = _DataSource.RTSACPConfiguration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
-                        if (rtsacpCommandDefinition1 != null)
+                        RTSACPCommandDefinition registerDefinition = _DataSource.RTSACPConfiguration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
+                        if (registerDefinition != null)
                         {
-                            RTSACPItem rtsacpItem = new RTSACPItem(rtsacpCommandDefinition1);
+                            RTSACPItem rtsacpItem = new RTSACPItem(registerDefinition);
                             if (rtsacpItemCollection.Find(p => ReferenceEquals(p.Tag, rtsacpItem.Tag)) == null)
                                 rtsacpItemCollection.Add(rtsacpItem);
                         }

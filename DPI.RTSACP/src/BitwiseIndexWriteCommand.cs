@@ -66,9 +66,9 @@ namespace SOLRELIO.RTSACP
                     int newValue = ConvertToInteger(value);
                     // BitPosition 2 gives mask 4. If current value 5 is written with true it stays
                     // 5, and with false it becomes 1.
-                    int bitvalue = 1 << bitIndexCommandDefinition.BitPosition;
+                    int bitMask = 1 << bitIndexCommandDefinition.BitPosition;
                     RTSACPItemValue rtsacpItemValue = new RTSACPItemValue(rtsacpCommandDefinition);
-                    rtsacpItemValue.Value = Convert.ToBoolean(itemToWrite.Value) ? newValue | bitvalue : newValue & ~bitvalue;
+                    rtsacpItemValue.Value = Convert.ToBoolean(itemToWrite.Value) ? newValue | bitMask : newValue & ~bitMask;
                     statusCode = _DataSource.Write(context, rtsacpItemValue, out rtsacpItemResult, out diagnosticInfo);
                     result.StatusCode = rtsacpItemResult.StatusCode;
                     if (!StatusCode.IsGood(statusCode))

@@ -37,7 +37,7 @@ namespace SOLRELIO.RTSACP
             result = new RTSACPItemResultCollection();
 
             int currBitIndex;
-            CompositeIntegerCommandDefinition composIntegClub;
+            CompositeIntegerCommandDefinition compositeIntegerDefinition;
 
             // For storing the Internal/External item values.
             ItemValueResultCollection returnValues = new ItemValueResultCollection();
@@ -123,8 +123,8 @@ namespace SOLRELIO.RTSACP
                     BitArray Bits = new BitArray(byteVal);
                     currBitIndex = 0;
                     var currItemsToWrite = new List<RTSACPItemValue>();
-                    composIntegClub = this._DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name) as CompositeIntegerCommandDefinition;
-                    if (composIntegClub == null || composIntegClub.BitItemDefinitions == null)
+                    compositeIntegerDefinition = this._DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name) as CompositeIntegerCommandDefinition;
+                    if (compositeIntegerDefinition == null || compositeIntegerDefinition.BitItemDefinitions == null)
                     {
                         Log.Error(
                         Thread.CurrentThread.ManagedThreadId,
@@ -133,7 +133,7 @@ namespace SOLRELIO.RTSACP
                         returnStatus = StatusCode.Bad;
                         return returnStatus;
                     }
-                    foreach(BitItemDefinition bitItemDefinition in composIntegClub.BitItemDefinitions)
+                    foreach(BitItemDefinition bitItemDefinition in compositeIntegerDefinition.BitItemDefinitions)
                     {
                         RTSACPCommandDefinition rtsACPItem =
                             this._DataSource.RTSACPConfiguration.GetDataItemDefinition(bitItemDefinition.Register.ToString());
@@ -155,10 +155,10 @@ namespace SOLRELIO.RTSACP
                         // byteVal holds, Bits.Get throws.
                         for (int subBitIndex = bitItemDefinition.Index; subBitIndex - bitItemDefinition.Index < bitItemDefinition.Size; subBitIndex++)
                         {
-                            int flag = 1 << subBitIndex;
+                            int bitMask = 1 << subBitIndex;
                             int regVal = System.Convert.ToInt32(itemToBeWritten.Value);
                             itemToBeWritten.Value =
-                                (System.Convert.ToBoolean(Bits.Get(currBitIndex)) ? (regVal | flag) : (regVal & ~flag));
+                                (System.Convert.ToBoolean(Bits.Get(currBitIndex)) ? (regVal | bitMask) : (regVal & ~bitMask));
                             currBitIndex++;
                         }
                     }

@@ -180,17 +180,17 @@ namespace SOLRELIO.RTSACP
                 if (compositeStringText.IsContinuous)
                 {
                     RTSACPItemValueCollection itemValuesWriteList = new RTSACPItemValueCollection();
-                    RTSACPItemResultCollection i1 = null;
-                    DiagnosticInfoCollection d = null;
+                    RTSACPItemResultCollection writeResults = null;
+                    DiagnosticInfoCollection writeDiagnostics = null;
                     foreach (RTSACPItemValue rtsItemValue in rtsItemValueList)
                     {
                         itemValuesWriteList.Add(rtsItemValue);
                     }
 
-                    returnStatus = this._DataSource.Write(context, itemValuesWriteList, out i1, out d);
+                    returnStatus = this._DataSource.Write(context, itemValuesWriteList, out writeResults, out writeDiagnostics);
                     result.StatusCode = (StatusCode)returnStatus.Code;
                     // Takes only the first diagnostic of the batch write.
-                    diagnosticInfo = d.ToArray().ElementAt(0);
+                    diagnosticInfo = writeDiagnostics.ToArray().ElementAt(0);
                 }
                 else
                 {

@@ -87,11 +87,11 @@ namespace SOLRELIO.XTERS232
                             // 258.
                             xters232ItemValue.Value = (object)ConvertToInteger(data);
                         }
-                        int num = 1 << ((ComparisionExpressionDefinition)bitItemDefinition).Index;
-                        int int32 = Convert.ToInt32(xters232ItemValue.Value);
+                        int bitMask = 1 << ((ComparisionExpressionDefinition)bitItemDefinition).Index;
+                        int registerValue = Convert.ToInt32(xters232ItemValue.Value);
                         // A set source bit ORs the mask in and a clear one ANDs it out. With Index
                         // 3 the mask is 8, so 0x0102 becomes 0x010A or stays 0x0102.
-                        xters232ItemValue.Value = !Convert.ToBoolean(bitArray.Get(index)) ? (object)(int32 & ~num) : (object)(int32 | num);
+                        xters232ItemValue.Value = !Convert.ToBoolean(bitArray.Get(index)) ? (registerValue & ~bitMask) : (registerValue | bitMask);
                         ++index;
                     }
                 }
@@ -100,12 +100,12 @@ namespace SOLRELIO.XTERS232
                 // outcome.
                 if (definition.IsContinuous)
                 {
-                    XTERS232ItemValueCollection values1 = new XTERS232ItemValueCollection();
-                    XTERS232ItemResultCollection result1 = null;
+                    XTERS232ItemValueCollection writeValues = new XTERS232ItemValueCollection();
+                    XTERS232ItemResultCollection writeResults = null;
                     DiagnosticInfoCollection diagnosticInfoCollection = null;
                     foreach (XTERS232ItemValue xters232ItemValue in itemValues)
-                        values1.Add(xters232ItemValue);
-                    statusCode = _DataSource.Write(context, values1, out result1, out diagnosticInfoCollection);
+                        writeValues.Add(xters232ItemValue);
+                    statusCode = _DataSource.Write(context, writeValues, out writeResults, out diagnosticInfoCollection);
                     result.StatusCode = (MessageId)statusCode.Code;
                     // Only the first diagnostic of the block write is passed back.
                     diagnosticInfo = diagnosticInfoCollection[0];
@@ -150,23 +150,23 @@ namespace SOLRELIO.XTERS232
             XTERS232ItemCollection itemCollection = new XTERS232ItemCollection();
             values = new ItemValueResultCollection();
             diagnosticInfo = new DiagnosticInfo();
-            XTERS232CommandDefinition dataItemDefinition1 = _DataSource.XTERS232Configuration.GetDataItemDefinition(itemToRead.Name);
+            XTERS232CommandDefinition dataItemDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(itemToRead.Name);
             ItemValueResult itemValueResult = new ItemValueResult(new ItemIdentifier(itemToRead.Name), MessageId.S_OK)
             {
                 ClientHandle = itemToRead.ClientHandle,
                 ServerHandle = itemToRead.ServerHandle
             };
-            DiagnosticInfo diagnosticInfo1 = new DiagnosticInfo(MessageId.S_OK);
-            foreach (OrExprDefinition orExprDefinition in (IEnumerable<IConfigurationElement>)((ConfigurationElement)dataItemDefinition1).GetChildren())
+            DiagnosticInfo statusInfo = new DiagnosticInfo(MessageId.S_OK);
+            foreach (OrExprDefinition orExprDefinition in (IEnumerable<IConfigurationElement>)((ConfigurationElement)dataItemDefinition).GetChildren())
             {
                 foreach (BitEqualExpressionDefinition bitItemDefinition in (IEnumerable<IConfigurationElement>)orExprDefinition.GetChildren())
                 {
                     try
                     {
-                        XTERS232CommandDefinition dataItemDefinition2 = _DataSource.XTERS232Configuration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
-                        if (dataItemDefinition2 != null)
+                        XTERS232CommandDefinition registerDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
+                        if (registerDefinition != null)
                         {
-                            XTERS232Item itemdata = new XTERS232Item(dataItemDefinition2);
+                            XTERS232Item itemdata = new XTERS232Item(registerDefinition);
                             if (itemCollection.Find((Predicate<XTERS232Item>)(p => p.Tag == itemdata.Tag)) == null)
                                 itemCollection.Add(itemdata);
                         }
@@ -177,12 +177,12 @@ namespace SOLRELIO.XTERS232
                     {
                         Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::GetXTERS232ItemCollection. XTERS232DataItemDefinition is not found for {0} " + bitItemDefinition.Number.ToString(), (Exception)ex);
                         itemValueResult.StatusCode = (MessageId)ex.StatusCode;
-                        diagnosticInfo1 = ex.DiagnosticInfo;
+                        statusInfo = ex.DiagnosticInfo;
                     }
                 }
             }
             values.Add(itemValueResult);
-            diagnosticInfo = diagnosticInfo1;
+            diagnosticInfo = statusInfo;
             return itemCollection;
         }
 

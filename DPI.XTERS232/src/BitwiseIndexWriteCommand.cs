@@ -62,9 +62,9 @@ namespace SOLRELIO.XTERS232
                     int integer = ConvertToInteger(data);
                     // BitPosition 0 gives mask 1, and 4 gives 16. A true input sets the bit and
                     // false clears it, e.g. 0x00F0 with position 4 becomes 0x00E0 on false.
-                    int num = 1 << definition.BitPosition;
+                    int bitMask = 1 << definition.BitPosition;
                     XTERS232ItemValue itemdata = new XTERS232ItemValue(dataItemDefinition);
-                    itemdata.Value = !Convert.ToBoolean(itemToWrite.Value) ? (object)(integer & ~num) : (object)(integer | num);
+                    itemdata.Value = !Convert.ToBoolean(itemToWrite.Value) ? (integer & ~bitMask) : (integer | bitMask);
                     statusCode = _DataSource.Write(context, itemdata, out singleResult, out diagnosticInfo);
                     result.StatusCode = (MessageId)singleResult.StatusCode;
                     if (!StatusCode.IsGood(statusCode))

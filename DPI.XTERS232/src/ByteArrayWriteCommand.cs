@@ -51,7 +51,7 @@ namespace SOLRELIO.XTERS232
                     return status;
                 }
                // modify value in BAC
-               List<XTERS232ItemValue> ln_values = new List<XTERS232ItemValue>();
+               List<XTERS232ItemValue> itemValues = new List<XTERS232ItemValue>();
                ByteArrayCommandDefinition byteArrayCommandDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(itemToWrite.Name) as ByteArrayCommandDefinition;
                 // Without bit item definitions there is nothing to patch, so the write is refused
                 // with Bad.
@@ -62,23 +62,23 @@ namespace SOLRELIO.XTERS232
                     return status;
                 }
 
-                byte[] orgBAC = null;
+                byte[] originalBytes = null;
                 foreach (BitItemDefinition bitItemDefinition in byteArrayCommandDefinition.BitItemDefinitions)
                 {
-                    XTERS232CommandDefinition airSpeedCommandDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
-                    if (airSpeedCommandDefinition == null)
+                    XTERS232CommandDefinition registerDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
+                    if (registerDefinition == null)
                         continue;
                     object bitValue = itemToWrite.Value;
                             // Find item in values for this DM command
-                           XTERS232ItemValue itemValue = ln_values.Where(I => I.Tag.Name == bitItemDefinition.Number.ToString()).FirstOrDefault(); 
+                           XTERS232ItemValue itemValue = itemValues.Where(I => I.Tag.Name == bitItemDefinition.Number.ToString()).FirstOrDefault(); 
 
-                        // ln_values holds one entry per command number. Bit items that share a
+                        // itemValues holds one entry per command number. Bit items that share a
                         // Number patch the same array in turn. Each later one builds on the
                         // earlier patches rather than on the fresh read.
                         if (itemValue == null)
                         {
-                            itemValue = new XTERS232ItemValue(airSpeedCommandDefinition);
-                            ln_values.Add(itemValue);
+                            itemValue = new XTERS232ItemValue(registerDefinition);
+                            itemValues.Add(itemValue);
                             XTERS232ItemValueResult itemResult = res.Where(RC => RC.Tag.Name == bitItemDefinition.Number.ToString()).FirstOrDefault();
                             // Seeds the array from the read result for this command number.
                             itemValue.Value = itemResult.Value;
@@ -99,7 +99,7 @@ namespace SOLRELIO.XTERS232
           
                         //modify orig byte array
                         //get orig byte array
-                        orgBAC = itemValue.Value as byte[];
+                        originalBytes = itemValue.Value as byte[];
                         byte[] userByte = null;
                         var length = bitItemDefinition.Length;
 
@@ -131,34 +131,34 @@ namespace SOLRELIO.XTERS232
                             userByte = elements.ToArray();
                         }
                         // Copies userByte.Length bytes starting at Index, whatever Length says.
-                        // Index plus that count must stay within orgBAC.
+                        // Index plus that count must stay within originalBytes.
                         for (int i = bitItemDefinition.Index, j = 0; i < bitItemDefinition.Index + userByte.Length; i++, j++)
                         {
-                            orgBAC[i] = userByte[j];
+                            originalBytes[i] = userByte[j];
                         }
                         //equate the orig byte array in item value
-                        itemValue.Value = orgBAC;
+                        itemValue.Value = originalBytes;
                 }
 
                 // Continuous commands send all patched arrays in one write, and only the first
                 // diagnostic entry is returned. Otherwise each array is written on its own.
                 if (byteArrayCommandDefinition.IsContinuous)
                 {
-                    XTERS232ItemValueCollection kk = new XTERS232ItemValueCollection();
-                    XTERS232ItemResultCollection ll = null;
+                    XTERS232ItemValueCollection writeValues = new XTERS232ItemValueCollection();
+                    XTERS232ItemResultCollection writeResults = null;
                     DiagnosticInfoCollection diagnosticInfoCollection = null;
-                    foreach (XTERS232ItemValue XtersItem in ln_values)
+                    foreach (XTERS232ItemValue XtersItem in itemValues)
                     {
-                        kk.Add(XtersItem);
+                        writeValues.Add(XtersItem);
                     }
-                    status = _DataSource.Write(context, kk, out ll, out diagnosticInfoCollection);
+                    status = _DataSource.Write(context, writeValues, out writeResults, out diagnosticInfoCollection);
                     result.StatusCode = status.Code;
                     diagnosticInfo = ((List<DiagnosticInfo>)diagnosticInfoCollection)[0];
                 }
                 else
                 {
                     //Write
-                    foreach (XTERS232ItemValue XtersItem in ln_values)
+                    foreach (XTERS232ItemValue XtersItem in itemValues)
                     {
                         // The first failed write decides the status and result that are reported.
                         DiagnosticInfo writeDiagnostic;
@@ -208,10 +208,10 @@ namespace SOLRELIO.XTERS232
             {
                 try
                 {
-                    XTERS232CommandDefinition airSpeedCommandDefinition = (XTERS232CommandDefinition)_DataSource.XTERS232Configuration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
-                    if (airSpeedCommandDefinition != null)
+                    XTERS232CommandDefinition registerDefinition = (XTERS232CommandDefinition)_DataSource.XTERS232Configuration.GetDataItemDefinition(bitItemDefinition.Number.ToString());
+                    if (registerDefinition != null)
                     {
-                        var item = new XTERS232Item(airSpeedCommandDefinition);
+                        var item = new XTERS232Item(registerDefinition);
                         // Matching on Tag means a command shared by several bit items is read only
                         // once.
                         if (commands.Find(p => p.Tag == item.Tag) == null)

@@ -86,11 +86,11 @@ namespace SOLRELIO.XTERS232
                     // into register bits 4, 5 and 6.
                     for (int i = bitItemDefinition.Index; i - bitItemDefinition.Index < bitItemDefinition.Size; ++i)
                     {
-                        int num = 1 << i;
-                        int int32 = Convert.ToInt32(xters232ItemValue.Value);
+                        int bitMask = 1 << i;
+                        int registerValue = Convert.ToInt32(xters232ItemValue.Value);
                         // Each register bit is set or cleared to match its source bit, so bits
                         // outside the field stay as read.
-                        xters232ItemValue.Value = Convert.ToBoolean(bitArray.Get(index)) ? (object)(int32 | num) : (object)(int32 & ~num);
+                        xters232ItemValue.Value = Convert.ToBoolean(bitArray.Get(index)) ? (registerValue | bitMask) : (registerValue & ~bitMask);
                         ++index;
                     }
                 }
@@ -99,12 +99,12 @@ namespace SOLRELIO.XTERS232
                 // last write when all succeed.
                 if (definition.IsContinuous)
                 {
-                    XTERS232ItemValueCollection values1 = new XTERS232ItemValueCollection();
-                    XTERS232ItemResultCollection result1 = (XTERS232ItemResultCollection)null;
+                    XTERS232ItemValueCollection writeValues = new XTERS232ItemValueCollection();
+                    XTERS232ItemResultCollection writeResults = null;
                     DiagnosticInfoCollection diagnosticInfoCollection = null;
                     foreach (XTERS232ItemValue xters232ItemValue in itemValues)
-                        values1.Add(xters232ItemValue);
-                    statusCode = _DataSource.Write(context, values1, out result1, out diagnosticInfoCollection);
+                        writeValues.Add(xters232ItemValue);
+                    statusCode = _DataSource.Write(context, writeValues, out writeResults, out diagnosticInfoCollection);
                     result.StatusCode = (MessageId)statusCode.Code;
                     // Only the first diagnostic of the block write is returned.
                     diagnosticInfo = diagnosticInfoCollection[0];
@@ -148,21 +148,21 @@ namespace SOLRELIO.XTERS232
             XTERS232ItemCollection itemCollection = new XTERS232ItemCollection();
             values = new ItemValueResultCollection();
             diagnosticInfo = new DiagnosticInfo();
-            XTERS232CommandDefinition dataItemDefinition1 = _DataSource.XTERS232Configuration.GetDataItemDefinition(itemToRead.Name);
+            XTERS232CommandDefinition dataItemDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(itemToRead.Name);
             ItemValueResult itemValueResult = new ItemValueResult(new ItemIdentifier(itemToRead.Name), MessageId.S_OK)
             {
                 ClientHandle = itemToRead.ClientHandle,
                 ServerHandle = itemToRead.ServerHandle
             };
-            DiagnosticInfo diagnosticInfo1 = new DiagnosticInfo(MessageId.S_OK);
-            foreach (BitItemDefinition child in (IEnumerable<IConfigurationElement>)((ConfigurationElement)dataItemDefinition1).GetChildren())
+            DiagnosticInfo statusInfo = new DiagnosticInfo(MessageId.S_OK);
+            foreach (BitItemDefinition child in (IEnumerable<IConfigurationElement>)((ConfigurationElement)dataItemDefinition).GetChildren())
             {
                 try
                 {
-                    XTERS232CommandDefinition dataItemDefinition2 = _DataSource.XTERS232Configuration.GetDataItemDefinition(child.Number.ToString());
-                    if (dataItemDefinition2 != null)
+                    XTERS232CommandDefinition registerDefinition = _DataSource.XTERS232Configuration.GetDataItemDefinition(child.Number.ToString());
+                    if (registerDefinition != null)
                     {
-                        XTERS232Item itemdata = new XTERS232Item(dataItemDefinition2);
+                        XTERS232Item itemdata = new XTERS232Item(registerDefinition);
                         if (itemCollection.Find((Predicate<XTERS232Item>)(p => p.Tag == itemdata.Tag)) == null)
                             itemCollection.Add(itemdata);
                     }
@@ -173,11 +173,11 @@ namespace SOLRELIO.XTERS232
                 {
                     Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Write:CompositeIntegerWriteCommand", (Exception)ex);
                     itemValueResult.StatusCode = (MessageId)ex.StatusCode;
-                    diagnosticInfo1 = ex.DiagnosticInfo;
+                    statusInfo = ex.DiagnosticInfo;
                 }
             }
             values.Add(itemValueResult);
-            diagnosticInfo = diagnosticInfo1;
+            diagnosticInfo = statusInfo;
             return itemCollection;
         }
 
