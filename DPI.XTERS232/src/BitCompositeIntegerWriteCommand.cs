@@ -85,7 +85,7 @@ namespace SOLRELIO.XTERS232
                             byte[] data = xters232ItemValueResult.Value as byte[];
                             // Register bytes are read big-endian, e.g. {0x01, 0x02} gives 0x0102 =
                             // 258.
-                            xters232ItemValue.Value = (object)ConvertToInteger(data);
+                            xters232ItemValue.Value = ConvertToInteger(data);
                         }
                         int bitMask = 1 << ((ComparisionExpressionDefinition)bitItemDefinition).Index;
                         int registerValue = Convert.ToInt32(xters232ItemValue.Value);
@@ -129,7 +129,7 @@ namespace SOLRELIO.XTERS232
             }
             catch (ConfigurationException ex)
             {
-                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::Write Item {0} is failed" + itemToWrite.Name, (Exception)ex);
+                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::Write Item {0} is failed" + itemToWrite.Name, ex);
                 result.StatusCode = (MessageId)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }
@@ -175,7 +175,7 @@ namespace SOLRELIO.XTERS232
                     }
                     catch (ConfigurationException ex)
                     {
-                        Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::GetXTERS232ItemCollection. XTERS232DataItemDefinition is not found for {0} " + bitItemDefinition.Number.ToString(), (Exception)ex);
+                        Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::GetXTERS232ItemCollection. XTERS232DataItemDefinition is not found for {0} " + bitItemDefinition.Number.ToString(), ex);
                         itemValueResult.StatusCode = (MessageId)ex.StatusCode;
                         statusInfo = ex.DiagnosticInfo;
                     }

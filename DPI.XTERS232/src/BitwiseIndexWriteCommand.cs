@@ -36,7 +36,7 @@ namespace SOLRELIO.XTERS232
             {
                 if (!(_DataSource.XTERS232Configuration.GetDataItemDefinition(itemToWrite.Name) is BitIndexCommandDefinition definition))
                 {
-                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("BitwiseIndexWriteCommand::Write: XTERS232BitIndexCommandDefinition is not defined for {0}", (object)itemToWrite.Name));
+                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("BitwiseIndexWriteCommand::Write: XTERS232BitIndexCommandDefinition is not defined for {0}", itemToWrite.Name));
                     return statusCode;
                 }
                 // The DataItem element names the register that holds the bit. Without it there is
@@ -69,17 +69,17 @@ namespace SOLRELIO.XTERS232
                     result.StatusCode = (MessageId)singleResult.StatusCode;
                     if (!StatusCode.IsGood(statusCode))
                     {
-                        Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("BitwiseIndexWriteCommand::Write: Write item {0} is failed ", (object)((ConfigurationElement)definition).Name));
+                        Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("BitwiseIndexWriteCommand::Write: Write item {0} is failed ", ((ConfigurationElement)definition).Name));
                     }
                 }
                 else
                 {
-                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("BitwiseIndexWriteCommand::Write: Read item {0} before Write is failed ", (object)((ConfigurationElement)definition).Name));
+                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("BitwiseIndexWriteCommand::Write: Read item {0} before Write is failed ", ((ConfigurationElement)definition).Name));
                 }
             }
             catch (ConfigurationException ex)
             {
-                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Read:BitwiseIndexWriteCommand", (Exception)ex);
+                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Read:BitwiseIndexWriteCommand", ex);
                 result.StatusCode = (MessageId)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }

@@ -42,7 +42,7 @@ namespace SOLRELIO.XTERS232
                 statusCode = _DataSource.Read(context, itemCollection, out results, out diagnosticInfos);
                 if (!StatusCode.IsGood(statusCode))
                 {
-                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: Read Item {0} before write is failed.", (object)itemToWrite.Name));
+                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: Read Item {0} before write is failed.", itemToWrite.Name));
                     return statusCode;
                 }
 
@@ -55,7 +55,7 @@ namespace SOLRELIO.XTERS232
                 List<XTERS232ItemValue> itemValues = new List<XTERS232ItemValue>();
                 if (!(_DataSource.XTERS232Configuration.GetDataItemDefinition(itemToWrite.Name) is CompositeIntegerCommandDefinition definition) || definition.BitItemDefinitions == null)
                 {
-                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: XTERS232CompositeIntegerCommandDefinition is not defined for {0}.", (object)itemToWrite.Name));
+                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: XTERS232CompositeIntegerCommandDefinition is not defined for {0}.", itemToWrite.Name));
                     statusCode = StatusCode.Bad;
                     return statusCode;
                 }
@@ -74,12 +74,12 @@ namespace SOLRELIO.XTERS232
                         XTERS232ItemValueResult xters232ItemValueResult = results.Where<XTERS232ItemValueResult>((Func<XTERS232ItemValueResult, bool>)(RC => ((ConfigurationElement)RC.Tag).Name == bitItemDefinition.Number.ToString())).FirstOrDefault<XTERS232ItemValueResult>();
                         if (xters232ItemValueResult == null)
                         {
-                            Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: Read result is not found for {0}.", (object)bitItemDefinition.Number.ToString()));
+                            Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: Read result is not found for {0}.", bitItemDefinition.Number.ToString()));
                             statusCode = StatusCode.Bad;
                             return statusCode;
                         }
                         byte[] data = xters232ItemValueResult.Value as byte[];
-                        xters232ItemValue.Value = (object)ConvertToInteger(data);
+                        xters232ItemValue.Value = ConvertToInteger(data);
                     }
                     // Copies Size bits from the value into register bits Index through
                     // Index+Size-1. Example: Index 4 and Size 3 take the next three value bits
@@ -123,11 +123,11 @@ namespace SOLRELIO.XTERS232
                     }
                 }
                 if (!StatusCode.IsGood(statusCode))
-                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: Write is failed for {0}.", (object)itemToWrite.Name));
+                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::Write: Write is failed for {0}.", itemToWrite.Name));
             }
             catch (ConfigurationException ex)
             {
-                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception Captured:", (Exception)ex);
+                Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception Captured:", ex);
                 result.StatusCode = (MessageId)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }
@@ -167,11 +167,11 @@ namespace SOLRELIO.XTERS232
                             itemCollection.Add(itemdata);
                     }
                     else
-                        Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::GetXTERS232ItemCollection. XTERS232DataItemDefinition is not found for {0} ", (object)child.Number.ToString()));
+                        Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, string.Format("CompositeIntegerWriteCommand::GetXTERS232ItemCollection. XTERS232DataItemDefinition is not found for {0} ", child.Number.ToString()));
                 }
                 catch (ConfigurationException ex)
                 {
-                    Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Write:CompositeIntegerWriteCommand", (Exception)ex);
+                    Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Write:CompositeIntegerWriteCommand", ex);
                     itemValueResult.StatusCode = (MessageId)ex.StatusCode;
                     statusInfo = ex.DiagnosticInfo;
                 }
