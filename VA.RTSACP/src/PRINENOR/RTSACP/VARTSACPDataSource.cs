@@ -86,7 +86,7 @@ namespace PRINENOR.RTSACP
         /// <summary>
         /// Start polling thread
         /// </summary>
-        private bool _StartPollingThread = false;
+        private bool _StopPollingThread = false;
 
 
       /// <summary>
@@ -783,7 +783,7 @@ namespace PRINENOR.RTSACP
         {
             // Pausing also sets the flag that ends the polling thread's loop. It clears the
             // one-time and auto stop state, so the next start polls everything again.
-            _StartPollingThread = PausePollingThread = true;
+            _StopPollingThread = PausePollingThread = true;
             OneTimeReadCompleted = IsAutoStopAfterOneCompleRead = CanReadAndUpdate= false;
         }
 
@@ -807,7 +807,7 @@ namespace PRINENOR.RTSACP
             try
             {
                 // A thread already told to end is waited for, so a new one can start.
-                if (_PollingThread != null && _StartPollingThread && _PollingThread != Thread.CurrentThread)
+                if (_PollingThread != null && _StopPollingThread && _PollingThread != Thread.CurrentThread)
                 {
                     _PollingThread.Join();
                 }
@@ -817,7 +817,7 @@ namespace PRINENOR.RTSACP
                 if (_PollingThread == null || !_PollingThread.IsAlive)
                 {
                     // The one-time group is pushed to subscribers again after a restart.
-                    OneTimeReadUpdateCompleted = _StartPollingThread = false;
+                    OneTimeReadUpdateCompleted = _StopPollingThread = false;
                     _VARTSACPRegisters = new List<VARTSACPRegister>();
                     _PollingThread = new Thread(new ThreadStart(PollingAlgorithmThread));
                     _PollingThread.IsBackground = true;
@@ -846,7 +846,7 @@ namespace PRINENOR.RTSACP
         public override void Disconnect()
         {
             // Disconnect ends the polling loop before the base connection is closed.
-            _StartPollingThread = PausePollingThread = true;
+            _StopPollingThread = PausePollingThread = true;
             CanReadAndUpdate = false;
             base.Disconnect();
         }
@@ -1240,7 +1240,7 @@ namespace PRINENOR.RTSACP
                     PollingRangeDefinition pollingRange = (PollingRangeDefinition)element;
 
                     //Break If user cancel the polling (or) read failed
-                    if ((_StartPollingThread || PausePollingThread || StatusCode.IsError(statusCode)))
+                    if ((_StopPollingThread || PausePollingThread || StatusCode.IsError(statusCode)))
                     {
                         break;
                     }
@@ -1394,7 +1394,7 @@ namespace PRINENOR.RTSACP
 
                 // The thread runs until the stop flag is set by PausePolling or Disconnect. While
                 // paused it sleeps 30 ms between checks.
-                while (!_StartPollingThread)
+                while (!_StopPollingThread)
                 {
                     if (!_PausePollingThread)
                     {
