@@ -7,7 +7,7 @@ using Xunit;
 namespace DPI.DTMCore.Tests
 {
     /// <summary>
-    /// Job 40, channels and data-set lock as a frame sees them.
+    /// Channels and data-set lock as a frame sees them.
     /// </summary>
     public class ChannelAndDataSetTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace DPI.DTMCore.Tests
 {
     /// <summary>
-    /// Job 40, persistence: the DTM's data saved into the frame's stream or property bag and loaded
+    /// Persistence: the DTM's data saved into the frame's stream or property bag and loaded
     /// back.
     /// </summary>
     public class PersistenceTests

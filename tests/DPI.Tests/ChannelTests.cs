@@ -65,7 +65,7 @@ namespace DPI.Tests
     }
 
     /// <summary>
-    /// Jobs 22 and 23: the channel factory by CONNECTIONTYPE, and the channel request queue.
+    /// The channel factory by CONNECTIONTYPE, and the channel request queue.
     /// </summary>
     public class ChannelTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace DPI.Tests
 {
     /// <summary>
-    /// Job 21: the XML configuration loader: sections registered by type name, includes, typed
+    /// The XML configuration loader: sections registered by type name, includes, typed
     /// elements built through TypeLoader, refine/remove/insert of elements.
     /// </summary>
     public class ConfigurationTests : IDisposable

@@ -72,7 +72,7 @@ namespace DPI.Tests
     }
 
     /// <summary>
-    /// Job 24: DataSource read/write scheduling, the write overloads, the parameter cache and the
+    /// DataSource read/write scheduling, the write overloads, the parameter cache and the
     /// FDA load with its upload/download order.
     /// </summary>
     public class DataSourceTests

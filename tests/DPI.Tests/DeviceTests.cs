@@ -12,7 +12,7 @@ using Xunit;
 namespace DPI.Tests
 {
     /// <summary>
-    /// Job 25 (device object, non-UI paths) and job 26's feature gating: the Generic device's FDA
+    /// The device object (non-UI paths) and its feature gating: the Generic device's FDA
     /// loaded by the device, reads through its data source into variables, bindable data items
     /// built by the container, feature expressions and the audit log.
     /// </summary>

@@ -25,7 +25,7 @@ namespace DPI.Tests
     }
 
     /// <summary>
-    /// Job 26: localization from Languages/en-US/Application.lang, the value formatters the FDA
+    /// Localization from Languages/en-US/Application.lang, the value formatters the FDA
     /// names, and parameter packing.
     /// </summary>
     public class LocalizationTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace DPI.Tests
 {
     /// <summary>
-    /// Job 22 for the RTS-ACP, XTE RS232, HART, FF and AMS connection types: the program's own path
+    /// The RTS-ACP, XTE RS232, HART, FF and AMS connection types: the program's own path
     /// (ChannelFactory by CONNECTIONTYPE) finds each channel in the shipped
     /// Repositories/DeviceRegistry.xml and loads its provider, finder and connector, and the
     /// device that answers on it has a data source with its data file beside the program.

@@ -5,7 +5,7 @@ using Xunit;
 namespace DPI.Tests
 {
     /// <summary>
-    /// Job 20: device registry lookup from the shipped Repositories/DeviceRegistry.xml.
+    /// Device registry lookup from the shipped Repositories/DeviceRegistry.xml.
     /// </summary>
     public class RegistryTests
     {

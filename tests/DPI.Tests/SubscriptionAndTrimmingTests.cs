@@ -11,7 +11,7 @@ using Xunit;
 namespace DPI.Tests
 {
     /// <summary>
-    /// Job 27: subscriptions read their items through the device and update its variables; the
+    /// Subscriptions read their items through the device and update its variables; the
     /// RTS user-level trimming of the FDA from a register map.
     /// </summary>
     public class SubscriptionAndTrimmingTests

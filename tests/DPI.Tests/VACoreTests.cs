@@ -9,7 +9,7 @@ using Xunit;
 namespace DPI.Tests
 {
     /// <summary>
-    /// Job 29: the VA.Core configuration element classes read from device XML by the loader.
+    /// The VA.Core configuration element classes read from device XML by the loader.
     /// (VAEnumDataItem is a DataItem, whose brushes need WPF: it does not load under Mono.)
     /// </summary>
     public class VACoreTests

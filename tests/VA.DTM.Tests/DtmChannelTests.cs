@@ -10,7 +10,7 @@ using Xunit;
 namespace VA.DTM.Tests
 {
     /// <summary>
-    /// Job 40, the service-side DTM channels (solrelio.dtm.ff / solrelio.dtm.hart): a query put on
+    /// The service-side DTM channels (solrelio.dtm.ff / solrelio.dtm.hart): a query put on
     /// the channel goes to the DTM through OnDTMExecuteCommandEvent, and the DTM's answer completes it.
     /// </summary>
     public class DtmChannelTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace VA.DTM.Tests
 {
     /// <summary>
-    /// Job 40, the DTM's life cycle as an FDT frame drives it: create, InitNew, Environment,
+    /// The DTM's life cycle as an FDT frame drives it: create, InitNew, Environment,
     /// InitNew(device type), Config, and the user levels that may change the device.
     /// </summary>
     public class DtmLifecycleTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace VA.DTM.Tests
 {
     /// <summary>
-    /// Job 40 online for FF: the DTM connects through the frame's FF communication DTM (connect,
+    /// The DTM online for FF: it connects through the frame's FF communication DTM (connect,
     /// SM Identify, FMS Initiate), builds its device model from DeviceRegistry (solrelio.dtm.ff),
     /// validates the device and uploads and downloads its parameters by FMS index.
     /// </summary>

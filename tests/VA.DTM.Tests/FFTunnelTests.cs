@@ -13,7 +13,7 @@ using Xunit;
 namespace VA.DTM.Tests
 {
     /// <summary>
-    /// Job 40, the FF command tunnel: a packed DTM FF frame (subindex, index, data) goes through the
+    /// The FF command tunnel: a packed DTM FF frame (subindex, index, data) goes through the
     /// FF transaction manager as an FMS read or write to the frame's communication DTM.
     /// </summary>
     public class FFTunnelTests : IDisposable

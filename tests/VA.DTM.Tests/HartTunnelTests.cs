@@ -12,7 +12,7 @@ using Xunit;
 namespace VA.DTM.Tests
 {
     /// <summary>
-    /// Job 40, the HART command tunnel: a query with a HART frame goes through the transaction
+    /// The HART command tunnel: a query with a HART frame goes through the transaction
     /// manager as an FDT DataExchangeRequest to the frame's communication DTM, and the device's
     /// answer comes back into the query result.
     /// </summary>

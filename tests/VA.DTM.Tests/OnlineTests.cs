@@ -12,7 +12,7 @@ using Xunit;
 namespace VA.DTM.Tests
 {
     /// <summary>
-    /// Job 40 online: the DTM connects through the frame's HART communication DTM, builds its
+    /// The DTM online: it connects through the frame's HART communication DTM, builds its
     /// device model from DeviceRegistry (solrelio.dtm.hart) and works on the simulated device.
     /// </summary>
     public class OnlineTests
