@@ -1174,14 +1174,14 @@ namespace PRINENOR.Device
                protocolModeView = new PRINENOR.Controls.Views.ProtocolModeView(UnityContainer, _EventAggregator, this, objectValue);
                bool isProtocolModeChanged = protocolModeView.ViewModel.IsProtocolModeChanged();
                // Good is returned only when the view reports a change and is closed. Every other
-               // case gives IsCancelled, and Bad is never produced here.
+               // case gives Cancelled, and Bad is never produced here.
                if (isProtocolModeChanged && protocolModeView.ViewModel.IsClosed)
                {
                    statusCode = isProtocolModeChanged ? StatusCode.Good : StatusCode.Bad;
                }
                else
                {
-                   statusCode = StatusCode.IsCancelled;
+                   statusCode = StatusCode.Cancelled;
                }
                protocolModeView.Dispose();
                protocolModeView = null;

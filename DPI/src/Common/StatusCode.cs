@@ -336,7 +336,7 @@ namespace SOLRELIO.Common
             }
         }
 
-        public static StatusCode IsCancelled
+        public static StatusCode Cancelled
         {
             get
             {
