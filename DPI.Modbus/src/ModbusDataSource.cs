@@ -731,7 +731,7 @@ namespace SOLRELIO.Modbus
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + response.StatusCode);
                             break;
                         }
-                    case FDAStatusCodes.BadDataLost:
+                    case 0x809D0000u:
                         {
                             SetCommunicationStatus(1);
                             Log.Error("Failed to get data from device for register " + reqFrame.Address.ToString() + " due to insufficient data.. Error Code " + response.StatusCode);
@@ -847,7 +847,7 @@ namespace SOLRELIO.Modbus
                             Log.Debug(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Failed to get data from device for register " + reqFrame.Address.ToString() + " due to timeout.. Error Code " + response.StatusCode);
                             break;
                         }
-                    case FDAStatusCodes.BadDataLost:
+                    case 0x809D0000u:
                         {
                             if (!ignoreSettingCommunicationStatus)
                             {
@@ -1020,7 +1020,7 @@ namespace SOLRELIO.Modbus
                         if (response.Data != null && response.Data.Length <= 3)
                         {
                             Log.Error("Device returned insufficient data during write Response length : " + response.Data.Length.ToString());
-                            returnValue = new StatusCode(FDAStatusCodes.BadDataLost);
+                            returnValue = new StatusCode(0x809D0000u);
                             break;
                         }
                         try
@@ -1060,7 +1060,7 @@ namespace SOLRELIO.Modbus
                         Log.Error("Failed to write data to device due to timeout.. Error Code " + response.StatusCode);
                         break;
                     }
-                case FDAStatusCodes.BadDataLost:
+                case 0x809D0000u:
                     {
                         Log.Error("Failed to write data to device due to insufficient data.. Error Code " + response.StatusCode);
                         break;
@@ -1168,7 +1168,7 @@ namespace SOLRELIO.Modbus
                         if (response.Data != null && response.Data.Length <= 3)
                         {
                             Log.Error("Device returned insufficient data during write Response length : " + response.Data.Length.ToString());
-                            returnValue = new StatusCode(FDAStatusCodes.BadDataLost);
+                            returnValue = new StatusCode(0x809D0000u);
                             break;
                         }
                         try
@@ -1203,7 +1203,7 @@ namespace SOLRELIO.Modbus
                         Log.Error("Failed to write data to device due to timeout.. Error Code " + response.StatusCode);
                         break;
                     }
-                case FDAStatusCodes.BadDataLost:
+                case 0x809D0000u:
                     {
                         Log.Error("Failed to write data to device due to insufficient data.. Error Code " + response.StatusCode);
                         break;

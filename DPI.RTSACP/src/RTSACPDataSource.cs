@@ -870,7 +870,7 @@ namespace SOLRELIO.RTSACP
                         // require it to still be Good.
                         if (itemValueResultCollection[groupIndex].Value == null && statusCode.Code == StatusCode.Good.Code)
                         {
-                            statusCode.Code = FDAStatusCodes.BadConfigurationError;
+                            statusCode.Code = 0x80890000;
                         }
                         else if (itemValueResultCollection[groupIndex].Value != null && itemValueResultCollection[groupIndex].StatusCode != StatusCode.Good && statusCode.Code == StatusCode.Good.Code)
                         {

@@ -437,7 +437,7 @@ namespace PRINENOR.RTSACP
                                 if (commandResultCollection[commandResultIndex].Value == null &&
                                     statusCode.Code == StatusCode.Good.Code)
                                 {
-                                    statusCode.Code = FDAStatusCodes.BadConfigurationError;
+                                    statusCode.Code = 0x80890000u;
                                 }
 
                                 // A value carrying a non-good status sets the overall code only
