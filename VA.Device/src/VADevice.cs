@@ -584,14 +584,20 @@ namespace PRINENOR.Device
                             _ProgressWindow = new VAProgressWindow(UnityContainer);
                             _ProgressWindow.AttachWorker(_WorkerThread);
                         }
-                        // When ShowWriteProgress is false, nothing blocks after RunWorkerAsync.
-                        // Invoke returns while the worker may still be running, and the status and
-                        // results read below are whatever the fields held at that moment.
+                        // Without the progress window, a dispatcher frame takes the place of
+                        // ShowDialog: it runs until the worker completes, so the status and
+                        // results read below are this write's.
                         _WorkerThread.RunWorkerAsync(arguments);
 
                         if (ShowWriteProgress)
                         {
                             _ProgressWindow.ShowDialog();
+                        }
+                        else
+                        {
+                            System.Windows.Threading.DispatcherFrame frame = new System.Windows.Threading.DispatcherFrame();
+                            _WorkerThread.RunWorkerCompleted += delegate { frame.Continue = false; };
+                            System.Windows.Threading.Dispatcher.PushFrame(frame);
                         }
                     }
                     else
