@@ -88,11 +88,14 @@ namespace SOLRELIO.Modbus
         /// <returns>Returns the modbus frame filled with modbus location, count and data information.</returns>
         public ModbusFrame BuildFrame(int address, ModbusItemValueCollection itemCollection)
         {
-            // A single item is sent through the one-item overload instead of a multiple-write
-            // frame.
+            // A single item is sent through the one-item write overload instead of a
+            // multiple-write frame.
             if (itemCollection.Count == 1)
             {
-                return BuildFrame(address, itemCollection.FirstOrDefault());
+                using (var writeFrameBuilder = new ModbusWriteRequestFrameBuilder(_DataSource))
+                {
+                    return writeFrameBuilder.BuildFrame(address, itemCollection.FirstOrDefault());
+                }
             }
             // Count is read above before this null check, so a null collection fails there first.
             Util.Guard.CollectionNotNullOrEmpty(itemCollection, "itemCollection");

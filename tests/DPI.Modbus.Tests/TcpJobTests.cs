@@ -83,6 +83,22 @@ namespace DPI.Modbus.Tests
             Assert.Equal("Remote", values[1].Value);
         }
         [Fact]
+        public void OneItemWrittenThroughTheMultipleWriteFrameBuilderIsAWrite()
+        {
+            // The multiple write frame of the read frame builder, given a single item.
+            Type type = typeof(ModbusFrame).Assembly.GetType("SOLRELIO.Modbus.ModbusReadRequestFrameBuilder");
+            object builder = Activator.CreateInstance(type, new object[] { _DataSource });
+            ModbusItemValueCollection items = new ModbusItemValueCollection();
+            items.Add(new ModbusItemValue(_DataSource.ModbusConfiguration.GetDataItemDefinition("Setpoint"), 555));
+            ModbusFrame frame = (ModbusFrame)type.GetMethod("BuildFrame", new[] { typeof(int), typeof(ModbusItemValueCollection) }).Invoke(builder, new object[] { 1, items });
+
+            ModbusFrame response;
+            DiagnosticInfo info;
+            Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), frame, out response, out info)));
+            Assert.Equal(555, _Slave.GetHoldingRegister(100));
+        }
+
+        [Fact]
         public void WriteToAReadOnlyItemAndAnUnknownItemAreRefused()
         {
             int requests = _Slave.RequestCount;
