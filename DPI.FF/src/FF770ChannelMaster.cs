@@ -572,6 +572,9 @@ namespace SOLRELIO.FF
 
             try
             {
+                // The node is cleared first, so a request that resolves no parameter fails in
+                // Receive instead of acting on the previous request's node.
+                _Node = null;
                 // Get the current request and read the index and subindex
                 if (CurrentRequest == null)
                 {
@@ -633,8 +636,6 @@ namespace SOLRELIO.FF
                         break;
                 }
 
-                // The node is left unchanged when a guard above returns early, so Receive can act
-                // on the previous request's node.
                 _Node = block.GetParameterByIndex(paramIndex);
             }
             catch (Exception ex)

@@ -46,6 +46,33 @@ namespace DPI.FF.Tests
         }
 
         [Fact]
+        public void AParameterOfNoBlockIsNotReadAfterAnEarlierRead()
+        {
+            FFDataSourceTests.Init();
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
+            properties["PORT"] = "770";
+            properties["FFDEVICEID"] = "564100 0001 VAFF0001";
+            properties["ADDRESS"] = "20";
+            properties["MODBUSSLAVEADDRESS"] = "1";
+            properties["ISPOWERMODEENABLED"] = "true";
+            FFDataSource dataSource = new FFDataSource(properties);
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
+            dataSource.Initialize();
+
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("VA_SetpointRead"));
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), items, out values, out diagnostics)));
+
+            // no block of the device starts at directory index 1300
+            items = new ItemCollection();
+            items.Add(new Item("VA_MissingBlockValue"));
+            Assert.False(StatusCode.IsGood(dataSource.Read(new OperationContext(), items, out values, out diagnostics)));
+        }
+
+        [Fact]
         public void DeviceSearchOverThe770FindsTheDeviceAndPowersTheSegment()
         {
             FFDataSourceTests.Init();
