@@ -349,17 +349,23 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
         }
 
         /// <summary>
-        /// Limits the offline data file to string dictionaries.
+        /// Limits the offline data file to string dictionaries: the dictionary, its entries and
+        /// its default comparer, with string type arguments only.
         /// </summary>
         private sealed class OfflineDataBinder : SerializationBinder
         {
+            private static readonly Type[] AllowedTypes = { typeof(string), typeof(Dictionary<string, string>),
+                typeof(KeyValuePair<string, string>), typeof(KeyValuePair<string, string>[]), EqualityComparer<string>.Default.GetType() };
+
             public override Type BindToType(string assemblyName, string typeName)
             {
                 if (assemblyName != null && typeName != null
                     && assemblyName.StartsWith("mscorlib", StringComparison.Ordinal)
                     && (typeName == "System.String" || typeName.StartsWith("System.Collections.Generic.", StringComparison.Ordinal)))
                 {
-                    return Type.GetType(typeName + ", " + assemblyName);
+                    Type type = Type.GetType(typeName + ", " + assemblyName);
+                    if (Array.IndexOf(AllowedTypes, type) >= 0)
+                        return type;
                 }
                 throw new SerializationException("Unexpected type in offline data: " + typeName);
             }

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Ionic.Zip;
 using PRINENOR.LorsaVan.LorsaVanUpdater;
 using SOLRELIO.Common;
@@ -95,6 +98,36 @@ namespace LorsaVanUpdater.Tests
                     Assert.Equal("binary", System.Text.Encoding.UTF8.GetString(content.ToArray()));
                 }
                 File.Delete(zipPath);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void OfflineData_ReadsStringDictionaryAndRefusesOtherTypes()
+        {
+            string root = Updater.NewFolder();
+            try
+            {
+                using (FileStream file = File.Create(Path.Combine(root, "OfflineLorsaVanUpdateInfo.txt")))
+                {
+                    new BinaryFormatter().Serialize(file, new Dictionary<string, string> { { "LorsaVan Previous Version", "1.0.0.0" } });
+                }
+                LorsaVanUpdateWindow window = Updater.Create(ApplicationType.OFFLINE_SOLO_UPDATESELF, root, root);
+                Updater.Set(window, "LorsaVanOfflineUpdatePath", root);
+                Updater.Set(window, "OfflineCultureCodeList", new List<string>());
+                Updater.Call(window, "ReadLicenseData");
+                Assert.Equal("1.0.0.0", Updater.Get<string>(window, "CurrentVersion"));
+
+                // A collection of other element types is refused by the same binder.
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = (SerializationBinder)Activator.CreateInstance(typeof(LorsaVanUpdateWindow).GetNestedType("OfflineDataBinder", BindingFlags.NonPublic));
+                MemoryStream other = new MemoryStream();
+                new BinaryFormatter().Serialize(other, new Dictionary<string, int> { { "count", 1 } });
+                other.Position = 0;
+                Assert.Throws<SerializationException>(() => formatter.Deserialize(other));
             }
             finally
             {
