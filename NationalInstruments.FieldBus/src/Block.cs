@@ -249,7 +249,7 @@ namespace NationalInstruments.FieldBus
 						// unmarked, so the sweep drops it.
 						continue;
 				}
-            Parameter param = Parameter.CreateInstance(newDataType);
+            Parameter param = Parameter.CreateInstance(newDataType, this);
             if (param == null)
             {
                throw new FBNotFoundException();
@@ -456,7 +456,7 @@ namespace NationalInstruments.FieldBus
                throw new FBUnknownException();
          }
 
-         Parameter param = Parameter.CreateInstance(paramType);
+         Parameter param = Parameter.CreateInstance(paramType, this);
          if (param == null)
          {
             throw new FBNotFoundException();
@@ -563,7 +563,7 @@ namespace NationalInstruments.FieldBus
                throw new FBUnknownException();
          }
 
-         Parameter param = Parameter.CreateInstance(paramType);
+         Parameter param = Parameter.CreateInstance(paramType, this);
          if (param == null)
          {
             throw new FBNotFoundException();

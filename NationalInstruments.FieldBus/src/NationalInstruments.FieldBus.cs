@@ -142,7 +142,7 @@ namespace NationalInstruments.FieldBus
 
 			// CreateInstance returns null for an object type it cannot map, which is reported as
 			// not found.
-			Parameter parameter = Parameter.CreateInstance(objTypeList_t);
+			Parameter parameter = Parameter.CreateInstance(objTypeList_t, this);
 			if(parameter == null)
 			{
 				throw new FBNotFoundException();
@@ -238,7 +238,7 @@ namespace NationalInstruments.FieldBus
 					throw new FBUnknownException();
 			}
 
-			Parameter parameter = Parameter.CreateInstance(objectTypeList_t);
+			Parameter parameter = Parameter.CreateInstance(objectTypeList_t, this);
 			if(parameter == null)
 			{
 				throw new FBNotFoundException();

@@ -384,7 +384,7 @@ namespace NationalInstruments.FieldBus {
 					throw new FBUnknownException();
 			}
 			//Create a parameter from the parameter factory.
-			Parameter newParameter = Parameter.CreateInstance (TypeData);
+			Parameter newParameter = Parameter.CreateInstance (TypeData, this);
 			// The factory returns null for object codes it has no class for, and that case is
 			// reported as not found.
 			if (newParameter == null) {
@@ -487,7 +487,7 @@ namespace NationalInstruments.FieldBus {
 					throw new FBUnknownException() ;
 			}
 
-			Parameter newParameter = Parameter.CreateInstance (TypeData) ;
+			Parameter newParameter = Parameter.CreateInstance (TypeData, this) ;
 			if (newParameter == null) {
 				throw new FBNotFoundException() ; 
 			}

@@ -64,9 +64,10 @@ namespace NationalInstruments.FieldBus.ParameterHandler {
 
 		//////////////////////////////////////
 		//Factory Method
-		internal static Parameter CreateInstance (nifObjTypeList_t TypeData) {
+		internal static Parameter CreateInstance (nifObjTypeList_t TypeData, FBObject parent) {
 			// Only these nine object codes produce a parameter, and every other code returns null.
-			// The structured and variable kinds also receive the type data.
+			// The structured and variable kinds also receive the type data, and a variable list
+			// also the parent, whose descriptor it needs to look up its members while it is built.
 			switch ((ParameterType)TypeData.objectCode) {
 				case ParameterType.ODT_DOMAIN :
 					return new DomainParameter() ;
@@ -85,7 +86,7 @@ namespace NationalInstruments.FieldBus.ParameterHandler {
 				case ParameterType.ODT_RECORD :
 					return new RecordParameter (TypeData) ;
 				case ParameterType.ODT_VARLIST :
-					return new VarListParameter(TypeData) ;
+					return new VarListParameter(TypeData, parent) ;
 				default :
 					return null ;
 			}

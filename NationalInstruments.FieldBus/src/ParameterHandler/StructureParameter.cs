@@ -620,9 +620,10 @@ namespace NationalInstruments.FieldBus.ParameterHandler
 		//	Output:			None
 		//
 		//--------------------------------------------------------------------
-		internal VarListParameter(nifObjTypeList_t TypeData)
+		internal VarListParameter(nifObjTypeList_t TypeData, FBObject parent)
 		{
 			type = ParameterType.ODT_VARLIST;
+			this.parent = parent;
 
 			subParameters = new Parameter[TypeData.allElems.Length];
 			ErrorCode	retVal;
@@ -704,7 +705,7 @@ namespace NationalInstruments.FieldBus.ParameterHandler
 					default :
 						throw new FBUnknownException();
 				}				
-				subParameters[j] = Parameter.CreateInstance(objType);
+				subParameters[j] = Parameter.CreateInstance(objType, parent);
 				subParameters[j].name = tem;
 				subParameters[j].size = (short)TypeData.allElems[j].objSize;
 				subParameters[j].parent = parent;
