@@ -229,6 +229,8 @@ namespace PRINENOR.Modbus
                                 actualRegistersRead = maxRegisterToRead;
                                 currentRegisterCount = currentRegisterCount + actualRegistersRead;
                                 ExportedRegisterCount = ExportedRegisterCount + actualRegistersRead;
+                                EmptyData = new byte[maxRegisterToRead * 2];
+                                WriteToDataStream(EmptyData, startAddress);
                                 if ((startAddress + maxRegisterToRead) > endAddress)
                                 {
                                     maxRegisterToRead = endAddress - startAddress;
@@ -237,12 +239,6 @@ namespace PRINENOR.Modbus
                                 {
                                     startAddress = startAddress + maxRegisterToRead;
                                 }
-
-
-                                EmptyData = new byte[maxRegisterToRead * 2];
-
-                                WriteToDataStream(EmptyData, startAddress);
-
                             }
                             else
                             {

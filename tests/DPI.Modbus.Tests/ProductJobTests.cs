@@ -146,6 +146,33 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void ExportMapWritesZerosAtTheAddressesOfShortChunksThatFail()
+        {
+            string config = Path.Combine(Path.GetTempPath(), "modbus-export-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(config, File.ReadAllText(TestSetup.ConfigurationPath).Replace("</taskSection>",
+                "<add typeof=\"exportMapTask\" name=\"Pairs\" type=\"PRINENOR.Modbus.VAExportMapTask, VA.Modbus\">"
+                + "<add typeof=\"registerRange\" name=\"A\" startAddress=\"100\" endAddress=\"105\" registersPerTransaction=\"2\" /></add></taskSection>"));
+            _Slave.SetHoldingRegister(101, 5);
+            _Slave.MappedRegisters = 102;
+            try
+            {
+                using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port), config))
+                {
+                    string id = (string)dataSource.ExecuteTask("Pairs", Path.ChangeExtension(config, "csv")).Data;
+                    Assert.Equal(SOLRELIOTaskStatus.Completed, WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 60000));
+                    string text = Encoding.ASCII.GetString((byte[])dataSource.GetData(id, 0, dataSource.GetDataLength(id)));
+                    Assert.Equal(new[] { "Address,Data", "00100,01234", "00101,00005", "00102,00000", "00103,00000", "00104,00000", "00105,00000", "99999,99999" },
+                        text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries));
+                    dataSource.Disconnect();
+                }
+            }
+            finally
+            {
+                File.Delete(config);
+            }
+        }
+
+        [Fact]
         public void PolledRegistersAreAnsweredFromTheCache()
         {
             using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port)))
