@@ -244,13 +244,13 @@ namespace PRINENOR.Hart
                 // Filler for a failed block, zero bytes sized to one block.
                 failedRegReadData = new byte[length * 2];
 
-                while (startRegister <= this._TaskDefinition.EndAddress && this._Status == SOLRELIOTaskStatus.Running)
+                while (lastRegReadSuccess < this._TaskDefinition.EndAddress && this._Status == SOLRELIOTaskStatus.Running)
                 {
                     ModbusOverHartFrame msg = null;
                     DiagnosticInfo diagnosticInfo = null;
                     // The first read uses slave address 254, while the per-register retry below
                     // uses device.Address.
-                    ModbusOverHartFrame frame = this.BuildFrame(254, lastRegReadSuccess, length * 2);
+                    ModbusOverHartFrame frame = this.BuildFrame(254, lastRegReadSuccess, (startRegister - lastRegReadSuccess) * 2);
                     StatusCode result = device.Read(new OperationContext(), frame, out msg, out diagnosticInfo);
 
                     if (StatusCode.IsGood(result) && msg != null && msg.Data != null)
@@ -375,7 +375,7 @@ namespace PRINENOR.Hart
             try
             {
                 // Addresses within range pass through; anything past the end is clamped to
-                // EndAddress and marks the task Completed.
+                // EndAddress, so the last block ends there.
                 if (address <= this._TaskDefinition.EndAddress)
                 {
                     tempAddress = address;
@@ -391,7 +391,6 @@ namespace PRINENOR.Hart
                     }
 
                     tempAddress = address;
-                    this._Status = SOLRELIOTaskStatus.Completed;
                 }
             }
             catch (Exception ex)

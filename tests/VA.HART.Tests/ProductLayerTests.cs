@@ -91,8 +91,10 @@ namespace VA.HART.Tests
             Assert.True(polled(61000u));
         }
 
-        [Fact]
-        public void TheEventLogTaskExportsTheEventRegisters()
+        [Theory]
+        [InlineData("EventLog", 64)]
+        [InlineData("EventLogTail", 40)]
+        public void TheEventLogTaskExportsTheEventRegisters(string task, int registers)
         {
             // Registers 0..64 hold 3 * address.
             byte[] data = Enumerable.Range(0, 65).SelectMany(i => new[] { (byte)(i * 3 >> 8), (byte)(i * 3) }).ToArray();
@@ -104,7 +106,7 @@ namespace VA.HART.Tests
             string exportFile = Path.Combine(Path.GetTempPath(), "hart-eventlog-" + Guid.NewGuid().ToString("N") + ".csv");
             try
             {
-                DiagnosticInfo started = _DataSource.ExecuteTask("EventLog", exportFile);
+                DiagnosticInfo started = _DataSource.ExecuteTask(task, exportFile);
                 Assert.True(StatusCode.IsGood(started.StatusCode));
                 string taskId = (string)started.Data;
                 Stopwatch watch = Stopwatch.StartNew();
@@ -116,11 +118,12 @@ namespace VA.HART.Tests
                 Assert.Equal(SOLRELIOTaskStatus.Completed, _DataSource.GetTaskStatus(taskId));
                 string[] lines = File.ReadAllLines(exportFile);
                 // The task reads the log in blocks of 32 registers from the start address up to the
-                // end address, one "register,value" line each, then the end mark.
-                Assert.Equal(65, lines.Length);
+                // end address, one "register,value" line each, then the end mark; a range that is
+                // no multiple of 32 ends with a shorter block.
+                Assert.Equal(registers + 1, lines.Length);
                 Assert.Equal("00000,00000", lines[0]);
-                Assert.Equal("00063,00189", lines[63]);
-                Assert.Equal("99999,99999", lines[64]);
+                Assert.Equal((registers - 1).ToString("00000") + "," + (3 * (registers - 1)).ToString("00000"), lines[registers - 1]);
+                Assert.Equal("99999,99999", lines[registers]);
             }
             finally
             {
