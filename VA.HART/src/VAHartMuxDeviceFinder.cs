@@ -579,7 +579,7 @@ namespace PRINENOR.Hart
 
             //Handling specefic for UL40 case with current device family of PRINENOR.DPI.UL10
                                                                           
-            if (hartDeviceIdentity.ManufacturerID == 55 && hartDeviceIdentity.DeviceTypeCode == 126 || hartDeviceIdentity.DeviceTypeCode == 127)
+            if (hartDeviceIdentity.ManufacturerID == 55 && (hartDeviceIdentity.DeviceTypeCode == 126 || hartDeviceIdentity.DeviceTypeCode == 127))
             {
                 Log.Info("FindTransmitters Step: " + 1);
                 ReadPollingAddress();
