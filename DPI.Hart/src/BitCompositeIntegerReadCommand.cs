@@ -433,7 +433,7 @@ namespace SOLRELIO.HART
 
             if (valueResult == null || valueResult.Value == null)
             {
-                Log.Error(String.Format("BitCompositeIntegerReadCommand::GetBitValue: Failed to read register {0} ", bitExprn.Register));
+                throw new Exception(String.Format("BitCompositeIntegerReadCommand::GetBitValue: Failed to read register {0} ", bitExprn.Register));
             }
 
             var regValueArr = valueResult.Value as byte[];
