@@ -129,9 +129,13 @@ namespace SOLRELIO.FF
                         string parameterSetVersion = this._Channel.ConnectionProperties.GetValueAsString("PARAMETERSETVERSION");
                         if (!String.IsNullOrEmpty(parameterSetVersion) && (initIndex != -1))
                         {
-                            // This throws for a string that is not a dotted version. Build is the
-                            // third dotted field and is -1 when the string has only two fields.
+                            // This throws for a string that is not a dotted version. The checks
+                            // below read the minor revision from Build, the third dotted field; a
+                            // string of two fields such as 1.19 has it as its second field, so it
+                            // is read as 1.0.19.
                             Version ParameterSetVersion = new Version(parameterSetVersion);
+                            if (ParameterSetVersion.Build < 0)
+                                ParameterSetVersion = new Version(ParameterSetVersion.Major, 0, ParameterSetVersion.Minor);
                             if (((ParameterSetVersion.Major == 1 && ParameterSetVersion.Build < 19) /*1.0-1.18*/
                                 || (ParameterSetVersion.Major == 2 && ParameterSetVersion.Build < 20) /*2.0-2.19*/
                                 || (ParameterSetVersion.Major == 3))/*3.0*/)

@@ -89,6 +89,28 @@ namespace DPI.FF.Tests
             Assert.Equal(-5, Convert.ToInt32(values["VA_Temperature"].Value));
             Assert.True(Convert.ToBoolean(values["VA_RemoteMode"].Value));
         }
+        [Theory]
+        [InlineData("1.19", "FFV2_2.xml")]
+        [InlineData("4.1", "FFV2_5.xml")]
+        [InlineData("2.0.19", "FFV2_3.xml")]
+        public void TheParameterSetVersionPicksTheConfigurationFile(string version, string file)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ff-versions");
+            Directory.CreateDirectory(folder);
+            foreach (string name in new[] { "FFV0.xml", "FFV2_2.xml", "FFV2_3.xml", "FFV2_4.xml", "FFV2_5.xml" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml"), Path.Combine(folder, name), true);
+            // no device ID: the channel connects without going to the bus
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.ni.ff";
+            properties["PORT"] = "versions-" + version;
+            properties["SOFTWAREVERSIONID"] = "32771";
+            properties["PARAMETERSETVERSION"] = version;
+            FFDataSource dataSource = new FFDataSource(properties);
+            dataSource.ConfigurationPath = Path.Combine(folder, "FFV0.xml");
+            dataSource.Initialize();
+            Assert.Equal(file, Path.GetFileName(dataSource.ConfigurationPath));
+        }
+
         [Fact]
         public void ReadsAndWritesFFParametersThroughCommands()
         {
