@@ -66,8 +66,9 @@ namespace SOLRELIO.WCFService
 
                     if (!string.IsNullOrEmpty(port) && _DeviceConnectors != null)
                     {
-                        dataSrcConnector = _DeviceConnectors.Values.Where(DI => GetPort(DI.Identity) == port)
-                                                    .FirstOrDefault();
+                        lock (_DeviceConnectors)
+                            dataSrcConnector = _DeviceConnectors.Values.Where(DI => GetPort(DI.Identity) == port)
+                                                        .FirstOrDefault();
                     }
                 }
             }
@@ -165,13 +166,15 @@ namespace SOLRELIO.WCFService
                 {
                     connectionID = Guid.NewGuid().ToString();
                     dataSrcConnector.ConnectionID = connectionID;
-                    _DeviceConnectors.Add(connectionID, dataSrcConnector);
+                    lock (_DeviceConnectors)
+                        _DeviceConnectors.Add(connectionID, dataSrcConnector);
                 }
                 else if (StatusCode.IsError(diagnosticInfo.StatusCode) && dataSrcConnector != null && diagnosticInfo.StatusCode != (uint)SOLRELIOMobileErrors.ConenctionFailed && diagnosticInfo.StatusCode != SOLRELIO.Common.StatusCode.DeviceRegisterMapReadingNotWorking.Code)
                 {
                     connectionID = Guid.NewGuid().ToString();
                     dataSrcConnector.ConnectionID = connectionID;
-                    _DeviceConnectors.Add(connectionID, dataSrcConnector);
+                    lock (_DeviceConnectors)
+                        _DeviceConnectors.Add(connectionID, dataSrcConnector);
 
                 }
 
@@ -204,12 +207,15 @@ namespace SOLRELIO.WCFService
                 // the connection ID and properties. IsDeviceAvilable compares sessions on these
                 // properties.
                 var username = namedProperties.ContainsKey("UserName") ? namedProperties["UserName"] : "";
-                if (namedProperties.ContainsKey("UserName") && _CallbackInstances[username] != null)
+                lock (_CallbackInstances)
                 {
+                    if (namedProperties.ContainsKey("UserName") && _CallbackInstances[username] != null)
+                    {
 
-                    var callbackSession = _CallbackInstances[username];
-                    callbackSession.ConnectionID = dataSrcConnector.ConnectionID;
-                    callbackSession.ConnectionProperties = dataSrcConnector.ConnectionProperties;
+                        var callbackSession = _CallbackInstances[username];
+                        callbackSession.ConnectionID = dataSrcConnector.ConnectionID;
+                        callbackSession.ConnectionProperties = dataSrcConnector.ConnectionProperties;
+                    }
                 }
             }
             catch (Exception ex)
@@ -238,7 +244,8 @@ namespace SOLRELIO.WCFService
                     }
                     if (!string.IsNullOrEmpty(dataSrcConnector.ConnectionID))
                     {
-                        _DeviceConnectors.Remove(dataSrcConnector.ConnectionID);
+                        lock (_DeviceConnectors)
+                            _DeviceConnectors.Remove(dataSrcConnector.ConnectionID);
                     }
                     UnRegisterCallback(userName);
                 }
@@ -259,62 +266,66 @@ namespace SOLRELIO.WCFService
         public bool? IsDeviceAvilable(string userName, bool? isDTM)
         {
 
-            // The first check needs at least two sessions and no DTM session.
-            if (_CallbackInstances.Count > 1 && _CallbackInstances.ContainsKey(userName) && !_CallbackInstances.ContainsKey(Constants.DTM))
+            lock (_CallbackInstances)
             {
-
-                var currentSession = _CallbackInstances[userName];
-                if (currentSession != null && currentSession.ConnectionProperties != null)
+                // The first check needs at least two sessions and no DTM session.
+                if (_CallbackInstances.Count > 1 && _CallbackInstances.ContainsKey(userName) && !_CallbackInstances.ContainsKey(Constants.DTM))
                 {
-                    // Candidate sessions exclude the caller and the DTM entry.
-                    var otherSessions = _CallbackInstances.Keys.Where(C => C != userName && C != Constants.DTM).ToList();
-                    if (otherSessions.ToList().Count > 0)
+
+                    var currentSession = _CallbackInstances[userName];
+                    if (currentSession != null && currentSession.ConnectionProperties != null)
                     {
-                        foreach (string session in otherSessions.ToList()) //other session
+                        // Candidate sessions exclude the caller and the DTM entry.
+                        var otherSessions = _CallbackInstances.Keys.Where(C => C != userName && C != Constants.DTM).ToList();
+                        if (otherSessions.ToList().Count > 0)
                         {
-                            var proactiveSession = _CallbackInstances[session];
-                            if (currentSession.ConnectionProperties != null && proactiveSession.ConnectionProperties != null)
+                            foreach (string session in otherSessions.ToList()) //other session
                             {
-                                // On a port clash the caller's session is cleared, so its
-                                // connection properties and widget no longer take part in later
-                                // checks.
-                                if (ValidatePorts(currentSession.ConnectionProperties, proactiveSession.ConnectionProperties))
+                                var proactiveSession = _CallbackInstances[session];
+                                if (currentSession.ConnectionProperties != null && proactiveSession.ConnectionProperties != null)
                                 {
-                                    _CallbackInstances[userName].ConnectionProperties = null;
-                                    _CallbackInstances[userName].WidgetName = string.Empty;
-                                    _CallbackInstances[userName].WidgetType = WidgetType.None;
-                                    return true;
+                                    // On a port clash the caller's session is cleared, so its
+                                    // connection properties and widget no longer take part in later
+                                    // checks.
+                                    if (ValidatePorts(currentSession.ConnectionProperties, proactiveSession.ConnectionProperties))
+                                    {
+                                        _CallbackInstances[userName].ConnectionProperties = null;
+                                        _CallbackInstances[userName].WidgetName = string.Empty;
+                                        _CallbackInstances[userName].WidgetType = WidgetType.None;
+                                        return true;
+                                    }
                                 }
                             }
                         }
                     }
                 }
-            }
 
-            // Without a port clash, a non-DTM caller is passed to the DTM check only when a DTM
-            // session exists and isDTM is null. In every other case the caller's widget state is
-            // reset.
-            if (userName != Constants.DTM && _CallbackInstances.ContainsKey(userName))
-            {
-                if (_CallbackInstances.ContainsKey(Constants.DTM) && !isDTM.HasValue)
-                    return this.IsDTMDeviceAvailable(userName, isDTM);
-                else
+                // Without a port clash, a non-DTM caller is passed to the DTM check only when a DTM
+                // session exists and isDTM is null. In every other case the caller's widget state is
+                // reset.
+                if (userName != Constants.DTM && _CallbackInstances.ContainsKey(userName))
                 {
-                    _CallbackInstances[userName].ConnectionProperties = null;
-                    _CallbackInstances[userName].WidgetName = string.Empty;
-                    _CallbackInstances[userName].WidgetType = WidgetType.None;
+                    if (_CallbackInstances.ContainsKey(Constants.DTM) && !isDTM.HasValue)
+                        return this.IsDTMDeviceAvailable(userName, isDTM);
+                    else
+                    {
+                        _CallbackInstances[userName].ConnectionProperties = null;
+                        _CallbackInstances[userName].WidgetName = string.Empty;
+                        _CallbackInstances[userName].WidgetType = WidgetType.None;
+                    }
                 }
+                else if (!_CallbackInstances.ContainsKey(userName))
+                {
+                    return null;
+                }
+                return false;
             }
-            else if (!_CallbackInstances.ContainsKey(userName))
-            {
-                return null;
-            }
-            return false;
         }
 
         /// <summary>
         /// The DTM variant. Null isDTM asks whether the device is in use. isDTM true clears the
-        /// caller's widget and returns false.
+        /// caller's widget and returns false. Called only from IsDeviceAvilable, which holds the
+        /// lock on the sessions.
         /// </summary>
         private bool? IsDTMDeviceAvailable(string userName, bool? isDTM)
         {
@@ -378,15 +389,18 @@ namespace SOLRELIO.WCFService
 
             try
             {
-                foreach (var dataSrcConnector in _DeviceConnectors.Values)
+                lock (_DeviceConnectors)
                 {
-                    var namedProperties = NamedProperties.Split(connectionString);
-                    // ValidatePorts treats a null property set on either side as a match. A
-                    // connector without properties therefore matches any connection string.
-                    if (ValidatePorts(namedProperties, dataSrcConnector.ConnectionProperties))
+                    foreach (var dataSrcConnector in _DeviceConnectors.Values)
                     {
-                        result = _DeviceConnectors.FirstOrDefault(x => x.Value == dataSrcConnector).Key;
-                        break;
+                        var namedProperties = NamedProperties.Split(connectionString);
+                        // ValidatePorts treats a null property set on either side as a match. A
+                        // connector without properties therefore matches any connection string.
+                        if (ValidatePorts(namedProperties, dataSrcConnector.ConnectionProperties))
+                        {
+                            result = _DeviceConnectors.FirstOrDefault(x => x.Value == dataSrcConnector).Key;
+                            break;
+                        }
                     }
                 }
             }
@@ -436,10 +450,13 @@ namespace SOLRELIO.WCFService
 
         public void UpdateWidgetName(string userName, WidgetType widgetType, string widgetName)
         {
-            if (_CallbackInstances.Keys.Contains(userName) && _CallbackInstances[userName] != null)
+            lock (_CallbackInstances)
             {
-                _CallbackInstances[userName].WidgetType = widgetType;
-                _CallbackInstances[userName].WidgetName = widgetName;
+                if (_CallbackInstances.Keys.Contains(userName) && _CallbackInstances[userName] != null)
+                {
+                    _CallbackInstances[userName].WidgetType = widgetType;
+                    _CallbackInstances[userName].WidgetName = widgetName;
+                }
             }
         }
 
@@ -562,7 +579,8 @@ namespace SOLRELIO.WCFService
                 if (pollingID == Guid.Empty.ToString() && StatusCode.IsGood(result))
                 {
                     pollingID = Guid.NewGuid().ToString();
-                    _DeviceFinders.Add(pollingID, deviceFinder);
+                    lock (_DeviceFinders)
+                        _DeviceFinders.Add(pollingID, deviceFinder);
                 }
             }
             catch (Exception ex)
@@ -605,7 +623,8 @@ namespace SOLRELIO.WCFService
                 if (pollingID == Guid.Empty.ToString() && StatusCode.IsGood(result))
                 {
                     pollingID = Guid.NewGuid().ToString();
-                    _DeviceFinders.Add(pollingID, deviceFinder);
+                    lock (_DeviceFinders)
+                        _DeviceFinders.Add(pollingID, deviceFinder);
                 }
             }
             catch (Exception ex)
@@ -626,65 +645,68 @@ namespace SOLRELIO.WCFService
             var namedProperties = NamedProperties.Split(connectionString);
             if (namedProperties == null)
                 return result;
-            foreach (var deviceFinder in _DeviceFinders.Values)
+            lock (_DeviceFinders)
             {
-                if (deviceFinder.ConnectionProperties != null && deviceFinder.ConnectionProperties.ContainsKey(Constants.CONNECTIONTYPE))
+                foreach (var deviceFinder in _DeviceFinders.Values)
                 {
-                    // HART modem and RS-485 multiplexer finders match on the same connection type
-                    // and the same port.
-                    if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.hart.serial.bel202" && deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE] && GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
+                    if (deviceFinder.ConnectionProperties != null && deviceFinder.ConnectionProperties.ContainsKey(Constants.CONNECTIONTYPE))
                     {
-                        result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
-                        break;
-                    }
-                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.multiplexer.rs485" && deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE] && GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
-                    {
-                        result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
-                        break;
-                    }
-                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.modbus.serial.bluetooth")
-                    {
-                        if (namedProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(namedProperties["BT_DEST_DEVICE_NAME"]))
-                        {
-                            if (deviceFinder.ConnectionProperties["OVER_BLUETOOTH"] == namedProperties["OVER_BLUETOOTH"])
-                            {
-                                if (GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
-                                {
-                                    result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
-                                    break;
-                                }
-                            }
-                        }
-                    }
-                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.xters232.serial.bluetooth" || deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.rtsacp.serial.bluetooth")
-                    {
-                        if (namedProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(namedProperties["BT_DEST_DEVICE_NAME"]))
-                        {
-                            if (deviceFinder.ConnectionProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(deviceFinder.ConnectionProperties["BT_DEST_DEVICE_NAME"]))
-                            {
-                                if (deviceFinder.ConnectionProperties["BT_DEST_DEVICE_NAME"].Equals(namedProperties["BT_DEST_DEVICE_NAME"]) && GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
-                                {
-                                    result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
-                                    break;
-                                }
-                            }
-                        }
-                    }
-                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] != "solrelio.hart.serial.bel202" &&
-                               deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE])
-                    {
-                        if (GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
+                        // HART modem and RS-485 multiplexer finders match on the same connection type
+                        // and the same port.
+                        if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.hart.serial.bel202" && deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE] && GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
                         {
                             result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
                             break;
                         }
-                    }
-                    else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] != "solrelio.velledex.ff" &&
-                              deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE] &&
-                              GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
-                    {
-                        result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
-                        break;
+                        else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.multiplexer.rs485" && deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE] && GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
+                        {
+                            result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
+                            break;
+                        }
+                        else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.modbus.serial.bluetooth")
+                        {
+                            if (namedProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(namedProperties["BT_DEST_DEVICE_NAME"]))
+                            {
+                                if (deviceFinder.ConnectionProperties["OVER_BLUETOOTH"] == namedProperties["OVER_BLUETOOTH"])
+                                {
+                                    if (GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
+                                    {
+                                        result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                        else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.xters232.serial.bluetooth" || deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == "solrelio.rtsacp.serial.bluetooth")
+                        {
+                            if (namedProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(namedProperties["BT_DEST_DEVICE_NAME"]))
+                            {
+                                if (deviceFinder.ConnectionProperties.ContainsKey("BT_DEST_DEVICE_NAME") && !string.IsNullOrEmpty(deviceFinder.ConnectionProperties["BT_DEST_DEVICE_NAME"]))
+                                {
+                                    if (deviceFinder.ConnectionProperties["BT_DEST_DEVICE_NAME"].Equals(namedProperties["BT_DEST_DEVICE_NAME"]) && GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
+                                    {
+                                        result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                        else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] != "solrelio.hart.serial.bel202" &&
+                                   deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE])
+                        {
+                            if (GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
+                            {
+                                result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
+                                break;
+                            }
+                        }
+                        else if (deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] != "solrelio.velledex.ff" &&
+                                  deviceFinder.ConnectionProperties[Constants.CONNECTIONTYPE] == namedProperties[Constants.CONNECTIONTYPE] &&
+                                  GetPort(deviceFinder.ConnectionProperties) == GetPort(namedProperties))
+                        {
+                            result = _DeviceFinders.FirstOrDefault(x => x.Value == deviceFinder).Key;
+                            break;
+                        }
                     }
                 }
             }
@@ -785,13 +807,16 @@ namespace SOLRELIO.WCFService
             {
                 if (pollingID.Equals(string.Empty))
                 {
-                    foreach (IDeviceFinder deviceFinder in _DeviceFinders.Values)
+                    lock (_DeviceFinders)
                     {
-                        if (deviceFinder != null)
+                        foreach (IDeviceFinder deviceFinder in _DeviceFinders.Values)
                         {
-                            foreach (DeviceIdentity deviceIdentity in deviceFinder.GetDeviceList())
+                            if (deviceFinder != null)
                             {
-                                deviceIdentitys.Add(deviceIdentity.ToString());
+                                foreach (DeviceIdentity deviceIdentity in deviceFinder.GetDeviceList())
+                                {
+                                    deviceIdentitys.Add(deviceIdentity.ToString());
+                                }
                             }
                         }
                     }
@@ -1541,7 +1566,8 @@ namespace SOLRELIO.WCFService
                     }
                     if (!string.IsNullOrEmpty(dataSrcConnector.ConnectionID))
                     {
-                        _DeviceConnectors.Remove(connectionID);
+                        lock (_DeviceConnectors)
+                            _DeviceConnectors.Remove(connectionID);
                     }
                 }
             }
@@ -1931,16 +1957,19 @@ namespace SOLRELIO.WCFService
             string comPort = string.Empty;
             // When nothing conflicts, comPort is cleared after the loop, so the setting's own
             // port is the one passed to RemoveDeviceTags.
-            foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
+                foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
                 {
-                    comPort = GetPort(dataSrcConnector.ConnectionProperties);
-                    if (!string.IsNullOrEmpty(oldValue) && comPort == oldValue)
+                    if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
                     {
-                        wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
-                        wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
-                        return wcfDiagnosticInfo;
+                        comPort = GetPort(dataSrcConnector.ConnectionProperties);
+                        if (!string.IsNullOrEmpty(oldValue) && comPort == oldValue)
+                        {
+                            wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
+                            wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
+                            return wcfDiagnosticInfo;
+                        }
                     }
                 }
             }
@@ -1965,16 +1994,19 @@ namespace SOLRELIO.WCFService
         {
             WcfDiagnosticInfo wcfDiagnosticInfo = null;
             string comPort = string.Empty;
-            foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
+                foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
                 {
-                    comPort = GetPort(dataSrcConnector.ConnectionProperties);
-                    if (!string.IsNullOrEmpty(oldValue) && comPort == oldValue)
+                    if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
                     {
-                        wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
-                        wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
-                        return wcfDiagnosticInfo;
+                        comPort = GetPort(dataSrcConnector.ConnectionProperties);
+                        if (!string.IsNullOrEmpty(oldValue) && comPort == oldValue)
+                        {
+                            wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
+                            wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
+                            return wcfDiagnosticInfo;
+                        }
                     }
                 }
             }
@@ -1999,16 +2031,19 @@ namespace SOLRELIO.WCFService
         {
             WcfDiagnosticInfo wcfDiagnosticInfo = null;
             string comPort = string.Empty;
-            foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
+                foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
                 {
-                    comPort = GetPort(dataSrcConnector.ConnectionProperties);
-                    if (!string.IsNullOrEmpty(oldValue) && comPort == oldValue)
+                    if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
                     {
-                        wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
-                        wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
-                        return wcfDiagnosticInfo;
+                        comPort = GetPort(dataSrcConnector.ConnectionProperties);
+                        if (!string.IsNullOrEmpty(oldValue) && comPort == oldValue)
+                        {
+                            wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
+                            wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
+                            return wcfDiagnosticInfo;
+                        }
                     }
                 }
             }
@@ -2035,16 +2070,19 @@ namespace SOLRELIO.WCFService
             WcfDiagnosticInfo wcfDiagnosticInfo = null;
             string comPort = string.Empty;
             string connectionString;
-            foreach (var dataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
+                foreach (var dataSrcConnector in _DeviceConnectors.Values)
                 {
-                    comPort = GetPort(dataSrcConnector.ConnectionProperties);
-                    if (!string.IsNullOrEmpty(hartModemSetting.ComPort) && comPort == hartModemSetting.ComPort)
+                    if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
                     {
-                        wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
-                        wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
-                        return wcfDiagnosticInfo;
+                        comPort = GetPort(dataSrcConnector.ConnectionProperties);
+                        if (!string.IsNullOrEmpty(hartModemSetting.ComPort) && comPort == hartModemSetting.ComPort)
+                        {
+                            wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
+                            wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
+                            return wcfDiagnosticInfo;
+                        }
                     }
                 }
             }
@@ -2069,16 +2107,19 @@ namespace SOLRELIO.WCFService
             WcfDiagnosticInfo wcfDiagnosticInfo = null;
             string comPort = string.Empty;
             string connectionString;
-            foreach (var dataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
+                foreach (var dataSrcConnector in _DeviceConnectors.Values)
                 {
-                    comPort = GetPort(dataSrcConnector.ConnectionProperties);
-                    if (!string.IsNullOrEmpty(hartMuxSetting.ComPort) && comPort == hartMuxSetting.ComPort)
+                    if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null)
                     {
-                        wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
-                        wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
-                        return wcfDiagnosticInfo;
+                        comPort = GetPort(dataSrcConnector.ConnectionProperties);
+                        if (!string.IsNullOrEmpty(hartMuxSetting.ComPort) && comPort == hartMuxSetting.ComPort)
+                        {
+                            wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
+                            wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
+                            return wcfDiagnosticInfo;
+                        }
                     }
                 }
             }
@@ -2111,15 +2152,18 @@ namespace SOLRELIO.WCFService
         private WcfDiagnosticInfo RemoveDeviceTags(string comPort)
         {
             var wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Good };
-            foreach (string key in _DeviceFinders.Keys)
+            lock (_DeviceFinders)
             {
-                IDeviceFinder deviceFinder = _DeviceFinders[key];
-
-                if (deviceFinder != null)
+                foreach (string key in _DeviceFinders.Keys)
                 {
-                    deviceFinder.RemoveDevices(comPort);
+                    IDeviceFinder deviceFinder = _DeviceFinders[key];
+
+                    if (deviceFinder != null)
+                    {
+                        deviceFinder.RemoveDevices(comPort);
+                    }
+                    wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Good };
                 }
-                wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Good };
             }
             return wcfDiagnosticInfo;
         }
@@ -2131,15 +2175,18 @@ namespace SOLRELIO.WCFService
         private WcfDiagnosticInfo RemoveDataSourceConnector(string comPort)
         {
             var wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Good };
-            foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null
-                    && dataSrcConnector.ConnectionProperties.ContainsKey(Constants.PORT) && (!string.IsNullOrEmpty(comPort)
-                    && dataSrcConnector.ConnectionProperties[Constants.PORT].ToLower().Equals(comPort.ToLower())))
+                foreach (IDataSourceConnector dataSrcConnector in _DeviceConnectors.Values)
                 {
-                    wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
-                    wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
-                    return wcfDiagnosticInfo;
+                    if (dataSrcConnector != null && dataSrcConnector.ConnectionProperties != null
+                        && dataSrcConnector.ConnectionProperties.ContainsKey(Constants.PORT) && (!string.IsNullOrEmpty(comPort)
+                        && dataSrcConnector.ConnectionProperties[Constants.PORT].ToLower().Equals(comPort.ToLower())))
+                    {
+                        wcfDiagnosticInfo = new WcfDiagnosticInfo { StatusCode = WcfStatusCode.Bad };
+                        wcfDiagnosticInfo.AdditionalInfo = "res_CommunicationSettingIsInUse";
+                        return wcfDiagnosticInfo;
+                    }
                 }
             }
             return wcfDiagnosticInfo;
@@ -2161,21 +2208,29 @@ namespace SOLRELIO.WCFService
                 if (userName != Constants.DTM)
                 {
                     // OnClientActiveNotification returns true for an unknown user, so a first
-                    // registration skips the removal.
-                    if (!OnClientActiveNotification(userName) || _CallbackInstances.Keys.Contains(userName))
+                    // registration skips the removal. The client is asked before the lock is
+                    // taken, as the call waits for its answer.
+                    bool isActive = OnClientActiveNotification(userName);
+                    lock (_CallbackInstances)
                     {
-                        UnRegisterCallback(userName);
+                        if (!isActive || _CallbackInstances.Keys.Contains(userName))
+                        {
+                            UnRegisterCallback(userName);
+                        }
                     }
                 }
 
-                if (!_CallbackInstances.Keys.Contains(userName))
+                lock (_CallbackInstances)
                 {
-                    var callBackClient = System.ServiceModel.OperationContext.Current.GetCallbackChannel<IDPIWcfServiceCallBack>();
-                    if (callBackClient != null)
+                    if (!_CallbackInstances.Keys.Contains(userName))
                     {
-                        TerminalServiceHandler session = new TerminalServiceHandler { CallbackInstance = callBackClient };
-                        _CallbackInstances.Add(userName, session);
-                        _CallbackInstances[userName].IsDTM = IsDTM;
+                        var callBackClient = System.ServiceModel.OperationContext.Current.GetCallbackChannel<IDPIWcfServiceCallBack>();
+                        if (callBackClient != null)
+                        {
+                            TerminalServiceHandler session = new TerminalServiceHandler { CallbackInstance = callBackClient };
+                            _CallbackInstances.Add(userName, session);
+                            _CallbackInstances[userName].IsDTM = IsDTM;
+                        }
                     }
                 }
             }
@@ -2190,9 +2245,12 @@ namespace SOLRELIO.WCFService
         {
             try
             {
-                if (_CallbackInstances.Keys.Contains(userName))
+                lock (_CallbackInstances)
                 {
-                    _CallbackInstances.Remove(userName);
+                    if (_CallbackInstances.Keys.Contains(userName))
+                    {
+                        _CallbackInstances.Remove(userName);
+                    }
                 }
             }
             catch (Exception ex)
@@ -2216,9 +2274,12 @@ namespace SOLRELIO.WCFService
             {
                 return connector;
             }
-            if (_DeviceConnectors.ContainsKey(connectionID))
+            lock (_DeviceConnectors)
             {
-                _DeviceConnectors.TryGetValue(connectionID, out connector);
+                if (_DeviceConnectors.ContainsKey(connectionID))
+                {
+                    _DeviceConnectors.TryGetValue(connectionID, out connector);
+                }
             }
             return connector;
         }
@@ -2231,9 +2292,12 @@ namespace SOLRELIO.WCFService
             {
                 return deviceFinder;
             }
-            if (_DeviceFinders.ContainsKey(pollingId))
+            lock (_DeviceFinders)
             {
-                _DeviceFinders.TryGetValue(pollingId, out deviceFinder);
+                if (_DeviceFinders.ContainsKey(pollingId))
+                {
+                    _DeviceFinders.TryGetValue(pollingId, out deviceFinder);
+                }
             }
             return deviceFinder;
         }
@@ -2264,24 +2328,9 @@ namespace SOLRELIO.WCFService
             {
                 if (_DeviceConnectors != null && _DeviceConnectors.Values != null)
                 {
-                    foreach (var DataSrcConnector in _DeviceConnectors.Values)
+                    lock (_DeviceConnectors)
                     {
-                        if (DataSrcConnector != null && DataSrcConnector.DataSource != null
-                            && DataSrcConnector.DataSource.Channel != null
-                            && DataSrcConnector.DataSource.Channel.ConnectionProperties[Constants.PORT].ToString().Equals(port)
-                            )
-                        {
-                            channel = DataSrcConnector.DataSource.Channel;
-                            break;
-                        }
-
-                    }
-                }
-                if (channel == null)
-                {
-                    if (_DeviceFinders != null && _DeviceFinders.Count > 0)
-                    {
-                        foreach (var DataSrcConnector in _DeviceFinders.Values)
+                        foreach (var DataSrcConnector in _DeviceConnectors.Values)
                         {
                             if (DataSrcConnector != null && DataSrcConnector.DataSource != null
                                 && DataSrcConnector.DataSource.Channel != null
@@ -2292,6 +2341,27 @@ namespace SOLRELIO.WCFService
                                 break;
                             }
 
+                        }
+                    }
+                }
+                if (channel == null)
+                {
+                    if (_DeviceFinders != null && _DeviceFinders.Count > 0)
+                    {
+                        lock (_DeviceFinders)
+                        {
+                            foreach (var DataSrcConnector in _DeviceFinders.Values)
+                            {
+                                if (DataSrcConnector != null && DataSrcConnector.DataSource != null
+                                    && DataSrcConnector.DataSource.Channel != null
+                                    && DataSrcConnector.DataSource.Channel.ConnectionProperties[Constants.PORT].ToString().Equals(port)
+                                    )
+                                {
+                                    channel = DataSrcConnector.DataSource.Channel;
+                                    break;
+                                }
+
+                            }
                         }
                     }
                 }
@@ -2338,26 +2408,32 @@ namespace SOLRELIO.WCFService
         {
             if (_DeviceConnectors == null) return;
 
-            foreach (var DataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (DataSrcConnector != null)
+                foreach (var DataSrcConnector in _DeviceConnectors.Values)
                 {
-                    DataSrcConnector.Stop();
-                    DataSrcConnector.DataSource.Disconnect();
+                    if (DataSrcConnector != null)
+                    {
+                        DataSrcConnector.Stop();
+                        DataSrcConnector.DataSource.Disconnect();
+                    }
                 }
+                _DeviceConnectors.Clear();
             }
-            _DeviceConnectors.Clear();
         }
 
         private void CloseDeviceFinders()
         {
             if (_DeviceFinders == null) return;
 
-            foreach (var DataSrcConnector in _DeviceFinders.Values)
+            lock (_DeviceFinders)
             {
-                DataSrcConnector.Stop();
+                foreach (var DataSrcConnector in _DeviceFinders.Values)
+                {
+                    DataSrcConnector.Stop();
+                }
+                _DeviceFinders.Clear();
             }
-            _DeviceFinders.Clear();
         }
         /// <summary>
         /// Releases each finder but keeps it registered, so its polling ID stays valid.
@@ -2366,9 +2442,12 @@ namespace SOLRELIO.WCFService
         {
             if (_DeviceFinders == null) return;
 
-            foreach (var DataSrcConnector in _DeviceFinders.Values)
+            lock (_DeviceFinders)
             {
-                DataSrcConnector.ReleaseInstance();
+                foreach (var DataSrcConnector in _DeviceFinders.Values)
+                {
+                    DataSrcConnector.ReleaseInstance();
+                }
             }
         }
 
@@ -2378,16 +2457,19 @@ namespace SOLRELIO.WCFService
         /// </summary>
         private IDataSourceConnector GetUserDataSourceConnector(string userName)
         {
-            if (string.IsNullOrEmpty(userName) || _DeviceConnectors.Keys == null || _DeviceConnectors.Keys.Count <= 0) return null;
-
-            foreach (var DataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (DataSrcConnector != null && DataSrcConnector.Identity != null && DataSrcConnector.Identity.UserName.Equals(userName))
+                if (string.IsNullOrEmpty(userName) || _DeviceConnectors.Keys == null || _DeviceConnectors.Keys.Count <= 0) return null;
+
+                foreach (var DataSrcConnector in _DeviceConnectors.Values)
                 {
-                    return DataSrcConnector;
+                    if (DataSrcConnector != null && DataSrcConnector.Identity != null && DataSrcConnector.Identity.UserName.Equals(userName))
+                    {
+                        return DataSrcConnector;
+                    }
                 }
+                return null;
             }
-            return null;
         }
 
         #endregion Disconnect
@@ -2400,32 +2482,35 @@ namespace SOLRELIO.WCFService
         {
             if (_DeviceConnectors == null) return;
             var connectorsToRemove = new List<IDataSourceConnector>();
-            foreach (var dataSrcConnector in _DeviceConnectors.Values)
+            lock (_DeviceConnectors)
             {
-                if (dataSrcConnector != null && dataSrcConnector.Identity != null && dataSrcConnector.Identity.ConnectionType != "solrelio.modbus.serial.rtuSlave")
+                foreach (var dataSrcConnector in _DeviceConnectors.Values)
                 {
-                    dataSrcConnector.Stop();
-                    if (dataSrcConnector.DataSource != null)
+                    if (dataSrcConnector != null && dataSrcConnector.Identity != null && dataSrcConnector.Identity.ConnectionType != "solrelio.modbus.serial.rtuSlave")
                     {
-                        dataSrcConnector.DataSource.Disconnect();
-                        Log.Info(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "."
-                        + MethodBase.GetCurrentMethod().Name, "Disconnecting data source for DeviceID " + dataSrcConnector.DataSource.Identity.DeviceID);
+                        dataSrcConnector.Stop();
+                        if (dataSrcConnector.DataSource != null)
+                        {
+                            dataSrcConnector.DataSource.Disconnect();
+                            Log.Info(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "."
+                            + MethodBase.GetCurrentMethod().Name, "Disconnecting data source for DeviceID " + dataSrcConnector.DataSource.Identity.DeviceID);
+                        }
+                        connectorsToRemove.Add(dataSrcConnector);
                     }
-                    connectorsToRemove.Add(dataSrcConnector);
+                    else if (dataSrcConnector.DataSource != null)
+                    {
+                        dataSrcConnector.DataSource.PausePolling();
+                    }
                 }
-                else if (dataSrcConnector.DataSource != null)
-                {
-                    dataSrcConnector.DataSource.PausePolling();
-                }
-            }
 
-            // Removal happens after the loop because a dictionary cannot change while it is being
-            // enumerated.
-            if (connectorsToRemove != null)
-            {
-                foreach (var dataSourceConnector in connectorsToRemove)
+                // Removal happens after the loop because a dictionary cannot change while it is being
+                // enumerated.
+                if (connectorsToRemove != null)
                 {
-                    _DeviceConnectors.Remove(dataSourceConnector.ConnectionID);
+                    foreach (var dataSourceConnector in connectorsToRemove)
+                    {
+                        _DeviceConnectors.Remove(dataSourceConnector.ConnectionID);
+                    }
                 }
             }
             connectorsToRemove.Clear();
@@ -2482,12 +2567,13 @@ namespace SOLRELIO.WCFService
         {
             try
             {
-                // The keys are copied first, so sessions can register or unregister during the
-                // loop without breaking the enumeration.
-                var allSessions = _CallbackInstances.Keys.ToList();
-                foreach (string session in allSessions)
+                // The sessions are copied under the lock first, so sessions can register or
+                // unregister during the loop without breaking the enumeration.
+                List<TerminalServiceHandler> allSessions;
+                lock (_CallbackInstances)
+                    allSessions = _CallbackInstances.Values.ToList();
+                foreach (TerminalServiceHandler proactiveSession in allSessions)
                 {
-                    TerminalServiceHandler proactiveSession = _CallbackInstances[session];
                     var serviceCallBack = proactiveSession.CallbackInstance;
                     if (((ICommunicationObject)proactiveSession.CallbackInstance).State == CommunicationState.Opened)
                         proactiveSession.CallbackInstance.ValueChangeNotification(name, value);
@@ -2506,10 +2592,12 @@ namespace SOLRELIO.WCFService
             try
             {
                 var wcfItemValueResults = WcfItemValueResult.CloneToWcfItemValueResult(itemValueResult);
-                var allSessions = _CallbackInstances.Keys.ToList();
-                foreach (string session in allSessions)
+                List<TerminalServiceHandler> allSessions;
+                lock (_CallbackInstances)
+                    allSessions = _CallbackInstances.Values.ToList();
+                foreach (TerminalServiceHandler session in allSessions)
                 {
-                    var serviceCallBack = _CallbackInstances[session].CallbackInstance;
+                    var serviceCallBack = session.CallbackInstance;
                     if (((ICommunicationObject)serviceCallBack).State == CommunicationState.Opened)
                         serviceCallBack.ItemValueResultNotification(wcfItemValueResults);
                 }
@@ -2526,10 +2614,12 @@ namespace SOLRELIO.WCFService
         {
             try
             {
-                var allSessions = _CallbackInstances.Keys.ToList();
-                foreach (string session in allSessions)
+                List<TerminalServiceHandler> allSessions;
+                lock (_CallbackInstances)
+                    allSessions = _CallbackInstances.Values.ToList();
+                foreach (TerminalServiceHandler session in allSessions)
                 {
-                    var serviceCallBack = _CallbackInstances[session].CallbackInstance;
+                    var serviceCallBack = session.CallbackInstance;
                     if (((ICommunicationObject)serviceCallBack).State == CommunicationState.Opened)
                         serviceCallBack.ValueChangeNotification(name, value);
                     else
@@ -2552,9 +2642,13 @@ namespace SOLRELIO.WCFService
         {
             try
             {
-                if (_CallbackInstances.ContainsKey(userName))
+                // The session is looked up under the lock, and the client is asked outside it.
+                TerminalServiceHandler clientSession;
+                bool isKnown;
+                lock (_CallbackInstances)
+                    isKnown = _CallbackInstances.TryGetValue(userName, out clientSession);
+                if (isKnown)
                 {
-                    TerminalServiceHandler clientSession = _CallbackInstances[userName];
                     if (((ICommunicationObject)clientSession.CallbackInstance).State == CommunicationState.Opened)
                         return clientSession.CallbackInstance.ClientActiveNotification(notifyInfo).Value;
                     else
@@ -2572,10 +2666,12 @@ namespace SOLRELIO.WCFService
         {
             try
             {
-                var allSessions = _CallbackInstances.Keys.ToList();
-                foreach (string session in allSessions)
+                List<TerminalServiceHandler> allSessions;
+                lock (_CallbackInstances)
+                    allSessions = _CallbackInstances.Values.ToList();
+                foreach (TerminalServiceHandler session in allSessions)
                 {
-                    var serviceCallBack = _CallbackInstances[session].CallbackInstance;
+                    var serviceCallBack = session.CallbackInstance;
                     if (((ICommunicationObject)serviceCallBack).State == CommunicationState.Opened)
                         serviceCallBack.TrafficUpdatedEvent(connectionProperties, bufferData);
                 }
@@ -2597,12 +2693,14 @@ namespace SOLRELIO.WCFService
             IAsyncResult result = null;
             try
             {
-                var allSessions = _CallbackInstances.Keys.ToList();
-                foreach (string session in allSessions)
+                List<KeyValuePair<string, TerminalServiceHandler>> allSessions;
+                lock (_CallbackInstances)
+                    allSessions = _CallbackInstances.ToList();
+                foreach (KeyValuePair<string, TerminalServiceHandler> session in allSessions)
                 {
-                    if (session == Constants.DTM)
+                    if (session.Key == Constants.DTM)
                     {
-                        var serviceCallBack = _CallbackInstances[session].CallbackInstance;
+                        var serviceCallBack = session.Value.CallbackInstance;
                         var clientQuery = WcfChannelQuery.CloneToWcfChannelQuery(query);
                         if (((ICommunicationObject)serviceCallBack).State == CommunicationState.Opened)
                         {
@@ -2648,11 +2746,14 @@ namespace SOLRELIO.WCFService
         /// </summary>
         public bool CheckCallbackRequired()
         {
-            var allSessions = _CallbackInstances.Keys.ToList();
-            foreach (string session in allSessions)
+            lock (_CallbackInstances)
             {
-                if (_CallbackInstances[session].IsDTM)
-                    return true;
+                var allSessions = _CallbackInstances.Keys.ToList();
+                foreach (string session in allSessions)
+                {
+                    if (_CallbackInstances[session].IsDTM)
+                        return true;
+                }
             }
             return false;
         }
