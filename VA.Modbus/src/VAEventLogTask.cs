@@ -187,13 +187,13 @@ namespace PRINENOR.Modbus
 				// Zero padding for one full chunk. It keeps buffer offsets aligned with register
 				// numbers when a read fails.
 				byte[] EmptyData = new byte[registerToRead * 2];
-				// The loop also ends when GetAddress clamps past EndAddress, because that sets the
-				// status to Completed. Stop ends it the same way through StopRequest.
-				while (retRegister <= _TaskDefinition.EndAddress && _Status == SOLRELIOTaskStatus.Running)
+				// The loop ends once the next read would start at EndAddress; the last chunk, which
+				// GetAddress clamps to EndAddress, is read first. Stop ends it through StopRequest.
+				while (registerToExport < _TaskDefinition.EndAddress && _Status == SOLRELIOTaskStatus.Running)
 				{
 					ModbusFrame resFrame = null;
 					DiagnosticInfo diagnosticInfo = null;
-					ModbusFrame req = BuildFrame(_DataSource.Address, registerToExport, (registerToRead * 2));
+					ModbusFrame req = BuildFrame(_DataSource.Address, registerToExport, ((retRegister - registerToExport) * 2));
 
 
 					StatusCode statuscode = modbusDataSource.Read(new OperationContext(), req, out resFrame, out diagnosticInfo);
@@ -300,8 +300,8 @@ namespace PRINENOR.Modbus
 		}
 
 		/// <summary>
-		/// Clamps an address to EndAddress and marks the task Completed when the address goes past
-		/// it. For example, with EndAddress 100, 128 becomes 100.
+		/// Clamps an address to EndAddress when the address goes past it. For example, with
+		/// EndAddress 100, 128 becomes 100.
 		/// </summary>
 		private int GetAddress(int address)
 		{
@@ -316,7 +316,6 @@ namespace PRINENOR.Modbus
 						Thread.Sleep(1);
 					}
 					returnaddress = address;
-					_Status = SOLRELIOTaskStatus.Completed;
 				}
 				else
 				{

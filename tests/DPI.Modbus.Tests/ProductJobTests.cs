@@ -87,20 +87,35 @@ namespace DPI.Modbus.Tests
             {
                 _Slave.SetHoldingRegister(300 + i, (ushort)(1000 + i));
             }
-            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port)))
+            // EventLog reads 300-363 in two chunks of 32; Tail reads 300-339, the last chunk of 8.
+            string config = Path.Combine(Path.GetTempPath(), "modbus-eventlog-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(config, File.ReadAllText(TestSetup.ConfigurationPath).Replace("</taskSection>",
+                "<add typeof=\"eventLogTask\" name=\"Tail\" type=\"PRINENOR.Modbus.VAEventLogTask, VA.Modbus\" startAddress=\"300\" endAddress=\"340\" /></taskSection>"));
+            try
             {
-                DiagnosticInfo started = dataSource.ExecuteTask("EventLog");
-                Assert.True(StatusCode.IsGood(started.StatusCode));
-                string id = (string)started.Data;
+                using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port), config))
+                {
+                    foreach (string task in new[] { "EventLog", "Tail" })
+                    {
+                        DiagnosticInfo started = dataSource.ExecuteTask(task);
+                        Assert.True(StatusCode.IsGood(started.StatusCode));
+                        string id = (string)started.Data;
 
-                SOLRELIOTaskStatus status = WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000);
-                Assert.Equal(SOLRELIOTaskStatus.Completed, status);
-                byte[] data = (byte[])dataSource.GetData(id);
-                Assert.Equal(128, data.Length);
-                Assert.Equal(1000, (data[0] << 8) | data[1]);
-                Assert.Equal(1063, (data[126] << 8) | data[127]);
-                Assert.True(dataSource.CloseTask(id));
-                dataSource.Disconnect();
+                        SOLRELIOTaskStatus status = WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000);
+                        Assert.Equal(SOLRELIOTaskStatus.Completed, status);
+                        byte[] data = (byte[])dataSource.GetData(id);
+                        int registers = task == "EventLog" ? 64 : 40;
+                        Assert.Equal(registers * 2, data.Length);
+                        Assert.Equal(1000, (data[0] << 8) | data[1]);
+                        Assert.Equal(1000 + registers - 1, (data[data.Length - 2] << 8) | data[data.Length - 1]);
+                        Assert.True(dataSource.CloseTask(id));
+                    }
+                    dataSource.Disconnect();
+                }
+            }
+            finally
+            {
+                File.Delete(config);
             }
         }
 
