@@ -55,8 +55,6 @@ namespace SOLRELIO.RTSACP
 
                     BitArray bits = new BitArray(binArray);
 
-                    List<RTSACPItemValue> ldrData = new List<RTSACPItemValue>();
-
 
 
 
@@ -72,37 +70,14 @@ namespace SOLRELIO.RTSACP
                         return retStatus;
                     }
 
-                    foreach (ByteItemDefinition byteItemDefinition in dataItemDefinitionByteDefinition.BitItemDefinitions)
-                    {
-                        RTSACPCommandDefinition dataItemDefinitionStringDefinition = _DataSource.RTSACPConfiguration.GetDataItemDefinition(byteItemDefinition.Register);
-                        RTSACPItemValue ldrDatum = ldrData.Where(I => I.Tag.Name == byteItemDefinition.Register).FirstOrDefault();
-                        if (ldrDatum == null)
-                        {
-                            ldrDatum = new RTSACPItemValue(dataItemDefinitionStringDefinition);
-                            ldrData.Add(ldrDatum);
-                        }
-                        byte[] subType = null;
-                        if ((subType == null) || (subType.Length == 0))
-                        {
-                            subType = System.Text.Encoding.UTF8.GetBytes("  ");
-                        }
-                        var data = ldrDatum.Value as Byte[];
-
-                        data = subType;
-                    }
-
-                    // Only continuous definitions issue a write here. Otherwise retStatus keeps
-                    // its previous value.
+                    // Only continuous definitions issue a write here, through Write: it reads the
+                    // registers, patches the item's bytes with the value and writes them back in
+                    // one write. Otherwise retStatus keeps its previous value.
                     if (dataItemDefinitionByteDefinition.IsContinuous)
                     {
-                        RTSACPItemValueCollection parameters = new RTSACPItemValueCollection();
-                        RTSACPItemResultCollection resultLDR = null;
-                        DiagnosticInfoCollection diagnosticInfoLDR = null;
-                        foreach (RTSACPItemValue ldrDatum in ldrData)
-                        {
-                            parameters.Add(ldrDatum);
-                        }
-                        retStatus = _DataSource.Write(context, parameters, out resultLDR, out diagnosticInfoLDR);
+                        ItemResult itemResult = null;
+                        DiagnosticInfo itemDiagnostic = null;
+                        retStatus = Write(context, itemValue, out itemResult, out itemDiagnostic);
                     }
 
                     if (!StatusCode.IsGood(retStatus))

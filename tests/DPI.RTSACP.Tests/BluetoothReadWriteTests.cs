@@ -57,6 +57,44 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void ContinuousByteItemPatchesItsByteOfTheRegister()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+            _DataSource.ObjectHostToDeviceConvertor("Bytes", new BytesConverter());
+            ((ByteArrayCommandDefinition)_DataSource.RTSACPConfiguration.GetDataItemDefinition("SetpointLowByte")).UpdateCompositeItemDefinitions();
+            _Slave.SetRegister(100, 0x1234);
+
+            ItemValueCollection items = new ItemValueCollection();
+            items.Add(new ItemValue(new ItemIdentifier("SetpointLowByte")) { Value = 0x56 });
+            RTSACPItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(new ByteArrayWriteCommand(_DataSource).WriteAll(new OperationContext(), items, out results, out diagnostics)));
+            Assert.Equal(0x1256, _Slave.GetRegister(100));
+        }
+
+        /// <summary>
+        /// Sends a register's bytes as they are.
+        /// </summary>
+        private class BytesConverter : IHostToDeviceConverter
+        {
+            public void Convert(RTSACPItemValue item, ref System.IO.MemoryStream stream)
+            {
+                byte[] bytes = (byte[])item.Value;
+                stream.Write(bytes, 0, bytes.Length);
+            }
+
+            public void Initialize()
+            {
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        [Fact]
         public void FirmwareFramesReachTheBootloader()
         {
             DiagnosticInfo info;
