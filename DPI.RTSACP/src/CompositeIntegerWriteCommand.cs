@@ -171,27 +171,27 @@ namespace SOLRELIO.RTSACP
                 }
 
                 // Every entry is pre-filled with BadNotWritable so that anything not updated
-                // after the write reports that status.
-                foreach(RTSACPItemValue command in itemValuesToWrite)
+                // after the write reports that status. Entry i belongs to requested item i.
+                foreach(ItemValue item in itemsToWriteMultiple)
                 {
-                    result.Add(new RTSACPItemResult(command.Tag) { StatusCode = FDAStatusCodes.BadNotWritable });
+                    result.Add(new RTSACPItemResult(this._DataSource.RTSACPConfiguration.GetDataItemDefinition(item.Name)) { StatusCode = FDAStatusCodes.BadNotWritable });
                     diagnosticInfo.Add(new SOLRELIO.Common.DiagnosticInfo() { StatusCode = (StatusCode)FDAStatusCodes.BadNotWritable });
                 }
 
                 DiagnosticInfoCollection diag = null;
-                // The write replaces result with the data source's collection, which has one entry
-                // per register written, not per requested item.
-                returnStatus = this._DataSource.Write(context, itemValuesWriteList, out result, out diag);
+                // The data source's collection has one entry per register written, not per
+                // requested item, so it is kept apart from result.
+                RTSACPItemResultCollection registerResults = null;
+                returnStatus = this._DataSource.Write(context, itemValuesWriteList, out registerResults, out diag);
                 foreach (ItemValue item in itemsToWriteMultiple)
                 {
                     if (StatusCode.IsGood(returnStatus))
                     {
-                        // Maps by request position, which assumes the register result list is at
-                        // least as long as the request list.
                         int index = itemsToWriteMultiple.IndexOf(item);
                         if (index > -1)
                         {
                             result[index].StatusCode = returnStatus.Code;
+                            result[index].ResponseFrame = registerResults[0].ResponseFrame;
                             diagnosticInfo[index].StatusCode = returnStatus;
                         }
                     }

@@ -57,6 +57,26 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void CompositeItemsGetOneResultEachInRequestOrder()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+
+            // One item spread over two registers and one over a third.
+            ((CompositeIntegerCommandDefinition)_DataSource.RTSACPConfiguration.GetDataItemDefinition("SetpointAndSpeed")).UpdateCompositeItemDefinitions();
+            ((CompositeIntegerCommandDefinition)_DataSource.RTSACPConfiguration.GetDataItemDefinition("PositionWord")).UpdateCompositeItemDefinitions();
+            ItemValueCollection items = new ItemValueCollection();
+            items.Add(new ItemValue(new ItemIdentifier("SetpointAndSpeed")) { Value = 0x00070005 });
+            items.Add(new ItemValue(new ItemIdentifier("PositionWord")) { Value = 9 });
+            RTSACPItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(new CompositeIntegerWriteCommand(_DataSource).WriteAll(new OperationContext(), items, out results, out diagnostics)));
+            Assert.Equal(new[] { "SetpointAndSpeed", "PositionWord" }, results.Select(r => r.Tag.Name).ToArray());
+            Assert.Equal(new[] { 5, 7, 9 }, new int[] { _Slave.GetRegister(100), _Slave.GetRegister(101), _Slave.GetRegister(200) });
+        }
+
+        [Fact]
         public void ContinuousByteItemPatchesItsByteOfTheRegister()
         {
             DiagnosticInfo info;
