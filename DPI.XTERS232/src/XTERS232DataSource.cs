@@ -327,7 +327,7 @@ namespace SOLRELIO.XTERS232
 
         /// <summary>
         /// Same flow as the overload without an address: group by read command, read the raw items,
-        /// then let each read command convert them.
+        /// each from addressToRead, then let each read command convert them.
         /// </summary>
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResult[] values, out DiagnosticInfo[] diagnosticInfos, int addressToRead)
         {
@@ -341,11 +341,21 @@ namespace SOLRELIO.XTERS232
             // get xters232 items from all the read commands
             XTERS232ItemCollection xTERS232ItemCollection = this.GetXTERS232ItemsFromReadCommands(readCommandItemCollectionMap);
 
-            XTERS232ItemValueResultCollection resultCollection = null;
-            DiagnosticInfoCollection infoCollection = null;
+            XTERS232ItemValueResultCollection resultCollection = new XTERS232ItemValueResultCollection();
+            DiagnosticInfoCollection infoCollection = new DiagnosticInfoCollection();
 
-            // read all the xters232 items from device
-            this.Read(context, xTERS232ItemCollection, out resultCollection, out infoCollection);
+            // read all the xters232 items from device, each one in its own frame for addressToRead
+            foreach (XTERS232Item item in xTERS232ItemCollection)
+            {
+                XTERS232ItemValueResult result = new XTERS232ItemValueResult(item.Tag);
+                XTERS232Frame resFrame = null;
+                DiagnosticInfo info = null;
+                if (StatusCode.IsGood(this.Read(context, this._ReadFrameBuilder.BuildFrame(item, addressToRead), out resFrame, out info, addressToRead))
+                    && resFrame != null && resFrame.Data != null && resFrame.Data.Length >= item.Tag.Length)
+                    result.Value = new MemoryStream(resFrame.Data, 0, item.Tag.Length).ToArray();
+                resultCollection.Add(result);
+                infoCollection.Add(new DiagnosticInfo());
+            }
 
             foreach (KeyValuePair<string, ItemCollection> kvPair in readCommandItemCollectionMap)
             {

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
 using PRINENOR.XTERS232;
@@ -64,6 +66,41 @@ namespace DPI.XTERS232.Tests
             Assert.Equal("80;85;77;80;32;32;32;32", objects[258]);
             Assert.Equal("0;0", objects[999]);
             Assert.Equal(new[] { "SUBSET_S", "SUBSET_M" }, document.Root.Element("OBJLIST").Elements().Select(e => e.Name.LocalName));
+        }
+
+        [Fact]
+        public void ReadAtAnAddressAsksTheDeviceForThatAddress()
+        {
+            // A relay between the link and the slave keeps what the program sends.
+            MemoryStream sent = new MemoryStream();
+            TcpListener relay = new TcpListener(IPAddress.Loopback, 0);
+            relay.Start();
+            new Thread(() =>
+            {
+                using (TcpClient host = relay.AcceptTcpClient())
+                using (TcpClient device = new TcpClient("127.0.0.1", _Slave.Port))
+                {
+                    new Thread(() => device.GetStream().CopyTo(host.GetStream())) { IsBackground = true }.Start();
+                    byte[] buffer = new byte[256];
+                    int count;
+                    while ((count = host.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        lock (sent) sent.Write(buffer, 0, count);
+                        device.GetStream().Write(buffer, 0, count);
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", TestSetup.DeviceAddress + "|" + TestSetup.DeviceName + "|" + ((IPEndPoint)relay.LocalEndpoint).Port);
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("Classic"));
+
+            ItemValueResult[] values;
+            DiagnosticInfo[] diagnostics;
+            Assert.True(StatusCode.IsGood(_DataSource.Read(new OperationContext(), new ItemCollection() { new Item("Setpoint") }, out values, out diagnostics, 0x0102)));
+            Assert.Equal(1234, Convert.ToInt32(values[0].Value));
+            // A read (52) of object 16 with the address 0x0102 in four bytes.
+            string request = BitConverter.ToString(new byte[] { 0x02, 0x00, 0x52, 0x06, 0x00, 0x10, 0x00, 0x00, 0x01, 0x02 });
+            lock (sent) Assert.Contains(request, BitConverter.ToString(sent.ToArray()));
+            relay.Stop();
         }
     }
 }
