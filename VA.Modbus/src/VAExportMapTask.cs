@@ -57,6 +57,7 @@ namespace PRINENOR.Modbus
             // Output is CSV text. The header line comes first and "99999,99999" comes last.
             _DataStreamWriter = new StreamWriter(_Data);
             _DataStreamWriter.WriteLine("Address,Data");
+            _Status = SOLRELIOTaskStatus.Running;
             // Set before the thread starts: Run checks it (IsClientAlive) on its first read.
             _StatusRequestDateTime = DateTime.Now;
             _TaskThread = new Thread(new ThreadStart(Run));

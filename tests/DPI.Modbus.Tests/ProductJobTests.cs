@@ -173,7 +173,8 @@ namespace DPI.Modbus.Tests
             {
                 using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port), config))
                 {
-                    string id = (string)dataSource.ExecuteTask("Pairs", Path.ChangeExtension(config, "csv")).Data;
+                    string id = (string)dataSource.ExecuteTask("Pairs").Data;
+                    Assert.Equal(SOLRELIOTaskStatus.Running, dataSource.GetTaskStatus(id));
                     Assert.Equal(SOLRELIOTaskStatus.Completed, WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 60000));
                     string text = Encoding.ASCII.GetString((byte[])dataSource.GetData(id, 0, dataSource.GetDataLength(id)));
                     Assert.Equal(new[] { "Address,Data", "00100,01234", "00101,00005", "00102,00000", "00103,00000", "00104,00000", "00105,00000", "99999,99999" },
