@@ -68,6 +68,18 @@ namespace DPI.Tests
         }
 
         [Fact]
+        public void TypeEntryWithoutTypeofKeepsTheFollowingTypes()
+        {
+            string file = Path.Combine(_Folder, "untyped.xml");
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(_Folder, "main.xml")).Replace(
+                "<add typeof=\"type\" name=\"Variable\"", "<add name=\"Untyped\" />\n    <add typeof=\"type\" name=\"Variable\""));
+            FDADeviceConfiguration configuration = new FDADeviceConfiguration();
+            Assert.True(configuration.Load(file));
+
+            Assert.IsType<FDAVariableDefinition>(configuration.GetSection("variableSection").GetElement("A"));
+        }
+
+        [Fact]
         public void MissingOrRepeatedFileIsRefused()
         {
             FDADeviceConfiguration configuration = new FDADeviceConfiguration();

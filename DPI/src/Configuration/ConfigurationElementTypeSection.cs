@@ -12,8 +12,8 @@ namespace SOLRELIO.Configuration
 
         /// <summary>
         /// Turns each "add" element into an ElementTypeDefinition and attaches it to the tree by
-        /// XML depth. Any exception ends the loop and is only logged, so definitions read before it
-        /// stay in place.
+        /// XML depth. An add whose typeof is not "type" is passed over. Any exception ends the loop
+        /// and is only logged, so definitions read before it stay in place.
         /// </summary>
         private void ProcessDataItems(IConfigurationElement parentConfigElement, ConfigXmlReader configXmlReader)
         {
@@ -32,6 +32,10 @@ namespace SOLRELIO.Configuration
                         if (type == "type")
                         {
                             element = new ElementTypeDefinition();
+                        }
+                        else
+                        {
+                            continue;
                         }
                         element.Parent = parentConfigElement;
                         Type t = element.GetType();
