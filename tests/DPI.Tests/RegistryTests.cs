@@ -22,5 +22,15 @@ namespace DPI.Tests
             Assert.Same(byCode, registry.GetDeviceDefinition("Generic"));
             Assert.Equal("Generic", registry.GetDeviceInformation("0").VendorName);
         }
+
+        [Fact]
+        public void DeviceInformationWithoutEntryIsNull()
+        {
+            DeviceRegistryConfiguration registry = DeviceRegistry.Configuration;
+
+            Assert.Same(registry.GetDeviceInformation("36864"), registry.GetDeviceInformation("36866"));
+            Assert.Null(registry.GetDeviceInformation("36863"));
+            Assert.Null(registry.GetDeviceInformation("36867"));
+        }
     }
 }

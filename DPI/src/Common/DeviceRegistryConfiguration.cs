@@ -108,29 +108,28 @@ namespace SOLRELIO.Common
             {
                 deviceInformation = _DeviceInformationDictionary[deviceCode] as DeviceInformationDefinition;
             }
-            // The fallback indexes the dictionary directly, so it throws if the dictionary is null
-            // or the shared key is absent.
+            // The fallback throws if the dictionary is null; an absent shared key leaves null.
             if (deviceInformation == null)
             {
                 if ((deviceCode.Equals("36864")) || (deviceCode.Equals("36866")))
                 {
-                    deviceInformation = _DeviceInformationDictionary["36864"] as DeviceInformationDefinition;
+                    _DeviceInformationDictionary.TryGetValue("36864", out deviceInformation);
                 }
                 else if ((deviceCode.Equals("36865")) || (deviceCode.Equals("36867")))
                 {
-                    deviceInformation = _DeviceInformationDictionary["36865"] as DeviceInformationDefinition;
+                    _DeviceInformationDictionary.TryGetValue("36865", out deviceInformation);
                 }
                 else if (deviceCode.Equals("36863"))
                 {
-                    deviceInformation = _DeviceInformationDictionary["36863"] as DeviceInformationDefinition;
+                    _DeviceInformationDictionary.TryGetValue("36863", out deviceInformation);
                 }
                 else if ((deviceCode.Equals("36868")) || (deviceCode.Equals("36869")))
                 {
-                    deviceInformation = _DeviceInformationDictionary["36868"] as DeviceInformationDefinition;
+                    _DeviceInformationDictionary.TryGetValue("36868", out deviceInformation);
                 }
                 else if ((deviceCode.Equals("36870")) || (deviceCode.Equals("36871")))
                 {
-                    deviceInformation = _DeviceInformationDictionary["36870"] as DeviceInformationDefinition;
+                    _DeviceInformationDictionary.TryGetValue("36870", out deviceInformation);
                 }
             }
             return deviceInformation;
