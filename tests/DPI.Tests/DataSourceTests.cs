@@ -213,5 +213,15 @@ namespace DPI.Tests
                 second.Dispose();
             }
         }
+
+        [Fact]
+        public void ObjectItemsToArrayKeepsTheItems()
+        {
+            ObjectItem objectItem = new ObjectItem() { Name = "Tag" };
+            ObjectItemCollection objectItems = new ObjectItemCollection();
+            objectItems.AddItem(objectItem);
+
+            Assert.Same(objectItem, objectItems.ToArray().Single());
+        }
     }
 }

@@ -39,9 +39,9 @@ namespace SOLRELIO.Data
             return -1;
         }
 
-        public Item[] ToArray()
+        public ObjectItem[] ToArray()
         {
-            return this.Cast<Item>().ToArray();
+            return this.Cast<ObjectItem>().ToArray();
         }
 
         public void Dispose()
