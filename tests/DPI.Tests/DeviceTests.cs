@@ -14,7 +14,7 @@ namespace DPI.Tests
     /// <summary>
     /// The device object (non-UI paths) and its feature gating: the Generic device's FDA
     /// loaded by the device, reads through its data source into variables, bindable data items
-    /// built by the container, feature expressions and the audit log.
+    /// built by the container, feature expressions, the audit log and a widget's event operations.
     /// </summary>
     public class DeviceTests
     {
@@ -133,6 +133,33 @@ namespace DPI.Tests
             DeviceIdentity saved = new DeviceIdentity() { DeviceName = "Generic" };
             DeviceIdentity loaded = new DeviceIdentity(saved);
             Assert.Equal(saved.UID, loaded.UID);
+        }
+
+        private class CountingWidget : SOLRELIO.UI.IWidget
+        {
+            public int CloseRequests;
+            public void DeactivateWidget() { }
+            public void Close() { }
+            public void OnRequestCloseDeviceWidget() { CloseRequests++; }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void AnEventRunsItsOperationEachTime()
+        {
+            EventDefinition onClose = new EventDefinition() { Name = "OnClose" };
+            onClose.AddElement(new ExecuteOperationDefinition() { Name = "Close" });
+            EventSubscriptionDefinition events = new EventSubscriptionDefinition() { Name = "EventSubscription" };
+            events.AddElement(onClose);
+            WidgetDefinition definition = new WidgetDefinition() { Name = "Widget" };
+            definition.AddElement(events);
+            CountingWidget widget = new CountingWidget();
+            SOLRELIO.UI.WidgetController controller = new SOLRELIO.UI.WidgetController(null) { Definition = definition, Widget = widget };
+            controller.RegisterOperation(new SOLRELIO.DeviceUI.Operations.CloseOperation(controller) { Name = "Close" });
+
+            controller.ExecuteEvent("OnClose");
+            controller.ExecuteEvent("OnClose");
+            Assert.Equal(2, widget.CloseRequests);
         }
     }
 }

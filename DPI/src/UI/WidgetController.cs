@@ -3410,10 +3410,9 @@ namespace SOLRELIO.UI
                                         operation.Device = this.Device;
                                         bool result = operation.Execute();
                                         // The operation instance comes from the controller's
-                                        // collection and is disposed after one run. Later calls
-                                        // get the same instance from the collection, already
-                                        // disposed.
-                                        operation.Dispose();
+                                        // collection, which keeps it for later calls and
+                                        // disposes it with the controller.
+                                        operation = null;
 
                                         if( ! result )
                                         {
@@ -3472,7 +3471,7 @@ namespace SOLRELIO.UI
                 if( operation != null )
                 {
                     operation.Device = Device;
-                    // Unlike ExecuteEvent, the operation is not disposed here.
+                    // As in ExecuteEvent, the operation is not disposed here.
                     isExecuteSuccess = operation.Execute();
                     operation = null;
                 }
