@@ -52,7 +52,7 @@ namespace SOLRELIO.Common
     {
         public GroupLayoutDefinition()
         {
-            TypeOf = "SOLRELIOBorder";
+            TypeOf = "GroupLayout";
         }
     }
 
@@ -61,7 +61,7 @@ namespace SOLRELIO.Common
     {
         public BorderLayoutDefinition()
         {
-            TypeOf = "GroupLayout";
+            TypeOf = "SOLRELIOBorder";
         }
     }
 
