@@ -169,8 +169,10 @@ namespace SOLRELIO.HART
                         // new Version throws on a malformed PARAMETERSETVERSION. The branches
                         // compare Major and Build, not Minor. For example, 1.0.18 maps to V2_3,
                         // 2.0.20 to V2_2, 4.0.0 to V2_4 and 4.1.3 to V2_5. A major version of 3
-                        // always maps to V2_3.
+                        // always maps to V2_3. A two-part version such as 1.19 is read as 1.0.19.
                         Version parameterSetVersion = new Version(version);
+                        if (parameterSetVersion.Build < 0)
+                            parameterSetVersion = new Version(parameterSetVersion.Major, 0, parameterSetVersion.Minor);
                         if ((parameterSetVersion.Major == 1 && parameterSetVersion.Build < 19) || (parameterSetVersion.Major == 2 && parameterSetVersion.Build < 20) || parameterSetVersion.Major == 3)
                         {
                             ConfigurationPath = ConfigurationPath.Replace("HartV0.xml", "HartV2_3.xml");

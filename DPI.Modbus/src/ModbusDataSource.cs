@@ -101,8 +101,7 @@ namespace SOLRELIO.Modbus
                     // For software version 32771, the register map is chosen from the
                     // parameter-set version. The version string must parse as System.Version,
                     // otherwise the constructor throws and Initialize returns Bad through the
-                    // outer catch. A version with only two parts has Build = -1, so 1.5 counts as
-                    // below 1.19.
+                    // outer catch. A version with only two parts, such as 1.19, is read as 1.0.19.
                     if (_Channel.ConnectionProperties.ContainsKey("SOFTWAREVERSIONID") && _Channel.ConnectionProperties["SOFTWAREVERSIONID"].Equals((32771).ToString()))
                         if (_Channel.ConnectionProperties.ContainsKey("PARAMETERSETVERSION"))
                         {
@@ -112,11 +111,12 @@ namespace SOLRELIO.Modbus
                             if (!string.IsNullOrEmpty(paramsetversion) && indexStart != -1)
                             {
                                 System.Version param = new System.Version(paramsetversion);
+                                if (param.Build < 0)
+                                    param = new System.Version(param.Major, 0, param.Minor);
                                 // The order of these checks matters, because every major 1, 2 or 3
                                 // version is taken by the first two branches. Major 4 with Build 0
                                 // maps to V2_4, and major 4 with Build above 0 maps to V2_5. Any
-                                // other major version, including 4 with no build part, leaves
-                                // ConfigurationPath unchanged.
+                                // other major version leaves ConfigurationPath unchanged.
                                 if (param.Major == 1 && param.Build < 19 || param.Major == 2 && param.Build < 20 || param.Major == 3)
                                 {
                                     //If RTS has paramsetversion below 1.19 or 2.20, or 3.x

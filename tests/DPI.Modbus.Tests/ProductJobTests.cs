@@ -271,6 +271,22 @@ namespace DPI.Modbus.Tests
                 File.Delete(file);
             }
         }
+        [Theory]
+        [InlineData("1.19", "ModbusV2_2.xml")]
+        [InlineData("4.1", "ModbusV2_5.xml")]
+        [InlineData("2.0.19", "ModbusV2_3.xml")]
+        public void TheParameterSetVersionPicksTheRegisterMap(string version, string file)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "modbus-versions");
+            Directory.CreateDirectory(folder);
+            foreach (string name in new[] { "ModbusV0.xml", "ModbusV2_2.xml", "ModbusV2_3.xml", "ModbusV2_4.xml", "ModbusV2_5.xml" })
+                File.Copy(TestSetup.ConfigurationPath, Path.Combine(folder, name), true);
+            NamedProperties properties = TestSetup.TcpProperties(_Port);
+            properties["SOFTWAREVERSIONID"] = "32771";
+            properties["PARAMETERSETVERSION"] = version;
+            ModbusDataSource dataSource = TestSetup.DataSource<ModbusDataSource>(properties, Path.Combine(folder, "ModbusV0.xml"));
+            Assert.Equal(file, Path.GetFileName(dataSource.ConfigurationPath));
+        }
         [Fact]
         public void ConnectionToAPortWithoutSlaveIsRefused()
         {

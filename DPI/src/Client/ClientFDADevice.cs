@@ -1050,11 +1050,13 @@ namespace SOLRELIO.Client
                         if(!string.IsNullOrEmpty(parameterSetVersion) && indexOfUIXmlName != -1)
                         {
                             Version currentParameterVersion = new Version(parameterSetVersion);
+                            if (currentParameterVersion.Build < 0)
+                                currentParameterVersion = new Version(currentParameterVersion.Major, 0, currentParameterVersion.Minor);
                             // Version picks the UI file by Major and Build, which is the third
                             // part of the version string. For example, "2.0.19" gives UIV2_3.xml,
                             // "2.0.20" gives UIV2_2.xml, "4.0.0" gives UIV2_4.xml and "4.0.1"
-                            // gives UIV2_5.xml. A two-part string such as "1.18" has Build -1, so
-                            // it falls into the first branch. A Major not listed here leaves the
+                            // gives UIV2_5.xml. A two-part string such as "1.19" is read as
+                            // 1.0.19, as the data source does. A Major not listed here leaves the
                             // path unchanged.
                             if (currentParameterVersion.Major == 1 && currentParameterVersion.Build < 19 
                                 || currentParameterVersion.Major == 2 && currentParameterVersion.Build < 20 
