@@ -315,18 +315,18 @@ namespace PRINENOR.Hart
                                 break;
                             }
 
-                            lastRegReadSuccess = startRegister;
                             this._Data.Capacity = (int)this._Data.Length + (length * 2);
                             if (result.Code == StatusCode.IllegalDataAddress.Code)
                             {
                                 // An illegal address adds one 2-byte register of zeros; any other
-                                // failure adds a whole block of zeros.
+                                // failure adds zeros for the whole block.
                                 this._Data.Write(new byte[2], 0, 2);
                             }
                             else
                             {
-                                this._Data.Write(failedRegReadData, 0, failedRegReadData.Length);
+                                this._Data.Write(failedRegReadData, 0, (startRegister - lastRegReadSuccess) * 2);
                             }
+                            lastRegReadSuccess = startRegister;
 
                             startRegister = this.GetAddress(startRegister + length);
                         }

@@ -257,12 +257,12 @@ namespace PRINENOR.Modbus
 							_Status = SOLRELIOTaskStatus.CommFailed;
 							break;
 						}
-						registerToExport = retRegister;
 						_Data.Capacity = (int)_Data.Length + registerToRead * 2;
 						if (statuscode.Code == StatusCode.IllegalDataAddress.Code)
 							_Data.Write(new byte[2], 0, 2);
 						else
-							_Data.Write(EmptyData, 0, EmptyData.Length);
+							_Data.Write(EmptyData, 0, (retRegister - registerToExport) * 2);
+						registerToExport = retRegister;
 
 						retRegister = GetAddress(retRegister + registerToRead);
 					}
