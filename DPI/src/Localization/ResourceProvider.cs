@@ -141,8 +141,8 @@ namespace SOLRELIO.Localization
         /// <param name="culture">culture to be set</param>
         private void ResourceProvider_LanguageChanged(string culture)
         {
-            // Clearing first is needed because Load only adds keys and never overwrites them.
-            // Without it, the old language's strings would remain.
+            // Load only adds keys and never overwrites them, so the map is cleared before the new
+            // language's file is loaded.
             _StringMap.Clear();
             SetCurrentUICulture(culture);
         }
@@ -179,6 +179,7 @@ namespace SOLRELIO.Localization
 
         public void SetCurrentUICulture(string culture)
         {
+            this._StringMap.Clear();
             _CurrentCulture = culture;
             _ResourceFile = App.GetAbsoultePath("Languages\\" + culture + "\\Application.lang");
             if (!Load(_ResourceFile))
@@ -369,8 +370,7 @@ namespace SOLRELIO.Localization
         public void SetCurrentUICulture(string culture, string deviceName = "")
         {
 
-            // Unlike the single-argument overload, this clears the map itself and shows no message
-            // box.
+            // Unlike the single-argument overload, this shows no message box.
             this._StringMap.Clear();
             _CurrentCulture = culture;
 
