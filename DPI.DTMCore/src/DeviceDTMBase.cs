@@ -2634,7 +2634,7 @@ namespace SOLRELIO.DTM
                                     {
                                         valuesDiffer = true;
                                         string statusText = string.Format("Dtm value = {0}, Device value = {1}", dtmValue, deviceValue);
-                                        onlineCompare.SetStatusEntry(statusEntryIndex, itemValue.Name, statusText);
+                                        onlineCompare.SetStatusEntry(statusEntryIndex++, itemValue.Name, statusText);
                                     }
                                 }
                                 else
