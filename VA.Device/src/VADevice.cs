@@ -881,10 +881,10 @@ namespace PRINENOR.Device
 
                     if (tagValue != null)
                     {
-                        // If the date does not parse, the whole write ends here with Good. Nothing
+                        // If the date does not parse, the whole write ends here with Bad. Nothing
                         // reaches the device, no prompt is shown, and no result collection is set.
                         if (!ValidateDateFormatter(tagValue.Value, "MM-dd-yyyy"))
-                            return StatusCode.Good;
+                            return StatusCode.Bad;
                     }
 
                     string dateText = itemsToWrite.Where(z => z.Name.Equals("VA_Date")).Select(z => z.Value.ToString()).FirstOrDefault();

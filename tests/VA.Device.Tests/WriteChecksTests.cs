@@ -135,7 +135,7 @@ namespace VA.Device.Tests
             var source = new RecordingDataSource("XTE3000", "HART");
             VADevice device = Open(source);
 
-            Assert.True(StatusCode.IsGood(WriteItems(device, new ItemValueCollection { new ItemValue("VA_Date", "15-03-2024") })));
+            Assert.False(StatusCode.IsGood(WriteItems(device, new ItemValueCollection { new ItemValue("VA_Date", "15-03-2024") })));
 
             Assert.Empty(source.Written);
         }
