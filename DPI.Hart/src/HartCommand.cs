@@ -1671,8 +1671,8 @@ namespace SOLRELIO.HART
                     if (hartParam == null)
                     {
                         Log.Error(string.Format("HartCommand :: GetExpressionFromExtensionReply : Expression Definition {0} is null or children is empty", paramName));
+                        return null;
                     }
-                    // A name not present is logged, and then hartParam.Children throws.
                     ExpressionDefinition rootExpression = hartParam.Children.FirstOrDefault() as ExpressionDefinition;
                     return rootExpression;
                 }

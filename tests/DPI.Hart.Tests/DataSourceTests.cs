@@ -58,6 +58,14 @@ namespace DPI.Hart.Tests
         }
 
         [Fact]
+        public void AnExpressionNameMissingFromTheExtensionReplyGivesNoResult()
+        {
+            HartCommand command = _DataSource.HartConfiguration.GetCommandByName("ReadLoopCurrent");
+
+            Assert.Null(command.RunExpression("Unlisted"));
+        }
+
+        [Fact]
         public void ModbusOverHartRegistersAreWrittenAndReadWithCommand170()
         {
             IHartDeviceConfiguration configuration = _DataSource.HartConfiguration;
