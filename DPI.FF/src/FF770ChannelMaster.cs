@@ -340,10 +340,11 @@ namespace SOLRELIO.FF
                         {
                             _CurrTrafficData = new IOBuffer();
                             Send();
-                            // The timeout starts only after Send returns. Send can itself set the
-                            // state to Retry, but that is then overwritten with Receive here.
+                            // The timeout starts only after Send returns. A Send that failed has
+                            // already chosen Retry.
                             _Timer.Start(_TimeoutPeriod);
-                            _FFRequestState = FFRequestState.Receive;
+                            if (_FFRequestState == FFRequestState.Send)
+                                _FFRequestState = FFRequestState.Receive;
                         }
                         catch (Win32Exception)
                         {
