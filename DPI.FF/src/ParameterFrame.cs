@@ -158,6 +158,9 @@ namespace SOLRELIO.FF
                     case ParameterType.Unsigned8:
                         value = data[0];
                         break;
+                    case ParameterType.Boolean:
+                        value = Convert.ToBoolean(data[0]);
+                        break;
                  
                     case ParameterType.Unsigned16:
                     case ParameterType.Unsigned64:
@@ -168,9 +171,9 @@ namespace SOLRELIO.FF
                     case ParameterType.Integer8:
                     case ParameterType.FloatingPoint:
                     case ParameterType.Timestamp:
-                    // The listed types and any others are not written and still report success.
+                    // The listed types and any others are not written and report failure.
                     default:
-                        return bResult;
+                        return bResult = false;
                 }
             }
             catch (Exception ex)

@@ -73,6 +73,18 @@ namespace DPI.FF.Tests
         }
 
         [Fact]
+        public void ASingleParameterWriteOfAnUnhandledTypeIsNotReportedAsWritten()
+        {
+            // 8 header bytes, then the value
+            Velledex.FoundationFieldbus.Parameter flag = new Velledex.FoundationFieldbus.Parameter("FLAG", Velledex.FoundationFieldbus.ParameterType.Boolean, false);
+            Assert.True(new ParameterFrame(flag).WriteData(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 1 }));
+            Assert.Equal(true, flag.ReadValue());
+
+            Velledex.FoundationFieldbus.Parameter count = new Velledex.FoundationFieldbus.Parameter("COUNT", Velledex.FoundationFieldbus.ParameterType.Integer16, 3);
+            Assert.False(new ParameterFrame(count).WriteData(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 7 }));
+        }
+
+        [Fact]
         public void DeviceSearchOverThe770FindsTheDeviceAndPowersTheSegment()
         {
             FFDataSourceTests.Init();
