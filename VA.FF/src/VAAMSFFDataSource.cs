@@ -314,7 +314,7 @@ namespace PRINENOR.FF
 						// Without an export file a failed block is padded in the buffer. An
 						// illegal address adds 2 zero bytes, and any other failure adds ctr*2 zero
 						// bytes.
-						_Data.Capacity = ctr * 2;
+						_Data.Capacity = (int)_Data.Length + ctr * 2;
 
 						if( statusCode.Code == StatusCode.IllegalDataAddress.Code )
 						{

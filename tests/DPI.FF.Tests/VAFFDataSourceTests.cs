@@ -125,6 +125,56 @@ namespace DPI.FF.Tests
             File.Delete(export);
         }
 
+        /// <summary>
+        /// Hands the first queries to the real channel and answers the rest with a Modbus exception.
+        /// </summary>
+        private class ChannelFailingAfter : FFChannelBase
+        {
+            private readonly SOLRELIO.Network.IChannel _Channel;
+            private int _Answered;
+
+            public ChannelFailingAfter(SOLRELIO.Network.IChannel channel, int answered)
+            {
+                _Channel = channel;
+                _Answered = answered;
+            }
+
+            public override IAsyncResult ExecuteQuery(SOLRELIO.Network.IChannelQuery query)
+            {
+                if (_Answered-- > 0)
+                    return _Channel.ExecuteQuery(query);
+                SOLRELIO.Network.AsyncQueryResult failed = new SOLRELIO.Network.AsyncQueryResult { IsCompleted = true };
+                failed.Response.StatusCode = new StatusCode(0u);
+                failed.Response.Data = new byte[] { 0xFE, 0x83, 0x03, 0x00, 0x00 };
+                return failed;
+            }
+        }
+
+        [Fact]
+        public void EventLogTaskWithoutAFilePadsAFailedBlockAfterBufferedBlocks()
+        {
+            VAFFDataSource dataSource = Connect();
+            SOLRELIO.Network.IChannel channel = dataSource.Channel;
+            ((PRINENOR.Core.EventLogTaskDefinition)dataSource.FFDeviceConfiguration.GetTaskDefinition("EventLog")).EndAddress = 300;
+            dataSource.Channel = new ChannelFailingAfter(channel, 2);
+            try
+            {
+                VAEventLogTask task = new VAEventLogTask("EventLog", dataSource);
+                Assert.True(task.Start());
+                Assert.True(WaitFor(() => task.GetTaskStatus() != SOLRELIOTaskStatus.Running));
+
+                // blocks 200 and 232 read, block 264 failed and padded with 32 zero registers
+                byte[] data = (byte[])task.GetData();
+                Assert.Equal(3 * 64, data.Length);
+                Assert.Equal(new byte[] { 0x00, 0x0B, 0x00, 0x16 }, data.Take(4));
+            }
+            finally
+            {
+                dataSource.Channel = channel;
+                dataSource.Disconnect();
+            }
+        }
+
         [Fact]
         public void DeviceSearchFindsTheDeviceAtItsNodeAddress()
         {
