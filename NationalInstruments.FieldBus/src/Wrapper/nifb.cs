@@ -576,40 +576,25 @@ namespace NationalInstruments.FieldBus.Wrapper
 
 			// Trims trailing spaces: the native tag is space-padded, not NUL-terminated, so
 			// IndexOf('\0') cannot be used here. The loop walks back from the last char while
-			// spaces continue; length ends as the index of the last non-space char, so length + 1
-			// is the trimmed count.
+			// spaces or NULs continue; length ends as the index of the last char kept, so
+			// length + 1 is the trimmed count.
 			int length = trend32.deviceTag.Length - 1;
-			do
-			{
-				length = Array.LastIndexOf(trend32.deviceTag, ' ', length, length);
+			while (length >= 0 && (trend32.deviceTag[length] == ' ' || trend32.deviceTag[length] == '\0'))
 				length--;
-				if(trend32.deviceTag[length] != ' ') break;
-			}
-			while (length > 0);
 			String deviceTag;
 			deviceTag = new string(trend32.deviceTag, 0, length + 1);
 			trend.deviceTag = deviceTag;
 
 			length = trend32.blockTag.Length - 1;
-			do
-			{
-				length = Array.LastIndexOf(trend32.blockTag, ' ', length, length);
+			while (length >= 0 && (trend32.blockTag[length] == ' ' || trend32.blockTag[length] == '\0'))
 				length--;
-				if(trend32.blockTag[length] != ' ') break;
-			}
-			while (length > 0);
 			String blockTag;
 			blockTag = new string(trend32.blockTag, 0, length + 1);
 			trend.blockTag = blockTag;
 
 			length = trend32.paramName.Length - 1;
-			do
-			{
-				length = Array.LastIndexOf(trend32.paramName, ' ', length, length);
+			while (length >= 0 && (trend32.paramName[length] == ' ' || trend32.paramName[length] == '\0'))
 				length--;
-				if(trend32.paramName[length] != ' ') break;
-			}
-			while (length > 0);
 			String paramName;
 			paramName = new string(trend32.paramName, 0, length + 1);
 			trend.paramName = paramName;
@@ -644,13 +629,8 @@ namespace NationalInstruments.FieldBus.Wrapper
 			// Device tag arrives space-padded, so it is trimmed from the end; blockTag and
 			// alarmOrEventName below are cut at the first NUL instead.
 			int length = alert32.deviceTag.Length - 1;
-			do
-			{
-				length = Array.LastIndexOf(alert32.deviceTag, ' ', length, length);
+			while (length >= 0 && (alert32.deviceTag[length] == ' ' || alert32.deviceTag[length] == '\0'))
 				length--;
-				if(alert32.deviceTag[length] != ' ') break;
-			}
-			while (length > 0);
 			String deviceTag;
 			deviceTag = new string(alert32.deviceTag, 0, length + 1);
 			alert.deviceTag = deviceTag;
@@ -703,13 +683,8 @@ namespace NationalInstruments.FieldBus.Wrapper
 			// Same space-trim as in nifWaitAlert; the other two names in this record are
 			// NUL-terminated.
 			int length = alert32.deviceTag.Length - 1;
-			do
-			{
-				length = Array.LastIndexOf(alert32.deviceTag, ' ', length, length);
+			while (length >= 0 && (alert32.deviceTag[length] == ' ' || alert32.deviceTag[length] == '\0'))
 				length--;
-				if(alert32.deviceTag[length] != ' ') break;
-			}
-			while (length > 0);
 			String deviceTag;
 			deviceTag = new string(alert32.deviceTag, 0, length + 1);
 			alert.deviceTag = deviceTag;
