@@ -326,6 +326,12 @@ namespace PRINENOR.Hart
                             {
                                 this._Data.Write(failedRegReadData, 0, (startRegister - lastRegReadSuccess) * 2);
                             }
+                            if (this._Exportfile != null)
+                            {
+                                // Export writes the block's registers as value 00000, as the
+                                // per-register retry does, so the register numbering stays unbroken.
+                                this.WriteConfigFile(new byte[(startRegister - lastRegReadSuccess) * 2]);
+                            }
                             lastRegReadSuccess = startRegister;
 
                             startRegister = this.GetAddress(startRegister + length);

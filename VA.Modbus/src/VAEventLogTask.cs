@@ -262,6 +262,10 @@ namespace PRINENOR.Modbus
 							_Data.Write(new byte[2], 0, 2);
 						else
 							_Data.Write(EmptyData, 0, (retRegister - registerToExport) * 2);
+						// Export writes the chunk's registers as value 00000, as the single-register
+						// pass does, so the numbering in the file stays continuous.
+						if (_Exportfile != null)
+							WriteConfigFile(new byte[(retRegister - registerToExport) * 2]);
 						registerToExport = retRegister;
 
 						retRegister = GetAddress(retRegister + registerToRead);

@@ -103,6 +103,31 @@ namespace VA.HART.Tests
             DiagnosticInfo diagnosticInfo;
             Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), request, out response, out diagnosticInfo)));
 
+            string[] lines = Export(task);
+            // The task reads the log in blocks of 32 registers from the start address up to the
+            // end address, one "register,value" line each, then the end mark; a range that is
+            // no multiple of 32 ends with a shorter block.
+            Assert.Equal(registers + 1, lines.Length);
+            Assert.Equal("00000,00000", lines[0]);
+            Assert.Equal((registers - 1).ToString("00000") + "," + (3 * (registers - 1)).ToString("00000"), lines[registers - 1]);
+            Assert.Equal("99999,99999", lines[registers]);
+        }
+
+        [Fact]
+        public void AFailedEventLogBlockIsExportedAsZerosForItsRegisters()
+        {
+            string[] lines = Export("EventLogPastTable");
+
+            // 4064..4095 are read; the device refuses the block 4096..4127, whose registers are
+            // exported as 00000 so that the numbering runs on to the end address.
+            Assert.Equal(65, lines.Length);
+            Assert.Equal("04095,00000", lines[31]);
+            Assert.Equal("04127,00000", lines[63]);
+            Assert.Equal("99999,99999", lines[64]);
+        }
+
+        private string[] Export(string task)
+        {
             string exportFile = Path.Combine(Path.GetTempPath(), "hart-eventlog-" + Guid.NewGuid().ToString("N") + ".csv");
             try
             {
@@ -116,14 +141,7 @@ namespace VA.HART.Tests
                 }
 
                 Assert.Equal(SOLRELIOTaskStatus.Completed, _DataSource.GetTaskStatus(taskId));
-                string[] lines = File.ReadAllLines(exportFile);
-                // The task reads the log in blocks of 32 registers from the start address up to the
-                // end address, one "register,value" line each, then the end mark; a range that is
-                // no multiple of 32 ends with a shorter block.
-                Assert.Equal(registers + 1, lines.Length);
-                Assert.Equal("00000,00000", lines[0]);
-                Assert.Equal((registers - 1).ToString("00000") + "," + (3 * (registers - 1)).ToString("00000"), lines[registers - 1]);
-                Assert.Equal("99999,99999", lines[registers]);
+                return File.ReadAllLines(exportFile);
             }
             finally
             {
