@@ -255,22 +255,20 @@ namespace SOLRELIO.HartDTM
                     return ;
                 }
 
-                // The index is written before the name is worked out. If Enum.Parse then fails,
-                // the index stays changed and the name stays stale.
+                // The name is worked out before the index is written, so a value that is neither
+                // a member name nor a number changes neither of them. Either is accepted: for
+                // example, "1" gives Range0to63, whose description "0 to 63" becomes the name
+                // attribute.
+                PollingAddressRangeEnum pollingAddressRange;
+                if (!Enum.TryParse(value, out pollingAddressRange))
+                {
+                    Log.Error(string.Format("HartDTMParmater::PollingAddressRange:Failed to get name for the value {0}", value));
+                    return;
+                }
                 var returnVal = UpdateAttribute("index", value, hartPAR);
                 if (!returnVal)
                 {
                     Log.Error(string.Format("HartDTMParmater::PollingAddressRange:Unable to set the value for number attribute of PollingAddressRange variable"));
-                    return;
-                }
-                // Enum.Parse accepts either a member name or a number. A value it cannot parse
-                // throws instead of returning null, so the null check below is not what handles
-                // bad input. For example, "1" gives Range0to63, whose description "0 to 63"
-                // becomes the name attribute.
-                object pollingAddressRange = Enum.Parse(typeof(PollingAddressRangeEnum), value);
-                if (ReferenceEquals(pollingAddressRange, null))
-                {
-                    Log.Error(string.Format("HartDTMParmater::PollingAddressRange:Failed to get name for the value {0}", value));
                     return;
                 }
                 // Keeps the name attribute in step with the index, using the enum's Description
