@@ -1123,9 +1123,8 @@ namespace SOLRELIO.HartDTM
             return protocolID;
          }
         
-         // Values.ToString() gives the collection's type name, not its contents. Do not change
-         // this test without checking which bus categories it actually matches.
-         if (busCategories.Keys.Contains("HART_Wireless") && busCategories.Values.ToString().ToLower().Contains(EnumUtility.GetEnumDescription(Protocols.HART_Wireless).ToString().ToLower()))
+         // The wireless protocol is chosen when the wireless category is listed with its ID.
+         if (busCategories.Keys.Contains("HART_Wireless") && string.Join(",", busCategories.Values).ToLower().Contains(EnumUtility.GetEnumDescription(Protocols.HART_Wireless).ToString().ToLower()))
          {
             protocolID = EnumUtility.GetEnumDescription(Protocols.HART_Wireless);
          }
