@@ -144,11 +144,10 @@ namespace SOLRELIO.Modbus
                         ds = null;
                     }
                 }
-                // An exception skips this line and the catch below does not reset it, so
-                // IsInProgres stays true after an exception.
+                // Also reset in the catch below when an exception occurs.
                 IsInProgres = false;
             }
-            catch (Exception ex) { Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex); }
+            catch (Exception ex) { Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId, System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex); IsInProgres = false; }
         }
         /// <summary>
         /// Reset the device to an initial configuration

@@ -67,6 +67,24 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void BluetoothSearchEndsWhenTheAddressIsWrittenWithColons()
+        {
+            // The port's channel is already open, so the search gets it and then fails on the
+            // address, which is not plain hex; it must still end.
+            NamedProperties properties = Properties();
+            SOLRELIO.Modbus.ModbusBluetoothDeviceFinder finder = new SOLRELIO.Modbus.ModbusBluetoothDeviceFinder();
+            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(new NamedProperties(properties)))
+            {
+                properties["BT_DEST_DEVICE_ADDRESS"] = "00:11:22:33:44:AA";
+                finder.Initialize(properties);
+                finder.Find();
+                dataSource.Disconnect();
+            }
+
+            Assert.False(finder.IsInProgress());
+        }
+
+        [Fact]
         public void ItemsAreReadAndWrittenOverTheBluetoothLink()
         {
             using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(Properties()))
