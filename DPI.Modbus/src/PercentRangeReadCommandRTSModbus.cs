@@ -64,9 +64,8 @@ namespace SOLRELIO.Modbus
                 else
                 {
                     int tempInt;
-                    // int.TryParse fails on any fractional text such as "12.5", leaving 0; only
-                    // whole results go through unchanged.
-                    int.TryParse(Convert.ToString(Convert.ToDouble(result.Value) / Convert.ToDouble(compositeIntDataItemDef.ScalingFactor)), out tempInt);
+                    // The quotient is rounded first, so a result like 123.4 gives 123 and not 0.
+                    int.TryParse(Convert.ToString(Math.Round(Convert.ToDouble(result.Value) / Convert.ToDouble(compositeIntDataItemDef.ScalingFactor))), out tempInt);
                     result.Value = tempInt;
                 }
             }
@@ -81,7 +80,7 @@ namespace SOLRELIO.Modbus
                 else
                 {
                     int tempInt;
-                    int.TryParse(Convert.ToString(Convert.ToDouble(result.Value) / Convert.ToDouble(compositeIntDataItemDef.ScalingFactor)), out tempInt);
+                    int.TryParse(Convert.ToString(Math.Round(Convert.ToDouble(result.Value) / Convert.ToDouble(compositeIntDataItemDef.ScalingFactor))), out tempInt);
                     result.Value = tempInt;
                 }
             }
