@@ -444,8 +444,8 @@ namespace SOLRELIO.Modbus
                 // Index 0, the result is 0x34.
                 var registerData = (operandExprn.Length < 2 ? (modbusRead.Value as byte[]).Reverse().ToArray() : modbusRead.Value as byte[]);
                 var pOperand = new byte[operandExprn.Length];
-                // Any nonzero Index selects byte offset 1. Larger values are not used as offsets.
-                var bufferIndex = operandExprn.Index != 0 ? 1 : 0;
+                // Index is the byte offset into that buffer.
+                var bufferIndex = operandExprn.Index;
                 // Throws ArgumentException if Length plus the offset exceeds the register data.
                 // That exception is logged, and the method returns null.
                 Buffer.BlockCopy(registerData, bufferIndex, pOperand, 0, operandExprn.Length);

@@ -462,9 +462,9 @@ namespace SOLRELIO.Modbus
                 // bytes as read.
                 byte[] dataByte = operandExprn.Length < 2 ? ((byte[])modBusResult.Value).Reverse().ToArray() : modBusResult.Value as byte[];
                 byte[] converteddata = new byte[operandExprn.Length];
-                // Any nonzero Index becomes offset 1, so only the first two byte positions are
-                // reachable; for example Index 3 with Length 1 still copies the byte at offset 1.
-                int index = operandExprn.Index == 0 ? 0 : 1;
+                // Index is the byte offset into that buffer; for example Index 3 with Length 1
+                // copies the byte at offset 3.
+                int index = operandExprn.Index;
 
                 // Throws when offset plus Length runs past the buffer, for example a 2-byte
                 // register with Index 1 and Length 2; the catch below logs it and the operand

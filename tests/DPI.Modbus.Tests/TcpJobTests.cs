@@ -15,11 +15,12 @@ namespace DPI.Modbus.Tests
     {
         private readonly ModbusSlave _Slave = TestSetup.Slave();
         private readonly ModbusDataSource _DataSource;
+        private readonly int _Port;
 
         public TcpJobTests()
         {
-            int port = _Slave.StartTcp(0);
-            _DataSource = TestSetup.DataSource<ModbusDataSource>(TestSetup.TcpProperties(port));
+            _Port = _Slave.StartTcp(0);
+            _DataSource = TestSetup.DataSource<ModbusDataSource>(TestSetup.TcpProperties(_Port));
         }
 
         public void Dispose()
@@ -82,6 +83,56 @@ namespace DPI.Modbus.Tests
             Assert.Equal(0x0A, Convert.ToInt32(values[0].Value));
             Assert.Equal("Remote", values[1].Value);
         }
+
+        [Fact]
+        public void ScaledPercentAndOperandsPastTheSecondByteAreRead()
+        {
+            // Setpoint / 10 as a whole number, and the low byte of Span's first register (byte 2
+            // of the reversed 4-byte value) in a state against 100 and in a sum with 1.
+            string xml = System.IO.File.ReadAllText(TestSetup.ConfigurationPath)
+                .Replace("</configurationElementTypeSection>",
+                    "<add typeof=\"type\" name=\"percent\" type=\"SOLRELIO.Modbus.PercentCommandDefinitionRTSModbus, DPI.Modbus\" />" +
+                    "<add typeof=\"type\" name=\"variableReadState\" type=\"SOLRELIO.Modbus.VariableReadStateCommandDefinition, DPI.Modbus\" />" +
+                    "<add typeof=\"type\" name=\"greaterThan\" type=\"SOLRELIO.Definitions.GreaterThanExprDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"operand\" type=\"SOLRELIO.Definitions.OperandExpressionDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"constant\" type=\"SOLRELIO.Definitions.ConstantExprDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"arithmetic\" type=\"SOLRELIO.Modbus.ArithmeticExpressionCommandDefinition, DPI.Modbus\" />" +
+                    "<add typeof=\"type\" name=\"add\" type=\"SOLRELIO.Definitions.AddExprDefinition, DPI\" /></configurationElementTypeSection>")
+                .Replace("</variableSection>",
+                    "<add typeof=\"percent\" name=\"SetpointTenth\" dataType=\"UInt16\" scalingFactor=\"10\"><add typeof=\"bitItem\" name=\"SetpointBits\" register=\"Setpoint\" index=\"0\" length=\"16\" /></add>" +
+                    "<add typeof=\"variableReadState\" name=\"SpanState\"><add typeof=\"stateItem\" name=\"High\" value=\"High\"><add typeof=\"greaterThan\" name=\"SpanHigh\">" +
+                    "<add typeof=\"operand\" name=\"SpanByte\" register=\"Span\" index=\"2\" length=\"1\" type=\"Byte\" /><add typeof=\"constant\" name=\"Limit\" constantValue=\"100\" /></add></add></add>" +
+                    "<add typeof=\"arithmetic\" name=\"SpanSum\"><add typeof=\"add\" name=\"Sum\"><add typeof=\"operand\" name=\"SpanByte\" register=\"Span\" index=\"2\" length=\"1\" type=\"Byte\" />" +
+                    "<add typeof=\"constant\" name=\"One\" constantValue=\"1\" /></add></add></variableSection>")
+                .Replace("</readCommandSection>",
+                    "<add typeof=\"type\" name=\"PercentRangeReadCommandRTSModbus\" type=\"SOLRELIO.Modbus.PercentRangeReadCommandRTSModbus, DPI.Modbus\" />" +
+                    "<add typeof=\"type\" name=\"VariableReadStateCommand\" type=\"SOLRELIO.Modbus.VariableReadStateCommand, DPI.Modbus\" />" +
+                    "<add typeof=\"type\" name=\"ArithmeticExpressionReadCommand\" type=\"SOLRELIO.Modbus.ArithmeticExpressionReadCommand, DPI.Modbus\" /></readCommandSection>");
+            string path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(TestSetup.ConfigurationPath), "ScaledModbus.xml");
+            System.IO.File.WriteAllText(path, xml);
+            _Slave.SetHoldingRegister(101, 200);
+            _Slave.SetHoldingRegister(102, 5);
+            ModbusDataSource dataSource = TestSetup.DataSource<ModbusDataSource>(TestSetup.TcpProperties(_Port), path);
+            try
+            {
+                ItemCollection items = new ItemCollection();
+                items.Add(new Item("SetpointTenth"));
+                items.Add(new Item("SpanState"));
+                items.Add(new Item("SpanSum"));
+                ItemValueResult[] values;
+                DiagnosticInfo[] diagnostics;
+                dataSource.Read(new OperationContext(), items, out values, out diagnostics);
+                Assert.Equal(123, values[0].Value);
+                Assert.Equal("High", values[1].Value);
+                Assert.Equal(201, Convert.ToInt32(values[2].Value));
+            }
+            finally
+            {
+                dataSource.Disconnect();
+                System.IO.File.Delete(path);
+            }
+        }
+
         [Fact]
         public void OneItemWrittenThroughTheMultipleWriteFrameBuilderIsAWrite()
         {
