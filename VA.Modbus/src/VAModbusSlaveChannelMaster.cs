@@ -1292,6 +1292,7 @@ namespace PRINENOR.Modbus
                                     else
                                     {
                                         // Error Frame
+                                        _SlaveFrameEnum = VAModbusSlaveFrameStateMap.GetEnumerator(VAModbusSlaveFunctionCodes.Error);
                                         _SlaveFrameState = VAModbusSlaveFrameState.Exception;
                                     }
 

@@ -61,6 +61,8 @@ namespace PRINENOR.Modbus
             _StateMap[(int)VAModbusFrame.ReadRango02FunctionCode] = sendMapStates;
             _StateMap[(int)VAModbusFrame.ReadRango04FunctionCode] = standardMapStates;
             _StateMap[(int)VAModbusFrame.ReadHoldingRegInputFunctionCode] = debugWriteStates;
+            // An exception reply carries one exception code byte after its function code.
+            _StateMap[VAModbusSlaveFunctionCodes.Error] = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.Data, VAModbusSlaveFrameState.CheckByte });
 
             // Fill mapps for generic RTU type. Because there is no function code so pattern is used.
             List<VAModbusSlaveFrameState> slaveId = new List<VAModbusSlaveFrameState>(new VAModbusSlaveFrameState[] { VAModbusSlaveFrameState.MasterAddress, VAModbusSlaveFrameState.FunctionCode });
