@@ -82,7 +82,7 @@ namespace SOLRELIO.DortaTro
                 _MasterThread = null;
             }
 
-            base.Dispose(true);
+            Dispose(true);
         }
         public override SOLRELIO.Common.StatusCode Connect(out DiagnosticInfo diagnosticInfo)
         {

@@ -139,6 +139,19 @@ namespace DPI.DortaTro.Tests
         }
 
         [Fact]
+        public void ReleasingTheLastHartDeviceDisconnectsItsChannelFromThePlantServer()
+        {
+            DortaTroDeviceConnector connector = Connect(HartProperties("0012345678"));
+            DataSource dataSource = (DataSource)connector.DataSource;
+            AMSChannelMaster channel = (AMSChannelMaster)dataSource.Channel;
+            Assert.True(channel.Server.IsConnected());
+
+            dataSource.Disconnect();
+
+            Assert.False(channel.Server.IsConnected());
+        }
+
+        [Fact]
         public void FFItemsAreWrittenAndReadThroughTheAmsOpcServer()
         {
             DortaTroDeviceConnector connector = Connect(FFProperties());
