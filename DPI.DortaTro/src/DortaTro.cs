@@ -886,7 +886,7 @@ namespace SOLRELIO.DortaTro
                             bytes[index] = (byte)((longValue >> index * 8) & 0xFF);
                         }
 
-                        bytes[longSize - length + 3] = (byte)(longValue & 0xFF);
+                        bytes[0] = (byte)(longValue & 0xFF);
                         // After reversal the bytes are big-endian. Copying from 8 - length keeps
                         // the lowest-order length bytes.
                         Array.Reverse(bytes);

@@ -291,6 +291,8 @@ namespace DPI.DortaTro.Tests
                 Assert.Equal(new byte[] { 0x12, 0x34, 0x56, 0x78 }, packedValueOf("VA_Count"));
                 // Packed ASCII: four upper-case characters in 6 bits each, in three bytes.
                 Assert.Equal(new byte[] { 0x04, 0x2C, 0x72 }, packedValueOf("VA_Tag"));
+                // An Int64 of length 8 keeps all eight bytes, bits 24-31 among them.
+                Assert.Equal(new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 }, packedValueOf("VA_Total"));
             }
             finally
             {
