@@ -90,13 +90,13 @@ namespace PRINENOR.Modbus
         {
             if (isDisposable)
             {
-                // Skipping itself prevents endless recursion when the singleton is disposed;
-                // disposing any other instance also clears the shared singleton for every caller.
+                // Skipping itself prevents endless recursion when the singleton is disposed; the
+                // shared singleton keeps its entries, as every caller looks codes up in it.
                 if (_StateMap != null && !ReferenceEquals(_StateMap, this))
                 {
                     _StateMap.Dispose();
+                    this.Clear();
                 }
-                this.Clear();
             }
         }
 

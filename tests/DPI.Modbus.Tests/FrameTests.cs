@@ -106,6 +106,47 @@ namespace DPI.Modbus.Tests
             Assert.Equal(15, slave.Firmware[0x10F]);
         }
 
+        [Fact]
+        public void RdmSlaveExceptionFrameIsParsedWhole()
+        {
+            // The host as RDM slave reads an error frame (function code 0xFF, one code byte, CRC).
+            Type type = typeof(PRINENOR.Modbus.VAModbusSlaveFrameStateMap).Assembly.GetType("PRINENOR.Modbus.VAModbusSlaveChannelMaster");
+            object channel = Activator.CreateInstance(type);
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            byte[] frame = { 0x00, 0xFF, 0x02, 0, 0 };
+            int crc = ModbusHelper.ModbusComputeRTUCRC(frame, 0, 3);
+            frame[3] = (byte)(crc >> 8);
+            frame[4] = (byte)crc;
+            Array.Copy(frame, (byte[])typeof(ModbusChannelBase).GetField("_DataBuffer", flags).GetValue(channel), frame.Length);
+            typeof(ModbusChannelBase).GetField("_CurrentPosition", flags).SetValue(channel, frame.Length);
+
+            object status;
+            do
+            {
+                status = type.GetMethod("ProcessIncomingData", flags).Invoke(channel, null);
+            } while (status.ToString() == "UnknownBytesSkipped");
+
+            Assert.Equal("CompleteFrame", status.ToString());
+            PRINENOR.Modbus.Slave.VAModbusSlaveFrame parsed = (PRINENOR.Modbus.Slave.VAModbusSlaveFrame)type.GetField("_SlaveResponseFrame", flags).GetValue(channel);
+            Assert.True(parsed.IsErrorFrame);
+            Assert.Equal(new byte[] { 0x02 }, parsed.Data);
+            // Any code with the exception bit gets the same steps.
+            System.Collections.Generic.IEnumerator<PRINENOR.Modbus.VAModbusSlaveFrameState> states = PRINENOR.Modbus.VAModbusSlaveFrameStateMap.GetEnumerator(0xC5);
+            Assert.True(states.MoveNext());
+            Assert.Equal(PRINENOR.Modbus.VAModbusSlaveFrameState.Data, states.Current);
+        }
+
+        [Fact]
+        public void DisposingAnotherStateMapKeepsTheSharedOne()
+        {
+            using (new PRINENOR.Modbus.VAModbusSlaveFrameStateMap())
+            {
+            }
+            System.Collections.Generic.IEnumerator<PRINENOR.Modbus.VAModbusSlaveFrameState> states = PRINENOR.Modbus.VAModbusSlaveFrameStateMap.GetEnumerator(PRINENOR.Modbus.VAModbusSlaveFunctionCodes.StandardMapFunctionCode);
+            Assert.True(states.MoveNext());
+            Assert.Equal(PRINENOR.Modbus.VAModbusSlaveFrameState.Data, states.Current);
+        }
+
         /// <summary>
         /// The stand-in's RTU reply (with CRC) to an RTU request.
         /// </summary>
