@@ -120,12 +120,12 @@ namespace SOLRELIO.FF
             if (value != null && value.Value != null)
             {
                 // When Length is below 2 the register bytes are reversed before slicing. Otherwise
-                // they are used in stored order. Example: Length 1, Index 2, bytes {0x0A,0x0B}
+                // they are used in stored order. Example: Length 1, Index 1, bytes {0x0A,0x0B}
                 // become {0x0B,0x0A}, and copying from offset 1 gives {0x0A}.
                 var bytes = operandExprn.Length < 2 ? (value.Value as byte[]).Reverse().ToArray() : value.Value as byte[];
                 var reqByteArry = new byte[operandExprn.Length];
-                // Any nonzero Index starts the copy at byte 1, not at the Index value.
-                var indexStart = operandExprn.Index == 0 ? 0 : 1;
+                // Index is the byte offset the copy starts at.
+                var indexStart = operandExprn.Index;
                 Buffer.BlockCopy(bytes, indexStart, reqByteArry, 0, operandExprn.Length);
                 resultValue = GetHostValue(reqByteArry, operandExprn.Type);
             }

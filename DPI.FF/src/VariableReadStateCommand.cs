@@ -183,11 +183,11 @@ namespace SOLRELIO.FF
             // Only byte-array register values yield an operand. Anything else gives null.
             if (!(readParam.Value is byte[])) return null;
             // Lengths below 2 reverse the bytes, while longer lengths keep them in order. Copying
-            // starts at byte 1 for any non-zero Index. For example, with Length 1 and {0x12,0x34},
-            // Index 0 gives 0x34 and Index 1 gives 0x12.
+            // starts at byte Index. For example, with Length 1 and {0x12,0x34}, Index 0 gives 0x34
+            // and Index 1 gives 0x12.
             byte[] data = operandExpressionDefinition.Length < 2 ? ((readParam.Value as byte[]).Reverse().ToArray()) : (readParam.Value as byte[]);
             byte[] value = new byte[operandExpressionDefinition.Length];
-            uint offset = (uint)(operandExpressionDefinition.Index != 0 ? 1 : 0);
+            uint offset = (uint)operandExpressionDefinition.Index;
             Buffer.BlockCopy(data, (int)offset, value, 0, operandExpressionDefinition.Length);
             return GetHostValue(value, operandExpressionDefinition.Type);
         }

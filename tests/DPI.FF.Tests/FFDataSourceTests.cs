@@ -27,7 +27,7 @@ namespace DPI.FF.Tests
             Environment.SetEnvironmentVariable("FF770_STUB_MODBUS_INIT", init);
         }
 
-        internal static FFDataSource Connect()
+        internal static FFDataSource Connect(string configuration = "TestFFDevice.xml")
         {
             NamedProperties properties = new NamedProperties();
             properties["CONNECTIONTYPE"] = "solrelio.ni.ff";
@@ -36,7 +36,7 @@ namespace DPI.FF.Tests
             properties["ADDRESS"] = "20";
             properties["MODBUSSLAVEADDRESS"] = "1";
             FFDataSource dataSource = new FFDataSource(properties);
-            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", configuration);
             dataSource.Initialize();
             Assert.NotNull(dataSource.Channel);
             return dataSource;
@@ -52,15 +52,23 @@ namespace DPI.FF.Tests
             ItemCollection items = new ItemCollection();
             foreach (string name in names)
                 items.Add(new Item(name));
-            ModbusOverFFItemCollection registers = dataSource.GetModbusRegisters(dataSource.GetReadCommandItemsMap(items));
+            var map = dataSource.GetReadCommandItemsMap(items);
+            ModbusOverFFItemCollection registers = dataSource.GetModbusRegisters(map);
             ModbusOverFFItemValueResultCollection raw;
             DiagnosticInfoCollection diagnostics;
             Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), registers, out raw, out diagnostics)));
 
-            IModbusOverFFReadCommand command = dataSource.GetReadCommand("ModbusOverFFReadCommand");
-            command.SetReadResult(raw, diagnostics);
-            ItemValueResultCollection values;
-            Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), items, out values, out diagnostics)));
+            // each read command converts the register results of its own items
+            ItemValueResultCollection values = new ItemValueResultCollection();
+            foreach (var pair in map)
+            {
+                IModbusOverFFReadCommand command = dataSource.GetReadCommand(pair.Key);
+                command.SetReadResult(raw, diagnostics);
+                ItemValueResultCollection commandValues;
+                Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), pair.Value, out commandValues, out diagnostics)));
+                foreach (ItemValueResult value in commandValues)
+                    values.Add(value);
+            }
             return values;
         }
 
@@ -89,6 +97,38 @@ namespace DPI.FF.Tests
             Assert.Equal(-5, Convert.ToInt32(values["VA_Temperature"].Value));
             Assert.True(Convert.ToBoolean(values["VA_RemoteMode"].Value));
         }
+
+        [Fact]
+        public void OperandsPastTheSecondByteAreReadByTheArithmeticAndVariableStateCommands()
+        {
+            // Registers 200-201 (11, 22) reversed are 22, 0, 11, 0: byte 2 is 11, the low byte of
+            // register 200; it is added to 1 and compared against 10.
+            string xml = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml"))
+                .Replace("</configurationElementTypeSection>",
+                    "<add typeof=\"type\" name=\"logical\" type=\"SOLRELIO.FF.LogicalExpressionCommandDefinition, DPI.FF\" />" +
+                    "<add typeof=\"type\" name=\"variableReadState\" type=\"SOLRELIO.FF.VariableReadStateCommandDefinition, DPI.FF\" />" +
+                    "<add typeof=\"type\" name=\"stateItem\" type=\"SOLRELIO.Common.StateItemDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"greaterThan\" type=\"SOLRELIO.Definitions.GreaterThanExprDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"add\" type=\"SOLRELIO.Definitions.AddExprDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"operand\" type=\"SOLRELIO.Definitions.OperandExpressionDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"constant\" type=\"SOLRELIO.Definitions.ConstantExprDefinition, DPI\" /></configurationElementTypeSection>")
+                .Replace("</modbusSection>",
+                    "<add typeof=\"modbusOverFF\" name=\"VA_Block200\" address=\"200\" location=\"HoldingRegister\" length=\"4\" dataType=\"UInt32\" />" +
+                    "<add typeof=\"logical\" name=\"VA_BlockSum\" readCommand=\"ArithmeticExpressionReadCommand\"><add typeof=\"add\" name=\"Sum\">" +
+                    "<add typeof=\"operand\" name=\"BlockByte\" register=\"VA_Block200\" index=\"2\" length=\"1\" type=\"Byte\" /><add typeof=\"constant\" name=\"One\" constantValue=\"1\" /></add></add>" +
+                    "<add typeof=\"variableReadState\" name=\"VA_BlockState\"><add typeof=\"stateItem\" name=\"High\" value=\"High\"><add typeof=\"greaterThan\" name=\"BlockHigh\">" +
+                    "<add typeof=\"operand\" name=\"BlockByte\" register=\"VA_Block200\" index=\"2\" length=\"1\" type=\"Byte\" /><add typeof=\"constant\" name=\"Limit\" constantValue=\"10\" /></add></add></add></modbusSection>")
+                .Replace("</readCommandSection>",
+                    "<add typeof=\"type\" name=\"ArithmeticExpressionReadCommand\" type=\"SOLRELIO.FF.ArithmeticExpressionReadCommand, DPI.FF\" />" +
+                    "<add typeof=\"type\" name=\"VariableReadStateCommand\" type=\"SOLRELIO.FF.VariableReadStateCommand, DPI.FF\" /></readCommandSection>")
+                .Replace("</deviceToHostConverterSection>", "<add typeof=\"type\" name=\"Byte\" type=\"SOLRELIO.FF.DeviceToHostByteConverter, DPI.FF\" /></deviceToHostConverterSection>");
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "OperandFFDevice.xml"), xml);
+
+            ItemValueResultCollection values = ReadRegisters(Connect("OperandFFDevice.xml"), "VA_BlockSum", "VA_BlockState");
+            Assert.Equal(12, Convert.ToInt32(values["VA_BlockSum"].Value));
+            Assert.Equal("High", values["VA_BlockState"].Value);
+        }
+
         [Theory]
         [InlineData("1.19", "FFV2_2.xml")]
         [InlineData("4.1", "FFV2_5.xml")]
