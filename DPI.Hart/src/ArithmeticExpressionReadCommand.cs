@@ -180,10 +180,9 @@ namespace SOLRELIO.HART
 			byte[] bytes = ((ComparisionExpressionDefinition)operandExprn).Length < 2 ? (equationCheckerRegisterReading.Value as byte[]).Reverse().ToArray() : equationCheckerRegisterReading.Value as byte[];
 
 			byte[] relevantBytes = new byte[((ComparisionExpressionDefinition)operandExprn).Length];
-			// Index only chooses between byte 0 and byte 1, so any non-zero Index starts at byte
-			// 1. For a reading {0x12, 0x34} with Length 1, the bytes are reversed to {0x34, 0x12},
-			// so Index 0 gives 0x34 and Index 1 gives 0x12.
-			int offset = ((ComparisionExpressionDefinition)operandExprn).Index == 0 ? 0 : 1;
+			// Index is the byte offset. For a reading {0x12, 0x34} with Length 1, the bytes are
+			// reversed to {0x34, 0x12}, so Index 0 gives 0x34 and Index 1 gives 0x12.
+			int offset = ((ComparisionExpressionDefinition)operandExprn).Index;
 
 			// This throws when offset plus Length exceeds the reading's length, such as Length 2
 			// with Index 1 on a 2-byte reading, or when the reading is not a byte[].

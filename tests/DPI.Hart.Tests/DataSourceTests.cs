@@ -82,6 +82,40 @@ namespace DPI.Hart.Tests
         }
 
         [Fact]
+        public void AnArithmeticOperandPastTheSecondByteIsRead()
+        {
+            // Span 0x00C80005 reversed is 05 00 C8 00: byte 2 is 200, the low byte of its first
+            // register, and it is added to 1.
+            string xml = System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hart", "TestHartDevice.xml"))
+                .Replace("</configurationElementTypeSection>",
+                    "<add typeof=\"type\" name=\"arithmetic\" type=\"SOLRELIO.HART.ArithmeticExpressionCommandDefinition, DPI.Hart\" />" +
+                    "<add typeof=\"type\" name=\"add\" type=\"SOLRELIO.Definitions.AddExprDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"operand\" type=\"SOLRELIO.Definitions.OperandExpressionDefinition, DPI\" />" +
+                    "<add typeof=\"type\" name=\"constant\" type=\"SOLRELIO.Definitions.ConstantExprDefinition, DPI\" /></configurationElementTypeSection>")
+                .Replace("</modbusSection>",
+                    "<add typeof=\"arithmetic\" name=\"SpanSum\"><add typeof=\"add\" name=\"Sum\"><add typeof=\"operand\" name=\"SpanByte\" register=\"Span\" index=\"2\" length=\"1\" type=\"Byte\" />" +
+                    "<add typeof=\"constant\" name=\"One\" constantValue=\"1\" /></add></add></modbusSection>")
+                .Replace("</readCommandSection>", "<add typeof=\"type\" name=\"ArithmeticExpressionReadCommand\" type=\"SOLRELIO.HART.ArithmeticExpressionReadCommand, DPI.Hart\" /></readCommandSection>")
+                .Replace("</deviceToHostConverterSection>", "<add typeof=\"type\" name=\"Byte\" type=\"SOLRELIO.HART.DeviceToHostByteConverter, DPI.Hart\" /></deviceToHostConverterSection>");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hart", "ArithmeticHartDevice.xml"), xml);
+            HartDataSource dataSource = HartTestSetup.DataSource<HartDataSource>(_Channel, "ArithmeticHartDevice.xml");
+            ModbusOverHartItemResult itemResult;
+            DiagnosticInfo diagnosticInfo;
+            Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), new ModbusOverHartItemValue(dataSource.HartConfiguration.GetDataItemDefinition("Span"), 0x00C80005u), out itemResult, out diagnosticInfo)));
+
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("SpanSum"));
+            ModbusOverHartItemValueResultCollection registers;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), dataSource.GetModbusRegisters(dataSource.GetReadCommandItemsMap(items)), out registers, out diagnostics)));
+            IModbusOverHartReadCommand command = dataSource.GetReadCommand("ArithmeticExpressionReadCommand");
+            command.SetReadResult(registers, diagnostics);
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), items, out values, out diagnostics)));
+            Assert.Equal(201, Convert.ToInt32(values["SpanSum"].Value));
+        }
+
+        [Fact]
         public void AnOddLengthTextIsWrittenWithThePadAfterItsLastCharacter()
         {
             IHartDeviceConfiguration configuration = _DataSource.HartConfiguration;
