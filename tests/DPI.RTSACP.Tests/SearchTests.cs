@@ -63,5 +63,14 @@ namespace DPI.RTSACP.Tests
             Assert.Equal("-10", speed.MinValue);
             Assert.Equal("10", speed.MaxValue);
         }
+
+        [Fact]
+        public void StoppedSearchIsNoLongerInProgress()
+        {
+            VARTSACPBluetoothDeviceFinder finder = new VARTSACPBluetoothDeviceFinder();
+            finder.Initialize(TestSetup.BluetoothProperties("3", "ABC123"));
+            finder.Stop();
+            Assert.False(finder.IsInProgress());
+        }
     }
 }

@@ -158,12 +158,12 @@ namespace PRINENOR.RTSACP
         }
 
         /// <summary>
-        /// Sets IsInProgres to true together with _IsStop, so a stopped finder still reports itself
-        /// in progress.
+        /// Sets _IsStop to true and IsInProgres to false, so a stopped finder no longer reports
+        /// itself in progress.
         /// </summary>
         public override void Stop()
         {
-            IsInProgres = _IsStop = true;
+            IsInProgres = !(_IsStop = true);
             _Name = string.Empty;
             _Address = null;
             _DeviceAddressList = new List<string>();
