@@ -1200,9 +1200,10 @@ namespace SOLRELIO.RTSACP
         }
 
         /// <summary>
-        /// Writes one item and returns the raw status. result always carries the request frame. It
-        /// carries the response frame only if the raw write returned without throwing, and it is
-        /// marked Good only on success.
+        /// Writes one item and returns the raw status. A frame that cannot be built throws a
+        /// ConfigurationException; otherwise result carries the request frame. It carries the
+        /// response frame only if the raw write returned without throwing, and it is marked Good
+        /// only on success.
         /// </summary>
         public StatusCode Write(OperationContext context, RTSACPItemValue item, out RTSACPItemResult result, out DiagnosticInfo info)
         {

@@ -20,8 +20,8 @@ namespace SOLRELIO.RTSACP
 
         /// <summary>
         /// Maps one item to a single request frame, chosen by the tag's firmware location type
-        /// first and then its location type. Any exception is logged and swallowed, so callers
-        /// always get a frame, possibly only partly filled.
+        /// first and then its location type. Any exception is logged and passed on as a
+        /// ConfigurationException, so callers never get a partly filled frame.
         /// </summary>
         public RTSACPFrame BuildFrame(RTSACPItemValue item)
         {
@@ -179,7 +179,7 @@ namespace SOLRELIO.RTSACP
 
                     // The converter writes the device form of the value into the stream; it is
                     // then copied into a buffer sized by the tag length, so a shorter conversion
-                    // is zero padded. A longer one makes Array.Copy throw, which the catch logs.
+                    // is zero padded. A longer one makes Array.Copy throw, which the catch passes on.
                     IHostToDeviceConverter deviceConverter = _DataSource.GetHostToDeviceConvertor(item.Tag.DataType);
                     System.IO.MemoryStream temValueStream = new System.IO.MemoryStream();
                     deviceConverter.Convert(item, ref temValueStream);
@@ -212,7 +212,7 @@ namespace SOLRELIO.RTSACP
                     System.IO.MemoryStream temValueStream = new System.IO.MemoryStream();
                     deviceConverter.Convert(item, ref temValueStream);
                     // A random register write carries exactly one 16-bit register. A conversion
-                    // longer than 2 bytes throws in Array.Copy and is logged.
+                    // longer than 2 bytes throws in Array.Copy and is passed on.
                     byte[] itemValue = new byte[2];
                     Array.Copy(temValueStream.ToArray(), 0, itemValue, 0, temValueStream.Length);
 
@@ -239,6 +239,7 @@ namespace SOLRELIO.RTSACP
                     System.Threading.Thread.CurrentThread.ManagedThreadId, 
                     System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                     System.Reflection.MethodBase.GetCurrentMethod().Name, "Error while writing", ex);
+                throw new SOLRELIO.Definitions.ConfigurationException("Error while writing", ex);
             }
 
             return frame;

@@ -77,6 +77,20 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void WritesThatCannotBeFramedFail()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+
+            // A value longer than the tag, and a register with no converter for its data type.
+            Assert.False(StatusCode.IsGood(TestSetup.Write(_DataSource, "Tag", "PUMP-1234567")));
+            Assert.False(StatusCode.IsGood(TestSetup.Write(_DataSource, "SetpointBytes", new byte[] { 1, 2 })));
+            Assert.Equal(0, _Slave.GetRegister(400));
+            Assert.Equal(1234, _Slave.GetRegister(100));
+        }
+
+        [Fact]
         public void ContinuousByteItemPatchesItsByteOfTheRegister()
         {
             DiagnosticInfo info;

@@ -8,7 +8,7 @@ using SOLRELIO.Data;
 using SOLRELIO.Network;
 using SOLRELIO;
 using System.Reflection;
-using System.Configuration;
+using SOLRELIO.Definitions;
 using SOLRELIO.Configuration;
 using System.IO;
 using SOLRELIO.Util;
