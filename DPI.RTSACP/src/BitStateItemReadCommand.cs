@@ -97,8 +97,7 @@ public class BitStateItemReadCommand : LogicalExpressionReadCommand
                             {
                                 value = RunExpression(stateItem.Children.ElementAt(0) as
                                     ExpressionDefinition);
-                                // When no state matches, value keeps the last evaluated false
-                                // result, and the diagnostic stays Bad.
+                                // When no state matches, the diagnostic stays Bad.
                                 if (value.Value != null && Convert.ToBoolean(value.Value))
                                 {
                                     value.Value = stateItem.Value;
@@ -111,6 +110,10 @@ public class BitStateItemReadCommand : LogicalExpressionReadCommand
                         // This throws if there are no states with children, because value is still
                         // null; the general handler then logs it.
                         value.Name = item.Name;
+                        // With no state holding, the value is the configured default state rather
+                        // than the last false result.
+                        if (value.Value is bool)
+                            value.Value = bitStateItemCmdDef.DefaultState;
                     }
                     else
                     {

@@ -60,10 +60,10 @@ public class PercentRangeReadCommand : CompositeIntegerReadCommand
             }
             else
             {
-                // int.TryParse fails on any fractional text, so a result like 2.5 becomes 0.
+                // The quotient is rounded first, so a result like 432.1 gives 432 and not 0.
                 int.TryParse(
-                    Convert.ToString(Convert.ToDouble(itemValueResult.Value) /
-                                     Convert.ToDouble(compositeIntDataItemDef.ScalingFactor)),
+                    Convert.ToString(Math.Round(Convert.ToDouble(itemValueResult.Value) /
+                                     Convert.ToDouble(compositeIntDataItemDef.ScalingFactor))),
                     out var percentValue);
                 itemValueResult.Value = percentValue;
             }
@@ -84,8 +84,8 @@ public class PercentRangeReadCommand : CompositeIntegerReadCommand
             else
             {
                 int.TryParse(
-                    Convert.ToString(Convert.ToDouble(itemValueResult.Value) /
-                                     Convert.ToDouble(compositeIntDataItemDef.ScalingFactor)),
+                    Convert.ToString(Math.Round(Convert.ToDouble(itemValueResult.Value) /
+                                     Convert.ToDouble(compositeIntDataItemDef.ScalingFactor))),
                     out var percentValue);
                 itemValueResult.Value = percentValue;
             }

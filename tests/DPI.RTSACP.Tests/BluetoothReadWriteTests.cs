@@ -77,6 +77,20 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void ScaledAndStateItemsAreRead()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+            ((CompositeIntegerCommandDefinition)_DataSource.RTSACPConfiguration.GetDataItemDefinition("PositionTenths")).UpdateCompositeItemDefinitions();
+
+            StatusCode status;
+            // 4321 / 10 is rounded to a whole number; no state holds for 1234, so the default state is given.
+            Assert.Equal(432, Convert.ToInt32(TestSetup.Read(_DataSource, out status, "PositionTenths")[0].Value));
+            Assert.Equal("Middle", TestSetup.Read(_DataSource, out status, "SetpointState")[0].Value);
+        }
+
+        [Fact]
         public void WritesThatCannotBeFramedFail()
         {
             DiagnosticInfo info;
