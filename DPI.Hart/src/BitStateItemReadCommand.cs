@@ -62,8 +62,8 @@ namespace SOLRELIO.HART
 
         /// <summary>
         /// States are tried in order, and a state with no children is skipped. When none is true,
-        /// the last evaluated result is returned with its boolean value and status, while the
-        /// diagnostic stays Bad.
+        /// the last evaluated result is returned with its status and the configured default state
+        /// as its value, while the diagnostic stays Bad.
         /// </summary>
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
@@ -97,6 +97,10 @@ namespace SOLRELIO.HART
                             }
                         }
                         itemResult.Name = item.Name;
+                        if (itemResult.Value is bool)
+                        {
+                            itemResult.Value = stateCmdDef.DefaultState;
+                        }
                     }
                     else
                     {

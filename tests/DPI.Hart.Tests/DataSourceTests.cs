@@ -116,6 +116,26 @@ namespace DPI.Hart.Tests
         }
 
         [Fact]
+        public void ABitStateItemWithNoStateHoldingReadsAsItsDefaultState()
+        {
+            // 600 leaves bit 15 clear, so the Top state does not hold.
+            ModbusOverHartItemResult itemResult;
+            DiagnosticInfo diagnosticInfo;
+            Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(_DataSource.HartConfiguration.GetDataItemDefinition("Setpoint"), 600), out itemResult, out diagnosticInfo)));
+
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("SetpointState"));
+            ModbusOverHartItemValueResultCollection registers;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(_DataSource.Read(new OperationContext(), _DataSource.GetModbusRegisters(_DataSource.GetReadCommandItemsMap(items)), out registers, out diagnostics)));
+            IModbusOverHartReadCommand command = _DataSource.GetReadCommand("BitStateItemReadCommand");
+            command.SetReadResult(registers, diagnostics);
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), items, out values, out diagnostics)));
+            Assert.Equal("Middle", values["SetpointState"].Value);
+        }
+
+        [Fact]
         public void AnOddLengthTextIsWrittenWithThePadAfterItsLastCharacter()
         {
             IHartDeviceConfiguration configuration = _DataSource.HartConfiguration;
