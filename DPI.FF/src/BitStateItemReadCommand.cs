@@ -111,8 +111,8 @@ namespace SOLRELIO.FF
                     if (bitStateDef != null)
                     {
                         // Rules run in configured order, and the first that evaluates true sets
-                        // the state. If none holds, the result keeps the last rule's evaluation
-                        // and the diagnostic stays Bad.
+                        // the state. If none holds, the result takes the configured default
+                        // state and the diagnostic stays Bad.
                         foreach (StateItemDefinition bitStateItemDef in bitStateDef.Children.OfType<StateItemDefinition>())
                         {
                             if (bitStateItemDef.Children.Count > 0)
@@ -133,6 +133,10 @@ namespace SOLRELIO.FF
 
                         // The name is set whether or not a rule matched.
                         result.Name = item.Name;
+                        if (result.Value is bool)
+                        {
+                            result.Value = bitStateDef.DefaultState;
+                        }
                     }
                     else
                     {

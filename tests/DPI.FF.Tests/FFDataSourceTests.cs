@@ -129,6 +129,13 @@ namespace DPI.FF.Tests
             Assert.Equal("High", values["VA_BlockState"].Value);
         }
 
+        [Fact]
+        public void ABitStateItemWithNoStateHoldingReadsAsItsDefaultState()
+        {
+            // Register 10 is 65531, whose bit 2 is clear, so the Alarm state does not hold.
+            Assert.Equal("Normal", ReadRegisters(Connect(), "VA_TemperatureState")["VA_TemperatureState"].Value);
+        }
+
         [Theory]
         [InlineData("1.19", "FFV2_2.xml")]
         [InlineData("4.1", "FFV2_5.xml")]
