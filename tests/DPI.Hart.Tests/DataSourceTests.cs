@@ -42,6 +42,21 @@ namespace DPI.Hart.Tests
             return values;
         }
 
+        // Reads the registers of an item and runs its Modbus-over-HART read command on them.
+        private static object ReadThroughCommand(HartDataSource dataSource, string commandName, string name)
+        {
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item(name));
+            ModbusOverHartItemValueResultCollection registers;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), dataSource.GetModbusRegisters(dataSource.GetReadCommandItemsMap(items)), out registers, out diagnostics)));
+            IModbusOverHartReadCommand command = dataSource.GetReadCommand(commandName);
+            command.SetReadResult(registers, diagnostics);
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), items, out values, out diagnostics)));
+            return values[name].Value;
+        }
+
         [Fact]
         public void HartCommandsAreReadAndWrittenThroughTheDataSource()
         {
@@ -103,16 +118,7 @@ namespace DPI.Hart.Tests
             DiagnosticInfo diagnosticInfo;
             Assert.True(StatusCode.IsGood(dataSource.Write(new OperationContext(), new ModbusOverHartItemValue(dataSource.HartConfiguration.GetDataItemDefinition("Span"), 0x00C80005u), out itemResult, out diagnosticInfo)));
 
-            ItemCollection items = new ItemCollection();
-            items.Add(new Item("SpanSum"));
-            ModbusOverHartItemValueResultCollection registers;
-            DiagnosticInfoCollection diagnostics;
-            Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), dataSource.GetModbusRegisters(dataSource.GetReadCommandItemsMap(items)), out registers, out diagnostics)));
-            IModbusOverHartReadCommand command = dataSource.GetReadCommand("ArithmeticExpressionReadCommand");
-            command.SetReadResult(registers, diagnostics);
-            ItemValueResultCollection values;
-            Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), items, out values, out diagnostics)));
-            Assert.Equal(201, Convert.ToInt32(values["SpanSum"].Value));
+            Assert.Equal(201, Convert.ToInt32(ReadThroughCommand(dataSource, "ArithmeticExpressionReadCommand", "SpanSum")));
         }
 
         [Fact]
@@ -123,16 +129,7 @@ namespace DPI.Hart.Tests
             DiagnosticInfo diagnosticInfo;
             Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(_DataSource.HartConfiguration.GetDataItemDefinition("Setpoint"), 600), out itemResult, out diagnosticInfo)));
 
-            ItemCollection items = new ItemCollection();
-            items.Add(new Item("SetpointState"));
-            ModbusOverHartItemValueResultCollection registers;
-            DiagnosticInfoCollection diagnostics;
-            Assert.True(StatusCode.IsGood(_DataSource.Read(new OperationContext(), _DataSource.GetModbusRegisters(_DataSource.GetReadCommandItemsMap(items)), out registers, out diagnostics)));
-            IModbusOverHartReadCommand command = _DataSource.GetReadCommand("BitStateItemReadCommand");
-            command.SetReadResult(registers, diagnostics);
-            ItemValueResultCollection values;
-            Assert.True(StatusCode.IsGood(command.Read(new OperationContext(), items, out values, out diagnostics)));
-            Assert.Equal("Middle", values["SetpointState"].Value);
+            Assert.Equal("Middle", ReadThroughCommand(_DataSource, "BitStateItemReadCommand", "SetpointState"));
         }
 
         [Fact]
