@@ -392,18 +392,18 @@ namespace SOLRELIO.HartDTM
                     return ;
                 }
 
+                // As with the polling range, the name is worked out before the index is written, so
+                // a value that is neither a member name nor a number changes neither of them.
+                AddressingMode addressingMode;
+                if (!Enum.TryParse(value, out addressingMode))
+                {
+                    Log.Error(string.Format("HartDTMParmater::AddressingMode:Failed to get name for the value {0}",value));
+                    return;
+                }
                 var returnVal = UpdateAttribute("index", value, hartAM);
                 if (!returnVal)
                 {
                     Log.Error(string.Format("HartDTMParmater::AddressingMode:Unable to set the value for number attribute of AddressingMode variable"));
-                    return;
-                }
-                // As with the polling range, the index is already written when this parse runs, so
-                // a value that fails to parse leaves the index changed and the name not updated.
-                object addressingMode = Enum.Parse(typeof(AddressingMode), value);
-                if (ReferenceEquals(addressingMode, null))
-                {
-                    Log.Error(string.Format("HartDTMParmater::AddressingMode:Failed to get name for the value {0}",value));
                     return;
                 }
                 // The name attribute gets the Description of the member, for example "longTag" for

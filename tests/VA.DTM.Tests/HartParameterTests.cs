@@ -8,7 +8,7 @@ namespace VA.DTM.Tests
 {
     /// <summary>
     /// The HART DTM's extended (wireless) parameters: the protocol chosen from the bus categories
-    /// and the polling address range kept in the parameter XML.
+    /// and the polling address range and addressing mode kept in the parameter XML.
     /// </summary>
     public class HartParameterTests
     {
@@ -18,6 +18,8 @@ namespace VA.DTM.Tests
             "<FDT xmlns=\"urn:fdt:hart-parameter\" xmlns:fdt=\"urn:fdt:datatypes\"><DtmDevice><fdt:DtmVariables>" +
             "<fdt:DtmVariable name=\"FdtHartExtension\"><fdt:DtmVariable name=\"pollingAddressRange\"><fdt:Variant>" +
             "<fdt:EnumeratorVariable><fdt:Variable><fdt:EnumeratorEntry index=\"1\" name=\"0 to 63\"/></fdt:Variable></fdt:EnumeratorVariable>" +
+            "</fdt:Variant></fdt:DtmVariable><fdt:DtmVariable name=\"addressingMode\"><fdt:Variant>" +
+            "<fdt:EnumeratorVariable><fdt:Variable><fdt:EnumeratorEntry index=\"2\" name=\"longTag\"/></fdt:Variable></fdt:EnumeratorVariable>" +
             "</fdt:Variant></fdt:DtmVariable></fdt:DtmVariable></fdt:DtmVariables></DtmDevice></FDT>";
 
         private class HartDeviceDtm : HartDeviceDTMBase
@@ -55,6 +57,22 @@ namespace VA.DTM.Tests
 
             parameter.PollingAddressRange = "0";
             Assert.Contains("index=\"0\" name=\"0 to 15\"", parameter.Build());
+        }
+
+        [Fact]
+        public void AnAddressingModeThatIsNoMemberLeavesIndexAndNameAsTheyWere()
+        {
+            HartDTMParameter parameter = new HartDTMParameter(App.Path + System.IO.Path.DirectorySeparatorChar, 1, null);
+            Assert.True(parameter.LoadXml(ParameterXml));
+            parameter.UpdateHartExtendedVariableList();
+
+            parameter.AddressingMode = "long tag";
+
+            Assert.Equal("2", parameter.AddressingMode);
+            Assert.Contains("index=\"2\" name=\"longTag\"", parameter.Build());
+
+            parameter.AddressingMode = "3";
+            Assert.Contains("index=\"3\" name=\"longAddress\"", parameter.Build());
         }
     }
 }
