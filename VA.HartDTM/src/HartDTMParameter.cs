@@ -528,18 +528,19 @@ namespace SOLRELIO.HartDTM
                     return ;
                 }
 
+                // The version is worked out before the index is written, so a value that is
+                // neither a member name nor a number changes neither of them. Once parsed, the
+                // name attribute gets "IPv4" or "IPv6" from the member's Description.
+                IPProtocolVersion ipProtocolVer;
+                if (!Enum.TryParse(value, out ipProtocolVer))
+                {
+                    Log.Error(string.Format("HartDTMParmater::IPProtocolVersion:Failed to get the name for the value {0}", value));
+                    return;
+                }
                 var returnVal = UpdateAttribute("index", value, hartAM);
                 if (!returnVal)
                 {
                     Log.Error(string.Format("HartDTMParmater::IPProtocolVersion:Unable to set the value for number attribute of IPProtocolVersion variable"));
-                    return;
-                }
-                // Once parsed, the name attribute gets "IPv4" or "IPv6" from the member's
-                // Description.
-                object ipProtocolVer = Enum.Parse(typeof(IPProtocolVersion), value);
-                if (ReferenceEquals(ipProtocolVer, null))
-                {
-                    Log.Error(string.Format("HartDTMParmater::IPProtocolVersion:Failed to get the name for the value {0}", value));
                     return;
                 }
                 returnVal = UpdateAttribute("name", EnumUtility.GetEnumDescription((Enum)ipProtocolVer), hartAM);
@@ -812,19 +813,20 @@ namespace SOLRELIO.HartDTM
                     Log.Error(string.Format("HartDTMParmater::ActiveProtocolId:Failed to get the ActiveProtocolId variable node"));
                     return ;
                 }
+                // The protocol is worked out before the index is written, so a value that is
+                // neither a member name nor a number changes neither of them. For
+                // ActiveProtocolID the name attribute gets the member's Description string rather
+                // than a readable label.
+                ActiveProtocolID protocolid;
+                if (!Enum.TryParse(value, out protocolid))
+                {
+                    Log.Error(string.Format("HartDTMParmater::ActiveProtocolId:Failed to get name for the value {0}", value));
+                    return;
+                }
                 bool returnVal = UpdateAttribute("index", value, hartAPID);
                 if (!returnVal)
                 {
                     Log.Error(string.Format("HartDTMParmater::ActiveProtocolId:Unable to set the value for number attribute of ActiveProtocolId variable"));
-                    return;
-                }
-
-                // For ActiveProtocolID the name attribute gets the member's Description string
-                // rather than a readable label.
-                object protocolid = Enum.Parse(typeof(ActiveProtocolID), value);
-                if (ReferenceEquals(protocolid, null))
-                {
-                    Log.Error(string.Format("HartDTMParmater::ActiveProtocolId:Failed to get name for the value {0}", value));
                     return;
                 }
                 returnVal = UpdateAttribute("name", EnumUtility.GetEnumDescription((Enum)protocolid), hartAPID);
