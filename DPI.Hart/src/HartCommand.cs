@@ -330,9 +330,11 @@ namespace SOLRELIO.HART
                             Log.Info("HartCommand :: GetDependyParameterNameCollection : No dependency parameters were defined");
                             continue;
                         }
-                        // Each nested subtree replaces the collected list rather than adding to
-                        // it, so only the last subtree with dependencies is returned.
-                        parameters = GetDependencyParameters(expression);
+                        // Each nested subtree's dependencies are added to those collected so far.
+                        foreach (Item dependencyItem in Params)
+                        {
+                            parameters.Add(dependencyItem);
+                        }
                     }
 
                 }
