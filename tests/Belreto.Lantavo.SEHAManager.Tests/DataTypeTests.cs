@@ -25,6 +25,17 @@ namespace Belreto.Lantavo.SEHAManager.Tests
         }
 
         [Fact]
+        public void SignedTwoDecimalValueIsStoredRoundedNotTruncated()
+        {
+            INT16 int16 = new INT16(LowLevelObject.Create(22, true, 2, AdsBlockParamType.PARAM, "RW", "PSW_1", "B", "T"), "TRIM", "DEC_2", "-1000", "1000", "0");
+            INT8 int8 = new INT8(LowLevelObject.Create(23, true, 1, AdsBlockParamType.PARAM, "RW", "PSW_1", "B", "T"), "OFFSET", "DEC_2", "-100", "100", "0");
+            int16.Value = 0.29;
+            int8.Value = -0.29;
+            Assert.Equal(0.29, int16.Value);
+            Assert.Equal(-0.29, int8.Value);
+        }
+
+        [Fact]
         public void UnreadableDateIsReportedAndSetWithinItsLimits()
         {
             LowLevelObject llo = LowLevelObject.Create(21, true, 14, AdsBlockParamType.PARAM, "RW", "PSW_1", "B", "T");

@@ -71,11 +71,11 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
                 if (value < Min || value > Max)
                     throw new ArgumentException(LanguageManager.GetString(LanguageManager.Message.ValueOutsideRange, new string[] { ID, 
                         Min.ToString(), Max.ToString(), value.ToString() }));
-                // The scaled value is cast to int before the shift so that negatives keep their
-                // two's complement bits. Example: -20.0 with Mask 10 gives -200, which is stored
-                // as 0xFF 0x38.
-                LowLevelObject[0] = (byte)((int)(value * Mask) >> 8);
-                LowLevelObject[1] = (byte)(int)(value * Mask);
+                // The scaled value is rounded to an int before the shift so that 0.29 with Mask 100
+                // gives 29, not 28, and negatives keep their two's complement bits. Example: -20.0
+                // with Mask 10 gives -200, which is stored as 0xFF 0x38.
+                LowLevelObject[0] = (byte)(Convert.ToInt32(value * Mask) >> 8);
+                LowLevelObject[1] = (byte)Convert.ToInt32(value * Mask);
             }
         }
 

@@ -66,7 +66,7 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Actuator.DataType
                         new string[] { ID, Min.ToString(), Max.ToString(), value.ToString() }));
                 // Casting to byte keeps the low 8 bits, which is the two's complement form of
                 // negatives. Example: -1.0 with Mask 10 gives -10, stored as 0xF6.
-                LowLevelObject[0] = (byte)(int)(value * Mask);
+                LowLevelObject[0] = (byte)Convert.ToInt32(value * Mask);
             }
         }
 
