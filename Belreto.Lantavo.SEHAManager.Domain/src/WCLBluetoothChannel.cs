@@ -133,6 +133,8 @@ namespace Belreto.Lantavo.SEHAManager.Domain
                 }
                 catch (Exception ex)
                 {
+                    // CloseChannel skips a channel not marked open, so a link already up is dropped here.
+                    client.Disconnect();
                     throw new ChannelOpeningException(LanguageManager.GetString(LanguageManager.Message.ErrorOpening, ex.Message));
                 }
             }

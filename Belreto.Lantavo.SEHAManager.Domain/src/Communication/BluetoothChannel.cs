@@ -73,6 +73,9 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Communication
                 }
                 catch (Exception ex)
                 {
+                    // CloseChannel skips a channel not marked open, so a stream already taken is closed here.
+                    if (m_stream != null)
+                        m_stream.Close();
                     throw new ChannelOpeningException(LanguageManager.GetString(LanguageManager.Message.ErrorOpening, ex.Message));
                 }
             }
