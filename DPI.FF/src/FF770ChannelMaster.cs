@@ -92,11 +92,10 @@ namespace SOLRELIO.FF
                 if (Device == null)
                 {
                     Log.Debug("FF770ChannelMaster :: Connect : Device is not available for deviceID " + _ConnectionProperties["FFDEVICEID"]);
-                    return diagnosticInfo.StatusCode;
                 }
 
-                // The worker loop only runs once the device has been found, so queued requests
-                // wait until then.
+                // The worker loop runs whether or not the device has been found: until a later
+                // Add event fills it in, Send and Receive fail each request through its retries.
                 base.Start();
             }
 

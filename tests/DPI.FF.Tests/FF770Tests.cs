@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.FF;
@@ -70,6 +71,46 @@ namespace DPI.FF.Tests
             items = new ItemCollection();
             items.Add(new Item("VA_MissingBlockValue"));
             Assert.False(StatusCode.IsGood(dataSource.Read(new OperationContext(), items, out values, out diagnostics)));
+        }
+
+        [Fact]
+        public void ADeviceThatJoinsTheLiveListAfterConnectIsRead()
+        {
+            FFDataSourceTests.Init();
+            Velledex.FoundationFieldbus.Fieldbus.Instance.StartServices();
+            // The live device's VFDs under a second id, which comes onto the link only after the channel connects.
+            Velledex.FoundationFieldbus.Device live = Velledex.FoundationFieldbus.Fieldbus.Instance.FindDeviceById("564100 0001 VAFF0001");
+            Velledex.FoundationFieldbus.Device later = new Velledex.FoundationFieldbus.Device("564100 0001 VAFF0002", 21);
+            later.Children.AddRange(live.Children);
+            List<Velledex.FoundationFieldbus.Node> devices = Velledex.FoundationFieldbus.Fieldbus.Instance.Children[0].Children.Find(S => S.Children.Contains(live)).Children;
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
+            // a port of its own, so the channel is not the one shared by the other cases
+            properties["PORT"] = "771";
+            properties["FFDEVICEID"] = "564100 0001 VAFF0002";
+            properties["ADDRESS"] = "21";
+            properties["MODBUSSLAVEADDRESS"] = "1";
+            properties["ISPOWERMODEENABLED"] = "true";
+            FFDataSource dataSource = new FFDataSource(properties);
+            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
+            dataSource.Initialize();
+            Assert.Null(((FF770ChannelMaster)dataSource.Channel).Device);
+            devices.Add(later);
+            try
+            {
+                typeof(Velledex.FoundationFieldbus.LiveList).GetMethod("Raise", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(Velledex.FoundationFieldbus.LiveList.Instance, new object[] { later, Velledex.FoundationFieldbus.ChangeType.Add });
+
+                ItemCollection items = new ItemCollection();
+                items.Add(new Item("VA_SetpointRead"));
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diagnostics;
+                Assert.True(StatusCode.IsGood(dataSource.Read(new OperationContext(), items, out values, out diagnostics)));
+            }
+            finally
+            {
+                devices.Remove(later);
+            }
         }
 
         [Fact]
