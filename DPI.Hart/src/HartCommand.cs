@@ -372,9 +372,12 @@ namespace SOLRELIO.HART
                     Log.Info(string.Format("HartCommand :: GetDependencyParameters : Expression definition {0} does not have children available", expression.Name));
                     continue;
                 }
-                // Recursion returns the first non-leaf child's result at once. Leaves collected
-                // before it are dropped, and later siblings are not visited.
-                return dependencyParameters = GetDependencyParameters(expressionDefinition);
+                // A non-leaf child's dependencies are added to those collected so far, and later
+                // siblings are still visited.
+                foreach (Item nestedItem in GetDependencyParameters(expressionDefinition))
+                {
+                    dependencyParameters.Add(nestedItem);
+                }
 
 
             }

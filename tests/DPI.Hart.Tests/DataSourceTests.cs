@@ -81,6 +81,15 @@ namespace DPI.Hart.Tests
         }
 
         [Fact]
+        public void EveryOperandOfANestedExpressionIsADependency()
+        {
+            HartCommand command = _DataSource.HartConfiguration.GetCommandByName("ReadLoopCurrent");
+
+            Assert.Equal(new[] { "ExpansionCode", "ManufacturerCode", "DeviceTypeCode" },
+                command.GetDependyParameterNameCollection("IdentityFlag").Cast<Item>().Select(i => i.Name));
+        }
+
+        [Fact]
         public void ModbusOverHartRegistersAreWrittenAndReadWithCommand170()
         {
             IHartDeviceConfiguration configuration = _DataSource.HartConfiguration;
