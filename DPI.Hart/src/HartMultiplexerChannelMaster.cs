@@ -270,18 +270,18 @@ namespace SOLRELIO.HART
                                         // them.
                                         if (responseBytes.Length >= 3)
                                         {
-                                            // Counts leading 0xFF preamble bytes among indices 0
-                                            // to 3, but only when byte 0 is 0xFF. Example: FF FF
-                                            // FF 86 ... gives 3, so the copy starts at index 3.
+                                            // Counts the leading run of 0xFF preamble bytes among
+                                            // indices 0 to 3 of the reply. Example: FF FF FF 86 ...
+                                            // gives 3, so the copy starts at index 3.
                                             int preambleCount = 0;
                                             //Remove 255 from the response
-                                            for (var i = 0; i <= 3; i++)
+                                            for (var i = 0; i <= 3 && i < responseBytes.Length; i++)
                                             {
-                                                if (responseBytes[0] == 0xff && responseBytes[i] == 0xff)
+                                                if (responseBytes[i] != 0xff)
                                                 {
-                                                    preambleCount++;
-
+                                                    break;
                                                 }
+                                                preambleCount++;
                                             }
 
                                             dataLength = responseBytes.Length - preambleCount;
