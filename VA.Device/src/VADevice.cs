@@ -893,155 +893,159 @@ namespace PRINENOR.Device
                     {
                         // The first two fields of the date are swapped before the write, so
                         // "03-15-2024" goes to the device as "15-03-2024". The same swap runs
-                        // again after the write (see the block near the end), which puts the
-                        // caller's collection back to its original text. Both swaps apply only
-                        // when the text is exactly 10 characters long.
+                        // again however the write ends (see the finally block at the end), which
+                        // puts the caller's collection back to its original text. Both swaps apply
+                        // only when the text is exactly 10 characters long.
                         dateText = dateText.Substring(3, 2) + "-" + dateText.Substring(0, 2) + "-" + dateText.Substring(6, 4);
                         itemsToWrite.Where(z => z.Name.Equals("VA_Date")).FirstOrDefault().Value = dateText;
                     }
                 }
             }
-            if (Identity.DeviceModel == "TEC2000" || Identity.DeviceModel == "TEC2" || Identity.DeviceModel == "Model500" || Identity.DeviceModel == "EHO" ||
-                Identity.DeviceModel == "M2CP" || Identity.DeviceModel == "HQDCM32" || Identity.DeviceModel == "HQDCM33")
+            try
             {
-                atuatorMode = GetActutorMode();
-            }
-            else if (Identity.DeviceModel == "XTE3000" || Identity.DeviceModel == "ICON3000" || Identity.DeviceModel == "ICON2000" ||
-            Identity.DeviceModel == "EFS" || Identity.DeviceModel == "F01")
-            {
-                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
+                if (Identity.DeviceModel == "TEC2000" || Identity.DeviceModel == "TEC2" || Identity.DeviceModel == "Model500" || Identity.DeviceModel == "EHO" ||
+                    Identity.DeviceModel == "M2CP" || Identity.DeviceModel == "HQDCM32" || Identity.DeviceModel == "HQDCM33")
                 {
-                    atuatorMode = GetXTERS232ActuatorMode();
+                    atuatorMode = GetActutorMode();
                 }
-            }
-            bool isSetModeConfigured = itemsToWrite.Where(I => I.Name == VAR_STOPMODE || I.Name == VAR_SETUPMODE ||
-                                                        I.Name == VAR_REMOTEMODE || I.Name == VAR_LOCALMODE).ToList().Count > 0;
-            // For a Modbus RTU slave connection, the user is asked to move to stop mode first.
-            // This happens only if the actuator is not already in stop mode, no mode item is part
-            // of this write, and the widget set is not the valve control one.
-            if (isRTSACPRS232 && atuatorMode != VAR_STOPMODE && !isSetModeConfigured && WidgetSetName != "ValveControlWidget")
-            {
-                bool isModeChanged = false;
-                // atuatorMode is already known not to be stop mode here, so only setup mode counts
-                // as an acceptable current mode and avoids the prompt.
-                if (atuatorMode == VAR_STOPMODE || atuatorMode == VAR_SETUPMODE)
+                else if (Identity.DeviceModel == "XTE3000" || Identity.DeviceModel == "ICON3000" || Identity.DeviceModel == "ICON2000" ||
+                Identity.DeviceModel == "EFS" || Identity.DeviceModel == "F01")
                 {
-                    isModeChanged = true;
-                }
-                if (!isModeChanged == true)
-                {
-                    // Answering No aborts the write with Bad. Answering Yes writes 1 to the stop
-                    // mode variable, and any non-Good result from that write returns before the
-                    // items are sent.
-                    if (VAMessageBox.Show_YesNo(ResourceProvider, "res_SetActuatortoStopMode", "res_ApplicationTitle", MessageIcon.Info, true) == MessageBoxResult.Yes)
+                    if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
                     {
-                        statusCode = base.Write(VAR_STOPMODE, 1);
-
-                        if (!StatusCode.IsGood(statusCode))
-                        {
-                            if (StatusCode.IsDeviceBusy(statusCode))
-                            {
-                                Log.Info("Device is found busy while writing parametrs.");
-                                PublishEvent("OnDeviceBusyEvent", null, "", "");
-                                return statusCode;
-                            }
-                            else
-                            {
-                                Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name,
-                                        "VADevice::Write : Failed to write items since Actuator mode is not able to set to StopMode");
-                                return statusCode;
-                            }
-                        }
-                    }
-                    else
-                    {
-                        return StatusCode.Bad;
+                        atuatorMode = GetXTERS232ActuatorMode();
                     }
                 }
-            }
-            if (Identity.DeviceModel == "XTE3000" || Identity.DeviceModel == "ICON3000" || Identity.DeviceModel == "ICON2000" || Identity.DeviceModel == "EFS" ||
-            Identity.DeviceModel == "F01")
-            {
-                if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
+                bool isSetModeConfigured = itemsToWrite.Where(I => I.Name == VAR_STOPMODE || I.Name == VAR_SETUPMODE ||
+                                                            I.Name == VAR_REMOTEMODE || I.Name == VAR_LOCALMODE).ToList().Count > 0;
+                // For a Modbus RTU slave connection, the user is asked to move to stop mode first.
+                // This happens only if the actuator is not already in stop mode, no mode item is part
+                // of this write, and the widget set is not the valve control one.
+                if (isRTSACPRS232 && atuatorMode != VAR_STOPMODE && !isSetModeConfigured && WidgetSetName != "ValveControlWidget")
                 {
-                    // On the RS232 path, the mode is never changed automatically. If locked items
-                    // are written while the current mode differs from itemValue.Name, the user
-                    // must confirm, and No aborts with Bad.
-                    if (isReadWriteLockRequest && !atuatorMode.Equals(itemValue.Name) && VAMessageBox.Show_YesNo(ResourceProvider, "res_DiscardChangesIfNotStopMode", "res_ApplicationTitle", MessageIcon.Info, true) == MessageBoxResult.No)
-                        return StatusCode.Bad;
-                }
-                else if (Identity.ProtocolType == "Modbus" && !isRTSACPRS232)
-                {
-                    // On the non-RTU Modbus path, atuatorMode is never set for these models, so
-                    // every lock request writes itemValue first. The mode is updated locally only
-                    // after that write returns Good.
-                    if (isReadWriteLockRequest && !atuatorMode.Equals(itemValue.Name))
+                    bool isModeChanged = false;
+                    // atuatorMode is already known not to be stop mode here, so only setup mode counts
+                    // as an acceptable current mode and avoids the prompt.
+                    if (atuatorMode == VAR_STOPMODE || atuatorMode == VAR_SETUPMODE)
                     {
-                        statusCode = SetActuatorMode(context, itemValue, itemsToWrite);
-
-                        if (StatusCode.IsGood(statusCode))
+                        isModeChanged = true;
+                    }
+                    if (!isModeChanged == true)
+                    {
+                        // Answering No aborts the write with Bad. Answering Yes writes 1 to the stop
+                        // mode variable, and any non-Good result from that write returns before the
+                        // items are sent.
+                        if (VAMessageBox.Show_YesNo(ResourceProvider, "res_SetActuatortoStopMode", "res_ApplicationTitle", MessageIcon.Info, true) == MessageBoxResult.Yes)
                         {
-                            UpdateActuatorMode(itemValue.Name);
+                            statusCode = base.Write(VAR_STOPMODE, 1);
+
+                            if (!StatusCode.IsGood(statusCode))
+                            {
+                                if (StatusCode.IsDeviceBusy(statusCode))
+                                {
+                                    Log.Info("Device is found busy while writing parametrs.");
+                                    PublishEvent("OnDeviceBusyEvent", null, "", "");
+                                    return statusCode;
+                                }
+                                else
+                                {
+                                    Log.Error(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name,
+                                            "VADevice::Write : Failed to write items since Actuator mode is not able to set to StopMode");
+                                    return statusCode;
+                                }
+                            }
                         }
                         else
                         {
-                            if (StatusCode.IsDeviceBusy(statusCode))
+                            return StatusCode.Bad;
+                        }
+                    }
+                }
+                if (Identity.DeviceModel == "XTE3000" || Identity.DeviceModel == "ICON3000" || Identity.DeviceModel == "ICON2000" || Identity.DeviceModel == "EFS" ||
+                Identity.DeviceModel == "F01")
+                {
+                    if (Identity.ProtocolType == "RS232" || Identity.ConnectionType.Equals("solrelio.xters232.serial.bluetooth"))
+                    {
+                        // On the RS232 path, the mode is never changed automatically. If locked items
+                        // are written while the current mode differs from itemValue.Name, the user
+                        // must confirm, and No aborts with Bad.
+                        if (isReadWriteLockRequest && !atuatorMode.Equals(itemValue.Name) && VAMessageBox.Show_YesNo(ResourceProvider, "res_DiscardChangesIfNotStopMode", "res_ApplicationTitle", MessageIcon.Info, true) == MessageBoxResult.No)
+                            return StatusCode.Bad;
+                    }
+                    else if (Identity.ProtocolType == "Modbus" && !isRTSACPRS232)
+                    {
+                        // On the non-RTU Modbus path, atuatorMode is never set for these models, so
+                        // every lock request writes itemValue first. The mode is updated locally only
+                        // after that write returns Good.
+                        if (isReadWriteLockRequest && !atuatorMode.Equals(itemValue.Name))
+                        {
+                            statusCode = SetActuatorMode(context, itemValue, itemsToWrite);
+
+                            if (StatusCode.IsGood(statusCode))
                             {
-                                Log.Info("Device is found busy while writing parametrs.");
-                                PublishEvent("OnDeviceBusyEvent", null, "", "");
-                                return statusCode;
+                                UpdateActuatorMode(itemValue.Name);
                             }
                             else
                             {
-                                Log.Error("VADevice::Write : Failed to write items since Actuator mode is not able to set to Setup/Stop Mode");
-                                return statusCode;
+                                if (StatusCode.IsDeviceBusy(statusCode))
+                                {
+                                    Log.Info("Device is found busy while writing parametrs.");
+                                    PublishEvent("OnDeviceBusyEvent", null, "", "");
+                                    return statusCode;
+                                }
+                                else
+                                {
+                                    Log.Error("VADevice::Write : Failed to write items since Actuator mode is not able to set to Setup/Stop Mode");
+                                    return statusCode;
+                                }
                             }
                         }
                     }
                 }
-            }
 
-            if (Identity.ProtocolType == "HART" || Identity.ProtocolType == "Fieldbus")
-            {
-                statusCode = HandleProtocolMode(itemsToWrite, ref isProtocolModeModified);
-            }
-
-            if (StatusCode.IsGood(statusCode))
-            {
-                // When the protocol mode had to be changed, the normal item write is skipped
-                // entirely. The outcome comes only from the protocol mode view.
-                if (!isProtocolModeModified && StatusCode.IsGood(statusCode))
+                if (Identity.ProtocolType == "HART" || Identity.ProtocolType == "Fieldbus")
                 {
-                    statusCode = base.Write(context, itemsToWrite, out resultCollection, out diagnosticInfoCollection);
+                    statusCode = HandleProtocolMode(itemsToWrite, ref isProtocolModeModified);
                 }
 
-                if (StatusCode.IsDeviceBusy(statusCode))
+                if (StatusCode.IsGood(statusCode))
                 {
-                    Log.Info("Device is found busy while writing parametrs.");
-                    PublishEvent("OnDeviceBusyEvent", null, "", "");
+                    // When the protocol mode had to be changed, the normal item write is skipped
+                    // entirely. The outcome comes only from the protocol mode view.
+                    if (!isProtocolModeModified && StatusCode.IsGood(statusCode))
+                    {
+                        statusCode = base.Write(context, itemsToWrite, out resultCollection, out diagnosticInfoCollection);
+                    }
+
+                    if (StatusCode.IsDeviceBusy(statusCode))
+                    {
+                        Log.Info("Device is found busy while writing parametrs.");
+                        PublishEvent("OnDeviceBusyEvent", null, "", "");
+                        return statusCode;
+                    }
+                }
+                else
+                {
                     return statusCode;
                 }
-
-                if (itemsToWrite.Contains("VA_Date"))
+                return statusCode;
+            }
+            finally
+            {
+                if (itemsToWrite != null && itemsToWrite.Contains("VA_Date"))
                 {
                     string Value = itemsToWrite.Where(z => z.Name.Equals("VA_Date")).Select(z => z.Value.ToString()).FirstOrDefault();
 
                     if (!string.IsNullOrEmpty(Value) && Value.Length == 10)
                     {
                         // This swaps the two date fields back, so "15-03-2024" becomes
-                        // "03-15-2024" again and itemsToWrite ends as the caller passed it. It
-                        // runs only on the non-busy path after the write; the early returns leave
-                        // the value swapped.
+                        // "03-15-2024" again and itemsToWrite ends as the caller passed it, also
+                        // when the write ends early (busy, declined prompt, failed mode change).
                         Value = Value.Substring(3, 2) + "-" + Value.Substring(0, 2) + "-" + Value.Substring(6, 4);
                         itemsToWrite.Where(z => z.Name.Equals("VA_Date")).FirstOrDefault().Value = Value;
                     }
                 }
             }
-            else
-            {
-                return statusCode;
-            }
-            return statusCode;
         }
 
         private StatusCode WriteItemsFC100(OperationContext context, int requestMsgId, int programType, ref FWDResponseResult resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)

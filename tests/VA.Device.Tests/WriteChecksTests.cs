@@ -32,6 +32,7 @@ namespace VA.Device.Tests
         private class RecordingDataSource : DataSource
         {
             public readonly List<ItemValue> Written = new List<ItemValue>();
+            public StatusCode Status = StatusCode.Good;
 
             public RecordingDataSource(string model, string protocol)
                 : base(NamedProperties.Split("CONNECTIONTYPE=solrelio.modbus.serial.tcp;"))
@@ -48,7 +49,7 @@ namespace VA.Device.Tests
                     Written.Add(new ItemValue(itemValue.Name, itemValue.Value));
                     results[index++] = new ItemResult(new Item(itemValue.Name), 0u);
                 }
-                return StatusCode.Good;
+                return Status;
             }
         }
 
@@ -126,6 +127,18 @@ namespace VA.Device.Tests
 
             Assert.Equal("15-03-2024", source.Written.Single(v => v.Name == "VA_Date").Value);
             Assert.Equal("FV-102", source.Written.Single(v => v.Name == "VA_Tag").Value);
+            Assert.Equal("03-15-2024", items["VA_Date"].Value);
+        }
+
+        [Fact]
+        public void ABusyDeviceAlsoGivesTheCallerItsOwnDateBack()
+        {
+            var source = new RecordingDataSource("TEC2", "Modbus") { Status = StatusCode.DeviceBusy };
+            VADevice device = Open(source);
+            var items = new ItemValueCollection { new ItemValue("VA_Date", "03-15-2024") };
+
+            Assert.True(StatusCode.IsDeviceBusy(WriteItems(device, items)));
+
             Assert.Equal("03-15-2024", items["VA_Date"].Value);
         }
 
