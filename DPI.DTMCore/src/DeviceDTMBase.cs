@@ -629,7 +629,10 @@ namespace SOLRELIO.DTM
             if (_TransactionManager != null)
             {
                 _TransactionManager.HandleTransactionResponse(invokeID, response);
-                _WaitForResponse.Set();
+                if (_WaitForResponse != null)
+                {
+                    _WaitForResponse.Set();
+                }
             }
         }
         /// <summary>

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Linq;
+using FdtFrameStandIn;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
+using SOLRELIO.Data;
+using SOLRELIO.DTM;
+using SOLRELIO.DTMDevice;
+using SOLRELIO.Network;
+using Xunit;
+
+namespace DPI.DTMCore.Tests
+{
+    /// <summary>
+    /// The device DTM's own work: transaction responses and the download of stored values.
+    /// </summary>
+    public class DeviceDtmTests
+    {
+        private class DeviceDtm : DeviceDTMBase
+        {
+            public DeviceDtm(IServerDevice device, FdtFrame frame, ITransactionManager transactions) : base("Device", "Device.ActiveX")
+            {
+                _OnlineDevice = device;
+                _OfflineDevice = device;
+                _FDADeviceConfiguration = device == null ? null : (FDADeviceConfiguration)device.DataSource.DeviceConfiguration;
+                _DtmEvents = frame;
+                _TransactionManager = transactions;
+            }
+
+            protected override string HandleDeviceIdentificationInformation(string request, string protocolId) { return null; }
+            protected override void HandleInitializeChannel(ChannelType type) { }
+            protected override string GetSupportedProtocolID(Dictionary<string, string> busCategories) { return null; }
+            public override string PrepareConnectionRequest() { return null; }
+            protected override string PrepareDisconnectRequest() { return null; }
+            protected override bool HandleOfflineCompare(string currentParameterXml, string otherParameterXml) { return false; }
+            protected override string BuildPrintReport(PrintDefinition groupDefinition) { return null; }
+            protected override string HandleGetParameters(string parameterPath) { return null; }
+            protected override bool HandleSetParameters(string parameterPath, string FdtXmlDocumenth) { return false; }
+            public override string HandleGetChannelData(string parameterPath, string protocolId, string channelName) { return null; }
+            public override bool HandleSetChannelData(string parameterPath, string protocolId, string channelName, string channelParamXML) { return false; }
+            protected override bool HandleConnectResponse(string response) { return false; }
+            protected override bool HandleDisconnectResponse(string response) { return false; }
+        }
+
+        private class Transactions : ITransactionManager
+        {
+            public bool Start(string communicationReference, string schemaPath, DataBaseConfiguration dataBaseConfiguration) { return true; }
+            public bool Stop() { return true; }
+            public bool Enqueue(IChannelQuery query) { return true; }
+            public void DequeueBySessionID(string sessionID, bool ignoreWriteRequests = true) { }
+            public void HandleTransactionResponse(string invokeId, string responseXml) { }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void AResponseBeforeAnyCommandIsHandled()
+        {
+            DeviceDtm dtm = new DeviceDtm(null, null, new Transactions());
+            dtm.HandleTransactionResponse("1", "<response/>");
+        }
+    }
+}
