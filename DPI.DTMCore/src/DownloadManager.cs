@@ -288,8 +288,9 @@ namespace SOLRELIO.DTM
                     }
                     else
                     {
-                        // A failed read is only logged. isDownloadOperationFailed is not set, so
-                        // groups that could not be read do not turn the final result to false.
+                        // A failed read is logged and turns the final result to false, as nothing
+                        // of the group was written.
+                        isDownloadOperationFailed = true;
                         var errorMsg = new StringBuilder("Read Offline failed for the below Items.");
                         foreach (var item in readItemCollection)
                         {

@@ -52,11 +52,51 @@ namespace DPI.DTMCore.Tests
             public void Dispose() { }
         }
 
+        /// <summary>Stored values of one download item, "Setpoint", that cannot be read.</summary>
+        private class UnreadableValues : DataSource
+        {
+            public UnreadableValues()
+            {
+                FDADeviceConfiguration configuration = new FDADeviceConfiguration();
+                ConfigurationSection variables = new ConfigurationSection("variableSection", configuration);
+                variables.AddElement(new VariableDefinition() { Name = "Setpoint", Label = "Setpoint" });
+                ConfigurationSection download = new ConfigurationSection("downloadSection", configuration);
+                download.AddElement(new VariableDefinition() { Name = "Setpoint" });
+                configuration.AddSection(variables);
+                configuration.AddSection(download);
+                DeviceConfiguration = configuration;
+            }
+
+            public override Dictionary<string, List<string>> GroupVariablesByCommand(ItemCollection itemCollection, CommandType cmdType)
+            {
+                return new Dictionary<string, List<string>> { { "Write", itemCollection.Cast<Item>().Select(item => item.Name).ToList() } };
+            }
+
+            public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection itemValueResultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
+            {
+                itemValueResultCollection = new ItemValueResultCollection();
+                diagnosticInfoCollection = new DiagnosticInfoCollection();
+                return StatusCode.Bad;
+            }
+        }
+
         [Fact]
         public void AResponseBeforeAnyCommandIsHandled()
         {
             DeviceDtm dtm = new DeviceDtm(null, null, new Transactions());
             dtm.HandleTransactionResponse("1", "<response/>");
+        }
+
+        [Fact]
+        public void ADownloadWhoseStoredValuesCannotBeReadIsReportedFailed()
+        {
+            FdtFrame frame = new FdtFrame("/tmp/");
+            DeviceDtm dtm = new DeviceDtm(new ServerDevice(new UnreadableValues()), frame, null) { ConnectionStatus = CommunicationStatus.Connected };
+            using (DownloadManager download = new DownloadManager() { Dtm = dtm, InvokeID = "7" })
+            {
+                download.Start(new CancellationToken());
+            }
+            Assert.Equal(new[] { "OnDownloadFinished::7,False" }, frame.Events.Where(e => e.StartsWith("OnDownloadFinished")));
         }
     }
 }
