@@ -136,6 +136,14 @@ namespace DPI.Tests
         }
 
         [Fact]
+        public void AnAsciiParameterUnpacksToTheTextOfItsEvenBytes()
+        {
+            Parameter ascii = new Parameter("F", "Ascii", 6);
+            ascii.Unpack(new byte[] { 0x54, 0, 0x41, 0, 0x47, 0 });
+            Assert.Equal("TAG", ascii.Value);
+        }
+
+        [Fact]
         public void HartDatesReadMonthFirstAndTextThatIsNoNumberIsNoMicroseconds()
         {
             MemoryDataSource source = new MemoryDataSource();

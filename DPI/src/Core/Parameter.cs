@@ -964,12 +964,15 @@ namespace SOLRELIO.Core
                         }
                         break;
                     case "Ascii":
-                        // Value is overwritten on each pass, so only the last even-indexed byte
-                        // remains.
-                        for (var i = 0; i < dataBuffer.Length; i += 2)
                         {
-                            char c = (char)dataBuffer[i];
-                            Value = c;
+                            // The text is made of the even-indexed bytes, one char each.
+                            string text = string.Empty;
+                            for (var i = 0; i < dataBuffer.Length; i += 2)
+                            {
+                                char c = (char)dataBuffer[i];
+                                text += c;
+                            }
+                            Value = text;
                         }
                         break;
                     case "Time":
