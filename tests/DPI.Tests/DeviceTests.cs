@@ -161,5 +161,26 @@ namespace DPI.Tests
             controller.ExecuteEvent("OnClose");
             Assert.Equal(2, widget.CloseRequests);
         }
+
+        [Fact]
+        public void AnItemUnsubscribedByNameLeavesTheDevice()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            try
+            {
+                ClientFDADevice device = Open(source, "solrelio.modbus.serial.tcp");
+                SOLRELIO.UI.WidgetController controller = new SOLRELIO.UI.WidgetController(device);
+                controller.SubscribeItem("Mode");
+                controller.ResumeSubscription();
+                Assert.NotNull(device.GetSubscription("Mode"));
+
+                controller.UnsubscribeItem("Mode");
+                Assert.Null(device.GetSubscription("Mode"));
+            }
+            finally
+            {
+                source.Dispose();
+            }
+        }
     }
 }

@@ -662,10 +662,13 @@ namespace SOLRELIO.UI
         /// <param name="itemName">Item Name</param>
         public void UnsubscribeItem( string itemName )
         {
-            if( _Subscriptions != null )
+            if( _Subscriptions != null && _Subscriptions.Contains( itemName ) )
             {
                 // This removes by name from the collection of subscriptions, not an item from
-                // inside a subscription.
+                // inside a subscription. It is released from the device first, as UnSubscribe
+                // does, since once out of the collection nothing else releases it.
+                _Subscriptions[itemName].DeviceSubscriptionEvent -= Subscription_DeviceSubscriptionEvent;
+                Device.RemoveSubscription( _Subscriptions[itemName] );
                 _Subscriptions.Remove( itemName );
             }
         }
