@@ -65,6 +65,18 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void PollThatThrowsAfterAGoodReadIsReportedAsAnError()
+        {
+            // A protocol version that is no dotted number cannot be parsed once the read has succeeded.
+            _Slave.ProtocolVersion = "V2.0";
+            VARTSACPDeviceFinder finder = new VARTSACPDeviceFinder();
+            finder.Initialize(TestSetup.BluetoothProperties("3", "ABC123"));
+            finder.Find();
+
+            Assert.Equal(StatusCode.DeviceRegisterMapReadingNotWorking.Code, finder.ErrorCollection.Single().StatusCode.Code);
+        }
+
+        [Fact]
         public void StoppedSearchIsNoLongerInProgress()
         {
             VARTSACPBluetoothDeviceFinder finder = new VARTSACPBluetoothDeviceFinder();

@@ -49,7 +49,7 @@ namespace PRINENOR.RTSACP
                 {
                     Version vasupportedACPProtocolVersion = new Version("2.0");
                     // Version throws on text without a dot, such as "2". The outer catch logs that
-                    // and returns whatever diagnostic was set last.
+                    // and returns an error in place of the read's good diagnostic.
                     Version currentACPProtocolVersion = new Version(itemValueResult.Value.ToString());
 
                     // Only the major part is compared, so "2.7" is accepted and "3.0" or "1.9" is
@@ -192,8 +192,9 @@ namespace PRINENOR.RTSACP
             }
             catch (Exception exp)
             {
-                // The exception is logged at debug level and swallowed. The caller receives the
-                // last diagnostic set, which may be a success from a step before the failure.
+                // The exception is logged at debug level and swallowed. A success from a step
+                // before the failure is replaced by an error, as in the Bluetooth finder, so the
+                // caller does not take the failed poll for a good one.
                 Log.Debug(
                     Thread.CurrentThread.ManagedThreadId,
                     Assembly.GetExecutingAssembly().GetName().Name + "." +
@@ -201,6 +202,11 @@ namespace PRINENOR.RTSACP
                     MethodBase.GetCurrentMethod().Name,
                     "Poll device not worked. Issue details: " + exp.Message
                     );
+
+                if (diagnosticInfo != null && StatusCode.IsGood(diagnosticInfo.StatusCode))
+                {
+                    diagnosticInfo = new DiagnosticInfo { StatusCode = StatusCode.DeviceRegisterMapReadingNotWorking, AdditionalInfo = "res_FailedToReadRegisterMap" };
+                }
 
                 this._DataSource.Disconnect();
             }
