@@ -1169,14 +1169,14 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
                         Logs.Info("File Realtive path = " + _FileInfo.RelativePath + "  Exixting file Bytes = " + existingFileBytes.ToString());
                     }
 
-                    using (WebClient webClient = new WebClient())
+                    using (RangeWebClient webClient = new RangeWebClient())
                     {
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         ServicePointManager.DefaultConnectionLimit = 9999;
 
                         if(existingFileBytes > 0)
                         {
-                            webClient.Headers.Add("Range", string.Format("bytes={0}-", existingFileBytes)); 
+                            webClient.RangeFrom = existingFileBytes;
                             Logs.Info("File Realtive path = " + _FileInfo.RelativePath + " Added Bytes to web client header.");
                         }
 
@@ -1188,7 +1188,20 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
                             cts.Token.Register(webClient.CancelAsync);
                             Logs.Info("File Realtive Path: " + _FileInfo.RelativePath + "  File Name =" + _FileInfo.Name + "   Retry Count = " + retryCount.ToString() + " Before Async task.");
                             
-                            await webClient.DownloadFileTaskAsync(new Uri(mCompleteRelativePath, UriKind.RelativeOrAbsolute), minputpath);
+                            // A ranged reply holds only the bytes from existingFileBytes on, so it is
+                            // saved beside the partial copy and added to it; a server that ignores the
+                            // range sends the whole file, which replaces the partial copy.
+                            string downloadPath = existingFileBytes > 0 ? minputpath + ".part" : minputpath;
+                            await webClient.DownloadFileTaskAsync(new Uri(mCompleteRelativePath, UriKind.RelativeOrAbsolute), downloadPath);
+                            if (existingFileBytes > 0)
+                            {
+                                using (FileStream target = new FileStream(minputpath, webClient.ResponseHeaders["Content-Range"] != null ? FileMode.Append : FileMode.Create))
+                                using (FileStream tail = File.OpenRead(downloadPath))
+                                {
+                                    tail.CopyTo(target);
+                                }
+                                File.Delete(downloadPath);
+                            }
 
                             Logs.Info("File Realtive Path: " + _FileInfo.RelativePath + "  File Name =" + _FileInfo.Name + "   Retry Count = " + retryCount.ToString() + " After Async task.");
                         }
@@ -1215,6 +1228,25 @@ namespace PRINENOR.LorsaVan.LorsaVanUpdater
 
                 }
                 
+            }
+        }
+
+        /// <summary>
+        /// A web client whose requests ask for the bytes from RangeFrom on. A web request takes a
+        /// range only through AddRange: as a header, the request is refused before it is sent.
+        /// </summary>
+        private sealed class RangeWebClient : WebClient
+        {
+            public long RangeFrom;
+
+            protected override WebRequest GetWebRequest(Uri address)
+            {
+                WebRequest request = base.GetWebRequest(address);
+                if (RangeFrom > 0 && request is HttpWebRequest)
+                {
+                    ((HttpWebRequest)request).AddRange(RangeFrom);
+                }
+                return request;
             }
         }
             

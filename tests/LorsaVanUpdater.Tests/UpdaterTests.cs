@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -13,8 +15,8 @@ using Xunit;
 namespace LorsaVanUpdater.Tests
 {
     /// <summary>
-    /// Check for an update against a folder standing in for the server, and the offline
-    /// package; then the comparison rules.
+    /// Check for an update against a folder standing in for the server, a download retry
+    /// against a local web server, and the offline package; then the comparison rules.
     /// </summary>
     public class UpdaterTests
     {
@@ -68,6 +70,55 @@ namespace LorsaVanUpdater.Tests
             }
             finally
             {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void DownloadRetry_AddsTheRangedTailToThePartialCopy()
+        {
+            string root = Updater.NewFolder();
+            byte[] content = System.Text.Encoding.ASCII.GetBytes("0123456789abcdefghij");
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            string range = null;
+            try
+            {
+                // The server answers a range as a web server does: 206 with the tail and Content-Range.
+                server.GetContextAsync().ContinueWith(request =>
+                {
+                    HttpListenerContext context = request.Result;
+                    range = context.Request.Headers["Range"];
+                    int from = range == null ? 0 : int.Parse(range.Substring(6).TrimEnd('-'));
+                    if (range != null)
+                    {
+                        context.Response.StatusCode = 206;
+                        context.Response.AddHeader("Content-Range", "bytes " + from + "-" + (content.Length - 1) + "/" + content.Length);
+                    }
+                    context.Response.OutputStream.Write(content, from, content.Length - from);
+                    context.Response.Close();
+                });
+                UpdateInfoFileOperationFileInfo file = new UpdateInfoFileOperationFileInfo { Name = "file.dat", RelativePath = "/file.dat", IsFileRenamed = new UpdateInfoFileOperationFileInfoIsFileRenamed { Value = "false" } };
+                LorsaVanUpdateWindow window = Updater.Create(ApplicationType.SOLO, root, "http://127.0.0.1:" + port + "/server");
+                Updater.Set(window, "TempFolderPath", root + "/");
+                Updater.Call(window, "CreateFileInfoList", new List<UpdateInfoFileOperationFileInfo> { file });
+                string local = root + @"/LorsaVan\Binaries/file.dat";
+                Directory.CreateDirectory(Path.GetDirectoryName(local));
+                File.WriteAllBytes(local, content.Take(8).ToArray());
+
+                ((System.Threading.Tasks.Task)Updater.Call(window, "DownloadFileWithRetryAsync", file)).Wait();
+
+                Assert.Equal("bytes=8-", range);
+                Assert.Equal(content, File.ReadAllBytes(local));
+            }
+            finally
+            {
+                server.Close();
                 Directory.Delete(root, true);
             }
         }
