@@ -1182,10 +1182,12 @@ namespace SOLRELIO.FF
                         Log.Info(string.Format("FFCommand :: GetDependencyParameters : Expression definition {0} does not have children available", expression.Name));
                         continue;
                     }
-                    // The first non-leaf child ends the scan. The result is whatever that child's
-                    // recursion returns, and names gathered from earlier siblings are not
-                    // included.
-                    return GetDependencyParameters(expressionChild);
+                    // A non-leaf child's dependencies are added to those collected so far, and
+                    // later siblings are still visited.
+                    foreach (Item nestedItem in GetDependencyParameters(expressionChild))
+                    {
+                        dependencyParameters.Add(nestedItem);
+                    }
                 }
             }
             return dependencyParameters;
