@@ -155,7 +155,7 @@ namespace PRINENOR.Modbus
                 }
 
                 // Stopping is also turned into Results, because Stop may be called from the read
-                // path once a minute has passed.
+                // path once a minute has passed. Stop leaves Error as it is.
                 if (_Status == SOLRELIOTaskStatus.Running || _Status == SOLRELIOTaskStatus.Stopping)
                 {
                     _Status = SOLRELIOTaskStatus.Results;
@@ -300,7 +300,11 @@ namespace PRINENOR.Modbus
                 _DataStream.Dispose();
             }
 
-            _Status = SOLRELIOTaskStatus.Stopping;
+            // A failed read's Error is kept, so that Run does not turn it into Results.
+            if (_Status != SOLRELIOTaskStatus.Error)
+            {
+                _Status = SOLRELIOTaskStatus.Stopping;
+            }
             return true;
         }
     }

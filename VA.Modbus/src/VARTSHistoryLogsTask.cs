@@ -256,11 +256,15 @@ namespace PRINENOR.Modbus
         }
 
         /// <summary>
-        /// The request is only recorded, and the read loop keeps going to the end.
+        /// The request is only recorded, and the read loop keeps going to the end. A failed read's
+        /// Error is kept, so that Run does not turn it into Completed.
         /// </summary>
         public override bool Stop()
         {
-            _Status = SOLRELIOTaskStatus.StopRequested;
+            if (_Status != SOLRELIOTaskStatus.Error)
+            {
+                _Status = SOLRELIOTaskStatus.StopRequested;
+            }
             return true;
         }
 

@@ -161,6 +161,45 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void HistoryLogTasksStoppedAfterAFailedRangeStayInError()
+        {
+            string config = Path.Combine(Path.GetTempPath(), "modbus-history-" + Guid.NewGuid().ToString("N") + ".xml");
+            // Range A is past the mapped registers and fails; B may take the late answer to A; C is
+            // read in 100 requests.
+            string ranges = "<add typeof=\"registerRange\" name=\"A\" startAddress=\"7000\" endAddress=\"7001\" registersPerTransaction=\"2\" />"
+                + "<add typeof=\"registerRange\" name=\"B\" startAddress=\"0\" endAddress=\"1\" registersPerTransaction=\"2\" />"
+                + "<add typeof=\"registerRange\" name=\"C\" startAddress=\"0\" endAddress=\"199\" registersPerTransaction=\"2\" /></add>";
+            File.WriteAllText(config, File.ReadAllText(TestSetup.ConfigurationPath).Replace("</taskSection>",
+                "<add typeof=\"exportMapTask\" name=\"StoppedHistory\" type=\"PRINENOR.Modbus.VARTSHistoryLogsTask, VA.Modbus\">" + ranges
+                + "<add typeof=\"exportMapTask\" name=\"StoppedExtendedHistory\" type=\"PRINENOR.Modbus.VARTSExtendedHistoryLogsTask, VA.Modbus\">" + ranges + "</taskSection>"));
+            _Slave.MappedRegisters = 5000;
+            try
+            {
+                using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port), config))
+                {
+                    foreach (string task in new[] { "StoppedHistory", "StoppedExtendedHistory" })
+                    {
+                        int first = _Slave.RequestCount;
+                        string id = (string)dataSource.ExecuteTask(task).Data;
+                        WaitFor(() => _Slave.RequestCount, n => n >= first + 10, 10000);
+                        Assert.Equal(SOLRELIOTaskStatus.Error, dataSource.GetTaskStatus(id));
+                        // Stopped while range C is still being read.
+                        Assert.True(dataSource.StopTask(id));
+                        Assert.True(_Slave.RequestCount < first + 60);
+                        WaitFor(() => _Slave.RequestCount, n => n >= first + 102, 20000);
+                        Thread.Sleep(1500);
+                        Assert.Equal(SOLRELIOTaskStatus.Error, dataSource.GetTaskStatus(id));
+                    }
+                    dataSource.Disconnect();
+                }
+            }
+            finally
+            {
+                File.Delete(config);
+            }
+        }
+
+        [Fact]
         public void ExportMapWritesZerosAtTheAddressesOfShortChunksThatFail()
         {
             string config = Path.Combine(Path.GetTempPath(), "modbus-export-" + Guid.NewGuid().ToString("N") + ".xml");
