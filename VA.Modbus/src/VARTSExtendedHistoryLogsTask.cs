@@ -193,7 +193,7 @@ namespace PRINENOR.Modbus
             try
             {
                 // After one minute from Start this calls Stop, which disposes the data stream and
-                // sets Stopping. The read itself still goes ahead.
+                // sets Stopping unless a read has failed. The read itself still goes ahead.
                 var status = this.IsClientAlive();
                 if (!status)
                 {
