@@ -236,7 +236,7 @@ namespace PRINENOR.FF
 				}
 
 				// With StartAddress 100 and EndAddress 200 this gives 100, so each block is 32
-				// registers and the first read ends at 132.
+				// registers and the first read ends at 132; the last, shorter block ends at 200.
 				TotalRegisterCount = _TaskDefinition.EndAddress - _TaskDefinition.StartAddress;
 
 				int ctr = TotalRegisterCount >= 32 ? 32 : TotalRegisterCount;
@@ -248,14 +248,14 @@ namespace PRINENOR.FF
 				ModbusOverFFFrame readResponseFrame ;
 				DiagnosticInfo diagnosticInfo;
 
-				while( ( register <= _TaskDefinition.EndAddress ) &&
+				while( ( exportedRegister < _TaskDefinition.EndAddress ) &&
 					_Status == SOLRELIOTaskStatus.Running )
 				{
 					readResponseFrame = null;
 					diagnosticInfo = null;
 					// Block reads go to slave address 254, and the size is given in bytes (32
 					// registers means 64 bytes).
-					ModbusOverFFFrame readRequestFrame = BuildFrame( 254, exportedRegister, ctr * 2 );
+					ModbusOverFFFrame readRequestFrame = BuildFrame( 254, exportedRegister, ( register - exportedRegister ) * 2 );
 					StatusCode statusCode = vaFFDataSource.Read( new OperationContext( ), readRequestFrame, out readResponseFrame, out diagnosticInfo );
 					if( StatusCode.IsGood( statusCode ) &&
 						( ( readResponseFrame != null ) && ( readResponseFrame.Data != null ) ) )
@@ -310,11 +310,10 @@ namespace PRINENOR.FF
 					}
 					else
 					{
-						exportedRegister = register;
 						// Without an export file a failed block is padded in the buffer. An
-						// illegal address adds 2 zero bytes, and any other failure adds ctr*2 zero
-						// bytes.
-						_Data.Capacity = (int)_Data.Length + ctr * 2;
+						// illegal address adds 2 zero bytes, and any other failure adds zero
+						// bytes for the block's registers.
+						_Data.Capacity = (int)_Data.Length + ( register - exportedRegister ) * 2;
 
 						if( statusCode.Code == StatusCode.IllegalDataAddress.Code )
 						{
@@ -322,8 +321,9 @@ namespace PRINENOR.FF
 						}
 						else
 						{
-							_Data.Write( badCommByteArray, 0, badCommByteArray.Length );
+							_Data.Write( badCommByteArray, 0, ( register - exportedRegister ) * 2 );
 						}
+						exportedRegister = register;
 
 						register = GetAddress( register + ctr );
 					}
@@ -364,8 +364,8 @@ namespace PRINENOR.FF
 
 		/// <summary>
 		/// Addresses up to EndAddress pass through unchanged. A higher address is clamped to
-		/// EndAddress and the status becomes Done, which ends the read loop after the current pass.
-		/// With EndAddress 200, an input of 232 returns 200.
+		/// EndAddress, so the last block ends there. With EndAddress 200, an input of 232 returns
+		/// 200.
 		/// </summary>
 		int GetAddress( int address )
 		{
@@ -384,7 +384,6 @@ namespace PRINENOR.FF
 						System.Threading.Thread.Sleep( 1 );
 					}
 					readAddress = address;
-					_Status = SOLRELIOTaskStatus.Done;
 				}
 			}
 			catch( Exception ex )

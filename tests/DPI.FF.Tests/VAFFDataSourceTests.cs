@@ -125,6 +125,23 @@ namespace DPI.FF.Tests
             File.Delete(export);
         }
 
+        [Fact]
+        public void EventLogTaskExportsTheLastShorterBlockUpToTheEndAddress()
+        {
+            VAFFDataSource dataSource = Connect();
+            ((PRINENOR.Core.EventLogTaskDefinition)dataSource.FFDeviceConfiguration.GetTaskDefinition("EventLog")).EndAddress = 240;
+            string export = Path.Combine(Path.GetTempPath(), "ff-eventlog-" + Guid.NewGuid().ToString("N") + ".csv");
+
+            string taskId = (string)dataSource.ExecuteTask("EventLog", export).Data;
+            Assert.True(WaitFor(() => dataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Done));
+
+            // A block of 32 (200..231), then one of 8 (232..239), then the end mark.
+            string[] lines = File.ReadAllLines(export);
+            Assert.Equal(41, lines.Length);
+            Assert.Equal("00239,00000", lines[39]);
+            File.Delete(export);
+        }
+
         /// <summary>
         /// Hands the first queries to the real channel and answers the rest with a Modbus exception.
         /// </summary>
@@ -163,9 +180,10 @@ namespace DPI.FF.Tests
                 Assert.True(task.Start());
                 Assert.True(WaitFor(() => task.GetTaskStatus() != SOLRELIOTaskStatus.Running));
 
-                // blocks 200 and 232 read, block 264 failed and padded with 32 zero registers
+                // blocks 200 and 232 read, block 264 failed and padded with 32 zero registers, the
+                // last block 296..299 failed and padded with 4
                 byte[] data = (byte[])task.GetData();
-                Assert.Equal(3 * 64, data.Length);
+                Assert.Equal(3 * 64 + 8, data.Length);
                 Assert.Equal(new byte[] { 0x00, 0x0B, 0x00, 0x16 }, data.Take(4));
             }
             finally
