@@ -31,6 +31,11 @@ namespace PRINENOR.Hart
         private MemoryStream _Data;
 
         /// <summary>
+        /// Taken by Run around each change of _Data and by GetData around its swap
+        /// </summary>
+        private readonly object _DataLock = new object();
+
+        /// <summary>
         /// The data source
         /// </summary>
         private IDataSource _DataSource;
@@ -266,8 +271,11 @@ namespace PRINENOR.Hart
                             lastRegReadSuccess = startRegister;
                             // Capacity grows exactly to the new length before each write, so the
                             // buffer never keeps spare space.
-                            this._Data.Capacity = (int)this._Data.Length + msg.Data.Length;
-                            this._Data.Write(msg.Data, 0, msg.Data.Length);
+                            lock (this._DataLock)
+                            {
+                                this._Data.Capacity = (int)this._Data.Length + msg.Data.Length;
+                                this._Data.Write(msg.Data, 0, msg.Data.Length);
+                            }
                             startRegister = this.GetAddress(startRegister + length);
                         }
                     }
@@ -315,16 +323,19 @@ namespace PRINENOR.Hart
                                 break;
                             }
 
-                            this._Data.Capacity = (int)this._Data.Length + (length * 2);
-                            if (result.Code == StatusCode.IllegalDataAddress.Code)
+                            lock (this._DataLock)
                             {
-                                // An illegal address adds one 2-byte register of zeros; any other
-                                // failure adds zeros for the whole block.
-                                this._Data.Write(new byte[2], 0, 2);
-                            }
-                            else
-                            {
-                                this._Data.Write(failedRegReadData, 0, (startRegister - lastRegReadSuccess) * 2);
+                                this._Data.Capacity = (int)this._Data.Length + (length * 2);
+                                if (result.Code == StatusCode.IllegalDataAddress.Code)
+                                {
+                                    // An illegal address adds one 2-byte register of zeros; any other
+                                    // failure adds zeros for the whole block.
+                                    this._Data.Write(new byte[2], 0, 2);
+                                }
+                                else
+                                {
+                                    this._Data.Write(failedRegReadData, 0, (startRegister - lastRegReadSuccess) * 2);
+                                }
                             }
                             if (this._Exportfile != null)
                             {
@@ -473,9 +484,9 @@ namespace PRINENOR.Hart
             object retVal = null;
             if (this._Data != null && this._Data.Length > 0)
             {
-                // The stream is swapped under its own lock; the reading thread writes without this
-                // lock, so the two are not kept in step.
-                lock (this._Data)
+                // The stream is swapped under the lock that the reading thread takes for each
+                // write, so no block goes to a stream already handed over.
+                lock (this._DataLock)
                 {
                     // GetBuffer returns the whole internal array, which matches the data length
                     // only because capacity is kept equal to it while reading.
