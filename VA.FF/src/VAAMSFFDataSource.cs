@@ -89,6 +89,8 @@ namespace PRINENOR.FF
 	{
 		EventLogTaskDefinition _TaskDefinition;
 		MemoryStream _Data;
+		// Taken by Run around each change of _Data and by GetData around its swap.
+		readonly object _DataLock = new object( );
 		IDataSource _DataSource;
 		System.IO.StreamWriter _Exportfile;
 		System.Threading.Thread taskThread;
@@ -271,8 +273,11 @@ namespace PRINENOR.FF
 							exportedRegister = register;
 							// Capacity is grown to exactly the new length so the buffer that
 							// GetData returns holds no unused tail.
-							_Data.Capacity = (int)_Data.Length + readResponseFrame.Data.Length;
-							_Data.Write( readResponseFrame.Data, 0, readResponseFrame.Data.Length );
+							lock( _DataLock )
+							{
+								_Data.Capacity = (int)_Data.Length + readResponseFrame.Data.Length;
+								_Data.Write( readResponseFrame.Data, 0, readResponseFrame.Data.Length );
+							}
 							register = GetAddress( register + ctr );
 						}
 					}
@@ -313,15 +318,18 @@ namespace PRINENOR.FF
 						// Without an export file a failed block is padded in the buffer. An
 						// illegal address adds 2 zero bytes, and any other failure adds zero
 						// bytes for the block's registers.
-						_Data.Capacity = (int)_Data.Length + ( register - exportedRegister ) * 2;
+						lock( _DataLock )
+						{
+							_Data.Capacity = (int)_Data.Length + ( register - exportedRegister ) * 2;
 
-						if( statusCode.Code == StatusCode.IllegalDataAddress.Code )
-						{
-							_Data.Write( new byte[2], 0, 2);
-						}
-						else
-						{
-							_Data.Write( badCommByteArray, 0, ( register - exportedRegister ) * 2 );
+							if( statusCode.Code == StatusCode.IllegalDataAddress.Code )
+							{
+								_Data.Write( new byte[2], 0, 2);
+							}
+							else
+							{
+								_Data.Write( badCommByteArray, 0, ( register - exportedRegister ) * 2 );
+							}
 						}
 						exportedRegister = register;
 
@@ -426,13 +434,14 @@ namespace PRINENOR.FF
 
 		/// <summary>
 		/// Hands over the buffered bytes and starts a fresh stream, so each call returns only the
-		/// data read since the previous call. Returns null when nothing is buffered.
+		/// data read since the previous call. Returns null when nothing is buffered. Run writes
+		/// under the same lock, so no block goes to a stream already handed over.
 		/// </summary>
 		public override object GetData( )
 		{
 			if( ( _Data != null ) && ( _Data.Length > 0 ) )
 			{
-				lock( _Data )
+				lock( _DataLock )
 				{
 					byte[] result = _Data.GetBuffer( );
 					_Data = new MemoryStream( );
