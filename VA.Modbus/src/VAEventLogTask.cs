@@ -29,6 +29,10 @@ namespace PRINENOR.Modbus
 		/// replaces it.
 		/// </summary>
 		private MemoryStream _Data;
+		/// <summary>
+		/// Taken by Run around each change of _Data and by GetData around its swap.
+		/// </summary>
+		private readonly object _DataLock = new object();
 		private IDataSource _DataSource;
 		/// <summary>
 		/// Non-null only after Start(exportFile). Run checks it to choose between the file and the
@@ -206,8 +210,11 @@ namespace PRINENOR.Modbus
 							registerToExport = retRegister;                     
 							// Capacity grows before each write so the stream holds exactly the
 							// bytes received so far.
-							_Data.Capacity += resFrame.Data.Length;
-							_Data.Write(resFrame.Data, 0, resFrame.Data.Length);
+							lock (_DataLock)
+							{
+								_Data.Capacity += resFrame.Data.Length;
+								_Data.Write(resFrame.Data, 0, resFrame.Data.Length);
+							}
 							retRegister = GetAddress(retRegister + registerToRead);
 						}
 						else
@@ -257,11 +264,14 @@ namespace PRINENOR.Modbus
 							_Status = SOLRELIOTaskStatus.CommFailed;
 							break;
 						}
-						_Data.Capacity = (int)_Data.Length + registerToRead * 2;
-						if (statuscode.Code == StatusCode.IllegalDataAddress.Code)
-							_Data.Write(new byte[2], 0, 2);
-						else
-							_Data.Write(EmptyData, 0, (retRegister - registerToExport) * 2);
+						lock (_DataLock)
+						{
+							_Data.Capacity = (int)_Data.Length + registerToRead * 2;
+							if (statuscode.Code == StatusCode.IllegalDataAddress.Code)
+								_Data.Write(new byte[2], 0, 2);
+							else
+								_Data.Write(EmptyData, 0, (retRegister - registerToExport) * 2);
+						}
 						// Export writes the chunk's registers as value 00000, as the single-register
 						// pass does, so the numbering in the file stays continuous.
 						if (_Exportfile != null)
@@ -369,10 +379,11 @@ namespace PRINENOR.Modbus
 		public override object GetData()
 		{
 			// Each call hands over what has been collected since the previous call and starts a
-			// fresh stream.
+			// fresh stream. Run writes under the same lock, so no chunk goes to a stream already
+			// handed over.
 			if (_Data != null && _Data.Length > 0)
 			{
-				lock (_Data)
+				lock (_DataLock)
 				{
 					byte[] dataClone = _Data.GetBuffer();
 					_Data = new MemoryStream();
