@@ -151,11 +151,12 @@ namespace SOLRELIO.RTSACP
             catch (SOLRELIO.Definitions.ConfigurationException ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::Write Item {0} is failed" + itemToWrite.Name, ex);
+                statusCode = (StatusCode)ex.StatusCode;
                 result.StatusCode = (StatusCode)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }
-            // A configuration exception leaves statusCode as it stood when the exception was
-            // thrown, while result and diagnostics take the exception's values.
+            // A configuration exception, such as a register write that cannot be framed after the
+            // read succeeded, gives statusCode, result and diagnostics the exception's values.
             return statusCode;
         }
 

@@ -84,6 +84,7 @@ namespace SOLRELIO.RTSACP
             catch (SOLRELIO.Definitions.ConfigurationException ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Read:BitwiseIndexWriteCommand", ex);
+                statusCode = (StatusCode)ex.StatusCode;
                 result.StatusCode = (StatusCode)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }

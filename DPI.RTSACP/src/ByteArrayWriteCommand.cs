@@ -245,6 +245,7 @@ namespace SOLRELIO.RTSACP
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." +
                                   MethodBase.GetCurrentMethod().Name,
                                   "Exception Captured:", cEx);
+                retStatus = (StatusCode)cEx.StatusCode;
                 result.StatusCode = (StatusCode)cEx.StatusCode;
                 diagnosticInfo = cEx.DiagnosticInfo;
             }

@@ -222,6 +222,7 @@ namespace SOLRELIO.RTSACP
                     Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,
                     "Configuration Exception in Write:CompositeStringWriteCommand",
                     ex);
+                returnStatus = (StatusCode)ex.StatusCode;
                 result.StatusCode = (StatusCode)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }

@@ -86,6 +86,7 @@ namespace SOLRELIO.RTSACP
                     Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,
                     "Configuration Exception in Write",
                     ex);
+                returnStatus = (StatusCode)ex.StatusCode;
                 result.StatusCode = (StatusCode)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }

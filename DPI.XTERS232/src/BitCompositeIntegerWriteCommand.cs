@@ -130,6 +130,7 @@ namespace SOLRELIO.XTERS232
             catch (ConfigurationException ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::Write Item {0} is failed" + itemToWrite.Name, ex);
+                statusCode = (StatusCode)ex.StatusCode;
                 result.StatusCode = (MessageId)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }

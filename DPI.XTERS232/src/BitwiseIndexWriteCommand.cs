@@ -80,6 +80,7 @@ namespace SOLRELIO.XTERS232
             catch (ConfigurationException ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Configuration Exception in Read:BitwiseIndexWriteCommand", ex);
+                statusCode = (StatusCode)ex.StatusCode;
                 result.StatusCode = (MessageId)ex.StatusCode;
                 diagnosticInfo = ex.DiagnosticInfo;
             }

@@ -178,6 +178,7 @@ namespace SOLRELIO.XTERS232
             catch (ConfigurationException configurationException)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception Captured:", configurationException);
+                status = configurationException.StatusCode;
                 result.StatusCode = configurationException.StatusCode;
                 diagnosticInfo = configurationException.DiagnosticInfo;
             }

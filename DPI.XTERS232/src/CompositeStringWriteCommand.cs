@@ -243,6 +243,7 @@ namespace SOLRELIO.XTERS232
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,
                              "Configuration Exception in Write:CompositeStringWriteCommand", confEx);
+                code = confEx.StatusCode;
                 result.StatusCode = (uint)confEx.StatusCode;
                 diagnosticInfo = confEx.DiagnosticInfo;
             }

@@ -82,6 +82,7 @@ namespace SOLRELIO.XTERS232
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name,
                              "Configuration Exception in Write", confEx);
+                code = confEx.StatusCode;
                 result.StatusCode = (uint)confEx.StatusCode;
                 diagnosticInfo = confEx.DiagnosticInfo;
             }

@@ -105,6 +105,19 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void ReadModifyWritesThatCannotBeFramedFail()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+
+            // The register is read, but there is no converter to write its Bytes data type back.
+            ItemResult result;
+            Assert.False(StatusCode.IsGood(new BitCompositeIntegerWriteCommand(_DataSource).Write(new OperationContext(), new ItemValue(new ItemIdentifier("SetpointFlags")) { Value = 1 }, out result, out info)));
+            Assert.Equal(1234, _Slave.GetRegister(100));
+        }
+
+        [Fact]
         public void ContinuousByteItemPatchesItsByteOfTheRegister()
         {
             DiagnosticInfo info;
