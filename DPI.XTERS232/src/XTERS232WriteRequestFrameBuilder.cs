@@ -65,6 +65,7 @@ namespace SOLRELIO.XTERS232
             catch (Exception ex)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "Error while writing", ex);
+                throw new SOLRELIO.Definitions.ConfigurationException("Error while writing", ex);
             }
             return frame;
         }
@@ -142,8 +143,10 @@ namespace SOLRELIO.XTERS232
             }
             catch (Exception ex)
             {
-                // Errors are logged and the frame built so far is returned instead of throwing.
+                // Errors are logged and passed on as a ConfigurationException, so a partly built
+                // frame is never returned.
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodInfo.GetCurrentMethod().DeclaringType.Name + "." + MethodInfo.GetCurrentMethod().Name, "Error while writing", ex);
+                throw new SOLRELIO.Definitions.ConfigurationException("Error while writing", ex);
             }
             return frame;
         }

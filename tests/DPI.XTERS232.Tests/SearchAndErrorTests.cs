@@ -10,7 +10,7 @@ using Xunit;
 namespace DPI.XTERS232.Tests
 {
     /// <summary>
-    /// Device search and identification, the BLE (Telit Terminal I/O) link, and an unknown object.
+    /// Device search and identification, the BLE (Telit Terminal I/O) link, a value that cannot be framed, and an unknown object.
     /// </summary>
     public class SearchAndErrorTests : IDisposable
     {
@@ -45,6 +45,25 @@ namespace DPI.XTERS232.Tests
                 Assert.Equal("VALVE-01", TestSetup.Read(dataSource, out status, "VA_Tag")[0].Value.ToString().Trim());
                 Assert.True(StatusCode.IsGood(TestSetup.Write(dataSource, "Torque", (byte)7)));
                 Assert.Equal(new byte[] { 7 }, _Slave.GetObject(17));
+            }
+            finally
+            {
+                dataSource.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void WriteThatCannotBeFramedReportsABadDiagnostic()
+        {
+            VAXTERS232DataSource dataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("Classic"));
+            try
+            {
+                ItemResult[] results = new ItemResult[1];
+                DiagnosticInfo[] diagnostics = new DiagnosticInfo[1];
+                ItemValueCollection items = new ItemValueCollection() { new ItemValue(new ItemIdentifier("Setpoint")) { Value = "ten" } };
+                Assert.False(StatusCode.IsGood(dataSource.Write(new OperationContext(), items, ref results, ref diagnostics)));
+                Assert.False(StatusCode.IsGood(diagnostics[0].StatusCode));
+                Assert.Equal(new byte[] { 0x04, 0xD2 }, _Slave.GetObject(16));
             }
             finally
             {
