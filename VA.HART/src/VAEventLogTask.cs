@@ -325,7 +325,7 @@ namespace PRINENOR.Hart
 
                             lock (this._DataLock)
                             {
-                                this._Data.Capacity = (int)this._Data.Length + (length * 2);
+                                this._Data.Capacity = (int)this._Data.Length + ((startRegister - lastRegReadSuccess) * 2);
                                 if (result.Code == StatusCode.IllegalDataAddress.Code)
                                 {
                                     // An illegal address adds one 2-byte register of zeros; any other

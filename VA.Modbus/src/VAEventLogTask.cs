@@ -266,7 +266,7 @@ namespace PRINENOR.Modbus
 						}
 						lock (_DataLock)
 						{
-							_Data.Capacity = (int)_Data.Length + registerToRead * 2;
+							_Data.Capacity = (int)_Data.Length + (retRegister - registerToExport) * 2;
 							if (statuscode.Code == StatusCode.IllegalDataAddress.Code)
 								_Data.Write(new byte[2], 0, 2);
 							else
