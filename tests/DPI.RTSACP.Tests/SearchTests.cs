@@ -65,6 +65,24 @@ namespace DPI.RTSACP.Tests
         }
 
         [Fact]
+        public void SerialFinderListsAnActuatorWhoseNumberCannotBeRead()
+        {
+            foreach (int start in new[] { 2002, 3002, 4002, 5002, 7000, 8001, 8500 })
+            {
+                _Slave.SetBytes(start, new byte[510 * 2]);
+            }
+
+            // The serial finder's poll, here over the Bluetooth stand-in; the shipped register map has no
+            // actuator number, so the default tag is given and the poll stays good.
+            VARTSACPDeviceFinder finder = new VARTSACPDeviceFinder();
+            finder.Initialize(TestSetup.BluetoothProperties("3", "ABC123"));
+            finder.Find();
+
+            Assert.Empty(finder.ErrorCollection);
+            Assert.Equal("RTS", finder.GetDeviceList().Single().DeviceTag);
+        }
+
+        [Fact]
         public void PollThatThrowsAfterAGoodReadIsReportedAsAnError()
         {
             // A protocol version that is no dotted number cannot be parsed once the read has succeeded.

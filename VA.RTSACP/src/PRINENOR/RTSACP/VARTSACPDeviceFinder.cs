@@ -103,10 +103,13 @@ namespace PRINENOR.RTSACP
                                         item = new Item("VA_ActuatorNumber");
 
                                         ItemValueResult result = null;
-                                        // Convert.ToString turns a null Value into an empty
-                                        // string, so a null value falls through to the default
-                                        // tag.
-                                        if (StatusCode.IsGood(this._DataSource.Read(opContext, item, out result, out diagnosticInfo)) && result != null && !string.IsNullOrEmpty(Convert.ToString(result.Value)))
+                                        // The read has its own diagnostic: a failed read only
+                                        // gives the default tag, and the device is still listed
+                                        // with a good poll. Convert.ToString turns a null Value
+                                        // into an empty string, so a null value falls through to
+                                        // the default tag.
+                                        DiagnosticInfo tagDiagnosticInfo = null;
+                                        if (StatusCode.IsGood(this._DataSource.Read(opContext, item, out result, out tagDiagnosticInfo)) && result != null && !string.IsNullOrEmpty(Convert.ToString(result.Value)))
                                         {
                                             // Control characters 0x01 to 0x1F become underscores
                                             // after trimming. For example, "AB\tC " becomes
