@@ -148,6 +148,7 @@ namespace SOLRELIO.Modbus
             catch (ConfigurationException ce)
             {
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "BitCompositeIntegerWriteCommand::Write Item {0} is failed" + itemToWrite.Name, ce);
+                statusCode = (StatusCode)ce.StatusCode;
                 result.StatusCode = ce.StatusCode;
                 diagnosticInfo = ce.DiagnosticInfo;
             }
