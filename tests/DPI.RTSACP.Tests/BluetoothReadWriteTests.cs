@@ -268,5 +268,22 @@ namespace DPI.RTSACP.Tests
             Assert.Equal(new byte[] { 0x01, 0x13, 0xA0, 0x00 }, new[] { data[38], data[39], data[40], data[41] });
             Assert.Equal(new byte[] { 0xA0, 0x03 }, new[] { data[46], data[47] });
         }
+
+        [Fact]
+        public void AHistoryLogTaskStoppedAfterAFailedReadStaysFailed()
+        {
+            DiagnosticInfo info;
+            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
+            Assert.True(StatusCode.IsGood(info.StatusCode));
+
+            string taskId = (string)_DataSource.ExecuteTask("FailedHistoryLogs").Data;
+            Stopwatch watch = Stopwatch.StartNew();
+            while (_DataSource.GetTaskStatus(taskId) != SOLRELIOTaskStatus.Failed && watch.ElapsedMilliseconds < 30000)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(_DataSource.StopTask(taskId));
+            Assert.Equal(SOLRELIOTaskStatus.Failed, _DataSource.GetTaskStatus(taskId));
+        }
     }
 }

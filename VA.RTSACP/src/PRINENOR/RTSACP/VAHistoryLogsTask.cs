@@ -298,10 +298,14 @@ namespace PRINENOR.RTSACP
 
         /// <summary>
         /// Only flags cancellation; the read loop does not check this status, so reading continues.
+        /// A failed read's Failed is kept, so that Run does not turn it into Done.
         /// </summary>
         public override bool Stop()
         {
-            this._Status = SOLRELIOTaskStatus.Cancelling;
+            if (this._Status != SOLRELIOTaskStatus.Failed)
+            {
+                this._Status = SOLRELIOTaskStatus.Cancelling;
+            }
             return true;
         }
     }
