@@ -14,20 +14,27 @@ namespace DPI.FF.Tests
     /// </summary>
     public class FF770Tests
     {
-        [Fact]
-        public void ModbusRegistersRoundTripOverThe770Channel()
+        /// <summary>A data source of the tests' FF device over the 770 channel on the given port.</summary>
+        static FFDataSource DataSource770(string port, string deviceId, string address)
         {
-            FFDataSourceTests.Init();
             NamedProperties properties = new NamedProperties();
             properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
-            properties["PORT"] = "770";
-            properties["FFDEVICEID"] = "564100 0001 VAFF0001";
-            properties["ADDRESS"] = "20";
+            properties["PORT"] = port;
+            properties["FFDEVICEID"] = deviceId;
+            properties["ADDRESS"] = address;
             properties["MODBUSSLAVEADDRESS"] = "1";
             properties["ISPOWERMODEENABLED"] = "true";
             FFDataSource dataSource = new FFDataSource(properties);
             dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
             dataSource.Initialize();
+            return dataSource;
+        }
+
+        [Fact]
+        public void ModbusRegistersRoundTripOverThe770Channel()
+        {
+            FFDataSourceTests.Init();
+            FFDataSource dataSource = DataSource770("770", "564100 0001 VAFF0001", "20");
             Assert.NotNull(((FF770ChannelMaster)dataSource.Channel).Device);
 
             ModbusOverFFItemValueCollection registers = new ModbusOverFFItemValueCollection();
@@ -50,16 +57,7 @@ namespace DPI.FF.Tests
         public void AParameterOfNoBlockIsNotReadAfterAnEarlierRead()
         {
             FFDataSourceTests.Init();
-            NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
-            properties["PORT"] = "770";
-            properties["FFDEVICEID"] = "564100 0001 VAFF0001";
-            properties["ADDRESS"] = "20";
-            properties["MODBUSSLAVEADDRESS"] = "1";
-            properties["ISPOWERMODEENABLED"] = "true";
-            FFDataSource dataSource = new FFDataSource(properties);
-            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
-            dataSource.Initialize();
+            FFDataSource dataSource = DataSource770("770", "564100 0001 VAFF0001", "20");
 
             ItemCollection items = new ItemCollection();
             items.Add(new Item("VA_SetpointRead"));
@@ -83,17 +81,8 @@ namespace DPI.FF.Tests
             Velledex.FoundationFieldbus.Device later = new Velledex.FoundationFieldbus.Device("564100 0001 VAFF0002", 21);
             later.Children.AddRange(live.Children);
             List<Velledex.FoundationFieldbus.Node> devices = Velledex.FoundationFieldbus.Fieldbus.Instance.Children[0].Children.Find(S => S.Children.Contains(live)).Children;
-            NamedProperties properties = new NamedProperties();
-            properties["CONNECTIONTYPE"] = "solrelio.velledex.ff";
             // a port of its own, so the channel is not the one shared by the other cases
-            properties["PORT"] = "771";
-            properties["FFDEVICEID"] = "564100 0001 VAFF0002";
-            properties["ADDRESS"] = "21";
-            properties["MODBUSSLAVEADDRESS"] = "1";
-            properties["ISPOWERMODEENABLED"] = "true";
-            FFDataSource dataSource = new FFDataSource(properties);
-            dataSource.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FF", "TestFFDevice.xml");
-            dataSource.Initialize();
+            FFDataSource dataSource = DataSource770("771", "564100 0001 VAFF0002", "21");
             Assert.Null(((FF770ChannelMaster)dataSource.Channel).Device);
             devices.Add(later);
             try
