@@ -100,20 +100,10 @@ namespace DPI.RTSACP.Tests
             // A value longer than the tag, and a register with no converter for its data type.
             Assert.False(StatusCode.IsGood(TestSetup.Write(_DataSource, "Tag", "PUMP-1234567")));
             Assert.False(StatusCode.IsGood(TestSetup.Write(_DataSource, "SetpointBytes", new byte[] { 1, 2 })));
-            Assert.Equal(0, _Slave.GetRegister(400));
-            Assert.Equal(1234, _Slave.GetRegister(100));
-        }
-
-        [Fact]
-        public void ReadModifyWritesThatCannotBeFramedFail()
-        {
-            DiagnosticInfo info;
-            _DataSource = TestSetup.DataSource(TestSetup.BluetoothProperties("3", "ABC123"), out info);
-            Assert.True(StatusCode.IsGood(info.StatusCode));
-
-            // The register is read, but there is no converter to write its Bytes data type back.
+            // A read-modify-write: the register is read, but there is no converter to write its Bytes data type back.
             ItemResult result;
             Assert.False(StatusCode.IsGood(new BitCompositeIntegerWriteCommand(_DataSource).Write(new OperationContext(), new ItemValue(new ItemIdentifier("SetpointFlags")) { Value = 1 }, out result, out info)));
+            Assert.Equal(0, _Slave.GetRegister(400));
             Assert.Equal(1234, _Slave.GetRegister(100));
         }
 

@@ -43,12 +43,19 @@ namespace VA.DTM.Tests
             Assert.Equal("036D1498-387B-11D4-86E1-00E0987270B9", dtm.SupportedProtocolID(new Dictionary<string, string> { { "HART", "036D1498-387B-11D4-86E1-00E0987270B9" } }));
         }
 
-        [Fact]
-        public void APollingAddressRangeThatIsNoMemberLeavesIndexAndNameAsTheyWere()
+        /// <summary>A parameter holding ParameterXml, with its extended variable list read.</summary>
+        private static HartDTMParameter LoadedParameter()
         {
             HartDTMParameter parameter = new HartDTMParameter(App.Path + System.IO.Path.DirectorySeparatorChar, 1, null);
             Assert.True(parameter.LoadXml(ParameterXml));
             parameter.UpdateHartExtendedVariableList();
+            return parameter;
+        }
+
+        [Fact]
+        public void APollingAddressRangeThatIsNoMemberLeavesIndexAndNameAsTheyWere()
+        {
+            HartDTMParameter parameter = LoadedParameter();
 
             parameter.PollingAddressRange = "0 to 15";
 
@@ -62,9 +69,7 @@ namespace VA.DTM.Tests
         [Fact]
         public void AnAddressingModeThatIsNoMemberLeavesIndexAndNameAsTheyWere()
         {
-            HartDTMParameter parameter = new HartDTMParameter(App.Path + System.IO.Path.DirectorySeparatorChar, 1, null);
-            Assert.True(parameter.LoadXml(ParameterXml));
-            parameter.UpdateHartExtendedVariableList();
+            HartDTMParameter parameter = LoadedParameter();
 
             parameter.AddressingMode = "long tag";
 
