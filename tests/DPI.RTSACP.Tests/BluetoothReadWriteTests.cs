@@ -247,7 +247,8 @@ namespace DPI.RTSACP.Tests
             Assert.True(StatusCode.IsGood(task.StatusCode));
             string taskId = (string)task.Data;
             Stopwatch watch = Stopwatch.StartNew();
-            while (_DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Active && watch.ElapsedMilliseconds < 30000)
+            // Cancelling is not final: a Stop from the read loop's one-minute check still ends as Done.
+            while ((_DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Active || _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Cancelling) && watch.ElapsedMilliseconds < 30000)
             {
                 Thread.Sleep(100);
             }
