@@ -206,8 +206,8 @@ namespace PRINENOR.FF
 		}
 
 		/// <summary>
-		/// Worker body. Any early return sets Aborted, and the finally block leaves Aborted and
-		/// Error as they are.
+		/// Worker body. Any early return sets Aborted, an exception sets Error, and the finally
+		/// block leaves Aborted and Error as they are.
 		/// </summary>
 		void Run( )
 		{
@@ -342,6 +342,7 @@ namespace PRINENOR.FF
 			}
 			catch( Exception ex)
 			{
+				_Status = SOLRELIOTaskStatus.Error;
 				Log.ErrorException(System.Threading.Thread.CurrentThread.ManagedThreadId,
 					System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "."
 					+ System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "."

@@ -193,6 +193,49 @@ namespace DPI.FF.Tests
             }
         }
 
+        /// <summary>
+        /// Hands the first queries to the real channel; the next one throws, as a broken link does.
+        /// </summary>
+        private class ChannelThrowingAfter : FFChannelBase
+        {
+            private readonly SOLRELIO.Network.IChannel _Channel;
+            private int _Answered;
+
+            public ChannelThrowingAfter(SOLRELIO.Network.IChannel channel, int answered)
+            {
+                _Channel = channel;
+                _Answered = answered;
+            }
+
+            public override IAsyncResult ExecuteQuery(SOLRELIO.Network.IChannelQuery query)
+            {
+                if (_Answered-- > 0)
+                    return _Channel.ExecuteQuery(query);
+                throw new IOException("link lost");
+            }
+        }
+
+        [Fact]
+        public void EventLogTaskThatThrowsWhileReadingEndsInError()
+        {
+            VAFFDataSource dataSource = Connect();
+            SOLRELIO.Network.IChannel channel = dataSource.Channel;
+            ((PRINENOR.Core.EventLogTaskDefinition)dataSource.FFDeviceConfiguration.GetTaskDefinition("EventLog")).EndAddress = 300;
+            dataSource.Channel = new ChannelThrowingAfter(channel, 1);
+            try
+            {
+                VAEventLogTask task = new VAEventLogTask("EventLog", dataSource);
+                Assert.True(task.Start());
+                Assert.True(WaitFor(() => task.GetTaskStatus() != SOLRELIOTaskStatus.Running));
+                Assert.Equal(SOLRELIOTaskStatus.Error, task.GetTaskStatus());
+            }
+            finally
+            {
+                dataSource.Channel = channel;
+                dataSource.Disconnect();
+            }
+        }
+
         [Fact]
         public void DeviceSearchFindsTheDeviceAtItsNodeAddress()
         {
