@@ -570,12 +570,14 @@ namespace SOLRELIO.XTERS232
                     Log.ErrorException(x.Message, x);
                     // Any error in a state forces completion, so the caller is always answered
                     // instead of left waiting.
+                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                     _SendState = XTERS232RequestState.Completed;
                     Thread.Sleep(10);
                 }
                 catch (Exception x)
                 {
                     Log.ErrorException("Error in command processing. Send State: " + _SendState.ToString(), x);
+                    _ErrorCode = FDAStatusCodes.BadCommunicationError;
                     _SendState = XTERS232RequestState.Completed;
                     Thread.Sleep(10);
                 }

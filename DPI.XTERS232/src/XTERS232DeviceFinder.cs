@@ -125,6 +125,7 @@ namespace SOLRELIO.XTERS232
                     DataSource.Dispose();
                     DataSource = null;
                 }
+                IsInProgres = false;
             }
         }
 
@@ -211,6 +212,7 @@ namespace SOLRELIO.XTERS232
                         DataSource.Dispose();
                         DataSource = null;
                     }
+                    IsInProgres = false;
                 }
             }
             catch (Exception ex)

@@ -1,9 +1,11 @@
 using System;
+using System.IO.Ports;
 using System.Linq;
 using PRINENOR.XTERS232;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
+using SOLRELIO.XTERS232;
 using XTESlaveStandIn;
 using Xunit;
 
@@ -33,6 +35,17 @@ namespace DPI.XTERS232.Tests
             Assert.Equal("XTEActuator", device.DeviceModel);
             Assert.Equal("VALVE-01", device.DeviceTag);
             Assert.Equal("9.50", device.ParameterSetVersion);
+        }
+
+        [Fact]
+        public void SerialSearchOnAMissingPortEndsTheSearch()
+        {
+            VAXTERS232DeviceFinder finder = new VAXTERS232DeviceFinder();
+            finder.Initialize(SerialProperties());
+            finder.Find();
+
+            Assert.False(StatusCode.IsGood(finder.ErrorCollection.Single().StatusCode));
+            Assert.False(finder.IsInProgress());
         }
 
         [Fact]
@@ -86,6 +99,46 @@ namespace DPI.XTERS232.Tests
             finally
             {
                 dataSource.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void RequestOnAPortThatCannotBeOpenedIsNotGood()
+        {
+            UnopenedPortChannel channel = new UnopenedPortChannel(SerialProperties());
+            channel.Start();
+            try
+            {
+                XTERS232Frame frame = new XTERS232Frame() { ReadWriteOperation = 0x52, ObjMSB = 0x00, ObjLSB = 0x10, DataLength = 2 };
+                ChannelQuery query = new ChannelQuery() { Context = new OperationContext(), Data = new XTERS232ReadRequestMessageBuilder().BuildMessage(frame, false) };
+                IChannelResponse response = channel.ExecuteQuerySync(query);
+                Assert.Null(response.Data);
+                Assert.False(StatusCode.IsGood(response.StatusCode));
+            }
+            finally
+            {
+                channel.Shutdown();
+            }
+        }
+
+        private static NamedProperties SerialProperties()
+        {
+            NamedProperties properties = new NamedProperties();
+            properties["CONNECTIONTYPE"] = "solrelio.xters232.serial.rs232";
+            properties["PORT"] = "COM99";
+            properties["BAUDRATE"] = "9600";
+            properties["DELAY"] = "1000";
+            properties["ADDRESS"] = "0";
+            return properties;
+        }
+
+        /// <summary>The serial channel on a port that is not there, as after the adapter was unplugged.</summary>
+        private class UnopenedPortChannel : XTERS232ChannelMaster
+        {
+            public UnopenedPortChannel(NamedProperties properties)
+                : base(properties)
+            {
+                _SerialPort = new SerialPort("/dev/xte-missing-port");
             }
         }
     }
