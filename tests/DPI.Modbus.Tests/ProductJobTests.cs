@@ -120,6 +120,56 @@ namespace DPI.Modbus.Tests
         }
 
         [Fact]
+        public void EventLogChunkRefusedForAnIllegalAddressKeepsItsRegistersInTheData()
+        {
+            for (int i = 0; i < 64; i++)
+            {
+                _Slave.SetHoldingRegister(300 + i, (ushort)(1000 + i));
+            }
+            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port)))
+            {
+                IChannel channel = dataSource.Channel;
+                dataSource.Channel = new RefusingFirstRequestChannel(channel);
+                string id = (string)dataSource.ExecuteTask("EventLog").Data;
+                SOLRELIOTaskStatus status = WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000);
+                dataSource.Channel = channel;
+                Assert.Equal(SOLRELIOTaskStatus.Completed, status);
+                // The refused chunk 300-331 is zeros for each of its registers, so 332 keeps its place.
+                byte[] data = (byte[])dataSource.GetData(id);
+                Assert.Equal(128, data.Length);
+                Assert.Equal(1032, (data[64] << 8) | data[65]);
+                Assert.Equal(1063, (data[126] << 8) | data[127]);
+                dataSource.Disconnect();
+            }
+        }
+
+        /// <summary>
+        /// Answers the first request with an illegal data address and hands the others to the
+        /// data source's own channel.
+        /// </summary>
+        private sealed class RefusingFirstRequestChannel : SOLRELIO.DataAccess.ChannelBase
+        {
+            private readonly IChannel _Channel;
+            private bool _Refused;
+
+            public RefusingFirstRequestChannel(IChannel channel)
+            {
+                _Channel = channel;
+            }
+
+            public override IChannelResponse ExecuteQuerySync(IChannelQuery query)
+            {
+                if (_Refused)
+                {
+                    return _Channel.ExecuteQuerySync(query);
+                }
+
+                _Refused = true;
+                return new ChannelResponse { StatusCode = StatusCode.IllegalDataAddress };
+            }
+        }
+
+        [Fact]
         public void HistoryLogTasksPutEachRangeAfterTheOneBefore()
         {
             string config = Path.Combine(Path.GetTempPath(), "modbus-history-" + Guid.NewGuid().ToString("N") + ".xml");

@@ -7,7 +7,9 @@ using DPI.Hart.Tests;
 using PRINENOR.Hart;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using SOLRELIO.DataAccess;
 using SOLRELIO.HART;
+using SOLRELIO.Network;
 using Xunit;
 
 namespace VA.HART.Tests
@@ -96,12 +98,7 @@ namespace VA.HART.Tests
         [InlineData("EventLogTail", 40)]
         public void TheEventLogTaskExportsTheEventRegisters(string task, int registers)
         {
-            // Registers 0..64 hold 3 * address.
-            byte[] data = Enumerable.Range(0, 65).SelectMany(i => new[] { (byte)(i * 3 >> 8), (byte)(i * 3) }).ToArray();
-            ModbusOverHartFrame request = new ModbusOverHartFrame { SlaveAddress = 254, FunctionCode = 0x10, Address = 0, Quantity = 65, Data = data, DataCount = (byte)data.Length };
-            ModbusOverHartFrame response;
-            DiagnosticInfo diagnosticInfo;
-            Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), request, out response, out diagnosticInfo)));
+            WriteEventRegisters();
 
             string[] lines = Export(task);
             // The task reads the log in blocks of 32 registers from the start address up to the
@@ -124,6 +121,75 @@ namespace VA.HART.Tests
             Assert.Equal("04095,00000", lines[31]);
             Assert.Equal("04127,00000", lines[63]);
             Assert.Equal("99999,99999", lines[64]);
+        }
+
+        [Fact]
+        public void ABlockRefusedForAnIllegalAddressKeepsItsRegistersInTheEventLogData()
+        {
+            WriteEventRegisters();
+            IChannel channel = _DataSource.Channel;
+            _DataSource.Channel = new RefusingFirstRequestChannel(channel);
+            try
+            {
+                string taskId = (string)_DataSource.ExecuteTask("EventLog").Data;
+                Stopwatch watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 20000 && _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Running)
+                {
+                    Thread.Sleep(100);
+                }
+
+                Assert.Equal(SOLRELIOTaskStatus.Completed, _DataSource.GetTaskStatus(taskId));
+                // The refused block 0..31 is zeros for each of its registers, so register 32 (96)
+                // keeps its place.
+                byte[] data = (byte[])_DataSource.GetData(taskId);
+                Assert.Equal(128, data.Length);
+                Assert.Equal(96, (data[64] << 8) | data[65]);
+            }
+            finally
+            {
+                _DataSource.Channel = channel;
+            }
+        }
+
+        /// <summary>
+        /// Registers 0..64 hold 3 * address.
+        /// </summary>
+        private void WriteEventRegisters()
+        {
+            byte[] data = Enumerable.Range(0, 65).SelectMany(i => new[] { (byte)(i * 3 >> 8), (byte)(i * 3) }).ToArray();
+            ModbusOverHartFrame request = new ModbusOverHartFrame { SlaveAddress = 254, FunctionCode = 0x10, Address = 0, Quantity = 65, Data = data, DataCount = (byte)data.Length };
+            ModbusOverHartFrame response;
+            DiagnosticInfo diagnosticInfo;
+            Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), request, out response, out diagnosticInfo)));
+        }
+
+        /// <summary>
+        /// Answers the first request with an illegal data address and hands the others to the
+        /// data source's own channel.
+        /// </summary>
+        private sealed class RefusingFirstRequestChannel : ChannelBase
+        {
+            private readonly IChannel _Channel;
+            private bool _Refused;
+
+            public RefusingFirstRequestChannel(IChannel channel)
+            {
+                _Channel = channel;
+                IsRunning = true;
+            }
+
+            public override IAsyncResult ExecuteQuery(IChannelQuery query)
+            {
+                if (_Refused)
+                {
+                    return _Channel.ExecuteQuery(query);
+                }
+
+                _Refused = true;
+                AsyncQueryResult result = new AsyncQueryResult { IsCompleted = true };
+                result.Response.StatusCode = StatusCode.IllegalDataAddress;
+                return result;
+            }
         }
 
         private string[] Export(string task)
