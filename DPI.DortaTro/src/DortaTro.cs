@@ -455,8 +455,6 @@ namespace SOLRELIO.DortaTro
 
                     case FFRequestState.CheckRetry:
                         {
-                            AsyncQueryResult asyncResult = CurrentRequest.AsyncResult as AsyncQueryResult;
-
                             // With _RetryCount starting at 1, NumberOfRetry = 1 means no retry. A
                             // failure goes straight to Success with the error code set.
                             if (_RetryCount < CurrentRequest.Context.NumberOfRetry)
@@ -480,9 +478,6 @@ namespace SOLRELIO.DortaTro
                                 // the result and logs it. The error code set here is the one it
                                 // reports.
                                 _ErrorCode = 0x800A0000;
-                                // IsCompleted is set before Respond runs, so a polling caller may
-                                // wake before the final status is written.
-                                asyncResult.IsCompleted = true;
                             }
                             break;
                         }

@@ -267,6 +267,27 @@ namespace DPI.DortaTro.Tests
         }
 
         [Fact]
+        public void AnFFRequestOutOfRetriesEndsWithTheStatusTheChannelReportsLast()
+        {
+            // A traffic listener that takes its time (a log written to disk) holds the channel
+            // while it records the last failed attempt; the caller still gets the final status.
+            DortaTroDeviceConnector connector = Connect(FFProperties());
+            IChannel channel = ((DataSource)connector.DataSource).Channel;
+            OnTrafficUpdateDelegate slowLog = (properties, buffer) => System.Threading.Thread.Sleep(300);
+            channel.OnTrafficUpdatedEvent += slowLog;
+            try
+            {
+                StatusCode status = Write((DataSource)connector.DataSource, "VA_Serial", 1);
+                Assert.Equal(0x800A0000u, status.Code);
+            }
+            finally
+            {
+                channel.OnTrafficUpdatedEvent -= slowLog;
+                Close(connector);
+            }
+        }
+
+        [Fact]
         public void FFValuesArePackedBigEndianByTheirDeviceType()
         {
             DortaTroDeviceConnector connector = Connect(FFProperties());
