@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator.DefinitionSchema;
 using Belreto.Lantavo.SEHAManager.Domain.Actuator.Protocol;
@@ -118,6 +122,41 @@ namespace Belreto.Lantavo.SEHAManager.Tests
             frame.AddRange(Crc(frame.ToArray(), frame.Count));
             frame.Add(0x03);
             return frame.ToArray();
+        }
+
+        [Fact]
+        public void BleChannelSendsOnlyTheByteCountItIsGiven()
+        {
+            TcpListener device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            string devices = Environment.GetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES");
+            Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", "00A0B1C2D3E6|LANTAVO SEHA BLE|" + ((IPEndPoint)device.LocalEndpoint).Port);
+            BLEChannel channel = new BLEChannel(Convert.ToUInt64("00A0B1C2D3E6", 16).ToString(), 0, 1, 1, 200, false);
+            try
+            {
+                channel.OpenChannel(null);
+                Assert.True(channel.isOpen);
+                // The stand-in raises no connection status change, which marks a device's link connected.
+                typeof(BLEChannel).GetField("_isDeviceConnected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(channel, true);
+                using (TcpClient link = device.AcceptTcpClient())
+                {
+                    channel.SendData(new byte[] { 1, 2, 3, 4, 5, 6 }, 4);
+                    Thread.Sleep(300);
+                    byte[] received = new byte[16];
+                    int count = 0;
+                    while (link.GetStream().DataAvailable)
+                    {
+                        count += link.GetStream().Read(received, count, received.Length - count);
+                    }
+                    Assert.Equal(new byte[] { 1, 2, 3, 4 }, received.Take(count).ToArray());
+                }
+            }
+            finally
+            {
+                channel.CloseChannel();
+                Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", devices);
+                device.Stop();
+            }
         }
 
         /// <summary>

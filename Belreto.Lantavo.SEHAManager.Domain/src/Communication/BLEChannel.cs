@@ -439,7 +439,8 @@ namespace Belreto.Lantavo.SEHAManager.Domain.Communication
                 // starts at index zero.
                 this.Reset();
 
-                var toWrite = bTxBuffer;
+                // Only the first iNumByte bytes of the buffer are sent.
+                var toWrite = bTxBuffer.Take(iNumByte).ToArray();
                 // Payloads longer than MAX_MTU_SIZE are split into MTU-sized chunks; e.g. 50 bytes
                 // at MTU 20 go out as 20, 20 and 10.
                 if (toWrite != null && toWrite.Length > MAX_MTU_SIZE)
