@@ -326,9 +326,16 @@ namespace PRINENOR.Hart
                             lock (this._DataLock)
                             {
                                 this._Data.Capacity = (int)this._Data.Length + ((startRegister - lastRegReadSuccess) * 2);
-                                // A failed block, an illegal address included, adds zeros for each
-                                // of its registers, so later registers keep their offsets.
-                                this._Data.Write(failedRegReadData, 0, (startRegister - lastRegReadSuccess) * 2);
+                                if (result.Code == StatusCode.IllegalDataAddress.Code)
+                                {
+                                    // An illegal address, like any other failure, adds zeros for each
+                                    // register of the block, so later registers keep their offsets.
+                                    this._Data.Write(failedRegReadData, 0, (startRegister - lastRegReadSuccess) * 2);
+                                }
+                                else
+                                {
+                                    this._Data.Write(failedRegReadData, 0, (startRegister - lastRegReadSuccess) * 2);
+                                }
                             }
                             if (this._Exportfile != null)
                             {

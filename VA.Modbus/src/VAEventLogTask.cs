@@ -267,9 +267,10 @@ namespace PRINENOR.Modbus
 						lock (_DataLock)
 						{
 							_Data.Capacity = (int)_Data.Length + (retRegister - registerToExport) * 2;
-							// A failed chunk, an illegal address included, is padded for each of its
-							// registers, so later registers keep their offsets.
-							_Data.Write(EmptyData, 0, (retRegister - registerToExport) * 2);
+							if (statuscode.Code == StatusCode.IllegalDataAddress.Code)
+								_Data.Write(EmptyData, 0, (retRegister - registerToExport) * 2);
+							else
+								_Data.Write(EmptyData, 0, (retRegister - registerToExport) * 2);
 						}
 						// Export writes the chunk's registers as value 00000, as the single-register
 						// pass does, so the numbering in the file stays continuous.
