@@ -650,6 +650,9 @@ namespace SOLRELIO.HART
             catch (System.ComponentModel.Win32Exception ex)
             {
                 Log.ErrorException("Error while writing to serial port ", ex);
+                // Run's Send state fails the request on this exception; swallowed here, Receive
+                // would take the previous request's _CommandResult as this one's reply.
+                throw;
             }
         }
 
