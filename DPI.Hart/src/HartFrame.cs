@@ -490,9 +490,9 @@ namespace SOLRELIO.HART
         private void PackAddress()
         {
             // The address is rebuilt from its parts each time, so a value set through Address is
-            // overwritten.
+            // overwritten. Its form follows the delimiter, as the address size Pack writes does.
             _Address = 0;
-            if (_FrameType == HartFrameType.Long)
+            if (IsLongAddress)
             {
                 if (_MasterType == HartMasterType.PrimaryMaster)
                     _Address = 0x80;

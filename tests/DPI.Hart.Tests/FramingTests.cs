@@ -18,6 +18,15 @@ namespace DPI.Hart.Tests
         }
 
         [Fact]
+        public void AShortDelimiterCarriesThePollingAddressWhateverTheFrameType()
+        {
+            // The frame type is left at its default, Long.
+            HartFrame frame = new HartFrame { Delimiter = HartDelimiter.MasterToSlave, PollingAddress = 3, DeviceID = 0x123456, MasterType = HartMasterType.PrimaryMaster };
+
+            Assert.Equal(0x83, frame.Pack(HartMasterType.PrimaryMaster)[6]);
+        }
+
+        [Fact]
         public void LongFrameCarriesManufacturerDeviceTypeAndDeviceId()
         {
             HartFrame frame = new HartFrame(HartFrameType.Long)
