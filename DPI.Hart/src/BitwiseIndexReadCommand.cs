@@ -333,21 +333,21 @@ namespace SOLRELIO.HART
                     if (dataItemDefinition == null)
                     {
                         Log.Error(string.Format("BitwiseIndexWriteCommand::Write: ModbusBitIndexCommandDefinition is not defined for {0}", dataItemDefinition));
-                        // Returns for the whole batch at once. Results already added stay in the
-                        // out collections, and no later item is processed.
-                        return status;
+                        // Skips this item only. The finally below still adds its Bad result and
+                        // diagnostic, and the later items are written.
+                        continue;
                     }
                     ElementDefinition relationalItem = dataItemDefinition.GetElement("DataItem") as ElementDefinition;
                     if (relationalItem == null)
                     {
                         Log.Error(string.Format("BitwiseIndexWriteCommand::Write: Element Definition is not defined for {0}", dataItemDefinition));
-                        return status;
+                        continue;
                     }
                     ModbusOverHartCommandDefinition commandDefinition = _HartDataSource.HartConfiguration.GetDataItemDefinition(relationalItem.Value);
                     if (commandDefinition == null)
                     {
                         Log.Error(string.Format("BitwiseIndexWriteCommand::Write: ModbusCommandDefinition is not defined for {0}", relationalItem.Value));
-                        return status;
+                        continue;
                     }
                     ModbusOverHartItem readItem = new ModbusOverHartItem(commandDefinition);
                     status = _HartDataSource.Read(context, readItem, out readResult, out diagnosticInfo);
@@ -391,9 +391,13 @@ namespace SOLRELIO.HART
                     result.StatusCode = ex.StatusCode;
                     diagnosticInfo = ex.DiagnosticInfo;
                 }
-                // One diagnostic and one result are added per item processed, in input order.
-                diagnosticCollection.Add(diagnosticInfo);
-                itemResultCollection.Add(result);
+                finally
+                {
+                    // One diagnostic and one result are added per input item, skipped ones
+                    // included, in input order.
+                    diagnosticCollection.Add(diagnosticInfo);
+                    itemResultCollection.Add(result);
+                }
             }
             // Holds only the status of the last item that reached a read or a write, not a
             // combined status for the batch.

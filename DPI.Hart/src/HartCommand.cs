@@ -674,10 +674,10 @@ namespace SOLRELIO.HART
                 }
                 byte[] val = new byte[parameter.Length];
 
-                // The bounds check uses Position + Length without the two-byte skip, so it does
-                // not cover the shifted read above. An out-of-range copy lands in the catch and
-                // returns false.
-                if (data.Length < (parameter.Length + parameter.Position))
+                // The bounds check covers the two-byte skip, rebased as the read below is, so a
+                // parameter the reply is too short for fails here instead of being read at
+                // Position from the wrong bytes.
+                if (data.Length < (parameter.Length + parameter.Position + 2 - _Responses.FirstOrDefault().Position))
                 {
                     //HARTPackError
                     return false;

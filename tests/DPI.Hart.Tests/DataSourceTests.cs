@@ -73,6 +73,23 @@ namespace DPI.Hart.Tests
         }
 
         [Fact]
+        public void AReplyParameterPastTheEndOfTheReplyIsNotReadFromOtherBytes()
+        {
+            // Command 0's reply carries 12 bytes after the two status bytes; Extra would be the 13th.
+            string xml = System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hart", "TestHartDevice.xml"))
+                .Replace("position=\"9\" />", "position=\"9\" /><add typeof=\"hartParameter\" name=\"Extra\" dataType=\"Byte\" length=\"1\" position=\"12\" />");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Hart", "ShortReplyHartDevice.xml"), xml);
+            HartDataSource dataSource = HartTestSetup.DataSource<HartDataSource>(_Channel, "ShortReplyHartDevice.xml");
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("Extra"));
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            dataSource.Read(new OperationContext(), items, out values, out diagnostics);
+
+            Assert.Null(values["Extra"].Value);
+        }
+
+        [Fact]
         public void AnExpressionNameMissingFromTheExtensionReplyGivesNoResult()
         {
             HartCommand command = _DataSource.HartConfiguration.GetCommandByName("ReadLoopCurrent");
@@ -139,6 +156,27 @@ namespace DPI.Hart.Tests
             Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(_DataSource.HartConfiguration.GetDataItemDefinition("Setpoint"), 600), out itemResult, out diagnosticInfo)));
 
             Assert.Equal("Middle", ReadThroughCommand(_DataSource, "BitStateItemReadCommand", "SetpointState"));
+        }
+
+        [Fact]
+        public void ABatchBitWriteGoesOnPastAnItemWithNoBitDefinition()
+        {
+            ModbusOverHartItemResult itemResult;
+            DiagnosticInfo diagnosticInfo;
+            Assert.True(StatusCode.IsGood(_DataSource.Write(new OperationContext(), new ModbusOverHartItemValue(_DataSource.HartConfiguration.GetDataItemDefinition("Setpoint"), 0x250), out itemResult, out diagnosticInfo)));
+
+            // Setpoint is a register, not a bit: it gets a Bad result and SetpointBit3 is still set.
+            ItemValueCollection itemsToWrite = new ItemValueCollection();
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("Setpoint")) { Value = true });
+            itemsToWrite.Add(new ItemValue(new ItemIdentifier("SetpointBit3")) { Value = true });
+            ItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            new BitwiseIndexReadCommand(_DataSource).Write(new OperationContext(), itemsToWrite, out results, out diagnostics);
+
+            Assert.Equal(new[] { false, true }, results.Cast<ItemResult>().Select(r => StatusCode.IsGood(r.StatusCode)));
+            ModbusOverHartItemValueResult register;
+            Assert.True(StatusCode.IsGood(_DataSource.Read(new OperationContext(), new ModbusOverHartItem(_DataSource.HartConfiguration.GetDataItemDefinition("Setpoint")), out register, out diagnosticInfo)));
+            Assert.Equal(new byte[] { 0x02, 0x58 }, (byte[])register.Value);
         }
 
         [Fact]
