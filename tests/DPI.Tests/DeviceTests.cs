@@ -163,6 +163,34 @@ namespace DPI.Tests
         }
 
         [Fact]
+        public void AChangeNotificationIsTakenOnlyUnderTheQueueLock()
+        {
+            MemoryDataSource source = new MemoryDataSource();
+            ClientFDADevice device = new ClientFDADevice(source);
+            try
+            {
+                device.InitializeSubscriptionThread();
+                lock (device.PublishChangeNotificationQueue)
+                {
+                    device.PublishChangeNotificationQueue.Enqueue(device.GetOrCreateVariable("Mode"));
+                    System.Threading.Thread.Sleep(200);
+                    Assert.Single(device.PublishChangeNotificationQueue);
+                }
+                DateTime end = DateTime.UtcNow.AddSeconds(5);
+                while (device.PublishChangeNotificationQueue.Count > 0 && DateTime.UtcNow < end)
+                {
+                    System.Threading.Thread.Sleep(10);
+                }
+                Assert.Empty(device.PublishChangeNotificationQueue);
+            }
+            finally
+            {
+                device.Stop();
+                source.Dispose();
+            }
+        }
+
+        [Fact]
         public void AnItemUnsubscribedByNameLeavesTheDevice()
         {
             MemoryDataSource source = new MemoryDataSource();

@@ -1285,7 +1285,8 @@ namespace SOLRELIO.Client
         #region PublishChange Notification related codes.
 
         /// <summary>
-        /// Gets or sets the queue of variables awaiting change notification.
+        /// Gets or sets the queue of variables awaiting change notification. Callers enqueue under a
+        /// lock on the queue, which the worker takes to dequeue.
         /// </summary>
         public Queue<IVariable> PublishChangeNotificationQueue
         {
@@ -1315,7 +1316,11 @@ namespace SOLRELIO.Client
                     if (PublishChangeNotificationQueue != null 
                         && PublishChangeNotificationQueue.Count > 0)
                     {
-                        IVariable var = PublishChangeNotificationQueue.Dequeue();
+                        IVariable var;
+                        lock (PublishChangeNotificationQueue)
+                        {
+                            var = PublishChangeNotificationQueue.Dequeue();
+                        }
                         // ReportProgress hands the variable to the ProgressChanged handlers. The
                         // worker thread does no UI work itself.
                         _VariableChangeNotifyWorker.ReportProgress(0, var);
