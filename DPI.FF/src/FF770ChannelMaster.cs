@@ -228,9 +228,9 @@ namespace SOLRELIO.FF
         {
             if (_Devices != null)
             {
-                // Each distinct DeviceID is counted once, so a repeated request for the same
-                // device does not raise the reference count.
-                if (_Devices.Where(D => D.DeviceID == dataSource.DeviceID).FirstOrDefault() == null)
+                // Each data source is counted once, as ReleaseChannel removes it, so a repeated
+                // request from the same source does not raise the reference count.
+                if (_Devices.Where(D => D == dataSource).FirstOrDefault() == null)
                 {
                     _Devices.Add(dataSource);
                     _ReferenceCount++;

@@ -72,6 +72,24 @@ namespace DPI.FF.Tests
         }
 
         [Fact]
+        public void OneOfTwoSourcesOfADeviceReleasingLeavesTheChannelToTheOther()
+        {
+            FFDataSourceTests.Init();
+            // a port of its own, so the release does not touch the channel of the other cases
+            FFDataSource first = DataSource770("772", "564100 0001 VAFF0001", "20");
+            FFDataSource second = DataSource770("772", "564100 0001 VAFF0001", "20");
+            Assert.Same(first.Channel, second.Channel);
+            first.Channel.ReleaseChannel(first);
+
+            ItemCollection items = new ItemCollection();
+            items.Add(new Item("VA_SetpointRead"));
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsGood(second.Read(new OperationContext(), items, out values, out diagnostics)));
+            second.Channel.ReleaseChannel(second);
+        }
+
+        [Fact]
         public void ADeviceThatJoinsTheLiveListAfterConnectIsRead()
         {
             FFDataSourceTests.Init();
