@@ -1034,7 +1034,10 @@ namespace SOLRELIO.DTM
                     {
                         _DataModifiedInDevice = true;
                     }
-                    
+                    if (deviceWriteCallback != null)
+                    {
+                        deviceWriteCallback(response);
+                    }
                 });
             }
             else

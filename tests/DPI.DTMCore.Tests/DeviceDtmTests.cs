@@ -80,11 +80,35 @@ namespace DPI.DTMCore.Tests
             }
         }
 
+        /// <summary>Takes every write.</summary>
+        private class WritableValues : DataSource
+        {
+            public override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, ref ItemResult[] results, ref DiagnosticInfo[] diagnosticInfos)
+            {
+                results = itemsToWrite.Cast<ItemValue>().Select(item => new ItemResult(new Item(item.Name), 0u)).ToArray();
+                return StatusCode.Good;
+            }
+        }
+
         [Fact]
         public void AResponseBeforeAnyCommandIsHandled()
         {
             DeviceDtm dtm = new DeviceDtm(null, null, new Transactions());
             dtm.HandleTransactionResponse("1", "<response/>");
+        }
+
+        [Fact]
+        public void AnOnlineAsyncWriteCallsTheCallersCallback()
+        {
+            using (WritableValues values = new WritableValues())
+            using (System.Threading.ManualResetEvent written = new System.Threading.ManualResetEvent(false))
+            {
+                DeviceDtm dtm = new DeviceDtm(new ServerDevice(values), null, null);
+                ItemValueCollection items = new ItemValueCollection();
+                items.Add(new ItemValue("Setpoint", 12.5f));
+                dtm.WriteAsync(new OperationContext() { OperationMode = OperationMode.Online }, items, response => written.Set());
+                Assert.True(written.WaitOne(5000));
+            }
         }
 
         [Fact]
