@@ -297,7 +297,11 @@ namespace PRINENOR.Device
 
                     if (PublishChangeNotificationQueue != null && PublishChangeNotificationQueue.Count > 0)
                     {
-                        IVariable variable = PublishChangeNotificationQueue.Dequeue();
+                        IVariable variable;
+                        lock (PublishChangeNotificationQueue)
+                        {
+                            variable = PublishChangeNotificationQueue.Dequeue();
+                        }
                         _VariableChangeNotifyWorker.ReportProgress(0, variable);
                     }
                     else
