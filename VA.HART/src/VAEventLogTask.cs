@@ -356,6 +356,7 @@ namespace PRINENOR.Hart
             }
             catch (Exception ex)
             {
+                this._Status = SOLRELIOTaskStatus.Failed;
                 Log.ErrorException(Thread.CurrentThread.ManagedThreadId, Assembly.GetExecutingAssembly().GetName().Name + "." + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name, "Exception raised:" + ex.Message, ex);
             }
             finally
@@ -371,8 +372,8 @@ namespace PRINENOR.Hart
                     this._Exportfile = null;
                 }
 
-                // Failed and NotConnected stay as they are; only a normal run or a stopped run
-                // becomes Completed.
+                // Failed (also set when the run throws) and NotConnected stay as they are; only a
+                // normal run or a stopped run becomes Completed.
                 if (this._Status == SOLRELIOTaskStatus.Running || this._Status == SOLRELIOTaskStatus.Stopping)
                 {
                     this._Status = SOLRELIOTaskStatus.Completed;

@@ -288,6 +288,7 @@ namespace PRINENOR.Modbus
 			}
 			catch (Exception ex)
 			{
+				_Status = SOLRELIOTaskStatus.CommFailed;
 				Log.ErrorException(Thread.CurrentThread.ManagedThreadId,
 					Assembly.GetExecutingAssembly().GetName().Name + "."
 					+ System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name + "."
@@ -306,8 +307,8 @@ namespace PRINENOR.Modbus
 					_Exportfile.Dispose();
 					_Exportfile = null;
 				}
-				// A run that was not marked failed ends as Completed. This includes a run stopped
-				// by request.
+				// A run that was not marked failed (an exception marks it CommFailed) ends as
+				// Completed. This includes a run stopped by request.
 				if ((_Status == SOLRELIOTaskStatus.Running) || (_Status == SOLRELIOTaskStatus.StopRequest))
 					_Status = SOLRELIOTaskStatus.Completed;
 			}

@@ -143,18 +143,35 @@ namespace DPI.Modbus.Tests
             }
         }
 
+        [Fact]
+        public void EventLogTaskWhoseReadThrowsEndsAsCommFailed()
+        {
+            using (VAModbusDataSource dataSource = TestSetup.DataSource<VAModbusDataSource>(TestSetup.TcpProperties(_Port)))
+            {
+                IChannel channel = dataSource.Channel;
+                dataSource.Channel = new RefusingFirstRequestChannel(channel, new IOException("link lost"));
+                string id = (string)dataSource.ExecuteTask("EventLog").Data;
+                SOLRELIOTaskStatus status = WaitFor(() => dataSource.GetTaskStatus(id), s => s != SOLRELIOTaskStatus.Running, 10000);
+                dataSource.Channel = channel;
+                Assert.Equal(SOLRELIOTaskStatus.CommFailed, status);
+                dataSource.Disconnect();
+            }
+        }
+
         /// <summary>
-        /// Answers the first request with an illegal data address and hands the others to the
-        /// data source's own channel.
+        /// Answers the first request with an illegal data address (or throws the given exception
+        /// for it) and hands the others to the data source's own channel.
         /// </summary>
         private sealed class RefusingFirstRequestChannel : SOLRELIO.DataAccess.ChannelBase
         {
             private readonly IChannel _Channel;
+            private readonly Exception _Exception;
             private bool _Refused;
 
-            public RefusingFirstRequestChannel(IChannel channel)
+            public RefusingFirstRequestChannel(IChannel channel, Exception exception = null)
             {
                 _Channel = channel;
+                _Exception = exception;
             }
 
             public override IChannelResponse ExecuteQuerySync(IChannelQuery query)
@@ -165,6 +182,11 @@ namespace DPI.Modbus.Tests
                 }
 
                 _Refused = true;
+                if (_Exception != null)
+                {
+                    throw _Exception;
+                }
+
                 return new ChannelResponse { StatusCode = StatusCode.IllegalDataAddress };
             }
         }

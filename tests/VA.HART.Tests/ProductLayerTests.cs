@@ -151,6 +151,28 @@ namespace VA.HART.Tests
             }
         }
 
+        [Fact]
+        public void AnEventLogTaskWhoseReadThrowsEndsAsFailed()
+        {
+            IChannel channel = _DataSource.Channel;
+            _DataSource.Channel = new RefusingFirstRequestChannel(channel, new IOException("link lost"));
+            try
+            {
+                string taskId = (string)_DataSource.ExecuteTask("EventLog").Data;
+                Stopwatch watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 20000 && _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Running)
+                {
+                    Thread.Sleep(100);
+                }
+
+                Assert.Equal(SOLRELIOTaskStatus.Failed, _DataSource.GetTaskStatus(taskId));
+            }
+            finally
+            {
+                _DataSource.Channel = channel;
+            }
+        }
+
         /// <summary>
         /// Registers 0..64 hold 3 * address.
         /// </summary>
@@ -164,17 +186,19 @@ namespace VA.HART.Tests
         }
 
         /// <summary>
-        /// Answers the first request with an illegal data address and hands the others to the
-        /// data source's own channel.
+        /// Answers the first request with an illegal data address (or throws the given exception
+        /// for it) and hands the others to the data source's own channel.
         /// </summary>
         private sealed class RefusingFirstRequestChannel : ChannelBase
         {
             private readonly IChannel _Channel;
+            private readonly Exception _Exception;
             private bool _Refused;
 
-            public RefusingFirstRequestChannel(IChannel channel)
+            public RefusingFirstRequestChannel(IChannel channel, Exception exception = null)
             {
                 _Channel = channel;
+                _Exception = exception;
                 IsRunning = true;
             }
 
@@ -186,6 +210,11 @@ namespace VA.HART.Tests
                 }
 
                 _Refused = true;
+                if (_Exception != null)
+                {
+                    throw _Exception;
+                }
+
                 AsyncQueryResult result = new AsyncQueryResult { IsCompleted = true };
                 result.Response.StatusCode = StatusCode.IllegalDataAddress;
                 return result;
