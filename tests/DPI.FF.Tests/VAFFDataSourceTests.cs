@@ -143,23 +143,28 @@ namespace DPI.FF.Tests
         }
 
         /// <summary>
-        /// Hands the first queries to the real channel and answers the rest with a Modbus exception.
+        /// Hands the first queries to the real channel and answers the rest with a Modbus exception,
+        /// or throws the given exception, as a broken link does.
         /// </summary>
         private class ChannelFailingAfter : FFChannelBase
         {
             private readonly SOLRELIO.Network.IChannel _Channel;
+            private readonly Exception _Exception;
             private int _Answered;
 
-            public ChannelFailingAfter(SOLRELIO.Network.IChannel channel, int answered)
+            public ChannelFailingAfter(SOLRELIO.Network.IChannel channel, int answered, Exception exception = null)
             {
                 _Channel = channel;
                 _Answered = answered;
+                _Exception = exception;
             }
 
             public override IAsyncResult ExecuteQuery(SOLRELIO.Network.IChannelQuery query)
             {
                 if (_Answered-- > 0)
                     return _Channel.ExecuteQuery(query);
+                if (_Exception != null)
+                    throw _Exception;
                 SOLRELIO.Network.AsyncQueryResult failed = new SOLRELIO.Network.AsyncQueryResult { IsCompleted = true };
                 failed.Response.StatusCode = new StatusCode(0u);
                 failed.Response.Data = new byte[] { 0xFE, 0x83, 0x03, 0x00, 0x00 };
@@ -193,35 +198,13 @@ namespace DPI.FF.Tests
             }
         }
 
-        /// <summary>
-        /// Hands the first queries to the real channel; the next one throws, as a broken link does.
-        /// </summary>
-        private class ChannelThrowingAfter : FFChannelBase
-        {
-            private readonly SOLRELIO.Network.IChannel _Channel;
-            private int _Answered;
-
-            public ChannelThrowingAfter(SOLRELIO.Network.IChannel channel, int answered)
-            {
-                _Channel = channel;
-                _Answered = answered;
-            }
-
-            public override IAsyncResult ExecuteQuery(SOLRELIO.Network.IChannelQuery query)
-            {
-                if (_Answered-- > 0)
-                    return _Channel.ExecuteQuery(query);
-                throw new IOException("link lost");
-            }
-        }
-
         [Fact]
         public void EventLogTaskThatThrowsWhileReadingEndsInError()
         {
             VAFFDataSource dataSource = Connect();
             SOLRELIO.Network.IChannel channel = dataSource.Channel;
             ((PRINENOR.Core.EventLogTaskDefinition)dataSource.FFDeviceConfiguration.GetTaskDefinition("EventLog")).EndAddress = 300;
-            dataSource.Channel = new ChannelThrowingAfter(channel, 1);
+            dataSource.Channel = new ChannelFailingAfter(channel, 1, new IOException("link lost"));
             try
             {
                 VAEventLogTask task = new VAEventLogTask("EventLog", dataSource);
