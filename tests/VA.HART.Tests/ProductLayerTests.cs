@@ -132,13 +132,7 @@ namespace VA.HART.Tests
             try
             {
                 string taskId = (string)_DataSource.ExecuteTask("EventLog").Data;
-                Stopwatch watch = Stopwatch.StartNew();
-                while (watch.ElapsedMilliseconds < 20000 && _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Running)
-                {
-                    Thread.Sleep(100);
-                }
-
-                Assert.Equal(SOLRELIOTaskStatus.Completed, _DataSource.GetTaskStatus(taskId));
+                Assert.Equal(SOLRELIOTaskStatus.Completed, WaitWhileRunning(taskId));
                 // The refused block 0..31 is zeros for each of its registers, so register 32 (96)
                 // keeps its place.
                 byte[] data = (byte[])_DataSource.GetData(taskId);
@@ -159,18 +153,26 @@ namespace VA.HART.Tests
             try
             {
                 string taskId = (string)_DataSource.ExecuteTask("EventLog").Data;
-                Stopwatch watch = Stopwatch.StartNew();
-                while (watch.ElapsedMilliseconds < 20000 && _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Running)
-                {
-                    Thread.Sleep(100);
-                }
-
-                Assert.Equal(SOLRELIOTaskStatus.Failed, _DataSource.GetTaskStatus(taskId));
+                Assert.Equal(SOLRELIOTaskStatus.Failed, WaitWhileRunning(taskId));
             }
             finally
             {
                 _DataSource.Channel = channel;
             }
+        }
+
+        /// <summary>
+        /// Waits up to 20 s while the task runs, and returns the status it ends with.
+        /// </summary>
+        private SOLRELIOTaskStatus WaitWhileRunning(string taskId)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 20000 && _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Running)
+            {
+                Thread.Sleep(100);
+            }
+
+            return _DataSource.GetTaskStatus(taskId);
         }
 
         /// <summary>
@@ -229,13 +231,7 @@ namespace VA.HART.Tests
                 DiagnosticInfo started = _DataSource.ExecuteTask(task, exportFile);
                 Assert.True(StatusCode.IsGood(started.StatusCode));
                 string taskId = (string)started.Data;
-                Stopwatch watch = Stopwatch.StartNew();
-                while (watch.ElapsedMilliseconds < 20000 && _DataSource.GetTaskStatus(taskId) == SOLRELIOTaskStatus.Running)
-                {
-                    Thread.Sleep(100);
-                }
-
-                Assert.Equal(SOLRELIOTaskStatus.Completed, _DataSource.GetTaskStatus(taskId));
+                Assert.Equal(SOLRELIOTaskStatus.Completed, WaitWhileRunning(taskId));
                 return File.ReadAllLines(exportFile);
             }
             finally
